@@ -1,0 +1,10 @@
+namespace A
+{
+    internal sealed class EZJ
+    {
+        /// <summary>
+        /// Static field shared by all callers; null until something assigns it.
+        /// </summary>
+        internal static object I;
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class KAK
+    {
+        internal static byte[] I;
+    }
+}

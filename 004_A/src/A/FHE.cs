@@ -1,0 +1,21 @@
+using System;
+using System.Security;
+using System.Security.Permissions;
+using System.Security.Cryptography;
+using System.Security.AccessControl;
+using Microsoft.Win32;
+using System.IO.Compression;
+using System.Security.Principal;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices.ComTypes;
+
+namespace A {
+	/// <summary>
+	/// Allocates a zeroed byte array. A negative length throws OverflowException.
+	/// </summary>
+	internal sealed class FHE {
+		internal static Byte[] I(Int32 length) {
+			return new Byte[length];
+		}
+	}
+}

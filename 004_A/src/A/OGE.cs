@@ -1,0 +1,21 @@
+using System;
+using System.Security;
+using System.Security.Permissions;
+using System.Security.Cryptography;
+using System.Security.AccessControl;
+using Microsoft.Win32;
+using System.IO.Compression;
+using System.Security.Principal;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices.ComTypes;
+
+namespace A {
+	/// <summary>
+	/// Concatenates three strings, treating any null part as empty.
+	/// </summary>
+	internal sealed class OGE {
+		internal static String I(String first, String second, String third) {
+			return first + second + third;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace A
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(String str) { }
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.ComponentModel;
+using ZALRELIN.Device;
+using ZALRELIN.Device.Android;
+using ZALRELIN.Device.Android.Protocols.Packets;
+
+namespace App.Sms
+{
+    /// <summary>
+    /// Uninstalls one package through an inner task that also saves a copy of it, then reports the
+    /// outcome both as a device response and as a per-item copy result.
+    /// </summary>
+    internal class AppUninstallAction : PageReadTask
+    {
+        private AppItem mAndroidDevice;
+        private string mPackageName;
+        private string mSaveToDirectory;
+        private AndroidAppUninstallOptions mUninstallOptions;
+        IAsyncTask mSyncApkMaker;
+        IQResponseEventHandler IQResultHandler;
+        SyncItemAction SyncItemAction;
+        SyncItemCompletedHandler SyncItemCompletedHandler;
+        internal AppUninstallAction(AppItem device,
+                                string packageName,
+                                string saveToDirectory,
+                                AndroidAppUninstallOptions uninstallOptions,
+                                SyncItemCompletedHandler syncItemCompletedHandler, Object workUserState)
+            : base(null, null, workUserState)
+        {
+            mPackageName = packageName;
+            mSaveToDirectory = saveToDirectory;
+            mUninstallOptions = uninstallOptions;
+            mAndroidDevice = device;
+            SyncItemAction = SyncItemAction.Copy;
+            SyncItemCompletedHandler = syncItemCompletedHandler;
+
+        }
+        /// <summary>
+        /// The session is not used; the inner task runs on its own and this method only links its
+        /// completion and progress back to this action.
+        /// </summary>
+        public override IAsyncTask Start2(DeviceSession session, IQResponseEventHandler completedHandler)
+        {
+            IQResultHandler = completedHandler;
+            AppUninstallTask SyncApkMaker = new AppUninstallTask(mPackageName, mSaveToDirectory, mUninstallOptions,
+                new SyncCompletedHandler(SyncApkCompleted), userState);
+            SyncApkMaker.Start();
+            // Progress is subscribed after Start, so progress raised during Start itself is not
+            // seen by this action.
+            SyncApkMaker.ProgressChanged += new ProgressChangedEventHandler(HandleProgressChanged);
+            // Kept so OnWork can wait on the task and Cancel can stop it.
+            mSyncApkMaker = SyncApkMaker;
+            return SyncApkMaker;
+        }
+
+        protected override bool OnWork(object workUserState)
+        {
+            // Blocks until the inner task is done; Start2 must have run first or there is no task
+            // to wait on.
+            return WaitTaskDone(mSyncApkMaker);
+        }
+        /// <summary>
+        /// Pending device changes are rejected on cancel; on success the completion handler accepts
+        /// them instead.
+        /// </summary>
+        public override void Cancel()
+        {
+            if (mSyncApkMaker != null)
+            {
+                mSyncApkMaker.Cancel();
+            }
+            base.Cancel();
+            mAndroidDevice.RejectChanges();
+        }
+
+        /// <summary>
+        /// Any result other than success, cancel or timeout is reported as an error, and changes
+        /// are accepted only on success.
+        /// </summary>
+        private void SyncApkCompleted(object sender, SyncCompletedEventArgs e)
+        {
+            IQResponseType response;
+            switch (e.Result)
+            {
+                case SyncResult.Success:
+                    {
+                        mAndroidDevice.AcceptChanges();
+                        response = IQResponseType.response;
+                        break;
+                    }
+                case SyncResult.Cancelled:
+                    {
+                        response = IQResponseType.cancelled;
+                        break;
+                    }
+                case SyncResult.Timeout:
+                    {
+                        response = IQResponseType.timeout;
+                        break;
+                    }
+                default:
+                    response = IQResponseType.error;
+                    break;
+            }
+            if (IQResultHandler != null)
+            {
+                IQResultHandler(sender, new IQResponseEventArgs(response, userState));
+            }
+            if (SyncItemCompletedHandler != null)
+            {
+                SyncItemCompletedHandler(sender, new SyncItemCompletedEventArgs(e, SyncItemAction));
+            }
+            // Complete runs after both handlers, so they observe the result before the task is
+            // marked finished.
+            Complete(e);
+
+        }
+
+
+
+    }
+}

@@ -1,0 +1,314 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Drawing;
+using ZALRELIN.Device;
+
+namespace MobileSync
+{
+    /// <summary>
+    /// Videos on one VideoFolder2. Adding, removing or clearing an item marks that device as
+    /// modified.
+    /// </summary>
+    class VideoList : FileMediaCollection<Video, IVideo>, IVideoList, ICollection, IEnumerable
+    {
+        VideoFolder2 device;
+        /// <summary>
+        /// Last id handed out. The first id is 1, and ids are not reused within this list, even
+        /// after a removal.
+        /// </summary>
+        long itemId;
+        
+        public VideoList(VideoFolder2 device)
+        {
+            this.device = device;
+        }
+
+        public IVideo Add(string destFileName)
+        {
+            return Add(destFileName, MediaCategoryType.Unknown);
+        }
+
+        /// <summary>
+        /// Invalid characters in destFileName are replaced before it is joined to the device folder
+        /// path, so the stored name may differ from the argument. The new video takes its storage
+        /// medium from the device.
+        /// </summary>
+        public IVideo Add(string destFileName, MediaCategoryType category)
+        {
+            string filePath = PathHelper.CombinePath(device.filePath, PathUtils.ReplaceFileNameInvalidChars(destFileName));
+            Video result = new Video(device, ++itemId, filePath, category);
+
+            result.Medium = device.Medium;
+            base.Add(result);
+            return result;
+        }
+        #region DataItemList Member
+
+        protected override void OnItemChanged(DataItemChangeEventArgs e)
+        {
+            // Base handling runs first, then the device is flagged.
+            base.OnItemChanged(e);
+
+            // Only these actions change membership. Other item changes leave the device state
+            // alone.
+            if ((e.Action == DataItemAction.Add) ||
+                (e.Action == DataItemAction.Remove) ||
+                (e.Action == DataItemAction.Clear))
+            {
+                // Only a clean device is switched to modified. Any other state is left unchanged.
+                if (device.ItemState == DataItemState.Clean)
+                    device.SetModified();
+            }
+        }
+        #endregion
+
+        #region IVideoList Member
+
+        /// <summary>
+        /// Explicit IVideoList members forward to the base collection.
+        /// </summary>
+        void IVideoList.Clear()
+        {
+            base.Clear();
+        }
+
+        bool IVideoList.Remove(IVideo video)
+        {
+            return base.Remove(video);
+        }
+        void IVideoList.RemoveAt(int index)
+        {
+            base.RemoveAt(index);
+        }
+        IVideo IVideoList.this[int index]
+        {
+            get { return this[index]; }
+        }
+        #endregion
+    }
+
+    /// <summary>
+    /// Implements the IVideo interface
+    /// </summary>
+    class Video : PlayableMediaItem<Video2>, IVideo
+    {
+        VideoFolder2 device;
+        
+        /// <summary>
+        /// Wraps an existing record, so the media type is not set here.
+        /// </summary>
+        public Video(VideoFolder2 device, Video2 record)
+        {
+            this.device = device;
+            this.Record = record;
+        }
+
+        /// <summary>
+        /// New video whose id comes from VideoList.Add. The media type is fixed to video, which the
+        /// record constructor does not do.
+        /// </summary>
+        public Video(VideoFolder2 device, long id, string path, MediaCategoryType category) : base(path, category)
+        {
+            this.device = device;
+            this.Record.Id = id;
+            this.mediaType = MediaType.Video;
+        }
+
+        /// <summary>
+        /// Content is stored through the device's shared video database.
+        /// </summary>
+        public override ArchiveFileManager Storage
+        {
+            get { return device.Manager.VideoDatabase.Storage; }
+        }
+        #region IBaseVideo Member
+        /// <summary>
+        /// Resolution is copied only when the source is an IVideo. Other sources keep this item's
+        /// current resolution.
+        /// </summary>
+        public override void Assign(object source)
+        {
+            base.Assign(source);
+            IVideo video = source as IVideo;
+            if (video != null)
+            {
+                this.Record.Resolution = video.Resolution;
+            }
+        }
+        public Size Resolution
+        {
+            get { return Record.Resolution; }
+            // Writes straight into the record.
+            set { Record.Resolution = value; }
+        }
+        /// <summary>
+        /// The explicit interface members below forward to fields and members of the base item.
+        /// </summary>
+        double IPlayableMedia.Duration
+        {
+            get { return Duration; }
+        }
+
+        MediaCategoryType IMedia.Category
+        {
+            get { return category; }
+        }
+
+        string IFileMedia.FileName
+        {
+            get { return fileName; }
+        }
+
+        string IFileMedia.Path
+        {
+            get { return filePath; }
+        }
+
+        string IFileMedia.Extension
+        {
+            get { return extension; }
+        }
+
+        string IFileMedia.MimeType
+        {
+            get { return mimeType; }
+        }
+
+        StoreMedium IFileMedia.StoreMedium
+        {
+            get { return Medium; }
+        }
+
+        MediaAttributes IFileMedia.Attributes
+        {
+            get { return attributes; }
+        }
+
+        Stream IFileMedia.Open(FileStreamAccess fileStreamAccess, FileOptions fileOptions)
+        {
+            return Open(fileStreamAccess, fileOptions);
+        }
+
+        IAsyncTask IFileMedia.Get(IStreamStorage destination, SyncCompletedHandler syncCompleted, object context)
+        {
+            return Get(destination, syncCompleted, context);
+        }
+
+        IAsyncTask IFileMedia.Put(IStreamSource source, SyncCompletedHandler syncCompleted, object context)
+        {
+            return Put(source, syncCompleted, context);
+        }
+
+        IAsyncTask IFileMedia.GetThumbnail(IStreamStorage destination, Size size, SyncCompletedHandler syncCompleted, object context)
+        {
+            return GetThumbnail(destination, size, syncCompleted, context);
+        }
+
+        IAsyncTask IFileMedia.SetThumbnail(IStreamSource source, SyncCompletedHandler syncCompleted, object context)
+        {
+            return SetThumbnail(source, syncCompleted, context);
+        }
+
+        #region IBaseMedia Member
+
+        string IBaseMedia.Title
+        {
+            get { return title; }
+            set { title = value; }
+        }
+
+        MediaType IBaseMedia.MediaType
+        {
+            get { return mediaType; }
+        }
+
+        long IBaseMedia.Size
+        {
+            get { return size; }
+        }
+
+        DateTime IBaseMedia.AddedTime
+        {
+            get { return addedTime; }
+        }
+
+        DateTime IBaseMedia.ModifiedTime
+        {
+            get { return modifiedTime; }
+        }
+
+        #endregion
+
+        #region IMobileItemSync Member
+
+        IAsyncTask IMobileItemSync.Save(SyncItemCompletedHandler syncCompleted, object context)
+        {
+            return Save(syncCompleted, context);
+        }
+
+        #endregion
+
+        #region IBaseMetaInfo Member
+
+        string IBaseMetaInfo.Artist
+        {
+            get
+            {
+                return Artist;
+            }
+            set
+            {
+                Artist = value;
+            }
+        }
+
+        string IBaseMetaInfo.Album
+        {
+            get
+            {
+                return Album;
+            }
+            set
+            {
+                Album = value;
+            }
+        }
+
+        string IBaseMetaInfo.Genre
+        {
+            get
+            {
+                return Genre;
+            }
+            set
+            {
+                Genre = value;
+            }
+        }
+
+        int IBaseMetaInfo.Year
+        {
+            get
+            {
+                return Year;
+            }
+            set
+            {
+                Year = value;
+            }
+        }
+
+        #endregion
+
+        #region IObjectIdKeyDataItem Member
+
+        object IObjectIdKeyDataItem.Id
+        {
+            get { return Id; }
+        }
+
+        #endregion
+    }
+    #endregion
+}

@@ -1,0 +1,431 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Runtime.InteropServices;
+using ZALRELIN.Common;
+using ZALRELIN.Device;
+
+
+namespace DeviceSync
+{
+	/// <summary>
+	/// One item stands for either a photo or a video; MediaType decides which, and the audio
+	/// members return empty values.
+	/// </summary>
+	class MediaFileItem : DataItem<MediaFileItem.MediaRecord>, IPhoto, IVideo, IVisualMedia, IMedia, IFileMedia, IBaseMedia, IDataItem, IMobileItemSync, IObjectIdKeyDataItem, IPlayableMedia, IBaseMetaInfo
+	{
+		public class MediaRecord : DataRecord
+		{
+			public int LocalId;
+			public Guid RecordGuid;
+			public string Title2;
+			public string FileName2;
+			public string Extension2;
+			public string Path2;
+			public long Size2;
+			public DateTime AddedTime2;
+			public DateTime ModifiedTime2;
+			/// <summary>
+			/// Positive infinity marks a position that is not known, so 0,0 stays a real location.
+			/// </summary>
+			public double Longitude2 = double.PositiveInfinity;
+			public double Latitude2 = double.PositiveInfinity;
+			public double Duration2;
+			public System.Drawing.Size Resolution2;
+			public PhotoOrientation Orientation2;
+			public StoreMedium Medium = StoreMedium.Computer;
+			public MediaType MediaKind = MediaType.Video;
+			public string MimeType2 = string.Empty;
+			/// <summary>
+			/// -1 until the item is placed in a list.
+			/// </summary>
+			public int ListIndex = -1;
+
+			/// <summary>
+			/// Splits the name into title, file name and extension; for "IMG 1.jpg" these are "IMG
+			/// 1", "IMG 1.jpg" and "jpg". The passed modified time is not stored: ModifiedTime2 is
+			/// always reset to DateTime.MinValue.
+			/// </summary>
+			public void Initialize(int id, Guid recordGuid, string fullName, MediaType mediaType, DateTime addedTime, DateTime modifiedTime)
+			{
+				// Invalid file-name characters become '_' before the name is split, so the parts
+				// can later be used as file names.
+				fullName = PathUtils.ReplaceFileNameInvalidChars(fullName, '_');
+				// With a null or empty name the name fields keep their earlier values, while the
+				// id, guid, kind and times are still set.
+				if (!string.IsNullOrEmpty(fullName))
+				{
+					Title2 = System.IO.Path.GetFileNameWithoutExtension(fullName);
+					FileName2 = System.IO.Path.GetFileName(fullName);
+					Extension2 = System.IO.Path.GetExtension(fullName).TrimStart('.');
+					// The path stays empty until it is assigned later.
+					Path2 = string.Empty;
+				}
+				LocalId = id;
+				RecordGuid = recordGuid;
+				MediaKind = mediaType;
+				AddedTime2 = addedTime;
+				ModifiedTime2 = DateTime.MinValue;
+				Longitude2 = double.PositiveInfinity;
+				Latitude2 = double.PositiveInfinity;
+			}
+		}
+
+		readonly MediaFolder m_Album;
+		MediaAttributes m_Attributes;
+
+		public MediaFileItem(MediaFolder album, string fileName, MediaType mediaType, DateTime addedTime, DateTime modifiedTime)
+		{
+			this.m_Album = album;
+			this.m_Attributes = MediaAttributes.NoExtendedInfo;
+
+			// Ids come from the album's manager, so the album must be non-null here.
+			int id = m_Album.Manager.NextItemId();
+			// A new guid per item, so the same file created twice gets two different identities.
+			Guid uuid = Guid.NewGuid();
+			Record.Initialize(id, uuid, fileName, mediaType, addedTime, modifiedTime);
+		}
+
+		public MediaFileItem(MediaFolder album, MediaRecord record)
+			: base(record)
+		{
+			this.m_Album = album;
+			// Reads the file size from disk when the record has a negative size.
+			this.CompleteInfo();
+		}
+
+		public MediaFileItem(PhotoManager.PhotoRecord record, MediaFolder album)
+		{
+			// Runs before m_Album is set, so ApplyInfo must not use Folder or Storage.
+			ApplyInfo(record);
+			this.m_Album = album;
+		}
+
+		internal void ApplyInfo(PhotoManager.PhotoRecord record)
+		{
+			Record.LocalId = record.Id;
+			Record.AddedTime2 = record.CreationTime;
+			// Assumes record.Path is not null, even though a later step allows an empty path.
+			Record.Extension2 = System.IO.Path.GetExtension(record.Path).TrimStart('.');
+			Record.Title2 = record.Name;
+			Record.FileName2 = System.IO.Path.GetFileName(record.Path);
+			// Items built from a PhotoRecord are always marked as stored on the device.
+			Record.Medium = StoreMedium.Device;
+			switch (record.MediaType)
+			{
+				case MediaType.Photo:
+					Record.MediaKind = MediaType.Photo;
+					break;
+				case MediaType.Video:
+					Record.MediaKind = MediaType.Video;
+					break;
+			}
+			if (!string.IsNullOrEmpty(record.Path))
+			{
+				Record.Path2 = record.Path;
+			}
+			// Overrides whatever the switch above chose, so every media type is copied as it
+			// stands.
+			Record.MediaKind = record.MediaType;
+			Record.Size2 = record.Length;
+			// The MIME type comes only from the extension, so a missing extension gives whatever
+			// MimeTypes returns for an empty one.
+			Record.MimeType2 = MimeTypes.MimeTypeByExtension(Record.Extension2);
+		}
+
+		internal void ApplyRecord(MediaRecord record)
+		{
+			Record = record;
+			CompleteInfo();
+		}
+
+		void CompleteInfo()
+		{
+			// A negative size means "not known yet"; a size of zero is kept as it is.
+			if (Record.Size2 < 0L)
+			{
+				// FileInfo throws on an empty or invalid path, and Length throws if the file does
+				// not exist.
+				FileInfo fiFile = new FileInfo(Record.Path2);
+				if (fiFile != null)
+				{
+					Record.Size2 = fiFile.Length;
+				}
+			}
+		}
+
+		#region IMobileItemSync
+		public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
+		{
+			return null;
+		}
+
+		bool OnSyncItemPutCompleted(AsyncTask task, object userState)
+		{
+			return true;
+		}
+
+		void OnSyncItemPutCompleted(object sender, SyncCompletedEventArgs e)
+		{
+			ClearSyncedAttribute();
+		}
+
+		void OnSyncItemPutManyCompleted(object sender, SyncCompletedEventArgs e)
+		{
+			// Only the New flag is cleared; Dirty and NoExtendedInfo stay set.
+			m_Attributes &= ~MediaAttributes.New;
+		}
+		#endregion
+
+		#region IVisualMedia Members
+		public IAsyncTask Put(IStreamSource source, SyncCompletedHandler completed, object userState)
+		{
+			return null;
+		}
+
+		public IAsyncTask GetThumbnail(IStreamStorage storage, System.Drawing.Size resolution, SyncCompletedHandler completed, object userState)
+		{
+			return null;
+		}
+		public IAsyncTask SetThumbnail(IStreamSource source, SyncCompletedHandler completed, object userState)
+		{
+			throw new NotSupportedException();
+		}
+		#endregion
+
+		#region IMedia Members
+		public IAsyncTask Get(IStreamStorage storage, SyncCompletedHandler completed, object userState)
+		{
+			// Copies from the local path; the task is started here, so callers receive a running
+			// task.
+			AsyncTask task = IStreamSourceHelper.CopyToAsync(new FileSource(Path), storage, completed, userState);
+			task.Start();
+			return task;
+		}
+
+		public Stream Open(FileStreamAccess access, FileOptions options)
+		{
+			// Opens read-only whatever access is requested; the access and options arguments are
+			// not used.
+			return System.IO.File.Open(Path, FileMode.Open, FileAccess.Read);
+		}
+		#endregion
+
+		internal void ClearSyncedAttribute()
+		{
+			// Clears Dirty and NoExtendedInfo together, so an item built from a name loses its "no
+			// extended info" state once synced.
+			m_Attributes &= ~(MediaAttributes.Dirty | MediaAttributes.NoExtendedInfo);
+		}
+
+		public MediaFolder Folder
+		{
+			get { return m_Album; }
+		}
+
+		public PhotoManager Storage
+		{
+			get
+			{
+				if (m_Album != null)
+					return m_Album.Manager;
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// The object key is the same guid as ItemGuid.
+		/// </summary>
+		object ZALRELIN.Device.IObjectIdKeyDataItem.Id
+		{
+			get { return ObjectGuid; }
+		}
+
+		public int LocalId
+		{
+			get { return Record.LocalId; }
+		}
+
+		public Guid ItemGuid
+		{
+			get { return Record.RecordGuid; }
+		}
+
+		public Guid ObjectGuid
+		{
+			get { return Record.RecordGuid; }
+		}
+
+		#region IPhoto members
+		public string Title
+		{
+			get { return Record.Title2; }
+			set { Record.Title2 = value; }
+		}
+		public string FileName
+		{
+			get { return Record.FileName2; }
+		}
+		public string Extension
+		{
+			get { return Record.Extension2; }
+		}
+		public string Path
+		{
+			get { return Record.Path2; }
+			set { Record.Path2 = value; }
+		}
+
+		public long Size
+		{
+			get { return Record.Size2; }
+			set { Record.Size2 = value; }
+		}
+
+		public DateTime AddedTime
+		{
+			get { return Record.AddedTime2; }
+			set { Record.AddedTime2 = value; }
+		}
+
+		public DateTime ModifiedTime
+		{
+			get { return Record.ModifiedTime2; }
+			set { Record.ModifiedTime2 = value; }
+		}
+
+		public double Latitude
+		{
+			get { return Record.Latitude2; }
+			set { Record.Latitude2 = value; }
+		}
+
+		public double Longitude
+		{
+			get { return Record.Longitude2; }
+			set { Record.Longitude2 = value; }
+		}
+
+		public int ItemIndex
+		{
+			get { return Record.ListIndex; }
+		}
+
+		public PhotoOrientation Orientation
+		{
+			get { return Record.Orientation2; }
+		}
+
+		public Guid FolderGuid
+		{
+			get
+			{
+				// Throws when the item has no folder.
+				return Folder.ItemGuid;
+			}
+		}
+
+		public StoreMedium StoreMedium
+		{
+			get
+			{
+				return Record.Medium;
+			}
+		}
+		public MediaType MediaType
+		{
+			get
+			{
+				return Record.MediaKind;
+			}
+			set
+			{
+				Record.MediaKind = value;
+			}
+		}
+		public string MimeType
+		{
+			get
+			{
+				return Record.MimeType2;
+			}
+		}
+
+		/// <summary>
+		/// Gets the media attributes.
+		/// </summary>
+		/// <value>The media attributes.</value>
+		public MediaAttributes Attributes
+		{
+			get
+			{
+				return m_Attributes;
+			}
+		}
+
+		/// <summary>
+		/// The type of Photo and video category.
+		/// </summary>
+		public MediaCategoryType Category
+		{
+			get
+			{
+				if (MediaType == MediaType.Photo)
+				{
+					// Throws for a photo with no folder.
+					if (m_Album.Category == MediaFolderCategory.Camera)
+						return MediaCategoryType.PhotoCamera;
+					return MediaCategoryType.Photo;
+				}
+				// Every media type other than Photo counts as video.
+				return MediaCategoryType.PhotoVideo;
+			}
+		}
+
+		public System.Drawing.Size Resolution
+		{
+			get { return Record.Resolution2; }
+			set { Record.Resolution2 = value; }
+		}
+		#endregion
+
+		#region IVideo members
+		public double Duration
+		{
+			get { return Record.Duration2; }
+		}
+		#endregion
+
+		#region IAudio members
+		public string Artist
+		{
+			get 
+			{ 
+				return string.Empty;
+			}
+			set { }
+		}
+		public string Album
+		{
+			get 
+			{ 
+				return string.Empty;
+			}
+			set { }
+		}
+		public string Genre
+		{
+			get 
+			{ 
+				return string.Empty; 
+			}
+			set { }
+		}
+		public int Year
+		{
+			get { return 0; }
+			set { }
+		}
+		#endregion
+	}
+}

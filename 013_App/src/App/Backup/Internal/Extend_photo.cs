@@ -1,0 +1,299 @@
+using System;
+using System.Collections.Generic;
+using ZALRELIN.Device;
+using ZALRELIN.IO;
+using System.IO;
+
+using ZALRELIN.Device.BlackBerry;
+
+namespace App.Backup.Internal
+{
+    internal class PhotoManager : PhotoManagerBase, IPhotoManager, IMobileListSync, IMobileSync, IMobileReadSync, IMobileWriteSync, IFavoriteManager, IMediaCapacitability
+    {
+        BackupDevice mDevice;
+
+        List<string> PhotoFileExtensions = new List<string>() { "jpg", "jpeg", "gif", "png", "bmp", "tif", "tiff", "svg" };
+
+        public PhotoManager(BackupDevice device)
+        {
+            mDevice = device;
+            mPhotoFolders = new PhotoFolderList(this);
+            mFavoriteFolders = new FavoriteFolders2(this);
+        }
+
+        static string[] SupportedFileExtensions = new string[] { EmbeddedStringTable.ReadLengthPrefixedString(129), "jpg", "jpeg", "gif", "png", "bmp", "tif", "tiff", "svg" };
+
+        PhotoFolderList mPhotoFolders;
+        public PhotoFolderList Folders
+        {
+            get { return mPhotoFolders; }
+        }
+        #region IPhotosManager Members
+
+        IPhotoFolderList IPhotoManager.Folders
+        {
+            get { return mPhotoFolders; }
+        }
+
+        IFavoriteFolders IFavoriteManager.FavoriteFolders
+        {
+            get { return mFavoriteFolders; }
+        }
+
+        FavoriteFolders2 mFavoriteFolders;
+        public FavoriteFolders2 Favorites
+        {
+            get { return mFavoriteFolders; }
+        }
+
+        public int PhotoCount
+        {
+            get
+            {
+                int iCount = 0;
+                foreach (PhotoFolder folder in mPhotoFolders)
+                    iCount += folder.Photos.Count;
+                return iCount;
+            }
+        }
+
+        public int DefaultFolderCount
+        {
+            get
+            {
+                int iCount = 0;
+                PhotoFolder folder = mPhotoFolders.RootFolder;
+                if (folder != null)
+                    iCount = folder.Photos.Count;
+                return iCount;
+            }
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            throw new NotSupportedException();
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.None; }
+        }
+        #endregion
+        #region IMobileSync Members
+
+        public IAsyncTask Save(SyncCompletedHandler callback, object userState)
+        {
+            throw new NotSupportedException();
+        }
+        #endregion
+
+        #region IFavoriteManager Members
+
+        public IFavoriteFolders FavoriteFolderCollection
+        {
+            get { return mFavoriteFolders; }
+        }
+
+        #endregion
+
+        #region IMobileListSync Members
+
+        public IAsyncTask SaveAsync(SyncCompletedHandler completed, object userState)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IAsyncTask PrepareSave(PurposeOfPrepareSave purposeOfPrepareSave, SyncCompletedHandler completed, object userState)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+
+        #region IMediaManager Members
+
+        public string[] SupportFileExtensions
+        {
+            get { return SupportedFileExtensions; }
+        }
+
+        public IEncodeParams EncodeParams
+        {
+            get { return null; }
+        }
+
+        #endregion
+        #region BUSINESS
+        public BackupDevice Source
+        {
+            get { return mDevice; }
+        }
+        #endregion
+
+        #region IMediaCapacitability Members
+
+        public MediaCapacitability Capacitabilities
+        {
+            get { return MediaCapacitability.UserPositioning
+                | MediaCapacitability.Create | MediaCapacitability.EditName; }
+        }
+        #endregion
+
+        protected override bool ExecuteTask(AsyncTask sender, object userState)
+        {
+            return SyncPhotos();
+        }
+
+        protected bool SyncPhotos()
+        {
+            mPhotoFolders.ListClear();
+
+            SyncState = SyncState.Synchronizing;
+            FileAttachmentRecord[] allValue = Source.FileManager.GetAll<FileAttachmentRecord>();
+            Dictionary<string, List<FileAttachmentRecord>> boomFolderSet = new Dictionary<string, List<FileAttachmentRecord>>();
+            if (allValue != null)
+            {
+                foreach (FileAttachmentRecord bfi in allValue)
+                {
+                    if (string.IsNullOrEmpty(bfi.LocalPath))
+                        continue;
+                    string szExt = Path.GetExtension(bfi.LocalPath).Trim(new char[] { '.' });
+                    if (string.IsNullOrEmpty(szExt))
+                        continue;
+                    if (PhotoFileExtensions.Contains(szExt) == false)
+                        continue;
+
+                    string szFileName = Path.GetDirectoryName(bfi.Path);
+                    if (boomFolderSet.ContainsKey(szFileName) == false)
+                        boomFolderSet.Add(szFileName, new List<FileAttachmentRecord>() { bfi });
+                    else
+                        boomFolderSet[szFileName].Add(bfi);
+                }
+                if (boomFolderSet.Count > 0)
+                {
+                    int iTotal = 0;
+                    foreach (KeyValuePair<string, List<FileAttachmentRecord>> kvp in boomFolderSet)
+                    {
+                        MediaFolderCategory category = MediaFolderCategory.Other;
+
+                        if (Path.GetFileName(kvp.Key).ToLower() == "camera")
+                            category = MediaFolderCategory.Camera;
+                        PhotoFolder theFolder = mPhotoFolders.AddFolder(kvp.Key, category);
+                        foreach (FileAttachmentRecord dbinfo in kvp.Value)
+                        {
+                            FileInfo fi = new FileInfo(dbinfo.LocalPath);
+                            PhotoInfo pInfo = new PhotoInfo(++iTotal, Path.GetFileNameWithoutExtension(fi.Name),
+                                    dbinfo.LocalPath, 
+                                    fi.CreationTime,
+                                    PhotoType.Photo,
+                                    fi.Length);
+                            Photo2 photo = new Photo2(pInfo, theFolder);
+                            theFolder.Photos.Add(photo);
+                        }
+                        theFolder.Photos.AcceptChanges();
+                        theFolder.AcceptChanges();
+                    }
+                }
+            }
+            SyncState = SyncState.Complete;
+            return true;
+        }
+    }
+    #region FAVORITE FOLDER LIST
+
+    internal class FavoriteFolders2 : DataItemList2<FavoriteFolder, IFavoriteFolder>, IFavoriteFolders, System.Collections.ICollection, System.Collections.IEnumerable, IMobileListSync, IMobileSync, IMobileReadSync, IMobileWriteSync
+    {
+        internal PhotoManager photoManager;
+        public FavoriteFolders2(PhotoManager photo)
+        {
+            photoManager = photo;
+        }
+        #region SYNC METHODS
+        public IAsyncTask Save(SyncCompletedHandler callback, object userState)
+        {
+            return null;
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            return null;
+        }
+        #endregion
+        #region ADD METHODS
+        public IFavoriteFolder Add(object defaultFolderId, string name)
+        {
+            FavoriteFolder folder = new FavoriteFolder(this, (int)defaultFolderId, name);
+            Add(folder);
+            return folder;
+        }
+
+        IFavoriteFolder IFavoriteFolders.Find(object id)
+        {
+            return FindById((long)id);
+        }
+
+        public IFavoriteFolder FindById(long id)
+        {
+            foreach (var folderItem in this)
+            {
+                FavoriteFolder favoriteFolder = (FavoriteFolder)folderItem;
+                if (favoriteFolder.ObjectId == id)
+                    return favoriteFolder;
+            }
+            return null;
+        }
+        #endregion
+        #region IMobileListSync Members
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Save; }
+        }
+
+        #endregion
+        #region INTERNAL ROUTINE
+        protected override bool ExecuteTask(AsyncTask sender, object userState)
+        {
+            ListClear();
+
+            return true;
+        }
+        #endregion
+
+        #region IFavoriteFolders Members
+
+        public IFavoriteFolder Add(object defaultFolderId, FavoriteSubClass subClass, string name)
+        {
+            throw new NotSupportedException();
+        }
+
+        bool IFavoriteFolders.Contains(IFavoriteFolder item)
+        {
+            return Contains(item);
+        }
+
+        void IFavoriteFolders.Clear()
+        {
+            Clear();
+        }
+
+        bool IFavoriteFolders.Remove(IFavoriteFolder item)
+        {
+            return Remove(item);
+        }
+
+        void IFavoriteFolders.RemoveAt(int index)
+        {
+            RemoveAt(index);
+        }
+
+        IFavoriteFolder IFavoriteFolders.this[int index]
+        {
+            get { return this[index]; }
+        }
+
+        #endregion
+    }
+    #endregion
+
+}

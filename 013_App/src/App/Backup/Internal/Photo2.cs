@@ -1,0 +1,334 @@
+namespace App.Backup.Internal
+{
+	partial class Photo2 : ZALRELIN.Device.DataItem<Photo2.PhotoRecord>, ZALRELIN.Device.IPhoto, ZALRELIN.Device.IVisualMedia, ZALRELIN.Device.IMedia, ZALRELIN.Device.IFileMedia, ZALRELIN.Device.IBaseMedia, ZALRELIN.Device.IDataItem, ZALRELIN.Device.IMobileItemSync, ZALRELIN.Device.IObjectIdKeyDataItem
+	{
+		private PhotoFolder folder;
+
+		private ZALRELIN.Device.MediaAttributes attributes;
+
+		public class PhotoRecord : ZALRELIN.Device.DataRecord
+		{
+			public int Id;
+
+			public string Title3;
+
+			public string FileName2;
+
+			public string Extension2;
+
+			public string Path2;
+
+			public long Size2;
+
+			public System.DateTime CreateTime;
+
+			public ZALRELIN.Device.BlackBerry.PhotoType PhotoKind;
+
+			public System.DateTime ModifiedTime2 = System.DateTime.MinValue;
+
+			public ZALRELIN.Device.PhotoOrientation Orientation2 = ZALRELIN.Device.PhotoOrientation.Normal;
+
+			public ZALRELIN.Device.StoreMedium Medium = ZALRELIN.Device.StoreMedium.Uknown;
+
+			public ZALRELIN.Device.MediaType MediaType2 = ZALRELIN.Device.MediaType.Photo;
+
+			public string MimeType2 = string.Empty;
+		}
+
+		/// <summary>
+		/// Builds a photo with no folder, so Storage returns null and Get would fail until Folder
+		/// is set.
+		/// </summary>
+		public Photo2(int id, string title, string path, System.DateTime createTime, ZALRELIN.Device.MediaType mediaType)
+		{
+			Photo2 photo = this;
+			Photo2.PhotoRecord record = new Photo2.PhotoRecord();
+			record.Id = id;
+			record.Title3 = title;
+			record.FileName2 = System.IO.Path.GetFileName(path);
+			// Extension is stored without the dot, e.g. "a/b.JPG" gives "JPG"; a path with no
+			// extension gives an empty string.
+			record.Extension2 = System.IO.Path.GetExtension(path).TrimStart('.');
+			record.Path2 = path;
+			record.CreateTime = createTime;
+			record.MediaType2 = mediaType;
+			photo.Record = record;
+		}
+
+		public Photo2(ZALRELIN.Device.BlackBerry.IPhotoInfo info, PhotoFolder folder)
+		{
+			LoadPhoto(info);
+			this.folder = folder;
+		}
+
+		/// <summary>
+		/// Refills the record from device info and sets the medium to Sd for every item.
+		/// </summary>
+		internal void LoadPhoto(ZALRELIN.Device.BlackBerry.IPhotoInfo info)
+		{
+			base.Record.Id = info.Id;
+			base.Record.CreateTime = info.CreateTime;
+			base.Record.Extension2 = System.IO.Path.GetExtension(info.Path).TrimStart('.');
+			base.Record.Title3 = info.Title;
+			base.Record.FileName2 = System.IO.Path.GetFileName(info.Path);
+			base.Record.Medium = ZALRELIN.Device.StoreMedium.Sd;
+			// Any other type leaves MediaType2 as it was, Photo by default.
+			switch (info.Type)
+			{
+			case ZALRELIN.Device.BlackBerry.PhotoType.Video:
+				base.Record.MediaType2 = ZALRELIN.Device.MediaType.Video;
+				break;
+			case ZALRELIN.Device.BlackBerry.PhotoType.Picture:
+				base.Record.MediaType2 = ZALRELIN.Device.MediaType.Photo;
+				break;
+			}
+			// A null or empty path keeps the earlier Path2 and does not clear it, while FileName
+			// and Extension are still taken from info.Path.
+			if (!string.IsNullOrEmpty(info.Path))
+			{
+				base.Record.Path2 = info.Path;
+			}
+			base.Record.PhotoKind = info.Type;
+			base.Record.Size2 = info.Size;
+			// The MIME type is looked up from the extension without its dot.
+			base.Record.MimeType2 = ZALRELIN.Common.MimeTypes.MimeTypeByExtension(base.Record.Extension2);
+		}
+
+		internal void LoadId(int id)
+		{
+			base.Record.Id = id;
+		}
+
+		/// <summary>
+		/// Download goes through the folder's device file service, so Folder must be set first.
+		/// </summary>
+		public ZALRELIN.Device.IAsyncTask Get(ZALRELIN.Device.IStreamStorage storage, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
+		{
+			return folder.Storage.Source.FileService.GetFile(Path, storage, completed, userState);
+		}
+
+		/// <summary>
+		/// Reads the local file at Path and ignores access and options.
+		/// </summary>
+		public System.IO.Stream Open(ZALRELIN.Device.FileStreamAccess access, System.IO.FileOptions options)
+		{
+			return System.IO.File.OpenRead(Path);
+		}
+
+		internal void ClearDirtyFlag()
+		{
+			this.attributes &= ~ZALRELIN.Device.MediaAttributes.SyncModified;
+		}
+
+		public PhotoFolder Folder
+		{
+			get
+			{
+				return folder;
+			}
+			internal set
+			{
+				folder = value;
+			}
+		}
+
+		public PhotoManager Storage
+		{
+			get
+			{
+				// A photo with no folder has no storage.
+				if (folder != null)
+				{
+					return folder.Storage;
+				}
+                return null;
+			}
+		}
+
+		object ZALRELIN.Device.IObjectIdKeyDataItem.Id
+		{
+			get
+			{
+				return ItemId;
+			}
+		}
+
+		public int ItemId
+		{
+			get
+			{
+				return base.Record.Id;
+			}
+		}
+
+		public string Title
+		{
+			get
+			{
+				return base.Record.Title3;
+			}
+			set
+			{
+				base.Record.Title3 = value;
+			}
+		}
+
+		public string FileName
+		{
+			get
+			{
+				return base.Record.FileName2;
+			}
+		}
+
+		public string Extension
+		{
+			get
+			{
+				return base.Record.Extension2;
+			}
+		}
+
+		public string Path
+		{
+			get
+			{
+				return base.Record.Path2;
+			}
+			set
+			{
+				base.Record.Path2 = value;
+			}
+		}
+
+		public long Size
+		{
+			get
+			{
+				return base.Record.Size2;
+			}
+		}
+
+		public System.DateTime AddedTime
+		{
+			get
+			{
+				return base.Record.CreateTime;
+			}
+		}
+
+		public System.DateTime ModifiedTime
+		{
+			get
+			{
+				return base.Record.ModifiedTime2;
+			}
+		}
+
+		public ZALRELIN.Device.PhotoOrientation Orientation
+		{
+			get
+			{
+				return base.Record.Orientation2;
+			}
+		}
+
+		public ZALRELIN.Device.BlackBerry.PhotoType Type
+		{
+			get
+			{
+				return base.Record.PhotoKind;
+			}
+		}
+
+		/// <summary>
+		/// Throws when Folder is null, unlike Storage.
+		/// </summary>
+		public int FolderId
+		{
+			get
+			{
+				return Folder.ItemId;
+			}
+		}
+
+		public ZALRELIN.Device.StoreMedium StoreMedium
+		{
+			get
+			{
+				return base.Record.Medium;
+			}
+		}
+
+		public ZALRELIN.Device.MediaType MediaType
+		{
+			get
+			{
+				return base.Record.MediaType2;
+			}
+		}
+
+		public string MimeType
+		{
+			get
+			{
+				return base.Record.MimeType2;
+			}
+		}
+
+		public ZALRELIN.Device.MediaAttributes Attributes
+		{
+			get
+			{
+				return attributes;
+			}
+		}
+
+		/// <summary>
+		/// Anything that is not Video counts as an image.
+		/// </summary>
+		public ZALRELIN.Device.MediaCategoryType Category
+		{
+			get
+			{
+				if (MediaType == ZALRELIN.Device.MediaType.Video)
+				{
+					return ZALRELIN.Device.MediaCategoryType.Video;
+				}
+				return ZALRELIN.Device.MediaCategoryType.Image;
+			}
+		}
+
+		public ZALRELIN.Device.IAsyncTask SetThumbnail(ZALRELIN.Device.IStreamSource source, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
+		{
+			throw new System.NotSupportedException();
+		}
+
+		/// <summary>
+		/// Location and resolution are not read from the device and are always zero.
+		/// </summary>
+		public double Longitude
+		{
+			get
+			{
+				return 0.0;
+			}
+		}
+
+		public double Latitude
+		{
+			get
+			{
+				return 0.0;
+			}
+		}
+
+		public System.Drawing.Size Resolution
+		{
+			get
+			{
+				return new System.Drawing.Size(0, 0);
+			}
+		}
+	}
+}

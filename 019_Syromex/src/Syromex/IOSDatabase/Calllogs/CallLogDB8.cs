@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ZALRELIN.Device;
+using System.Data.SQLite;
+using Embedded;
+
+namespace Syromex.IOSDatabase.Calllogs
+{
+    public partial class CallLogDB8 : CallLogDB, ICallLogDB
+    {
+        /// <summary>
+        /// The primary key of the last record added through UpdateCallItem. It stays 0 until an add
+        /// succeeds.
+        /// </summary>
+        private int sroutPk;
+
+        public CallLogDB8(Version version, string dbPath)
+            : base(version, dbPath)
+        { }
+
+        /// <summary>
+        /// Deletes the ZCALLRECORD row with key sroutPk and rebuilds ZRRECENTS row 1. If no add
+        /// succeeded, pk 0 is deleted.
+        /// </summary>
+        public void Commit()
+        {
+            DeleteRecord(sroutPk);
+            UpdateZRRecentsBySroutPk(1);
+        }
+
+        public IList<BaseCalllogRecord> GetItems()
+        {
+            List<BaseCalllogRecord> list = new List<BaseCalllogRecord>();
+            if (this.Exists)
+            {
+                // ZDATE is counted from 2001, hence DateTimeFrom2001. read is 1 only when
+                // ZANSWERED is 0.
+                string sql = "select ZCALLRECORD.Z_PK, ZCALLRECORD.ZADDRESS, (ZCALLRECORD.ZDATE+" + integralFiveAndOne + ") ,0 , (ZCALLRECORD.ZDURATION) as duration, (CASE ZCALLRECORD.ZANSWERED WHEN 0 THEN 1 ELSE 0 END) as read,ZCALLRECORD.ZORIGINATED  from ZCALLRECORD order by ZDATE Desc";
+                IList<CallLogDBItem> calllist = helper.ExecuteDataList<CallLogDBItem>(sql);
+                if (calllist != null && calllist.Count > 0)
+                {
+                    foreach (var item in calllist)
+                    {
+                        CallType callType;
+                        // ZORIGINATED 1 means outgoing. Zero duration means rejected for outgoing
+                        // calls and missed for incoming ones.
+                        if (item.originated == 1)
+                        {
+                            if (item.duration != 0)
+                                callType = CallType.OUTGOING;
+                            else
+                                callType = CallType.REJECT;
+                        }
+                        else
+                        {
+                            if (item.duration != 0)
+                                callType = CallType.INCOMING;
+                            else
+                                callType = CallType.MISSED;
+                        }
+
+                        BaseCalllogRecord log;
+                        log = new BaseCalllogRecord()
+                        {
+                            id = item.id,
+                            calltype = callType,
+                            duration = TimeSpan.FromSeconds(item.duration),
+                            number = item.address,
+                            time = DateTimeUtils.DateTimeFrom2001(item.date),
+                            read = item.read
+                        };
+                        list.Add(log);
+                    }
+                }
+            }
+            return list;
+
+        }
+
+        public int GetCallCount()
+        {
+            return helper.ExecuteIntScalar("SELECT COUNT(*) FROM ZCALLRECORD");
+        }
+
+        /// <summary>
+        /// 获取最后插入一条记录的Pk
+        /// </summary>
+        /// <returns></returns>
+        private int GetLastInsertPk()
+        {
+            // Reads the AUTOINCREMENT counter, so deleted keys are never reused. Returns the
+            // highest key ever issued, not the row count.
+            return helper.ExecuteIntScalar("SELECT SEQ FROM SQLITE_SEQUENCE WHERE NAME='ZCALLRECORD'");
+        }
+
+        /// <summary>
+        /// 删除一条通话记录
+        /// </summary>
+        /// <returns></returns>
+        private int DeleteRecord(int pk)
+        {
+            return helper.ExecuteNonQuery("DELETE FROM ZCALLRECORD WHERE Z_PK = @Z_PK", new SQLiteParameter("@Z_PK", pk));
+        }
+
+        /// <summary>
+        /// 更新in ZRRECENTS
+        /// </summary>
+        int UpdateZRRecentsBySroutPk(int sroutPk)
+        {
+            // The row is deleted first, so the check below always sees it gone and a fresh row
+            // with fixed timer totals is inserted.
+            int res = helper.ExecuteNonQuery("DELETE FROM ZRRECENTS WHERE Z_PK = @Z_PK", new SQLiteParameter("@Z_PK", sroutPk));
+            if (helper.ExecuteIntScalar("select Z_PK from ZRRECENTS where Z_PK=@Z_PK", new SQLiteParameter("@Z_PK", sroutPk)) != sroutPk)
+            {
+                CoreDataCallTimerRecord _zRRecents = new CoreDataCallTimerRecord()
+                {
+                    Z_PK = sroutPk,
+                    Z_ENT = 1,
+                    Z_OPT = 1,
+                    ZTIMER_ALL = 0f,
+                    ZTIMER_INCOMING = 26573f,
+                    ZTIMER_LAST = 0f,
+                    ZTIMER_LIFETIME = 66218f,
+                    ZTIMER_OUTGOING = 7500f
+                };
+                res = helper.UpdateTableByDataItem("ZRRECENTS", DataItemState.Added, _zRRecents);
+            }
+            return res;
+        }
+
+        private int DeleteCallItemRecord(ICallItem value)
+        {
+            return helper.ExecuteNonQuery("DELETE FROM ZCALLRECORD WHERE Z_PK = @Z_PK",
+                new SQLiteParameter("@Z_PK", (value as IRWIntIdKeyDataItem).Id));
+        }
+
+        public int UpdateCallItem(ICallItem item, string countryCode)
+        {
+            int result = 0;
+            switch (item.ItemState)
+            {
+                case DataItemState.Deleted:
+                    {
+                        return DeleteCallItemRecord(item);
+                    }
+                case DataItemState.Modified:
+                    {
+                        CoreDataCallRecord origRecord = new CoreDataCallRecord(item, (BaseCalllogRecord)item.OriginalRecord, countryCode);
+                        CoreDataCallRecord record = new CoreDataCallRecord(item, (BaseCalllogRecord)item.Record, countryCode);
+                        result = UpdateItem("ZCALLRECORD", item, origRecord, record);
+                        break;
+                    }
+                case DataItemState.Added:
+                    {
+                        CoreDataCallRecord record = new CoreDataCallRecord(item, (BaseCalllogRecord)item.Record, countryCode);
+                        // The key is chosen by hand from SQLITE_SEQUENCE so that it is known
+                        // before the insert.
+                        record.Z_PK = this.GetLastInsertPk() + 1;
+                        result = UpdateItem("ZCALLRECORD", item, record);
+                        (item as IRWIntIdKeyDataItem).Id = record.Z_PK;
+                        if (result > 0)
+                            sroutPk = record.Z_PK;
+                        break;
+                    }
+            }
+            return result;
+        }
+
+        public int ClearAll()
+        {
+            return helper.ExecuteNonQuery("DELETE FROM ZCALLRECORD");
+        }
+    }
+}

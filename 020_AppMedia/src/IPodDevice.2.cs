@@ -1,0 +1,804 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Globalization;
+using System.IO;
+using ZALRELIN.Serialization;
+using ZALRELIN.Device;
+using ZALRELIN.Device.IOS;
+using System.Threading;
+using ZALRELIN.Common;
+using ZALRELIN.Device.Conn.lockdown.Interface;
+
+namespace App.Media
+{
+    class IPodDevice : DeviceInfo, iPodDeviceInfo
+    {
+        const int LoadInterval = 500;
+        int lastLoadTick;
+        SyncOperation currentLoadTask;
+        event SyncCompletedHandler LoadCompleted;
+        bool isLoading = false;
+        MobileDevice mobileDevice;
+        DeviceDescriptor descriptor;
+        private string defaultIcon;
+        private string deviceName;
+        ulong deviceId;
+
+        Color iconColor;
+        ApartmentGate loadThread = new ApartmentGate(ApartmentState.MTA, true, null);
+
+        public IPodDevice(MobileDevice mobileDevice, IDeviceBaseInfo baseInfo)
+            : base(baseInfo)
+        {
+            this.mobileDevice = mobileDevice;
+            this.BaseInfo = baseInfo;
+            this.defaultIcon = baseInfo.LargeIcon;
+        }
+        /// <summary>
+        /// One background load of device info. It reports through its own completion and through
+        /// the owner's events.
+        /// </summary>
+        private class SyncOperation : SingleSyncTask
+        {
+            IPodDevice owner;
+
+            public SyncOperation(
+              IPodDevice owner,
+              SyncCompletedHandler callback, object userState)
+                : base(owner, userState, callback)
+            {
+                // Checked after the base constructor has already received owner.
+                if (owner == null)
+                {
+                    throw new ArgumentNullException(StringTable.ReadString(5059));
+                }
+
+                this.owner = owner;
+            }
+            protected override void OnExecute()
+            {
+                DeviceDescriptor dc = owner.Descriptor;
+                try
+                {
+                    Loger.WriteLine(StringTable.ReadString(3381), LogLevel.Detail);
+
+                    owner.SyncState = SyncState.Doing;
+
+                    int progress = 0;
+                    NSDictionary domain;
+
+                    NSDictionary bdomain;
+                    NSDictionary device;
+                    NSDictionary house;
+                    try
+                    {
+                        dc.EnterSyncLock();
+                        domain = dc.BuildInfoDictionary(string.Empty);
+                        bdomain = dc.BuildInfoDictionary(StringTable.ReadString(3424));
+                        device = dc.BuildInfoDictionary(StringTable.ReadString(3473));
+                        house = dc.BuildInfoDictionary(StringTable.ReadString(3520));
+                    }
+                    finally
+                    {
+                        dc.ExitSyncLock();
+                    }
+                    owner.OSPlatform = DevicePlatform.IOS;
+                    // owner is checked for null after it has already been used above, so this test
+                    // never fails here.
+                    if (owner != null)
+                    {
+                        var tag1 = NSDictionary.TryGetString(domain, StringTable.ReadString(3567));
+                        owner.SetCustomName(tag1);
+                        owner.deviceName = tag1;
+
+                        object ret;
+                        if (domain.TryGetValue(StringTable.ReadString(3588), out ret))
+                        {
+                            owner.PhoneNumber = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3611), out ret))
+                        {
+                            owner.WiFiAddress = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3634), out ret))
+                        {
+                            owner.IMEI = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3707), out ret))
+                        {
+                            owner.IMSI = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3738), out ret))
+                        {
+                            owner.Bootloader = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3789), out ret))
+                        {
+                            owner.Baseband = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3820), out ret))
+                        {
+                            owner.FirmwareVersion = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3302), out ret))
+                        {
+                            owner.IconFileName = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3273), out ret))
+                        {
+                            owner.PartSerialNumber = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3250), out ret))
+                        {
+                            owner.HardwareModel = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3250), out ret))
+                        {
+                            owner.HardwareModel = ret.ToString();
+                        }
+                        if (domain.TryGetValue(StringTable.ReadString(3227), out ret))
+                        {
+                            owner.ProductType = ret.ToString();
+                        }
+                        // A version string that Version cannot parse leaves OSVersionCode as it
+                        // was, while OSVersion still takes the raw text.
+                        if (domain.TryGetValue(StringTable.ReadString(3851), out ret))
+                        {
+                            var ti = ret.ToString();
+                            owner.OSVersion = ti;
+                            try
+                            {
+                                owner.OSVersionCode = new Version(ti);
+                            }
+                            catch { };
+                        }
+                        string productName = string.Empty;
+                        // productName is filled only by ParseModel; when ProductType is empty it
+                        // stays empty, ModelVariant is left unchanged, and BuildIconPath keeps the
+                        // icon's own file name.
+                        if (!string.IsNullOrEmpty(owner.ProductType))
+                        {
+                            owner.Model = ParseModel(owner.ProductType, out productName);
+                        }
+                        if (!string.IsNullOrEmpty(productName))
+                        {
+                            owner.ModelVariant = productName;
+                        }
+
+                        object obj;
+                        if (domain.TryGetValue(StringTable.ReadString(3192), out obj))
+                        {
+                            owner.IsEnabled = (bool)obj;
+                        }
+                        owner.OSPlatform = DevicePlatform.IOS;
+                        // The icon path always starts from the icon given at construction, not
+                        // from the last computed one, so repeated loads do not stack colour
+                        // suffixes onto the name.
+                        var c3 = owner.defaultIcon;
+                        c3 = IPodDevice.BuildIconPath(productName, c3, owner.IconFileName, owner.IconColor);
+                        owner.BaseInfo.LargeIcon = c3;
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3880));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3227));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3273));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3897));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3920));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3945));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3302));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3972));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3993));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3611));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4024));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3820));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4057));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4088));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3707));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4143));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4198));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3588));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(3192));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4253));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4280));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4311));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4330));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4373));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4390));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4433));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4458));
+                        CopyValue(domain, owner.Properties, StringTable.ReadString(4489));
+                    }
+                    if (device != null)
+                    {
+                        owner.Country = NSDictionary.TryGetString(device, StringTable.ReadString(4526));
+                        owner.Language = NSDictionary.TryGetString(device, StringTable.ReadString(4539));
+                        CopyValue(device, owner.Properties, StringTable.ReadString(4556));
+                    }
+
+                    if (bdomain != null)
+                    {
+                        // BatteryLevel is the raw value followed by a fixed suffix string.
+                        if (bdomain.ContainsKey(StringTable.ReadString(4573)))
+                        {
+                            owner.BatteryLevel = bdomain[StringTable.ReadString(4573)].ToString() + StringTable.ReadString(4618);
+                        }
+                        if (bdomain.ContainsKey(StringTable.ReadString(4621)))
+                        {
+                            owner.BatteryStatus = ((bool)bdomain[StringTable.ReadString(4621)] == true) ? (BatteryState.Charging) : (BatteryState.Discharging);
+                        }
+                        // This is applied after the charging flag, so an external-power flag set
+                        // to true overrides Charging or Discharging; a false flag keeps the
+                        // earlier state.
+                        if (bdomain.ContainsKey(StringTable.ReadString(4656)))
+                        {
+                            owner.BatteryStatus = ((bool)bdomain[StringTable.ReadString(4656)] == true) ? (BatteryState.External) : (owner).BatteryStatus;
+                        }
+                    }
+
+                    if (house != null)
+                    {
+                        // The build version is read from the main domain dictionary, but only when
+                        // the dictionary read under the fourth key exists.
+                        object ret;
+                        if (domain.TryGetValue(StringTable.ReadString(3325), out ret))
+                        {
+                            owner.BuildVersion = ret.ToString();
+                        }
+                    }
+                    // TryReportProgress works on a local copy of the result. When it returns true
+                    // the load ends as an error and the copy is stored back; otherwise the success
+                    // path below runs.
+                    SyncResult result = SyncResult;
+                    if (SyncStateHelper.TryReportProgress(this, ref result, ref progress, 50))
+                    {
+                        SyncResult = result;
+                        owner.SyncState = SyncState.Error;
+                        owner.OnSyncCompleted(new SyncCompletedEventArgs(AsyncState, result, 0, ErrorText));
+                        owner.OnInfoChanged(EventArgs.Empty);
+                        NotifyComplete();
+                        return;
+                    }
+                    // Raise SyncVersion on both success and failure, so watchers see a new version
+                    // after every finished load.
+                    owner.SyncVersion += 1;
+                    SyncResult = SyncResult.Success;
+                    owner.SyncState = SyncState.Done;
+                    owner.OnInfoChanged(EventArgs.Empty);
+                    owner.OnSyncCompleted(new SyncCompletedEventArgs(AsyncState, result, 0, ErrorText));
+                    NotifyComplete();
+                }
+                catch
+                {
+                    Loger.WriteLine(StringTable.ReadString(4681), LogLevel.Error);
+                    owner.SyncVersion += 1;
+                    owner.SyncState = ZALRELIN.Device.SyncState.Error;
+                    owner.OnInfoChanged(EventArgs.Empty);
+                    SyncResult = SyncResult.Failure;
+                    owner.OnSyncCompleted(new SyncCompletedEventArgs(AsyncState, Outcome, 0, ErrorMessage));
+                    NotifyComplete();
+                }
+            }
+            /// <summary>
+            /// Copies a key only when the source has it, so a missing key keeps any earlier value
+            /// in the target.
+            /// </summary>
+            void CopyValue(NSDictionary source, Dictionary<string, object> target, string key)
+            {
+                CopyValue(source, target, key, key);
+            }
+            void CopyValue(NSDictionary source, Dictionary<string, object> target, string sourceKey, string targetKey)
+            {
+                object val;
+                if (source.TryGetValue(sourceKey, out val))
+                {
+                    target[targetKey] = val;
+                }
+            }
+            void SetIfNotEmpty(Dictionary<string, object> target, string key, string value)
+            {
+                if (!string.IsNullOrEmpty(value))
+                {
+                    target[key] = value;
+                }
+            }
+            protected override void OnCompleting(EventArgs e)
+            {
+                Loger.WriteLine(StringTable.ReadString(4748), LogLevel.Detail);
+                base.OnCompleting(e);
+            }
+
+            /// <summary>
+            /// Splits ProductType at the first digit into a family prefix and a "major,minor" pair,
+            /// then maps known pairs to a display suffix. productName gets a more specific label
+            /// for some pairs, else it is built from the suffix.
+            /// </summary>
+            string ParseModel(string productType, out string productName)
+            {
+                productName = string.Empty;
+                // The last character is never examined, so a digit only at the end, or a string
+                // with no digit, is returned unchanged with productName empty.
+                for (var i = 0; i < productType.Length - 1; i++)
+                {
+                    char ch = productType[i];
+                    if (char.IsNumber(ch))
+                    {
+                        string s1 = productType.Substring(0, i);
+                        string s2 = string.Empty;
+                        var strArr = productType.Substring(i).Split(new char[] { ',' });
+                        var n1 = 0;
+                        var n2 = 0;
+                        var f = StringTable.ReadString(4787);
+                        // With fewer than two comma parts both numbers stay 0, s2 stays empty and
+                        // only the prefix and format are used. A part that does not parse also
+                        // counts as 0, which picks the default or no case.
+                        if (strArr.Length >= 2)
+                        {
+                            int.TryParse(strArr[0], out n1);
+                            var b2 = int.TryParse(strArr[1], out n2);
+
+                            if (s1 == StringTable.ReadString(3117))
+                            {
+                                switch (n1)
+                                {
+                                    case 1: switch (n2)
+                                        {
+                                            case 1: s2 = StringTable.ReadString(4802); break;
+                                            case 2: s2 = StringTable.ReadString(4807); break;
+                                        }
+                                        break;
+                                    case 2: s2 = StringTable.ReadString(4812);
+                                        break;
+                                    case 3: switch (n2)
+                                        {
+                                            // Case 1 falls through to default, so every minor
+                                            // number not listed gets the same suffix.
+                                            case 1:
+                                            default: s2 = StringTable.ReadString(4819); break;
+                                            case 2: s2 = StringTable.ReadString(4822); break;
+                                            case 3: s2 = StringTable.ReadString(4841); break;
+                                        }
+                                        // In this major branch productName is set for every minor,
+                                        // so the returned model and productName can differ.
+                                        productName = StringTable.ReadString(4819);
+                                        break;
+                                    case 4: s2 = StringTable.ReadString(4854);
+                                        break;
+                                    case 5: switch (n2)
+                                        {
+                                            case 2:
+                                            default: s2 = StringTable.ReadString(4859); break;
+                                            case 3: s2 = StringTable.ReadString(4862); productName = StringTable.ReadString(4879); break;
+                                            case 4: s2 = StringTable.ReadString(4879); break;
+                                        }
+                                        break;
+                                    case 6: switch (n2)
+                                        {
+                                            case 1: s2 = StringTable.ReadString(4889); productName = StringTable.ReadString(4884); break;
+                                            case 2:
+                                            default: s2 = StringTable.ReadString(4884); break;
+                                        }
+                                        break;
+                                    default: s2 = string.Format(StringTable.ReadString(4906), n1); break;
+                                }
+                            }
+                            else if (s1 == StringTable.ReadString(3108))
+                            {
+                                s2 = string.Format(StringTable.ReadString(4913), n1);
+                            }
+                            else if (s1 == StringTable.ReadString(3130))
+                            {
+                                switch (n1)
+                                {
+                                    case 1: s2 = string.Empty; break;
+                                    case 2: switch (n2)
+                                        {
+                                            case 1: s2 = StringTable.ReadString(4934); productName = StringTable.ReadString(4951); break;
+                                            case 2: s2 = StringTable.ReadString(4954); productName = StringTable.ReadString(4951); break;
+                                            case 3: s2 = StringTable.ReadString(4969); productName = StringTable.ReadString(4951); break;
+                                            case 5: s2 = StringTable.ReadString(4986); break;
+                                        }
+                                        break;
+                                    case 3: if (n2 == 4) { s2 = StringTable.ReadString(4819); }
+                                        else { f = StringTable.ReadString(4995); s2 = StringTable.ReadString(5010); }
+                                        break;
+                                    case 4: switch (n2)
+                                        {
+                                            case 1:
+                                            default: f = StringTable.ReadString(4787); s2 = StringTable.ReadString(5017);
+                                                break;
+                                            case 4: f = StringTable.ReadString(4787); s2 = StringTable.ReadString(5024);
+                                                productName = StringTable.ReadString(5024);
+                                                break;
+                                            case 8: f = StringTable.ReadString(4787); s2 = StringTable.ReadString(5035);
+                                                productName = StringTable.ReadString(5035);
+                                                break;
+                                        }
+                                        break;
+                                    case 5: f = StringTable.ReadString(4787); s2 = StringTable.ReadString(5048); productName = StringTable.ReadString(5048);
+                                        break;
+                                    default: s2 = string.Format(StringTable.ReadString(4906), n1); break;
+                                }
+                            }
+                        }
+                        if (string.IsNullOrEmpty(productName))
+                        {
+                            productName = string.Format(f, s1, s2);
+                        }
+                        else
+                        {
+                            productName = string.Format(f, s1, productName);
+                        }
+                        // The returned model always uses s2, while productName prefers the
+                        // specific label, so the two may differ.
+                        return string.Format(f, s1, s2);
+                    }
+                }
+                return productType;
+            }
+        }
+        protected override void OnRefresh()
+        {
+        }
+        void ParseDeviceId(string text)
+        {
+            // Look for the first underscore-separated part starting with the prefix (case ignored)
+            // and read the rest as hex. On failure TryParse leaves deviceId at 0.
+            string[] strArr = text.Split(new char[] { '_' });
+            foreach (string str2 in strArr)
+            {
+                if (str2.StartsWith(StringTable.ReadString(3072), StringComparison.InvariantCultureIgnoreCase))
+                {
+                    var ret = ulong.TryParse(str2.Substring(StringTable.ReadString(3072).Length), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out deviceId);
+                    break;
+                }
+            }
+        }
+        public override void LoadBaseInfo(IDeviceBaseInfo baseInfo)
+        {
+            if (!string.IsNullOrEmpty(baseInfo.Manufacturer))
+            {
+                Manufacturer = baseInfo.Manufacturer;
+            }
+
+            if (!string.IsNullOrEmpty(baseInfo.Model))
+            {
+                Model = baseInfo.Model;
+            }
+
+            if (baseInfo.OSPlatform != DevicePlatform.Unknow)
+            {
+                OSPlatform = baseInfo.OSPlatform;
+            }
+
+            if (!string.IsNullOrEmpty(baseInfo.PSN))
+            {
+                SerialNumber = baseInfo.PSN;
+                PartSerialNumber = baseInfo.PSN;
+            }
+
+            // The icon is rebuilt only when one exists, using whatever variant, file name and
+            // colour are loaded so far.
+            if (!string.IsNullOrEmpty(baseInfo.LargeIcon))
+            {
+                baseInfo.LargeIcon = BuildIconPath(ModelVariant, baseInfo.LargeIcon, IconFileName, IconColor);
+            }
+        }
+        public override IAsyncTask Load(SyncCompletedHandler callback, object userState)
+        {
+            if (Environment.TickCount - lastLoadTick > LoadInterval && !isLoading)
+            {
+                lastLoadTick = Environment.TickCount;
+                SyncOperation task = new SyncOperation(this, callback, userState);
+
+                isLoading = true;
+                task.StatusChanged += OnLoadTaskStatusChanged;
+                currentLoadTask = task;
+                loadThread.Enqueue(task);
+                return task;
+            }
+            else
+            {
+                if (callback != null)
+                {
+                    LoadCompleted += callback;
+                }
+                return currentLoadTask;
+            }
+        }
+        private void OnLoadTaskStatusChanged(object sender, EventArgs e)
+        {
+            SyncOperation task = sender as SyncOperation;
+            // Take a copy of LoadCompleted before the check, so the handler list used is the one
+            // present when the status changed.
+            SyncCompletedHandler handler = LoadCompleted;
+
+            if (task != null)
+            {
+                if (handler != null)
+                {
+                    handler(sender, new SyncCompletedEventArgs(task.AsyncState, task.SyncResult, 0, task.ErrorText));
+                }
+            }
+            // Clear the joined callbacks and the loading flag together, so the next Load after
+            // this status change starts a fresh task and callers are not told twice.
+            LoadCompleted = null;
+            isLoading = false;
+        }
+        public static Size GetScreenSize(DeviceDescriptor descriptor)
+        {
+            // Families matched by these prefixes return before the generation table: one gets no
+            // size, the other a fixed 240x320.
+            if (descriptor.DisplayModel.StartsWith(StringTable.ReadString(3083)))
+            {
+                return Size.Empty;
+            }
+            if (descriptor.DisplayModel.StartsWith(StringTable.ReadString(3108)))
+            {
+                return new Size(240, 320);
+            }
+            Size size = Size.Empty;
+            var c = descriptor.FormatVersion;
+            var ct = descriptor.MinorVersion;
+            Size size1 = new Size(320, 480);
+            Size size2 = new Size(640, 960);
+            Size size3 = new Size(640, 1136);
+            Size size4 = new Size(768, 1024);
+            Size size5 = new Size(1536, 2048);
+            string model = descriptor.DisplayModel;
+            if (model == StringTable.ReadString(3117))
+            {
+                // The size is picked by FormatVersion alone. Unlisted values get the default size,
+                // and a family not matched here gives Size.Empty.
+                switch (c)
+                {
+                    case 1:
+                    case 2: size = size1; break;
+                    case 3:
+                    case 4:
+                    default: size = size2; break;
+                    case 5:
+                    case 6: size = size3; break;
+                }
+            }
+            else if (model == StringTable.ReadString(3130))
+            {
+                switch (c)
+                {
+                    case 1:
+                    case 2:
+                    default: size = size4; break;
+                    case 3:
+                    case 4: size = size5; break;
+                }
+            }
+            return size;
+        }
+        void UpdateFromDescriptor()
+        {
+            if (descriptor != null)
+            {
+                OSVersionCode = descriptor.FirmwareVersion;
+                OSVersion = descriptor.FirmwareVersion.ToString();
+                SerialNumber = descriptor.Udid;
+                // IsCompatible is copied only when the descriptor marks the value as supported.
+                if ((descriptor.DataKind & DeviceCapability.Supported) == DeviceCapability.Supported)
+                {
+                    IsCompatible = descriptor.IsSupported;
+                }
+                Size size = GetScreenSize(descriptor);
+                // An empty size keeps the current ScreenSize rather than clearing it.
+                if (size.Width != 0 && size.Height != 0)
+                {
+                    ScreenSize = size;
+                }
+            }
+        }
+        internal void SetCustomName(string value)
+        {
+            base.CustomName = value;
+        }
+
+        /// <summary>
+        /// Builds "&lt;dir&gt;&lt;name&gt;&lt;hexcolour&gt;&lt;ext&gt;" from the icon path. The
+        /// name is productName with one token removed, or else the icon's file name. Nothing
+        /// changes when the icon path or the icon file name is empty.
+        /// </summary>
+        private static string BuildIconPath(string productName,  string iconPath, string iconFileName, Color color)
+        {
+            if (!string.IsNullOrEmpty(iconPath) && !string.IsNullOrEmpty(iconFileName))
+            {
+                string s1 = Path.GetFileName(iconPath);
+                // p is the directory part including its trailing separator, so the format string
+                // can join it with the name directly.
+                string p = iconPath.Substring(0, iconPath.Length - s1.Length);
+                if (!string.IsNullOrEmpty(productName))
+                {
+                    s1 = productName.Replace(StringTable.ReadString(1371), string.Empty);
+                }
+                if (s1.Contains(StringTable.ReadString(3139)))
+                {
+                    // Only the first '#' is removed.
+                    s1 = s1.Remove(s1.IndexOf('#'), 1);
+                    iconPath = Path.Combine(p, s1);
+                }
+                var path = Path.GetExtension(iconPath);
+                // ColorTranslator gives "#rrggbb" for colours without a name. With the '#' trimmed
+                // and lower-cased, red-ish 0xFF8000 becomes "ff8000"; a named colour yields its
+                // name instead.
+                string s3 = ColorTranslator.ToHtml(color).TrimStart(new char[] { '#' }).ToLower();
+                if (!string.IsNullOrEmpty(s3))
+                {
+                    // Skip the rebuild only when the path already ends in this colour and
+                    // extension and no productName was given, so a second pass does not add the
+                    // colour again.
+                    if (!iconPath.EndsWith(s3 + path) || !string.IsNullOrEmpty(productName))
+                    {
+                        iconPath = string.Format(StringTable.ReadString(3142), p, Path.GetFileNameWithoutExtension(s1), s3, path);
+                    }
+                }
+            }
+            return iconPath;
+        }
+
+        public IDeviceNodeInfo DeviceNode
+        {
+            get { return mobileDevice.UsbConnection.DeviceInfo.DeviceNode; }
+        }
+        public DeviceDescriptor Descriptor
+        {
+            get { return descriptor; }
+            set { descriptor = value; UpdateFromDescriptor(); }
+        }
+        public override string CustomName
+        {
+            get
+            {
+                // A name read from the device wins; the base name is used only when none is
+                // cached.
+                string name = deviceName;
+                if (string.IsNullOrEmpty(name))
+                {
+                    name = base.CustomName;
+                }
+                return name;
+            }
+            set
+            {
+                // Empty names and the current name are ignored. Without a descriptor the name is
+                // only cached locally.
+                if (string.IsNullOrEmpty(value) || string.Equals(value, deviceName))
+                {
+                    return;
+                }
+                if (descriptor == null)
+                {
+                    deviceName = value;
+                }
+                else
+                {
+                    // The base name is set before the device write, so it changes even if the
+                    // device does not take the new name.
+                    base.CustomName = value; 
+                    try
+                    {
+                        descriptor.EnterSyncLock();
+                        descriptor.DeviceName = value;
+                        if (string.Equals(descriptor.DeviceName, value))
+                        {
+                            deviceName = value;
+                            
+                            OnInfoChanged(EventArgs.Empty);
+                        }
+                    }
+                    finally
+                    {
+                        descriptor.ExitSyncLock();
+                    }
+                }
+            }
+        }
+        public bool IsCompatible
+        {
+            get
+            {
+                return base.GetDictBool(StringTable.ReadString(3169), false);
+            }
+            set
+            {
+                Properties[StringTable.ReadString(3169)] = value;
+            }
+        }
+        public bool IsEnabled
+        {
+            get
+            {
+                return base.GetDictBool(StringTable.ReadString(3192), false);
+            }
+            set
+            {
+                Properties[StringTable.ReadString(3192)] = value;
+            }
+        }
+        public string ProductType
+        {
+            get
+            {
+                return base.GetDictString(StringTable.ReadString(3227), string.Empty);
+            }
+            set
+            {
+                Properties[StringTable.ReadString(3227)] = value;
+            }
+        }
+        public string HardwareModel
+        {
+            get
+            {
+                return base.GetDictString(StringTable.ReadString(3250), string.Empty);
+            }
+            set
+            {
+                Properties[StringTable.ReadString(3250)] = value;
+            }
+        }
+        public Color IconColor
+        {
+            get
+            {
+                return iconColor;
+            }
+            private set
+            {
+                iconColor = value;
+            }
+        }
+        public string PartSerialNumber
+        {
+            get
+            {
+                return base.GetDictString(StringTable.ReadString(3273), string.Empty);
+            }
+            set
+            {
+                Properties[StringTable.ReadString(3273)] = value;
+            }
+        }
+        public string IconFileName
+        {
+            get
+            {
+                return base.GetDictString(StringTable.ReadString(3302), string.Empty);
+            }
+            set
+            {
+                Properties[StringTable.ReadString(3302)] = value;
+            }
+        }
+        public string BuildVersion
+        {
+            get
+            {
+                return base.GetDictString(StringTable.ReadString(3325), string.Empty);
+            }
+            set
+            {
+                Properties[StringTable.ReadString(3325)] = value;
+            }
+        }
+        public string ModelVariant
+        {
+            get
+            {
+                return base.GetDictString(StringTable.ReadString(3358), string.Empty);
+            }
+            set
+            {
+                Properties[StringTable.ReadString(3358)] = value;
+            }
+        }
+        public ulong DeviceId
+        {
+            get { return deviceId; }
+        }
+    }
+}

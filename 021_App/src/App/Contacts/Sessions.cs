@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+
+using ZALRELIN.Device;
+
+using Syromex.IOSDatabase.SMS;
+
+namespace App.Contacts
+{
+    /// <summary>
+    /// Read access to a backup's media database; callers should check IsOpen before querying and
+    /// dispose the session when done.
+    /// </summary>
+    internal interface IDeviceSession : IDisposable
+    {
+        bool IsOpen { get; }
+
+        int CountItems();
+
+        IList<FolderDescriptor.FolderItem> GetPlaylists();
+
+        IList<AlbumDescriptor.AlbumItem> GetAlbums();
+
+        IList<MediaItem.MediaRecord> GetAssetsInFolder(FolderDescriptor folder);
+
+        IList<SharedAssetCatalog.SharedAssetItem> GetAssetsInAlbum(AlbumDescriptor album);
+
+        /// <summary>
+        /// Looks up one media record by the item's Guid rather than by a numeric id.
+        /// </summary>
+        MediaItem.MediaRecord GetItemById(Guid itemGuid);
+    }
+
+    internal interface IIntIdItem : IDataItem, IIntIdKeyDataItem
+    {
+        int Id { get; set; }
+    }
+
+    /// <summary>
+    /// Read access to a backup's message store; dispose the session to release it.
+    /// </summary>
+    internal interface IMessageSession : IDisposable
+    {
+        bool IsOpen { get; }
+
+        int CountThreads();
+
+        IList<IOSThreadRecord> GetThreads();
+
+        IList<IOSSmsRecord> GetMessages();
+
+        IList<IOSSmsRecord> GetMessages(MessageFilter filter);
+
+        /// <summary>
+        /// The directory argument gives the location that attachments are resolved against.
+        /// </summary>
+        IList<IOSAttachmentRecord> GetAttachments(ThreadRef thread, string directory);
+
+        IList<string> GetFileNames();
+    }
+}

@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using ZALRELIN.Device;
+
+namespace App.Contacts
+{
+    /// <summary>
+    /// List of items that loads itself on a background task; state and version are updated only by
+    /// the task's work, so callers see Loading until the task finishes.
+    /// </summary>
+    internal abstract class SyncListBase<TItem> : List<TItem>, IMobileReadSync
+    {
+        protected SyncState CurrentState;
+        protected int VersionCounter;
+
+        protected SyncListBase()
+        {
+        }
+
+        internal AsyncTask CreateTask(SyncCompletedHandler callback, object userState)
+        {
+            AsyncTask iloadSaveTask = new AsyncTask(new AsyncTaskWorkCallback(LoadWork), null, callback, userState);
+            return iloadSaveTask;
+        }
+
+        private bool LoadWork(AsyncTask task, object userState)
+        {
+            bool flag = RunSync(task, userState);
+            if (flag)
+            {
+                CurrentState = SyncState.Success;
+            }
+            else
+            {
+                CurrentState = SyncState.Error;
+            }
+            // The version rises after every load, failed or not, so a caller comparing versions
+            // sees a failed reload as a change too.
+            VersionCounter++;
+            return flag;
+        }
+
+        protected abstract bool RunSync(AsyncTask task, object userState);
+
+        public IAsyncTask Load(SyncCompletedHandler callback, object userState)
+        {
+            // Set before the task starts so the state already reads Loading by the time the
+            // returned task can report back.
+            CurrentState = SyncState.Loading;
+            AsyncTask load_save_task = CreateTask(callback, userState);
+            load_save_task.Start();
+            return load_save_task;
+        }
+
+        public SyncState SyncState
+        {
+            get
+            {
+                return this.CurrentState;
+            }
+        }
+
+        public int SyncVersion
+        {
+            get
+            {
+                return this.VersionCounter;
+            }
+        }
+
+        public virtual MobileSyncSupports SyncSupports
+        {
+            get
+            {
+                return MobileSyncSupports.Read;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace A
+{
+	using System;
+	internal class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+			
+		}
+	}
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace Syromex.iTunes
+{
+    /// <summary>
+    /// Event data that carries a single node.
+    /// </summary>
+    public class NodeEventArgs : EventArgs
+	{
+        INode node;
+        
+        public NodeEventArgs(INode node)
+		{
+            this.node = node;
+		}
+
+        public INode Node
+        {
+            get
+            {
+                return node;
+            }
+        }
+	}
+}

@@ -1,0 +1,14 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// 指定日历时效性。
+    /// </summary>
+    public enum CalendarEventTransparency
+    {
+        /// <summary>
+        /// Busy is 0, so an unset field reads as Busy.
+        /// </summary>
+        Busy = 0,
+        Free = 1
+    }
+}

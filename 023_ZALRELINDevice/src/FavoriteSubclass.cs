@@ -1,0 +1,25 @@
+namespace ZALRELIN.Device
+{
+    public enum FavoriteSubClass
+    {
+        /// <summary>
+        /// None and User share 0. The built-in albums use negative values.
+        /// </summary>
+        None = 0,
+        User = 0,
+        Default = 1,
+        Face = 3,
+        Event = 4,
+        Library = 5,
+        Selfies = -1,
+        Panoramas = -2,
+        Videos = -3,
+        SloMo = -4,
+        TimeLapse = -5,
+        Bursts = -6,
+        Screenshots = -7,
+        AllImport = -8,
+        LastImport = -9,
+        LivePhotos = -10
+    }
+}

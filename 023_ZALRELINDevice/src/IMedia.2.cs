@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+ 
+using ZALRELIN.Utility;
+
+namespace ZALRELIN.Device
+{   
+    [Flags]
+    public enum MediaAttributes
+    {
+        /// <summary>
+        /// The Can* bits say what may be done with an item, and the bits from 8 to 64 show a
+        /// transfer state. CanAdd at 128 sits above these, so all eight bits are distinct.
+        /// </summary>
+        None = 0,
+        CanRemove = 1,
+        CanRename = 2,
+        CanModify = 4,
+
+        CanAdd = 128,
+
+        /// <summary>
+        /// NewAdded is 8, the next free bit after CanModify at 4.
+        /// </summary>
+        NewAdded = 1 << 3,
+        IsUploading = 1 << 4,
+        IsDeleteting = 1 << 5,
+        IsMovingPlace = 1 << 6,
+    }    
+
+    public interface IFileMedia
+    {
+        string Path { get; }
+    }
+
+    public interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync
+    {
+        MediaType MediaType { get; }
+
+        DateTime CreateTime { get; set; }
+        DateTime ModifiedTime { get; set; }        
+    }    
+
+    public interface IVisualMedia : IMedia
+    {
+        System.Drawing.Size Resolution { get; }        
+    }
+
+    /// <summary>
+    /// Each value is the rotation in degrees: Up 0, Left 90, Down 180, Right 270. Do not renumber
+    /// them.
+    /// </summary>
+    public enum PhotoOrientation
+    {
+        Up = 0,
+        Left = 90,
+        Right = 270,
+        Down = 180,
+    }
+
+    public interface IPhoto : IVisualMedia, IObjectIdKeyDataItem
+    {
+        PhotoOrientation Orientation { get; }        
+
+        double Longitude { get; }
+        double Latitude { get; }
+    }
+
+    public interface IPlayableMedia : IMedia, IBaseMetaInfo, IObjectIdKeyDataItem
+    {
+        double Duration { get; }
+    }
+
+    public interface IPlayableMediaList : ICollection
+    {
+        /// <summary>
+        /// The category given here decides where the new media is placed on the device.
+        /// </summary>
+        IPlayableMedia Add(string destFileName, MediaCategoryType category);
+        /// <summary>
+        /// Find has two overloads, by path and by id; a string argument selects the path version.
+        /// </summary>
+        IPlayableMedia Find(string path);
+        IPlayableMedia Find(object id);
+        bool Contains(IPlayableMedia value);
+        void Clear();
+        bool Remove(IPlayableMedia value);
+        void RemoveAt(int index);
+        IPlayableMedia this[int index] { get; }
+    }    
+}

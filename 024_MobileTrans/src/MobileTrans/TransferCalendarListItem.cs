@@ -1,0 +1,360 @@
+using System;
+using System.ComponentModel;
+using System.Collections.Generic;
+using ZALRELIN.Device;
+using DORLAVIO.Localization;
+using MobileTrans.UI;
+
+namespace MobileTrans
+{
+    [DesignerCategory("Code")]
+    class TransferCalendarListItem : TransferListItem
+    {
+        public TransferCalendarListItem(int initialID, IMobileDevice sourceDevice, IMobileDevice destDevice, IRootTransferTask rootTask)
+            : base(initialID, sourceDevice, destDevice, rootTask)
+        {
+            listType = TransferContent.Calendar;
+        }
+
+        protected override void Init()
+        {
+			GroupName = ML.GetText("INF_BACKUP_CALENDAR", "Calendar");
+            TotalCount = sourceDevice.CalendarManager == null ? 0 : sourceDevice.CalendarManager.Events.Count;
+        }
+
+        /// <summary>
+        /// Lets the destination check ahead whether it can take an overwrite or an append, before
+        /// any data is loaded, so problems surface early.
+        /// </summary>
+        public override void PrepareTransfer()
+        {
+            StepState = StepStates.Loading;
+
+            IMobilePrepareSaveSync msync = destDevice.CalendarManager as IMobilePrepareSaveSync;
+            if (msync != null)
+            {
+                PurposeOfPrepareSave purpose = PurposeOfPrepareSave.Append;
+                if (rootTask.CleanBeforeTransfer)
+                {
+                    purpose = PurposeOfPrepareSave.Overwrite;
+                }
+                curTask = msync.CheckSave(purpose, null, null);
+                if (curTask != null)
+                {
+                    curTask.StepChanged += new IAsyncTaskStepEventHandler(OnCheckSaveStepChanged);
+                    curTask.WaitDone();
+                    curTask = null;
+                }
+            }
+            base.PrepareTransfer();
+        }
+
+        public override bool Transfer()
+        {
+
+            StepState = StepStates.Loading;
+            // Loads the source events in full only when they are not already fully loaded, so a
+            // repeated transfer reuses the loaded data.
+            if (sourceDevice.CalendarManager != null && sourceDevice.CalendarManager.SyncState != SyncState.FullLoaded)
+            {
+                PhoneTransferTrace.Log("[PT] LoadData.CalendarManager.Load");
+                curTask = sourceDevice.CalendarManager.Load(null, null);
+                curTask.WaitDone();
+                curTask = null;
+            }
+            if (rootTask.IsCanceled)
+            {
+                return false;
+            }
+            IMobilePrepareSaveSync msync = destDevice.CalendarManager as IMobilePrepareSaveSync;
+            if (msync != null)
+            {
+                PurposeOfPrepareSave purpose;
+                if (rootTask.CleanBeforeTransfer)
+                {
+                    purpose = PurposeOfPrepareSave.Overwrite;
+                }
+                else
+                {
+                    purpose = PurposeOfPrepareSave.Append;
+                }
+                curTask = msync.PrepareSave(purpose, null, null);
+                if (curTask != null)
+                {
+                    curTask.WaitDone();
+                }
+                curTask = null;
+            }
+
+            StepState = StepStates.Loaded;
+
+
+            if (rootTask.IsCanceled)
+            {
+                return false;
+            }
+            return TransferCalendars();
+        }
+
+        /// <summary>
+        /// Saving happens in one of three ways: per item inside batched transactions, per item with
+        /// a wait on each save, or as one list save at the end when the destination supports
+        /// neither.
+        /// </summary>
+        private bool TransferCalendars()
+        {
+            StepState = StepStates.Start;
+            bool success = true;
+
+			MobileSyncMethods supportSyncMethods = ((IMobileSync)destDevice.CalendarManager).SupportSyncMethods;
+
+			bool supportTransaction = (supportSyncMethods & MobileSyncMethods.Transaction) == MobileSyncMethods.Transaction;
+			IMobileTransaction t = destDevice.CalendarManager as IMobileTransaction;
+			supportTransaction = supportTransaction && t != null;
+
+			bool supportSingleSave = (supportSyncMethods & MobileSyncMethods.ItemSave) == MobileSyncMethods.ItemSave;
+
+			int commitBatchCount = 0;
+			// Used only when no transaction is open; with transactions the batch size comes from
+			// the destination.
+			int batchCount = 100;
+			bool transactionSuccess = false;
+			if (supportTransaction)
+			{
+				batchCount = t.BatchCount;
+				transactionSuccess = t.BeginTransaction();
+			}
+
+			try
+			{
+				Dictionary<ICalendar, List<ICalendarEvent>> enents2CalendarMap = new Dictionary<ICalendar, List<ICalendarEvent>>();
+				// Calendars are keyed by title, so when the source has several calendars with the
+				// same title, only the first is kept and their events are merged into it.
+				Dictionary<string, ICalendar> titlesMap = new Dictionary<string, ICalendar>();
+				foreach (ICalendar calendar in sourceDevice.CalendarManager.Calendars)
+				{
+					if (!titlesMap.ContainsKey(calendar.Title))
+					{
+						titlesMap.Add(calendar.Title, calendar);
+						enents2CalendarMap.Add(calendar, new List<ICalendarEvent>());
+					}
+				}
+				foreach (ICalendarEvent calendarEvent in sourceDevice.CalendarManager.Events)
+				{
+					if (rootTask.IsCanceled || !destDevice.Connection.IsOnline || !sourceDevice.Connection.IsOnline)
+					{
+						StepState = StepStates.Failed;
+						return false;
+					}
+					DateTime start = calendarEvent.StartTime;
+					DateTime end = calendarEvent.EndTime;
+					// Skips events that end more than one second before they start; a one-second
+					// slack still lets start and end meet.
+					if (start > end.AddSeconds(1))
+					{
+						continue;
+					}
+					string calendarTitle = calendarEvent.CalendarName;
+					if (string.IsNullOrEmpty(calendarTitle))
+					{
+						// Looks up the title by id when the event carries no calendar name; every
+						// event must resolve to a title already in titlesMap, or the indexer
+						// throws.
+						calendarTitle = sourceDevice.CalendarManager.Calendars.Find(calendarEvent.CalendarId).Title;
+					}
+					enents2CalendarMap[titlesMap[calendarTitle]].Add(calendarEvent);
+				}
+
+				if (success)
+				{
+					Dictionary<string, ICalendar> targetTitlesMap = new Dictionary<string, ICalendar>();
+					foreach (ICalendar calendar in destDevice.CalendarManager.Calendars)
+					{
+						if (!targetTitlesMap.ContainsKey(calendar.Title))
+						{
+							targetTitlesMap.Add(calendar.Title, calendar);
+						}
+					}
+
+					foreach (KeyValuePair<ICalendar, List<ICalendarEvent>> kvp in enents2CalendarMap)
+					{
+						int calendarId = 0;
+						ICalendar targetCalendar;
+						// A destination calendar with the same title is reused instead of creating
+						// a duplicate.
+						if (targetTitlesMap.TryGetValue(kvp.Key.Title, out targetCalendar))
+						{
+							calendarId = targetCalendar.Id;
+						}
+						else if (kvp.Value.Count > 0)
+						{
+							ICalendar c = destDevice.CalendarManager.Calendars.Add();
+							IMobileAssignable ma = c as IMobileAssignable;
+							if (ma != null)
+							{
+								ma.Assign(kvp.Key);
+							}
+							else
+							{
+								c.Title = kvp.Key.Title;
+								c.AccountName = kvp.Key.AccountName;
+								c.AccountType = kvp.Key.AccountType;
+							}
+
+							if (supportSingleSave)
+							{
+								IAsyncTask task = c.Save();
+								// Inside a transaction the save is not waited on, because the
+								// commit completes it.
+								if (!transactionSuccess && task != null)
+								{
+									task.WaitDone();
+									task = null;
+								}
+							}
+							// Read after the save, since the destination may assign the id only
+							// once the calendar is stored.
+							calendarId = c.Id;
+						}
+
+						foreach (ICalendarEvent calendarEvent in kvp.Value)
+						{
+							if (rootTask.IsCanceled || !destDevice.Connection.IsOnline || !sourceDevice.Connection.IsOnline)
+							{
+								StepState = StepStates.Failed;
+								success = false;
+								return false;
+							}
+							ICalendarEvent ce = destDevice.CalendarManager.Events.Add();
+							IMobileAssignable ma = ce as IMobileAssignable;
+							if (ma != null)
+							{
+								ma.Assign(calendarEvent);
+							}
+							// Set after Assign, so the copied source calendar id cannot override
+							// the destination id.
+							ce.CalendarId = calendarId;
+
+							bool success2 = false;
+							if (supportSingleSave)
+							{
+								curTask = ce.Save(new SyncItemCompletedHandler(OnItemComplete));
+								if (!transactionSuccess && curTask != null)
+								{
+									success2 = curTask.WaitDone();
+									curTask = null;
+								}
+							}
+
+							if (transactionSuccess)
+							{
+								commitBatchCount++;
+							}
+							// Commits every batchCount events and opens a new transaction; a
+							// batchCount of zero or less means one commit at the end.
+							if (transactionSuccess && batchCount > 0 && commitBatchCount >= batchCount)
+							{
+								curTask = t.Commit();
+								curTask.WaitDone();
+								curTask = null;
+								commitBatchCount = 0;
+								transactionSuccess = t.BeginTransaction();
+							}
+						}
+					}
+
+					// Only when the destination has no transaction and no per-item save: calendars
+					// are saved before events, so events can refer to the new calendars.
+					if (!supportTransaction && ((supportSyncMethods & MobileSyncMethods.ItemSave) != MobileSyncMethods.ItemSave))
+					{
+						curTask = destDevice.CalendarManager.Calendars.Save();
+						if (curTask != null)
+						{
+							curTask.WaitDone();
+							curTask = null;
+						}
+						curTask = destDevice.CalendarManager.Events.Save(new SyncCompletedHandler(OnBatchSaveComplete), new SyncItemCompletedHandler(OnItemComplete));
+						if (curTask != null)
+						{
+							if (curTask.WaitDone())
+							{
+								StepState = StepStates.Finish;
+								success = true;
+							}
+							else
+							{
+								StepState = StepStates.Failed;
+								success = false;
+							}
+						}
+					}
+				}
+			}
+			finally
+			{
+				// Runs on every exit, including cancel and disconnect, so an open transaction is
+				// never left behind; a cancel rolls it back, anything else commits what was added.
+				if (transactionSuccess)
+				{
+					if (rootTask.IsCanceled)
+					{
+						t.Rollback();
+					}
+					else
+					{
+						curTask = t.Commit(new SyncCompletedHandler(OnCommitCallBackup));
+						if (curTask != null)
+						{
+							if (curTask.WaitDone())
+							{
+								StepState = StepStates.Finish;
+								success = true;
+							}
+							else
+							{
+								StepState = StepStates.Failed;
+								success = false;
+							}
+						}
+					}
+				}
+			}
+            return success;
+        }
+
+        private void OnBatchSaveComplete(object sender, SyncCompletedEventArgs e)
+        {
+            if (e.Result == SyncResult.Success && CurrentIndex < TotalCount)
+            {
+                // A list save reports once at the end, so progress jumps by whatever is still
+                // left. For example, with TotalCount 50 and CurrentIndex 20, it moves by 30.
+                ShowProgressStep(TotalCount - CurrentIndex, true);
+            }
+        }
+
+        private void OnItemComplete(object sender, SyncItemCompletedEventArgs e)
+        {
+            if (e.Result == SyncResult.Success)
+            {
+                ShowProgressStep(1, true);
+            }
+            base.OnSaveProgress(this, new System.ComponentModel.ProgressChangedEventArgs(CurrentIndex, this));
+        }
+
+        private void OnCommitCallBackup(object sender, SyncCompletedEventArgs e)
+        {
+            if (e.Result == SyncResult.Success)
+            {
+                StepState = StepStates.Finish;
+            }
+            else
+            {
+                StepState = StepStates.Failed;
+                // On a failed commit, pending local changes are discarded so the destination lists
+                // match what the device actually holds.
+                destDevice.CalendarManager.Calendars.RejectChanges();
+				destDevice.CalendarManager.Events.RejectChanges();
+            }
+        }
+    }
+}

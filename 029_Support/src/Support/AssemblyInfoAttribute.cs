@@ -1,0 +1,10 @@
+using System;
+
+namespace Support
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        { }
+    }
+}

@@ -1,0 +1,4 @@
+namespace ContactSync {
+    class SyncPlaceholder {
+    }
+}

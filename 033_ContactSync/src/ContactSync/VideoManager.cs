@@ -1,0 +1,276 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using ZALRELIN.Device.MtpPlatform;
+
+namespace ContactSync
+{
+	/// <summary>
+	/// Lists the phone's video files grouped by parent folder; writing through Save is not
+	/// supported.
+	/// </summary>
+	internal class VideoManager : ZALRELIN.Device.IVideoManager, ZALRELIN.Device.IMobilePrepareSaveSync, ZALRELIN.Device.IMobileListSync, ZALRELIN.Device.IMobileSync, ZALRELIN.Device.IMobileReadSync, ZALRELIN.Device.IMobileWriteSync, ZALRELIN.Device.IMediaCapacitability
+	{
+		public VideoManager(MtpDevice device)
+		{
+			this.device = device;
+			folders = new VideoFolderList(this);
+		}
+
+		/// <summary>
+		/// Case-insensitive match of the file extension against a resource prefix joined to each
+		/// supported extension.
+		/// </summary>
+		private bool IsVideoFile(string fileName)
+		{
+			bool flag = false;
+			string extension = Path.GetExtension(fileName);
+			foreach (string supportedExtension in supportedExtensions)
+			{
+				if (string.Compare(extension, StringResources.GetString(2726) + supportedExtension, true) == 0)
+				{
+					flag = true;
+					break;
+				}
+			}
+			return flag;
+		}
+
+		public virtual ZALRELIN.Device.IVideoFolderList Folders
+		{
+			get
+			{
+				return folders;
+			}
+		}
+
+		/// <summary>
+		/// Walks every folder on each call, so the cost grows with the number of folders.
+		/// </summary>
+		public virtual int VideoCount
+		{
+			get
+			{
+				int count = 0;
+				IEnumerator<ZALRELIN.Device.IVideoFolder> enumerator = folders.GetEnumerator();
+				try
+				{
+					while (enumerator.MoveNext())
+					{
+						VideoFolder folder = (VideoFolder)enumerator.Current;
+						count += folder.Videos.Count;
+					}
+				}
+				finally
+				{
+					if (enumerator != null)
+					{
+						enumerator.Dispose();
+					}
+				}
+				Trace.WriteLine(string.Format(StringResources.GetString(3960), count));
+				return count;
+			}
+		}
+
+		public MtpDevice MtpDevice
+		{
+			get
+			{
+				return device;
+			}
+		}
+
+		public ZALRELIN.Device.IAsyncTask ClearAll(ZALRELIN.Device.SyncCompletedHandler completed, object userState)
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Add and Update reuse a completed listing instead of reloading; Refresh calls ClearAll,
+		/// which returns null, so callers get no task.
+		/// </summary>
+		public ZALRELIN.Device.IAsyncTask PrepareSave(ZALRELIN.Device.PurposeOfPrepareSave purpose, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
+		{
+			switch (purpose)
+			{
+			case ZALRELIN.Device.PurposeOfPrepareSave.Add:
+			case ZALRELIN.Device.PurposeOfPrepareSave.Update:
+			{
+				if (SyncState == ZALRELIN.Device.SyncState.Completed)
+				{
+					ZALRELIN.Device.DummyAsyncTask task = new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
+					return task;
+				}
+				return ((ZALRELIN.Device.IMobileReadSync)this).Load(completed, userState);
+			}
+			case ZALRELIN.Device.PurposeOfPrepareSave.Refresh:
+			{
+				return ((ZALRELIN.Device.IMobileListSync)this).ClearAll(completed, userState);
+			}
+			}
+			throw new ArgumentOutOfRangeException(StringResources.GetString(1));
+		}
+
+		public ZALRELIN.Device.IAsyncTask CheckSave(ZALRELIN.Device.PurposeOfPrepareSave purpose, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
+		{
+			return null;
+		}
+
+		public ZALRELIN.Device.IAsyncTask Save(ZALRELIN.Device.SyncCompletedHandler allCompleted, ZALRELIN.Device.SyncItemCompletedHandler itemCompleted, object userState)
+		{
+			throw new NotSupportedException();
+		}
+
+		public ZALRELIN.Device.MobileSyncMethods SupportSyncMethods
+		{
+			get
+			{
+				// Advertises Save although both Save overloads throw.
+				return ZALRELIN.Device.MobileSyncMethods.Load | ZALRELIN.Device.MobileSyncMethods.Save;
+			}
+		}
+
+		public ZALRELIN.Device.IAsyncTask Save(ZALRELIN.Device.SyncCompletedHandler completed, object userState)
+		{
+			throw new NotSupportedException();
+		}
+
+		public string[] SupportFileExtensions
+		{
+			get
+			{
+				return supportedExtensions.ToArray();
+			}
+		}
+
+		public ZALRELIN.Device.SyncState SyncState
+		{
+			get
+			{
+				return syncState;
+			}
+		}
+
+		public int SyncVersion
+		{
+			get
+			{
+				return syncVersion;
+			}
+		}
+
+		public ZALRELIN.Device.MobileSyncSupports SyncSupports
+		{
+			get
+			{
+				return ZALRELIN.Device.MobileSyncSupports.Support | ZALRELIN.Device.MobileSyncSupports.Write;
+			}
+		}
+
+		public ZALRELIN.Device.IEncodeParams EncodeParams
+		{
+			get
+			{
+				return ZALRELIN.Conversion.EPEncodeParams.Build(device.Info.ScreenSize, ZALRELIN.Device.MediaType.Video, AudioEncodeQuality.AAC);
+			}
+		}
+
+		public ZALRELIN.Device.MediaCapacitability Capacitabilities
+		{
+			get
+			{
+				return ZALRELIN.Device.MediaCapacitability.Import | ZALRELIN.Device.MediaCapacitability.Export | ZALRELIN.Device.MediaCapacitability.Delete | ZALRELIN.Device.MediaCapacitability.Convert;
+			}
+		}
+
+		/// <summary>
+		/// Rebuilds the whole folder list under syncLock so two loads cannot interleave clear and
+		/// add.
+		/// </summary>
+		protected bool SyncVideos(ZALRELIN.Device.AsyncTask task, object state)
+		{
+			bool flag = false;
+			lock (syncLock)
+			{
+				folders.ListClear();
+				// Marked not-completed while rebuilding so PrepareSave will not reuse a
+				// half-filled list.
+				syncState = ZALRELIN.Device.SyncState.NotCompleted;
+				if (device.Storage.StorageMtpObject != null)
+				{
+					VideoFolder rootFolder;
+					// The root folder is added first with the General category; folders found
+					// later are added as System.
+					rootFolder = (VideoFolder)folders.Add(MtpDevice.Storage.StorageMtpObject.FullPath + StringResources.GetString(3993), ZALRELIN.Device.MediaFolderCategory.General);
+					rootFolder.AcceptChanges();
+					Trace.WriteLine(string.Format(StringResources.GetString(4008)));
+					// Success is decided once the root exists, even if no video file is found.
+					flag = true;
+					List<MtpObject> allChidrens = device.Storage.GetAllChidrens();
+					foreach (MtpObject mtpObject in allChidrens)
+					{
+						if (IsVideoFile(mtpObject.Name))
+						{
+							// Find matches folder paths case-insensitively, so each parent folder
+							// is added only once.
+							VideoFolder folder = (VideoFolder)folders.Find(mtpObject.Parent.FullPath);
+							if (folder == null)
+							{
+								ZALRELIN.Device.MediaFolderCategory category = ZALRELIN.Device.MediaFolderCategory.System;
+								folder = (VideoFolder)folders.Add(mtpObject.Parent.FullPath, category);
+							}
+							ZALRELIN.Device.IVideo video = folder.Videos.AddFromDevice(mtpObject);
+							folder.Videos.AcceptChanges();
+							folder.AcceptChanges();
+						}
+					}
+					Trace.WriteLine(string.Format(StringResources.GetString(4111)));
+				}
+				if (flag)
+				{
+					syncState = ZALRELIN.Device.SyncState.Completed;
+				}
+				else
+				{
+					syncState = ZALRELIN.Device.SyncState.Failed;
+				}
+				// Bumped on both success and failure.
+				syncVersion++;
+			}
+			return flag;
+		}
+
+		/// <summary>
+		/// Unlike DeviceStorage.Load, this starts the task itself.
+		/// </summary>
+		public ZALRELIN.Device.IAsyncTask Load(ZALRELIN.Device.SyncCompletedHandler callback, object userState)
+		{
+			ZALRELIN.Device.AsyncTask task = new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(SyncVideos), null, callback, userState);
+			bool started = task.Start();
+			return task;
+		}
+
+		private MtpDevice device;
+
+		private VideoFolderList folders;
+
+		private int syncVersion;
+
+		protected ZALRELIN.Device.SyncState syncState;
+
+		private List<string> supportedExtensions = new List<string>
+		{
+			StringResources.GetString(4216),
+			StringResources.GetString(4223),
+			StringResources.GetString(4230),
+			StringResources.GetString(4237),
+			StringResources.GetString(4244),
+			StringResources.GetString(4251)
+		};
+
+		private object syncLock = new object();
+	}
+}

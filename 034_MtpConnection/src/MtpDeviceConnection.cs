@@ -1,0 +1,107 @@
+using System.Diagnostics;
+using ZALRELIN.Common;
+using ZALRELIN.Device;
+using ZALRELIN.Device.Connection;
+using ZALRELIN.Device.MtpPlatform;
+
+namespace MtpConnection
+{
+  internal class MtpDeviceConnection : USBDeviceConnection
+  {
+    private MtpDevice _device;
+
+    public MtpDeviceConnection(USBDeviceBaseInfo usbBaseInfo)
+      : base(usbBaseInfo)
+    {
+    }
+
+    /// <summary>
+    /// Either connection mode reports Busying here.
+    /// </summary>
+    public override DeviceConnectPrepareStatus ConnectPrepareCheck()
+    {
+      DeviceConnectPrepareStatus status;
+      if (Mode == DeviceConnectionMode.MTP)
+        status = DeviceConnectPrepareStatus.Busying;
+      else
+        status = DeviceConnectPrepareStatus.Busying;
+      return status;
+    }
+
+    protected override bool DoWaitReady(IAsyncTaskExecution task, WaitReadyState expectState, ConnectionOptions options)
+    {
+      bool flag = true;
+      IDeviceNodeInfo nodeInfo = base.DeviceInfo.DeviceNode;
+
+      // Poll every 10 ms while the node is not yet Built and pending install events finish within
+      // 60000 ms each. If that wait returns false, the loop ends even though the node may still
+      // not be Built.
+      while ((nodeInfo.Status != DeviceNodeStatus.Built) && WaitForPendingInstallEvents(task, 60000))
+      {
+        task.Sleep(10);
+      }
+
+      Loger.WriteLine(string.Format(StringResources.DecodeString(1), nodeInfo.WpdId, nodeInfo.PID, nodeInfo.VID, nodeInfo.Address), LogLevel.Devices);
+
+      // The second argument is passed as 5. A null result means the device could not be opened and
+      // is reported as removed.
+      _device = MtpDeviceManager.GetMtpDeviceByID(nodeInfo.WpdId, 5);
+      if (_device == null)
+      {
+        flag = false;
+        this.Status = DeviceConnectionStatus.DeviceRemoved;
+        Trace.WriteLine(string.Format(StringResources.DecodeString(131)));
+      }
+      else
+      {
+        // A locked screen makes flag false, which routes into the unlock wait below.
+        if (_device.IsLockScreen)
+        {
+          flag = false;
+          this.Status = DeviceConnectionStatus.DeviceLocked;
+          bool rtn = task.OnStepChanging(StringResources.DecodeString(206), TaskStep.SonyErricsson_DeviceLocked);
+          Trace.WriteLine(string.Format(StringResources.DecodeString(227)));
+        }
+        else
+        {
+          // An unlocked device is closed at once, flag stays true, and the unlock wait is skipped.
+          _device.CloseDevice();
+          this.Status = DeviceConnectionStatus.Disconnected;
+        }
+        if (!flag)
+        {
+          // This only returns false if the task is cancelled while the device is still locked.
+          flag = DoWaitWPReady(task, expectState, -1);
+          if (flag)
+          {
+            _device.CloseDevice();
+            this.Status = DeviceConnectionStatus.Disconnected;
+          }
+        }
+        // The handle is dropped on every path, so each DoWaitReady call opens the device afresh.
+        _device = null;
+      }
+      return flag;
+    }
+    private bool DoWaitWPReady(IAsyncTaskExecution task, WaitReadyState state, int timeout)
+    {
+      bool bContinue = false;
+
+      // Poll every 250 ms and repeat the locked step each time until unlocked or cancelled. The
+      // timeout argument is not read.
+      while (!bContinue && !task.IsCancelled)
+      {
+        if (_device.IsLockScreen)
+        {
+          task.Sleep(250);
+          task.OnStepChanging(StringResources.DecodeString(206), TaskStep.SonyErricsson_DeviceLocked);
+        }
+        else
+        {
+          bContinue = true;
+        }
+      }
+      return bContinue;
+    }
+  }
+}
