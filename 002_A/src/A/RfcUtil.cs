@@ -1,14 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using A;
 
-namespace A
+namespace ZALRELIN.Common
 {
     /// <summary>
     /// Maps file extensions to MIME types and back, and to type descriptors. All tables are filled
     /// once in the static constructor and never changed afterwards.
     /// </summary>
-    public static class RfcUtil
+    public static partial class MimeTypes
     {
         private static Dictionary<string, string> typeDescriptors;
         public const string TextPlain = "text/plain";
@@ -26,11 +27,11 @@ namespace A
         private static Dictionary<string, string> mimeToExtension;
         private static Dictionary<string, string> extensionToMime;
         #region Ctor
-        static RfcUtil()
+        static MimeTypes()
         {
             // Keys must be lower case. GetDescriptorByMimeType lower-cases its argument before the
             // lookup, so a key with upper-case letters could never be matched.
-            RfcUtil.typeDescriptors = new Dictionary<string, string>()
+            MimeTypes.typeDescriptors = new Dictionary<string, string>()
             {
                 {CVK.I(3567), CVK.I(3586)},
                 {CVK.I(3623), CVK.I(3648)},
@@ -41,11 +42,11 @@ namespace A
                 {CVK.I(3844), CVK.I(3992)},
                 {CVK.I(4085), CVK.I(4130)}
             };
-            RfcUtil.mimeToExtension = new Dictionary<string, string>();
+            MimeTypes.mimeToExtension = new Dictionary<string, string>();
             // Keys must be lower case and have no leading dot, because lookups normalize the
             // extension that way first. A duplicate key makes Add throw here, which fails the type
             // initializer and leaves the whole class unusable.
-            RfcUtil.extensionToMime = new Dictionary<string, string>()
+            MimeTypes.extensionToMime = new Dictionary<string, string>()
             {
                 {CVK.I(4157), CVK.I(4164)},
                 {CVK.I(4187), CVK.I(4194)},
@@ -123,12 +124,12 @@ namespace A
             };
             // Builds the reverse map from the forward one. Several extensions can share one MIME
             // type, so only the first pair enumerated for each type is kept.
-            foreach (KeyValuePair<string, string> keyValuePair in RfcUtil.extensionToMime)
+            foreach (KeyValuePair<string, string> keyValuePair in MimeTypes.extensionToMime)
             {
                 // Without this check, the second extension with an already-seen MIME type would
                 // make Add throw.
-                if (!RfcUtil.mimeToExtension.ContainsKey(keyValuePair.Value))
-                    RfcUtil.mimeToExtension.Add(keyValuePair.Value, keyValuePair.Key);
+                if (!MimeTypes.mimeToExtension.ContainsKey(keyValuePair.Value))
+                    MimeTypes.mimeToExtension.Add(keyValuePair.Value, keyValuePair.Key);
             }
         }
         #endregion
@@ -140,12 +141,12 @@ namespace A
         /// </summary>
         /// <param name="fileName"></param>
         /// <returns></returns>
-        public static string GetMimeTypeByFileName(string fileName)
+        public static string MimeTypeByFileName(string fileName)
         {
             // Path.GetExtension keeps the dot and returns an empty string when there is no
-            // extension. Both cases are handled by GetMimeTypeByExtension.
+            // extension. Both cases are handled by MimeTypeByExtension.
             if (!string.IsNullOrEmpty(fileName))
-                return RfcUtil.GetMimeTypeByExtension(Path.GetExtension(fileName));
+                return MimeTypes.MimeTypeByExtension(Path.GetExtension(fileName));
             return string.Empty;
         }
 
@@ -155,11 +156,11 @@ namespace A
         /// </summary>
         /// <param name="extension"></param>
         /// <returns></returns>
-        public static string GetMimeTypeByExtension(string extension)
+        public static string MimeTypeByExtension(string extension)
         {
             string empty = string.Empty;
             if (!string.IsNullOrEmpty(extension))
-                RfcUtil.extensionToMime.TryGetValue(extension.Trim().TrimStart('.').ToLower(), out empty);
+                MimeTypes.extensionToMime.TryGetValue(extension.Trim().TrimStart('.').ToLower(), out empty);
             return empty;
         }
 
@@ -168,13 +169,13 @@ namespace A
         /// </summary>
         /// <param name="mime"></param>
         /// <returns></returns>
-        public static string GetExtensionByMimeType(string mime)
+        public static string ExtensionByMimeType(string mime)
         {
             string empty = string.Empty;
             // Unlike the other lookups, this one is not normalized, so the match is
             // case-sensitive. A null mime makes the dictionary throw ArgumentNullException, and an
             // unknown type returns null.
-            RfcUtil.mimeToExtension.TryGetValue(mime, out empty);
+            MimeTypes.mimeToExtension.TryGetValue(mime, out empty);
             return empty;
         }
         
@@ -193,12 +194,12 @@ namespace A
                 // Lower-cased so the lookup matches the lower-case descriptor keys. The same
                 // lower-cased string is then used for the reverse extension lookup.
                 mimeType = mimeType.ToLower();
-                if (!RfcUtil.typeDescriptors.TryGetValue(mimeType, out empty))
+                if (!MimeTypes.typeDescriptors.TryGetValue(mimeType, out empty))
                 {
                     // Reached only when no explicit descriptor exists; the extension is then
                     // formatted into the generic descriptor pattern. If neither lookup succeeds,
                     // the result is null, because the failed TryGetValue already cleared it.
-                    string extension = GetExtensionByMimeType(mimeType);
+                    string extension = ExtensionByMimeType(mimeType);
                     if (!string.IsNullOrEmpty(extension))
                         empty = string.Format(CVK.I(3546), (object)extension);
                 }
@@ -217,11 +218,11 @@ namespace A
             if (!string.IsNullOrEmpty(extension))
             {
                 string normalized = extension.Trim().TrimStart('.').ToLower();
-                string str = GetMimeTypeByExtension(normalized);
+                string str = MimeTypeByExtension(normalized);
                 // The descriptor table is consulted only when a MIME type was found. Any other
                 // case falls back to the generic pattern built from the normalized extension, so
                 // this method never returns null for non-empty input.
-                if (string.IsNullOrEmpty(str) || !RfcUtil.typeDescriptors.TryGetValue(str, out empty))
+                if (string.IsNullOrEmpty(str) || !MimeTypes.typeDescriptors.TryGetValue(str, out empty))
                     empty = string.Format(CVK.I(3546), (object)normalized);
             }
             return empty;

@@ -2,11 +2,12 @@ using System;
 using System.Collections;
 using System.Text;
 using System.Collections.Generic;
+using A;
 
-namespace A
+namespace System
 {
     [VSK]
-    public static class StringUtil
+    public static class StringUtils
     {
         #region 大小写
 
@@ -16,7 +17,7 @@ namespace A
         /// <param name="str"></param>
         /// <returns></returns>
         [VSK]
-        public static string ToUpper(string str)
+        public static string SafeToUpper(string str)
         {
             // string.ToUpper() without arguments uses the current culture, so results can differ
             // between machines. Null is passed through unchanged.
@@ -31,7 +32,7 @@ namespace A
         /// <param name="str"></param>
         /// <returns></returns>
         [VSK]
-        public static string ToLower(string str)
+        public static string SafeToLower(string str)
         {
             if (str != null)
                 return str.ToLower();
@@ -45,7 +46,7 @@ namespace A
         /// <param name="value"></param>
         /// <returns>返回true 表示为null或全部是空白字符</returns>
         [VSK]
-        public static bool IsWhiteSpace(string value)
+        public static bool IsNullOrWhiteSpace(string value)
         {
             // Null and the empty string both count as white space and return true.
             if (value != null)
@@ -205,7 +206,7 @@ namespace A
         /// <param name="arr1"></param>
         /// <param name="arr2"></param>
         /// <returns></returns>
-        public static bool ArrayEquals(string[] arr1, string[] arr2)
+        public static bool StringArrayEquals(string[] arr1, string[] arr2)
         {
             // Two null arrays are not equal and return false, while null elements at the same
             // index do match. string.Equals compares ordinally.
@@ -233,7 +234,7 @@ namespace A
         [VSK]
         public static string NormalizeNewLine(string data)
         {
-            return StringUtil.ReplaceNewLine(data, CVK.I(5589));
+            return StringUtils.ReplaceNewLine(data, CVK.I(5589));
         }
 
         /// <summary>
@@ -287,7 +288,7 @@ namespace A
         /// 当前系统语言是否是东亚语言  一个简单实现
         /// </summary>
         /// <returns></returns>
-        public static bool IsEastAsianCulture()
+        public static bool IsCJKCulture()
         {
             // Compares the current thread culture's LCID against a fixed list. Any culture not
             // listed, including custom cultures, returns false.
@@ -322,7 +323,7 @@ namespace A
         /// <param name="str"></param>
         /// <returns></returns>
         [VSK]
-        public static bool ContainsCjk(string str)
+        public static bool ContainsCJK(string str)
         {
             if(str!=null)
             foreach (char c in str)

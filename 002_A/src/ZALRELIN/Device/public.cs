@@ -54,5 +54,8 @@ namespace ZALRELIN.Device
         Media = 3,
         vCard = 256,
         TextFile = 512,
+        Photo = Image,
+        Music = Audio,
+        OnQueueVideo = 1024,
     }
 }
