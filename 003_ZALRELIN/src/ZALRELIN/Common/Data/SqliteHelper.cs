@@ -90,10 +90,10 @@ public sealed class SqliteHelper : IDisposable
 			}
 			catch (SQLiteException ex)
 			{
-				// NotADatabase with a password means the header check and the real file state
+				// NotADb with a password means the header check and the real file state
 				// disagree, so the file is opened with the password and re-keyed, and the loop
 				// retries once more. Every other SQLite error is rethrown at once.
-				if (ex.ResultCode == SQLiteErrorCode.NotADatabase && !string.IsNullOrEmpty(password))
+				if (ex.ResultCode == SQLiteErrorCode.NotADb && !string.IsNullOrEmpty(password))
 				{
 					_connection = OpenAndChangePassword(src, password, pooling);
 					continue;
