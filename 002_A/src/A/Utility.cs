@@ -709,5 +709,5 @@ namespace ZALRELIN.Common
     /// <summary>
     /// 流的缓存级别
     /// </summary>
-    public enum StreamBufferedLevel { None, Block, Full, NoNeed }
+    public enum StreamBufferedLevel { None, Block, Full, NoNeed, Mapping }
 }

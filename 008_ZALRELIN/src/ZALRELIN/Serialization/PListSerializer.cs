@@ -1580,7 +1580,7 @@ namespace ZALRELIN.Serialization
 			{
 				// A key missing from oldDict compares as null, so any non-null new value under a
 				// new key is reported as a change.
-				object oldVal = oldDict.TryGetValue( pair.Key, null );
+				object oldVal = oldDict.TryGetValue( pair.Key, (object)null );
 				if ( !Object.Equals( pair.Value, oldVal ) )
 				{
 					node.Add( pair.Key, pair.Value );
