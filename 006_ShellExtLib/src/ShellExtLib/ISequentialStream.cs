@@ -125,5 +125,35 @@ namespace ShellExtLib
         {
             _Stream.SetSize(value);
         }
+
+        public override long Seek(long offset, SeekOrigin origin)
+        {
+            return Syromex.COM.IStreamHelper.Seek(_Stream, offset, origin);
+        }
+
+        /// <summary>
+        /// IStream.Read fills its buffer from index 0, so a read at an offset goes through a
+        /// temporary array.
+        /// </summary>
+        public override unsafe int Read(byte[] buffer, int offset, int count)
+        {
+            byte[] data = offset == 0 ? buffer : new byte[count];
+            int read = 0;
+            _Stream.Read(data, count, (System.IntPtr)(&read));
+            if (data != buffer)
+                System.Buffer.BlockCopy(data, 0, buffer, offset, read);
+            return read;
+        }
+
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            byte[] data = buffer;
+            if (offset != 0)
+            {
+                data = new byte[count];
+                System.Buffer.BlockCopy(buffer, offset, data, 0, count);
+            }
+            _Stream.Write(data, count, System.IntPtr.Zero);
+        }
     }
 }

@@ -4,7 +4,7 @@ namespace ShellExtLib
 {
     public class InternalStream : Stream
     {
-        IComStream _Stream = null;
+        Syromex.COM.ICOMStream _Stream = null;
         bool _Commit = false;
         bool _ReleaseCOM = false;
 
@@ -12,7 +12,7 @@ namespace ShellExtLib
         /// The commit argument only decides whether Dispose releases the COM object. _Commit starts
         /// false, and nothing in this class sets it true.
         /// </summary>
-        public InternalStream(IComStream stream, bool commit)
+        public InternalStream(Syromex.COM.ICOMStream stream, bool commit)
         {
             _Stream = stream;
             _ReleaseCOM = commit;
@@ -131,6 +131,22 @@ namespace ShellExtLib
         public override void SetLength(long value)
         {
             _Stream.SetSize(value);
+        }
+
+        public override unsafe int Read(byte[] buffer, int offset, int count)
+        {
+            fixed (byte* data = buffer)
+            {
+                return _Stream.Read((System.IntPtr)(data + offset), count);
+            }
+        }
+
+        public override unsafe void Write(byte[] buffer, int offset, int count)
+        {
+            fixed (byte* data = buffer)
+            {
+                _Stream.Write((System.IntPtr)(data + offset), count);
+            }
         }
     }
 }

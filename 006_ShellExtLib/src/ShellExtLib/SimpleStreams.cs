@@ -59,7 +59,7 @@ namespace ShellExtLib
         {
             // grfMode is not used. Each call opens a new read-only FileStream, and a missing file
             // throws FileNotFoundException.
-            return new ComStream(((FileInfo)fileinfo).OpenRead(), true);
+            return new Syromex.COM.ComStreamAdapter(((FileInfo)fileinfo).OpenRead(), true);
         }
     }
 
@@ -79,7 +79,7 @@ namespace ShellExtLib
         {
             // grfMode is not used. Create truncates an existing file or makes a new one on every
             // call.
-            return new ComStream(((FileInfo)fileinfo).Create(), true);
+            return new Syromex.COM.ComStreamAdapter(((FileInfo)fileinfo).Create(), true);
         }
     }
 
@@ -120,7 +120,7 @@ namespace ShellExtLib
         public System.Runtime.InteropServices.ComTypes.IStream AsStream(int grfMode)
         {
             // Every wrapper returned shares the same lock object, so all of them serialize on it.
-            return new SynchronizedComStream(_Stream, syn);
+            return new IStreamAlone(_Stream, syn);
         }
 
 
@@ -188,7 +188,7 @@ namespace ShellExtLib
         public System.Runtime.InteropServices.ComTypes.IStream AsStream(int grfMode)
         {
             // Every wrapper returned shares the same lock object, so all of them serialize on it.
-            return new SynchronizedComStream(_Stream, syn);
+            return new IStreamAlone(_Stream, syn);
         }
 
 

@@ -32,7 +32,7 @@ namespace Syromex.COM
         {
             public int Flags;
             public int Id;
-            public Bootstrap.LockMode Owner;
+            public ShellExtLib.ClassIdentifier Owner;
             public int Kind;
             public int Count;
             public int Size;
@@ -45,7 +45,7 @@ namespace Syromex.COM
         {
             public int Flags;
             public int Id;
-            public Bootstrap.LockMode Owner;
+            public ShellExtLib.ClassIdentifier Owner;
             public int Kind;
             public int Count;
             public int Size;

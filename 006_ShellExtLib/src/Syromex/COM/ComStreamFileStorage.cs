@@ -95,6 +95,13 @@ namespace Syromex.COM
         /// </summary>
         private readonly object locker = new object();
 
+        /// <summary>
+        /// The caller keeps the stream: disposing the source leaves it open.
+        /// </summary>
+        public ComStreamSource(Stream stream, string fileName) : this(stream, fileName, false)
+        {
+        }
+
         public ComStreamSource(Stream stream, string fileName, bool owned)
             : base(fileName)
         {

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+using System.Text;
+using Syromex.COM;
+using Xunit;
+
+namespace MobileTrans.Tests
+{
+    public class ComStreamTests
+    {
+        [Fact]
+        public void AManagedStreamIsWrittenAndReadBackAsACOMStream()
+        {
+            var backing = new MemoryStream();
+            IntPtr count = Marshal.AllocHGlobal(8);
+            try
+            {
+                using (var storage = new ComStreamStorage(backing, "out.mp4", false))
+                {
+                    byte[] data = Encoding.ASCII.GetBytes("hello world");
+                    storage.Create(0).Write(data, data.Length, count);
+                    Assert.Equal(11, Marshal.ReadInt32(count));
+                }
+
+                IStream input = new ComStreamSource(backing, "out.mp4").OpenRead(0);
+                input.Seek(6, 0, count);
+                Assert.Equal(6, Marshal.ReadInt64(count));
+                var buffer = new byte[16];
+                input.Read(buffer, buffer.Length, count);
+                Assert.Equal("world", Encoding.ASCII.GetString(buffer, 0, Marshal.ReadInt32(count)));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(count);
+            }
+        }
+    }
+}
