@@ -110,7 +110,7 @@ namespace ZALRELIN.Device.Android
                 {
                     // These words are compared against the ResConfig.ToString() keys built in
                     // DecodeAppIcons. The first one present in this order is used.
-                    String[] wordList = new String[] { "hdpi", "mdpi", "xhdpi", "ldpi" };
+                    String[] wordList = new String[] { "-hdpi", "-mdpi", "-xhdpi", "-ldpi" };
                     foreach (String word in wordList)
                     {
                         if (AppIconList.ContainsKey(word))
@@ -225,10 +225,11 @@ namespace ZALRELIN.Device.Android
                             {
                                 String attrName = stream.GetAttributeName(i);
                                 String attrNamespace = stream.GetAttributeNamespace(i);
-                                // Attributes are matched in the form "prefix:name", so the version
-                                // attributes match only when their namespace is bound to the
-                                // prefix "android".
-                                String nameWithPrefix = String.Format("{0}:{1}", stream.GetNamespacePrefix(attrNamespace), attrName);
+                                // Attributes are matched in the form "prefix:name", or the name
+                                // alone when it has no prefix, so the version attributes match only
+                                // when their namespace is bound to the prefix "android".
+                                String prefix = stream.GetNamespacePrefix(attrNamespace);
+                                String nameWithPrefix = prefix.Length == 0 ? attrName : String.Format("{0}:{1}", prefix, attrName);
                                 if (AttributeVersionCode.Equals(nameWithPrefix, StringComparison.OrdinalIgnoreCase))
                                 {
                                     String value = stream.GetAttributeValue(i);
@@ -423,8 +424,8 @@ namespace ZALRELIN.Device.Android
                 {
                     if (res != null)
                     {
-                        // The array stays in use after the MemoryStream is disposed.
-                        Byte[] buffer = res.GetBuffer();
+                        // A copy sized to the entry, which stays in use after the MemoryStream is disposed.
+                        Byte[] buffer = res.ToArray();
                         if (resConfig.isDefault())
                             this.DefaultAppIcon = buffer;
                         this.AppIconList.Add(resConfig.ToString(), buffer);

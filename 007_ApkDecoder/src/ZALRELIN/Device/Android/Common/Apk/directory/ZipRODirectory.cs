@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using DORLAVIO.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace ZALRELIN.Device.Android.Common.Apk.directory
 {

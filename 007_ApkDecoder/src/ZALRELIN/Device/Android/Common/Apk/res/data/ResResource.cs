@@ -1,28 +1,29 @@
-namespace ApkDecoder
+using ZALRELIN.Device.Android.Common.Apk.res.data.value;
+namespace ZALRELIN.Device.Android.Common.Apk.res.data
 {
     /// <summary>
     /// One value of an entry under one configuration. All three parts are fixed at construction.
     /// </summary>
-    public class NW
+    public class ResResource
     {
-        private JW config;
-        private OW entry;
-        private WW value;
-        public NW(JW I, OW Z, WW AB)
+        private ResConfig config;
+        private ResResSpec entry;
+        private ResValue value;
+        public ResResource(ResConfig I, ResResSpec Z, ResValue AB)
         {
             config = I;
             entry = Z;
             value = AB;
         }
-        public JW I()
+        public ResConfig getConfig()
         {
             return config;
         }
-        public OW dr()
+        public ResResSpec getResSpec()
         {
             return entry;
         }
-        public WW b_
+        public ResValue Value
         {
             get
             {

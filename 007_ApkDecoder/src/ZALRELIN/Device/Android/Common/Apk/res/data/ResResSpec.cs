@@ -1,82 +1,82 @@
 using System;
 using System.Collections.Generic;
-namespace ApkDecoder
+namespace ZALRELIN.Device.Android.Common.Apk.res.data
 {
     /// <summary>
-    /// One resource entry. Values are keyed by KW instance, one per configuration.
+    /// One resource entry. Values are keyed by ResConfigFlags instance, one per configuration.
     /// </summary>
-    public class OW
+    public class ResResSpec
     {
-        private Dictionary<KW, NW> values = new Dictionary<KW, NW>();
-        private LW id;
+        private Dictionary<ResConfigFlags, ResResource> values = new Dictionary<ResConfigFlags, ResResource>();
+        private ResID id;
         private string name;
-        private MW package;
-        private QW type;
-        public OW(LW I, string Z, MW AB, QW BB)
+        private ResPackage package;
+        private ResType type;
+        public ResResSpec(ResID I, string Z, ResPackage AB, ResType BB)
         {
             id = I;
             name = Z;
             package = AB;
             type = BB;
         }
-        public Dictionary<KW, NW>.ValueCollection I()
+        public Dictionary<ResConfigFlags, ResResource>.ValueCollection listResources()
         {
             return values.Values;
         }
-        public bool ds()
+        public bool hasDefaultResource()
         {
-            return values.ContainsKey(new KW());
+            return values.ContainsKey(new ResConfigFlags());
         }
         /// <summary>
         /// Leaves out the package prefix when the given package is this entry's own.
         /// </summary>
-        public string I(MW I, bool Z)
+        public string getFullName(ResPackage I, bool Z)
         {
-            return this.I(du().Equals(I), Z);
+            return this.getFullName(getPackage().Equals(I), Z);
         }
         /// <summary>
         /// The first flag drops the package and the second drops the type. Example: com.example,
         /// drawable, icon with (false,false) gives "com.example:drawable/icon", and (true,true)
         /// gives "icon".
         /// </summary>
-        public string I(bool I, bool Z)
+        public string getFullName(bool I, bool Z)
         {
             return string.Concat(
-                (!I ? (du().a_ + ":") : string.Empty),
-                (!Z ? (dv().c_ + "/") : string.Empty),
+                (!I ? (getPackage().Name + ":") : string.Empty),
+                (!Z ? (getType().Name + "/") : string.Empty),
                 name);
         }
-        public LW dt()
+        public ResID getId()
         {
             return id;
         }
-        public string Z
+        public string Name
         {
             get
             {
                 return name;
             }
         }
-        public MW du()
+        public ResPackage getPackage()
         {
             return package;
         }
-        public QW dv()
+        public ResType getType()
         {
             return type;
         }
-        public void I(NW I)
+        public void addResource(ResResource I)
         {
-            this.I(I, false);
+            this.addResource(I, false);
         }
         /// <summary>
         /// With the second argument true, a duplicate config keeps the first value silently;
-        /// otherwise it throws FW. Since keys compare by reference, only the same KW instance
+        /// otherwise it throws AndrolibException. Since keys compare by reference, only the same ResConfigFlags instance
         /// counts as a duplicate.
         /// </summary>
-        public void I(NW I, bool Z)
+        public void addResource(ResResource I, bool Z)
         {
-            KW config = I.I().I();
+            ResConfigFlags config = I.getConfig().getFlags();
             try
             {
                 values.Add(config, I);
@@ -85,7 +85,7 @@ namespace ApkDecoder
             {
                 if (!Z)
                 {
-                    throw new FW(string.Format("{0}: duplicate config for {1}", this, config));
+                    throw new AndrolibException(string.Format("{0}: duplicate config for {1}", this, config));
                 }
             }
         }

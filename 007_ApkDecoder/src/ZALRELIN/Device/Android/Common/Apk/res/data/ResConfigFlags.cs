@@ -1,12 +1,12 @@
 using System;
 using System.Text;
-namespace ApkDecoder
+namespace ZALRELIN.Device.Android.Common.Apk.res.data
 {
     /// <summary>
     /// Describes one resource configuration. The qualifier string is built once in the full
     /// constructor and cached.
     /// </summary>
-    public class KW
+    public class ResConfigFlags
     {
         private const string DefaultText = "DEFAULT";
         private const char EmptyChar = '\0';
@@ -14,67 +14,67 @@ namespace ApkDecoder
         /// <summary>
         /// Config of MCC
         /// </summary>
-        public short p;
+        public short mcc;
         /// <summary>
         /// Config of MNC
         /// </summary>
-        public short q;
+        public short mnc;
         /// <summary>
         /// Config of Language
         /// </summary>
-        public char[] r;
+        public char[] language;
         /// <summary>
         /// Config of Region
         /// </summary>
-        public char[] s;
+        public char[] country;
         /// <summary>
         /// Layout direction
         /// </summary>
-        public byte t;
+        public byte layoutDirection;
         /// <summary>
         /// Screen size
         /// </summary>
-        public byte u;
+        public byte screenSize;
         /// <summary>
         /// Screen density
         /// </summary>
-        public short AB;
+        public short density;
         /// <summary>
         /// Touchscreen layout
         /// </summary>
-        public byte v;
+        public byte touchscreen;
         /// <summary>
         /// Keyboard layout
         /// </summary>
-        public byte BB;
+        public byte keyboard;
         /// <summary>
         /// Nav layout
         /// </summary>
-        public byte CB;
+        public byte navigation;
         /// <summary>
         /// Screen's width in dip
         /// </summary>
-        public short w;
+        public short screenWidthDp;
         /// <summary>
         /// Screen's height in dip
         /// </summary>
-        public short x;
+        public short screenHeightDp;
         /// <summary>
         /// Smallest screen width
         /// </summary>
-        public short DB;
+        public short smallestScreenWidthDp;
         /// <summary>
         /// Screensize flag
         /// </summary>
-        public byte y;
+        public byte screenLayout;
         /// <summary>
         /// Screenlayout flag
         /// </summary>
-        public byte EB;
+        public byte screenLayout2;
         /// <summary>
         /// Is default config
         /// </summary>
-        public bool z;
+        public bool isInvalid;
         private string qualifiers;
         #endregion
 
@@ -82,69 +82,69 @@ namespace ApkDecoder
         /// Leaves qualifiers empty, so ToString reports "DEFAULT". Language and region are two zero
         /// chars.
         /// </summary>
-        public KW()
+        public ResConfigFlags()
         {
-            p = 0;
-            q = 0;
-            r = new char[2];
-            s = new char[2];
-            t = 0;
-            u = 0;
-            AB = 0;
-            v = 0;
-            BB = 0;
-            CB = 0;
-            w = 0;
-            x = 0;
-            DB = 0;
-            y = 0;
-            EB = 0;
-            z = false;
+            mcc = 0;
+            mnc = 0;
+            language = new char[2];
+            country = new char[2];
+            layoutDirection = 0;
+            screenSize = 0;
+            density = 0;
+            touchscreen = 0;
+            keyboard = 0;
+            navigation = 0;
+            screenWidthDp = 0;
+            screenHeightDp = 0;
+            smallestScreenWidthDp = 0;
+            screenLayout = 0;
+            screenLayout2 = 0;
+            isInvalid = false;
             qualifiers = string.Empty;
         }
         /// <summary>
-        /// Parameter names shadow the fields and constants of the same name, so those fields are
-        /// set through "this.". Byte values can never be negative, so only the upper bounds apply.
+        /// Parameter names shadow the fields of the same name, so those fields are set through
+        /// "this.". Byte values can never be negative, so only the upper bounds apply.
         /// Each out-of-range value is reset to 0 and sets the flag.
         /// </summary>
-        public KW(short I, short Z, char[] AB, char[] BB, byte CB, byte DB, short EB, byte FB, byte GB, byte HB, short IB, short JB, short KB, byte LB, byte MB, bool NB)
+        public ResConfigFlags(short mcc, short mnc, char[] language, char[] country, byte layoutDirection, byte screenSize, short density, byte touchscreen, byte keyboard, byte navigation, short screenWidthDp, short screenHeightDp, short smallestScreenWidthDp, byte screenLayout, byte screenLayout2, bool isInvalid)
         {
-            if (CB < 0 || CB > 3)
+            if (layoutDirection < 0 || layoutDirection > 3)
             {
-                CB = 0; NB = true;
+                layoutDirection = 0; isInvalid = true;
             }
-            if (DB < 0 || DB > 3)
+            if (screenSize < 0 || screenSize > 3)
             {
-                DB = 0; NB = true;
+                screenSize = 0; isInvalid = true;
             }
-            if (EB < -1)
+            if (density < -1)
             {
-                EB = 0; NB = true;
+                density = 0; isInvalid = true;
             }
-            if (FB < 0 || FB > 3)
+            if (touchscreen < 0 || touchscreen > 3)
             {
-                FB = 0; NB = true;
+                touchscreen = 0; isInvalid = true;
             }
-            if (GB < 0 || GB > 4)
+            if (keyboard < 0 || keyboard > 4)
             {
-                GB = 0; NB = true;
+                keyboard = 0; isInvalid = true;
             }
-            p = I;
-            q = Z;
-            r = AB;
-            s = BB;
-            t = CB;
-            u = DB;
-            this.AB = EB;
-            v = FB;
-            this.BB = GB;
-            this.CB = HB;
-            w = IB;
-            x = JB;
-            this.DB = KB;
-            y = LB;
-            this.EB = MB;
-            z = NB;
+            this.mcc = mcc;
+            this.mnc = mnc;
+            this.language = language;
+            this.country = country;
+            this.layoutDirection = layoutDirection;
+            this.screenSize = screenSize;
+            this.density = density;
+            this.touchscreen = touchscreen;
+            this.keyboard = keyboard;
+            this.navigation = navigation;
+            this.screenWidthDp = screenWidthDp;
+            this.screenHeightDp = screenHeightDp;
+            this.smallestScreenWidthDp = smallestScreenWidthDp;
+            this.screenLayout = screenLayout;
+            this.screenLayout2 = screenLayout2;
+            this.isInvalid = isInvalid;
             // Built last, after every field is assigned.
             qualifiers = BuildQualifiers();
         }
@@ -208,36 +208,36 @@ namespace ApkDecoder
         /// "-1.default", and so on.
         /// </summary>
         private static int defaultCounter;
-        public string I()
+        public string getQualifiers()
         {
             return qualifiers;
         }
         private string BuildQualifiers()
         {
             StringBuilder builder = new StringBuilder();
-            // The MNC is written only together with an MCC. Example: p=310, q=260 gives
+            // The MNC is written only together with an MCC. Example: mcc=310, mnc=260 gives
             // "mcc310-mnc260"; every later part starts with '-'.
-            if (p != 0)
+            if (mcc != 0)
             {
-                builder.Append("mcc").Append(string.Format("{0}", p));
-                if (q != 0)
+                builder.Append("mcc").Append(string.Format("{0}", mcc));
+                if (mnc != 0)
                 {
-                    builder.Append("-mnc").Append(q);
+                    builder.Append("-mnc").Append(mnc);
                 }
             }
             // Only the first char decides whether a language is written. Example: "en" and "US"
             // give "-en-rUS".
-            if (r[0] != 0)
+            if (language[0] != 0)
             {
-                builder.Append('-').Append(r);
-                if (s[0] != 0)
+                builder.Append('-').Append(language);
+                if (country[0] != 0)
                 {
-                    builder.Append("-r").Append(s);
+                    builder.Append("-r").Append(country);
                 }
             }
-            // The low 4 bits pick the size label and bits 4 and 5 pick the shape. Example: y=0x23
+            // The low 4 bits pick the size label and bits 4 and 5 pick the shape. Example: screenLayout=0x23
             // gives "-finger-landscape".
-            int size = y & 15;
+            int size = screenLayout & 15;
             switch (size)
             {
                 case JC:
@@ -253,7 +253,7 @@ namespace ApkDecoder
                     builder.Append("-large");
                     break;
             }
-            int shape = y & 48;
+            int shape = screenLayout & 48;
             if (shape == 32)
             {
                 builder.Append("-landscape");
@@ -263,7 +263,7 @@ namespace ApkDecoder
                 {
                     builder.Append("-port");
                 }
-            switch (t)
+            switch (layoutDirection)
             {
                 case OB:
                     builder.Append("-ldltr");
@@ -275,8 +275,8 @@ namespace ApkDecoder
                     builder.Append("-layoutDir");
                     break;
             }
-            // The low nibble of EB selects round; bits 4 and 5 select wide colour gamut.
-            int round = EB & 15;
+            // The low nibble of screenLayout2 selects round; bits 4 and 5 select wide colour gamut.
+            int round = screenLayout2 & 15;
             if (round == MC)
             {
                 builder.Append("-notround");
@@ -286,7 +286,7 @@ namespace ApkDecoder
                 {
                     builder.Append("-round");
                 }
-            int gamut = EB & 48;
+            int gamut = screenLayout2 & 48;
             if (gamut == 32)
             {
                 builder.Append("-widecg");
@@ -298,7 +298,7 @@ namespace ApkDecoder
                 }
             // -1 gives "-anydpi" and 0 adds nothing. Values other than the four named ones are
             // printed raw, so 480 gives "-480dpi".
-            short density = AB;
+            short density = this.density;
             if (density != ah)
             {
                 switch (density)
@@ -318,7 +318,7 @@ namespace ApkDecoder
                         builder.Append("-xhdpi");
                         break;
                     default:
-                        builder.Append('-').Append(AB).Append("dpi");
+                        builder.Append('-').Append(density).Append("dpi");
                         break;
                 }
             }
@@ -326,7 +326,7 @@ namespace ApkDecoder
             {
                 builder.Append("-anydpi");
             }
-            switch (u)
+            switch (screenSize)
             {
                 case OB:
                     builder.Append("-small");
@@ -338,9 +338,9 @@ namespace ApkDecoder
                     builder.Append("-large");
                     break;
             }
-            // CB bits 0 and 1 give the hidden-keys label, and bits 2 and 3 give "-v1" for 4 or
+            // navigation bits 0 and 1 give the hidden-keys label, and bits 2 and 3 give "-v1" for 4 or
             // "-v2" for 8.
-            switch (CB & 3)
+            switch (navigation & 3)
             {
                 case OB:
                     builder.Append("-hidden");
@@ -352,7 +352,7 @@ namespace ApkDecoder
                     builder.Append("-hhidden");
                     break;
             }
-            switch (v)
+            switch (touchscreen)
             {
                 case OB:
                     builder.Append("-finger");
@@ -364,7 +364,7 @@ namespace ApkDecoder
                     builder.Append("-stylus");
                     break;
             }
-            switch (CB & 12)
+            switch (navigation & 12)
             {
                 case FC:
                     builder.Append("-v1");
@@ -373,7 +373,7 @@ namespace ApkDecoder
                     builder.Append("-v2");
                     break;
             }
-            switch (BB)
+            switch (keyboard)
             {
                 case OB:
                     builder.Append("-qwerty");
@@ -390,54 +390,54 @@ namespace ApkDecoder
                 default:
                     break;
             }
-            // Written only when both dimensions are set, larger first. Example: w=480, x=800 gives
+            // Written only when both dimensions are set, larger first. Example: screenWidthDp=480, screenHeightDp=800 gives
             // "-800x480".
-            if (w != 0 && x != 0)
+            if (screenWidthDp != 0 && screenHeightDp != 0)
             {
-                if (w > x)
+                if (screenWidthDp > screenHeightDp)
                 {
-                    builder.Append(string.Format("-{0}x{1}", w, x));
+                    builder.Append(string.Format("-{0}x{1}", screenWidthDp, screenHeightDp));
                 }
                 else
                 {
-                    builder.Append(string.Format("-{0}x{1}", x, w));
+                    builder.Append(string.Format("-{0}x{1}", screenHeightDp, screenWidthDp));
                 }
             }
-            // Written only when above the implied value of 0, 4 or 8. Example: DB=600 gives
+            // Written only when above the implied value of 0, 4 or 8. Example: smallestScreenWidthDp=600 gives
             // "-sw600".
-            if (DB > GetImpliedSmallestWidth())
+            if (smallestScreenWidthDp > GetImpliedSmallestWidth())
             {
-                builder.Append("-sw").Append(DB);
+                builder.Append("-sw").Append(smallestScreenWidthDp);
             }
-            if (z)
+            if (isInvalid)
             {
                 builder.Append(string.Format("-{0}.default", defaultCounter++));
             }
             return builder.ToString();
         }
         /// <summary>
-        /// Returns 8 when any of the low six bits of EB are set. Otherwise it returns 4 when y's
-        /// low six bits are set or density is non-zero, and 0 otherwise.
+        /// Returns 8 when any of the low six bits of screenLayout2 are set. Otherwise it returns 4 when
+        /// screenLayout's low six bits are set or density is non-zero, and 0 otherwise.
         /// </summary>
         private short GetImpliedSmallestWidth()
         {
-            if ((EB & 63) != PC)
+            if ((screenLayout2 & 63) != PC)
             {
                 return GC;
             }
-            if ((y & 63) != PC || AB != ac)
+            if ((screenLayout & 63) != PC || density != ac)
             {
                 return FC;
             }
             return EC;
         }
         /// <summary>
-        /// An empty qualifier string is shown as "DEFAULT"; JW and the icon dictionary keys use
+        /// An empty qualifier string is shown as "DEFAULT"; ResConfig and the icon dictionary keys use
         /// this text.
         /// </summary>
         public override string ToString()
         {
-            return I().Equals(string.Empty) ? "DEFAULT" : I();
+            return getQualifiers().Equals(string.Empty) ? "DEFAULT" : getQualifiers();
         }
     }
 }

@@ -1,25 +1,25 @@
-namespace ApkDecoder
+namespace ZALRELIN.Device.Android.Common.Apk.res.data
 {
-    public class LW
+    public class ResID
     {
-        public int I, Z, AB, BB;
+        public int package, type, entry, id;
         /// <summary>
         /// Splits a packed id using the arithmetic shift, which binds tighter than &amp;. Example:
         /// 0x7F020001 gives 127, 2, 1. Ids with the top bit set give a negative first part.
         /// </summary>
-        public LW(int I) : this(I >> 24, I >> 16 & 0xFF, I & 0xFFFF, I)
+        public ResID(int I) : this(I >> 24, I >> 16 & 0xFF, I & 0xFFFF, I)
         {
         }
-        public LW(int I, int Z, int AB, int BB)
+        public ResID(int I, int Z, int AB, int BB)
         {
-            this.I = I;
-            this.Z = Z;
-            this.AB = AB;
-            this.BB = BB;
+            this.package = I;
+            this.type = Z;
+            this.entry = AB;
+            this.id = BB;
         }
         public override string ToString()
         {
-            return string.Format("{0}", BB);
+            return string.Format("{0}", id);
         }
         /// <summary>
         /// Hash and equality use only the full id, so instances with the same id but different
@@ -28,7 +28,7 @@ namespace ApkDecoder
         public override int GetHashCode()
         {
             int hash = 7;
-            hash = 59 * hash + BB;
+            hash = 59 * hash + id;
             return hash;
         }
         public override bool Equals(object obj)
@@ -41,8 +41,8 @@ namespace ApkDecoder
             {
                 return false;
             }
-            LW other = (LW)obj;
-            if (BB != other.BB)
+            ResID other = (ResID)obj;
+            if (id != other.id)
             {
                 return false;
             }

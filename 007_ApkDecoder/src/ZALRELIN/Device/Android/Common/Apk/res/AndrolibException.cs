@@ -1,0 +1,19 @@
+using System;
+namespace ZALRELIN.Device.Android.Common.Apk.res
+{
+    /// <summary>
+    /// Base error for resource table decoding; AndrolibResources wraps any read failure in it.
+    /// </summary>
+    public class AndrolibException : Exception
+    {
+        public AndrolibException()
+        {
+        }
+        public AndrolibException(string I) : base(I)
+        {
+        }
+        public AndrolibException(string I, Exception Z) : base(I, Z)
+        {
+        }
+    }
+}
