@@ -125,6 +125,26 @@ namespace Syromex.iTunes
         PredefinedSmart = 2,
         CustomizedSmart = 3,
         Common = 4,
+
+        /// <summary>
+        /// Playlist.Kind answers Smart for a playlist with smart criteria. The members after it
+        /// are the distinguished kinds that a built-in playlist keeps in its header, and Kind
+        /// answers that kind for such a playlist.
+        /// </summary>
+        Smart = 5,
+        Music = 6,
+        Movies = 7,
+        TVShows = 8,
+        Podcasts = 9,
+        AudioBooks = 10,
+        Book = 11,
+        Tones = 12,
+        Genius = 13,
+        MusicVideo = 14,
+        MusicVideo2 = 15,
+        HomeVideos = 16,
+        ITunesU = 17,
+        Applications = 18,
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ namespace Syromex.iTunes
     /// 这是用于监控节点的数据变化，它成为内部Datas的
     /// 'wrapped' 或者 'delegated'引用是理所当然。
     /// </summary>
-    public class NodeEventArgs : EventArgs
+    public partial class NodeEventArgs : EventArgs
     {
         /// <summary>
         /// 修改前节点的数据

@@ -5,7 +5,7 @@ namespace Syromex.iTunes
     /// <summary>
     /// Event data that carries a single node.
     /// </summary>
-    public class NodeEventArgs : EventArgs
+    public partial class NodeEventArgs : EventArgs
 	{
         INode node;
         

@@ -2,7 +2,7 @@ namespace Syromex.iTunes
 {
     using System;
     using System.Xml.Serialization;
-    using DORLAVIO.Zip;
+    using ICSharpCode.SharpZipLib.Zip;
 
     public class PlaylistItem
     {
@@ -17,7 +17,7 @@ namespace Syromex.iTunes
             _Endian = endian;
             // The node is checked or converted as a PlaylistItem kind before its properties are
             // wrapped, so PropertyCollection sees a container of the expected kind.
-            _NodeContainer = iTunesLibrary.ConvertNodeContainer(node, HohmKind.PlaylistItem);
+            _NodeContainer = iTunesLibrary.ConvertNodeContainer(node, iTunesString.PLAYLISTITEMNODE);
             _PropertyCollection = new PropertyCollection(_NodeContainer, endian);
         }
 
@@ -32,7 +32,7 @@ namespace Syromex.iTunes
             // ints, 28 to 55 a 28-byte hex block, 56 to 63 the 64-bit Pid, 64 and 68 two more
             // ints.
             byte[] item0RawData = new byte[72];
-            _NodeContainer = new NodeContainer(HohmKind.PlaylistItem, item0RawData);
+            _NodeContainer = new NodeContainer(iTunesString.PLAYLISTITEMNODE, item0RawData);
 
             _PropertyCollection = new PropertyCollection(_NodeContainer, endian);
 

@@ -2,13 +2,13 @@ namespace Syromex.iTunes
 {
 	public class Settings : NodeItemsCollection
 	{
-		internal Settings(NodeContainer parent, Endian endian) : base(parent, 0x5c, 0x6d7, 0x901, endian, 0)
+		internal Settings(NodeContainer parent, Endian endian) : base(parent, "hohm", null, null, endian, 0)
 		{
 		}
 
-		protected override IItem CreateItem(NodeContainer parent)
+		protected override IItem NewItem(NodeContainer parent)
 		{
-			return new Property(parent, this.m_Endian);
+			return new Property(parent, this.endian);
 		}
 
 		/// <summary>
@@ -28,17 +28,17 @@ namespace Syromex.iTunes
 			{
 				// Clearing only bit 0 of the source's header byte keeps the byte's other bits
 				// intact.
-				base.NodeBlock.Header[(int)source] &= 0xfe;
+				base.nodeContainer.Header[(int)source] &= 0xfe;
 			}
 			else
 			{
-				base.NodeBlock.Header[(int)source] |= 0x01;
+				base.nodeContainer.Header[(int)source] |= 0x01;
 			}
 		}
 
 		public bool GetSourceVisiable(SourceType source)
 		{
-			bool rtn = (base.NodeBlock.Header[(int)source] & 0x01) == 0;
+			bool rtn = (base.nodeContainer.Header[(int)source] & 0x01) == 0;
 
 			if ((SourceType.ShareLib == source))
 			{

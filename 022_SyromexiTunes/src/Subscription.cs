@@ -8,7 +8,7 @@ namespace Syromex.iTunes
 	{
 		private DotContainer m_StartDot = null;
 		private NativeSubscriptionItems m_Items = null;
-		private Endian m_Endian = Endian.LittleEndian;
+		private Endian m_Endian = Endian.Little;
 
 		public Subscription(Endian endian)
 		{
@@ -94,7 +94,7 @@ namespace Syromex.iTunes
 
 		public class NativeSubscriptionItems : System.Collections.ICollection
 		{
-			private Endian m_Endian = Endian.LittleEndian;
+			private Endian m_Endian = Endian.Little;
 			private ArrayList myArrayList = new ArrayList();
 
 			internal NativeSubscriptionItems(Endian endian)

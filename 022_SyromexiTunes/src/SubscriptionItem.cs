@@ -6,7 +6,7 @@ namespace Syromex.iTunes
 	public class SubscriptionItem
 	{
 		private DotContainer m_Container = null;
-		private Endian m_Endian = Endian.LittleEndian;
+		private Endian m_Endian = Endian.Little;
 
 		internal SubscriptionItem(IDot dot, Endian endian)
 		{

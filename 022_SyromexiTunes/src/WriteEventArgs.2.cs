@@ -13,7 +13,7 @@ namespace Syromex.iTunes
     /// <summary>
     /// 指明写操作的数据
     /// </summary>
-    public class WriteEventArgs : EventArgs
+    public partial class WriteEventArgs : EventArgs
     {
         /// <summary>
         /// 新分配的地址

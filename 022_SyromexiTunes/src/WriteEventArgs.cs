@@ -6,7 +6,7 @@ namespace Syromex.iTunes
     /// <summary>
     /// Gives a WriteEvent handler the writer it must output the block's bytes to.
     /// </summary>
-    public class WriteEventArgs : EventArgs
+    public partial class WriteEventArgs : EventArgs
     {
         private BinaryWriter _writer;
 

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using System.Text;
 using Syromex.iTunes.Properties;
 using System.Security.Cryptography;
-using DORLAVIO.Zip.Compression.Streams;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using System.Diagnostics;
 using System.Collections;
 using System.Globalization;
@@ -547,7 +547,7 @@ namespace Syromex.iTunes
 					}
 				}
 
-				byte[] decryptFileData = ms.GetBuffer();
+				byte[] decryptFileData = ms.ToArray();
 				byte[] compressFileData = Compress(decryptFileData);
 
 				// The encrypted length is taken from the header again, with the same rule as when
@@ -756,9 +756,9 @@ namespace Syromex.iTunes
 				this._owner = owner;
 			}
 
-			protected override IItem Parse(NodeContainer node)
+			protected override IItem NewItem(NodeContainer node)
 			{
-				return new Playlist(node, fileEndian, iTunesLibrary);
+				return new Playlist(node, endian, headLength);
 			}
 
 			/// <summary>
@@ -769,14 +769,13 @@ namespace Syromex.iTunes
 			{
 				// New IDs are one above the largest seen so far, because maxId only grows as items
 				// are added.
-				Playlist newPlaylist = new Playlist((maxId + 1), name, fileEndian, iTunesLibrary);
+				Playlist newPlaylist = new Playlist((maxId + 1), name, endian, headLength);
 				this.Add(newPlaylist);
 				return newPlaylist;
 			}
 
-			protected override void Add(IItem item)
+			protected override void ItemAdded(IItem item)
 			{
-				base.Add(item);
 				maxId = Math.Max(maxId, ((Playlist)item).Id);
 			}
 
@@ -952,7 +951,7 @@ namespace Syromex.iTunes
 				this.owner = owner;
 				foreach (Track track in this)
 				{
-					track.iTunesLibrary = owner;
+					track.m_library = owner;
 				}
 			}
 
@@ -960,31 +959,30 @@ namespace Syromex.iTunes
 			{
 				// The numeric ID comes from maxId and the persistent ID is random, so both are set
 				// before the track is added.
-				Track track = new Track((maxId + 1), Util.GenerateRandomLongId(), name, fileEndian, path, size, totalTime, bitRate, sampleRate, year, mediaKind, iTunesLibrary);
+				Track track = new Track((maxId + 1), Util.GenerateRandomLongId(), name, endian, path, size, totalTime, bitRate, sampleRate, year, mediaKind, headLength);
 				this.Add(track);
 				return track;
 			}
 
 			public Track Add(string name, string category, string feedURL, int mediaKind)
 			{
-				Track track = new Track((maxId + 1), Util.GenerateRandomLongId(), name, fileEndian, feedURL, feedURL, mediaKind, iTunesLibrary);
+				Track track = new Track((maxId + 1), Util.GenerateRandomLongId(), name, endian, feedURL, feedURL, mediaKind, headLength);
 				// Only this overload stamps DateAdded, using local time.
 				track.DateAdded = DateTime.Now;
 				this.Add(track);
 				return track;
 			}
 
-			protected override IItem Parse(NodeContainer container)
+			protected override IItem NewItem(NodeContainer container)
 			{
-				Track t = new Track(container, fileEndian, iTunesLibrary);
-				t.iTunesLibrary = owner;
+				Track t = new Track(container, endian, headLength);
+				t.m_library = owner;
 				return t;
 			}
 
-			protected override void Add(IItem item)
+			protected override void ItemAdded(IItem item)
 			{
-				((Track)item).iTunesLibrary = owner;
-				base.Add(item);
+				((Track)item).m_library = owner;
 				maxId = Math.Max(maxId, ((Track)item).Id);
 			}
 
@@ -1032,21 +1030,20 @@ namespace Syromex.iTunes
 			{
 			}
 
-			protected override IItem Parse(NodeContainer container)
+			protected override IItem NewItem(NodeContainer container)
 			{
-				Artist a = new Artist(container, fileEndian, iTunesLibrary);
+				Artist a = new Artist(container, endian, headLength);
 				return a;
 			}
 
-			protected override void Add(IItem item)
+			protected override void ItemAdded(IItem item)
 			{
-				base.Add(item);
 				maxId = Math.Max(maxId, ((Artist)item).Id);
 			}
 
 			public Artist Add(string name)
 			{
-				Artist a = new Artist((maxId + 1), Util.GenerateRandomLongId(), name, this.fileEndian, iTunesLibrary);
+				Artist a = new Artist((maxId + 1), Util.GenerateRandomLongId(), name, this.endian, headLength);
 				this.Add(a);
 				return a;
 			}
@@ -1096,15 +1093,15 @@ namespace Syromex.iTunes
 			{
 			}
 
-			protected override IItem Parse(NodeContainer container)
+			protected override IItem NewItem(NodeContainer container)
 			{
-				return new Album(container, fileEndian, iTunesLibrary);
+				return new Album(container, endian, headLength);
 			}
 
 			public Album Add(string name, ulong trackId, string artist, string artist2)
 			{
 				int maxId = this.maxId + 1;
-				Album a = new Album(maxId, Util.GenerateRandomLongId(), trackId, name, this.fileEndian, artist, artist2, string.Empty, iTunesLibrary);
+				Album a = new Album(maxId, Util.GenerateRandomLongId(), trackId, name, this.endian, artist, artist2, string.Empty, headLength);
 				a.Kind = AlbumKind.Normal;
 				this.Add(a);
 				return a;
@@ -1113,15 +1110,14 @@ namespace Syromex.iTunes
 			public Album Add(string name, string url, AlbumKind kind)
 			{
 				int maxId = this.maxId + 1;
-				Album a = new Album(maxId, Util.GenerateRandomLongId(), 0, name, this.fileEndian, string.Empty, string.Empty, url, iTunesLibrary);
+				Album a = new Album(maxId, Util.GenerateRandomLongId(), 0, name, this.endian, string.Empty, string.Empty, url, headLength);
 				a.Kind = kind;
 				this.Add(a);
 				return a;
 			}
 
-			protected override void Add(IItem item)
+			protected override void ItemAdded(IItem item)
 			{
-				base.Add(item);
 				this.maxId = Math.Max(this.maxId, ((Album)item).Id);
 			}
 
