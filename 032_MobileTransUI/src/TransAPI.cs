@@ -7,7 +7,7 @@ namespace MobileTrans.UI
 {
 	// @interface Transface : NSObject
 	[BaseType (typeof(NSObject))]
-	interface Transface {
+	public interface Transface {
 		// -(void)addGroupFinishItemCount:(int)nGroupID;
 		[Export ("addGroupFinishItemCount:")]
 		void AddGroupFinishItemCount (int nGroupID);
