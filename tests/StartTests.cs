@@ -5,6 +5,7 @@ using Xunit;
 
 namespace MobileTrans.Tests
 {
+    [Collection("Console")]
     public class StartTests
     {
         [Fact]

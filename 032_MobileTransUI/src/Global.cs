@@ -93,5 +93,7 @@ namespace MobileTrans.UI
 		kFunctionOrderFrontPlace_EndCopy,
 		kFunctionOrderFrontPlace_MainMenuBeforeCopy,
 		kFunctionOrderFrontPlace_MainMenuAfterCopy,
+		Transfer,
+		Manual,
 	}
 }

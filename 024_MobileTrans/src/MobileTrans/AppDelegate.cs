@@ -1,17 +1,23 @@
 using MonoMac.Foundation;
 using MonoMac.AppKit;
 using MobileTrans.UI;
+using Product.Registration;
 
 namespace MobileTrans
 {
 	/// <summary>
 	/// The application's delegate. At launch it does the program's one-time setup, makes the native window
-	/// layer, gives it the program's delegate and shows its window.
+	/// layer, gives it the program's delegates and shows its window. It answers the program's registration
+	/// questions and holds the register window.
 	/// </summary>
 	[Register ("AppDelegate")]
 	public class AppDelegate : NSApplicationDelegate
 	{
 		Transface transUI;
+		readonly RegisterHandler registration = new RegisterHandler ();
+		RegisterCtl register;
+		// Where the register and buy windows were last ordered front from.
+		FunctionOrderFrontPlace registerPlace, buyPlace;
 
 		public override void FinishedLaunching (NSObject notification)
 		{
@@ -20,7 +26,37 @@ namespace MobileTrans
 			transUI = TransfaceBinding.Create ();
 			// With 024: a MainController, given transUI through InitializeComponent, and handed to the TransfaceHandler.
 			transUI.Delegate = new TransfaceHandler ();
+			transUI.CollectDelegate = new TransfaceDataCollectHandler ();
 			transUI.ConnectWindow.MakeKeyAndOrderFront (this);
+		}
+
+		public bool IsRegistered ()
+		{
+			return registration.IsRegistered ();
+		}
+
+		public string RegEmmail ()
+		{
+			return registration.RegEmail ();
+		}
+
+		public void SetRegisterPlace (FunctionOrderFrontPlace place)
+		{
+			registerPlace = place;
+		}
+
+		public void SetBuyPlace (FunctionOrderFrontPlace place)
+		{
+			buyPlace = place;
+		}
+
+		/// <summary>The register and about window, made when first shown, whose delegate answers from the registration store.</summary>
+		public RegisterCtl Register {
+			get {
+				if (register == null)
+					register = new RegisterCtl { Delegate = registration };
+				return register;
+			}
 		}
 	}
 }

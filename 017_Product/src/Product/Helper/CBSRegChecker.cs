@@ -1,11 +1,11 @@
 using System;
 using MonoMac.Foundation;
 using MonoMac.ObjCRuntime;
-using MonoMac.CoreGraphics;
 using System.ComponentModel;
 
 using Embedded;
 using ProductHelper_new;
+using CBSRegCheckResult = Syromex.CBS.RegCheckResult;
 
 namespace Product.Helper
 {

@@ -5,6 +5,7 @@ using MonoMac.AppKit;
 using MonoMac.ObjCRuntime;
 using Embedded;
 using Messaging = ProductHelper_new.Messaging;
+using CBSRegCheckType = Syromex.CBS.RegCheckType;
 
 namespace Product.Helper
 {

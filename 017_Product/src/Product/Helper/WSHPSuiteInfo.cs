@@ -1,7 +1,6 @@
 using System;
 using MonoMac.Foundation;
 using MonoMac.ObjCRuntime;
-using MonoMac.CoreGraphics;
 using System.ComponentModel;
 
 using Embedded;

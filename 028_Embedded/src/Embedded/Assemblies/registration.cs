@@ -3,12 +3,8 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Linq;
 
-using MonoMac.CoreAnimation;
-using MonoMac.CoreGraphics;
 using MonoMac.Foundation;
 using MonoMac.ObjCRuntime;
-using MonoMac.CoreLocation;
-using MonoMac.AddressBook;
 
 namespace Embedded.Assemblies {
 	[AttributeUsage (AttributeTargets.Class, AllowMultiple = false)]

@@ -1,0 +1,116 @@
+using System;
+using System.Reflection;
+using MonoMac.ObjCRuntime;
+
+namespace RegisterMgr
+{
+	/// <summary>
+	/// The message-send helpers that the binding generator writes beside this part's binding
+	/// (IMRegisterMgr): one per return and argument shape. Their sends go to the Objective-C runtime's
+	/// objc_msgSend, which under this source is the stand-in runtime of stubs/MonoMac.
+	/// </summary>
+	static class Messaging
+	{
+		internal static readonly Assembly this_assembly = typeof (Messaging).Assembly;
+
+		public static IntPtr IntPtr_objc_msgSend (IntPtr receiver, IntPtr selector)
+		{
+			return (IntPtr) LibObjC.FromNative (LibObjC.objc_msgSend (receiver, selector), typeof (IntPtr));
+		}
+
+		public static IntPtr IntPtr_objc_msgSendSuper (IntPtr receiver, IntPtr selector)
+		{
+			return (IntPtr) LibObjC.FromNative (LibObjC.objc_msgSendSuper (receiver, selector), typeof (IntPtr));
+		}
+
+		public static IntPtr IntPtr_objc_msgSend_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1)
+		{
+			return (IntPtr) LibObjC.FromNative (LibObjC.objc_msgSend (receiver, selector, arg1), typeof (IntPtr));
+		}
+
+		public static IntPtr IntPtr_objc_msgSendSuper_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1)
+		{
+			return (IntPtr) LibObjC.FromNative (LibObjC.objc_msgSendSuper (receiver, selector, arg1), typeof (IntPtr));
+		}
+
+		public static bool bool_objc_msgSend (IntPtr receiver, IntPtr selector)
+		{
+			return (bool) LibObjC.FromNative (LibObjC.objc_msgSend (receiver, selector), typeof (bool));
+		}
+
+		public static bool bool_objc_msgSendSuper (IntPtr receiver, IntPtr selector)
+		{
+			return (bool) LibObjC.FromNative (LibObjC.objc_msgSendSuper (receiver, selector), typeof (bool));
+		}
+
+		public static bool bool_objc_msgSend_IntPtr_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1, IntPtr arg2)
+		{
+			return (bool) LibObjC.FromNative (LibObjC.objc_msgSend (receiver, selector, arg1, arg2), typeof (bool));
+		}
+
+		public static bool bool_objc_msgSendSuper_IntPtr_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1, IntPtr arg2)
+		{
+			return (bool) LibObjC.FromNative (LibObjC.objc_msgSendSuper (receiver, selector, arg1, arg2), typeof (bool));
+		}
+
+		public static int int_objc_msgSend (IntPtr receiver, IntPtr selector)
+		{
+			return (int) LibObjC.FromNative (LibObjC.objc_msgSend (receiver, selector), typeof (int));
+		}
+
+		public static int int_objc_msgSendSuper (IntPtr receiver, IntPtr selector)
+		{
+			return (int) LibObjC.FromNative (LibObjC.objc_msgSendSuper (receiver, selector), typeof (int));
+		}
+
+		public static int int_objc_msgSend_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1)
+		{
+			return (int) LibObjC.FromNative (LibObjC.objc_msgSend (receiver, selector, arg1), typeof (int));
+		}
+
+		public static int int_objc_msgSendSuper_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1)
+		{
+			return (int) LibObjC.FromNative (LibObjC.objc_msgSendSuper (receiver, selector, arg1), typeof (int));
+		}
+
+		public static void void_objc_msgSend_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1)
+		{
+			LibObjC.objc_msgSend (receiver, selector, arg1);
+		}
+
+		public static void void_objc_msgSendSuper_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1)
+		{
+			LibObjC.objc_msgSendSuper (receiver, selector, arg1);
+		}
+
+		public static void void_objc_msgSend_IntPtr_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1, IntPtr arg2)
+		{
+			LibObjC.objc_msgSend (receiver, selector, arg1, arg2);
+		}
+
+		public static void void_objc_msgSendSuper_IntPtr_IntPtr (IntPtr receiver, IntPtr selector, IntPtr arg1, IntPtr arg2)
+		{
+			LibObjC.objc_msgSendSuper (receiver, selector, arg1, arg2);
+		}
+
+		public static void void_objc_msgSend_int (IntPtr receiver, IntPtr selector, int arg1)
+		{
+			LibObjC.objc_msgSend (receiver, selector, arg1);
+		}
+
+		public static void void_objc_msgSendSuper_int (IntPtr receiver, IntPtr selector, int arg1)
+		{
+			LibObjC.objc_msgSendSuper (receiver, selector, arg1);
+		}
+
+		public static void void_objc_msgSend_int_IntPtr (IntPtr receiver, IntPtr selector, int arg1, IntPtr arg2)
+		{
+			LibObjC.objc_msgSend (receiver, selector, arg1, arg2);
+		}
+
+		public static void void_objc_msgSendSuper_int_IntPtr (IntPtr receiver, IntPtr selector, int arg1, IntPtr arg2)
+		{
+			LibObjC.objc_msgSendSuper (receiver, selector, arg1, arg2);
+		}
+	}
+}
