@@ -31,6 +31,8 @@ namespace ZALRELIN.Device {
     StringBuilder errorSB;
     StringBuilder outputSB;
 
+    public AsyncProcessTask(ProcessStartInfo startInfo) : this(startInfo, null, null) { }
+
     /// <summary>
     ///   Initliazies a new instance of the <see cref="AsyncProcessTask"/> class
     /// </summary>

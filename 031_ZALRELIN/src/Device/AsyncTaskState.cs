@@ -1,4 +1,3 @@
-using Tasks;
 using System.Runtime.InteropServices;
 
 namespace ZALRELIN.Device

@@ -1,4 +1,3 @@
-using Tasks;
 
 namespace ZALRELIN.Device
 {

@@ -135,7 +135,7 @@ namespace ZALRELIN.Device
 				// started or is only waiting, since no worker will call DoComplete. The pool
 				// thread raises it instead, so Cancel never runs the completion handlers on the
 				// caller's thread.
-				if (m_State == AsyncTaskState.NotStart || m_State == AsyncTaskState.Waiting)
+				if (m_State == AsyncTaskState.None || m_State == AsyncTaskState.Waiting)
 				{
 					ThreadPool.QueueUserWorkItem((state) => DoComplete());
 				}

@@ -127,6 +127,9 @@ namespace ZALRELIN.Device {
     // ----------------------------------------------------------------------
     public class SyncItemCompletedEventArgs : SyncCompletedEventArgs {
         private SyncItemAction action;
+        public SyncItemCompletedEventArgs(object userState, object syncObject, SyncResult result)
+            : this(userState, syncObject, result, 0, string.Empty, SyncItemAction.None) {
+        }
         public SyncItemCompletedEventArgs(object userState, object syncObject, SyncResult result, int errorCode, string errorText, SyncItemAction action)
             : base(userState, syncObject, result, errorCode, errorText, null) {
             this.action = action;
@@ -297,6 +300,11 @@ namespace ZALRELIN.Device {
         public string Output {
             get {
                 return this.allInput.ToString();
+            }
+        }
+        public bool HandledOutput {
+            get {
+                return this.handledOutput;
             }
         }
     }

@@ -11,6 +11,9 @@ namespace ZALRELIN.Device {
 		/// フィールド：アイテム同期時ハンドラ
 		/// </summary>
 		private SyncItemCompletedHandler itemCompletedHandler;
+
+		public DummyAsyncTask(bool isSuccess) : this(isSuccess, (object)null) {
+		}
 		
 		/// <summary>
 		/// 構築

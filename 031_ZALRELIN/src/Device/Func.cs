@@ -1,5 +1,4 @@
 using System;
-using Tasks;
 
 namespace ZALRELIN.Device
 {

@@ -1,4 +1,3 @@
-using Tasks;
 
 namespace ZALRELIN.Device
 {
@@ -7,6 +6,11 @@ namespace ZALRELIN.Device
     /// </summary>
     public interface IAsyncReadLineTask : IAsyncTask
     {
+        /// <summary>
+        /// Whether a NewOutputLine handler was ever attached.
+        /// </summary>
+        bool HandledOutput { get; }
+
         /// <summary>
         /// 출력 스트림을 읽었을 때 발행 됩니다.
         /// </summary>

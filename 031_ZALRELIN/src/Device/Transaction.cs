@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
-using Tasks;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device

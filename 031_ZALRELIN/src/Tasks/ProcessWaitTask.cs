@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using ZALRELIN.Common;
+using ProcessWaitHandle = System.Diagnostics.Process;
 
 namespace ZALRELIN.Tasks
 {

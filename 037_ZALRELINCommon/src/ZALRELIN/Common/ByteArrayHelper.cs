@@ -34,5 +34,10 @@ namespace ZALRELIN.Common
             collection.CopyTo(items, 0);
             return items;
         }
+
+        public static bool CharInArray(this char c, char[] array)
+        {
+            return A.StringUtil.Contains(c, array);
+        }
     }
 }

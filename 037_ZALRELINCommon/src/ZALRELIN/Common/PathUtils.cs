@@ -31,7 +31,7 @@ namespace ZALRELIN.Common
             return ReplaceFileNameInvalidChars(fileName, '_');
         }
 
-        public static string ReplaceFileNameInvalidChars(string fileName, char replacement)
+        public static string ReplaceFileNameInvalidChars(this string fileName, char replacement)
         {
             return Replace(fileName, Path.GetInvalidFileNameChars(), replacement);
         }

@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using System.Threading;
+using Xunit;
+using ZALRELIN.Device;
+
+namespace MobileTrans.Tests
+{
+    public class AsyncTaskTests
+    {
+        static AsyncTask Child(List<string> log, string name, bool ok)
+        {
+            return new AsyncTask(delegate(AsyncTask t, object state)
+            {
+                t.OnProgress(50);
+                log.Add(name);
+                return ok;
+            }, null);
+        }
+
+        [Fact]
+        public void ATaskRunsItsChildrenStepByStepAndCompletes()
+        {
+            var log = new List<string>();
+            var steps = new List<TaskStep>();
+            var progress = new List<int>();
+            SyncCompletedEventArgs done = null;
+            var task = new AsyncTask(delegate(AsyncTask t, object state)
+            {
+                t.StepCount = 2;
+                bool ok = t.ExecuteTask(Child(log, "first", true), "copy", TaskStep.Prepare, 1d);
+                t.IncStep();
+                ok &= t.ExecuteTask(Child(log, "second", true), "scan", TaskStep.Upload, 1d);
+                t.IncStep();
+                return ok;
+            }, null, (sender, e) => done = e, "state");
+            task.StepChanged += (sender, e) => steps.Add(e.Value);
+            task.AsyncProgressChanged += (sender, e) => progress.Add(e.ProgressPercentage);
+
+            Assert.True(task.Start());
+            Assert.True(task.WaitDone(5000));
+
+            Assert.Equal(new[] { "first", "second" }, log);
+            Assert.Equal(new[] { TaskStep.Prepare, TaskStep.Upload }, steps.ToArray());
+            Assert.Equal(new[] { 25, 50, 75, 100 }, progress);
+            Assert.Equal(TaskCompletedStatus.Success, done.Status);
+            Assert.Equal("state", done.UserState);
+            Assert.Equal(AsyncTaskState.End, task.State);
+        }
+
+        [Fact]
+        public void CancellingATaskCancelsItsRunningChildAndEndsCancelled()
+        {
+            var childRunning = new ManualResetEvent(false);
+            var completed = new ManualResetEvent(false);
+            var child = new AsyncTask(delegate(AsyncTask t, object state)
+            {
+                childRunning.Set();
+                while (t.CanContinue)
+                    t.Sleep(10);
+                return true;
+            }, null);
+            SyncCompletedEventArgs done = null;
+            var task = new AsyncTask(delegate(AsyncTask t, object state)
+            {
+                return t.ExecuteTask(child);
+            }, null, (sender, e) => { done = e; completed.Set(); }, null);
+
+            task.Start();
+            Assert.True(childRunning.WaitOne(5000));
+            task.Cancel();
+
+            Assert.True(completed.WaitOne(5000));
+            Assert.Equal(TaskCompletedStatus.Cancelled, done.Status);
+            Assert.True(child.IsCancelled);
+            Assert.False(task.IsSuccessCompleted);
+        }
+
+        [Fact]
+        public void ASchedulerRunsQueuedTasksInOrderAndDropsOnesCancelledWhileQueued()
+        {
+            var log = new List<string>();
+            var scheduler = new SingleAsyncTaskScheduler();
+            var first = Child(log, "first", true);
+            var dropped = Child(log, "dropped", true);
+            var last = Child(log, "last", true);
+
+            scheduler.Suspend();
+            Assert.True(scheduler.Start(first));
+            Assert.True(scheduler.Start(dropped));
+            Assert.True(scheduler.Add(last));
+            Assert.True(last.Start());
+            dropped.Cancel();
+            Assert.Empty(log);
+            scheduler.Resume();
+
+            Assert.True(last.WaitDone(5000));
+            Assert.Equal(new[] { "first", "last" }, log);
+            Assert.True(first.IsSuccessCompleted);
+            Assert.False(dropped.IsStarted);
+        }
+
+        [Fact]
+        public void AFailingPartFailsTheSequenceAndTheRestDoNotRun()
+        {
+            var log = new List<string>();
+            var failing = new AsyncTask(delegate(AsyncTask t, object state)
+            {
+                t.ErrorText = "disk full";
+                return false;
+            }, null);
+            var multi = new MultiAsyncTask(null, null);
+            multi.Add(Child(log, "first", true));
+            multi.Add(failing);
+            var skipped = Child(log, "skipped", true);
+            multi.Add(skipped);
+
+            Assert.False(multi.Run());
+
+            Assert.Equal(new[] { "first" }, log);
+            Assert.Equal(TaskCompletedStatus.Failure, multi.CompletedStatus);
+            Assert.Equal("disk full", multi.ErrorText);
+            Assert.True(skipped.IsCompleted);
+            Assert.False(skipped.IsSuccess);
+        }
+    }
+}
