@@ -1,4 +1,5 @@
 using System;
+using ZALRELIN.Common;
 
 namespace System.IO
 {

@@ -5,7 +5,7 @@ namespace ZALRELIN.Device
     /// <summary>
     /// Com流适配器
     /// </summary>
-    public class ComStreamStorageAdapter : ComStreamStreamInfoAdapter, IComFileStorage
+    public class ComStreamStorageAdapter : ComStreamStreamInfoAdapter, IComFileStorage, IComStreamStorage
     {
         /// <summary>
         /// Every stream this adapter opens comes from this storage, whichever constructor was used.

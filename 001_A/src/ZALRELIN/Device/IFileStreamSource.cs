@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// A file that can be read as a stream.
+    /// </summary>
+    public interface IFileStreamSource : IFileInfo, IStreamSource, IDisposable
+    {
+    }
+}
