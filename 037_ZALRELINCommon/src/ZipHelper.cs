@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 
-using DORLAVIO.Zip;
-using DORLAVIO.Zip.Checksums;
+using ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Checksum;
 
 namespace ZALRELIN.Common
 {
@@ -569,12 +569,12 @@ namespace ZALRELIN.Common
 
                             if (entry.IsDirectory)
                             {
-                                m_DestPath.CreateDirectory(filePath);
+                                m_DestPath.GetDirStorage(filePath).Create();
 
                             }
                             else
                             {
-                                using (Stream outstream = m_DestPath.Create(filePath, FileOptions.SequentialScan))
+                                using (Stream outstream = m_DestPath.GetFileStorage(filePath).Create(FileOptions.SequentialScan))
                                 {
                                     // Zero-size entries skip the copy; the output file is still
                                     // created empty. This also keeps the weight off a zero
