@@ -108,6 +108,7 @@ namespace Syromex.Multimedia
     {
         MEDIA_FILE,
         SUB_PIC,
+        FILE_TYPE_UNKNOW,
     };
 
     public enum FileInfoType

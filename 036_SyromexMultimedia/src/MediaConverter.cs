@@ -9,6 +9,7 @@ namespace Syromex.Multimedia
 
     using Syromex.Multimedia.Interfaces;
     using Syromex.COM;
+    using VideoZoomMode = ZALRELIN.Device.EPVideoResizeStyle;
 
     public class MediaConverter : DisposableObject
     {

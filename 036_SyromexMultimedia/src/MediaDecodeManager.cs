@@ -2,7 +2,6 @@ using System;
 using Syromex.Multimedia.Interfaces;
 using System.Runtime.InteropServices;
 using Syromex.COM;
-using Syromex.Utility;
 
 namespace Syromex.Multimedia
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Syromex.Multimedia.Interfaces;
 using System.Runtime.InteropServices;
-using Syromex.Utility;
 
 namespace Syromex.Multimedia
 {

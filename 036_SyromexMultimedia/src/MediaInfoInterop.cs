@@ -191,7 +191,9 @@ namespace Syromex.Multimedia
     {
         NONE,
         SUBTITLE,
-        KARAOKE
+        KARAOKE,
+        Internal,
+        External
     };
 
     [Guid("19AA3E06-9722-4c83-98D1-0E398446B34A")]

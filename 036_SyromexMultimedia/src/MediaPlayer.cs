@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
-using Syromex.Interop.COM;
 using Syromex.COM;
 using Syromex.Multimedia.Interfaces;
 
@@ -55,11 +54,11 @@ namespace Syromex.Multimedia
 			int hr = WSInterfaceFactory.CreateInstance(
 				clsid,
 				null,
-				(int) tagCLSCTX.CLSCTX_INPROC_SERVER,
+				(int) CLSCTX.INPROC_SERVER,
 				mmids.IID_IMediaPlayer,
 				out penginePtr);
 			// Anything other than S_OK, including other success codes, is treated as a failure.
-			if (hr != RESULT.S_OK)
+			if (hr != (int) HResult.S_OK)
 				throw new CreateInterfaceException(clsid, hr);
 
 			//get player interface instance

@@ -2,6 +2,8 @@ using System;
 using Syromex.Multimedia.Interfaces;
 using System.Runtime.InteropServices;
 using System.Drawing;
+using VideoZoomMode = ZALRELIN.Device.EPVideoResizeStyle;
+using VideoInterpolationMode = ZALRELIN.Device.EPVideoInterpolationStyle;
 
 namespace Syromex.Multimedia
 {

@@ -7,7 +7,7 @@ using A;
 namespace System
 {
     [VSK]
-    public static class StringUtils
+    public static partial class StringUtils
     {
         #region 大小写
 

@@ -1,5 +1,9 @@
 using System;
 using System.Diagnostics;
+using VideoZoomMode = ZALRELIN.Device.EPVideoResizeStyle;
+using VideoInterpolationMode = ZALRELIN.Device.EPVideoInterpolationStyle;
+using MPEGFormat = ZALRELIN.Device.EPMPEGFormat;
+using TVNorm = ZALRELIN.Device.EPTVNorm;
 
 namespace Syromex.Multimedia.Converter
 {

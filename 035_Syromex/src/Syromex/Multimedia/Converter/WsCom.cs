@@ -8,22 +8,27 @@ namespace Syromex.Multimedia.Converter
     using Syromex.COM;
     using System.Drawing.Imaging;
     using SolroTor;
+    using NativeMethods = SolroTor.NativeMethods;
     using System.IO;
     using System.Windows.Forms;
     using System.Collections.Generic;
+    using VideoZoomMode = ZALRELIN.Device.EPVideoResizeStyle;
+    using VideoInterpolationMode = ZALRELIN.Device.EPVideoInterpolationStyle;
+    using MPEGFormat = ZALRELIN.Device.EPMPEGFormat;
+    using TVNorm = ZALRELIN.Device.EPTVNorm;
 
     /// <summary>
     /// Entry point of the out-of-process COM server. It runs a Windows Forms message loop until the
     /// last COM client releases, then exits.
     /// </summary>
-    static class Program
+    public static class Program
     {
         /// <summary>
         /// Runs as MTA, so incoming COM calls may arrive on any pool thread and are not serialised
         /// through the message loop. Shared state in the server objects must cope with that.
         /// </summary>
         [MTAThread]
-        static void Main(string[] args)
+        public static void Main(string[] args)
         {
             // Stops Windows from showing critical-error, crash and missing-file dialogs. A
             // background server with no user has no one to dismiss them, so without this it could
