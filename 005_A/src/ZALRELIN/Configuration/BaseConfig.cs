@@ -50,6 +50,10 @@ namespace ZALRELIN.Configuration
         {
             get { return myAppDataPath; }
         }
+
+        public const string ZipFileExtensionName = "zip";
+        /// <summary>The extension of an uploaded log file, the zip of the data folder.</summary>
+        public const string LogFileExtensionName = ZipFileExtensionName;
         
         public static BaseConfig Instance 
         { 

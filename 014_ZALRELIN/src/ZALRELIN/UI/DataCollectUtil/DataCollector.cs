@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Syromex.AppFramework.Collect;
+using Syromex.NORNELIX;
 using ZALRELIN.Common;
 using System.Reflection;
 using ZALRELIN.Common.Res;
@@ -297,7 +297,7 @@ namespace ZALRELIN.UI.DataCollectUtil
                     {
                         // Each array property becomes one nested object. Every element is appended
                         // under the same property name, so keys repeat within that object.
-                        NorneLixObject wobj = _wunit.CreateObject();
+                        NorneLixObject wobj = _wunit.CreateObjectArray();
                         Array arr = (Array)pi.GetValue(item, null);
 
                         if (arr != null)
