@@ -4,6 +4,7 @@ using System.Collections;
 using System.Globalization;
 using System.Drawing;
 
+using App.Embedded;
 using ZALRELIN.Configuration;
 
 namespace ZALRELIN.Device
@@ -26,7 +27,7 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 平台类型
         /// </summary>
-        OSPlatform osPlatform;
+        PlatformKind osPlatform;
 
         /// <summary>
         /// 操作系统版本
@@ -91,7 +92,7 @@ namespace ZALRELIN.Device
                 Brand = baseInfo.Brand;
             if (!string.IsNullOrEmpty(baseInfo.Model))
                 Model = baseInfo.Model;
-            if (baseInfo.OSPlatform != OSPlatform.Unknown)
+            if (baseInfo.OSPlatform != PlatformKind.Unknown)
                 OSPlatform = baseInfo.OSPlatform;
             // Alias and SerialNumber are filled only when still empty, so values already present
             // win over the base info.
@@ -384,7 +385,7 @@ namespace ZALRELIN.Device
             {
                 string model = value;
                 // 过滤型号中的厂商和品牌
-                if (osPlatform == OSPlatform.PocketPC2003)
+                if (osPlatform == PlatformKind.Windows)
                 {
                     string brand = Brand;
                     string manu = Manufacturer;
@@ -498,7 +499,7 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 平台类型
         /// </summary>
-        public OSPlatform OSPlatform
+        public PlatformKind OSPlatform
         {
             get
             {
@@ -792,6 +793,11 @@ namespace ZALRELIN.Device
         public MobileSyncSupports SyncSupports
         {
             get { return MobileSyncSupports.Read; }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
         }
 
         public event SyncCompletedHandler Loaded;

@@ -1,6 +1,5 @@
 using System;
 
-using ZALRELIN.Utility;
 
 namespace ZALRELIN.Device
 {
@@ -19,18 +18,6 @@ namespace ZALRELIN.Device
     {
         long SDSize { get; }
         long SDExtSize { get; }
-    }
-
-    /// <summary>
-    /// Local is 4, after the three kinds of device storage.
-    /// </summary>
-    public enum StoreMedium
-    {
-        Unknown = 0,
-        Memory = 1,
-        SDCard = 2,
-        BuiltinCard = 3,
-        Local = 4
     }
 
     /// <summary>

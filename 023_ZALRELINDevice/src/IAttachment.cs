@@ -1,6 +1,4 @@
 using System.Drawing;
-using StreamHelper;
-using ZALRELIN.Device.Utility;
 
 namespace ZALRELIN.Device
 {

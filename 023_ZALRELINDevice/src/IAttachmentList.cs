@@ -1,7 +1,5 @@
 using System.Collections;
 
-using ZALRELIN.Device.Utility;
-using StreamHelper;
 
 namespace ZALRELIN.Device
 {

@@ -1,5 +1,4 @@
 using System;
-using ZALRELIN.Device.Utility;
 
 namespace ZALRELIN.Device
 {

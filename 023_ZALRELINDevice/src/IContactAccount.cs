@@ -21,7 +21,7 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 账号类型
         /// </summary>
-        DevAccountKind Kind { get; }
+        AccountKind Kind { get; }
 
         /// <summary>
         /// 能否添加联系人到此账号

@@ -1,5 +1,4 @@
 using System;
-using ZALRELIN.Utility;
 
 namespace ZALRELIN.Device
 {
@@ -47,11 +46,6 @@ namespace ZALRELIN.Device
         Auto = 0,
         GivenFamilyName = 1,
         FamilyGivenName = 2,
-    }
-
-    public interface IContactManager
-    {
-        IContactList Contacts { get; }
     }
 
 }

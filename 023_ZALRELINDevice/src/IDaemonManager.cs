@@ -1,7 +1,4 @@
 using System;
-using StreamHelper;
-using ZALRELIN.Device.MobileDevice;
-using ZALRELIN.Device.Utility;
 
 namespace ZALRELIN.Device
 {

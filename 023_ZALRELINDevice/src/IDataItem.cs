@@ -1,4 +1,3 @@
-using ZALRELIN.Utility;
 
 namespace ZALRELIN.Device
 {
@@ -8,11 +7,6 @@ namespace ZALRELIN.Device
     public interface IStringIdKeyDataItem
     {
         string Id { get; }
-    }
-
-    public interface IIntIdKeyDataItem
-    {
-        int Id { get; }
     }
 
     public interface IRWIntIdKeyDataItem 

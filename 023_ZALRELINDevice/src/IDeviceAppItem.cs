@@ -1,6 +1,4 @@
 using System;
-using StreamHelper;
-using ZALRELIN.Device.Utility;
 
 namespace ZALRELIN.Device
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Xml.Serialization;
-using ZALRELIN.Device.Utility;
+using App.Embedded;
 
 namespace ZALRELIN.Device
 {
@@ -21,7 +21,7 @@ namespace ZALRELIN.Device
 
         string Model { get; }
 
-        DeviceOSPlatform OSPlatform { get; }
+        PlatformKind OSPlatform { get; }
 
         string DisplayName { get; }
 

@@ -1,5 +1,3 @@
-using ZALRELIN.Device.Utility;
-using StreamHelper;
 
 namespace ZALRELIN.Device
 {

@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.IO;
-using ZALRELIN.Device.Utility;
 
 namespace ZALRELIN.Device
 {
@@ -22,7 +21,7 @@ namespace ZALRELIN.Device
         /// <param name="completed"></param>
         /// <param name="userState"></param>
         /// <returns></returns>
-        IAsyncTask PutFile(string deviceFile, StreamHelper.IStreamSource sourceStream, SyncCompletedHandler completed, object userState);
+        IAsyncTask PutFile(string deviceFile, IStreamSource sourceStream, SyncCompletedHandler completed, object userState);
 
         /// <summary>
         /// 下载文件
@@ -32,7 +31,7 @@ namespace ZALRELIN.Device
         /// <param name="completed"></param>
         /// <param name="userState"></param>
         /// <returns></returns>
-        IAsyncTask GetFile(string deviceFile, StreamHelper.IStreamStorage destStream, SyncCompletedHandler completed, object userState);
+        IAsyncTask GetFile(string deviceFile, IStreamStorage destStream, SyncCompletedHandler completed, object userState);
 
         /// <summary>
         /// 打开设备上的文件流
@@ -147,7 +146,7 @@ namespace ZALRELIN.Device
         /// <param name="completed">取得缩略图完成时的回调方法</param>
         /// <param name="userState">回调参数</param>
         /// <returns></returns>
-        IAsyncTask GetThumbnail(StreamHelper.IStreamStorage storage, string deviceFile, Size resolution, SyncCompletedHandler completed, object userState);
+        IAsyncTask GetThumbnail(IStreamStorage storage, string deviceFile, Size resolution, SyncCompletedHandler completed, object userState);
 
         /// <summary>
         /// 搜索关键字匹配的文件。

@@ -1,8 +1,6 @@
 using System.Drawing;
 using System.IO;
 
-using StreamHelper;
-using ZALRELIN.Device.Utility;
 
 namespace ZALRELIN.Device
 {

@@ -1,5 +1,3 @@
-using StreamHelper;
-using ZALRELIN.Device.Utility;
 
 namespace ZALRELIN.Device
 {

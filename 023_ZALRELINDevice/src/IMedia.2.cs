@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
  
-using ZALRELIN.Utility;
 
 namespace ZALRELIN.Device
 {   
@@ -28,12 +27,7 @@ namespace ZALRELIN.Device
         IsMovingPlace = 1 << 6,
     }    
 
-    public interface IFileMedia
-    {
-        string Path { get; }
-    }
-
-    public interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync
+    public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync
     {
         MediaType MediaType { get; }
 
@@ -71,7 +65,7 @@ namespace ZALRELIN.Device
         double Duration { get; }
     }
 
-    public interface IPlayableMediaList : ICollection
+    public interface IPlayableMediaList : System.Collections.ICollection
     {
         /// <summary>
         /// The category given here decides where the new media is placed on the device.

@@ -1,12 +1,10 @@
-using StreamHelper;
-using ZALRELIN.Device.Utility;
 
 namespace ZALRELIN.Device
 {
     /// <summary>
     /// File media with a category.
     /// </summary>
-    public interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync
+    public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync
     {
         /// <summary>
         /// Category of this media.

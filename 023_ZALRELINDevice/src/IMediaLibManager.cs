@@ -1,4 +1,3 @@
-using ZALRELIN.Device.Utility;
 
 namespace ZALRELIN.Device
 {

@@ -1,7 +1,4 @@
 using System;
-using Bson.WitDictionary;
-using ZALRELIN.ComponentModel;
-using ZALRELIN.Utility;
 
 namespace ZALRELIN.Device
 {

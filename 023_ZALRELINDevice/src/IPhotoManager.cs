@@ -1,6 +1,5 @@
 using System;
 
-using ZALRELIN.Utility;
 
 namespace ZALRELIN.Device
 {

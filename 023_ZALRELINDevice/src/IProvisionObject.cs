@@ -1,4 +1,3 @@
-using ZALRELIN.Utility;
 
 namespace  ZALRELIN.Device
 {

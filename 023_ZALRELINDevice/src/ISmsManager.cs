@@ -2,16 +2,10 @@ using System;
 using System.Collections.Generic;
 
 using System.Collections;
-using ZALRELIN.Utility;
 using System.ComponentModel;
 
 namespace ZALRELIN.Device
 {
-    public interface IMsgItem
-    {
-        SmsSendState State { get; set; }
-    }
-
     public interface ISmsItem : IMsgItem, IDataItem, IIntIdKeyDataItem, IMobileItemSync
     {
         IAttachmentList Attachments { get; }

@@ -1,5 +1,3 @@
-using ZALRELIN.Utility;
-using ZALRELIN.ComponentModel;
 
 namespace ZALRELIN.Device
 {

@@ -9,17 +9,20 @@ namespace ZALRELIN.Device
         /// 未知存储类型。
         /// </summary>
         Unknown = 0,
+        Memory = 1,
+        SDCard = 2,
+        BuiltinCard = 3,
         /// <summary>
-        /// 本地存储。
+        /// 本地存储。Local is 4, after the three kinds of device storage.
         /// </summary>
-        Local = 1,
+        Local = 4,
         /// <summary>
         /// 云存储。
         /// </summary>
-        Cloud = 2,
+        Cloud = 5,
         /// <summary>
         /// SIM卡存储。
         /// </summary>
-        SIM = 3
+        SIM = 6
     }
 }

@@ -17,7 +17,14 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 	Battery status is changed.
         /// </summary>
-        BatteryStatusChanged = 0
+        BatteryStatusChanged = 0,
+
+        /// <summary>
+        /// 	Battery level reached low, normal or ok.
+        /// </summary>
+        low = 2,
+        normal = 3,
+        ok = 4
     }
 
     /// <summary>
@@ -55,7 +62,14 @@ namespace ZALRELIN.Device
         /// 	any failure but it do cause slower speed of middle-level battery support
         /// 	than high level battery support.
         /// </remarks>
-        Normal = 2
+        Normal = 2,
+
+        /// <summary>
+        /// 	Charging state: on charge, on battery, on external power.
+        /// </summary>
+        Charging = 5,
+        Discharging = 6,
+        External = 7
     }
 
     /// <summary>
@@ -71,7 +85,14 @@ namespace ZALRELIN.Device
         /// <summary>
         /// Accept incoming call.
         /// </summary>
-        Accept = 1
+        Accept = 1,
+
+        /// <summary>
+        /// An incoming call; Hangup and Answering are Disconnect and Accept.
+        /// </summary>
+        CallIn = 2,
+        Hangup = Disconnect,
+        Answering = Accept
     }
 
     /// <summary>

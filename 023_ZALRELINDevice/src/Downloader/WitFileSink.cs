@@ -1,7 +1,5 @@
 using System;
 
-using ZALRELIN.Utility;
-using ZALRELIN.ComponentModel;
 
 
 namespace ZALRELIN.Device.Downloader

@@ -8,7 +8,6 @@ using System.IO;
 using App.Embedded;
 using ZALRELIN.Common;
 using ZALRELIN.Device.Interop;
-using ZALRELIN.Device.Tasks;
 
 namespace ZALRELIN.Device
 {
