@@ -117,8 +117,8 @@ namespace ZALRELIN.Device
         /// </summary>
         public bool Exists
         {
-            // A null media, or any state other than Loaded or Sync, is reported as not existing.
-            get { return _DestMedia != null && (_DestMedia.ItemState == DataItemState.Loaded || _DestMedia.ItemState == DataItemState.Sync); }
+            // A null media, or an item that is not on the device (unchanged or modified), is reported as not existing.
+            get { return _DestMedia != null && (_DestMedia.ItemState == DataItemState.Unchanged || _DestMedia.ItemState == DataItemState.Modified); }
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace ZALRELIN.Device
             // only in case throw on Add.
             var extensions = new Dictionary<string, bool>();
             foreach (var item in This.SupportFileExtensions)
-                extensions.Add( item.SafeToLower() , true);
+                extensions.Add( StringUtils.SafeToLower(item) , true);
             return extensions;
         }
 

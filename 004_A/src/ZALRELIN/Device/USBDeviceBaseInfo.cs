@@ -232,7 +232,7 @@ namespace ZALRELIN.Device
             {
 				// No firmware version is read on this path, so OSVersion is never set from it
 				// here.
-				var mtpDevice = MtpDeviceManager.GetTmpMtpDeviceByID(node.WpdId, DeviceInitMode.LocalOnly);
+				var mtpDevice = MtpDeviceManager.GetTmpMtpDeviceByID(node.WpdId, 1);
                 if (mtpDevice != null)
                 {
                     manufacturer = mtpDevice.Manufacturer;
