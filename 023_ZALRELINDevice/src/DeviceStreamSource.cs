@@ -181,9 +181,9 @@ namespace ZALRELIN.Device
         /// </summary>
         public bool Exists
         {
-            // Only the Loaded and Sync item states count as existing. Any other state, or a null
-            // source, reports false.
-            get { return _Source != null && (_Source.ItemState == DataItemState.Loaded || _Source.ItemState == DataItemState.Sync); }
+            // Only items on the device, unchanged or modified since, count as existing. Any other
+            // state, or a null source, reports false.
+            get { return _Source != null && (_Source.ItemState == DataItemState.Unchanged || _Source.ItemState == DataItemState.Modified); }
         }
 
         /// <summary>
@@ -242,7 +242,7 @@ namespace ZALRELIN.Device
 
                     // The cached copy is built from the first opened stream. It serves every later
                     // OpenRead, whatever options those later calls pass.
-                    _MemoryStreamSource = streamSource = new StreamSource(stream.Buffered(options), true);
+                    _MemoryStreamSource = streamSource = new StreamSource(FullBufferedStream.Buffered(stream, options), true);
                 }
                 // Each call gets its own stream from the shared cached source.
                 return streamSource.OpenRead(options);

@@ -16,6 +16,8 @@ namespace ZALRELIN.Device
 		//新建文件错误
 		FileCreate,
 		AccessDenied,//文件被打开或被占用
-		TooManyOpenFiles
+		TooManyOpenFiles,
+		AlreadyExists,
+		NotSupported
 	}
 }
