@@ -7,6 +7,7 @@ namespace ZALRELIN.Device
         /// </summary>
         Tentative = 0,
         Confirmed = 1,
-        Cancelled = 2
+        Cancelled = 2,
+        NeedsAction = 3
     }
 }

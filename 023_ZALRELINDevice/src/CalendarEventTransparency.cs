@@ -9,6 +9,10 @@ namespace ZALRELIN.Device
         /// Busy is 0, so an unset field reads as Busy.
         /// </summary>
         Busy = 0,
-        Free = 1
+        Free = 1,
+        /// <summary>
+        /// Not read from the store.
+        /// </summary>
+        Unknown = 2
     }
 }

@@ -28,7 +28,7 @@ namespace Embedded
 
         public CoreDataCallRecord(ZALRELIN.Device.ICallItem call, ZALRELIN.Device.BaseCalllogRecord record, string countryCode)
         {
-            this.ZANSWERED = (record.duration.TotalMilliseconds > 0) && ((record.calltype == ZALRELIN.Device.CallType.Incoming) || (record.calltype == ZALRELIN.Device.CallType.Outgoing)) ? 1 : 0;
+            this.ZANSWERED = (record.duration.TotalMilliseconds > 0) && ((record.calltype == ZALRELIN.Device.CallType.InAccept) || (record.calltype == ZALRELIN.Device.CallType.OutAccept)) ? 1 : 0;
             this.ZCALLTYPE = 1;
             // ZDATE is built by adding the seconds value from ToEpoch2001 to a UTC 1970-01-01
             // base.
@@ -41,9 +41,9 @@ namespace Embedded
             // same call still have distinct ids.
             this.ZUNIQUE_ID = System.Guid.NewGuid().ToString().ToUpper();
             this.ZREAD = call.Read ? 1 : 0;
-            this.ZANSWERED = (call.CallType == ZALRELIN.Device.CallType.Incoming) ? 1 : 0;
-            // Both ordinary and VoIP outgoing calls count as originated.
-            this.ZORIGINATED = (call.CallType == ZALRELIN.Device.CallType.Outgoing || call.CallType == ZALRELIN.Device.CallType.VoipOutgoing) ? 1 : 0;
+            this.ZANSWERED = (call.CallType == ZALRELIN.Device.CallType.InAccept) ? 1 : 0;
+            // Outgoing calls, answered or not, count as originated.
+            this.ZORIGINATED = (call.CallType == ZALRELIN.Device.CallType.OutAccept || call.CallType == ZALRELIN.Device.CallType.OutMissed) ? 1 : 0;
             this.Z_ENT = 2;
             this.Z_OPT = 1;
             // The location text comes from the shared string table at a fixed byte offset.

@@ -12,70 +12,70 @@ namespace Syromex.IOSDatabase.Calendars
         public const string CALENDARDB = "Calendar.sqlitedb";
         public const string EXTRASDB = "Extras.db";
         /// <summary>
-        /// Maps the numeric frequency column to a repeat type; any value outside 1 to 4 gives NONE.
+        /// Maps the numeric frequency column to a repeat type; any value outside 1 to 4 gives None.
         /// Interval and specifier only matter for frequency 2.
         /// </summary>
         public static CalendarEventRepeatType GetCalendarEventRepeatType(int frequencyValue, int interval = 1, string specifier = "")
         {
-            CalendarEventRepeatType repeat = CalendarEventRepeatType.NONE;
+            CalendarEventRepeatType repeat = CalendarEventRepeatType.None;
             switch (frequencyValue)
             {
                 case 1:
-                    repeat = CalendarEventRepeatType.DAY;
+                    repeat = CalendarEventRepeatType.EveryDay;
                     break;
                 case 2:
                     // Interval 2 wins over the specifier, so a weekly rule with interval 2 is
-                    // EVERY_2_WEEK even when specifier is "monthlyday".
+                    // EveryTwoWeeks even when specifier is "monthlyday".
                     if (interval == 2)
                     {
-                        repeat = CalendarEventRepeatType.EVERY_2_WEEK;
+                        repeat = CalendarEventRepeatType.EveryTwoWeeks;
                     }
                     else if (specifier == "monthlyday")
                     {
-                        repeat = CalendarEventRepeatType.MONTHLY_BY_DAY;
+                        repeat = CalendarEventRepeatType.EveryWorkingDay;
                     }
                     else
                     {
-                        repeat = CalendarEventRepeatType.WEEK;
+                        repeat = CalendarEventRepeatType.EveryWeek;
                     }
                     break;
                 case 3:
-                    repeat = CalendarEventRepeatType.MONTH;
+                    repeat = CalendarEventRepeatType.EveryMonth;
                     break;
                 case 4:
-                    repeat = CalendarEventRepeatType.YEAR;
+                    repeat = CalendarEventRepeatType.EveryYear;
                     break;
                 default:
-                    repeat = CalendarEventRepeatType.NONE;
+                    repeat = CalendarEventRepeatType.None;
                     break;
             }
             return repeat;
         }
 
         /// <summary>
-        /// Maps the string frequency form to a repeat type; a null or unknown frequency gives NONE.
+        /// Maps the string frequency form to a repeat type; a null or unknown frequency gives None.
         /// </summary>
         public static CalendarEventRepeatType GetCalendarEventRepeatType(string frequency, int interval = 1, string[] days = null, int[] daysfreq = null)
         {
-            CalendarEventRepeatType repeat = CalendarEventRepeatType.NONE;
+            CalendarEventRepeatType repeat = CalendarEventRepeatType.None;
             if (frequency != null)
             {
                 switch (frequency)
                 {
                     case "org.gregorian.Day":
-                        repeat = CalendarEventRepeatType.DAY;
+                        repeat = CalendarEventRepeatType.EveryDay;
                         break;
                     case "org.gregorian.Week":
-                        // Weekly rules with an interval other than 1 or 2 keep NONE.
+                        // Weekly rules with an interval other than 1 or 2 keep None.
                         if (interval == 2)
                         {
-                            repeat = CalendarEventRepeatType.EVERY_2_WEEK;
+                            repeat = CalendarEventRepeatType.EveryTwoWeeks;
                         }
                         else if (interval == 1)
                         {
-                            // MONTHLY_BY_DAY needs exactly five days, all of them in WORKINGDAYS,
+                            // EveryWorkingDay needs exactly five days, all of them in WORKINGDAYS,
                             // and five day frequencies. Five days that include a weekend day give
-                            // NONE, not WEEK; any other count of days gives WEEK.
+                            // None, not EveryWeek; any other count of days gives EveryWeek.
                             if (days != null && days.Length == 5 && daysfreq != null && daysfreq.Length == 5)
                             {
                                 bool weekday = true;
@@ -93,35 +93,35 @@ namespace Syromex.IOSDatabase.Calendars
 
                                 if (weekday)
                                 {
-                                    repeat = CalendarEventRepeatType.MONTHLY_BY_DAY;
+                                    repeat = CalendarEventRepeatType.EveryWorkingDay;
                                 }
                             }
                             else
                             {
-                                repeat = CalendarEventRepeatType.WEEK;
+                                repeat = CalendarEventRepeatType.EveryWeek;
                             }
                         }
                         break;
                     case "org.gregorian.Month":
-                        repeat = CalendarEventRepeatType.MONTH;
+                        repeat = CalendarEventRepeatType.EveryMonth;
                         break;
                     case "org.gregorian.Year":
-                        repeat = CalendarEventRepeatType.YEAR;
+                        repeat = CalendarEventRepeatType.EveryYear;
                         break;
                     default:
-                        repeat = CalendarEventRepeatType.NONE;
+                        repeat = CalendarEventRepeatType.None;
                         break;
                 }
             }
             else
             {
-                repeat = CalendarEventRepeatType.NONE;
+                repeat = CalendarEventRepeatType.None;
             }
             return repeat;
         }
 
         /// <summary>
-        /// MONTHLY_BY_DAY is absent here, so it maps to 0 just like NONE. The numeric form
+        /// EveryWorkingDay is absent here, so it maps to 0 just like None. The numeric form
         /// therefore cannot round-trip it, while the string form can.
         /// </summary>
         public static int GetCalendarEventRepeatTypeValue(CalendarEventRepeatType repeat)
@@ -129,19 +129,19 @@ namespace Syromex.IOSDatabase.Calendars
             int repeatType = 0;
             switch (repeat)
             {
-                case CalendarEventRepeatType.DAY:
+                case CalendarEventRepeatType.EveryDay:
                     repeatType = 1;
                     break;
-                case CalendarEventRepeatType.WEEK:
+                case CalendarEventRepeatType.EveryWeek:
                 // Both weekly kinds share 2. The every-two-weeks meaning is carried only by an
                 // interval of 2, which GetCalendarEventRepeatType reads back.
-                case CalendarEventRepeatType.EVERY_2_WEEK:
+                case CalendarEventRepeatType.EveryTwoWeeks:
                     repeatType = 2;
                     break;
-                case CalendarEventRepeatType.MONTH:
+                case CalendarEventRepeatType.EveryMonth:
                     repeatType = 3;
                     break;
-                case CalendarEventRepeatType.YEAR:
+                case CalendarEventRepeatType.EveryYear:
                     repeatType = 4;
                     break;
                 default:
@@ -156,20 +156,20 @@ namespace Syromex.IOSDatabase.Calendars
             string repeatString = string.Empty;
             switch (repeat)
             {
-                case CalendarEventRepeatType.DAY:
+                case CalendarEventRepeatType.EveryDay:
                     repeatString = "org.gregorian.Day";
                     break;
-                case CalendarEventRepeatType.WEEK:
+                case CalendarEventRepeatType.EveryWeek:
                 // All three weekly kinds share one string, so the distinction must come from the
                 // interval and the day lists.
-                case CalendarEventRepeatType.MONTHLY_BY_DAY:
-                case CalendarEventRepeatType.EVERY_2_WEEK:
+                case CalendarEventRepeatType.EveryWorkingDay:
+                case CalendarEventRepeatType.EveryTwoWeeks:
                     repeatString = "org.gregorian.Week";
                     break;
-                case CalendarEventRepeatType.MONTH:
+                case CalendarEventRepeatType.EveryMonth:
                     repeatString = "org.gregorian.Month";
                     break;
-                case CalendarEventRepeatType.YEAR:
+                case CalendarEventRepeatType.EveryYear:
                     repeatString = "org.gregorian.Year";
                     break;
                 default:

@@ -222,26 +222,26 @@ namespace Syromex.IOSDatabase.Calendars
 
             switch (repeatType)
             {
-                case CalendarEventRepeatType.Daily:
-                case CalendarEventRepeatType.Everyday:
+                case CalendarEventRepeatType.EveryDay:
+                case CalendarEventRepeatType.EveryWorkingDay:
                     {
                         date = date.AddSeconds(seconds * offset);
                     }
                     break;
 
-                case CalendarEventRepeatType.Weekly:
+                case CalendarEventRepeatType.EveryWeek:
                     {
                         date = date.AddSeconds(seconds * 7 * offset);
                     }
                     break;
 
-                case CalendarEventRepeatType.Monthly:
+                case CalendarEventRepeatType.EveryMonth:
                     {
                         date = date.AddSeconds(seconds * 31 * offset);
                     }
                     break;
 
-                case CalendarEventRepeatType.Yearly:
+                case CalendarEventRepeatType.EveryYear:
                     {
                         date = date.AddSeconds(seconds * 365 * offset);
                     }
@@ -466,7 +466,7 @@ namespace Syromex.IOSDatabase.Calendars
                         new SQLiteParameter("@end_date"),
                         new SQLiteParameter("@UUID", Guid.NewGuid().ToString().ToUpper()), 
                         new SQLiteParameter("@owner_id", calendarEventId), 
-                        new SQLiteParameter("@interval", calendarEvent.Repeat != CalendarEventRepeatType.Everytwoweeks ? 1 : 2)
+                        new SQLiteParameter("@interval", calendarEvent.Repeat != CalendarEventRepeatType.EveryTwoWeeks ? 1 : 2)
                     };
 
                     // An unset until date is written as NULL rather than as the epoch value of
@@ -594,7 +594,7 @@ namespace Syromex.IOSDatabase.Calendars
                     }
 
                     // Caps generation at two years from today, so a far-off or unbounded rule
-                    // cannot make the loop write rows without end. Daily from today gives about
+                    // cannot make the loop write rows without end. Every day from today gives about
                     // 731 rows.
                     if (tempUntilTime > DateTime.Today.AddYears(2))
                     {
@@ -629,34 +629,34 @@ namespace Syromex.IOSDatabase.Calendars
 
                         switch (calendarEvent.Repeat)
                         {
-                            case CalendarEventRepeatType.Daily:
+                            case CalendarEventRepeatType.EveryDay:
                                 tempStartTime = tempStartTime.AddDays(1);
                                 tempEndTime = tempEndTime.AddDays(1);
                                 break;
 
-                            case CalendarEventRepeatType.Weekly:
+                            case CalendarEventRepeatType.EveryWeek:
                                 tempStartTime = tempStartTime.AddDays(7);
                                 tempEndTime = tempEndTime.AddDays(7);
                                 break;
 
-                            case CalendarEventRepeatType.Everytwoweeks:
+                            case CalendarEventRepeatType.EveryTwoWeeks:
                                 tempStartTime = tempStartTime.AddDays(14);
                                 tempEndTime = tempEndTime.AddDays(14);
                                 break;
 
-                            case CalendarEventRepeatType.Monthly:
+                            case CalendarEventRepeatType.EveryMonth:
                                 tempStartTime = tempStartTime.AddMonths(1);
                                 tempEndTime = tempEndTime.AddMonths(1);
                                 break;
 
-                            case CalendarEventRepeatType.Yearly:
+                            case CalendarEventRepeatType.EveryYear:
                                 tempStartTime = tempStartTime.AddYears(1);
                                 tempEndTime = tempEndTime.AddYears(1);
                                 break;
 
                             // Repeat types with no step here end the loop after the first row, and
-                            // the method reports false for them. Everyday is one such type, even
-                            // though GetRepeatEndDateTime treats it like Daily.
+                            // the method reports false for them. EveryWorkingDay is one such type, even
+                            // though GetRepeatEndDateTime treats it like EveryDay.
                             default:
                                 repeatTimelOk = false;
                                 break;

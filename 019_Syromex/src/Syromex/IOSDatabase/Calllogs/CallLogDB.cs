@@ -15,6 +15,12 @@ namespace Syromex.IOSDatabase.Calllogs
         protected Version version;
         protected SqliteHelper helper;
 
+        /// <summary>
+        /// Seconds from 1970-01-01 to 2001-01-01 (UTC): call_log dates count from the first, Core
+        /// Data's ZDATE from the second.
+        /// </summary>
+        protected const long integralFiveAndOne = 978307200;
+
         public CallLogDB(Version version, string dbPath)
         {
             this.version = version;

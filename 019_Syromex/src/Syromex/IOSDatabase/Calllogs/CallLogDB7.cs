@@ -21,34 +21,35 @@ namespace Syromex.IOSDatabase.Calllogs
             List<BaseCalllogRecord> list = new List<BaseCalllogRecord>();
             if (this.Exists)
             {
-                // Null flags and durations read as 0, and a null read flag reads as read.
-                string sql = "select ROWID,address, (date-" + integralFiveAndOne.ToString() + "), COALESCE(flags, 0), COALESCE(duration, 0), COALESCE(read,1) as read from call_log order by [date] Desc";
+                // Null flags and durations read as 0, and a null read flag reads as read. The
+                // date, counted from 1970, is read as seconds since 2001.
+                string sql = "select ROWID as id,address, (date-" + integralFiveAndOne.ToString() + ") as date, COALESCE(flags, 0) as flags, COALESCE(duration, 0) as duration, COALESCE(read,1) as read from call_log order by [date] Desc";
                 IList<CallLogDBItem> calllist = helper.ExecuteDataList<CallLogDBItem>(sql);
                 if (calllist != null && calllist.Count > 0)
                 {
                     foreach (var item in calllist)
                     {
                         CallType callType;
-                        // Bit 0 of flags marks an outgoing call. Zero duration means rejected when
-                        // outgoing and missed when incoming. Since the bit is only 0 or 1, OTHER
-                        // is never reached.
+                        // Bit 0 of flags marks an outgoing call. Zero duration means not answered
+                        // (rejected when outgoing, missed when incoming). Since the bit is only 0
+                        // or 1, Unknown is never reached.
                         if ((item.flags & 1) == 1)
                         {
                             if (item.duration != 0)
-                                callType = CallType.OUTGOING;
+                                callType = CallType.OutAccept;
                             else
-                                callType = CallType.REJECT;
+                                callType = CallType.OutMissed;
                         }
                         else if ((item.flags & 1) == 0)
                         {
                             if (item.duration != 0)
-                                callType = CallType.INCOMING;
+                                callType = CallType.InAccept;
                             else
-                                callType = CallType.MISSED;
+                                callType = CallType.InMissed;
                         }
                         else
                         {
-                            callType = CallType.OTHER;
+                            callType = CallType.Unknown;
                         }
 
 
@@ -59,7 +60,7 @@ namespace Syromex.IOSDatabase.Calllogs
                             calltype = callType,
                             duration = TimeSpan.FromSeconds(item.duration),
                             number = item.address,
-                            time = DateTimeUtils.DateTimeFrom1970(item.date),
+                            time = DateTimeUtils.DateTimeFrom2001(item.date),
                             read = item.read
                         };
                         list.Add(log);

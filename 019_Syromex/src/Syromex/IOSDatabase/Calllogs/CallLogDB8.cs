@@ -34,30 +34,30 @@ namespace Syromex.IOSDatabase.Calllogs
             List<BaseCalllogRecord> list = new List<BaseCalllogRecord>();
             if (this.Exists)
             {
-                // ZDATE is counted from 2001, hence DateTimeFrom2001. read is 1 only when
-                // ZANSWERED is 0.
-                string sql = "select ZCALLRECORD.Z_PK, ZCALLRECORD.ZADDRESS, (ZCALLRECORD.ZDATE+" + integralFiveAndOne + ") ,0 , (ZCALLRECORD.ZDURATION) as duration, (CASE ZCALLRECORD.ZANSWERED WHEN 0 THEN 1 ELSE 0 END) as read,ZCALLRECORD.ZORIGINATED  from ZCALLRECORD order by ZDATE Desc";
+                // ZDATE is counted from 2001; with the offset added it is read as seconds since
+                // 1970. read is 1 only when ZANSWERED is 0.
+                string sql = "select ZCALLRECORD.Z_PK as id, ZCALLRECORD.ZADDRESS as address, (ZCALLRECORD.ZDATE+" + integralFiveAndOne + ") as date,0 as flags, (ZCALLRECORD.ZDURATION) as duration, (CASE ZCALLRECORD.ZANSWERED WHEN 0 THEN 1 ELSE 0 END) as read,ZCALLRECORD.ZORIGINATED as originated  from ZCALLRECORD order by ZDATE Desc";
                 IList<CallLogDBItem> calllist = helper.ExecuteDataList<CallLogDBItem>(sql);
                 if (calllist != null && calllist.Count > 0)
                 {
                     foreach (var item in calllist)
                     {
                         CallType callType;
-                        // ZORIGINATED 1 means outgoing. Zero duration means rejected for outgoing
-                        // calls and missed for incoming ones.
+                        // ZORIGINATED 1 means outgoing. Zero duration means not answered: rejected
+                        // for outgoing calls and missed for incoming ones.
                         if (item.originated == 1)
                         {
                             if (item.duration != 0)
-                                callType = CallType.OUTGOING;
+                                callType = CallType.OutAccept;
                             else
-                                callType = CallType.REJECT;
+                                callType = CallType.OutMissed;
                         }
                         else
                         {
                             if (item.duration != 0)
-                                callType = CallType.INCOMING;
+                                callType = CallType.InAccept;
                             else
-                                callType = CallType.MISSED;
+                                callType = CallType.InMissed;
                         }
 
                         BaseCalllogRecord log;
@@ -67,7 +67,7 @@ namespace Syromex.IOSDatabase.Calllogs
                             calltype = callType,
                             duration = TimeSpan.FromSeconds(item.duration),
                             number = item.address,
-                            time = DateTimeUtils.DateTimeFrom2001(item.date),
+                            time = DateTimeUtils.DateTimeFrom1970(item.date),
                             read = item.read
                         };
                         list.Add(log);

@@ -1,0 +1,230 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using Syromex.IOSDatabase.Calendars;
+using Syromex.IOSDatabase.Calllogs;
+using Xunit;
+using ZALRELIN.Device;
+
+namespace MobileTrans.Tests
+{
+    public class IOSDatabaseTests
+    {
+        // Seconds from 1970 to 2001.
+        const long Offset2001 = 978307200;
+        static readonly DateTime Noon = new DateTime(2015, 3, 1, 12, 0, 0, DateTimeKind.Utc);
+
+        internal static string MakeDb(params string[] sql)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".db");
+            using (var connection = new SQLiteConnection("Data Source=" + file))
+            {
+                connection.Open();
+                foreach (string s in sql)
+                    using (var command = new SQLiteCommand(s, connection))
+                        command.ExecuteNonQuery();
+            }
+            return file;
+        }
+
+        class Call : BaseCalllog<BaseCalllogRecord>
+        {
+            public override IAsyncTask Save(SyncItemCompletedHandler callback, object userState) { return null; }
+        }
+
+        static long Unix(DateTime time) { return (long)(time - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
+
+        [Fact]
+        public void CallHistoryBefore8IsReadAndAddedCallsAndDeletesReachTheFile()
+        {
+            string file = MakeDb(
+                "CREATE TABLE call_log (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, address TEXT, date INTEGER, duration INTEGER, flags INTEGER, id INTEGER, name TEXT, country_code TEXT, network_code TEXT, read INTEGER, assisted INTEGER, face_time_data BLOB, originalAddress TEXT, answered INTEGER)",
+                "INSERT INTO call_log (address, date, duration, flags, read) VALUES ('5550001', " + Unix(Noon) + ", 60, 1, 1)",
+                "INSERT INTO call_log (address, date, duration, flags, read) VALUES ('5550002', " + Unix(Noon.AddHours(1)) + ", 0, 4, 0)");
+            try
+            {
+                using (ICallLogDB db = CallLogDB.GetDB(new Version(7, 1), file))
+                {
+                    Assert.IsType<CallLogDB7>(db);
+                    var calls = db.GetItems();
+                    Assert.Equal(new[] { "5550002", "5550001" }, calls.Select(c => c.number));
+                    Assert.Equal(Noon.AddHours(1), calls[0].time.ToUniversalTime());
+                    Assert.Equal(CallType.InMissed, calls[0].calltype);
+                    Assert.False(calls[0].read);
+                    Assert.Equal(CallType.OutAccept, calls[1].calltype);
+                    Assert.Equal(TimeSpan.FromSeconds(60), calls[1].duration);
+
+                    var list = new DataItemList<Call, ICallItem>();
+                    var added = new Call();
+                    list.Add(added);
+                    added.Number = "5550003";
+                    added.Time = Noon.AddHours(2);
+                    added.Duration = TimeSpan.FromSeconds(30);
+                    added.CallType = CallType.OutAccept;
+                    Assert.Equal(1, db.UpdateCallItem(added, "us"));
+                    Assert.Equal(3, added.Id);
+
+                    calls = db.GetItems();
+                    Assert.Equal(3, db.GetCallCount());
+                    Assert.Equal("5550003", calls[0].number);
+                    Assert.Equal(Noon.AddHours(2), calls[0].time.ToUniversalTime());
+                    Assert.Equal(CallType.OutAccept, calls[0].calltype);
+
+                    added.AcceptChanges();
+                    added.Delete();
+                    Assert.Equal(1, db.UpdateCallItem(added, "us"));
+                    Assert.Equal(2, db.GetCallCount());
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void CallHistoryFrom8IsReadWithItsDatesFrom2001AndDeletesReachTheFile()
+        {
+            string file = MakeDb(
+                "CREATE TABLE ZCALLRECORD (Z_PK INTEGER PRIMARY KEY AUTOINCREMENT, Z_ENT INTEGER, Z_OPT INTEGER, ZANSWERED INTEGER, ZCALLTYPE INTEGER, ZDISCONNECTED_CAUSE INTEGER, ZFACE_TIME_DATA INTEGER, ZNUMBER_AVAILABILITY INTEGER, ZORIGINATED INTEGER, ZREAD INTEGER, ZDATE TIMESTAMP, ZDURATION FLOAT, ZADDRESS VARCHAR, ZDEVICE_ID VARCHAR, ZISO_COUNTRY_CODE VARCHAR, ZLOCATION VARCHAR, ZNAME VARCHAR, ZUNIQUE_ID VARCHAR)",
+                "INSERT INTO ZCALLRECORD (ZADDRESS, ZDATE, ZDURATION, ZORIGINATED, ZANSWERED) VALUES ('5550001', " + (Unix(Noon) - Offset2001) + ", 0, 1, 0)",
+                "INSERT INTO ZCALLRECORD (ZADDRESS, ZDATE, ZDURATION, ZORIGINATED, ZANSWERED) VALUES ('5550002', " + (Unix(Noon.AddHours(1)) - Offset2001) + ", 42, 0, 1)");
+            try
+            {
+                using (ICallLogDB db = CallLogDB.GetDB(new Version(9, 3), file))
+                {
+                    Assert.IsType<CallLogDB8>(db);
+                    var calls = db.GetItems();
+                    Assert.Equal(2, db.GetCallCount());
+                    Assert.Equal(new[] { 2, 1 }, calls.Select(c => c.id));
+                    Assert.Equal(Noon.AddHours(1), calls[0].time.ToUniversalTime());
+                    Assert.Equal(CallType.InAccept, calls[0].calltype);
+                    Assert.Equal(CallType.OutMissed, calls[1].calltype);
+                    Assert.Equal(TimeSpan.FromSeconds(42), calls[0].duration);
+
+                    var list = new DataItemList<Call, ICallItem>();
+                    var call = new Call();
+                    list.Add(call);
+                    call.Id = 2;
+                    call.Number = "5550002";
+                    call.Time = Noon;
+                    call.CallType = CallType.InAccept;
+                    // A new row carries a location text from the hidden string table: adding stops there.
+                    Assert.Throws<TypeInitializationException>(() => db.UpdateCallItem(call, "us"));
+                    Assert.Equal(2, db.GetCallCount());
+
+                    call.AcceptChanges();
+                    call.Delete();
+                    Assert.Equal(1, db.UpdateCallItem(call, "us"));
+                    Assert.Equal("5550001", db.GetItems().Single().number);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        class Cal : BaseCalendar<BaseCalendarRecord>, ICalendar
+        {
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState) { return null; }
+        }
+
+        class Ev : BaseCalendarEvent<BaseCalendarEventRecord>, ICalendarEvent
+        {
+            public ICalendarReminderList Reminders { get { return null; } }
+            public ICalendarAttendeeList Attendees { get { return null; } }
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState) { return null; }
+        }
+
+        class SyncList<T> : Collection<T>
+        {
+            public SyncState SyncState { get { return SyncState.Synced; } }
+            public MobileSyncSupports SyncSupports { get { return default(MobileSyncSupports); } }
+            public MobileSyncMethods SupportSyncMethods { get { return default(MobileSyncMethods); } }
+            public int SyncVersion { get { return 0; } }
+            public IAsyncTask Load(SyncCompletedHandler completed, object userState) { return null; }
+            public IAsyncTask Save(SyncCompletedHandler completed, object userState) { return null; }
+            public IAsyncTask Save(SyncCompletedHandler completed, SyncItemCompletedHandler itemCompleted, object userState) { return null; }
+        }
+
+        class CalList : SyncList<ICalendar>, ICalendarList
+        {
+            public ICalendar Add() { return null; }
+            public ICalendar Find(int id) { return this.FirstOrDefault(c => c.Id == id); }
+        }
+
+        class EvList : SyncList<ICalendarEvent>, ICalendarEventList
+        {
+            public ICalendarEvent Add() { return null; }
+            public ICalendarEvent Find(int id) { return this.FirstOrDefault(e => e.Id == id); }
+        }
+
+        internal static readonly string[] CalendarSchema =
+        {
+            "CREATE TABLE Store (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, name TEXT)",
+            "CREATE TABLE Calendar (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, store_id INTEGER, title TEXT, flags INTEGER, supported_entity_types INTEGER, UUID TEXT, color TEXT, color_is_display INTEGER)",
+            "CREATE TABLE CalendarItem (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, summary TEXT, location_id INTEGER, description TEXT, start_date REAL, start_tz TEXT, end_date REAL, all_day INTEGER, calendar_id INTEGER, orig_item_id INTEGER, orig_date REAL, organizer_id INTEGER, self_attendee_id INTEGER, status INTEGER, availability INTEGER, privacy_level INTEGER, url TEXT, sequence_num INTEGER, birthday_id INTEGER, modified_properties INTEGER, external_tracking_status INTEGER, unique_identifier TEXT, hidden INTEGER, has_recurrences INTEGER, has_attendees INTEGER, UUID TEXT, entity_type INTEGER, priority INTEGER, due_date REAL, due_all_day INTEGER, completion_date REAL, creation_date REAL, store_id INTEGER)",
+            "CREATE TABLE Location (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, title TEXT, item_owner_id INTEGER, alarm_owner_id INTEGER)",
+            "CREATE TABLE Recurrence (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, frequency INTEGER, interval INTEGER, week_start INTEGER, count INTEGER, end_date REAL, owner_id INTEGER, UUID TEXT, specifier TEXT)",
+            "CREATE TABLE Alarm (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, trigger_date REAL, trigger_interval INTEGER, type INTEGER, owner_id INTEGER, external_id TEXT, UUID TEXT, proximity INTEGER, disabled INTEGER, location_id INTEGER)",
+            "CREATE TABLE OccurrenceCache (day REAL, event_id INTEGER, calendar_id INTEGER, store_id INTEGER, occurrence_date REAL, occurrence_start_date REAL, occurrence_end_date REAL)",
+            "INSERT INTO Store (name) VALUES ('Default')",
+        };
+
+        [Fact]
+        public void ACalendarWithAWeeklyEventIsWrittenAndReadBack()
+        {
+            string file = MakeDb(CalendarSchema);
+            try
+            {
+                var calendars = new CalList();
+                var events = new EvList();
+                var work = new Cal();
+                work.Id = 7;
+                work.Title = "Work";
+                calendars.Add(work);
+                var meeting = new Ev();
+                meeting.CalendarId = 7;
+                meeting.Title = "Review";
+                meeting.Place = "Room 4";
+                meeting.Notes = "bring notes";
+                meeting.StartTime = Noon.ToLocalTime();
+                meeting.EndTime = Noon.AddHours(1).ToLocalTime();
+                meeting.Repeat = CalendarEventRepeatType.EveryWeek;
+                meeting.RepeatUntilTime = Noon.AddDays(14).ToLocalTime();
+                events.Add(meeting);
+
+                using (ICalendarDB db = new CalendarDB(new Version(9, 0), file))
+                    Assert.True(db.SaveCalendar(calendars, events));
+                using (ICalendarDB db = new CalendarDB(new Version(9, 0), file))
+                {
+                    var savedCalendar = db.GetCalendarList().Single();
+                    Assert.Equal("Work", savedCalendar.title);
+                    Assert.Equal("Default", savedCalendar.accountName);
+                    var saved = db.GetCalendarEventList().Single();
+                    Assert.Equal("Review", saved.Title);
+                    Assert.Equal("Room 4", saved.Place);
+                    Assert.Equal("bring notes", saved.Notes);
+                    Assert.Equal(savedCalendar.id, saved.CalendarId);
+                    Assert.Equal(Noon, saved.StartTime.ToUniversalTime());
+                    Assert.Equal(Noon.AddHours(1), saved.EndTime.ToUniversalTime());
+                    Assert.Equal(CalendarEventRepeatType.EveryWeek, saved.Repeat);
+                    Assert.Equal(Noon.AddDays(14), saved.RepeatUtilTime.ToUniversalTime());
+                }
+                using (var check = new SQLiteConnection("Data Source=" + file))
+                using (var count = new SQLiteCommand("SELECT COUNT(*) FROM OccurrenceCache", check))
+                {
+                    check.Open();
+                    Assert.Equal(3L, count.ExecuteScalar());
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
