@@ -77,7 +77,7 @@ namespace DriverUpdate
                     DriverUpdateTask.processedDevices.Add(this.hardwareId, string.Empty);
                     // The file is rewritten after every addition, so handled devices survive a
                     // restart.
-                    DriverUpdateTask.processedDevices.Save(DriverUpdateTask.StoreFilePath, NSPropertyListFormat.Xml);
+                    DriverUpdateTask.processedDevices.Save(DriverUpdateTask.StoreFilePath, NSPropertyListFormat.XML);
                 }
             }
             return true;

@@ -36,7 +36,7 @@ namespace MtpConnection
       // Poll every 10 ms while the node is not yet Built and pending install events finish within
       // 60000 ms each. If that wait returns false, the loop ends even though the node may still
       // not be Built.
-      while ((nodeInfo.Status != DeviceNodeStatus.Built) && WaitForPendingInstallEvents(task, 60000))
+      while ((nodeInfo.Status != DeviceNodeStatus.OK) && WaitForPendingInstallEvents(task, 60000))
       {
         task.Sleep(10);
       }

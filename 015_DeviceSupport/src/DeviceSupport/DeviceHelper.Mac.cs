@@ -1073,6 +1073,36 @@ namespace DeviceSupport
                     deviceInterface = null;
                 }
             }
+
+            /// <summary>
+            /// Sends one control request on the device's default pipe through the device
+            /// interface's request entry; the QueueRequest fields are, in order, the setup packet's
+            /// request type, request, value, index and length, the data and the count done. The
+            /// Windows control code has no use here.
+            /// </summary>
+            public bool IOCtl(int ctlcode, byte requestType, byte request, ushort value, ushort index, byte[] data, int offset, int count)
+            {
+                if( deviceInterfacePointer == IntPtr.Zero )
+                    return false;
+
+                GCHandle pinned = data == null ? default( GCHandle ) : GCHandle.Alloc( data, GCHandleType.Pinned );
+                try
+                {
+                    IoKitNative.QueueRequest req = new IoKitNative.QueueRequest();
+                    req.Kind = requestType;
+                    req.Direction = request;
+                    req.Length = value;
+                    req.Status = index;
+                    req.Tag = ( ushort )count;
+                    req.Buffer = data == null ? IntPtr.Zero : Marshal.UnsafeAddrOfPinnedArrayElement( data, offset );
+                    return deviceInterface.AddRequest( deviceInterfacePointer, ref req ) == kern_return_t.SUCCESS;
+                }
+                finally
+                {
+                    if( pinned.IsAllocated )
+                        pinned.Free();
+                }
+            }
         }
 
         public enum DeviceStatusCode : int

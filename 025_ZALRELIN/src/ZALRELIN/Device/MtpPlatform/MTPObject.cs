@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using EmbeddedResources;
+using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.MtpPlatform
 {

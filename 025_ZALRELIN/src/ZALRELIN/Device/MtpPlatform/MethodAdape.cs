@@ -66,8 +66,7 @@ namespace ZALRELIN.Device.MtpPlatform
                         // the library returned, so element i starts at base + size * i. For
                         // example, with a struct size of 24, the third device (i = 2) starts at
                         // base + 48.
-                        uint baseAddr = (uint)retptr0_rawdevices.ToInt32();
-                        IntPtr currentAddr = new IntPtr(baseAddr + (device_struct_size * i));
+                        IntPtr currentAddr = new IntPtr(retptr0_rawdevices.ToInt64() + (device_struct_size * i));
                         device_struct = (LIBMTP_raw_device_struct)Marshal.PtrToStructure(currentAddr, typeof(LIBMTP_raw_device_struct));
 
                         listRawDevice.Add(device_struct);
