@@ -114,6 +114,22 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 支持清除隐私数据。
         /// </summary>
-        ClearPrivacy = 1 << 25
+        ClearPrivacy = 1 << 25,
+        /// <summary>
+        /// 支持数据统计。
+        /// </summary>
+        Statistics = 1 << 26,
+        /// <summary>
+        /// 支持通知应用是否在运行。
+        /// </summary>
+        IfNotifyAppRunning = 1 << 27,
+        /// <summary>
+        /// 支持读取设备设置。
+        /// </summary>
+        GetDeviceSettings = 1 << 28,
+        /// <summary>
+        /// 支持读取存储空间信息。
+        /// </summary>
+        StorageInfos = 1 << 29
     }
 }

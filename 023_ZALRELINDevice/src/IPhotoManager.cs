@@ -15,6 +15,9 @@ namespace ZALRELIN.Device
         DenyNotSupported = 0x08,
         FavoriteFolder = 0x10,
         CameraReadOnly = 0x20,
+        UserPositioning = 0x40,
+        Create = 0x80,
+        EditName = 0x100,
     }
 
     public interface IPhotoManager : IMobileListSync,

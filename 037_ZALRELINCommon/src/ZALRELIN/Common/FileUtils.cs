@@ -26,6 +26,23 @@ namespace ZALRELIN.Common
                 return false;
             }
         }
+
+        /// <summary>
+        /// Tries the delete up to the given number of times, a moment apart, for a file another
+        /// process still holds; true when the file is gone.
+        /// </summary>
+        public static bool SafeDeleteFile(string filePath, int tryCount)
+        {
+            for (int i = 0; i < tryCount; i++)
+            {
+                if (SafeDeleteFile(filePath))
+                {
+                    return true;
+                }
+                System.Threading.Thread.Sleep(100);
+            }
+            return false;
+        }
     }
 
     public static class FileStreamHelper

@@ -48,14 +48,14 @@ namespace App.Backup.Internal
                                     switch (bytes[indexOffset])
                                     {
                                         case 0x00:
-                                            eCallType = CallType.Cancelled;
+                                            eCallType = CallType.OutMissed;
                                             break;
                                         case 0x01:
-                                            eCallType = CallType.Missed;
+                                            eCallType = CallType.InMissed;
                                             break;
-                                        // In this layout 0x02 means Refused, not Missed.
+                                        // In this layout 0x02 means refused, which counts as an incoming missed call.
                                         case 0x02:
-                                            eCallType = CallType.Refused;
+                                            eCallType = CallType.InMissed;
                                             break;
                                         default:
                                             break;

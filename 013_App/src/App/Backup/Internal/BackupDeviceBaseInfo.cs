@@ -9,12 +9,12 @@ namespace App.Backup.Internal
     {
         /// <summary>
         /// The backup path doubles as the device Id; every other identity field is empty and the
-        /// kind is fixed to DeviceKind.BackupFile.
+        /// kind is fixed to App.Embedded.PlatformKind.Backup.
         /// </summary>
         public BackupDeviceBaseInfo(String path)
             : base(path, String.Empty, String.Empty, String.Empty, String.Empty,
                 String.Empty,
-                DeviceKind.BackupFile, String.Empty, String.Empty, false)
+                App.Embedded.PlatformKind.Backup, String.Empty, String.Empty, false)
         {
         }
 

@@ -9,14 +9,10 @@ namespace App.Backup.Internal {
   using ZALRELIN.Device;
   using ZALRELIN.Device.BlackBerry;
   using ZALRELIN.Device.BlackBerry.Serialization;
-  using ZALRELIN.Device.Contacts;
-  using ZALRELIN.Device.Messages;
   using ZALRELIN.Common;
-  using DORLAVIO.Zip;
+  using ICSharpCode.SharpZipLib.Zip;
   using System.Xml;
   using System.Linq;
-  using DBHelper;
-  using DBHelper.Model;
   using UtilityTool;
 
   internal class BackupFileManager : IFileManager {
@@ -107,8 +103,10 @@ namespace App.Backup.Internal {
 
     private void ReadProfile(Stream stream) {
 
-      m_fileBuffer = new byte[stream.Length];
-      stream.Read(m_fileBuffer, 0, (int)stream.Length);
+      // An inflating entry stream has no length and may return less than asked: read it to its end.
+      MemoryStream content = new MemoryStream();
+      stream.CopyTo(content);
+      m_fileBuffer = content.ToArray();
 
       string strfileHeader1 = Encoding.UTF8.GetString(m_fileBuffer, 0, 37);
 
@@ -387,7 +385,7 @@ namespace App.Backup.Internal {
             break;
 
 
-          case "MessageRecord":
+          case "MsgThreadRecord":
 
             int countMessageNew = 0;
             IList<MessageItemHolder> messageItems = new List<MessageItemHolder>();
@@ -465,7 +463,7 @@ namespace App.Backup.Internal {
             }
 
             break;
-          case "OwnerInfoRecord":
+          case "FileAttachmentRecord":
             int countOwner = 0;
             ZipEntry ownerEntry = GetBackupZipContactFile(Util.MESSAGE_EXCH_ENTRY, out countOwner);
 
@@ -511,7 +509,7 @@ namespace App.Backup.Internal {
               string CallPIM_GUID = Util.CALLLOG_PIM_ENTRY;
               string CallExch_GUID = Util.CALLLOG_EXCH_ENTRY;
               if (startlenCalllog >= 0) {
-                if (types.IndexOf(CallPIM_GUID) > 0 || types.IndexOf(CallExch_GUID) > 0) {
+                if (types.IndexOf(CallPIM_GUID) >= 0 || types.IndexOf(CallExch_GUID) >= 0) {
                   handler = true;
                   
                   int lenCalllogItem = ReadItemLength(offset + nPtrInc);
@@ -654,7 +652,9 @@ namespace App.Backup.Internal {
             }
 
             break;
-          case "MessageRecord":
+          case "MsgThreadRecord":
+            // The messages of all records are gathered first, so that those of one session form one thread.
+            IList<MessageItemHolder> messageItems = new List<MessageItemHolder>();
 
             while (offset < m_fileBuffer.Length - 1 && m_fileBuffer.Length - offset - 1 > 13) {
               int nPtrInc = 0;
@@ -680,66 +680,12 @@ namespace App.Backup.Internal {
                 nPtrInc += lenMessageItem;
 
                 phoneType = MsgPIM_GUID;
-                IList<MessageItemHolder> messageItems = new List<MessageItemHolder>();
                 CallLogParserBase<MessageItemHolder> MsgPimRecord = new SmsMessageParser<MessageItemHolder>(phoneType);
 
                 int d = MsgPimRecord.ReadRecord(itembufMessage, 0);
 
                 if (MsgPimRecord.Record != null && !string.IsNullOrEmpty(MsgPimRecord.Record.Message.Content)) {
                   messageItems.Add(MsgPimRecord.Record);
-                }
-
-                if (messageItems.Count > 0) {
-                  Dictionary<long, MsgThreadRecord> msgThreadHash = new Dictionary<long, MsgThreadRecord>();
-
-                  Dictionary<MsgThreadRecord, List<MsgItemRecord>> lstsms = new Dictionary<MsgThreadRecord, List<MsgItemRecord>>();
-
-                  foreach (MessageItemHolder message in messageItems) {
-                    if (msgThreadHash.ContainsKey(message.SessionId)) {
-                      lstsms[msgThreadHash[message.SessionId]].Add(message.Message);
-                    }
-                    else {
-                      MsgThreadRecord msgThreadRecord = new MsgThreadRecord();
-                      msgThreadHash.Add(message.SessionId, msgThreadRecord);
-                      lstsms.Add(msgThreadRecord, new List<MsgItemRecord>() { message.Message });
-                    }
-                  }
-
-                  int id = 1;
-                  try {
-                    foreach (KeyValuePair<MsgThreadRecord, List<MsgItemRecord>> thread in lstsms) {
-                      List<string> lstNumber = new List<string>();
-                      List<MsgItemRecord> lstMsgItem = new List<MsgItemRecord>();
-                      foreach (MsgItemRecord record in thread.Value) {
-                        if (!string.IsNullOrEmpty(record.Number)) {
-                          string[] numbers = record.Number.Split(',');
-                          foreach (string number in numbers) {
-                            if (!lstNumber.Contains(number)) {
-                              lstNumber.Add(number);
-                            }
-                            lstMsgItem.Add(CopyMsgItemRecord(record, number));
-                          }
-                        }
-                        else {
-                          string defaultnumber = " ";
-                          lstNumber.Add(defaultnumber);
-                          lstMsgItem.Add(CopyMsgItemRecord(record, defaultnumber));
-                        }
-                      }
-
-                      thread.Key.MessageCount = thread.Value.Count;
-                      thread.Key.Numbers = lstNumber.ToArray();
-                      thread.Key.Id = id++;
-                      thread.Key.Items = lstMsgItem.ToArray();
-                      thread.Key.AllRead = true;
-                      thread.Key.UnReadCount = 0;
-
-                      lstData.Add(thread.Key as T);
-                    }
-                  }
-                  catch (Exception e) {
-                    Trace.WriteLine(e);
-                  }
                 }
               }
 
@@ -756,6 +702,59 @@ namespace App.Backup.Internal {
               }
 
               offset += nPtrInc;
+            }
+
+            if (messageItems.Count > 0) {
+              Dictionary<long, MsgThreadRecord> msgThreadHash = new Dictionary<long, MsgThreadRecord>();
+
+              Dictionary<MsgThreadRecord, List<MsgItemRecord>> lstsms = new Dictionary<MsgThreadRecord, List<MsgItemRecord>>();
+
+              foreach (MessageItemHolder message in messageItems) {
+                if (msgThreadHash.ContainsKey(message.SessionId)) {
+                  lstsms[msgThreadHash[message.SessionId]].Add(message.Message);
+                }
+                else {
+                  MsgThreadRecord msgThreadRecord = new MsgThreadRecord();
+                  msgThreadHash.Add(message.SessionId, msgThreadRecord);
+                  lstsms.Add(msgThreadRecord, new List<MsgItemRecord>() { message.Message });
+                }
+              }
+
+              int id = 1;
+              try {
+                foreach (KeyValuePair<MsgThreadRecord, List<MsgItemRecord>> thread in lstsms) {
+                  List<string> lstNumber = new List<string>();
+                  List<MsgItemRecord> lstMsgItem = new List<MsgItemRecord>();
+                  foreach (MsgItemRecord record in thread.Value) {
+                    if (!string.IsNullOrEmpty(record.Number)) {
+                      string[] numbers = record.Number.Split(',');
+                      foreach (string number in numbers) {
+                        if (!lstNumber.Contains(number)) {
+                          lstNumber.Add(number);
+                        }
+                        lstMsgItem.Add(CopyMsgItemRecord(record, number));
+                      }
+                    }
+                    else {
+                      string defaultnumber = " ";
+                      lstNumber.Add(defaultnumber);
+                      lstMsgItem.Add(CopyMsgItemRecord(record, defaultnumber));
+                    }
+                  }
+
+                  thread.Key.MessageCount = thread.Value.Count;
+                  thread.Key.Numbers = lstNumber.ToArray();
+                  thread.Key.Id = id++;
+                  thread.Key.Items = lstMsgItem.ToArray();
+                  thread.Key.AllRead = true;
+                  thread.Key.UnReadCount = 0;
+
+                  lstData.Add(thread.Key as T);
+                }
+              }
+              catch (Exception e) {
+                Trace.WriteLine(e);
+              }
             }
 
             break;

@@ -22,7 +22,7 @@ namespace App.Backup.Internal
         /// <summary>
         /// 在这里加载记录集。
         /// </summary>
-        protected override bool LoadCallLogs(AsyncTask task, object userState)
+        protected override bool ExecuteTask(AsyncTask task, object userState)
         {
             // Clear first so reloading replaces the records instead of appending duplicates.
             base.ListClear();

@@ -56,17 +56,17 @@ namespace App.Backup.Internal
                                         switch (bytes[indexOffset])
                                         {
                                             case 0x00:
-                                                eCallType = CallType.Cancelled;
+                                                eCallType = CallType.OutMissed;
                                                 break;
                                             case 0x01:
-                                                eCallType = CallType.Missed;
+                                                eCallType = CallType.InMissed;
                                                 break;
                                             // Both 0x01 and 0x02 are treated as Missed here.
                                             case 0x02:
-                                                eCallType = CallType.Missed;
+                                                eCallType = CallType.InMissed;
                                                 break;
                                             case 0x03:
-                                                eCallType = CallType.Refused;
+                                                eCallType = CallType.InMissed;
                                                 break;
 
                                             default:

@@ -20,7 +20,7 @@ namespace App.Backup.Internal
         }
         protected override bool OnRead(AsyncTask task, object state)
         {
-            _IClass[] records = manager.Device.Database.GetRecords<_IClass>();
+            _IClass[] records = manager.Device.FileManager.ReadRecords<_IClass>();
             // Because of the break, at most one group record is added per read, and the list is
             // not cleared before it.
             foreach (_IClass record in records)

@@ -125,7 +125,7 @@ namespace App.Backup.Internal
             {
                 case DataItemAction.Add:
                 case DataItemAction.Delete:
-                case DataItemAction.Modify:
+                case DataItemAction.Change:
                     {
                         // Only an Unchanged contact is moved to modified. Any other state is left
                         // as it is, so repeated edits do not overwrite it.
@@ -355,7 +355,7 @@ namespace App.Backup.Internal
             // The getter builds the display name from the stored FullName and the name parts in
             // given-name-last order. The setter stores only the raw value, so reading back may not
             // return what was written.
-            get { return ContactName.GetFullName(Record.FullName, GivenName, MiddleName, FamilyName, Prefix, Suffix, true, NameOrder.GivenNameLast); }
+            get { return ContactName.GetFullName(Record.FullName, GivenName, MiddleName, FamilyName, Prefix, Suffix, true, NameOrder.FamilyGivenName); }
             set { Record.FullName = value; }
         }
 

@@ -24,7 +24,7 @@ namespace App.Backup.Internal
         {
             // Cleared first so a repeated read replaces the list instead of appending to it.
             base.ListClear();
-            _IClass[] records = manager.Device.Database.GetRecords<_IClass>();
+            _IClass[] records = manager.Device.FileManager.ReadRecords<_IClass>();
             // A null record array leaves the list empty and the read still goes on to the groups
             // and the default account.
             if (null != records)
@@ -38,7 +38,7 @@ namespace App.Backup.Internal
                 }
             }
             {
-                ZALRELIN.Device.BlackBerry.Serialization.ContactGroupRecord[] groupRecords = manager.Device.Database.GetRecords<ZALRELIN.Device.BlackBerry.Serialization.ContactGroupRecord>();
+                ZALRELIN.Device.BlackBerry.Serialization.ContactGroupRecord[] groupRecords = manager.Device.FileManager.ReadRecords<ZALRELIN.Device.BlackBerry.Serialization.ContactGroupRecord>();
                 foreach (ZALRELIN.Device.BlackBerry.Serialization.ContactGroupRecord groupRecord in groupRecords)
                 {
                     ContactGroup group = new ContactGroup(manager, groupRecord);

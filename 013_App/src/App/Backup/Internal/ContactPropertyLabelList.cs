@@ -52,16 +52,16 @@ namespace App.Backup.Internal
             {
                 return Find(id, type);
             }
-            return FindByName(idName, type, PropertyLabelKind.Builtin | PropertyLabelKind.Custom);
+            return FindByName(idName, type, PropertyLabelKind.Preset | PropertyLabelKind.User);
         }
         public IContactPropertyLabel FindByName(string name, PropertyLabelType type, PropertyLabelKind kind)
         {
             foreach (IContactPropertyLabel label in this)
             {
                 // The type and kind are bit masks; a label matches if it shares any bit with each.
-                if ((label.LabelType & type) != PropertyLabelType.Unknown)
+                if ((label.LabelType & type) != PropertyLabelType.None)
                 {
-                    if ((label.Kind & kind) != PropertyLabelKind.Unkown)
+                    if ((label.Kind & kind) != PropertyLabelKind.None)
                     {
                         // The name comparison ignores case.
                         if (0 == string.Compare(name, label.LabelName, true))

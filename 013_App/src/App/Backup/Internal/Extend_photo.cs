@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Device;
-using ZALRELIN.IO;
 using System.IO;
 
 using ZALRELIN.Device.BlackBerry;
@@ -149,7 +148,7 @@ namespace App.Backup.Internal
             mPhotoFolders.ListClear();
 
             SyncState = SyncState.Synchronizing;
-            FileAttachmentRecord[] allValue = Source.FileManager.GetAll<FileAttachmentRecord>();
+            FileAttachmentRecord[] allValue = Source.FileManager.ReadRecords<FileAttachmentRecord>();
             Dictionary<string, List<FileAttachmentRecord>> boomFolderSet = new Dictionary<string, List<FileAttachmentRecord>>();
             if (allValue != null)
             {
@@ -174,7 +173,7 @@ namespace App.Backup.Internal
                     int iTotal = 0;
                     foreach (KeyValuePair<string, List<FileAttachmentRecord>> kvp in boomFolderSet)
                     {
-                        MediaFolderCategory category = MediaFolderCategory.Other;
+                        MediaFolderCategory category = MediaFolderCategory.None;
 
                         if (Path.GetFileName(kvp.Key).ToLower() == "camera")
                             category = MediaFolderCategory.Camera;
@@ -185,7 +184,7 @@ namespace App.Backup.Internal
                             PhotoInfo pInfo = new PhotoInfo(++iTotal, Path.GetFileNameWithoutExtension(fi.Name),
                                     dbinfo.LocalPath, 
                                     fi.CreationTime,
-                                    PhotoType.Photo,
+                                    ZALRELIN.Device.BlackBerry.PhotoType.Photo,
                                     fi.Length);
                             Photo2 photo = new Photo2(pInfo, theFolder);
                             theFolder.Photos.Add(photo);

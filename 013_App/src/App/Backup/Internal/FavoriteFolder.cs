@@ -80,6 +80,12 @@ namespace App.Backup.Internal {
             get { return Record.FolderTitle; }
             set { Record.FolderTitle = value; }
         }
+        /// <summary>
+        /// A favorite folder is a virtual album with no folder on the device.
+        /// </summary>
+        string IMediaFolder.Path {
+            get { return string.Empty; }
+        }
         public MediaFolderCategory Category {
             get { return (MediaFolderCategory)4; }
         }

@@ -18,8 +18,8 @@ namespace App.Backup.Internal
         {
             this.device = device;
             this.memory = new StorageSpaceInfo(StoreMedium.Memory, EmbeddedStringTable.ReadLengthPrefixedString(1522));
-            this.card = new StorageSpaceInfo(StoreMedium.Card, EmbeddedStringTable.ReadLengthPrefixedString(1533));
-            this.externalCard = new StorageSpaceInfo(StoreMedium.ExternalCard, EmbeddedStringTable.ReadLengthPrefixedString(1542));
+            this.card = new StorageSpaceInfo(StoreMedium.SDCard, EmbeddedStringTable.ReadLengthPrefixedString(1533));
+            this.externalCard = new StorageSpaceInfo(StoreMedium.SDCard, EmbeddedStringTable.ReadLengthPrefixedString(1542));
         }
         private void OnMountedChanged()
         {
@@ -102,6 +102,11 @@ namespace App.Backup.Internal
         public SyncState SyncState
         {
             get { return SyncState.Done; }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.None; }
         }
 
         /// <summary>

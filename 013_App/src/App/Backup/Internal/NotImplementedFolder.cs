@@ -34,7 +34,7 @@ namespace App.Backup.Internal
 		}
 
 		/// <summary>
-		/// New folders start with SyncModified set on top of the given attributes, so they count as
+		/// New folders start with NewAdded set on top of the given attributes, so they count as
 		/// changed until ClearDirtyFlag runs.
 		/// </summary>
 		internal PhotoFolder(PhotoManager storage, int id, string title, ZALRELIN.Device.MediaFolderCategory category, ZALRELIN.Device.MediaAttributes attributes)
@@ -43,29 +43,29 @@ namespace App.Backup.Internal
 			photos = new PhotoList(this);
 			((ZALRELIN.Device.DataItemListInternal)photos).ItemChanged += new ZALRELIN.Device.DataItemChangeEventHandler(OnItemChanged);
 			base.Record.Assign(id, title, category);
-			this.attributes = (attributes | ZALRELIN.Device.MediaAttributes.SyncModified);
+			this.attributes = (attributes | ZALRELIN.Device.MediaAttributes.NewAdded);
 		}
 
 		private void OnItemChanged(object sender, ZALRELIN.Device.DataItemChangeEventArgs e)
 		{
 			ZALRELIN.Device.DataItemAction action = e.Action;
 			ZALRELIN.Device.DataItemAction dataItemAction = action;
-			// Only Recover, Edit and Add go on to mark the folder; every other action returns
-			// without changes.
-			if (dataItemAction != ZALRELIN.Device.DataItemAction.Recover)
+			// Only Rollback (an item recovered), Change and Add go on to mark the folder; every
+			// other action returns without changes.
+			if (dataItemAction != ZALRELIN.Device.DataItemAction.Rollback)
 			{
 				switch (dataItemAction)
 				{
-				case ZALRELIN.Device.DataItemAction.Edit:
+				case ZALRELIN.Device.DataItemAction.Change:
 				case ZALRELIN.Device.DataItemAction.Add:
 					break;
 				default:
 					return;
 				}
 			}
-			// Only a Stable folder is marked, so a folder already in another state keeps that
+			// Only an Unchanged folder is marked, so a folder already in another state keeps that
 			// state.
-			if (base.ItemState == ZALRELIN.Device.DataItemState.Stable)
+			if (base.ItemState == ZALRELIN.Device.DataItemState.Unchanged)
 			{
 				base.SetModified();
 			}
@@ -73,13 +73,13 @@ namespace App.Backup.Internal
 
 		/// <summary>
 		/// Loading from the device replaces all attributes with None, which also drops
-		/// SyncModified, and always sets the category to Album.
+		/// NewAdded, and always sets the category to Virtual.
 		/// </summary>
 		internal void LoadAlbum(ZALRELIN.Device.BlackBerry.IAlbumInfo album)
 		{
 			base.Record.Id = album.Id;
 			base.Record.Title2 = album.Title;
-			base.Record.Category2 = ZALRELIN.Device.MediaFolderCategory.Album;
+			base.Record.Category2 = ZALRELIN.Device.MediaFolderCategory.Virtual;
 			this.attributes = ZALRELIN.Device.MediaAttributes.None;
 		}
 
@@ -89,11 +89,11 @@ namespace App.Backup.Internal
 		}
 
 		/// <summary>
-		/// Removes only SyncModified and leaves any other attribute bits as they are.
+		/// Removes only NewAdded and leaves any other attribute bits as they are.
 		/// </summary>
 		internal void ClearDirtyFlag()
 		{
-			attributes &= ~ ZALRELIN.Device.MediaAttributes.SyncModified;
+			attributes &= ~ ZALRELIN.Device.MediaAttributes.NewAdded;
 		}
 
 		public PhotoManager Storage
@@ -208,7 +208,7 @@ namespace App.Backup.Internal
 		/// </summary>
 		public ZALRELIN.Device.IPhoto Find(object id)
 		{
-			System.Collections.Generic.IEnumerator<ZALRELIN.Device.IPhoto> enumerator = GetEnumerator();
+			System.Collections.Generic.IEnumerator<ZALRELIN.Device.IPhoto> enumerator = ((System.Collections.Generic.IEnumerable<ZALRELIN.Device.IPhoto>)this).GetEnumerator();
 			try
 			{
 				while (enumerator.MoveNext())

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using System.IO;
+using ZALRELIN.Common;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device;
 using ZALRELIN.Device.BlackBerry.Serialization;
@@ -93,20 +94,20 @@ namespace App.Backup.Internal
                         case 56:
                         case 224:
                         case 248:
-                            messageItem.Message.SendState = SmsSendState.Failed;
+                            messageItem.Message.SendState = SmsSendState.Fail;
                             break;
                         case 96:
                         case 112:
                         case 120:
                             {
                                 if (bytes[dstPos + 11] == 1)
-                                    messageItem.Message.SendState = SmsSendState.Failed;
+                                    messageItem.Message.SendState = SmsSendState.Fail;
                                 else if (bytes[dstPos + 11] == 127)
                                     messageItem.Message.SendState = SmsSendState.Sending;
                                 break;
                             }
                         default:
-                            messageItem.Message.SendState = SmsSendState.Failed;
+                            messageItem.Message.SendState = SmsSendState.Fail;
                             break;
                     }
                     // When the byte at offset 3 is 1, every branch yields Sended, overriding the
@@ -123,10 +124,10 @@ namespace App.Backup.Internal
                             case 25:
                             case 33:
                             case 57:
-                                messageItem.Message.SendState = SmsSendState.Sended;
+                                messageItem.Message.SendState = SmsSendState.Sent;
                                 break;
                             default:
-                                messageItem.Message.SendState = SmsSendState.Sended;
+                                messageItem.Message.SendState = SmsSendState.Sent;
                                 break;
                         }
                     }
@@ -161,10 +162,10 @@ namespace App.Backup.Internal
                                         }
                                     }
 
-                                    // Numbers accumulate with ';' after each, so several
+                                    // Numbers accumulate with ',' after each, so several
                                     // recipients fit one message. Appending to a null Number
                                     // yields just the new text.
-                                    messageItem.Message.Number += number.Trim() + "" + ';';
+                                    messageItem.Message.Number += number.Trim() + "" + ',';
                                 }
                                 if (type == 17)
                                 {

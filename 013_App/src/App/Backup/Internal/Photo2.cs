@@ -26,9 +26,9 @@ namespace App.Backup.Internal
 
 			public System.DateTime ModifiedTime2 = System.DateTime.MinValue;
 
-			public ZALRELIN.Device.PhotoOrientation Orientation2 = ZALRELIN.Device.PhotoOrientation.Normal;
+			public ZALRELIN.Device.PhotoOrientation Orientation2 = ZALRELIN.Device.PhotoOrientation.Up;
 
-			public ZALRELIN.Device.StoreMedium Medium = ZALRELIN.Device.StoreMedium.Uknown;
+			public ZALRELIN.Device.StoreMedium Medium = ZALRELIN.Device.StoreMedium.Unknown;
 
 			public ZALRELIN.Device.MediaType MediaType2 = ZALRELIN.Device.MediaType.Photo;
 
@@ -71,14 +71,14 @@ namespace App.Backup.Internal
 			base.Record.Extension2 = System.IO.Path.GetExtension(info.Path).TrimStart('.');
 			base.Record.Title3 = info.Title;
 			base.Record.FileName2 = System.IO.Path.GetFileName(info.Path);
-			base.Record.Medium = ZALRELIN.Device.StoreMedium.Sd;
+			base.Record.Medium = ZALRELIN.Device.StoreMedium.SDCard;
 			// Any other type leaves MediaType2 as it was, Photo by default.
 			switch (info.Type)
 			{
 			case ZALRELIN.Device.BlackBerry.PhotoType.Video:
 				base.Record.MediaType2 = ZALRELIN.Device.MediaType.Video;
 				break;
-			case ZALRELIN.Device.BlackBerry.PhotoType.Picture:
+			case ZALRELIN.Device.BlackBerry.PhotoType.Photo:
 				base.Record.MediaType2 = ZALRELIN.Device.MediaType.Photo;
 				break;
 			}
@@ -104,7 +104,7 @@ namespace App.Backup.Internal
 		/// </summary>
 		public ZALRELIN.Device.IAsyncTask Get(ZALRELIN.Device.IStreamStorage storage, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
 		{
-			return folder.Storage.Source.FileService.GetFile(Path, storage, completed, userState);
+			return folder.Storage.Source.FileManager.GetFile(Path, storage, completed, userState);
 		}
 
 		/// <summary>
@@ -117,7 +117,7 @@ namespace App.Backup.Internal
 
 		internal void ClearDirtyFlag()
 		{
-			this.attributes &= ~ZALRELIN.Device.MediaAttributes.SyncModified;
+			this.attributes &= ~ZALRELIN.Device.MediaAttributes.NewAdded;
 		}
 
 		public PhotoFolder Folder
@@ -293,9 +293,9 @@ namespace App.Backup.Internal
 			{
 				if (MediaType == ZALRELIN.Device.MediaType.Video)
 				{
-					return ZALRELIN.Device.MediaCategoryType.Video;
+					return ZALRELIN.Device.MediaCategoryType.Movie;
 				}
-				return ZALRELIN.Device.MediaCategoryType.Image;
+				return ZALRELIN.Device.MediaCategoryType.Photo;
 			}
 		}
 

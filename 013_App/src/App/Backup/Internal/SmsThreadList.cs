@@ -18,9 +18,9 @@ namespace App.Backup.Internal {
         /// <summary>
         /// Rebuilds the list from the stored records, so loading twice never gives duplicates.
         /// </summary>
-        protected override bool LoadThreads(AsyncTask task, object userState) {
+        protected override bool ExecuteTask(AsyncTask task, object userState) {
             this.ListClear();
-            MsgThreadRecord[] threads = _smsManager.Store.FileManager.Query<MsgThreadRecord>();
+            MsgThreadRecord[] threads = _smsManager.Store.FileManager.ReadRecords<MsgThreadRecord>();
             if (threads != null) {
                 foreach (MsgThreadRecord t in threads) {
                     SmsThread thread = new SmsThread(_smsManager, t);

@@ -92,16 +92,16 @@ namespace App.Backup.Internal
         public static StoreMedium GetStorageMedium(IStorageSpaceInfos storages, String iPodPath)
         {
             // Prefixes are checked in order Card, ExternalCard, Memory, so when one root is a
-            // prefix of another the earlier medium wins; an empty or unmatched path gives NA.
+            // prefix of another the earlier medium wins; an empty or unmatched path gives Unknown.
             if (!String.IsNullOrEmpty(iPodPath))
             {
                 if (iPodPath.StartsWith(storages.Card.RootPath))
                 {
-                    return StoreMedium.Card;
+                    return StoreMedium.SDCard;
                 }
                 else if (iPodPath.StartsWith(storages.ExternalCard.RootPath))
                 {
-                    return StoreMedium.Card2;
+                    return StoreMedium.SDCard;
                 }
                 else if (iPodPath.StartsWith(storages.Memory.RootPath))
                 {
@@ -109,12 +109,12 @@ namespace App.Backup.Internal
                 }
                 else
                 {
-                    return StoreMedium.NA;
+                    return StoreMedium.Unknown;
                 }
             }
             else
             {
-                return StoreMedium.NA;
+                return StoreMedium.Unknown;
             }
         }
     }

@@ -5,6 +5,7 @@ using ZALRELIN.Device;
 using ZALRELIN.Device.BlackBerry;
 
 using App.Backup.Internal;
+using App.Embedded;
 
 namespace ZALRELIN.Device.BlackBerry
 {
@@ -22,7 +23,7 @@ namespace ZALRELIN.Device.BlackBerry
         public string WiFiAddress { get; set; }
         public string IMEI { get; set; }
         public string IMSI { get; set; }
-        public DeviceKind OSPlatform { get; set; }
+        public PlatformKind OSPlatform { get; set; }
         public string OSVersion { get; set; }
         public string OSVersionCode { get; set; }
         public string FirmwareVersion { get; set; }
@@ -89,7 +90,7 @@ namespace App.Backup.Internal
         public event SyncCompletedHandler Loaded;
         public event EventHandler Changed;
 
-        public BatteryInfo BatteryStatus
+        public BatteryStatus BatteryStatus
         { get; private set; }
 
         /// <summary>
@@ -127,7 +128,7 @@ namespace App.Backup.Internal
             if (this.backupDevice.BackupConnection != null)
             {
                 DisplayName = Path.GetFileNameWithoutExtension(
-                    this.backupDevice.BackupConnection.Data);
+                    this.backupDevice.BackupConnection.DevicePath);
             }
 
             Manufacturer = EmbeddedStringTable.ReadLengthPrefixedString(191);
@@ -161,8 +162,9 @@ namespace App.Backup.Internal
         /// <summary>
         /// The platform is fixed, and assignments are ignored.
         /// </summary>
-        public DeviceKind OSPlatform { get { return DeviceKind.BlackBerry; } set { } }
+        public PlatformKind OSPlatform { get { return PlatformKind.BlackBerry; } set { } }
         public MobileSyncSupports SyncSupports { get { return MobileSyncSupports.ApplicationSyncSupported; } }
+        public MobileSyncMethods SupportSyncMethods { get { return MobileSyncMethods.Load; } }
         /// <summary>
         /// Stored as a string in the base class. The setter keeps only major.minor, for example
         /// 10.3.1 becomes "10.3". The getter throws when that string is null or not a version.
