@@ -7,6 +7,7 @@ using ZALRELIN.Device;
 using System.Threading;
 using System.Diagnostics;
 using ZALRELIN.Common;
+using Syromex.COM;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using ZALRELIN;
@@ -266,7 +267,7 @@ namespace ZALRELIN.Conversion
             else
             {
                 converter.OutputFile = outputFile;
-                converter.OutputStorage = new ComStreamStorageAdapter(null,outputStorage);
+                converter.OutputStorage = new ComStreamStorageAdapter((IFileSystemInfo)null,outputStorage);
             }
 
 			double startTime = 0f;   
@@ -593,8 +594,8 @@ namespace ZALRELIN.Conversion
 
                 switch (stepInfo)
                 {
-                    case MediaEncodingStep.MediaConvertStep_Convert:
-                    case MediaEncodingStep.MediaConvertStep_Muxer:
+                    case MediaEncodingStep.mesConverting:
+                    case MediaEncodingStep.mesAnalysing:
                         // Percent comes from the pass position, for example 30 of 120 gives 25.
                         // Integer division truncates, and a totalPasses of zero would throw
                         // DivideByZeroException.
@@ -604,14 +605,15 @@ namespace ZALRELIN.Conversion
                         if (eventArgs.Cancel)
                             cancel = 1;
                         break;
-                    case MediaEncodingStep.MediaConvertStep_Failed:
+                    case MediaEncodingStep.Error:
                         parent.OnConvertCompleted(false);
                         break;
-                    case MediaEncodingStep.MediaConvertStep_Prepare:
-                    case MediaEncodingStep.MediaConvertStep_Propareok:
+                    case MediaEncodingStep.mesFlushing:
+                    case MediaEncodingStep.mesWriteClosed:
+                    case MediaEncodingStep.mesWriteed:
                         parent.OnConvertCompleted(false);
                         break;
-                    case MediaEncodingStep.MediaConvertStep_Propareerror:
+                    case MediaEncodingStep.mesFinished:
                         parent.OnConvertCompleted(true);
                         break;
                 }

@@ -1,11 +1,7 @@
 using System;
 using System.Text;
 using System.Xml;
-
-using COM;
-using COM.Converter2;
-using COM.Conversion;
-using Embedded;
+using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Conversion
 {
@@ -59,7 +55,7 @@ namespace ZALRELIN.Conversion
             Merge = bool.Parse(node.GetAttribute(STR_MERGE));
             MergedFilename = node.GetAttribute(STR_MERGEDFILENAME);
 
-            var encodeParamsElement = (XmlElement)node.FindChild(STR_ENCODEPARAMS);
+            var encodeParamsElement = (XmlElement)XmlUtils.FindChildNode(node, STR_ENCODEPARAMS);
 
             // Without the child element EncodeParams stays null, unlike the parameterless
             // constructor, which always supplies a default.
@@ -81,7 +77,7 @@ namespace ZALRELIN.Conversion
             {
                 // The child element is reused when it exists instead of being added again, so
                 // saving twice into the same node keeps a single encoding element.
-                var encodeParamsElement = node.CheckAddChild(STR_ENCODEPARAMS);
+                var encodeParamsElement = XmlUtils.CheckAddChildElement(node, STR_ENCODEPARAMS);
                 EncodeParams.SaveToXml(encodeParamsElement);
             }
         }

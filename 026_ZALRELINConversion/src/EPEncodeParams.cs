@@ -260,7 +260,7 @@ namespace ZALRELIN.Conversion {
         /// container with H264 at 24 fps and AAC stereo at 44.1 kHz and 128 kbit/s. Audio is
         /// delegated, and any other media type gets all-zero settings.
         /// </summary>
-        public static EPEncodeParams Build(System.Drawing.Size videoSize, ZALRELIN.Device.MediaType outputMediaType, Embedded.PlatformInfo platform)
+        public static EPEncodeParams Build(System.Drawing.Size videoSize, ZALRELIN.Device.MediaType outputMediaType, App.Embedded.PlatformKind platform)
 #pragma warning restore 618
         {
             switch (outputMediaType)
@@ -301,7 +301,7 @@ namespace ZALRELIN.Conversion {
                         double BitRate = System.Math.Max(90000, videoSize.Height * videoSize.Width * 1.5 * 24 * QualityRatio / BaseRatio);
                         VideoBitrate = (int)BitRate;
                         param.VideoBitrate = VideoBitrate;
-                        param.ResizeStyle = ZALRELIN.Device.EPVideoResizeStyle.KeepAspectRatio;
+                        param.ResizeStyle = ZALRELIN.Device.EPVideoResizeStyle.KeepScale;
                         param.FrameRate = 24.0;
                         // Portrait sizes are swapped so the output is always landscape. For
                         // example, 240×320 becomes VideoWidth 320 and VideoHeight 240. The bitrate
@@ -343,7 +343,7 @@ namespace ZALRELIN.Conversion {
         /// This gives audio-only defaults: stereo, 44.1 kHz and 128 kbit/s. The video fields are
         /// left at zero, so KeepOriginalResolution reads false.
         /// </summary>
-        public static EPEncodeParams BuildAudioEncodeParams(Embedded.PlatformInfo platform)
+        public static EPEncodeParams BuildAudioEncodeParams(App.Embedded.PlatformKind platform)
         {
             EPEncodeParams param = new EPEncodeParams();
             string FormatExt = ZALRELIN.Configuration.BaseConfig.Instance.Converter.DefaultAudioFormat;
@@ -433,5 +433,22 @@ namespace ZALRELIN.Conversion {
 
         #endregion
 
+        /// <summary>
+        /// The converter's codes for the codecs and containers these defaults use, as strings for
+        /// MediaUtils.MakeFourCC.
+        /// </summary>
+        static class MediaType
+        {
+            internal static class CodecTypes
+            {
+                internal const string H264 = "H264";
+                internal const string AAC_ADTS = "AAC ";
+            }
+
+            internal static class ContainerTypes
+            {
+                internal const string M4A = "M4A ";
+            }
+        }
     }
 }

@@ -49,6 +49,7 @@ namespace Syromex.Multimedia
         /// </summary>
         None, DSHOW, FFDEC, DVD, AVDEC = 11, SWF = 5, MTXML, IMAGE, QTML, SUBPIC, NO_SET,
         MPDEC,AUTO = MPDEC,
+        DEC_MODEL_PRIMARY, DEC_MODEL_FULL, DM_GPU,
     };
     #endregion
 }

@@ -23,7 +23,8 @@ namespace Syromex.Multimedia
         AR1x1 = 1,
         AR4x3 = 2,
         AR16x9 = 3,
-        AR2x1 = 4
+        AR2x1 = 4,
+        File = 5
     };
 
     /// <summary>

@@ -26,6 +26,39 @@ namespace ZALRELIN.Common
                 return false;
             }
         }
+
+        /// <summary>
+        /// Deletes a file with up to tryCount attempts, half a second apart; true when the file is gone.
+        /// </summary>
+        public static bool SafeDeleteFile(string filePath, int tryCount)
+        {
+            for (int i = 1; ; i++)
+            {
+                if (SafeDeleteFile(filePath))
+                    return true;
+                if (i >= tryCount)
+                    return false;
+                System.Threading.Thread.Sleep(500);
+            }
+        }
+
+        /// <summary>
+        /// Shows the file in the desktop's file browser (the Finder on the Mac); errors are logged.
+        /// </summary>
+        public static void ExplorerFile(string filePath)
+        {
+            try
+            {
+                if (OSUtils.IsMacOSX)
+                    System.Diagnostics.Process.Start("open", "-R \"" + filePath + "\"");
+                else
+                    System.Diagnostics.Process.Start("xdg-open", "\"" + Path.GetDirectoryName(filePath) + "\"");
+            }
+            catch (Exception ex)
+            {
+                Loger.Write("Cannot show " + filePath, ex);
+            }
+        }
     }
 
     public static class FileStreamHelper
