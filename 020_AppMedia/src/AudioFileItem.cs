@@ -300,6 +300,13 @@ namespace App.Media
         public DateTime ModifiedTime
         {
             get { return Record.ModifiedTime2; }
+            set { Record.ModifiedTime2 = value; }
+        }
+
+        public DateTime CreateTime
+        {
+            get { return Record.AddedTime2; }
+            set { Record.AddedTime2 = value; }
         }
 
         public StoreMedium StoreMedium

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using ZALRELIN.Device;
-using Dorlavio.Localization;
-using MediaTagLib;
 
 namespace App.Media
 {
@@ -51,7 +49,7 @@ namespace App.Media
         public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
         {
             IDeviceOperation task = CreateSaveOperation(callback, userState);
-            _iPod.SecondaryQueue.Add((IRefreshable)task);
+            _iPod.SecondaryQueue.Enqueue((IRefreshable)task);
             return task;
         }
 

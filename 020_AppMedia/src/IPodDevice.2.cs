@@ -9,7 +9,6 @@ using ZALRELIN.Device;
 using ZALRELIN.Device.IOS;
 using System.Threading;
 using ZALRELIN.Common;
-using ZALRELIN.Device.Conn.lockdown.Interface;
 
 namespace App.Media
 {
@@ -436,7 +435,7 @@ namespace App.Media
                 return productType;
             }
         }
-        protected override void OnRefresh()
+        protected void OnRefresh()
         {
         }
         void ParseDeviceId(string text)

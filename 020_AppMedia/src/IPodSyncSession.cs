@@ -912,7 +912,7 @@ namespace App.Media
             return true;
         }
 
-        public bool ExportTrackList(AccessFlags nKind, ISyncCallback report)
+        public bool ResetTracks(AccessFlags nKind, ISyncCallback report)
         {
             try
             {
@@ -1140,12 +1140,12 @@ namespace App.Media
             return sFolder + StringTable.ReadString(2256) + sName + System.IO.Path.GetExtension(sFileName);
         }
 
-        private static Syromex.Multimedia.MetaTags.AbstractMetaFile AbstractMetafile_Create(string sPath, Stream inStream)
+        private static TagLib.File AbstractMetafile_Create(string sPath, Stream inStream)
         {
             StreamFileAbstraction pFile = new StreamFileAbstraction(sPath, inStream);
             try
             {
-                return Syromex.Multimedia.MetaTags.AbstractMetaFile.Create(pFile);
+                return TagLib.File.Create(pFile);
             }
             catch (System.Exception ex)
             {
@@ -1159,14 +1159,14 @@ namespace App.Media
         /// 480×240 frame at 3 seconds. The stream position is restored afterwards so the caller's
         /// reads are unaffected.
         /// </summary>
-        private System.Drawing.Bitmap ThumbnailToPic(Syromex.Multimedia.MetaTags.AbstractMetaFile af, string sPath, Stream inStream, MediaKind2 nMediaType)
+        private System.Drawing.Bitmap ThumbnailToPic(TagLib.File af, string sPath, Stream inStream, MediaKind2 nMediaType)
         {
             System.Drawing.Bitmap bit = null;
             if (null != af)
             {
                 if (af.Tag.Pictures.Length > 0)
                 {
-                    Syromex.Multimedia.MetaTags.IPicture tagedPic = af.Tag.Pictures[0] as Syromex.Multimedia.MetaTags.IPicture;
+                    TagLib.IPicture tagedPic = af.Tag.Pictures[0] as TagLib.IPicture;
                     byte[] picByte = tagedPic.Data.Data;
                     if (null != picByte && 0 < picByte.Length)
                     {
@@ -1239,7 +1239,7 @@ namespace App.Media
             {
                 bitmap = null;
                 long oldpos = stmImageFliedata.Position;
-                Syromex.Multimedia.MetaTags.AbstractMetaFile af = AbstractMetafile_Create(sMediaPathOnDevice, stmImageFliedata);
+                TagLib.File af = AbstractMetafile_Create(sMediaPathOnDevice, stmImageFliedata);
                 stmImageFliedata.Position = oldpos;
                 Syromex.Multimedia.IMediaFileInfo file = null;
                 Syromex.Multimedia.MediaInfo.IRemoteMediaInfo temp = null;
@@ -1248,7 +1248,7 @@ namespace App.Media
                     temp = Syromex.Multimedia.MediaInfo.RemoteMediaInfoHelper.CreateInstance();
                     Syromex.Multimedia.IMediaFileInfo tempfile = temp.GetMediaInfo(sMediaPathOnDevice,
                         new Syromex.COM.ComStreamSource(stmImageFliedata, sMediaPathOnDevice, false),
-                        Syromex.Multimedia.FILE_TYPE.FT_UNKNOWN,
+                        Syromex.Multimedia.FILE_TYPE.FILE_TYPE_UNKNOW,
                         Syromex.Multimedia.DEC_MODEL.DM_GPU);
                     if (null != tempfile)
                     {
@@ -1299,7 +1299,7 @@ namespace App.Media
         /// sample rate and media type. Any file with a video stream ends as Video even if tags said
         /// Audio.
         /// </summary>
-        private void SetArtworkByLibraryId(TrackEntry Item, string sFileName, Syromex.Multimedia.MetaTags.AbstractMetaFile af, Syromex.Multimedia.IMediaFileInfo file)
+        private void SetArtworkByLibraryId(TrackEntry Item, string sFileName, TagLib.File af, Syromex.Multimedia.IMediaFileInfo file)
         {
             if (af != null)
             {
@@ -1331,26 +1331,26 @@ namespace App.Media
                 Item.TrackNumber = (int)af.Tag.Track;
                 Item.Year = (int)af.Tag.Year;
                 Item.MediaType = MediaKind2.None;
-                if ((af.Properties.MediaTypes & Syromex.Multimedia.MetaTags.MediaTypes.Video) == Syromex.Multimedia.MetaTags.MediaTypes.Video)
+                if ((af.Properties.MediaTypes & TagLib.MediaTypes.Video) == TagLib.MediaTypes.Video)
                 {
                     Item.MediaType |= MediaKind2.Video;
                 }
-                if ((af.Properties.MediaTypes & Syromex.Multimedia.MetaTags.MediaTypes.Audio) == Syromex.Multimedia.MetaTags.MediaTypes.Audio)
+                if ((af.Properties.MediaTypes & TagLib.MediaTypes.Audio) == TagLib.MediaTypes.Audio)
                 {
                     Item.MediaType |= MediaKind2.Audio;
                 }
-                if ((af.Properties.MediaTypes & Syromex.Multimedia.MetaTags.MediaTypes.Photo) == Syromex.Multimedia.MetaTags.MediaTypes.Photo)
+                if ((af.Properties.MediaTypes & TagLib.MediaTypes.Photo) == TagLib.MediaTypes.Photo)
                 {
                     Item.MediaType |= MediaKind2.Photo;
                 }
-                if ((af.Properties.MediaTypes & Syromex.Multimedia.MetaTags.MediaTypes.Text) == Syromex.Multimedia.MetaTags.MediaTypes.Text)
+                if ((af.Properties.MediaTypes & TagLib.MediaTypes.Text) == TagLib.MediaTypes.Text)
                 {
                     Item.MediaType |= MediaKind2.Text;
                 }
-                Syromex.Multimedia.MetaTags.MetaTag appleTag = af.GetTag(Syromex.Multimedia.MetaTags.TagTypes.Apple);
+                MetaTag appleTag = af.GetTag(TagLib.TagTypes.Apple);
                 if (appleTag == null)
                 {
-                    appleTag = af.GetTag(Syromex.Multimedia.MetaTags.TagTypes.Id3v2);
+                    appleTag = af.GetTag(TagLib.TagTypes.Id3v2);
                 }
                 if (appleTag != null)
                 {
@@ -1397,7 +1397,7 @@ namespace App.Media
         /// Registers a new track in memory and in the library and queues its bytes for upload in
         /// Stop. Early failures complete the callback immediately.
         /// </summary>
-        public bool AddTrack(long nTrackId, string sFileName, string sMediaPathOnDevice, IStreamSource pStreamSource, AccessFlags nKind, ISyncCallback report)
+        public bool ImportTrack(long nTrackId, string sFileName, string sMediaPathOnDevice, IStreamSource pStreamSource, AccessFlags nKind, ISyncCallback report)
         {
             bool rel;
             try
@@ -1507,7 +1507,7 @@ namespace App.Media
             return FilterPlaylists();
         }
 
-        public DeviceItem2 GetPlaylistById(long nPlaylistId)
+        public DeviceItem2 FindPlaylist(long nPlaylistId)
         {
             for (int i = 0; i < m_pPlaylists.Count; i++)
             {
@@ -1519,7 +1519,7 @@ namespace App.Media
             return null;
         }
 
-        public long[] GetPlaylistTrackIds(long nPlaylistId, AccessFlags nKind)
+        public long[] GetPlaylistTracks(long nPlaylistId, AccessFlags nKind)
         {
             Loger.WriteLine(StringTable.ReadString(14196), LogLevel.Error);
             return GetTrackIdsByKind(nPlaylistId, nKind);
@@ -1994,7 +1994,7 @@ namespace App.Media
                         }
                         break;
                     default:
-                        foreach (long nTrackId in GetPlaylistTrackIds(nPlaylistId, AccessFlags.All))
+                        foreach (long nTrackId in GetPlaylistTracks(nPlaylistId, AccessFlags.All))
                         {
                             bool bAdded = DeviceSyncHelper.AddToPlaylist(m_pITunesDB, nPlaylistId, nTrackId);
                         }
@@ -2227,19 +2227,19 @@ namespace App.Media
         {
         }
 
-        public bool GetNewTrackIdForKind(out long nTrackId, AccessFlags nKind)
+        public bool TryCreateTrackId(out long nTrackId, AccessFlags nKind)
         {
             nTrackId = TimeConverter.RandomLong();
             return true;
         }
 
-        public bool MapTrackIdForKind(long nTrackId, AccessFlags nKind, out long nMappedId)
+        public bool TryMapTrackId(long nTrackId, AccessFlags nKind, out long nMappedId)
         {
             nMappedId = nTrackId;
             return true;
         }
 
-        public bool GetNewPlaylistId(out long nPlaylistId)
+        public bool TryCreatePlaylistId(out long nPlaylistId)
         {
             nPlaylistId = TimeConverter.RandomLong();
             return true;
@@ -2275,7 +2275,7 @@ namespace App.Media
             }
         }
 
-        public bool MapPlaylistId(long nPlaylistId, out long nMappedId)
+        public bool TryGetPlaylistTimestamp(long nPlaylistId, out long nMappedId)
         {
             nMappedId = nPlaylistId;
             return true;

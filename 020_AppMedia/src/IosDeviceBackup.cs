@@ -6,7 +6,6 @@ using System.Threading;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Connection;
-using ZALRELIN.Device.IOS.MGPodHelper;
 using ZALRELIN.Serialization;
 
 namespace App.Media

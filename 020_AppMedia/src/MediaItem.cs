@@ -198,6 +198,13 @@ namespace App.Media
 		public DateTime ModifiedTime
 		{
 			get { return Record.ModifiedTime3; }
+			set { Record.ModifiedTime3 = value; }
+		}
+
+		public DateTime CreateTime
+		{
+			get { return Record.AddedTime3; }
+			set { Record.AddedTime3 = value; }
 		}
 
 		public double Duration

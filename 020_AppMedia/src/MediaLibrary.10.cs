@@ -2,13 +2,8 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using ZALRELIN.Common.Model;
-using ZALRELIN.Common.Common;
 using ZALRELIN.Common.Data;
-using ZALRELIN.Common.Interface;
-using ZALRELIN.Common.Model.DTO;
 using System.ComponentModel;
-using ZALRELIN.MediaCommon.Helper;
 namespace App.Media {
     internal partial class MediaLibrary : IMediaSource, IStatusControl, IDisposable {
         partial class ArtistSyncWorker {

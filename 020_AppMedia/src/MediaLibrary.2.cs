@@ -9,7 +9,10 @@ using ZALRELIN.Common;
 
 using Syromex.COM;
 using Syromex.Multimedia;
-using Syromex.Multimedia.MetaTags;
+using AbstractMetaFile = TagLib.File;
+using IPicture = TagLib.IPicture;
+using MediaTypes = TagLib.MediaTypes;
+using TagTypes = TagLib.TagTypes;
 using Syromex.Multimedia.MediaInfo;
 
 
@@ -19,7 +22,7 @@ namespace App.Media
     {
         #region Public Methods
 
-        public bool SaveArtwork(long media_id, IStreamStorage dest_stream, int desired_height,
+        public bool SendArtwork(long media_id, IStreamStorage dest_stream, int desired_height,
             int desired_width, ISyncCallback result)
         {
             MediaItem media_info = context.FindRecord(media_id);
@@ -101,9 +104,9 @@ namespace App.Media
             return successful_flag;
         }
 
-        public bool CopyStoredFile(long media_id, IStreamStorage dest_stream, ISyncCallback sync_result)
+        public bool ExportTrack(long media_id, IStreamStorage dest_stream, ISyncCallback sync_result)
         {
-            MediaMetaInfo media_info = GetEntry(media_id);
+            MediaMetaInfo media_info = FindTrackEntry(media_id);
 
             if (media_info == null)
             {
@@ -140,7 +143,7 @@ namespace App.Media
         /// Draws random ids until one is not in cachedSizes, then records it there so later calls
         /// cannot return it again.
         /// </summary>
-        public bool GenerateUniqueId(out long media_id, AccessFlags media_type)
+        public bool TryCreateTrackId(out long media_id, AccessFlags media_type)
         {
             media_id = 0;
 
@@ -155,7 +158,7 @@ namespace App.Media
             return true;
         }
 
-        public bool ImportFile(long media_id, string name, string file_path, IStreamSource source_stream, AccessFlags media_type, ISyncCallback sync_result)
+        public bool ImportTrack(long media_id, string name, string file_path, IStreamSource source_stream, AccessFlags media_type, ISyncCallback sync_result)
         {
             // Every change to the store runs between Suspend2 and EndBatch; the finally block
             // makes sure EndBatch runs on every exit.
@@ -238,14 +241,14 @@ namespace App.Media
             }
         }
 
-        public bool ResolveId(long media_media_id, AccessFlags media_type, out long out_media_media_id)
+        public bool TryMapTrackId(long media_media_id, AccessFlags media_type, out long out_media_media_id)
         {
             out_media_media_id = media_media_id;
 
             return true;
         }
 
-        public DeviceItem2[] GetAllItems()
+        public DeviceItem2[] GetPlaylists()
         {
             List<DeviceItem> media_ids_infos = context.GetDistinctMediaItems();
 
@@ -268,12 +271,12 @@ namespace App.Media
             return media_ids_infos.ToArray();
         }
 
-        public DeviceItem2 GetItem(long pid)
+        public DeviceItem2 FindPlaylist(long pid)
         {
             return context.GetMediaItem(pid);
         }
 
-        public long[] GetChildIds(long persistent_id, AccessFlags media_type)
+        public long[] GetPlaylistTracks(long persistent_id, AccessFlags media_type)
         {
             return context.FindPageIds(persistent_id, media_type).ToArray();
         }
@@ -282,7 +285,7 @@ namespace App.Media
         /// Same retry scheme as GenerateUniqueId but against pendingSizes, which GetAllItems may
         /// already hold item sizes in.
         /// </summary>
-        public bool ReserveNewId(out long media_id)
+        public bool TryCreatePlaylistId(out long media_id)
         {
             long temp_id = 0;
 
@@ -299,7 +302,7 @@ namespace App.Media
             return true;
         }
 
-        public bool LoadItem(long media_id, string value, out DeviceItem2 item, ISyncCallback callback)
+        public bool CreatePlaylist(long media_id, string value, out DeviceItem2 item, ISyncCallback callback)
         {
             Suspend2();
 
@@ -325,14 +328,14 @@ namespace App.Media
             }
         }
 
-        public bool TryGetId(long media_id, out long out_media_id)
+        public bool TryGetPlaylistTimestamp(long media_id, out long out_media_id)
         {
             out_media_id = media_id;
 
             return true;
         }
 
-        public bool DeleteItem(long media_id, ISyncCallback callback)
+        public bool DeletePlaylist(long media_id, ISyncCallback callback)
         {
             Suspend2();
 
@@ -351,7 +354,7 @@ namespace App.Media
             }
         }
 
-        public bool RenameItem(long media_id, string value, ISyncCallback callback)
+        public bool RenamePlaylist(long media_id, string value, ISyncCallback callback)
         {
             Suspend2();
 
@@ -369,7 +372,7 @@ namespace App.Media
             }
         }
 
-        public bool SetParent(long media_id, long other_media_id, ISyncCallback callback)
+        public bool SetPlaylistTimestamp(long media_id, long other_media_id, ISyncCallback callback)
         {
             Suspend2();
 
@@ -387,7 +390,7 @@ namespace App.Media
             }
         }
 
-        public bool LinkItem(long media_id, long other_media_id, ISyncCallback callback)
+        public bool AddTrackToPlaylist(long media_id, long other_media_id, ISyncCallback callback)
         {
             Suspend2();
 
@@ -406,7 +409,7 @@ namespace App.Media
             }
         }
 
-        public AccessFlags GetSupportedOptions()
+        public AccessFlags DetectDeviceKinds()
         {
             // Product types containing the looked-up string get a reduced set without Write and
             // Share.
@@ -464,7 +467,7 @@ namespace App.Media
             {
                 imedia_decoder = RemoteMediaInfoHelper.CreateInstance();
 
-                IMediaFileInfo temp_media_info = imedia_decoder.GetMediaInfo(file_name_real_path, new ComStreamSource(source_stream, file_name_real_path, false), FILE_TYPE.FILE_FF_MEDIA, DEC_MODEL.DEC_MODEL_FULL);
+                IMediaFileInfo temp_media_info = imedia_decoder.GetMediaInfo(file_name_real_path, new ComStreamSource(source_stream, file_name_real_path, false), FILE_TYPE.MEDIA_FILE, DEC_MODEL.DEC_MODEL_FULL);
 
                 if (temp_media_info != null)
                 {

@@ -2,7 +2,10 @@ using System;
 using System.IO;
 
 using Syromex.Multimedia;
-using Syromex.Multimedia.MetaTags;
+using AbstractMetaFile = TagLib.File;
+using IPicture = TagLib.IPicture;
+using MediaTypes = TagLib.MediaTypes;
+using TagTypes = TagLib.TagTypes;
 
 namespace App.Media
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using ZALRELIN = ObraDor.Multimedia;
 
 namespace App.Media {
     internal partial class MediaLibrary
@@ -30,7 +29,7 @@ namespace App.Media {
                             // A cancelled entry writes no file. Its metadata is re-imported from
                             // the record looked up by Duration2.
                             if( entry.Item.Result == ZALRELIN.Device.SyncResult.Cancelled) {
-                                item = GetEntry( item.Duration2) as MediaItem;
+                                item = FindTrackEntry( item.Duration2) as MediaItem;
                                 context.ImportMetadata( item, null, progressReporter, cachedPaths.ToArray(), backupDirectory);
                             }
                             else {
@@ -214,7 +213,7 @@ namespace App.Media {
             }
         }
 
-        public void Suspend() {
+        public void Pause() {
         }
 
         public void Resume() {
@@ -249,18 +248,18 @@ namespace App.Media {
             if( updated) {
                 switch( deviceItem.Action) {
                 case ItemAction.Execute:
-                    foreach( MediaMetaInfo info in GetEntries( AccessFlags.Execute)) {
+                    foreach( MediaMetaInfo info in GetTracksByKind( AccessFlags.Execute)) {
                         DeviceSyncHelper.AddToPlaylist( database, id, info.Duration2);
                     }
                     break;
                 case ItemAction.Create:
-                    foreach( MediaMetaInfo info in GetEntries( AccessFlags.Create)) {
+                    foreach( MediaMetaInfo info in GetTracksByKind( AccessFlags.Create)) {
                         DeviceSyncHelper.AddToPlaylist( database, id, info.Duration2);
                     }
                     break;
                 default:
                     // For any other action, the item's own child ids become its members.
-                    foreach( long memberId in GetChildIds( id, AccessFlags.All)) {
+                    foreach( long memberId in GetPlaylistTracks( id, AccessFlags.All)) {
                         DeviceSyncHelper.AddToPlaylist( database, id, memberId);
                     }
                     break;
@@ -272,11 +271,11 @@ namespace App.Media {
 
         #region Entries
 
-        public bool TryGetIndex( out int count, AccessFlags flags) {
+        public bool TryGetTrackCount( out int count, AccessFlags flags) {
             return context.TryReadPageCount( out count, flags);
         }
 
-        public bool TryGetHandle( out long size, AccessFlags flags, ISyncCallback callback) {
+        public bool TryGetSizeAndReport( out long size, AccessFlags flags, ISyncCallback callback) {
             return context.TryWritePages( out size, flags, callback);
         }
 
@@ -285,7 +284,7 @@ namespace App.Media {
         /// closes. Setting isClosed forces the databases to be restored and the manifest to be
         /// re-exported during the flush.
         /// </summary>
-        public bool TryCopyTo( AccessFlags flags, ISyncCallback callback) {
+        public bool ResetTracks( AccessFlags flags, ISyncCallback callback) {
             Suspend2();
             try {
                 return context.AddBatch( flags, database, progressReporter, cachedPaths.ToArray(), backupDirectory, callback);
@@ -296,7 +295,7 @@ namespace App.Media {
             }
         }
 
-        public MediaMetaInfo[] GetEntries( AccessFlags flags) {
+        public MediaMetaInfo[] GetTracksByKind( AccessFlags flags) {
             List<MediaItem> items = context.LoadRecords( flags);
             // The caches are filled only while one of them is still empty. Once both hold entries
             // they are not refreshed by later calls.
@@ -309,11 +308,11 @@ namespace App.Media {
             return items.ToArray();
         }
 
-        public MediaMetaInfo GetEntry( long id) {
+        public MediaMetaInfo FindTrackEntry( long id) {
             return context.FindRecord( id);
         }
 
-        public bool TryDelete( MediaMetaInfo info, ISyncCallback callback) {
+        public bool UpdateTrack( MediaMetaInfo info, ISyncCallback callback) {
             Suspend2();
             try {
                 DeviceSyncHelper.WriteItemBasics( database, info);
@@ -329,7 +328,7 @@ namespace App.Media {
         /// Unlike the other operations, an exception here is turned into a false result, yet the
         /// batch is still closed and flushed.
         /// </summary>
-        public bool TryOpenEntry( long id, ISyncCallback callback) {
+        public bool RemoveTrack( long id, ISyncCallback callback) {
             Suspend2();
             try {
                 return context.TryAddPhoto( id, database, progressReporter, cachedPaths.ToArray(), backupDirectory, callback);

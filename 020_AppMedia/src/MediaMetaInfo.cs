@@ -53,7 +53,7 @@ namespace App.Media
           private Int32 albumRating;
           private Int32 skipWhenShuffling;
           private Int32 rememberPlaybackPosition;
-          private SyncSource syncSource;
+          private MediaMetaInfo syncSource;
           private bool isProtected;
           private bool compilation;
           private string location;
@@ -234,7 +234,7 @@ namespace App.Media
                set { rememberPlaybackPosition = value; }
           }
 
-          public SyncSource Source
+          public MediaMetaInfo Source
           {
                get { return syncSource; }
                set { syncSource = value; }

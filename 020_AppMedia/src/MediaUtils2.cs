@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 using System.Drawing.Imaging;
-using Syromex.Multimedia.MetaTags;
+using AbstractMetaFile = TagLib.File;
+using IPicture = TagLib.IPicture;
+using MediaTypes = TagLib.MediaTypes;
+using TagTypes = TagLib.TagTypes;
 using App.Media;
 
 

@@ -160,6 +160,12 @@ namespace App.Media {
             }
         }
 
+        public ZALRELIN.Device.MobileSyncMethods SupportSyncMethods {
+            get {
+                return ZALRELIN.Device.MobileSyncMethods.Load;
+            }
+        }
+
         /// <summary>
         /// One load pass: reads per-category parts from the device's storage info, then folds them
         /// into the owner's music, movie and photo totals.

@@ -5,7 +5,7 @@ using ZALRELIN.Conversion;
 
 namespace App.Media
 {
-	internal class MobileMusicSyncProvider : MediaSyncWatcher, IMusicManager, IMobilePrepareSaveSync, IMobileListSync, IMobileSync, IMobileReadSync, IMobileWriteSync, IPlaylistManager, IMediaCategoryManager, IMediaCapacitability
+	internal class MobileMusicSyncProvider : SyncWatcherBase, IMusicManager, IMobilePrepareSaveSync, IMobileListSync, IMobileSync, IMobileReadSync, IMobileWriteSync, IPlaylistManager, IMediaCategoryManager, IMediaCapacitability
 	{
         #region Fields
         private AudioItemList muslst;
@@ -30,8 +30,8 @@ namespace App.Media
         #endregion
 
 		#region Constructors
-        public MobileMusicSyncProvider(MobileDevice minfo, ITaskScheduler aexec, ITaskScheduler queue)
-            : base(minfo, aexec, queue, MediaType.audio)
+        public MobileMusicSyncProvider(MobileDevice minfo, ApartmentGate aexec, ApartmentGate queue)
+            : base(minfo, aexec, queue, MediaType.Audio)
 		{
             muslst = new AudioItemList(this);
             plslst = new PlaylistCollection(this, aexec, queue);
@@ -60,7 +60,7 @@ namespace App.Media
             // SyncState already reflects a pending load.
             status = SyncState.Loading;
             LoadOperation ex = CreateLoadAllSyncExecutor(callback, userState);
-            aexecutor.BeginQueue(ex);
+            PrimarySource.Enqueue(ex);
             return ex;
         }
 
@@ -79,7 +79,7 @@ namespace App.Media
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
             CompositeSyncTask ex = CreateSaveAllSyncExecutor(allCompleted, itemCompleted, userState);
-            iQueue.BeginQueue(ex);
+            SecondarySource.Enqueue(ex);
             return ex;
         }
 
@@ -121,7 +121,7 @@ namespace App.Media
             if (status == SyncState.Synchronized)
             {
                 IDeviceOperation ex = CreateClearOperation(callback, userState);
-                iQueue.BeginQueue(ex);
+                SecondarySource.Enqueue(ex);
                 return ex;
             }
             else
@@ -132,7 +132,7 @@ namespace App.Media
                 CompositeSyncTask blockex = new CompositeSyncTask(callback, userState);
                 blockex.AddChild(CreateLoadAllSyncExecutor(null, null));
                 blockex.AddChild(CreateClearOperation(null, null));
-                SecondarySource.BeginQueue(blockex);
+                SecondarySource.Enqueue(blockex);
 
                 return blockex;
             }
@@ -178,16 +178,16 @@ namespace App.Media
         #region Commit / Close
         public void CommitAsync()
         {
-            // Commit only starts the media source, queued behind any pending saves on iQueue.
+            // Commit only starts the media source, queued behind any pending saves on SecondarySource.
             CommitOperation executor = new CommitOperation(this, null);
-            iQueue.BeginQueue(executor);
+            SecondarySource.Enqueue(executor);
         }
 
         public void CloseAsync()
         {
-            // Close stops the media source, also queued on iQueue after earlier work.
+            // Close stops the media source, also queued on SecondarySource after earlier work.
             CloseOperation executor = new CloseOperation(this, null);
-            iQueue.BeginQueue(executor);
+            SecondarySource.Enqueue(executor);
         }
         #endregion
 

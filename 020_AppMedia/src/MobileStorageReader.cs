@@ -229,6 +229,11 @@ namespace App.Media
             }
         }
 
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
+        }
+
         /// <summary>
         /// Copies the field first so a concurrent unsubscribe cannot null it between the check and
         /// the call.

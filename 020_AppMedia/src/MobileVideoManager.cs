@@ -1,6 +1,6 @@
 namespace App.Media
 {
-    internal class MobileVideoManager : MediaSyncWatcher, ZALRELIN.Device.IVideoManager, ZALRELIN.Device.IMobilePrepareSaveSync, ZALRELIN.Device.IMobileListSync, ZALRELIN.Device.IMobileSync, ZALRELIN.Device.IMobileReadSync, ZALRELIN.Device.IMobileWriteSync, ZALRELIN.Device.IMediaCapacitability
+    internal class MobileVideoManager : SyncWatcherBase, ZALRELIN.Device.IVideoManager, ZALRELIN.Device.IMobilePrepareSaveSync, ZALRELIN.Device.IMobileListSync, ZALRELIN.Device.IMobileSync, ZALRELIN.Device.IMobileReadSync, ZALRELIN.Device.IMobileWriteSync, ZALRELIN.Device.IMediaCapacitability
     {
         private VideoFolderList folders;
         private ZALRELIN.Device.SyncState syncState;
@@ -61,7 +61,7 @@ namespace App.Media
         public ZALRELIN.Device.IAsyncTask Save(ZALRELIN.Device.SyncCompletedHandler allCompleted, ZALRELIN.Device.SyncItemCompletedHandler itemCompleted, object userState)
         {
             CompositeSyncTask task = CreateSaveTask(allCompleted, itemCompleted, userState);
-            SaveQueue.Enqueue(task);
+            SecondarySource.Enqueue(task);
             return task;
         }
 
@@ -105,7 +105,7 @@ namespace App.Media
             if (syncState == ZALRELIN.Device.SyncState.CompletedSuccessfully)
             {
                 IDeviceOperation task = CreateClearTask(callback, userState);
-                SaveQueue.Enqueue(task);
+                SecondarySource.Enqueue(task);
                 return task;
             }
             else

@@ -58,7 +58,7 @@ namespace App.Media
                this.thumbnail = thumbnail;
           }
 
-          public long PersistentID 
+          public long Duration2 
           { 
                get { return pid; } 
           }

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
-using Syromex.Multimedia.MetaTags;
+using AbstractMetaFile = TagLib.File;
+using IPicture = TagLib.IPicture;
+using MediaTypes = TagLib.MediaTypes;
+using TagTypes = TagLib.TagTypes;
 using App.Media;
 
 namespace App.Media

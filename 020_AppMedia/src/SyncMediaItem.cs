@@ -314,6 +314,12 @@ namespace App.Media
             set { this.Record.innerRecord.DateModified = value; }
         }
 
+        public DateTime CreateTime
+        {
+            get { return this.Record.innerRecord.DateAdded; }
+            set { this.Record.innerRecord.DateAdded = value; }
+        }
+
         public Int32 PlayCountUser
         {
             get { return this.Record.innerRecord.PlayCountUser; }
@@ -532,7 +538,7 @@ namespace App.Media
             set { this.Record.innerRecord.RememberPlaybackPosition = value; }
         }
 
-        public SyncSource Source
+        public MediaMetaInfo Source
         {
             get { return this.Record.innerRecord.Source; }
         }

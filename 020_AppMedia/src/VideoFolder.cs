@@ -122,6 +122,14 @@ namespace App.Media
 
         #endregion;
 
+		/// <summary>
+		/// A folder has no thumbnail of its own.
+		/// </summary>
+		public IAsyncTask GetThumbnail(IStreamStorage storage, System.Drawing.Size resolution, SyncCompletedHandler completed, object userState)
+		{
+			return null;
+		}
+
 		#region IMediaFolder Interface
 
         object IObjectIdKeyDataItem.Id

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 
 using ZALRELIN.Common.Data;
-using ZALRELIN.Common.Model;
 
 namespace App.Media
 {
@@ -11,8 +10,6 @@ namespace App.Media
     {
         private partial class ArtistSyncWorker
         {
-            private SqliteHelper database;
-        
             private static Converter<MediaLibrary.GenreRecord, Candidate>
                                genreConverter;
         

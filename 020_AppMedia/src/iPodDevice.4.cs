@@ -275,7 +275,7 @@ namespace App.Media
 
     internal struct ScsiRequest
     {
-        public DeviceInfoBlock PassThrough;
+        public ScsiRequestLayout PassThrough;
         /// <summary>
         /// The sense buffer sits directly after PassThrough in memory, so any offset pointing into
         /// it depends on the size of PassThrough. Allocate all 255 bytes before marshalling.

@@ -156,7 +156,7 @@ namespace App.Media
 
         public void Start()
         {
-            gate.Schedule(this);
+            gate.Enqueue(this);
         }
 
         private void Start(int index)

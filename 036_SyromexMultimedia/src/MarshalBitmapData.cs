@@ -37,5 +37,27 @@ namespace Syromex.Multimedia
             Marshal.Copy(dib.GetBits(), data.Bits, 0, data.Bits.Length);
             return data;
         }
+
+        /// <summary>
+        /// A bitmap holding a copy of the data's pixels. Returns null for null data.
+        /// </summary>
+        public static System.Drawing.Bitmap ToBitmap(IMarshalBitmapData data)
+        {
+            if (data == null)
+                return null;
+            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(data.Width, data.Height, (System.Drawing.Imaging.PixelFormat)data.PixelFormat);
+            BitmapData locked = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, data.Width, data.Height), ImageLockMode.WriteOnly, bitmap.PixelFormat);
+            try
+            {
+                int rowBytes = Math.Min(data.Stride, Math.Abs(locked.Stride));
+                for (int y = 0; y < data.Height; y++)
+                    Marshal.Copy(data.Bits, y * data.Stride, locked.Scan0 + y * locked.Stride, rowBytes);
+            }
+            finally
+            {
+                bitmap.UnlockBits(locked);
+            }
+            return bitmap;
+        }
     }
 }
