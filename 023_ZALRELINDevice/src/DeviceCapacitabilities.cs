@@ -130,6 +130,7 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 支持读取存储空间信息。
         /// </summary>
-        StorageInfos = 1 << 29
+        StorageInfos = 1 << 29,
+        SyncAfterConvert = 1 << 30
     }
 }

@@ -20,6 +20,8 @@ namespace ZALRELIN.Device
         Screenshots = -7,
         AllImport = -8,
         LastImport = -9,
-        LivePhotos = -10
+        LivePhotos = -10,
+        Photos = -11,
+        TimelinePhotos = -12
     }
 }

@@ -23,6 +23,10 @@ namespace ZALRELIN.Device
         Note = 0x1000,
         InternetCall = 0x2000,
         Groups = 0x4000,
+        CompanyContact = 0x10,
+        FaxNumber = 0x8000,
+        Telephone = 0x10000,
+        NormalContact = 0x20000,
 
         All = 0xFFFF,
     }

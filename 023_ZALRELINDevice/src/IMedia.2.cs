@@ -25,6 +25,13 @@ namespace ZALRELIN.Device
         IsUploading = 1 << 4,
         IsDeleteting = 1 << 5,
         IsMovingPlace = 1 << 6,
+
+        RestrictPutAsInFile = 1 << 8,
+        RestrictPutAsInDB = 1 << 9,
+        RestrictPutAsThumbnail = 1 << 10,
+        FileGenerate = 1 << 11,
+        ModifiedLocal = 1 << 12,
+        ModifiedInternal = 1 << 13,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

@@ -18,6 +18,18 @@ namespace ZALRELIN.Device
         UserPositioning = 0x40,
         Create = 0x80,
         EditName = 0x100,
+        Delete = 0x200,
+        DeleteItem = Delete,
+        Export = 0x400,
+        Import = 0x800,
+        ModifyMetadata = 0x1000,
+        CreateList = 0x2000,
+        DeleteList = 0x4000,
+        ModifyList = 0x8000,
+        FromDevice = 0x10000,
+        ToDevice = 0x20000,
+        ToOtherDevice = 0x40000,
+        SaveToFile = 0x80000,
     }
 
     public interface IPhotoManager : IMobileListSync,
@@ -47,6 +59,11 @@ namespace ZALRELIN.Device
 
         CloudCamera = 7,
         RecentlyDeleted = 8,
+
+        User = 9,
+        Favorite = 10,
+        Screenshot = 11,
+        Playlist = 12,
     }
 
     public enum PhotoType

@@ -22,6 +22,7 @@ namespace ZALRELIN.Device
         Book = 8192,
         Data = 16384,
         Keybag = 32768,
+        Screenshot = 65536,
         /// <summary>
         /// 8067 combines Music, Movie, Podcast, iTunesU, MusicVideo, TVShow, AudioBook and
         /// HomeVideos.

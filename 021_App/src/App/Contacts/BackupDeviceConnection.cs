@@ -42,7 +42,7 @@ namespace App.Contacts
         {
             // The connection counts as made only after the device details task succeeds; Connected
             // is set before the event fires.
-            bool result = task.ExecuteTask(m_device.DeviceDetails.CreateTask(null, null));
+            bool result = task.ExecuteTask(m_device.DeviceDetails.CreateLoadTask(null, null));
             if (result)
             {
                 base.Status = DeviceConnectionStatus.Connected;

@@ -50,7 +50,7 @@ namespace App.Contacts
         /// <summary>
         /// 每次连接充电电量
         /// </summary>
-        public BatteryInfo BatteryStatus { get; private set; }
+        public BatteryStatus BatteryStatus { get; private set; }
 
         /// <summary>
         /// Always true, because a backup on disk does not disconnect the way a live device can.
@@ -137,7 +137,7 @@ namespace App.Contacts
                 DisplayName = "iPhone";
                 // The OSPlatform setter ignores its value and the getter always returns ios, so
                 // this line has no effect.
-                OSPlatform = EncodeQuality.Unknown;
+                OSPlatform = App.Embedded.PlatformKind.Unknown;
 
                 Manufacturer = "Apple";
 
@@ -382,11 +382,16 @@ namespace App.Contacts
         /// </summary>
         public int SyncVersion { get; private set; }
 
-        public EncodeQuality OSPlatform
+        public App.Embedded.PlatformKind OSPlatform
         {
-            get { return EncodeQuality.ios; }
+            get { return App.Embedded.PlatformKind.iOS; }
             // Setter ignores the value so the platform always reads as ios.
             set { }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
         }
 
         public MobileSyncSupports SyncSupports

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using ZALRELIN.Device;
 
@@ -94,6 +95,36 @@ namespace App.Contacts
         }
 
         #endregion
+
+        public ICallItem Add(string number, DateTime time, TimeSpan duration, CallType calltype)
+        {
+            CallLogItem item = new CallLogItem(m_owner, number, time, duration, calltype);
+            Add(item);
+            return item;
+        }
+
+        public ICallItem Find(int id)
+        {
+            foreach (CallLogItem item in this)
+            {
+                if (item.Id == id)
+                    return item;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A backup is read-only.
+        /// </summary>
+        public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler completed, object userState)
+        {
+            throw new NotSupportedException();
+        }
 
         ICallItem ICallItemList.this[int index]
         {

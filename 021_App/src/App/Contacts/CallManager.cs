@@ -1,3 +1,4 @@
+using System;
 using ZALRELIN.Device;
 
 namespace App.Contacts
@@ -56,8 +57,16 @@ namespace App.Contacts
             // Reports no call features, so callers should not offer dialing or other live actions.
             get
             {
-                return CallCapacitabilities.Nothing;
+                return CallCapacitabilities.None;
             }
+        }
+
+        /// <summary>
+        /// A backup holds no call to hang up.
+        /// </summary>
+        public IAsyncTask Hangup(SyncCompletedHandler completed)
+        {
+            throw new NotSupportedException();
         }
 
         #endregion

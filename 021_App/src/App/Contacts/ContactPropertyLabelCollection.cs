@@ -18,21 +18,21 @@ namespace App.Contacts
         /// </summary>
         public ContactPropertyLabelCollection()
         {
-            var _mobilePhone = AddLabel(1, StringDecoder.DecodeString(1444), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1453), StringDecoder.DecodeString(1444)), PropertyLabelType.Phone, PropertyLabelKind.Label);
-            var _workNumber = AddLabel(3, StringDecoder.DecodeString(1470), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1483), StringDecoder.DecodeString(1470)), PropertyLabelType.Phone, PropertyLabelKind.Label);
-            var _homeNumber = AddLabel(2, StringDecoder.DecodeString(1504), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1513), StringDecoder.DecodeString(1504)), PropertyLabelType.Phone, PropertyLabelKind.Label);
-            var _pagerNumber = AddLabel(6, StringDecoder.DecodeString(1530), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1547), StringDecoder.DecodeString(1530)), PropertyLabelType.Phone, PropertyLabelKind.Label);
-            var _faxWorkNumer = AddLabel(5, StringDecoder.DecodeString(1570), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1587), StringDecoder.DecodeString(1570)), PropertyLabelType.Phone, PropertyLabelKind.Label);
-            var _faxHomeNumber = AddLabel(7, StringDecoder.DecodeString(1610), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1629), StringDecoder.DecodeString(1610)), PropertyLabelType.Phone, PropertyLabelKind.Label);
-            var _otherNumber = AddLabel(8, StringDecoder.DecodeString(1654), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1665), StringDecoder.DecodeString(1654)), PropertyLabelType.Phone, PropertyLabelKind.Label);
+            var _mobilePhone = AddLabel(1, StringDecoder.DecodeString(1444), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1453), StringDecoder.DecodeString(1444)), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var _workNumber = AddLabel(3, StringDecoder.DecodeString(1470), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1483), StringDecoder.DecodeString(1470)), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var _homeNumber = AddLabel(2, StringDecoder.DecodeString(1504), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1513), StringDecoder.DecodeString(1504)), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var _pagerNumber = AddLabel(6, StringDecoder.DecodeString(1530), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1547), StringDecoder.DecodeString(1530)), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var _faxWorkNumer = AddLabel(5, StringDecoder.DecodeString(1570), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1587), StringDecoder.DecodeString(1570)), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var _faxHomeNumber = AddLabel(7, StringDecoder.DecodeString(1610), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1629), StringDecoder.DecodeString(1610)), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var _otherNumber = AddLabel(8, StringDecoder.DecodeString(1654), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1665), StringDecoder.DecodeString(1654)), PropertyLabelType.Number, PropertyLabelKind.Preset);
 
-            var _customNumber = AddLabel(0, StringDecoder.DecodeString(1684), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1695), StringDecoder.DecodeString(1684)), PropertyLabelType.Phone, PropertyLabelKind.Label);
-            var _phoneCallAfter = AddLabel(4, StringDecoder.DecodeString(1714), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1723), StringDecoder.DecodeString(1714)), PropertyLabelType.Phone, PropertyLabelKind.Label);
+            var _customNumber = AddLabel(0, StringDecoder.DecodeString(1684), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1695), StringDecoder.DecodeString(1684)), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var _phoneCallAfter = AddLabel(4, StringDecoder.DecodeString(1714), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1723), StringDecoder.DecodeString(1714)), PropertyLabelType.Number, PropertyLabelKind.Preset);
             // These three entries are registered as Category kind under the Phone type, so
             // FindByLabelName matches them only when the requested kind includes Category.
-            var _emialWorkCompany = AddLabel(12, StringDecoder.DecodeString(1740), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1753), StringDecoder.DecodeString(1740)), PropertyLabelType.Phone, PropertyLabelKind.Category);
-            var _emailWorkAddress = AddLabel(14, StringDecoder.DecodeString(1774), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1785), StringDecoder.DecodeString(1774)), PropertyLabelType.Phone, PropertyLabelKind.Category);
-            var _emailHomeAddress = AddLabel(13, StringDecoder.DecodeString(1804), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1833), StringDecoder.DecodeString(1804)), PropertyLabelType.Phone, PropertyLabelKind.Category);
+            var _emialWorkCompany = AddLabel(12, StringDecoder.DecodeString(1740), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1753), StringDecoder.DecodeString(1740)), PropertyLabelType.Number, PropertyLabelKind.User);
+            var _emailWorkAddress = AddLabel(14, StringDecoder.DecodeString(1774), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1785), StringDecoder.DecodeString(1774)), PropertyLabelType.Number, PropertyLabelKind.User);
+            var _emailHomeAddress = AddLabel(13, StringDecoder.DecodeString(1804), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1833), StringDecoder.DecodeString(1804)), PropertyLabelType.Number, PropertyLabelKind.User);
 
 
             // The blocks below reuse the same id and name pairs under other label types. Removing
@@ -41,7 +41,7 @@ namespace App.Contacts
             var _isCompanyContact = AddLabel(1, StringDecoder.DecodeString(1444), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1453), StringDecoder.DecodeString(1444)), PropertyLabelType.CompanyContact);
             var _workNumberCompany = AddLabel(2, StringDecoder.DecodeString(1504), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1513), StringDecoder.DecodeString(1504)), PropertyLabelType.CompanyContact);
             var _customLabelCompany = AddLabel(0, StringDecoder.DecodeString(1684), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1695), StringDecoder.DecodeString(1684)), PropertyLabelType.CompanyContact);
-            var _emailWorkAddressCompany = AddLabel(13, StringDecoder.DecodeString(1804), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1833), StringDecoder.DecodeString(1804)), PropertyLabelType.CompanyContact, PropertyLabelKind.Category);
+            var _emailWorkAddressCompany = AddLabel(13, StringDecoder.DecodeString(1804), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1833), StringDecoder.DecodeString(1804)), PropertyLabelType.CompanyContact, PropertyLabelKind.User);
 
 
             var _faxNumberWork = AddLabel(1, StringDecoder.DecodeString(1444), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1453), StringDecoder.DecodeString(1444)), PropertyLabelType.FaxNumber);
@@ -49,19 +49,19 @@ namespace App.Contacts
             var _faxNumberOther = AddLabel(9, StringDecoder.DecodeString(1870), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1889), StringDecoder.DecodeString(1870)), PropertyLabelType.FaxNumber);
 
             var _faxNumberCustom = AddLabel(0, StringDecoder.DecodeString(1684), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1695), StringDecoder.DecodeString(1684)), PropertyLabelType.FaxNumber);
-            var _emailWorkAddressFax = AddLabel(13, StringDecoder.DecodeString(1804), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1833), StringDecoder.DecodeString(1804)), PropertyLabelType.FaxNumber, PropertyLabelKind.Category);
+            var _emailWorkAddressFax = AddLabel(13, StringDecoder.DecodeString(1804), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1833), StringDecoder.DecodeString(1804)), PropertyLabelType.FaxNumber, PropertyLabelKind.User);
 
 
             var _phoneWork = AddLabel(10, StringDecoder.DecodeString(1914), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1937), StringDecoder.DecodeString(1914)), PropertyLabelType.Telephone);
             var _phoneHome = AddLabel(11, StringDecoder.DecodeString(1968), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1985), StringDecoder.DecodeString(1968)), PropertyLabelType.Telephone);
             var _customLabelPhone = AddLabel(0, StringDecoder.DecodeString(1684), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1695), StringDecoder.DecodeString(1684)), PropertyLabelType.Telephone);
-            var _emailWorkAddressPhone = AddLabel(13, StringDecoder.DecodeString(1804), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1833), StringDecoder.DecodeString(1804)), PropertyLabelType.Telephone, PropertyLabelKind.Category);
+            var _emailWorkAddressPhone = AddLabel(13, StringDecoder.DecodeString(1804), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1833), StringDecoder.DecodeString(1804)), PropertyLabelType.Telephone, PropertyLabelKind.User);
 
 
             var _companyInformation = AddLabel(1, StringDecoder.DecodeString(1444), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1453), StringDecoder.DecodeString(1444)), PropertyLabelType.NormalContact);
             var _workNumberInformaion = AddLabel(2, StringDecoder.DecodeString(1504), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1513), StringDecoder.DecodeString(1504)), PropertyLabelType.NormalContact);
             var _customLabelInformation = AddLabel(0, StringDecoder.DecodeString(1684), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1695), StringDecoder.DecodeString(1684)), PropertyLabelType.NormalContact);
-            var _emailWorkAddressInformation = AddLabel(13, StringDecoder.DecodeString(1804), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1833), StringDecoder.DecodeString(1804)), PropertyLabelType.NormalContact, PropertyLabelKind.Category);
+            var _emailWorkAddressInformation = AddLabel(13, StringDecoder.DecodeString(1804), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1833), StringDecoder.DecodeString(1804)), PropertyLabelType.NormalContact, PropertyLabelKind.User);
 
 
             var _workAddress = AddLabel(1, StringDecoder.DecodeString(1444), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1453), StringDecoder.DecodeString(1444)), PropertyLabelType.Address);
@@ -82,7 +82,7 @@ namespace App.Contacts
             var _poBoxSnippet = AddLabel(23, StringDecoder.DecodeString(2286), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(2323), StringDecoder.DecodeString(2286)), PropertyLabelType.Address);
             var _subregionAddress = AddLabel(21, StringDecoder.DecodeString(2348), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(2359), StringDecoder.DecodeString(2348)), PropertyLabelType.Address);
             var _regionAddress = AddLabel(24, StringDecoder.DecodeString(2378), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(2397), StringDecoder.DecodeString(2378)), PropertyLabelType.Address);
-            var _emailWorkAddressLabel = AddLabel(2, StringDecoder.DecodeString(1504), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1513), StringDecoder.DecodeString(1504)), PropertyLabelType.InstantMessage);
+            var _emailWorkAddressLabel = AddLabel(2, StringDecoder.DecodeString(1504), DORLAVIO.Localization.ML.GetText(StringDecoder.DecodeString(1513), StringDecoder.DecodeString(1504)), PropertyLabelType.Im);
 
         }
 
@@ -110,7 +110,7 @@ namespace App.Contacts
         /// </summary>
         public ContactPropertyLabel AddLabel(int id, string idName, string name, PropertyLabelType type)
         {
-            return AddLabel(id, idName, name, type, PropertyLabelKind.Label);
+            return AddLabel(id, idName, name, type, PropertyLabelKind.Preset);
         }
         /// <summary>
         /// Type and kind are tested as bit masks: a label matches when it shares at least one bit
@@ -155,13 +155,13 @@ namespace App.Contacts
                 {
                     // Only Category-kind labels are searched, so a name that matches a seeded
                     // Label-kind entry does not reuse it and a new custom entry is created.
-                    var label = FindByLabelName(name, PropertyLabelType.All, PropertyLabelKind.Category);
+                    var label = FindByLabelName(name, PropertyLabelType.All, PropertyLabelKind.User);
                     if (label == null)
                     {
                         // When this line runs, TryParse has failed and has set id to 0, so every
                         // custom label gets id 0, the same id as the seeded custom entries. These
                         // entries cannot be told apart by id and are found by name only.
-                        label = AddLabel(id, name, name, PropertyLabelType.All, PropertyLabelKind.Category);
+                        label = AddLabel(id, name, name, PropertyLabelType.All, PropertyLabelKind.User);
                     }
                     return label;
                 }
@@ -179,12 +179,12 @@ namespace App.Contacts
 
             if (!string.IsNullOrEmpty(property.label))
             {
-                var label = FindByLabelName(property.label, PropertyLabelType.All, PropertyLabelKind.Category);
+                var label = FindByLabelName(property.label, PropertyLabelType.All, PropertyLabelKind.User);
                 if (label == null)
                 {
                     // New labels always get id 0 and the All type with the Category kind, so any
                     // later type-masked search finds them.
-                    label = AddLabel(id, property.label, property.label, PropertyLabelType.All, PropertyLabelKind.Category);
+                    label = AddLabel(id, property.label, property.label, PropertyLabelType.All, PropertyLabelKind.User);
                 }
                 return label;
             }
@@ -224,7 +224,7 @@ namespace App.Contacts
             {
                 return Find(id, type);
             }
-            return FindByLabelName(idName, PropertyLabelType.All, PropertyLabelKind.Category);
+            return FindByLabelName(idName, PropertyLabelType.All, PropertyLabelKind.User);
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace App.Contacts
         {
             get
             {
-                return this.task.context.backupFileCache.ContactDBFullPath;
+                return this.task.context.BackupInfo.ContactDBFullPath;
             }
         }
 
@@ -38,7 +38,7 @@ namespace App.Contacts
         {
             get
             {
-                return this.task.context.backupFileCache.ContactImageDBFullPath;
+                return this.task.context.BackupInfo.ContactImageDBFullPath;
             }
         }
 
@@ -46,7 +46,7 @@ namespace App.Contacts
         {
             get
             {
-                return this.task.context.backupFileCache.ContactAccountDBFullPath;
+                return this.task.context.BackupInfo.ContactAccountDBFullPath;
             }
         }
 
@@ -172,7 +172,7 @@ namespace App.Contacts
 
                 // The major part of this version decides how account identifiers are parsed (see
                 // GetAccountName).
-                SystemVersion = task.context.ProductVersionValue;
+                SystemVersion = task.context.ProductVersion;
             }
 
             /// <summary>
@@ -724,7 +724,7 @@ namespace App.Contacts
                     else
                     {
                         labelName = key;
-                        task.phoneLabelRepository.GetLabel(labelName);
+                        task.phoneLabelRepository.GetOrAddLabel(labelName);
                     }
                 }
                 else
@@ -737,7 +737,7 @@ namespace App.Contacts
                     {
                         labelName = label;
                     }
-                    task.phoneLabelRepository.GetLabel(labelName);
+                    task.phoneLabelRepository.GetOrAddLabel(labelName);
                 }
                 return labelName;
             }
@@ -1146,7 +1146,7 @@ namespace App.Contacts
                 contact.Phones.AcceptChanges();
                 contact.Emails.AcceptChanges();
                 contact.InstantMessages.AcceptChanges();
-                contact.Relations.AcceptChanges();
+                contact.RelatedNames.AcceptChanges();
                 contact.Addresses.AcceptChanges();
                 contact.Organizations.AcceptChanges();
                 contact.Websites.AcceptChanges();

@@ -139,7 +139,7 @@ namespace App.Contacts
             {
                 // Full access and normal backups expose different capability sets; the two sets
                 // share no flags.
-                return this.IsFullAccess ? (DeviceCapacitabilities.ContactSync | DeviceCapacitabilities.CalendarSync) : (DeviceCapacitabilities.PhotoStreamSync | DeviceCapacitabilities.SyncAfterConvert | DeviceCapacitabilities.StorageAccess | DeviceCapacitabilities.TransferFile | DeviceCapacitabilities.DramaSync | DeviceCapacitabilities.PhotoDetail);
+                return this.IsFullAccess ? (DeviceCapacitabilities.Contact | DeviceCapacitabilities.Calendar) : (DeviceCapacitabilities.Photo | DeviceCapacitabilities.SyncAfterConvert | DeviceCapacitabilities.StorageInfos | DeviceCapacitabilities.FileManagable | DeviceCapacitabilities.Video);
             }
         }
 
@@ -325,7 +325,7 @@ namespace App.Contacts
                     // Ids are compared as long values taken from the string form of the playlist
                     // id. Only playlists whose ids are in TransferPlaylistIds are returned, and
                     // the result is a new collection on each call.
-                    if (BackupDiretoryManager.TransferPlaylistIds.Contains(long.Parse(i.Id+"")))
+                    if (BackupDiretoryManager.TransferPlaylistIds.Contains(long.Parse(((IObjectIdKeyDataItem)i).Id+"")))
                     {
                         playlists.Add(i);
                     }
@@ -401,7 +401,7 @@ namespace App.Contacts
         public IEncodeParams EncodeParams
         {
             get {
-                return EPEncodeParams.Build(OwnerDevice.DeviceDetails.ScreenSize, MediaType.Music, EncodeQuality.All);
+                return EPEncodeParams.Build(OwnerDevice.DeviceDetails.ScreenSize, MediaType.Music, App.Embedded.PlatformKind.iOS);
             }
         }
 

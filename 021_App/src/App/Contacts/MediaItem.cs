@@ -2,9 +2,8 @@ using System;
 using System.IO;
 using System.Drawing;
 
+using ZALRELIN.Common;
 using ZALRELIN.Device;
-using ZALRELIN.Vendor;
-using ZALRELIN.Utility;
 using ZALRELIN.Conversion;
 
 namespace App.Contacts
@@ -31,7 +30,7 @@ namespace App.Contacts
 			public double Duration2;
 			public Size Resolution2;
 			public PhotoOrientation Orientation2;
-			public StoreMedium StorageLocation = StoreMedium.Built_In;
+			public StoreMedium StorageLocation = StoreMedium.Memory;
 			public MediaType MediaKind = MediaType.Video;
 			public string MimeType2 = string.Empty;
 			public int SortKey = -1;
@@ -198,6 +197,7 @@ namespace App.Contacts
 		public string Path { get { return Record.Path2; } set { Record.Path2 = value; } }
 		public long Size { get { return Record.Size2; } set { Record.Size2 = value; } }
 		public DateTime AddedTime { get { return Record.AddedTime2; } set { Record.AddedTime2 = value; } }
+		public DateTime CreateTime { get { return Record.AddedTime2; } set { Record.AddedTime2 = value; } }
 		public DateTime ModifiedTime { get { return Record.ModifiedTime2; } set { Record.ModifiedTime2 = value; } }
 		public double Latitude { get { return Record.Latitude2; } set { Record.Latitude2 = value; } }
 		public double Longitude { get { return Record.Longitude2; } set { Record.Longitude2 = value; } }
@@ -219,7 +219,7 @@ namespace App.Contacts
 		{
 			get
 			{
-				if (MediaType == MediaType.Picture)
+				if (MediaType == MediaType.Image)
 				{
 					if (_folder.Category == MediaFolderCategory.Screenshot)
 					{
@@ -229,7 +229,7 @@ namespace App.Contacts
 					return MediaCategoryType.Photo;
 				}
 
-				return MediaCategoryType.Video;
+				return MediaCategoryType.Movie;
 			}
 		}
 		public Size Resolution { get { return Record.Resolution2; } set { Record.Resolution2 = value; } }

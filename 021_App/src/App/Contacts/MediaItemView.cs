@@ -1,6 +1,4 @@
 using ZALRELIN.Device;
-using ZALRELIN.Vendor;
-using ZALRELIN.Utility;
 using ZALRELIN.Conversion;
 
 namespace App.Contacts

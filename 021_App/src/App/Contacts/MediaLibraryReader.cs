@@ -146,7 +146,7 @@ namespace App.Contacts
             // callers always get a library entry.
             if (libraryPlaylist == null)
             {
-                libraryPlaylist = new MediaFolder.Playlist2(-1, this.libraryFolderId, ML.GetText(StringDecoder.DecodeString(9897), StringDecoder.DecodeString(9930)), MediaFolderCategory.Internal, ToggleState.Disabled);
+                libraryPlaylist = new MediaFolder.Playlist2(-1, this.libraryFolderId, ML.GetText(StringDecoder.DecodeString(9897), StringDecoder.DecodeString(9930)), MediaFolderCategory.Library, ToggleState.Disabled);
                 list.Insert(0, libraryPlaylist);
             }
             return list;
@@ -238,7 +238,7 @@ namespace App.Contacts
             MediaFolderCategory category = folder.Category;
             switch (category)
             {
-                case MediaFolderCategory.Internal:
+                case MediaFolderCategory.Library:
                     // 0x100 matches SavedAssetType.Photo.
                     return this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(12260), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(13516), 0x100) });
 
@@ -324,19 +324,19 @@ namespace App.Contacts
                         break;
 
                     case AlbumKind.Shared:
-                        target.FolderCategory = MediaFolderCategory.iPod;
+                        target.FolderCategory = MediaFolderCategory.SharedStream;
                         target.State = ToggleState.Disabled;
                         break;
 
                     case AlbumKind.Moments:
-                        target.FolderCategory = MediaFolderCategory.Device;
+                        target.FolderCategory = MediaFolderCategory.Virtual;
                         target.State = ToggleState.Disabled;
                         target.Title2 = ML.GetText(StringDecoder.DecodeString(15287), StringDecoder.DecodeString(15318));
                         break;
 
                     case AlbumKind.Library:
                         target.Number = 0;
-                        target.FolderCategory = MediaFolderCategory.Internal;
+                        target.FolderCategory = MediaFolderCategory.Library;
                         target.State = ToggleState.Disabled;
                         break;
 
@@ -360,25 +360,25 @@ namespace App.Contacts
                 switch (this.kind)
                 {
                     case AlbumKind.Imports:
-                        target.FolderCategory = MediaFolderCategory.Internal;
+                        target.FolderCategory = MediaFolderCategory.Library;
                         target.SubClass = FavoriteSubClass.User;
                         target.State = ToggleState.Enabled;
                         break;
 
                     case AlbumKind.Trash:
-                        target.FolderCategory = MediaFolderCategory.Internal;
+                        target.FolderCategory = MediaFolderCategory.Library;
                         target.SubClass = FavoriteSubClass.Photos;
                         target.State = ToggleState.Enabled;
                         break;
 
                     case AlbumKind.People:
-                        target.FolderCategory = MediaFolderCategory.Internal;
+                        target.FolderCategory = MediaFolderCategory.Library;
                         target.SubClass = FavoriteSubClass.TimelinePhotos;
                         target.State = ToggleState.Enabled;
                         break;
 
                     case AlbumKind.Places:
-                        target.FolderCategory = MediaFolderCategory.Internal;
+                        target.FolderCategory = MediaFolderCategory.Library;
                         target.SubClass = FavoriteSubClass.Panoramas;
                         target.State = ToggleState.Enabled;
                         break;
@@ -463,7 +463,7 @@ namespace App.Contacts
                         target.MediaKind = MediaType.Photo;
                         break;
                 }
-                target.StorageLocation = StoreMedium.PhoneAndMemoryCard;
+                target.StorageLocation = StoreMedium.Memory;
             }
 
             public void CopyTo(ContactSource.Contact target)
@@ -475,7 +475,7 @@ namespace App.Contacts
                 switch (this.assetype)
                 {
                     case SavedAssetType.Photo:
-                        target.FolderCategory = MediaFolderCategory.Internal;
+                        target.FolderCategory = MediaFolderCategory.Library;
                         break;
 
                     case SavedAssetType.VideoClip:
@@ -483,16 +483,16 @@ namespace App.Contacts
                         break;
 
                     case SavedAssetType.Slideshow:
-                        target.FolderCategory = MediaFolderCategory.Device;
+                        target.FolderCategory = MediaFolderCategory.Virtual;
                         break;
 
                     case SavedAssetType.Audio:
-                        target.FolderCategory = MediaFolderCategory.iPod;
+                        target.FolderCategory = MediaFolderCategory.SharedStream;
                         break;
 
                     // Unknown and unlisted saved types are treated like photos.
                     default:
-                        target.FolderCategory = MediaFolderCategory.Internal;
+                        target.FolderCategory = MediaFolderCategory.Library;
                         break;
                 }
             }

@@ -267,7 +267,7 @@ namespace App.Contacts
         {
             get
             {
-                return MediaCapacitability.NewMediaItem
+                return MediaCapacitability.Create
                     | MediaCapacitability.DeleteItem
                     | MediaCapacitability.ModifyMetadata
                     | MediaCapacitability.CreateList
@@ -299,8 +299,8 @@ namespace App.Contacts
                     for (int i = folder.ItemList.Count - 1; i >= 0; i--)
                     {
                         var p = (MediaItem)folder.ItemList[i];
-                        if ((p.Attributes & MediaPrpertyType.ModifiedLocal) != MediaPrpertyType.ModifiedLocal
-                            && (p.Attributes & MediaPrpertyType.ModifiedInternal) != MediaPrpertyType.ModifiedInternal)
+                        if ((p.Attributes & MediaAttributes.ModifiedLocal) != MediaAttributes.ModifiedLocal
+                            && (p.Attributes & MediaAttributes.ModifiedInternal) != MediaAttributes.ModifiedInternal)
                         {
                             continue;
                         }
@@ -367,7 +367,7 @@ namespace App.Contacts
                                             // A ModifiedInternal copy replaces the database row,
                                             // so the row is skipped here and the saved item is
                                             // re-added after the loop.
-                                            if ((tempPhoto.Attributes & MediaPrpertyType.ModifiedInternal) == MediaPrpertyType.ModifiedInternal)
+                                            if ((tempPhoto.Attributes & MediaAttributes.ModifiedInternal) == MediaAttributes.ModifiedInternal)
                                             {
                                                 continue;
                                             }
@@ -383,7 +383,7 @@ namespace App.Contacts
                                     {
                                       newPhoto = new MediaItem( folder, row );
                                     }
-                                    else if( row.MediaKind == MediaType.Movie )
+                                    else if( row.MediaKind == MediaType.Video )
                                     {
                                       newPhoto = new MediaItemView( folder, row );
                                     }

@@ -57,6 +57,24 @@ namespace App.Contacts
             return true;
         }
 
+        /// <summary>
+        /// The playlists come from the local iTunes library, which is only read.
+        /// </summary>
+        public ZALRELIN.Device.IPlaylist Add(string name)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler completed, object userState)
+        {
+            throw new System.NotSupportedException();
+        }
+
         bool ZALRELIN.Device.IPlaylists.Contains(ZALRELIN.Device.IPlaylist playlist)
         {
             return this.Contains(playlist);

@@ -17,13 +17,13 @@ namespace App.Contacts
 
         int CountItems();
 
-        IList<FolderDescriptor.FolderItem> GetPlaylists();
+        IList<MediaFolder.Playlist2> GetPlaylists();
 
-        IList<AlbumDescriptor.AlbumItem> GetAlbums();
+        IList<AlbumSource.Album> GetAlbums();
 
-        IList<MediaItem.MediaRecord> GetAssetsInFolder(FolderDescriptor folder);
+        IList<MediaItem.MediaRecord> GetAssetsInFolder(MediaFolder folder);
 
-        IList<SharedAssetCatalog.SharedAssetItem> GetAssetsInAlbum(AlbumDescriptor album);
+        IList<ContactSource.Contact> GetAssetsInAlbum(AlbumSource album);
 
         /// <summary>
         /// Looks up one media record by the item's Guid rather than by a numeric id.

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 
 using ZALRELIN.Device;
-using ZALRELIN.Vendor;
-using ZALRELIN.Utility;
 using ZALRELIN.Conversion;
 using ZALRELIN.Device.Connection;
 
@@ -104,7 +102,7 @@ namespace App.Contacts
 			get
 			{
 				// Picture encoding at high quality, sized to the device's screen.
-				return EPEncodeParams.Build(_device.DeviceDetails.ScreenSize, MediaType.Picture, EncodeQuality.High);
+				return EPEncodeParams.Build(_device.DeviceDetails.ScreenSize, MediaType.Image, App.Embedded.PlatformKind.iOS);
 			}
 		}
 

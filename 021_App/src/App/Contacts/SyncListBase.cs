@@ -67,6 +67,14 @@ namespace App.Contacts
             }
         }
 
+        /// <summary>
+        /// A backup is only read; writable lists say more.
+        /// </summary>
+        public virtual MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
+        }
+
         public virtual MobileSyncSupports SyncSupports
         {
             get

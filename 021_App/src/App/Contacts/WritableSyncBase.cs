@@ -95,7 +95,7 @@ namespace App.Contacts
             {
                 case PurposeOfPrepareSave.Add:
                     return new DummyAsyncTask(true, callback, userState);
-                case PurposeOfPrepareSave.Modify:
+                case PurposeOfPrepareSave.Change:
                     // Reuses a loaded record so repeated modify preparations do not reload each
                     // time.
                     if (this.SyncState == SyncState.Success)
@@ -103,7 +103,7 @@ namespace App.Contacts
                         return new DummyAsyncTask(true, callback, userState);
                     }
                     return this.Load(callback, userState);
-                case PurposeOfPrepareSave.Delete:
+                case PurposeOfPrepareSave.Clear:
                     return this.CreateValidateTask(callback, userState);
                 default:
                     throw new ArgumentOutOfRangeException(StringDecoder.DecodeString(1));

@@ -42,7 +42,7 @@ namespace App.Contacts
         private bool SaveWork(AsyncTask task, object userState)
         {
             bool flag = SaveItem(task, userState);
-            SyncResult syncResult = (flag ? SyncResult.Success : (task.IsCancelled ? SyncResult.Cancel : SyncResult.Error));
+            SyncResult syncResult = (flag ? SyncResult.Success : (task.IsCancelled ? SyncResult.Cancelled : SyncResult.Failure));
             // Per-item events depend on the task handing the per-item handler in as the work's
             // state; without one the loop is skipped.
             SyncItemCompletedHandler itemCompleted = userState as SyncItemCompletedHandler;
@@ -59,13 +59,13 @@ namespace App.Contacts
                     // report None.
                     switch (syncItem.ItemState)
                     {
-                        case DataItemState.Adding:
+                        case DataItemState.Added:
                             syncItemAction = SyncItemAction.Add;
                             break;
-                        case DataItemState.Modifying:
+                        case DataItemState.Modified:
                             syncItemAction = SyncItemAction.Modify;
                             break;
-                        case DataItemState.Deleting:
+                        case DataItemState.Deleted:
                             syncItemAction = SyncItemAction.Delete;
                             break;
                         default:

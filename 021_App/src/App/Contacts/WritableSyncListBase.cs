@@ -37,7 +37,7 @@ namespace App.Contacts
             bool flag = SaveItem(task, userState);
             // A false result counts as Cancel only when the task was cancelled; any other false
             // result is Error.
-            SyncResult syncResult = (!flag) ? (task.IsCancelled ? SyncResult.Cancel : SyncResult.Error) : SyncResult.Success;
+            SyncResult syncResult = (!flag) ? (task.IsCancelled ? SyncResult.Cancelled : SyncResult.Failure) : SyncResult.Success;
             // The per-item handler arrives here only if the task hands it in as the work's state;
             // otherwise no per-item events are raised.
             SyncItemCompletedHandler itemCompleted = userState as SyncItemCompletedHandler;

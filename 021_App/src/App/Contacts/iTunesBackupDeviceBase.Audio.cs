@@ -4,12 +4,7 @@ using System.IO;
 using System.Drawing;
 
 using ZALRELIN.Device;
-using DBHelper.Apple.iOS;
-using DORLAVIO.Multimedia.Audio.ID3;
-using DORLAVIO.Multimedia.Video.MP4;
 using Syromex.iTunes;
-using DORLAVIO.IO;
-using DeviceConnection;
 
 namespace App.Contacts
 {
@@ -241,9 +236,9 @@ namespace App.Contacts
 
             public string MimeType4 = string.Empty;
 
-            public StoreMedium StoreMedium2 = StoreMedium.HardDisk;
+            public StoreMedium StoreMedium2 = StoreMedium.Local;
             public MediaType MediaType2 = MediaType.Audio;
-            public MediaCategoryType Category3 = MediaCategoryType.Audio;
+            public MediaCategoryType Category3 = MediaCategoryType.Music;
 
             Track track;
 
@@ -477,12 +472,19 @@ namespace App.Contacts
             }
         }
 
+        public DateTime CreateTime
+        {
+            get { return Record.AddedTime4; }
+            set { Record.AddedTime4 = value; }
+        }
+
         public DateTime ModifiedTime
         {
             get
             {
                 return Record.ModifiedTime4;
             }
+            set { Record.ModifiedTime4 = value; }
         }
 
         public StoreMedium StoreMedium

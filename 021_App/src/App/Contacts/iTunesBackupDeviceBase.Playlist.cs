@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DBHelper.Apple.iOS;
 
 using Syromex.iTunes;
 using ZALRELIN.Device;
@@ -12,7 +11,7 @@ namespace App.Contacts
     /// A playlist read from the backup; entries refer to tracks by id, and most playlist properties
     /// are not available and throw.
     /// </summary>
-    internal class Playlist2 : DataItem<Playlist2.PlaylistRecord>, IPlaylist
+    internal class Playlist2 : DataItem<Playlist2.PlaylistRecord>, IPlaylist, IObjectIdKeyDataItem
     {
         public class PlaylistRecord : DataRecord
         {
@@ -98,9 +97,9 @@ namespace App.Contacts
             set { Record.Name = value; }
         }
 
-        public PlaylistKind Kind
+        public ZALRELIN.Device.PlaylistKind Kind
         {
-            get { return PlaylistKind.None; }
+            get { return ZALRELIN.Device.PlaylistKind.Normal; }
         }
 
         public MediaAttributes Attributes

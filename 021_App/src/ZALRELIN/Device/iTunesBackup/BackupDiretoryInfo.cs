@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Tasks;
 using ZALRELIN.Serialization;
-using ZALRELIN.IOSDatabase;
 using System.Diagnostics;
 using System.IO;
 using ZALRELIN.Common;
-using iTunesLib;
 using App.Contacts;
 
 namespace ZALRELIN.Device.iTunesBackup
@@ -16,7 +13,7 @@ namespace ZALRELIN.Device.iTunesBackup
     /// Wraps one backup folder. Nothing is read until ParseBackupInfo runs, so the record, name and
     /// status members stay null or empty until then.
     /// </summary>
-    public class BackupDiretoryInfo : ZALRELIN.Device.iTunesBackup.IBackupFileInfo
+    public class BackupDiretoryInfo : IBackupFileInfo
     {
         private bool _isEncryption = false;
         private BackupMobileDevice _device = null;
@@ -100,8 +97,7 @@ namespace ZALRELIN.Device.iTunesBackup
                 _creationTime = _status.Date;
 
                 _isEncryption = _mainfest.IsEncrypted;
-                // Manifest is built from the Status.plist path, not from Manifest.plist.
-                Manifest manifestData = new Manifest(statusPath);
+                Manifest manifestData = new Manifest(Path.Combine(FilePath, "Manifest.mbdb"));
                 _records = manifestData.ReadMBFileRecordList();
                 return true;
             }

@@ -32,7 +32,7 @@ namespace ZALRELIN.Device.iTunesBackup
 
         public string IMSI { get; set; }
 
-        public EncodeQuality OSPlatform { get; set; }
+        public App.Embedded.PlatformKind OSPlatform { get; set; }
 
         public string OSVersion { get; set; }
 
