@@ -24,6 +24,10 @@ namespace ZALRELIN.Device
         ///<summary>
         ///BootLoader Mode工作模式。
         ///</summary>
-        Bootloader=3
+        Bootloader=3,
+        ///<summary>
+        ///恢复（Restore）模式。
+        ///</summary>
+        Restore=4
     }
 }

@@ -18,6 +18,10 @@ namespace ZALRELIN.Device
         ///用来表明设备所连接的驱动器可以被撤退甚至该驱动器处于Power Down状态或者有文件被打开。
         ///</para>
         ///</summary>
-        Silent=1
+        Silent=1,
+        ///<summary>
+        ///等到设备被拔出。
+        ///</summary>
+        EnsureUnplugged=2
     }
 }

@@ -4,7 +4,6 @@ using ZALRELIN.Device.IOS.Interop;
 using ZALRELIN.Serialization;
 using ZALRELIN.Device.IOS.Protocols;
 
-using ZALRELIN.Device.Events;
 
 namespace App.DeviceLink
 {
@@ -82,7 +81,7 @@ namespace App.DeviceLink
                                                         {
                                                             shutDownCommandPlist.Add("Request", "Restart");
                                                         }
-                                                        result = createService.SendPacket(shutDownCommandPlist, ZALRELIN.Serialization.NSPropertyListFormat.Xml);
+                                                        result = createService.SendPacket(shutDownCommandPlist, ZALRELIN.Serialization.NSPropertyListFormat.XML);
 
                                                         if (result)
                                                         {
@@ -171,7 +170,7 @@ namespace App.DeviceLink
                 }
                 else
                 {
-                    CancelAll();//cancel current all task if shutdown failure.
+                    Cancel();//cancel current all task if shutdown failure.
                 }
 
                 return result;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.ServiceProcess;
 
 using ZALRELIN.Common;
-using ZALRELIN.Device.Events;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.IOS.Interop;
 using ZALRELIN.Device.Connection;
@@ -200,8 +199,8 @@ namespace App.DeviceLink
                     if (expectInterface != null)
                     {
                         var nodeStatus = expectInterface.Status;
-                        if (nodeStatus != ZALRELIN.Device.DeviceNodeStatus.NeedReinstall
-                            && nodeStatus != ZALRELIN.Device.DeviceNodeStatus.NotConfigured
+                        if (nodeStatus != ZALRELIN.Device.DeviceNodeStatus.ReInstall
+                            && nodeStatus != ZALRELIN.Device.DeviceNodeStatus.NotConfured
                             && nodeStatus != ZALRELIN.Device.DeviceNodeStatus.FailedInstall
                             && nodeStatus != ZALRELIN.Device.DeviceNodeStatus.UnsignedDriver
                             && nodeStatus != ZALRELIN.Device.DeviceNodeStatus.DriverFailedLoad)
@@ -215,8 +214,8 @@ namespace App.DeviceLink
                         if (deviceNode != null)
                         {
                             var nodeStatus = UsbDeviceInfo.DeviceNode.Status;
-                            if (nodeStatus != ZALRELIN.Device.DeviceNodeStatus.NeedReinstall
-                                && nodeStatus != ZALRELIN.Device.DeviceNodeStatus.NotConfigured
+                            if (nodeStatus != ZALRELIN.Device.DeviceNodeStatus.ReInstall
+                                && nodeStatus != ZALRELIN.Device.DeviceNodeStatus.NotConfured
                                 && nodeStatus != ZALRELIN.Device.DeviceNodeStatus.FailedInstall
                                 && nodeStatus != ZALRELIN.Device.DeviceNodeStatus.UnsignedDriver
                                 && nodeStatus != ZALRELIN.Device.DeviceNodeStatus.DriverFailedLoad)

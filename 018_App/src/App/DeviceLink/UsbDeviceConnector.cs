@@ -22,7 +22,7 @@ namespace App.DeviceLink
 
                     // Driver counts as ready only when both the device node and its expected
                     // interface have started.
-                    if ((base.DeviceInfo.DeviceNode.Status == DeviceNodeStatus.Started) && (expectInterface.Status == DeviceNodeStatus.Started))
+                    if ((base.DeviceInfo.DeviceNode.Status == DeviceNodeStatus.OK) && (expectInterface.Status == DeviceNodeStatus.OK))
                     {
                         status |= DeviceConnectPrepareStatus.Driver;
                     }
@@ -43,7 +43,7 @@ namespace App.DeviceLink
         {
             IDeviceNodeInfo node = base.DeviceInfo.DeviceNode;
 
-            while (node.Status != DeviceNodeStatus.Started)
+            while (node.Status != DeviceNodeStatus.OK)
             {
                 // Stops waiting once pending install events cannot be awaited, rather than looping
                 // forever.
@@ -54,7 +54,7 @@ namespace App.DeviceLink
 
             // Result reflects the node status after the loop, so a break still returns true if the
             // node started meanwhile.
-            return (node.Status == DeviceNodeStatus.Started);
+            return (node.Status == DeviceNodeStatus.OK);
 
         }
     }

@@ -9,6 +9,10 @@ namespace ZALRELIN.Device.Interop
         Automatic_DelayedStart,
         Automatic,
         Manual,
-        Disabled
+        Disabled,
+        /// <summary>
+        /// The service is not installed.
+        /// </summary>
+        Unavailable
     }
 }
