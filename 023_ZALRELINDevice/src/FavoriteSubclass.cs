@@ -8,6 +8,7 @@ namespace ZALRELIN.Device
         None = 0,
         User = 0,
         Default = 1,
+        File = 2,
         Face = 3,
         Event = 4,
         Library = 5,

@@ -25,6 +25,11 @@ namespace ZALRELIN.Device
         IsUploading = 1 << 4,
         IsDeleteting = 1 << 5,
         IsMovingPlace = 1 << 6,
+
+        // The backup archive's folders and playlists (011) carry these.
+        Folder = 1 << 8,
+        Local = 1 << 9,
+        AMS = 1 << 10,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

@@ -18,6 +18,21 @@ namespace ZALRELIN.Device
         UserPositioning = 0x40,
         Create = 0x80,
         EditName = 0x100,
+
+        // The backup archive's managers (011) report these.
+        Read = 0x200,
+        Save = 0x400,
+        SaveAs = 0x800,
+        Copy = 0x1000,
+        Paste = 0x2000,
+        Delete = 0x4000,
+        Match = 0x8000,
+        PhysicalDelete = 0x10000,
+        BusinessCard = 0x20000,
+        Album = 0x40000,
+        Artwork = 0x80000,
+        ReadWrite = Read | Save,
+        All = 0xFFFFF,
     }
 
     public interface IPhotoManager : IMobileListSync,
@@ -47,6 +62,8 @@ namespace ZALRELIN.Device
 
         CloudCamera = 7,
         RecentlyDeleted = 8,
+
+        Playlist = 9,
     }
 
     public enum PhotoType

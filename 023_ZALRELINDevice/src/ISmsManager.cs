@@ -74,6 +74,8 @@ namespace ZALRELIN.Device
         MMS             = 0x08,
         MultiRecipients = 0x10,
         SendMsg         = 0x20,
+        ListRead        = 0x40,
+        ListWrite       = 0x80,
     }
 
     public delegate void SmsNotificationEventHandler(object sender, SmsNotificationEventArgs e);

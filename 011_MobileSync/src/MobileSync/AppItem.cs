@@ -24,10 +24,9 @@ namespace MobileSync
         public AppItem(AppManager appManager, string fileName)
             :base(fileName)
         {
-            // Every item made from a file name is marked MP4, whatever the package's real format
-            // is.
+            // Every item made from a file name is marked as an app.
             this.appManager = appManager;
-            this.MediaType = MediaType.MP4;
+            this.MediaType = MediaType.App;
             // The directory list needs this item as its owner, because new directories take their
             // storage from the owner's Storage.
             appDataDirectoryList = new AppdataDirectoryList(this);

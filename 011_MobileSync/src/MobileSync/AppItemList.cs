@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using ZALRELIN.Common;
 using ZALRELIN.Device;
 namespace MobileSync
 {
@@ -123,6 +124,14 @@ namespace MobileSync
         #endregion
 
         #region IApplicationItemList Members
+
+        /// <summary>
+        /// The archive keeps one list of apps, so every kind of load reads that list.
+        /// </summary>
+        IAsyncTask IAppItemList.Load(AppsLoadFlags methods, SyncCompletedHandler completed, object userState)
+        {
+            return this.Load(completed, userState);
+        }
 
         void IAppItemList.Clear()
         {

@@ -40,12 +40,12 @@ namespace MobileSync
         {
             switch (purpose)
             {
-                case PurposeOfPrepareSave.SaveToMobile:
+                case PurposeOfPrepareSave.Add:
                     // Nothing is prepared for a save. The list file is written by the list's own
                     // sync.
                     return new DummyAsyncTask(true, completed, userState);
 
-                case PurposeOfPrepareSave.LoadFromMobile:
+                case PurposeOfPrepareSave.Change:
                     // A list that is already loaded or saved is not read again.
                     if (this.appList.SyncState == SyncState.Done)
                     {
@@ -54,7 +54,7 @@ namespace MobileSync
 
                     return appList.Load(completed, userState);
 
-                case PurposeOfPrepareSave.ClearMobile:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
 
                 default:

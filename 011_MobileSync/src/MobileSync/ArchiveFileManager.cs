@@ -395,7 +395,7 @@ namespace MobileSync {
 
 			public ZALRELIN.Device.FileAttribute FileAttributes {
 				get {
-					return ZALRELIN.Device.FileAttribute.Normal;
+					return ZALRELIN.Device.FileAttribute.ReadWrite;
 				}
 			}
 
@@ -461,7 +461,7 @@ namespace MobileSync {
 
 			public ZALRELIN.Device.FileAttribute FileAttributes {
 				get {
-					return ZALRELIN.Device.FileAttribute.Normal;
+					return ZALRELIN.Device.FileAttribute.ReadWrite;
 				}
 			}
 

@@ -54,9 +54,9 @@ namespace MobileSync {
             // already contains a directory is used as given, after invalid characters are
             // replaced.
             if (string.IsNullOrEmpty(Path.GetDirectoryName(destFileName))) {
-                remoteFileName = PathHelper.CombinePath(manager.Host.StorageInfos.Card.RootPath, PathHelper.CombinePath(StringTable.GetString(1217), System.IO.PathUtils.ReplaceFileNameInvalidChars(destFileName)));
+                remoteFileName = PathHelper.CombinePath(manager.Host.StorageInfos.Card.RootPath, PathHelper.CombinePath(StringTable.GetString(1217), ZALRELIN.Common.PathUtils.ReplaceFileNameInvalidChars(destFileName)));
             } else {
-                remoteFileName = System.IO.PathUtils.ReplaceFileNameInvalidChars(destFileName);
+                remoteFileName = ZALRELIN.Common.PathUtils.ReplaceFileNameInvalidChars(destFileName);
             }
 
             // The id counter is raised before use, so the first item added gets id 1. The category

@@ -5,7 +5,6 @@ using ZALRELIN.Device.Backup;
 using ZALRELIN.Device;
 using System.IO;
 using System.Diagnostics;
-using Utility;
 
 namespace MobileSync
 {
@@ -95,7 +94,7 @@ namespace MobileSync
                             // In Restore the connection goes online only if the device info task
                             // succeeds; otherwise it goes back offline.
                             bool ret2 = parentTask.OnStepChanging(StringResources.LABEL_3, TaskStep.Start_100);
-                            bool ret = parentTask.ExecuteTask(_Provider.DeviceInfo.CreateTask(null, null));
+                            bool ret = parentTask.ExecuteTask(_Provider.DeviceInfo.CreateLoadTask(null, null));
                             if (ret)
                             {
                                  bool ret3 = parentTask.OnStepChanging(StringResources.LABEL_4, TaskStep.Finished_200);

@@ -16,7 +16,7 @@ namespace MobileSync
 		private BackupRestoreMode mode;
 
 		public ArchiveDeviceInfo(string path, string encryptKey, BackupRestoreMode mode)
-			: base(path, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, DeviceFlags.HasStorage, string.Empty, string.Empty, false)
+			: base(path, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, App.Embedded.PlatformKind.Backup, string.Empty, string.Empty, false)
 		{
 			this.path = path;
 			this.encryptKey = encryptKey;
@@ -25,7 +25,7 @@ namespace MobileSync
 		}
 
 		public ArchiveDeviceInfo(ArchiveInfo archive, BackupRestoreMode mode)
-			: base(archive.FullName, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, DeviceFlags.HasStorage, string.Empty, string.Empty, false)
+			: base(archive.FullName, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, App.Embedded.PlatformKind.Backup, string.Empty, string.Empty, false)
 		{
 			this.archive = archive;
 		}
@@ -302,7 +302,7 @@ namespace MobileSync
 					fileManager.ClearTasks();
 				}
 
-				((ServiceContainer)this.connection).Dispose();
+				this.connection.Dispose();
 			}
 		}
 
@@ -363,7 +363,7 @@ namespace MobileSync
 
 		public DeviceCapacitabilities Capacitabilities
 		{
-			get { return DeviceCapacitabilities.StatisticsInfomation | DeviceCapacitabilities.StorageSpaceInfos | DeviceCapacitabilities.GetSet | DeviceCapacitabilities.FileManage | DeviceCapacitabilities.Contact | DeviceCapacitabilities.SMS | DeviceCapacitabilities.Call | DeviceCapacitabilities.Alarm | DeviceCapacitabilities.Photo | DeviceCapacitabilities.Music | DeviceCapacitabilities.Video | DeviceCapacitabilities.Calendar | DeviceCapacitabilities.Application; }
+			get { return DeviceCapacitabilities.Statistics | DeviceCapacitabilities.StorageInfos | DeviceCapacitabilities.GetDeviceSettings | DeviceCapacitabilities.FileManagable | DeviceCapacitabilities.Contact | DeviceCapacitabilities.Sms | DeviceCapacitabilities.CallLog | DeviceCapacitabilities.Alarm | DeviceCapacitabilities.Photo | DeviceCapacitabilities.Music | DeviceCapacitabilities.Video | DeviceCapacitabilities.Calendar | DeviceCapacitabilities.AppManagable; }
 		}
 
 		public IDeviceSettings Settings
@@ -559,7 +559,7 @@ namespace MobileSync
 
 		private void OnLoadCompleted(object sender, ZALRELIN.Device.SyncCompletedEventArgs e)
 		{
-			if (e.Result == ZALRELIN.Device.SyncResult.Successed)
+			if (e.Result == ZALRELIN.Device.SyncResult.Success)
 			{
 				this.syncState = SyncState.Loaded;
 			}
@@ -600,10 +600,10 @@ namespace MobileSync
 		{
 			switch (purpose)
 			{
-				case ZALRELIN.Device.PurposeOfPrepareSave.Preparation:
+				case ZALRELIN.Device.PurposeOfPrepareSave.Add:
 					return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
 
-				case ZALRELIN.Device.PurposeOfPrepareSave.Cancel:
+				case ZALRELIN.Device.PurposeOfPrepareSave.Change:
 					if (this.SyncState == ZALRELIN.Device.SyncState.Loaded)
 					{
 						return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
@@ -613,7 +613,7 @@ namespace MobileSync
 						return this.Load(completed, userState);
 					}
 
-				case ZALRELIN.Device.PurposeOfPrepareSave.RemoveAll:
+				case ZALRELIN.Device.PurposeOfPrepareSave.Clear:
 					return this.ClearAll(completed, userState);
 
 				default:

@@ -117,7 +117,7 @@ namespace MobileSync
             CalendarList2 rt = new CalendarList2();
             rt.Calendars = GetRecords<Calendar>();
 
-            bool ok = device.device.helper.SaveRecord(StringTable.GetString(607), rt);
+            bool ok = device.device.FileManagerInternal.SaveObject(StringTable.GetString(607), rt);
 
             if (ok) AcceptChanges();
 
@@ -133,7 +133,7 @@ namespace MobileSync
             // 일단 비운다.
             ListClear();
 
-            CalendarList2 rt = device.device.helper.LoadRecord<CalendarList2>(StringTable.GetString(607));
+            CalendarList2 rt = device.device.FileManagerInternal.LoadObject<CalendarList2>(StringTable.GetString(607));
 
             if (rt != null)
             {
@@ -730,7 +730,7 @@ namespace MobileSync
 
             rt.Events = this.GetRecords<CalendarEvent>();
 
-            bool ok = device.device.helper.SaveRecord(StringTable.GetString(634), rt);
+            bool ok = device.device.FileManagerInternal.SaveObject(StringTable.GetString(634), rt);
 
             if (ok) AcceptChanges();
 
@@ -742,7 +742,7 @@ namespace MobileSync
             // 일단 비운다.
             ListClear();
 
-            EventList rt = device.device.helper.LoadRecord<EventList>(StringTable.GetString(634));
+            EventList rt = device.device.FileManagerInternal.LoadObject<EventList>(StringTable.GetString(634));
 
             if (rt != null)
             {

@@ -32,7 +32,7 @@ namespace MobileSync
             file.Calllog = GetRecords<CallLogEntry>();
             // The whole list is written in one call; changes are accepted only if the write
             // succeeds, so a failed save leaves them pending.
-            bool ret = this._cm.Device.FileManagerInternal.SaveFileContent(Utility.ConstantStrings.BACKUP_RELATIVE_PATH + CALLLOG_NAME, file);
+            bool ret = this._cm.Device.FileManagerInternal.SaveObject(Utility.ConstantStrings.BACKUP_RELATIVE_PATH + CALLLOG_NAME, file);
             if (ret)
             {
                 AcceptChanges();
@@ -46,7 +46,7 @@ namespace MobileSync
             // with them.
             base.ListClear();     
             
-            CallLog file = this._cm.Device.FileManagerInternal.ReadFileContent<CallLog>(Utility.ConstantStrings.BACKUP_RELATIVE_PATH + CALLLOG_NAME);
+            CallLog file = this._cm.Device.FileManagerInternal.LoadObject<CallLog>(Utility.ConstantStrings.BACKUP_RELATIVE_PATH + CALLLOG_NAME);
 
             // A missing file or a missing list still counts as a successful load and leaves the
             // list empty.
@@ -54,40 +54,30 @@ namespace MobileSync
             {
                 if (file.Calllog != null)
                 {
-                    // The remap applies only to archives from a WindowsPhone7 device whose
+                    // The remap applies only to archives from a Windows phone whose
                     // manufacturer is not "Apple", compared case-insensitively.
-                    bool isSpecial = _cm.Device.DeviceInfo.OSTypeId == DeviceFlags.WindowsPhone7 && !String.Equals(_cm.Device.DeviceInfo.Manufacturer, "Apple", StringComparison.OrdinalIgnoreCase);
+                    bool isSpecial = _cm.Device.DeviceInfo.OSPlatformCode == App.Embedded.PlatformKind.Windows && !String.Equals(_cm.Device.DeviceInfo.Manufacturer, "Apple", StringComparison.OrdinalIgnoreCase);
 
                     foreach (CallLogEntry call in file.Calllog)
                     {
                         if (isSpecial)
                         {
-                            // On those devices the stored types are shifted: Incoming becomes
-                            // Rejected, Missed with duration above zero becomes Incoming, Rejected
-                            // with duration above zero becomes BlackList. Other cases keep their
-                            // type.
+                            // On those devices the stored types are shifted: an answered incoming
+                            // call becomes missed, and a missed one with duration above zero
+                            // becomes answered. Other cases keep their type.
                             switch (call.CallType)
                             {
-                                case CallType.IncomingCall:
-                                    call.CallType = CallType.RejectedCall;
+                                case CallType.InAccept:
+                                    call.CallType = CallType.InMissed;
                                     break;
-                                case CallType.MissedCall:
+                                case CallType.InMissed:
                                     if(call.Duration > 0)
-                                        call.CallType = CallType.IncomingCall;
+                                        call.CallType = CallType.InAccept;
                                     else
-                                        call.CallType = CallType.MissedCall;
+                                        call.CallType = CallType.InMissed;
                                     break;
-                                case CallType.RejectedCall:
-                                    if(call.Duration > 0)
-                                        call.CallType = CallType.BlackListCall;
-                                    else
-                                        call.CallType = CallType.RejectedCall;
-                                    break;
-                                case CallType.BlackListCall:
-                                    call.CallType = CallType.BlackListCall;
-                                    break;
-                                case CallType.OutgoingCall:
-                                    call.CallType = CallType.OutgoingCall;
+                                case CallType.OutAccept:
+                                    call.CallType = CallType.OutAccept;
                                     break;
                                 default:
                                     break;

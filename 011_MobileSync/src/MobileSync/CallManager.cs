@@ -43,10 +43,10 @@ namespace MobileSync
         {
             switch (purpose)
             {
-                case PurposeOfPrepareSave.Resume:
-                    // Resume needs no preparation, so it completes at once as a success.
+                case PurposeOfPrepareSave.Add:
+                    // Adding needs no preparation, so it completes at once as a success.
                     return new DummyAsyncTask(true, completed, userState);
-                case PurposeOfPrepareSave.Record:
+                case PurposeOfPrepareSave.Change:
                     // An already synced log is reused; anything else is reloaded from the archive
                     // before recording.
                     if (_callLog.SyncState == SyncState.Synced)
@@ -58,10 +58,10 @@ namespace MobileSync
                         return _callLog.Load(completed, userState);
                     }
 
-                case PurposeOfPrepareSave.ClearAll:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
                 default:
-                    // Only Resume, Record and ClearAll are handled; any other purpose throws.
+                    // Only Add, Change and Clear are handled; any other purpose throws.
                     throw new ArgumentOutOfRangeException(StringResources.LABEL_1);
             }
         }

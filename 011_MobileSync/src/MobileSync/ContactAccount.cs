@@ -10,13 +10,13 @@ namespace MobileSync {
 		protected string name;
 		protected string type;
 		protected int position;
-		protected ContactKind kind;
+		protected AccountKind kind;
 		protected bool canAdd;
 
 		public ContactAccount() {
 		}
 
-		public ContactAccount( string name, string type, ContactKind kind, bool canAdd ) {
+		public ContactAccount( string name, string type, AccountKind kind, bool canAdd ) {
 			this.name = name;
 			this.type = type;
 			this.kind = kind;
@@ -48,7 +48,7 @@ namespace MobileSync {
 		#region IContactAccount members
 		public string Name { get{ return name; } set{ name = value; } }
 		public string Type { get{ return type; } set{ type = value; } }
-		public ContactKind Kind { get{ return kind; } set{ kind = value; } }
+		public AccountKind Kind { get{ return kind; } set{ kind = value; } }
 		public int Position { get{ return position; } set{ position = value; } }
 		public bool CanAdd { get{ return canAdd; } set{ canAdd = value; } }
 		#endregion

@@ -158,7 +158,7 @@ namespace MobileSync
             ((DataItemListInternal)dates).ItemChanged += new DataItemChangeEventHandler(OnPropertyListChanged);
         }
         /// <summary>
-        /// Add, Remove and Set mark the contact modified, and any other action is ignored. The
+        /// Add, Delete and Change mark the contact modified, and any other action is ignored. The
         /// state check means a contact that is already New or Modified keeps that state instead of
         /// being downgraded.
         /// </summary>
@@ -167,9 +167,9 @@ namespace MobileSync
             switch (e.Action)
             {
                 case DataItemAction.Add:
-                case DataItemAction.Remove:
-                case DataItemAction.Set:
-                    if (ItemState == DataItemState.Normal)
+                case DataItemAction.Delete:
+                case DataItemAction.Change:
+                    if (ItemState == DataItemState.Unchanged)
                     {
                         SetModified();
                     }
@@ -518,7 +518,7 @@ namespace MobileSync
                 // The full name is built by ContactName.GetFullName from the stored full name and
                 // the name parts; the setter stores only the raw value, so reading it back may
                 // give a composed name instead of the exact text assigned.
-                return ContactName.GetFullName(Record.FullName, GivenName, MiddleName, FamilyName, Prefix, Suffix);
+                return ContactName.GetFullName(Record.FullName, GivenName, MiddleName, FamilyName, Prefix, Suffix, true, NameOrder.Auto);
             }
             set
             {
@@ -983,6 +983,21 @@ namespace MobileSync
             /// Items are created by reflection and then passed through Add, so overrides such as
             /// GroupPropertyList.Add run and list change events fire.
             /// </summary>
+            /// <summary>
+            /// The first property with the id, or null when none has it.
+            /// </summary>
+            public TItem FindById(int id)
+            {
+                foreach (TInterface item in (IEnumerable<TInterface>)this)
+                {
+                    if (item.Id == id)
+                    {
+                        return (TItem)item;
+                    }
+                }
+                return null;
+            }
+
             public virtual TItem Add()
             {
                 TItem item = Activator.CreateInstance<TItem>();

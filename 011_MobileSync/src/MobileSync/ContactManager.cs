@@ -99,9 +99,9 @@ namespace MobileSync
         {
             switch (purpose)
             {
-                case PurposeOfPrepareSave.Resume:
+                case PurposeOfPrepareSave.Add:
                     return new DummyAsyncTask(true, completed, userState);
-                case PurposeOfPrepareSave.Record:
+                case PurposeOfPrepareSave.Change:
                     // A synced manager is reused; after a failed or missing load the data is
                     // loaded again before recording.
                     if (this.SyncState == SyncState.Synced)
@@ -113,10 +113,10 @@ namespace MobileSync
                         return Load(completed, userState);
                     }
 
-                case PurposeOfPrepareSave.ClearAll:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
                 default:
-                    // Only Resume, Record and ClearAll are handled; any other purpose throws.
+                    // Only Add, Change and Clear are handled; any other purpose throws.
                     throw new ArgumentOutOfRangeException(StringResources.LABEL_1);
             }
         }
@@ -154,6 +154,11 @@ namespace MobileSync
         public MobileSyncSupports SyncSupports
         {
             get { return MobileSyncSupports.Save | MobileSyncSupports.Reload; }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load | MobileSyncMethods.ListSave; }
         }
 
 

@@ -40,7 +40,7 @@ namespace MobileSync
             // Clear before loading so a reload replaces the list instead of appending to it.
             ListClear();
 
-            ContactList obContactsText = m_obDevice.Device.Protocol.GetItem<ContactList>(StringTable.GetString(788));
+            ContactList obContactsText = m_obDevice.Device.FileManagerInternal.LoadObject<ContactList>(StringTable.GetString(788));
             if (obContactsText != null)
             {
                 foreach (Contact obRecord in obContactsText.Contacts)
@@ -76,7 +76,7 @@ namespace MobileSync
 
             // The whole contact list is sent in one call, so the device copy is replaced as a unit
             // rather than patched record by record.
-            bool bResult = m_obDevice.Device.Protocol.SetItem(
+            bool bResult = m_obDevice.Device.FileManagerInternal.SaveObject(
                 StringTable.GetString(788),
                 obContactsText
             );
@@ -214,7 +214,7 @@ namespace MobileSync
         /// <returns></returns>
         protected override bool ExecuteLoad(ZALRELIN.Device.AsyncTask _async, object _params)
         {
-            ContactGroupList obGroupText = m_obDevice.Device.Protocol.GetItem<ContactGroupList>(StringTable.GetString(815));
+            ContactGroupList obGroupText = m_obDevice.Device.FileManagerInternal.LoadObject<ContactGroupList>(StringTable.GetString(815));
             if (obGroupText != null)
             {
                 foreach(ContactGroup2 obGroupEx in obGroupText.Groups)
@@ -242,7 +242,7 @@ namespace MobileSync
         {
             ContactGroupList obGroupText = new ContactGroupList();
             obGroupText.Groups = GetRecords<ContactGroup2>();
-            bool bResult = m_obDevice.Device.Protocol.SetItem(
+            bool bResult = m_obDevice.Device.FileManagerInternal.SaveObject(
                 StringTable.GetString(815),
                 obGroupText);
             if (bResult)
@@ -520,7 +520,7 @@ namespace MobileSync
             // This override reads labels from the device into the list, while ExecuteSync2 writes
             // them back. Nothing here clears the list first, so running it twice appends a second
             // copy of every label.
-            LabelList obListText = (LabelList)m_obDevice.Device.Protocol.GetItem(StringTable.GetString(838), typeof(LabelList));
+            LabelList obListText = (LabelList)m_obDevice.Device.FileManagerInternal.LoadObjectOfType(StringTable.GetString(838), typeof(LabelList));
             if (obListText != null)
             {
                 foreach (ContactLabel obLabelText in obListText.Labels)
@@ -564,7 +564,7 @@ namespace MobileSync
 
             // Every label is sent in one call; the write result is returned without any change
             // tracking.
-            return m_obDevice.Device.Protocol.SetItem(
+            return m_obDevice.Device.FileManagerInternal.SaveObject(
                 StringTable.GetString(838),
                 obLabelsText);
         }
@@ -610,8 +610,8 @@ namespace MobileSync
                 return Find(iId, type);
             }
 
-            // The kind mask combines Dispname and Mobile, so a label of either kind matches.
-            return FindByLabelName(idName, type, ZALRELIN.Device.PropertyLabelKind.Dispname | ZALRELIN.Device.PropertyLabelKind.Mobile);
+            // The kind mask combines Preset and User, so a label of either kind matches.
+            return FindByLabelName(idName, type, ZALRELIN.Device.PropertyLabelKind.Preset | ZALRELIN.Device.PropertyLabelKind.User);
         }
         public ZALRELIN.Device.IContactPropertyLabel FindByLabelName(string name, ZALRELIN.Device.PropertyLabelType type, ZALRELIN.Device.PropertyLabelKind kind)
         {
@@ -786,7 +786,7 @@ namespace MobileSync
         {
             // Accounts are read in this override and written in ExecuteSync2. Nothing here clears
             // the list first, so repeated reads append duplicates.
-            AccountList obListText = m_obDevice.Device.Protocol.GetItem<AccountList>(StringTable.GetString(861));
+            AccountList obListText = m_obDevice.Device.FileManagerInternal.LoadObject<AccountList>(StringTable.GetString(861));
             if (obListText != null)
             {
                 foreach (AccountInfo obText in obListText.Accounts)
@@ -823,7 +823,7 @@ namespace MobileSync
             }
             obListText.Accounts = obList.ToArray();
 
-            return m_obDevice.Device.Protocol.SetItem(
+            return m_obDevice.Device.FileManagerInternal.SaveObject(
                 StringTable.GetString(861),
                 obListText);
         }

@@ -22,7 +22,7 @@ namespace MobileSync
     {
         public string Name;
         public string Type;
-        public ContactKind Kind;
+        public AccountKind Kind;
         public bool CanAdd;
     }
 

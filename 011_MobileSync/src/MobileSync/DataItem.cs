@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using ZALRELIN.Device;
 using DORLAVIO;
-using DBHelper;
 
 namespace MobileSync
 {
@@ -31,8 +30,8 @@ namespace MobileSync
 
 		public FileMediaItem()
 		{
-			((MediaItem)base.Record).Attributes = MediaAttributes.Default;
-			this.StoreMedium2 = StoreMedium.Library;
+			((MediaItem)base.Record).Attributes = MediaAttributes.None;
+			this.StoreMedium2 = StoreMedium.Local;
 		}
 
 		public FileMediaItem(string path)
@@ -235,6 +234,20 @@ namespace MobileSync
 				((MediaItem)base.Record).ModifiedTime = PathHelper.ToUtc(value);
 			}
 		}
+		/// <summary>
+		/// The archive keeps one creation time for a media item, its added time.
+		/// </summary>
+		public DateTime CreateTime
+		{
+			get
+			{
+				return this.AddedTime;
+			}
+			set
+			{
+				this.AddedTime = value;
+			}
+		}
 		public long Size
 		{
 			get
@@ -403,7 +416,7 @@ namespace MobileSync
 		public MediaFolder()
 		{
 			((MediaFolder2)base.Record).Attributes = MediaAttributes.Folder;
-			((MediaFolder2)base.Record).Category = MediaFolderCategory.Custom;
+			((MediaFolder2)base.Record).Category = MediaFolderCategory.None;
 		}
 
 		public MediaFolder(string title, MediaFolderCategory category)

@@ -45,9 +45,9 @@ namespace MobileSync {
                 result = ZALRELIN.Device.SyncResult.Success;
             } else {
                 if (task.IsCancelled) {
-                    result = ZALRELIN.Device.SyncResult.Canceled;
+                    result = ZALRELIN.Device.SyncResult.Cancelled;
                 } else {
-                    result = ZALRELIN.Device.SyncResult.Fail;
+                    result = ZALRELIN.Device.SyncResult.Failure;
                 }
             }
             // Per-item reports happen only when userState is a SyncItemCompletedHandler; the
@@ -66,16 +66,16 @@ namespace MobileSync {
                         ZALRELIN.Device.DataItemState dataItemStatus = syncItem.ItemState;
 
                         ZALRELIN.Device.SyncItemAction action;
-                        // Cleared items map to a write, added items to an info save and deleted
+                        // Modified items map to a write, added items to an info save and deleted
                         // items to an info delete; any other state is reported as Unknown.
                         switch (dataItemStatus) {
-                            case ZALRELIN.Device.DataItemState.DataItemBeClear:
+                            case ZALRELIN.Device.DataItemState.Modified:
                                 action = ZALRELIN.Device.SyncItemAction.WriteToRemote;
                                 break;
-                            case ZALRELIN.Device.DataItemState.DataItemBeAdded:
+                            case ZALRELIN.Device.DataItemState.Added:
                                 action = ZALRELIN.Device.SyncItemAction.InfoSaveToRemote;
                                 break;
-                            case ZALRELIN.Device.DataItemState.DataItemBeDeleted:
+                            case ZALRELIN.Device.DataItemState.Deleted:
                                 action = ZALRELIN.Device.SyncItemAction.InfoDeleteOnRemote;
                                 break;
                             default:

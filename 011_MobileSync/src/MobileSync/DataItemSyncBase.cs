@@ -60,6 +60,12 @@ namespace MobileSync {
             }
         }
 
+        public virtual ZALRELIN.Device.MobileSyncMethods SupportSyncMethods {
+            get {
+                return ZALRELIN.Device.MobileSyncMethods.Load;
+            }
+        }
+
         /// <summary>
         /// Explicit implementation that returns the version kept by the base list.
         /// </summary>

@@ -91,15 +91,15 @@ namespace MobileSync
 			{
 				if (path.StartsWith(infos.Card.RootPath))
 				{
-					return ZALRELIN.Device.StoreMedium.MemoryCard;
+					return ZALRELIN.Device.StoreMedium.SDCard;
 				}
 				if (path.StartsWith(infos.ExternalCard.RootPath))
 				{
-					return ZALRELIN.Device.StoreMedium.ExternalMemoryCard;
+					return ZALRELIN.Device.StoreMedium.SDCard;
 				}
 				if (path.StartsWith(infos.Memory.RootPath))
 				{
-					return ZALRELIN.Device.StoreMedium.PhoneMemory;
+					return ZALRELIN.Device.StoreMedium.Memory;
 				}
 				return ZALRELIN.Device.StoreMedium.Unknown;
 			}
@@ -181,7 +181,7 @@ namespace MobileSync
 		{
 			get
 			{
-				return ZALRELIN.Conversion.EPEncodeParams.Build(device.DeviceInfo.ScreenSize, MediaType.Video, EncodeFlags.All);
+				return ZALRELIN.Conversion.EPEncodeParams.Build(device.DeviceInfo.ScreenSize, MediaType.Video, App.Embedded.PlatformKind.Backup);
 			}
 		}
 
@@ -269,7 +269,7 @@ namespace MobileSync
 		private long lastId;
 
 		/// <summary>
-		/// Returns the first Card folder. If there is none, this getter adds one, so reading it can
+		/// Returns the first Camera folder. If there is none, this getter adds one, so reading it can
 		/// change the list.
 		/// </summary>
 		public VideoFolder2 DefaultCameraFolder
@@ -278,12 +278,12 @@ namespace MobileSync
 			{
 				foreach (VideoFolder2 item in (IEnumerable<ZALRELIN.Device.IVideoFolder>)this)
 				{
-					if (item.Category == ZALRELIN.Device.MediaFolderCategory.Card)
+					if (item.Category == ZALRELIN.Device.MediaFolderCategory.Camera)
 					{
 						return item;
 					}
 				}
-				VideoFolder2 folder = new VideoFolder2(manager, lastId = lastId + 1, PathHelper.CombinePath(manager.Host.StorageInfos.Card.RootPath, StringTable.GetString(1508)), ZALRELIN.Device.MediaFolderCategory.Card);
+				VideoFolder2 folder = new VideoFolder2(manager, lastId = lastId + 1, PathHelper.CombinePath(manager.Host.StorageInfos.Card.RootPath, StringTable.GetString(1508)), ZALRELIN.Device.MediaFolderCategory.Camera);
 				base.ListAdd(folder);
 				folder.AcceptChanges();
 				return folder;

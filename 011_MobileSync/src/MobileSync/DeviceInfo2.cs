@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using ZALRELIN.IO;
 using ZALRELIN.Device;
 using ZALRELIN.Serialization;
 using ZALRELIN.Device.Backup.Archive;
@@ -11,7 +10,7 @@ using ZALRELIN.Device.Backup.Serialization;
 namespace MobileSync {
 	/// <summary>
 	/// Device details kept in a backup archive under DeviceInfo.list; loads and saves run as
-	/// background tasks, and the reported platform is always PC.
+	/// background tasks, and the reported platform is always Backup.
 	/// </summary>
 	class DeviceInfo2 : DeviceInfoContent, IDeviceInfo {
 		const string FileName = "DeviceInfo.list";
@@ -72,8 +71,8 @@ namespace MobileSync {
 			get{ return deviceInfoDict; }
 		}
 
-		private BatteryState batteryStatus_;
-		public BatteryState BatteryStatus {
+		private BatteryStatus batteryStatus_;
+		public BatteryStatus BatteryStatus {
 			get{ return batteryStatus_; }
 			private set{ batteryStatus_ = value; }
 		}
@@ -150,21 +149,25 @@ namespace MobileSync {
 
 		public int SyncVersion { get; private set; }
 
-		public DeviceFlags OSPlatformCode {
+		public App.Embedded.PlatformKind OSPlatformCode {
 			get { return base.OSPlatform; }
 			set { base.OSPlatform = value; }
 		}
 		/// <summary>
-		/// Hides the base property so callers of this type always see PC; the device's own platform
+		/// Hides the base property so callers of this type always see Backup; the device's own platform
 		/// stays reachable through OSPlatformCode.
 		/// </summary>
-		public new DeviceFlags OSPlatform {
-			get { return DeviceFlags.PC; }
+		public new App.Embedded.PlatformKind OSPlatform {
+			get { return App.Embedded.PlatformKind.Backup; }
 			set { ; }
 		}
 
 		public MobileSyncSupports SyncSupports {
 			get { return MobileSyncSupports.Read | MobileSyncSupports.Write; }
+		}
+
+		public MobileSyncMethods SupportSyncMethods {
+			get { return MobileSyncMethods.Load | MobileSyncMethods.ListSave; }
 		}
 
 		#region Event

@@ -21,7 +21,7 @@ namespace MobileSync {
 			: this( store ) {
 			// A record with an unknown subclass is treated as a file favourite before it is
 			// adopted.
-			if ( entity.SubClass == FavoriteSubClass.Unknown )
+			if ( entity.SubClass == FavoriteSubClass.None )
 				entity.SubClass = FavoriteSubClass.File;
 			Record = entity;
 		}
@@ -55,6 +55,13 @@ namespace MobileSync {
 		#endregion
 
 		#region IPhotoAlbum members
+		/// <summary>
+		/// A favourite folder only links media stored elsewhere; it has no folder of its own.
+		/// </summary>
+		string IMediaFolder.Path {
+			get { return string.Empty; }
+		}
+
 		public IAsyncTask GetThumbnail( IStreamStorage storage, System.Drawing.Size resolution, SyncCompletedHandler completed, object userState ) {
 			// Always returns an already finished task reporting false, so callers get no
 			// thumbnail.

@@ -38,7 +38,7 @@ namespace MobileSync
         /// <returns>IFavoriteFolder</returns>
         public IFavoriteFolder Add(object defaultFolderId, string name)
         {
-            return Add(defaultFolderId, FavoriteSubClass.Normal, name);
+            return Add(defaultFolderId, FavoriteSubClass.User, name);
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace MobileSync
             // A null result leaves the list empty and still reports success, so a missing list
             // file on the device is treated as no favourites.
             MusicFolderList data = 
-                    manager.Connection.Storage.Load<MusicFolderList>(StringTable.GetString(1037));
+                    manager.Connection.FileManagerInternal.LoadObject<MusicFolderList>(StringTable.GetString(1037));
 
             // create all folder records
             if (data != null)
@@ -155,7 +155,7 @@ namespace MobileSync
             }
 
             // save the database
-            bool result = manager.Connection.Storage.Save(StringTable.GetString(1037), data);
+            bool result = manager.Connection.FileManagerInternal.SaveObject(StringTable.GetString(1037), data);
 
             // Changes are only accepted after a successful save, so a failed save leaves every
             // pending change in place for the next attempt.

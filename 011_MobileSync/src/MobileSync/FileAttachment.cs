@@ -168,6 +168,25 @@ namespace MobileSync
 			return this.ImportThumbnailAsync(source, completed, userState);
 		}
 
+		/// <summary>
+		/// The stored thumbnail scaled to the resolution; null when the attachment has none.
+		/// </summary>
+		public Image GetThumbnailImage(Size resolution)
+		{
+			byte[] thumbnail = base.Record.Thumbnail;
+			if (thumbnail == null || thumbnail.Length == 0)
+			{
+				return null;
+			}
+			using (MemoryStream stream = new MemoryStream(thumbnail))
+			{
+				using (Image image = Image.FromStream(stream))
+				{
+					return ImageUtils.StretchImage(image, resolution, StretchSizeMode.Zoom, false);
+				}
+			}
+		}
+
 		string IBaseMedia.Title
 		{
 			get
@@ -214,7 +233,7 @@ namespace MobileSync
 
 		IAsyncTask IMobileItemSync.Save(SyncItemCompletedHandler completed, object userState)
 		{
-			return this.SaveItem(completed, userState);
+			return this.BeginSync(completed, userState);
 		}
 	}
 }

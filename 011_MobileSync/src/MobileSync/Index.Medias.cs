@@ -46,7 +46,7 @@ namespace MobileSync
         /// </summary>
         public override ArchiveFileManager Storage
         {
-            get { return m_folder.Manager.Device.FileManagerInternal; }
+            get { return m_folder.Manager.Connection.FileManagerInternal; }
         }
 
         /// <summary>

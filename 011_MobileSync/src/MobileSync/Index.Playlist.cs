@@ -113,9 +113,9 @@ namespace MobileSync
         public string Title { get { return Record.Title; } set { Record.Title = value; } }
 
         /// <summary>
-        /// Always reported as an Apple playlist; IsAppleMusic is always false.
+        /// Always reported as a normal playlist; IsAppleMusic is always false.
         /// </summary>
-        public PlaylistKind Kind { get { return PlaylistKind.ApplePlaylist; } }
+        public PlaylistKind Kind { get { return PlaylistKind.Normal; } }
 
         public MediaAttributes Attributes { get { return attribute; } }
 
@@ -240,9 +240,9 @@ namespace MobileSync
 
             switch (e.Action)
             {
-                case DataItemAction.ItemOrderModified:
-                case DataItemAction.ItemAdded:
-                case DataItemAction.ItemDeleted:
+                case DataItemAction.Change:
+                case DataItemAction.Add:
+                case DataItemAction.Delete:
                     // Only forwards when the playlist is already in the Modified state.
                     if (m_playlist.ItemState == DataItemState.Modified)
                     {

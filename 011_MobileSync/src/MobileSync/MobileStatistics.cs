@@ -107,6 +107,14 @@ namespace MobileSync
 			}
 		}
 
+		public MobileSyncMethods SupportSyncMethods
+		{
+			get
+			{
+				return MobileSyncMethods.Load;
+			}
+		}
+
 		public IStatItem Contacts
 		{
 			get

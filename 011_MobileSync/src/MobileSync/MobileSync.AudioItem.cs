@@ -1,10 +1,7 @@
 namespace MobileSync {
 	using System;
 	using System.IO;
-	using BackupApp.Job;
-	using DBHelp;
 	using ZALRELIN.Device;
-	using ZALRELIN.Registry;
 
 	/// <summary>
 	/// 音乐文件

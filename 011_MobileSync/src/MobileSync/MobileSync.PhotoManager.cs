@@ -1,10 +1,7 @@
 namespace MobileSync {
 	using System;
 	using System.Collections.Generic;
-	using BackupApp.Job;
-	using DBHelp;
 	using ZALRELIN.Device;
-	using ZALRELIN.Registry;
 using System.IO;
 
 	/// <summary>
@@ -199,10 +196,10 @@ using System.IO;
 				// named "Camera Roll" is created under the card root.
 				foreach (PhotoFolder item in this)
 				{
-					if (item.Category == MediaFolderCategory.CameraRoll) return item;
+					if (item.Category == MediaFolderCategory.Camera) return item;
 				}
 
-				PhotoFolder record = new PhotoFolder(manager, ++idCounter, PathHelper.CombinePath(manager.Connection.StorageInfos.Card.RootPath, "Camera Roll"), MediaFolderCategory.CameraRoll);
+				PhotoFolder record = new PhotoFolder(manager, ++idCounter, PathHelper.CombinePath(manager.Connection.StorageInfos.Card.RootPath, "Camera Roll"), MediaFolderCategory.Camera);
 				base.ListAdd(record);
 				// The new folder is marked unchanged, so creating it on demand does not by itself
 				// flag the list as modified.
@@ -376,7 +373,7 @@ using System.IO;
 		{
 			// Invalid file-name characters are replaced, then the name is joined to the folder
 			// path. Ids come from the manager's counter, so they are unique across all folders.
-			string fullName = PathHelper.CombinePath(folder.Path, System.IO.PathUtils.ReplaceFileNameInvalidChars(destFileName));
+			string fullName = PathHelper.CombinePath(folder.Path, ZALRELIN.Common.PathUtils.ReplaceFileNameInvalidChars(destFileName));
 			PhotoManager manager = folder.Manager;
 			PhotoMedia record = new PhotoMedia(folder, ++manager.idCounter, fullName, mediaType, createTime, modifiedTime);
 			// The photo takes its medium from the folder instead of resolving it again.
@@ -390,9 +387,9 @@ using System.IO;
 			base.OnItemChanged(e);
 			switch (e.Action)
 			{
-			case DataItemAction.AddNew:
-			case DataItemAction.Update:
-			case DataItemAction.Remove:
+			case DataItemAction.Add:
+			case DataItemAction.Change:
+			case DataItemAction.Delete:
 				// An add, update or remove marks the folder modified only when it is currently
 				// unchanged. A folder that is already new or modified keeps its state.
 				if (folder.ItemState == DataItemState.Unchanged)

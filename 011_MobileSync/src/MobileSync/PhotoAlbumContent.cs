@@ -24,7 +24,7 @@ namespace MobileSync
         /// Each DefaultValue makes XmlSerializer omit that field when it holds the default, such as
         /// no orientation or 0,0 coordinates.
         /// </summary>
-        [DefaultValue(PhotoOrientation.None)]
+        [DefaultValue(PhotoOrientation.Up)]
         public PhotoOrientation Orientation;
         [DefaultValue(0d)]
         public double Longitude;

@@ -69,13 +69,13 @@ namespace MobileSync {
 
         public ZALRELIN.Device.IAsyncTask PrepareSave(ZALRELIN.Device.PurposeOfPrepareSave purpose, ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
             switch (purpose) {
-                // Synchronize needs no preparation, so a dummy task that already reports success
+                // Adding needs no preparation, so a dummy task that already reports success
                 // is returned.
-                case ZALRELIN.Device.PurposeOfPrepareSave.Synchronize: {
+                case ZALRELIN.Device.PurposeOfPrepareSave.Add: {
                         ZALRELIN.Device.IAsyncTask dummyTask = new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
                         return dummyTask;
                     }
-                case ZALRELIN.Device.PurposeOfPrepareSave.ForEditOrDelete: {
+                case ZALRELIN.Device.PurposeOfPrepareSave.Change: {
                         // Editing or deleting needs loaded data; a reload happens only when the
                         // last load did not complete.
                         if (this.SyncState == ZALRELIN.Device.SyncState.Complete) {
@@ -86,7 +86,7 @@ namespace MobileSync {
                         ZALRELIN.Device.IAsyncTask task = this.Load(completed, userState);
                         return task;
                     }
-                case ZALRELIN.Device.PurposeOfPrepareSave.PrepareBeforeClear: {
+                case ZALRELIN.Device.PurposeOfPrepareSave.Clear: {
                         ZALRELIN.Device.IAsyncTask task = this.ClearAll(completed, userState);
                         return task;
                     }

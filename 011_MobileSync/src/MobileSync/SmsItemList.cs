@@ -23,11 +23,11 @@ namespace MobileSync
             switch (e.Action)
             {
                 case DataItemAction.Add:
-                case DataItemAction.Remove:
-                case DataItemAction.Modify:
+                case DataItemAction.Delete:
+                case DataItemAction.Change:
                     // This check keeps messages added while a thread is loaded from marking it
                     // modified.
-                    if (this.thread.ItemState == DataItemState.Loaded)
+                    if (this.thread.ItemState == DataItemState.Unchanged)
                     {
                         this.thread.SetModified();
                     }
@@ -76,7 +76,7 @@ namespace MobileSync
             rl.Body = body;
             // Times are stored in UTC and shown in local time.
             rl.Time = PathHelper.ToUtc(DateTime.Now);
-            rl.SendState = SmsSendState.Success;
+            rl.SendState = SmsSendState.Sent;
 
             return rl;
         }

@@ -59,10 +59,10 @@ namespace MobileSync
         {
             switch (purpose)
             {
-                // Loading needs no preparation, so success is returned at once.
-                case PurposeOfPrepareSave.PreareLoad:
+                // Adding needs no preparation, so success is returned at once.
+                case PurposeOfPrepareSave.Add:
                     return new DummyAsyncTask(true, completed, userState);
-                case PurposeOfPrepareSave.PrepareSaveChangeView:
+                case PurposeOfPrepareSave.Change:
                     // Loading twice would discard in-memory edits, so an already loaded list is
                     // kept as it is.
                     if (mobileSms.SyncState == SyncState.Loaded)

@@ -52,7 +52,7 @@ namespace MobileSync
         {
             int count = 0;
             long size = 0;
-            SmsThreadList2 stat = manager.DataStore.FileManagerInternal.Load<SmsThreadList2>(StringTable.GetString(1331));
+            SmsThreadList2 stat = manager.DataStore.FileManagerInternal.LoadObject<SmsThreadList2>(StringTable.GetString(1331));
             // When the file is missing the list is left untouched, but the statistics are still
             // marked loaded with a count and size of 0.
             if (stat != null)
@@ -114,7 +114,7 @@ namespace MobileSync
         #endregion
         protected override bool ExecuteLoad(AsyncTask task, object state)
         {
-            SmsThreadList2 stat = manager.DataStore.FileManagerInternal.Load<SmsThreadList2>(StringTable.GetString(1331));
+            SmsThreadList2 stat = manager.DataStore.FileManagerInternal.LoadObject<SmsThreadList2>(StringTable.GetString(1331));
 
             LoadData(stat);
 
@@ -143,7 +143,7 @@ namespace MobileSync
                 t.AllRead = dt.UnReadCount == 0;
             }
 
-            bool sr = manager.DataStore.FileManagerInternal.Save(StringTable.GetString(1331), stat);
+            bool sr = manager.DataStore.FileManagerInternal.SaveObject(StringTable.GetString(1331), stat);
             if (sr)
             {
                 // Changes are accepted only after a successful save, so a failed save leaves them

@@ -42,7 +42,7 @@ namespace MobileSync {
             bool success = ExecuteSync2(task, userState);
             // Cancellation is checked only when the save failed, so a save that succeeds after a
             // cancel request still reports Success.
-            ZALRELIN.Device.SyncResult result = (success ? ZALRELIN.Device.SyncResult.Success : (task.IsCancelled ? ZALRELIN.Device.SyncResult.Canceled : ZALRELIN.Device.SyncResult.Fail));
+            ZALRELIN.Device.SyncResult result = (success ? ZALRELIN.Device.SyncResult.Success : (task.IsCancelled ? ZALRELIN.Device.SyncResult.Cancelled : ZALRELIN.Device.SyncResult.Failure));
             // Per-item reports are raised only when userState itself is a
             // SyncItemCompletedHandler; the itemCompleted argument given to Save is not consulted
             // here.

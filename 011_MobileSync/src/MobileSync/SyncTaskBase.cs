@@ -78,5 +78,11 @@ namespace MobileSync {
                 return ZALRELIN.Device.MobileSyncSupports.ReadSync;
             }
         }
+
+        public virtual ZALRELIN.Device.MobileSyncMethods SupportSyncMethods {
+            get {
+                return ZALRELIN.Device.MobileSyncMethods.Load;
+            }
+        }
     }
 }

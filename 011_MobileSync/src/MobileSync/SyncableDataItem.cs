@@ -19,7 +19,7 @@ namespace MobileSync {
 
 		/// <summary>
 		/// A Deleted item is accepted already during the work step. OnSyncCompleted accepts every
-		/// item again on Ok.
+		/// item again on Success.
 		/// </summary>
 		protected virtual bool SyncItemWork(I.AsyncTask task, object userState) {
 			I.DataItemState dataState = ItemState;
@@ -30,10 +30,10 @@ namespace MobileSync {
 		}
 
 		/// <summary>
-		/// Any result other than Ok leaves the changes pending, so the next sync retries them.
+		/// Any result other than Success leaves the changes pending, so the next sync retries them.
 		/// </summary>
 		private void OnSyncCompleted(object sender, I.SyncCompletedEventArgs e) {
-			if (e.Result == I.SyncResult.Ok) {
+			if (e.Result == I.SyncResult.Success) {
 				AcceptChanges();
 			}
 		}

@@ -1,6 +1,5 @@
 using ZALRELIN.Device;
 using DORLAVIO;
-using DBHelper;
 
 namespace MobileSync
 {
@@ -85,6 +84,13 @@ namespace MobileSync
 			get
 			{
 				return MobileSyncSupports.Load;
+			}
+		}
+		public virtual ZALRELIN.Device.MobileSyncMethods SupportSyncMethods
+		{
+			get
+			{
+				return MobileSyncMethods.Load;
 			}
 		}
 		#endregion

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Drawing;
+using ZALRELIN.Common;
 using ZALRELIN.Device;
 
 namespace MobileSync
@@ -36,10 +37,10 @@ namespace MobileSync
         /// </summary>
         public IVideo Add(string destFileName, MediaCategoryType category)
         {
-            string filePath = PathHelper.CombinePath(device.filePath, PathUtils.ReplaceFileNameInvalidChars(destFileName));
+            string filePath = PathHelper.CombinePath(device.Path, PathUtils.ReplaceFileNameInvalidChars(destFileName));
             Video result = new Video(device, ++itemId, filePath, category);
 
-            result.Medium = device.Medium;
+            result.StoreMedium2 = device.Medium;
             base.Add(result);
             return result;
         }
@@ -53,11 +54,10 @@ namespace MobileSync
             // Only these actions change membership. Other item changes leave the device state
             // alone.
             if ((e.Action == DataItemAction.Add) ||
-                (e.Action == DataItemAction.Remove) ||
-                (e.Action == DataItemAction.Clear))
+                (e.Action == DataItemAction.Delete))
             {
                 // Only a clean device is switched to modified. Any other state is left unchanged.
-                if (device.ItemState == DataItemState.Clean)
+                if (device.ItemState == DataItemState.Unchanged)
                     device.SetModified();
             }
         }
@@ -112,7 +112,7 @@ namespace MobileSync
         {
             this.device = device;
             this.Record.Id = id;
-            this.mediaType = MediaType.Video;
+            this.MediaType = MediaType.Video;
         }
 
         /// <summary>
@@ -120,17 +120,17 @@ namespace MobileSync
         /// </summary>
         public override ArchiveFileManager Storage
         {
-            get { return device.Manager.VideoDatabase.Storage; }
+            get { return device.Manager.Host.FileManagerInternal; }
         }
         #region IBaseVideo Member
         /// <summary>
-        /// Resolution is copied only when the source is an IVideo. Other sources keep this item's
-        /// current resolution.
+        /// Resolution is copied only when the source has one (an IVisualMedia). Other sources keep
+        /// this item's current resolution.
         /// </summary>
         public override void Assign(object source)
         {
             base.Assign(source);
-            IVideo video = source as IVideo;
+            IVisualMedia video = source as IVisualMedia;
             if (video != null)
             {
                 this.Record.Resolution = video.Resolution;
@@ -152,90 +152,90 @@ namespace MobileSync
 
         MediaCategoryType IMedia.Category
         {
-            get { return category; }
+            get { return Category; }
         }
 
         string IFileMedia.FileName
         {
-            get { return fileName; }
+            get { return FileName; }
         }
 
         string IFileMedia.Path
         {
-            get { return filePath; }
+            get { return Path; }
         }
 
         string IFileMedia.Extension
         {
-            get { return extension; }
+            get { return Extension; }
         }
 
         string IFileMedia.MimeType
         {
-            get { return mimeType; }
+            get { return MimeType; }
         }
 
         StoreMedium IFileMedia.StoreMedium
         {
-            get { return Medium; }
+            get { return StoreMedium2; }
         }
 
         MediaAttributes IFileMedia.Attributes
         {
-            get { return attributes; }
+            get { return Attributes; }
         }
 
         Stream IFileMedia.Open(FileStreamAccess fileStreamAccess, FileOptions fileOptions)
         {
-            return Open(fileStreamAccess, fileOptions);
+            return OpenStream(fileStreamAccess, fileOptions);
         }
 
         IAsyncTask IFileMedia.Get(IStreamStorage destination, SyncCompletedHandler syncCompleted, object context)
         {
-            return Get(destination, syncCompleted, context);
+            return GetFileAsync(destination, syncCompleted, context);
         }
 
         IAsyncTask IFileMedia.Put(IStreamSource source, SyncCompletedHandler syncCompleted, object context)
         {
-            return Put(source, syncCompleted, context);
+            return PutFileAsync(source, syncCompleted, context);
         }
 
         IAsyncTask IFileMedia.GetThumbnail(IStreamStorage destination, Size size, SyncCompletedHandler syncCompleted, object context)
         {
-            return GetThumbnail(destination, size, syncCompleted, context);
+            return SaveThumbnailAsync(destination, size, syncCompleted, context);
         }
 
         IAsyncTask IFileMedia.SetThumbnail(IStreamSource source, SyncCompletedHandler syncCompleted, object context)
         {
-            return SetThumbnail(source, syncCompleted, context);
+            return ImportThumbnailAsync(source, syncCompleted, context);
         }
 
         #region IBaseMedia Member
 
         string IBaseMedia.Title
         {
-            get { return title; }
-            set { title = value; }
+            get { return Title; }
+            set { Title = value; }
         }
 
         MediaType IBaseMedia.MediaType
         {
-            get { return mediaType; }
+            get { return MediaType; }
         }
 
         long IBaseMedia.Size
         {
-            get { return size; }
+            get { return Size; }
         }
 
         DateTime IBaseMedia.AddedTime
         {
-            get { return addedTime; }
+            get { return AddedTime; }
         }
 
         DateTime IBaseMedia.ModifiedTime
         {
-            get { return modifiedTime; }
+            get { return ModifiedTime; }
         }
 
         #endregion
@@ -244,7 +244,7 @@ namespace MobileSync
 
         IAsyncTask IMobileItemSync.Save(SyncItemCompletedHandler syncCompleted, object context)
         {
-            return Save(syncCompleted, context);
+            return BeginSync(syncCompleted, context);
         }
 
         #endregion

@@ -159,9 +159,9 @@ namespace MobileSync
 			this.device = device;
 			// The medium passed here and the property that holds the object do not always match:
 			// Card holds ExternalMemoryCard and ExternalCard holds MemoryCard.
-			memoryInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.PhoneMemory, StringTable.GetString(1405));
-			cardInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.ExternalMemoryCard, StringTable.GetString(1416));
-			externalCardInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.MemoryCard, StringTable.GetString(1425));
+			memoryInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.Memory, StringTable.GetString(1405));
+			cardInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.SDCard, StringTable.GetString(1416));
+			externalCardInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.SDCard, StringTable.GetString(1425));
 		}
 
 		private void OnMountedChanged()

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using DORLAVIO.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 using System.Collections.Generic;
 using MobileSync;
 
@@ -135,8 +135,6 @@ namespace ZALRELIN.Device.Backup.Archive
                 zipFile = new ZipFile(stream);
                 zipFile.Password = password;
             }
-            // Set on every call, so a level change takes effect on the next update.
-            zipFile.CompressLevel = compressLevel;
             if (write)
             {
                 if (!zipFile.IsUpdating)
@@ -184,7 +182,7 @@ namespace ZALRELIN.Device.Backup.Archive
             var index = zipFile.FindEntry(entryName, true);
             if (index >= 0)
             {
-                return zipFile.GetInputStream(index);
+                return new ZipEntryStream(zipFile.GetInputStream(index), zipFile[(int)index].Size);
             }
             throw new MobileFileNotFoundException(this.FullName);
         }
@@ -192,13 +190,13 @@ namespace ZALRELIN.Device.Backup.Archive
         public Stream Create(string entryName)
         {
             EnsureOpenZip(true);
-            return zipFile.AddStream(entryName, CompressionMethod.Deflated);
+            return zipFile.AddStream(entryName, EntryCompression);
         }
 
         public void Create(Stream sourceStream, string entryName)
         {
             EnsureOpenZip(true);
-            zipFile.Add(sourceStream, entryName, CompressionMethod.Deflated);
+            zipFile.Add(sourceStream, entryName, EntryCompression);
         }
 
         internal void CreateDirectory(string entryName)
@@ -225,6 +223,15 @@ namespace ZALRELIN.Device.Backup.Archive
                 return dir.GetFiles(searchOption);
             }
             return new ArchiveFileInfo[0];
+        }
+
+        /// <summary>
+        /// SharpZipLib deflates what it adds at one fixed level, so the archive's level decides
+        /// only between no compression (level 0: the entries are stored) and deflating.
+        /// </summary>
+        private CompressionMethod EntryCompression
+        {
+            get { return this.compressLevel == 0 ? CompressionMethod.Stored : CompressionMethod.Deflated; }
         }
 
         public string Password

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ZALRELIN.Common;
 using ZALRELIN.Configuration;
 
 namespace ZALRELIN.Device.Backup.Archive

@@ -1,6 +1,6 @@
 using System;
 
-using DORLAVIO.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace ZALRELIN.Device.Backup.Archive
 {

@@ -28,7 +28,7 @@ namespace ZALRELIN.Device.Backup.Archive
             this.entryPrefix = string.Empty;
         }
 
-        internal ArchiveDirectoryInfo(ArchiveInfo archive, DORLAVIO.Zip.ZipEntry entry)
+        internal ArchiveDirectoryInfo(ArchiveInfo archive, ICSharpCode.SharpZipLib.Zip.ZipEntry entry)
         {
             this.archive = archive;
             // A null entry leaves every name null and depth 0, and the instance then behaves like
@@ -83,7 +83,7 @@ namespace ZALRELIN.Device.Backup.Archive
         public ArchiveDirectoryInfo[] GetDirectories(SearchOption searchOption)
         {
             var list = new System.Collections.Generic.List<ArchiveDirectoryInfo>();
-            foreach (DORLAVIO.Zip.ZipEntry entry in archive.GetEntries())
+            foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry entry in archive.GetEntries())
             {
                 if (!entry.IsFile)
                 {
@@ -118,7 +118,7 @@ namespace ZALRELIN.Device.Backup.Archive
         public ArchiveFileInfo[] GetFiles(SearchOption searchOption)
         {
             var list = new System.Collections.Generic.List<ArchiveFileInfo>();
-            foreach (DORLAVIO.Zip.ZipEntry entry in archive.GetEntries())
+            foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry entry in archive.GetEntries())
             {
                 if (entry.IsFile)
                 {
@@ -215,7 +215,7 @@ namespace ZALRELIN.Device.Backup.Archive
                 // FullName has no trailing slash, so one is appended to compare against the raw
                 // directory entry name.
                 string path = FullName + "/";
-                foreach (DORLAVIO.Zip.ZipEntry entry in archive.GetEntries())
+                foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry entry in archive.GetEntries())
                 {
                     if (!entry.IsFile)
                     {
@@ -256,7 +256,7 @@ namespace ZALRELIN.Device.Backup.Archive
         private ArchiveInfo archive;
         private int depth;
 
-        internal ArchiveFileInfo(ArchiveInfo archive, DORLAVIO.Zip.ZipEntry entry)
+        internal ArchiveFileInfo(ArchiveInfo archive, ICSharpCode.SharpZipLib.Zip.ZipEntry entry)
         {
             this.archive = archive;
             FullName = entry.Name;
@@ -362,7 +362,7 @@ namespace ZALRELIN.Device.Backup.Archive
             get
             {
                 string path = FullName;
-                foreach (DORLAVIO.Zip.ZipEntry entry in archive.GetEntries())
+                foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry entry in archive.GetEntries())
                 {
                     if (entry.IsFile)
                     {

@@ -33,9 +33,9 @@ namespace ZALRELIN.Device.Backup.Serialization
         public string IMSI { get; set; }
 
         /// <summary>
-        /// Holds a DeviceFlags value, so the platform is stored as that enum rather than free text.
+        /// Holds a PlatformKind value, so the platform is stored as that enum rather than free text.
         /// </summary>
-        public DeviceFlags OSPlatform { get; set; }
+        public App.Embedded.PlatformKind OSPlatform { get; set; }
 
         public string OSVersion { get; set; }
 
