@@ -26,12 +26,16 @@ namespace ZALRELIN.Device
         IsDeleteting = 1 << 5,
         IsMovingPlace = 1 << 6,
 
-        RestrictPutAsInFile = 1 << 8,
-        RestrictPutAsInDB = 1 << 9,
-        RestrictPutAsThumbnail = 1 << 10,
-        FileGenerate = 1 << 11,
-        ModifiedLocal = 1 << 12,
-        ModifiedInternal = 1 << 13,
+        // The backup archive's folders and playlists (011) carry these.
+        Folder = 1 << 8,
+        Local = 1 << 9,
+        AMS = 1 << 10,
+        RestrictPutAsInFile = 1 << 11,
+        RestrictPutAsInDB = 1 << 12,
+        RestrictPutAsThumbnail = 1 << 13,
+        FileGenerate = 1 << 14,
+        ModifiedLocal = 1 << 15,
+        ModifiedInternal = 1 << 16,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

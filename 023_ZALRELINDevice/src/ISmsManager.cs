@@ -74,8 +74,10 @@ namespace ZALRELIN.Device
         MMS             = 0x08,
         MultiRecipients = 0x10,
         SendMsg         = 0x20,
-        FromDevice      = 0x40,
-        ToEmail         = 0x80,
+        ListRead        = 0x40,
+        ListWrite       = 0x80,
+        FromDevice      = 0x100,
+        ToEmail         = 0x200,
     }
 
     public delegate void SmsNotificationEventHandler(object sender, SmsNotificationEventArgs e);
