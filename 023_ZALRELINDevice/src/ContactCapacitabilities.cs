@@ -40,6 +40,7 @@ namespace ZALRELIN.Device
         /// 支持即时通讯描述。
         /// </summary>
         IMProviders = 1 << 7,
+        Save = 1 << 8,
 
         All = Groups | CustomLabels | MultiOrganizations | MultiNickNames | MultiNotes | MultiDates | IMLabels | IMProviders,
     }

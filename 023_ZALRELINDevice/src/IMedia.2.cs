@@ -30,6 +30,12 @@ namespace ZALRELIN.Device
         Folder = 1 << 8,
         Local = 1 << 9,
         AMS = 1 << 10,
+
+        // The BB10 backup's folders and items (012) carry these.
+        Move = 1 << 11,
+        CreateNewFolder = 1 << 12,
+        Dirty = 1 << 13,
+        NoExtendedInfo = 1 << 14,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

@@ -32,7 +32,18 @@ namespace ZALRELIN.Device
         Album = 0x40000,
         Artwork = 0x80000,
         ReadWrite = Read | Save,
-        All = 0xFFFFF,
+
+        // The BB10 backup's managers (012) report these.
+        Export = 0x100000,
+        List = 0x200000,
+        Move = 0x400000,
+        SupportFile = 0x800000,
+        SupportFileExt = 0x1000000,
+        MaxImageHeight = 0x2000000,
+        MaxImageWidth = 0x4000000,
+        SupportJpeg = 0x8000000,
+        SupportLocalPath = 0x10000000,
+        All = 0x1FFFFFFF,
     }
 
     public interface IPhotoManager : IMobileListSync,

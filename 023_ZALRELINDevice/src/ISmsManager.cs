@@ -76,6 +76,8 @@ namespace ZALRELIN.Device
         SendMsg         = 0x20,
         ListRead        = 0x40,
         ListWrite       = 0x80,
+        DeliverReport   = 0x100,
+        SmsNotification = 0x200,
     }
 
     public delegate void SmsNotificationEventHandler(object sender, SmsNotificationEventArgs e);

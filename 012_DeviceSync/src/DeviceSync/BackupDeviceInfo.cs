@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 
+using App.Embedded;
 using ZALRELIN.Device;
 using ZALRELIN.Device.BlackBerry;
 
@@ -45,7 +46,7 @@ namespace DeviceSync
             get { return infoDictionary; }
         }
 
-        public BatteryInfo BatteryStatus { get; private set; }
+        public BatteryStatus BatteryStatus { get; private set; }
 
         /// <summary>
         /// Starts loading at once; use CreateLoadTask instead to wire up the task before it runs.
@@ -117,9 +118,9 @@ namespace DeviceSync
 
         #region IMobileInfo 成员
 
-        public EncodeQuality OSPlatform
+        public PlatformKind OSPlatform
         {
-            get { return EncodeQuality.BlackBerry; }
+            get { return PlatformKind.BlackBerry; }
             // Setter ignores its value so the platform cannot be changed.
             set { ;}
         }
@@ -129,6 +130,8 @@ namespace DeviceSync
         #region IMobileSync 成员
 
         public MobileSyncSupports SyncSupports { get { return MobileSyncSupports.Read; } }
+
+        public MobileSyncMethods SupportSyncMethods { get { return MobileSyncMethods.Load; } }
 
         #endregion
 

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace DeviceSync
 {
-    using BlackBerry;
+    using ZALRELIN.Device.BlackBerry;
 
     class BackupFileConnection : ZALRELIN.Device.Connection.VirtualDeviceConnection
     {
@@ -13,7 +13,7 @@ namespace DeviceSync
         private BB10BackupFileInfo m_ConnectionInfo;
 
         public BackupFileConnection(MobileDevice device, BB10BackupFileInfo info)
-            : base(new BackupDeviceInfo(info.FilePath), DeviceConnectionMode.MODE_VIRTUAL_BACKUPFILE)
+            : base(new BackupDeviceBaseInfo(info.FilePath), DeviceConnectionMode.MODE_VIRTUAL_BACKUPFILE)
         {
             m_Device = device;
             m_ConnectionInfo = info;
@@ -22,12 +22,12 @@ namespace DeviceSync
         #region VirtualDeviceConnection 成员
 
         /// <summary>
-        /// Connecting runs the backup task. The status becomes CONNECTED only if that task
-        /// succeeds.
+        /// Connecting runs the device info's load task. The status becomes CONNECTED only if that
+        /// task succeeds.
         /// </summary>
         protected override bool DoConnect(IAsyncTaskExecution parentTask, DeviceConnectionToStatus toStatus, IntPtr wndOwner, ConnectionOptions options)
         {
-            bool ret = parentTask.ExecuteTask(m_Device.Backup.CreateTask(null, null));
+            bool ret = parentTask.ExecuteTask(m_Device.DeviceInfo.CreateLoadTask(null, null));
             if (ret)
             {
                 Status = DeviceConnectionStatus.STATUS_CONNECTED;

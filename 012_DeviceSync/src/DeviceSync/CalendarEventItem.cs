@@ -94,6 +94,14 @@ namespace DeviceSync
             get { return attendees; }
         }
 
+        /// <summary>
+        /// A backup is read only: nothing is saved.
+        /// </summary>
+        public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+        {
+            return null;
+        }
+
         #endregion
 
         private CalendarSyncManager manager;

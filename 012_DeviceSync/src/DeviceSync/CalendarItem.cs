@@ -54,6 +54,14 @@ namespace DeviceSync
         }
 
         /// <summary>
+        /// A backup is read only: nothing is saved.
+        /// </summary>
+        public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+        {
+            return null;
+        }
+
+        /// <summary>
         /// Copies just Id and Title; a source that is not an ICalendar leaves this calendar
         /// unchanged.
         /// </summary>

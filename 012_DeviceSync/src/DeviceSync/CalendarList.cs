@@ -43,6 +43,27 @@ namespace DeviceSync
         }
 
         /// <summary>
+        /// Loading the list loads the manager's calendars and events together.
+        /// </summary>
+        public IAsyncTask Load(SyncCompletedHandler completed, object userState)
+        {
+            return manager.Load(completed, userState);
+        }
+
+        /// <summary>
+        /// A backup is read only: nothing is saved.
+        /// </summary>
+        public IAsyncTask Save(SyncCompletedHandler completed, object userState)
+        {
+            return null;
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler completed, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            return null;
+        }
+
+        /// <summary>
         /// Add an item into the mobile calendar list.
         /// </summary>
         /// <returns>The new calendar.</returns>

@@ -52,7 +52,7 @@ namespace DeviceSync
             return null;
         }
 
-        protected override bool RunSync(AsyncTask task, object userState)
+        protected override bool ExecuteLoad(AsyncTask task, object userState)
         {
             bool ret = false;
             if (device.IsConnected)
@@ -64,17 +64,17 @@ namespace DeviceSync
 
                 // This call must come before the two loops, which read the arrays it fills on the
                 // connection.
-                device.Connection.GetCalendarListAndEvents();
+                device.CalendarDB.GetCalendarListAndEvents();
 
                 // Calendars are built first, then events, each straight from the device arrays, in
                 // device order.
-                foreach (BB10CalendarItem item in device.Connection.BB10CalendarArray)
+                foreach (BB10CalendarItem item in device.CalendarDB.BB10CalendarArray)
                 {
                     CalendarItem calendar = new CalendarItem(this, item);
                     calendars.Add(calendar);
                 }
 
-                foreach (BB10CalendarEventItem item in device.Connection.BB10CalendarEventArray)
+                foreach (BB10CalendarEventItem item in device.CalendarDB.BB10CalendarEventArray)
                 {
                     CalendarEventItem eventItem = new CalendarEventItem(this, item);
                     events.Add(eventItem);

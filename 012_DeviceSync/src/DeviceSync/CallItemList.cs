@@ -3,7 +3,7 @@ using ZALRELIN.Device;
 
 namespace DeviceSync
 {
-    using BlackBerry;
+    using ZALRELIN.Device.BlackBerry;
 
     /// <summary>
     /// Read-only call log list. Both Save overloads throw, and items are filled in by
@@ -31,7 +31,7 @@ namespace DeviceSync
         {
             // When no connection is available, this returns a plain AsyncTask, and the state stays
             // as it was instead of becoming LOADING.
-            if (m_Manager.Context.CheckConnectedAvailable)
+            if (m_Manager.Context.IsConnected)
             {
                 m_ReadState = SyncState.LOADING;
                 // The manager's DatabasePath is passed as the workspace root, and the reader

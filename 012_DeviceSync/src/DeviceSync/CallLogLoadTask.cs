@@ -3,7 +3,7 @@ using ZALRELIN.Common;
 
 namespace DeviceSync
 {
-    using BlackBerry;
+    using ZALRELIN.Device.BlackBerry;
 
     class CallLogLoadTask : AsyncTask
     {

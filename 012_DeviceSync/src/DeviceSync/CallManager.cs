@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using ZALRELIN.Device.BlackBerry;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
-using ZALRELIN.Localization;
 namespace DeviceSync
 {
     /// <summary>
@@ -14,10 +13,10 @@ namespace DeviceSync
     internal class CallManager:ICallManager
     {
         /// <summary>
-        /// The Capacitabilities getter returns CallCapacitabilities.none directly, not this
+        /// The Capacitabilities getter returns CallCapacitabilities.None directly, not this
         /// constant. Both need to change together.
         /// </summary>
-        private const CallCapacitabilities CALL_CAPACITABILITIES = CallCapacitabilities.none;
+        private const CallCapacitabilities CALL_CAPACITABILITIES = CallCapacitabilities.None;
         private MobileDevice device;
         private CallItemList callLog;
         private string databasePath;
@@ -52,7 +51,7 @@ namespace DeviceSync
         {
             get
             {
-                return CallCapacitabilities.none;
+                return CallCapacitabilities.None;
             }
         }
         public IAsyncTask Hangup(SyncCompletedHandler completed)

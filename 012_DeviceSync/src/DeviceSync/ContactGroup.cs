@@ -40,6 +40,14 @@ namespace DeviceSync
             return copy;
         }
 
+        /// <summary>
+        /// A backup is read only: nothing is saved.
+        /// </summary>
+        public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+        {
+            return null;
+        }
+
         #region Implementation of IContactGroup
 
         /// <see cref="IContactGroup.Members" />

@@ -4,7 +4,8 @@ using ZALRELIN.Device;
 namespace DeviceSync
 {
     /// <summary>
-    /// Flat contact record holding one e-mail, phone and address directly on the contact.
+    /// Flat contact record holding one e-mail, phone and address directly on the contact. Contact
+    /// keeps its names, times and picture here, and its properties in its own lists.
     /// </summary>
     internal class ContactRecord : DataRecord
     {
@@ -32,6 +33,16 @@ namespace DeviceSync
         public string PostalCode;
         public string Country;
         public bool IsDeleted;
+        public string Prefix;
+        public string Suffix;
+        public string FormalName;
+        public string Picture;
+        public string RingTone;
+        public string GivenPronunciation;
+        public string FamilyPronunciation;
+        public string MiddlePronunciation;
+        public string AccountName;
+        public string AccountType;
 
         public ContactRecord()
         {

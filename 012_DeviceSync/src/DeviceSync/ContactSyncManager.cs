@@ -2,7 +2,7 @@ using ZALRELIN.Device;
 
 namespace DeviceSync
 {
-    using BlackBerry;
+    using ZALRELIN.Device.BlackBerry;
 
     /// <summary>
     /// Combines the account, group, contact and label lists behind one manager. SyncVersion is the
@@ -52,7 +52,7 @@ namespace DeviceSync
         {
             // ContactsImportTask gets the device's workspace path and version, not m_Workspace.
             // When no connection is available, an idle AsyncTask is returned.
-            if (m_Device.CheckConnectedAvailable)
+            if (m_Device.IsConnected)
             {
                 ContactsImportTask task = new ContactsImportTask(this, m_Device.WorkspacePath, m_Device.VersionKind, completed, userState);
                 task.Start();
@@ -111,7 +111,7 @@ namespace DeviceSync
         void m_PrepareTask_Completed(object sender, SyncCompletedEventArgs ex)
         {
             m_PrepareTask = null;
-            if (ex.Result == SyncResult.Successed)
+            if (ex.Result == SyncResult.Success)
             {
                 m_ReadState = SyncState.LOADED;
             }
@@ -145,9 +145,14 @@ namespace DeviceSync
             get { return MobileSyncSupports.SYNC_ALL_ITEMS | MobileSyncSupports.SYNC_ONE_ITEM; }
         }
 
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
+        }
+
         public ContactCapacitabilities Capacitabibities
         {
-            get { return ContactCapacitabilities.SAVE | ContactCapacitabilities.GROUP | ContactCapacitabilities.USING_RECORD_LABEL; }
+            get { return ContactCapacitabilities.Save | ContactCapacitabilities.Groups | ContactCapacitabilities.CustomLabels; }
         }
 
         IContactAccountList IContactManager.Accounts

@@ -472,7 +472,7 @@ namespace DeviceSync
 
             private string GetFullName(Contact contact)
             {
-                return ContactName.GetFullName(contact.FullName, contact.GivenName, contact.MiddleName, contact.FamilyName, contact.Prefix, contact.Suffix, true, NameOrder.LastFirst);
+                return ContactName.GetFullName(contact.FullName, contact.GivenName, contact.MiddleName, contact.FamilyName, contact.Prefix, contact.Suffix, true, NameOrder.FamilyGivenName);
             }
 
             private Contact BuildContact(System.Data.DataRow row)

@@ -31,7 +31,7 @@ namespace DeviceSync
             Record.sequenceNumber = owner.NextFolderId();
             // Starts from the default of 0 and ORs in the editable-folder flags; these include
             // AddContent, so IsHidden reports true for every folder made with this constructor.
-            attributes |= MediaAttributes.CreateNewFolder |MediaAttributes.AddContent | MediaAttributes.ChangeName | MediaAttributes.Move| MediaAttributes.Remove;
+            attributes |= MediaAttributes.CreateNewFolder |MediaAttributes.CanAdd | MediaAttributes.CanRename | MediaAttributes.Move| MediaAttributes.CanRemove;
             Record.defaultFolderId = defaultFolderId;
             // A new Guid is created on each call, so two folders with the same name are still
             // distinct to FindFavoriteFolder.
@@ -60,16 +60,15 @@ namespace DeviceSync
 
             switch (record.subClass)
             {
-                case FavoriteSubClass.NormalFile:           //标准文件列表
+                case FavoriteSubClass.User:           //标准文件列表
                 case FavoriteSubClass.ReadLater:            //稍后阅读
                 case FavoriteSubClass.BuildInQueue:         //内置队列
                 case FavoriteSubClass.BlackBerryConnect:    //连接
 
-                    attributes |= MediaAttributes.ChangePrimaryIndex | MediaAttributes.ChangeCategory 
-                        | MediaAttributes.ChangePictureSize | MediaAttributes.ChangeProductId;
+                    attributes |= MediaAttributes.CanModify;
                     break;
 
-                case FavoriteSubClass.DefaultFolder:
+                case FavoriteSubClass.Default:
                 default:
 
                     // DefaultFolder and any unknown subclass get no editable attributes.
@@ -78,10 +77,10 @@ namespace DeviceSync
             }
 
             // 保留非汉字字符标志位
-            if ((oldAttrs & MediaAttributes.ChangeNoneChineseChar) == MediaAttributes.ChangeNoneChineseChar)
+            if ((oldAttrs & MediaAttributes.Dirty) == MediaAttributes.Dirty)
             {
                 // Put back after the switch so that this one flag survives the reset above.
-                attributes |= MediaAttributes.ChangeNoneChineseChar;
+                attributes |= MediaAttributes.Dirty;
             }
         }
 
@@ -90,7 +89,7 @@ namespace DeviceSync
         /// </summary>
         private void ClearSyncedAttribute()
         {
-            attributes &= ~MediaAttributes.ChangeNoneChineseChar;
+            attributes &= ~MediaAttributes.Dirty;
         }
 
         /// <summary>
@@ -200,7 +199,7 @@ namespace DeviceSync
         public bool IsHidden
         {
             // The check is on the AddContent flag, not on Record.isHidden.
-            get { return (attributes & MediaAttributes.AddContent) == MediaAttributes.AddContent; }
+            get { return (attributes & MediaAttributes.CanAdd) == MediaAttributes.CanAdd; }
         }
 
         public string Title
@@ -217,7 +216,7 @@ namespace DeviceSync
 
         public MediaFolderCategory Category
         {
-            get { return MediaFolderCategory.Favorites; }
+            get { return MediaFolderCategory.Virtual; }
         }
 
         /// <summary>
@@ -250,6 +249,14 @@ namespace DeviceSync
         }
 
         /// <summary>
+        /// A favorite folder groups photos of other folders and has no path of its own.
+        /// </summary>
+        public string Path
+        {
+            get { return string.Empty; }
+        }
+
+        /// <summary>
         /// Gets the owning photo manager
         /// </summary>
         public PhotoManager Manager
@@ -273,7 +280,7 @@ namespace DeviceSync
             /// Category come from attributes and a constant instead.
             /// </summary>
             public bool isHidden = true;
-            public MediaFolderCategory category = MediaFolderCategory.PersonalFolder;
+            public MediaFolderCategory category = MediaFolderCategory.Virtual;
         }
     }
 }

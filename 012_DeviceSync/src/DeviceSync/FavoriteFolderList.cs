@@ -101,7 +101,7 @@ namespace DeviceSync
         public IFavoriteFolder Add(object defaultFolderId, string name)
         {
             // Folders created through this overload always get the NormalFile subclass.
-            return this.Add(defaultFolderId, FavoriteSubClass.NormalFile, name);
+            return this.Add(defaultFolderId, FavoriteSubClass.User, name);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace DeviceSync
     {
         public string Name;
         public string Value;
-        public LabelKind Kind;
+        public PropertyLabelKind Kind;
         public bool IsDefault;
     }
 }

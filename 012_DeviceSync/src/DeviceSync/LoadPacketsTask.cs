@@ -11,7 +11,6 @@ using ZALRELIN.Common;
 using ZALRELIN.Device.BlackBerry;
 using ZALRELIN.Device.BlackBerry.Archive;
 using ZALRELIN.Configuration;
-using StreamHelper;
 
 
 namespace DeviceSync

@@ -33,7 +33,7 @@ namespace DeviceSync
 			public double Duration2;
 			public System.Drawing.Size Resolution2;
 			public PhotoOrientation Orientation2;
-			public StoreMedium Medium = StoreMedium.Computer;
+			public StoreMedium Medium = StoreMedium.Local;
 			public MediaType MediaKind = MediaType.Video;
 			public string MimeType2 = string.Empty;
 			/// <summary>
@@ -110,7 +110,7 @@ namespace DeviceSync
 			Record.Title2 = record.Name;
 			Record.FileName2 = System.IO.Path.GetFileName(record.Path);
 			// Items built from a PhotoRecord are always marked as stored on the device.
-			Record.Medium = StoreMedium.Device;
+			Record.Medium = StoreMedium.Memory;
 			switch (record.MediaType)
 			{
 				case MediaType.Photo:
@@ -173,7 +173,7 @@ namespace DeviceSync
 		void OnSyncItemPutManyCompleted(object sender, SyncCompletedEventArgs e)
 		{
 			// Only the New flag is cleared; Dirty and NoExtendedInfo stay set.
-			m_Attributes &= ~MediaAttributes.New;
+			m_Attributes &= ~MediaAttributes.NewAdded;
 		}
 		#endregion
 
@@ -288,6 +288,15 @@ namespace DeviceSync
 			set { Record.AddedTime2 = value; }
 		}
 
+		/// <summary>
+		/// The file's creation time, held as its added time.
+		/// </summary>
+		public DateTime CreateTime
+		{
+			get { return Record.AddedTime2; }
+			set { Record.AddedTime2 = value; }
+		}
+
 		public DateTime ModifiedTime
 		{
 			get { return Record.ModifiedTime2; }
@@ -374,11 +383,11 @@ namespace DeviceSync
 				{
 					// Throws for a photo with no folder.
 					if (m_Album.Category == MediaFolderCategory.Camera)
-						return MediaCategoryType.PhotoCamera;
+						return MediaCategoryType.CameraPhoto;
 					return MediaCategoryType.Photo;
 				}
 				// Every media type other than Photo counts as video.
-				return MediaCategoryType.PhotoVideo;
+				return MediaCategoryType.CameraVideo;
 			}
 		}
 

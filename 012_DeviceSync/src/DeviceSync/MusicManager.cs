@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
+using App.Embedded;
 using ZALRELIN.Device;
 
 namespace DeviceSync
@@ -72,7 +73,7 @@ namespace DeviceSync
         #region IMediaCapable 成员
         public IEncodeParams EncodeParams
         {
-            get { return ZALRELIN.Conversion.EPEncodeParams.Build(_BBDevice.DeviceInfo.ScreenSize, MediaType.Audio, EncodeQuality.BlackBerry10); }
+            get { return ZALRELIN.Conversion.EPEncodeParams.Build(_BBDevice.DeviceInfo.ScreenSize, MediaType.Audio, PlatformKind.BlackBerry); }
         }
 
         public MediaCapacitability Capacitabilities
@@ -85,14 +86,14 @@ namespace DeviceSync
         /// Returns false without touching the lists when the backup is not open, so earlier
         /// contents stay.
         /// </summary>
-        protected override bool LoadMusics(AsyncTask task, object userState)
+        protected override bool ExecuteLoad(AsyncTask task, object userState)
         {
-            if (_BBDevice.IsOpen)
+            if (_BBDevice.IsConnected)
             {
                 // Both lists are cleared first, so a repeat load does not add duplicates.
                 _Playlist.Clear();
                 _Musics.Clear();
-                var items = _BBDevice.DataCenter.GetMusics(true);
+                var items = _BBDevice.MediaStore.GetMusics(true);
                 for (int i = 0; i < items.Count; i++)
                 {
                     // Only the extension is lower-cased for matching; the stored path keeps its

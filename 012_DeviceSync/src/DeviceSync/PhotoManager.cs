@@ -321,11 +321,11 @@ namespace DeviceSync
         /// <param name="task">the async task</param>
         /// <param name="userState">status information</param>
         /// <returns>Execute success or not</returns>
-        protected override bool TrySync(AsyncTask task, object userState)
+        protected override bool ExecuteLoad(AsyncTask task, object userState)
         {
             // A disconnected device returns false without logging anything; a failed load logs
             // both the exception and the device-specific message, then returns false.
-            if (true == device.isConnected)
+            if (true == device.IsConnected)
             {
                 try
                 {
@@ -354,7 +354,7 @@ namespace DeviceSync
         {
             // Nothing is added when the device returns no paths, and the library folder's
             // AcceptChanges is skipped as well.
-            string[] filepaths = this.device.Information.GetPhotos(false).ToArray();
+            string[] filepaths = this.device.MediaStore.GetPhotos(false).ToArray();
 
             if (filepaths.Length > 0)
             {

@@ -93,7 +93,7 @@ namespace DeviceSync
 		{
 			// Before the backup is ready, Load returns a task that is never started and the
 			// completed callback is not called.
-			if (m_Manager.Device.IsBackupReady)
+			if (m_Manager.Device.IsConnected)
 			{
 				// Starting the task here means the caller must not call Start again.
 				SmsThreadSyncTask task = new SmsThreadSyncTask(m_Manager, completed, userState);

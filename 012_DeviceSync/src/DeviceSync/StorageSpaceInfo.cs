@@ -78,6 +78,25 @@ namespace DeviceSync
             }
         }
 
+        /// <summary>
+        /// A backup's storage areas are read only and hold no mount state.
+        /// </summary>
+        public StorageMountState MountState
+        {
+            get
+            {
+                return StorageMountState.None;
+            }
+        }
+
+        public bool CanWrite
+        {
+            get
+            {
+                return false;
+            }
+        }
+
         public string RootPath
         {
             get

@@ -21,9 +21,9 @@ namespace DeviceSync
         public StorageSpaceSet(MobileDevice device)
         {
             this.device = device;
-            this.memory = new StorageSpaceInfo(StoreMedium.Pim, ResourceStrings.GetResourceString(24955));
-            this.card = new StorageSpaceInfo(StoreMedium.InternalStorage, ResourceStrings.GetResourceString(24966));
-            this.externalCard = new StorageSpaceInfo(StoreMedium.GoFlex, ResourceStrings.GetResourceString(24975));
+            this.memory = new StorageSpaceInfo(StoreMedium.Memory, ResourceStrings.GetResourceString(24955));
+            this.card = new StorageSpaceInfo(StoreMedium.BuiltinCard, ResourceStrings.GetResourceString(24966));
+            this.externalCard = new StorageSpaceInfo(StoreMedium.SDCard, ResourceStrings.GetResourceString(24975));
         }
 
         private void OnMountedChanged()
@@ -77,6 +77,22 @@ namespace DeviceSync
             {
                 return SyncState.Loaded;
             }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get
+            {
+                return MobileSyncMethods.Load;
+            }
+        }
+
+        /// <summary>
+        /// Nothing to load: the task completes at once, successfully.
+        /// </summary>
+        public IAsyncTask Load(SyncCompletedHandler completed, object userState)
+        {
+            return new DummyAsyncTask(true, completed, userState);
         }
 
         public MobileSyncSupports SyncSupports

@@ -5,6 +5,7 @@ namespace DeviceSync
     using System.IO;
     using ZALRELIN.Common;
     using ZALRELIN.Conversion;
+    using App.Embedded;
     using ZALRELIN.Device;
 
     internal partial class VideoManager : 
@@ -90,8 +91,21 @@ namespace DeviceSync
             get
             {
                 // Built anew on each read from the device's current screen size.
-                return EPEncodeParams.Build(this.device.DeviceInfo.ScreenSize, MediaType.Video, EncodeQuality.H264);
+                return EPEncodeParams.Build(this.device.DeviceInfo.ScreenSize, MediaType.Video, PlatformKind.BlackBerry);
             }
+        }
+
+        /// <summary>
+        /// Videos cannot be written into a backup.
+        /// </summary>
+        public IAsyncTask Save(SyncCompletedHandler completed, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler completed, object userState)
+        {
+            throw new NotSupportedException();
         }
 
         public MediaCapacitability Capacitabilities
@@ -106,7 +120,7 @@ namespace DeviceSync
         /// Returns false only when the device is not connected; a connected device with no videos
         /// still counts as a successful scan.
         /// </summary>
-        protected override bool ScanVideos(AsyncTask task, object userState)
+        protected override bool ExecuteLoad(AsyncTask task, object userState)
         {
             bool flag = false;
             if (this.device.IsConnected)
@@ -127,7 +141,7 @@ namespace DeviceSync
                         {
                             // The folder is created from the first path even if that file's
                             // extension is unsupported.
-                            folder = (VideoFolder) this.folders.Add(Path.GetDirectoryName(str), MediaFolderCategory.Normal);
+                            folder = (VideoFolder) this.folders.Add(Path.GetDirectoryName(str), MediaFolderCategory.None);
                         }
                         if (this.supportedExtensions.Contains(Path.GetExtension(str).ToLower()))
                         {

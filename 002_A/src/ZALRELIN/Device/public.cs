@@ -57,5 +57,7 @@ namespace ZALRELIN.Device
         Photo = Image,
         Music = Audio,
         OnQueueVideo = 1024,
+        Calendar = 2048,
+        Location = 4096,
     }
 }

@@ -7,7 +7,7 @@ using ZALRELIN.Common;
 using ZALRELIN.Device.BlackBerry.Archive;
 using Microsoft.Win32;
 using ZALRELIN.Configuration;
-using DORLAVIO.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 using DeviceSync;
 
 namespace ZALRELIN.Device.BlackBerry

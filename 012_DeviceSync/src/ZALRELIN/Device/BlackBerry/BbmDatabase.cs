@@ -244,7 +244,7 @@ namespace ZALRELIN.Device.BlackBerry
                     // collide with a real message id of the same value. For example, thread 12
                     // gives draft id 100012.
                     sms.Id = 100000 + tr.Id;
-                    sms.SendState = SmsSendState.SMS_STATE_DRAFT;
+                    sms.SendState = SmsSendState.Draft;
                     sms.ThreadId = tr.Id;
                     sms.Time = tr.Time;
                     sms.Number = recipient;
@@ -274,7 +274,7 @@ namespace ZALRELIN.Device.BlackBerry
                 sms.Locked = false;
                 sms.Subject = string.Empty;
                 sms.Read = true;
-                sms.SendState = SmsSendState.SMS_RECEIVE;
+                sms.SendState = SmsSendState.InBox;
                 ContactRow map = null;
                 // Unknow is handled like the 10.2.1 layout when looking up the sender.
                 if (m_kind == VersionKind.V10_2_1|| m_kind == VersionKind.Unknow)
@@ -296,11 +296,11 @@ namespace ZALRELIN.Device.BlackBerry
                 }
                 if (msg.isInbound == 1)
                 {
-                    sms.SendState = SmsSendState.SMS_RECEIVE;
+                    sms.SendState = SmsSendState.InBox;
                 }
                 else
                 {
-                    sms.SendState = SmsSendState.SMS_SEND;
+                    sms.SendState = SmsSendState.Sent;
                 }
                 sms.Content = msg.Content;
                 // An id of -1 means no attachment. An image attachment is first mapped through
@@ -377,7 +377,7 @@ namespace ZALRELIN.Device.BlackBerry
                     record.FileName = att.name;
                     record.Title = Path.GetFileNameWithoutExtension(att.name);
                 }
-                record.StoreMedium = ZALRELIN.Device.StoreMedium.Phone;
+                record.StoreMedium = ZALRELIN.Device.StoreMedium.Memory;
                 record.Id = att.attachId;
                 record.MimeType = record.Type = att.ContentType;
                 record.MediaType = GetMediaType(att.ContentType);
@@ -578,19 +578,19 @@ namespace ZALRELIN.Device.BlackBerry
         {
             if (string.IsNullOrEmpty(contentType))
             {
-                return MediaType.UNKNOW;
+                return MediaType.Unknown;
             }
             if (contentType.ToLower().Contains("image"))
             {
-                return MediaType.IMAGE;
+                return MediaType.Image;
             }
             if (contentType.ToLower().Contains("video"))
             {
-                return MediaType.VIDEO;
+                return MediaType.Video;
             }
             if (contentType.ToLower().Contains("audio"))
             {
-                return MediaType.AUDIO;
+                return MediaType.Audio;
             };
             // The type strings are checked in order, so a content type holding both "image" and
             // "video" maps to IMAGE. Known numeric codes are matched exactly and all others map to
@@ -598,13 +598,13 @@ namespace ZALRELIN.Device.BlackBerry
             switch (contentType)
             {
                 case "103":
-                    return MediaType.VCARD;
+                    return MediaType.vCard;
                 case "107":
-                    return MediaType.LOCATION;
+                    return MediaType.Location;
                 case "601":
                 case "600":
                 default:
-                    return MediaType.UNKNOW;
+                    return MediaType.Unknown;
 
             }
 
@@ -753,10 +753,10 @@ namespace ZALRELIN.Device.BlackBerry
                     attach.Extension = Path.GetExtension(filepath);
                     attach.FileName = Path.GetFileName(filepath);
                     attach.Id = sms.Id;
-                    attach.MediaType = MediaType.IMAGE;
+                    attach.MediaType = MediaType.Image;
                     attach.Path = filepath;
                     attach.Size = new FileInfo(filepath).Length;
-                    attach.StoreMedium = StoreMedium.Phone;
+                    attach.StoreMedium = StoreMedium.Memory;
                     attach.Thumbnail = null;
                     attach.Title = Path.GetFileNameWithoutExtension(filepath);
                     sms.Attachments = new BB10SmsAttachRecord[] { attach };
@@ -775,11 +775,11 @@ namespace ZALRELIN.Device.BlackBerry
                     sms.ContactId = contact.userId.ToString();
                     if (contact.userId == m_AccountId)
                     {
-                        sms.SendState = SmsSendState.SMS_SEND;
+                        sms.SendState = SmsSendState.Sent;
                     }
                     else
                     {
-                        sms.SendState = SmsSendState.SMS_RECEIVE;
+                        sms.SendState = SmsSendState.InBox;
                     }
                 }
                 return sms;

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
-using DORLAVIO.Zip;
-using DORLAVIO.Tar;
+using ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Tar;
 using Microsoft.Win32;
 using ZALRELIN.Tasks;
 using ZALRELIN.Device;
 using ZALRELIN.Common;
 using ZALRELIN.Configuration;
-using ZALRELIN.Multimedia;
 
 namespace ZALRELIN.Device.BlackBerry
 {

@@ -109,29 +109,29 @@ namespace DeviceSync
                     switch (calllogItem.calltype)
                     {
                         case "outgoing-normal":
-                            // An outgoing call that lasted 0 seconds is reported as Dialed rather
-                            // than Outgoing.
+                            // An outgoing call that lasted 0 seconds was dialed but not answered:
+                            // it is reported as OutMissed rather than OutAccept.
                             if (calllogItem.duration > 0)
                             {
-                                record.calltype = CallType.Outgoing;
+                                record.calltype = CallType.OutAccept;
                             }
                             else
                             {
-                                record.calltype = CallType.Dialed;
+                                record.calltype = CallType.OutMissed;
                             }
                             break;
                         case "missed-normal":
-                            record.calltype = CallType.Missed;
+                            record.calltype = CallType.InMissed;
                             break;
                         case "incoming-normal":
                             // An incoming call that lasted 0 seconds is reported as Missed.
                             if (calllogItem.duration > 0)
                             {
-                                record.calltype = CallType.Incoming;
+                                record.calltype = CallType.InAccept;
                             }
                             else
                             {
-                                record.calltype = CallType.Missed;
+                                record.calltype = CallType.InMissed;
                             }
                             break;
 

@@ -8,8 +8,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading;
 using DeviceSync;
-using DORLAVIO.Zip;
-using DORLAVIO.Tar;
+using ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Tar;
 using ZALRELIN.Common;
 using ZALRELIN.Device.BlackBerry.Archive;
 

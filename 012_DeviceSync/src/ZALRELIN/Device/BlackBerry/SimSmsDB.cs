@@ -10,7 +10,6 @@ using System.Data;
 using System.Drawing;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
-using ZALRELIN.Utility;
 
 namespace ZALRELIN.Device.BlackBerry
 {
@@ -103,7 +102,7 @@ namespace ZALRELIN.Device.BlackBerry
         /// <summary>
         /// 查询Thread列表附件
         /// </summary>
-        private static string ALLTHREADSQL = @"SELECT _id, thread_id, account_id, status, subject, senders_name,max(time_stamp),
+        private static string ALLTHREADSQL = @"SELECT threads._id, thread_id, account_id, status, subject, senders_name,max(time_stamp),
                                                 (select count(*) from messages where messages.thread_id = threads._id) as sms_count, 
                                                 (select sum(case status when 1 then 1 else 0 end) from messages where messages.thread_id = threads._id) as sms_unread_count, 
                                                 (select max(subject) from messages where messages.thread_id = threads._id) as snippet 
@@ -259,10 +258,10 @@ namespace ZALRELIN.Device.BlackBerry
                 switch (md.type)
                 {
                     case "message/rfc822":
-                        sr.SmsType = SmsType.Sms;
+                        sr.SmsType = SmsType.SMS;
                         break;
                     case "message/sms-delivery-report":
-                        sr.SmsType = SmsType.Mms;
+                        sr.SmsType = SmsType.MMS;
                         break;
                     default:
                         break;
@@ -301,13 +300,13 @@ namespace ZALRELIN.Device.BlackBerry
                 {
                     // A message with no attachments is always treated as a text message, whatever
                     // its MIME type set above.
-                    sr.SmsType = SmsType.Sms;//文本短信
+                    sr.SmsType = SmsType.SMS;//文本短信
                 }
                 switch (md.folderId)
                 {
                     //收件箱
                     case 1:
-                        sr.SendState = SmsSendState.Received;
+                        sr.SendState = SmsSendState.InBox;
                         // Read state is set only for inbox messages, where status 1 means unread;
                         // drafts, outbox and sent items keep the default Read value of SmsRecord.
                         sr.Read = (md.status == 1);
@@ -318,7 +317,7 @@ namespace ZALRELIN.Device.BlackBerry
                         break;
                     //发件箱
                     case 3:
-                        sr.SendState = SmsSendState.Outbox;
+                        sr.SendState = SmsSendState.Pending;
                         break;
                     //已发送
                     case 4:
@@ -349,7 +348,7 @@ namespace ZALRELIN.Device.BlackBerry
                 {
                     sr.MimeType = attach.type;
                 }
-                sr.StoreMedium = StoreMedium.Backup;
+                sr.StoreMedium = StoreMedium.Local;
                 sr.Title = attach.name;
                 sr.Type = attach.type;                
                 if (!string.IsNullOrEmpty(attach.path))
@@ -570,7 +569,7 @@ namespace ZALRELIN.Device.BlackBerry
         {
             if(string.IsNullOrEmpty(mimeType))
             {
-                return MediaType.None;
+                return MediaType.Unknown;
             }
             // Image, video and audio are matched by substring on the lowercased type; the text and
             // calendar cases below compare case-sensitively.
@@ -593,7 +592,7 @@ namespace ZALRELIN.Device.BlackBerry
                 case "text/x-vCalendar":
                     return MediaType.Calendar;
             }
-            return MediaType.None;
+            return MediaType.Unknown;
         }
         #endregion
 
@@ -724,37 +723,37 @@ namespace ZALRELIN.Device.BlackBerry
 
         private class ContactRow
         {
-            public int contactId = -1;
-            public int threadId = -1;
+            [System.Xml.Serialization.XmlAttribute("contact_id")] public int contactId = -1;
+            [System.Xml.Serialization.XmlAttribute("thread_id")] public int threadId = -1;
             public string name = string.Empty;
             public string address = string.Empty;
         }
 
         private class ThreadRow
         {
-            public int threadId = -1;
-            public int accountId = -1;
+            [System.Xml.Serialization.XmlAttribute("thread_id")] public int threadId = -1;
+            [System.Xml.Serialization.XmlAttribute("account_id")] public int accountId = -1;
             public int status = -1;
             public string subject = string.Empty;
-            public string name = string.Empty;
-            public long timeStamp = -1;
+            [System.Xml.Serialization.XmlAttribute("senders_name")] public string name = string.Empty;
+            [System.Xml.Serialization.XmlAttribute("max(time_stamp)")] public long timeStamp = -1;
         }
 
         private class MessageRow
         {
             public int id = -1;
             public string type = string.Empty;
-            public int accountId = -1;
-            public int folderId = -1;
-            public int threadId = -1;
+            [System.Xml.Serialization.XmlAttribute("account_id")] public int accountId = -1;
+            [System.Xml.Serialization.XmlAttribute("folder_id")] public int folderId = -1;
+            [System.Xml.Serialization.XmlAttribute("thread_id")] public int threadId = -1;
             public string subject = string.Empty;
-            public long timeStamp = -1;
+            [System.Xml.Serialization.XmlAttribute("time_stamp")] public long timeStamp = -1;
             public int status = -1;
-            public int transmissionStatus = -1;
+            [System.Xml.Serialization.XmlAttribute("transmission_status")] public int transmissionStatus = -1;
             public int inbound = -1;
-            public string sendersName = string.Empty;
-            public string sendersAddress = string.Empty;
-            public int sendersId = -1;
+            [System.Xml.Serialization.XmlAttribute("senders_name")] public string sendersName = string.Empty;
+            [System.Xml.Serialization.XmlAttribute("senders_address")] public string sendersAddress = string.Empty;
+            [System.Xml.Serialization.XmlAttribute("senders_id")] public int sendersId = -1;
         }
 
 

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using ZALRELIN.Device;
 using System.Collections.Generic;
 using ZALRELIN.Common.Data;
-using ZALRELIN.Localization;
 using ZALRELIN.Device.BlackBerry;
 using ZALRELIN.Common;
 using System.Data.SQLite;
@@ -86,9 +85,8 @@ namespace ZALRELIN.Device.BlackBerry
                 this.bb10CalendarList.Add(bb10CalendarItem);
 
 
-                // Events are queried per calendar by account id. Two calendars on the same account
-                // each receive that account's full event set again.
-                List<EventDBItem> eventList = this.GetCommonEvents(bb10CalendarItem.AccountId);
+                // Events are queried per calendar, by its account and folder ids.
+                List<EventDBItem> eventList = this.GetCommonEvents(bb10CalendarItem.AccountId, bb10CalendarItem.Id);
 
                 foreach (var eventItem in eventList)
                 {
@@ -254,18 +252,18 @@ namespace ZALRELIN.Device.BlackBerry
                             switch (repeat)
                             {
                                 case "DAILY":
-                                    event_.Repeat = CalendarEventRepeatType.Daily;
+                                    event_.Repeat = CalendarEventRepeatType.EveryDay;
                                     break;
                                 case "WEEKLY":
-                                    event_.Repeat = CalendarEventRepeatType.Weekly;
+                                    event_.Repeat = CalendarEventRepeatType.EveryWeek;
                                     break;
                                 case "MONTHLY":
                                     // Every MONTHLY rule maps to MonthlyByDay, whatever BYDAY or
                                     // BYMONTHDAY parts the rule has.
-                                    event_.Repeat = CalendarEventRepeatType.MonthlyByDay;
+                                    event_.Repeat = CalendarEventRepeatType.EveryMonth;
                                     break;
                                 case "YEARLY":
-                                    event_.Repeat = CalendarEventRepeatType.Yearly;
+                                    event_.Repeat = CalendarEventRepeatType.EveryYear;
                                     break;
                                 default:
                                     event_.Repeat = CalendarEventRepeatType.None;
@@ -339,9 +337,9 @@ namespace ZALRELIN.Device.BlackBerry
             return this.sqliteHelper.ExecuteDataList<CalendarRecord>(SQL_GET_CALENDARS);
         }
 
-        private List<EventDBItem> GetCommonEvents(int accountId)
+        private List<EventDBItem> GetCommonEvents(int accountId, int folderId)
         {
-            return this.sqliteHelper.ExecuteDataList<EventDBItem>(SQL_GET_COMMON_EVENTS, new SQLiteParameter[] { new SQLiteParameter("account_id", accountId) });
+            return this.sqliteHelper.ExecuteDataList<EventDBItem>(SQL_GET_COMMON_EVENTS, new SQLiteParameter[] { new SQLiteParameter("account_id", accountId), new SQLiteParameter("folder_id", folderId) });
         }
 
         private List<AttendeeRecord> GetAttendeeOfEvent(int eventId)
