@@ -27,6 +27,7 @@ namespace ZALRELIN.Device
         FaxNumber = 0x8000,
         Telephone = 0x10000,
         NormalContact = 0x20000,
+        Other = 0x40000,
 
         All = 0xFFFF,
     }

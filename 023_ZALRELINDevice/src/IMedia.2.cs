@@ -36,6 +36,12 @@ namespace ZALRELIN.Device
         FileGenerate = 1 << 14,
         ModifiedLocal = 1 << 15,
         ModifiedInternal = 1 << 16,
+
+        // The BB10 backup's folders and items (012) carry these.
+        Move = 1 << 17,
+        CreateNewFolder = 1 << 18,
+        Dirty = 1 << 19,
+        NoExtendedInfo = 1 << 20,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

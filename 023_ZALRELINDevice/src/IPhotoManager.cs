@@ -7,7 +7,7 @@ namespace ZALRELIN.Device
     /// Each value is its own bit, so a manager can report several capabilities joined with |.
     /// </summary>
     [Flags]
-    public enum MediaCapacitability
+    public enum MediaCapacitability : long
     {
         Location = 0x01,
         Stream = 0x02,
@@ -32,7 +32,6 @@ namespace ZALRELIN.Device
         Album = 0x40000,
         Artwork = 0x80000,
         ReadWrite = Read | Save,
-        All = 0xFFFFF,
         DeleteItem = Delete,
         Export = 0x100000,
         Import = 0x200000,
@@ -44,6 +43,17 @@ namespace ZALRELIN.Device
         ToDevice = 0x8000000,
         ToOtherDevice = 0x10000000,
         SaveToFile = 0x20000000,
+
+        // The BB10 backup's managers (012) report these.
+        List = 0x40000000L,
+        Move = 0x80000000L,
+        SupportFile = 0x100000000L,
+        SupportFileExt = 0x200000000L,
+        MaxImageHeight = 0x400000000L,
+        MaxImageWidth = 0x800000000L,
+        SupportJpeg = 0x1000000000L,
+        SupportLocalPath = 0x2000000000L,
+        All = 0x3FFFFFFFFFL,
     }
 
     public interface IPhotoManager : IMobileListSync,

@@ -78,6 +78,8 @@ namespace ZALRELIN.Device
         ListWrite       = 0x80,
         FromDevice      = 0x100,
         ToEmail         = 0x200,
+        DeliverReport   = 0x400,
+        SmsNotification = 0x800,
     }
 
     public delegate void SmsNotificationEventHandler(object sender, SmsNotificationEventArgs e);
