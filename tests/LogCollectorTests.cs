@@ -9,6 +9,8 @@ using ZALRELIN.Device;
 
 namespace MobileTrans.Tests
 {
+    // The data folder it points elsewhere is the whole program's: the start's settings are made there.
+    [Collection("Console")]
     public class LogCollectorTests
     {
         class DataFolder : BaseConfig

@@ -35,7 +35,7 @@ namespace MobileTrans.UI
 		kMobileSystemType_Android,
 	}
 	/// <summary>
-	/// No explicit values, so members run 0 to 4 in declaration order; reordering changes stored or
+	/// No explicit values, so members run 0 to 6 in declaration order; reordering changes stored or
 	/// compared numbers.
 	/// </summary>
 	public enum MobileState
@@ -45,6 +45,8 @@ namespace MobileTrans.UI
 		kMobileState_ConnectFailed,
 		kMobileState_ConnectSucceed,
         kMobileState_WinPhone,
+		kMobileState_Selected,
+		kMobileState_Recommend,
 	}
 
 	public enum MobileIdentifier

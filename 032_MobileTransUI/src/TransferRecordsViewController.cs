@@ -71,7 +71,8 @@ namespace MobileTrans.UI
         kTransferState_Canceling,
         kTransferState_DidCancel,
 
-        kTransferState_iOS8WaitTypePassword
+        kTransferState_iOS8WaitTypePassword,
+        kTransferState_CancelRestored
     };
 
     public enum TransferTaskState

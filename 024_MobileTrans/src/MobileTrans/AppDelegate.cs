@@ -1,7 +1,11 @@
+using System.IO;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
 using MobileTrans.UI;
 using Product.Registration;
+using ZALRELIN.Common;
+using ZALRELIN.Configuration;
+using ZALRELIN.Configuration.MT;
 
 namespace MobileTrans
 {
@@ -22,7 +26,10 @@ namespace MobileTrans
 		public override void FinishedLaunching (NSObject notification)
 		{
 			TransUtils.RunOneInstance ();
-			// With 024: ZalrelinConfig, CocoaBag.InitializeURLCoder and TimeZoneConvert.InitializeConverter here.
+			// The program's settings: the first config made is BaseConfig.Instance and ZalrelinConfig.AppConfig.
+			new ZalrelinConfig (Path.Combine (BaseConfig.MyAppDataPath, "config.ini"));
+			CocoaBag.InitializeURLCoder (new URLCoder ());
+			TimeZoneConvert.InitializeConverter (new TimeZoneConverter ());
 			transUI = TransfaceBinding.Create ();
 			// With 024: a MainController, given transUI through InitializeComponent, and handed to the TransfaceHandler.
 			transUI.Delegate = new TransfaceHandler ();

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 
+using App.Embedded;
 using ZALRELIN;
 using ZALRELIN.Common;
 using ZALRELIN.Configuration;
@@ -18,7 +19,7 @@ using ZALRELIN.Device.Backup.Archive;
 
 using MobileTrans.UI;
 using ZALRELIN.Device.WinPhone;
-using ZALRELIN.Device.Ios;
+using ZALRELIN.Device.IOS;
 using ZALRELIN.Control.SE;
 
 namespace MobileTrans
@@ -161,27 +162,27 @@ namespace MobileTrans
     {
       // Unknown restore modes fall back to the product's own archive type.
       BackupFileType type = BackupFileType.SyroMex;
-      if (restoreMode == RestoreMode.RestoreMobileTrans)
+      if (restoreMode == RestoreMode.kRestoreMode_FromMobileTrans)
       {
         type = BackupFileType.SyroMex;
       }
-      else if (restoreMode == RestoreMode.RestoreBlackBerry)
+      else if (restoreMode == RestoreMode.kRestoreMode_FromBlackBerry)
       {
         type = BackupFileType.BlackBerry;
       }
-      else if (restoreMode == RestoreMode.RestoreiTunesBackup)
+      else if (restoreMode == RestoreMode.kRestoreMode_FromiTunesBackup)
       {
         type = BackupFileType.iTunesBackup;
       }
-      else if (restoreMode == RestoreMode.RestoreiTunesMusic)
+      else if (restoreMode == RestoreMode.kRestoreMode_FromiTunesMusic)
       {
         type = BackupFileType.iTunesMusic;
       }
-      else if (restoreMode == RestoreMode.RestoreiCloud)
+      else if (restoreMode == RestoreMode.kRestoreMode_FromiCloud)
       {
         type = BackupFileType.iCloud;
       }
-      else if (restoreMode == RestoreMode.RestoreOneDrive)
+      else if (restoreMode == RestoreMode.kRestoreMode_FromOneDriver)
       {
         type = BackupFileType.oneDrive;
       }
@@ -212,7 +213,7 @@ namespace MobileTrans
 
     public void ICloudLogin(NSString AppleID, NSString password)
     {
-      if (this.currentMode == TransMode.modeRestore)
+      if (this.currentMode == TransMode.kTransMode_Restore)
       {
         // Null credentials are passed on as null, not as empty strings.
         this.restoreControl.ICloudLogin(AppleID == null ? null : AppleID.ToString(), password == null ? null : password.ToString());
@@ -221,7 +222,7 @@ namespace MobileTrans
 
     public void iCloudSignOut()
     {
-      if (this.currentMode == TransMode.modeRestore)
+      if (this.currentMode == TransMode.kTransMode_Restore)
       {
         this.restoreControl.iCloudSignOut();
       }
@@ -229,7 +230,7 @@ namespace MobileTrans
 
     public void iCloudBackupDownload(NSDictionary backupfileinfo)
     {
-      if (this.currentMode == TransMode.modeRestore)
+      if (this.currentMode == TransMode.kTransMode_Restore)
       {
         this.restoreControl.iCloudBackupDownload(backupfileinfo);
       }
@@ -237,7 +238,7 @@ namespace MobileTrans
 
     public void canceliCloudDownload(NSDictionary backupfileinfo)
     {
-      if (this.currentMode == TransMode.modeRestore)
+      if (this.currentMode == TransMode.kTransMode_Restore)
       {
         this.restoreControl.canceliCloudDownload(backupfileinfo);
       }
@@ -245,7 +246,7 @@ namespace MobileTrans
 
     public void decryptBackupFile(NSDictionary backupfileinfo)
     {
-      if (this.currentMode == TransMode.modeRestore)
+      if (this.currentMode == TransMode.kTransMode_Restore)
       {
         this.restoreControl.decryptBackupFile(backupfileinfo);
       }
@@ -253,7 +254,7 @@ namespace MobileTrans
 
     public void deleteiCloudBackup(NSDictionary backupfileinfo)
     {
-      if (this.currentMode == TransMode.modeRestore)
+      if (this.currentMode == TransMode.kTransMode_Restore)
       {
         this.restoreControl.deleteiCloudBackup(backupfileinfo);
       }
@@ -261,7 +262,7 @@ namespace MobileTrans
 
     public void selectiCloudBackup(NSDictionary backupfileinfo)
     {
-      if (this.currentMode == TransMode.modeRestore)
+      if (this.currentMode == TransMode.kTransMode_Restore)
       {
         this.ResetStatisticsInfo(true);
         this.restoreControl.selectiCloudBackup(backupfileinfo);
@@ -271,7 +272,7 @@ namespace MobileTrans
 
     public NSArray perDownloadedICloudBackupInfos()
     {
-      if (this.currentMode == TransMode.modeRestore)
+      if (this.currentMode == TransMode.kTransMode_Restore)
       {
         return this.restoreControl.perDownloadedICloudBackupInfos();
       }
@@ -281,12 +282,12 @@ namespace MobileTrans
     public bool checkLocaliCloudPackage()
     {
       // The restore controller is queried only in restore mode.
-      return (this.currentMode == TransMode.modeRestore) && this.restoreControl.checkLocaliCloudPackage();
+      return (this.currentMode == TransMode.kTransMode_Restore) && this.restoreControl.checkLocaliCloudPackage();
     }
 
     public void ParseiCloudBackupInfo()
     {
-      if (this.currentMode == TransMode.modeRestore)
+      if (this.currentMode == TransMode.kTransMode_Restore)
       {
         this.restoreControl.ParseiCloudBackupInfo();
       }
@@ -338,7 +339,7 @@ namespace MobileTrans
     {
       // A backup path is reported only in backup mode with a backup destination present. Otherwise
       // the reply is an empty string.
-      if (this.currentMode == TransMode.modeBackup && this.destDeviceControl.Device != null)
+      if (this.currentMode == TransMode.kTransMode_Backup && this.destDeviceControl.Device != null)
       {
         return new NSString(BaseConfig.Instance.Backup.LastestDiretory);
       }
@@ -348,12 +349,12 @@ namespace MobileTrans
     
     public void ChangeOneDriveBackup(NSString strToken)
     {
-      if (this.currentMode == TransMode.modeRestore)
+      if (this.currentMode == TransMode.kTransMode_Restore)
       {
         this.restoreControl.ChangeOnedriveBackup(strToken == null ? null : strToken.ToString());
         this.UpdateCopyStatus();
       }
-      else if (this.currentMode == TransMode.modeOneClick || this.currentMode == TransMode.modeBackup)
+      else if (this.currentMode == TransMode.kTransMode_Phone || this.currentMode == TransMode.kTransMode_Backup)
       {
         if (strToken != null)
         {
@@ -421,26 +422,26 @@ namespace MobileTrans
       string workModeString = string.Empty;
       switch (workMode)
       {
-        case TransMode.modeBackup:
+        case TransMode.kTransMode_Backup:
         {
           workModeString = "Use_Backup";
           this.sourceDeviceControl = this.sourceConnectController;
           break;
         }
-        case TransMode.modeRestore:
+        case TransMode.kTransMode_Restore:
         {
           // In restore mode the source is the archive controller, not a connected phone.
           this.sourceDeviceControl = this.restoreControl;
           workModeString = "Use_Restore";
           break;
         }
-        case TransMode.modeOneClick:
+        case TransMode.kTransMode_Phone:
         {
           this.sourceDeviceControl = this.sourceConnectController;
           workModeString = "Use_OneClick";
           break;
         }
-        case TransMode.modeErase:
+        case TransMode.kTransMode_Erase:
         {
           this.sourceDeviceControl = this.sourceConnectController;
           workModeString = "Use_Wipe";
@@ -468,7 +469,7 @@ namespace MobileTrans
       {
         AutoHostDevices();
         // Erase mode loads no transfer statistics.
-        if (workMode != TransMode.modeErase)
+        if (workMode != TransMode.kTransMode_Erase)
         {
           ResetStatisticsInfo(true);
           LoadStatisticsInfo(true);
@@ -476,7 +477,7 @@ namespace MobileTrans
       }
       RegisterDeviceEvents();
       
-      if (workMode == TransMode.modeOneClick)
+      if (workMode == TransMode.kTransMode_Phone)
       {
         blackberryNavShowed = false;
         // Called inline with null so the BlackBerry guide can appear for phones already connected
@@ -522,12 +523,12 @@ namespace MobileTrans
         // The UI identifies devices by the connection Id stored under "ID".
         if (device.Connection.DeviceInfo.Id == deviceInfo.ObjectForKey(new NSString("ID")).ToString())
         {
-          if (nMobileID == MobileIdentifier.IDSourceMobile)
+          if (nMobileID == MobileIdentifier.kMobileIdentifier_Source)
           {
-            if (this.currentMode == TransMode.modeOneClick || this.currentMode == TransMode.modeBackup)
+            if (this.currentMode == TransMode.kTransMode_Phone || this.currentMode == TransMode.kTransMode_Backup)
             {
               this.ResetStatisticsInfo(false);
-              if (this.currentMode == TransMode.modeBackup)
+              if (this.currentMode == TransMode.kTransMode_Backup)
               {
                 // In backup mode, choosing a source also replaces the destination with a backup
                 // file for that source.
@@ -537,7 +538,7 @@ namespace MobileTrans
               this.LoadStatisticsInfo(false);
               this.SetControlOppsiteDevice(destDeviceControl.Device, sourceDeviceControl.Device);
             }
-            else if (this.currentMode == TransMode.modeErase)
+            else if (this.currentMode == TransMode.kTransMode_Erase)
             {
               this.ResetStatisticsInfo(false);
               this.sourceDeviceControl.Device = device;
@@ -554,7 +555,7 @@ namespace MobileTrans
 
             // A destination can be chosen only in one-click and restore modes. Backup creates its
             // own destination, and erase has none.
-            if (this.currentMode == TransMode.modeOneClick || this.currentMode == TransMode.modeRestore)
+            if (this.currentMode == TransMode.kTransMode_Phone || this.currentMode == TransMode.kTransMode_Restore)
             {
               this.destDeviceControl.Device = device;
               this.LoadStatisticsInfo(false);
@@ -581,13 +582,13 @@ namespace MobileTrans
         {
           // BlackBerry devices are never offered for selection, and in erase mode Windows Phones
           // are not offered either.
-          if (device.DeviceInfo.OSPlatform == DeviceOSType.BlackBerry)
+          if (device.DeviceInfo.OSPlatform == PlatformKind.BlackBerry)
           {
             continue;
           }
-          if (this.currentMode == TransMode.modeErase)
+          if (this.currentMode == TransMode.kTransMode_Erase)
           {
-            if (device.DeviceInfo.OSPlatform == DeviceOSType.WindowsPhone)
+            if (device.DeviceInfo.OSPlatform == PlatformKind.Windows)
             {
               continue;
             }
@@ -595,7 +596,7 @@ namespace MobileTrans
 
           // The device already in the slot being switched is excluded. One-click excludes both
           // slots.
-          if (currentMode == TransMode.modeOneClick)
+          if (currentMode == TransMode.kTransMode_Phone)
           {
             if (sourceDeviceControl.Device == device)
             {
@@ -606,7 +607,7 @@ namespace MobileTrans
               continue;
             }
           }
-          else if (currentMode == TransMode.modeBackup || currentMode == TransMode.modeErase)
+          else if (currentMode == TransMode.kTransMode_Backup || currentMode == TransMode.kTransMode_Erase)
           {
             if (sourceDeviceControl.Device == device)
             {
@@ -651,7 +652,7 @@ namespace MobileTrans
     
     private void OnUnsupportDeviceInserted(IUSBDeviceBaseInfo deviceInfo) 
     {
-      if (deviceInfo != null && deviceInfo.OSPlatform == DeviceOSType.BlackBerry) 
+      if (deviceInfo != null && deviceInfo.OSPlatform == PlatformKind.BlackBerry) 
       {
         // The check for BlackBerry devices runs off the notification thread.
         ThreadPool.QueueUserWorkItem(FindBlcakBerryDevice);
@@ -662,7 +663,7 @@ namespace MobileTrans
     {
       // The guide can show again only after the last BlackBerry device is gone. The removed device
       // is excluded because it may still be listed.
-      if (deviceInfo != null && deviceInfo.OSPlatform == DeviceOSType.BlackBerry && !CheckHasBlackBerryDevice(deviceInfo))
+      if (deviceInfo != null && deviceInfo.OSPlatform == PlatformKind.BlackBerry && !CheckHasBlackBerryDevice(deviceInfo))
       {
         blackberryNavShowed = false;
       }
@@ -671,7 +672,7 @@ namespace MobileTrans
     private void FindBlcakBerryDevice(object param) 
     {
       // The guide shows at most once per one-click session, never during a copy.
-      if (this.currentMode == TransMode.modeOneClick && !isCopying &&
+      if (this.currentMode == TransMode.kTransMode_Phone && !isCopying &&
          !blackberryNavShowed && CheckHasBlackBerryDevice(null)) 
       {
         blackberryNavShowed = true;
@@ -688,7 +689,7 @@ namespace MobileTrans
       
       foreach(IUSBDeviceBaseInfo info in ConnectionHub.UnsupportDevices) 
       {
-        if (info != excludeDevice && info.OSPlatform == DeviceOSType.BlackBerry) 
+        if (info != excludeDevice && info.OSPlatform == PlatformKind.BlackBerry) 
         {
           hasDevice = true;
           break;
@@ -718,7 +719,7 @@ namespace MobileTrans
     {
       var device = state as IMobileDevice;
       // BlackBerry devices never take a slot. They only bring up the guide.
-      if (device.DeviceInfo.OSPlatform == DeviceOSType.BlackBerry)
+      if (device.DeviceInfo.OSPlatform == PlatformKind.BlackBerry)
       {
         if (transUI != null)
         {
@@ -735,7 +736,7 @@ namespace MobileTrans
       try
       {
         Console.WriteLine("SafeDeviceInserted... " + device.DeviceInfo.SerialNumber);
-        if (currentMode == TransMode.modeOneClick)
+        if (currentMode == TransMode.kTransMode_Phone)
         {
           // In one-click mode the destination is filled first, then the source.
           if (destDeviceControl.Device == null)
@@ -747,7 +748,7 @@ namespace MobileTrans
             sourceDeviceControl.Device = device;
           }
         }
-        else if (currentMode == TransMode.modeBackup)
+        else if (currentMode == TransMode.kTransMode_Backup)
         {
           if (sourceDeviceControl.Device == null)
           {
@@ -757,21 +758,21 @@ namespace MobileTrans
             destDeviceControl.Device = ZALRELIN.Device.Backup.Archive.BackupFileManager.CreateDevice(device);
           }
         }
-        else if (currentMode == TransMode.modeRestore)
+        else if (currentMode == TransMode.kTransMode_Restore)
         {
           if (destDeviceControl.Device == null)
           {
             destDeviceControl.Device = device;
           }
         }
-        else if (currentMode == TransMode.modeErase && device.DeviceInfo.OSPlatform != DeviceOSType.WindowsPhone)
+        else if (currentMode == TransMode.kTransMode_Erase && device.DeviceInfo.OSPlatform != PlatformKind.Windows)
         {
           // While a wipe is in progress, only an Android phone matching the current source's PSN
           // (compared case-insensitively) is accepted. It is treated as the same phone
           // reconnecting and the wipe resumes on it. Every other insert is dropped.
           if (seController != null && seController.getDeviceisWipeState())
           {
-            if (sourceDeviceControl.Device != null && device.DeviceInfo.OSPlatform == DeviceOSType.Android)
+            if (sourceDeviceControl.Device != null && device.DeviceInfo.OSPlatform == PlatformKind.Android)
             {
               DeviceConnectionHelper.Connect(device);
               // The device info is loaded synchronously so that the PSN can be compared.
@@ -795,7 +796,7 @@ namespace MobileTrans
         deviceInsertCount = DeviceManager.Devices.Count;
         foreach (var checkDevice in DeviceManager.Devices)
         {
-          if (checkDevice.DeviceInfo.OSPlatform == DeviceOSType.BlackBerry)
+          if (checkDevice.DeviceInfo.OSPlatform == PlatformKind.BlackBerry)
           {
             deviceInsertCount--;
             Console.WriteLine("insert blackberry device do not add count");
@@ -804,11 +805,11 @@ namespace MobileTrans
         Console.WriteLine("after Inserted device count = {0}", deviceInsertCount);
         if (transUI != null)
         {
-          if (currentMode == TransMode.modeErase)
+          if (currentMode == TransMode.kTransMode_Erase)
           {
             foreach (var checkDevice in DeviceManager.Devices)
             {
-              if (checkDevice.DeviceInfo.OSPlatform == DeviceOSType.WindowsPhone)
+              if (checkDevice.DeviceInfo.OSPlatform == PlatformKind.Windows)
               {
                 deviceInsertCount--;
                 Console.WriteLine("in eraseMode insert Windows device do not add count");
@@ -834,7 +835,7 @@ namespace MobileTrans
         // During an Android wipe the phone disconnects and reconnects. Removals are ignored so
         // that the source slot survives the reconnect.
         if (sourceDeviceControl != null &&
-           (sourceDeviceControl.Device != null && sourceDeviceControl.Device.DeviceInfo.OSPlatform == DeviceOSType.Android) && seController != null && seController.getDeviceisWipeState())
+           (sourceDeviceControl.Device != null && sourceDeviceControl.Device.DeviceInfo.OSPlatform == PlatformKind.Android) && seController != null && seController.getDeviceisWipeState())
         {
           return; // do not remove when android erase mode.
         }
@@ -892,7 +893,7 @@ namespace MobileTrans
       List<IMobileDevice> normalDeviceList = new List<IMobileDevice>();
       foreach (var device in devices)
       {
-        if (device.DeviceInfo.OSPlatform != DeviceOSType.BlackBerry)
+        if (device.DeviceInfo.OSPlatform != PlatformKind.BlackBerry)
         {
           normalDeviceList.Add(device);
         }
@@ -911,7 +912,7 @@ namespace MobileTrans
       deviceInsertCount = DeviceManager.Devices.Count;
       foreach (var checkDevice in DeviceManager.Devices)
       {
-        if (checkDevice.DeviceInfo.OSPlatform == DeviceOSType.BlackBerry)
+        if (checkDevice.DeviceInfo.OSPlatform == PlatformKind.BlackBerry)
         {
           deviceInsertCount--;
           Console.WriteLine("insert blackberry device do not add count");
@@ -925,18 +926,18 @@ namespace MobileTrans
       foreach (var device in normalDevices)
       {
 
-        if (currentMode == TransMode.modeOneClick)
+        if (currentMode == TransMode.kTransMode_Phone)
         {
 
           // Devices whose platform is Me never take a slot in one-click mode.
-          if (device.DeviceInfo.OSPlatform != DeviceOSType.Me)
+          if (device.DeviceInfo.OSPlatform != PlatformKind.Backup)
           {
             dstDeviceCount++;
             if (destDeviceControl.CurrentPage == ConnectionPageType.Welcome)
             {
               // A Symbian phone is not placed in the destination while the source is empty, so it
               // stays available as a source.
-              bool skipDest = sourceDeviceControl.Device == null && device.DeviceInfo.OSPlatform == DeviceOSType.Symbian;
+              bool skipDest = sourceDeviceControl.Device == null && device.DeviceInfo.OSPlatform == PlatformKind.Symbian;
               if (!skipDest && sourceDeviceControl.Device != device && destDeviceControl.Device == null)
               {
                 destDeviceControl.Device = device;
@@ -956,7 +957,7 @@ namespace MobileTrans
             }
           }
         }
-        else if (currentMode == TransMode.modeBackup)
+        else if (currentMode == TransMode.kTransMode_Backup)
         {
           if (sourceDeviceControl.CurrentPage == ConnectionPageType.Welcome && sourceDeviceControl.Device == null)
           {
@@ -972,7 +973,7 @@ namespace MobileTrans
             break;
           }
         }
-        else if (currentMode == TransMode.modeRestore)
+        else if (currentMode == TransMode.kTransMode_Restore)
         {
           if (destDeviceControl.CurrentPage == ConnectionPageType.Welcome && destDeviceControl.Device == null)
           {
@@ -981,10 +982,10 @@ namespace MobileTrans
             break;
           }
         }
-        else if (currentMode == TransMode.modeErase)
+        else if (currentMode == TransMode.kTransMode_Erase)
         {
           // Windows Phones are never erase targets.
-          if (device.DeviceInfo.OSPlatform != DeviceOSType.WindowsPhone)
+          if (device.DeviceInfo.OSPlatform != PlatformKind.Windows)
           {
             // A device handed over from a finished restore takes the erase slot ahead of any
             // detected device, and it is consumed once.
@@ -1082,14 +1083,14 @@ namespace MobileTrans
       this.InvokeOnMainThread(
         delegate
         {
-          if (currentMode != TransMode.modeErase)
+          if (currentMode != TransMode.kTransMode_Erase)
           {
             this.LoadStatisticsInfo(false);
             this.UpdateCopyStatus();
           }
         }
       );
-      if (currentMode == TransMode.modeErase)
+      if (currentMode == TransMode.kTransMode_Erase)
       {
         if (sourceDeviceControl.Device != null)
         {
@@ -1106,14 +1107,14 @@ namespace MobileTrans
       try
       {
         // The mode is checked again because it may have changed while storage info was loading.
-        if (currentMode == TransMode.modeErase)
+        if (currentMode == TransMode.kTransMode_Erase)
         {
           if (sourceDeviceControl.Device != null)
           {
             var spinfos = sourceDeviceControl.Device.StorageInfos;
             // Card.Total is the base capacity shown for the erase target.
             long cap = spinfos.Card.Total;
-            if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == DeviceOSType.Android)
+            if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == PlatformKind.Android)
             {
               // The external card is added to the total only for older Android versions. For
               // example, a 4.3 device adds it, while a 4.4 device reports the card total alone.
@@ -1122,7 +1123,7 @@ namespace MobileTrans
                 cap += spinfos.ExternalCard == null ? 0 : spinfos.ExternalCard.Total;
               }
             }
-            this.transUI.ChangeMobileTotalCapacity(MobileIdentifier.IDSourceMobile, cap);
+            this.transUI.ChangeMobileTotalCapacity(MobileIdentifier.kMobileIdentifier_Source, cap);
           }
         }
       }
@@ -1142,7 +1143,7 @@ namespace MobileTrans
           this.UpdateCopyStatus();
         }
       );
-      if (currentMode == TransMode.modeErase)
+      if (currentMode == TransMode.kTransMode_Erase)
       {
         if (sourceDeviceControl.Device != null)
         {
@@ -1173,7 +1174,7 @@ namespace MobileTrans
       );
       // In backup mode the destination is always a backup-file device derived from the source. It
       // is rebuilt whenever it disconnects, and cleared when there is no source.
-      if (currentMode == TransMode.modeBackup)
+      if (currentMode == TransMode.kTransMode_Backup)
       {
         if (sourceDeviceControl.Device != null)
         {
@@ -1327,30 +1328,30 @@ namespace MobileTrans
     public MobileSystemType GetDeviceType(MobileIdentifier nMobileID)
     {
 
-      MobileSystemType currentType = MobileSystemType.MobileSystemUNKOWN;
+      MobileSystemType currentType = MobileSystemType.kMobileSystemType_Unknown;
 
       // Platforms other than Apple and Android, and empty slots, report MobileSystemUNKOWN.
-      if (nMobileID == MobileIdentifier.IDDestMobile && destDeviceControl.Device != null && destDeviceControl.Device.DeviceInfo != null)
+      if (nMobileID == MobileIdentifier.kMobileIdentifier_Target && destDeviceControl.Device != null && destDeviceControl.Device.DeviceInfo != null)
       {
-        if (destDeviceControl.Device.DeviceInfo.OSPlatform == DeviceOSType.Apple)
+        if (destDeviceControl.Device.DeviceInfo.OSPlatform == PlatformKind.iOS)
         {
-          currentType = MobileSystemType.MobileSystemIOS;
+          currentType = MobileSystemType.kMobileSystemType_iOS;
 
         }
-        else if (destDeviceControl.Device.DeviceInfo.OSPlatform == DeviceOSType.Android)
+        else if (destDeviceControl.Device.DeviceInfo.OSPlatform == PlatformKind.Android)
         {
-          currentType = MobileSystemType.MobileSystemAndroid;
+          currentType = MobileSystemType.kMobileSystemType_Android;
         }
       }
-      else if (nMobileID == MobileIdentifier.IDSourceMobile && sourceDeviceControl.Device != null && sourceDeviceControl.Device.DeviceInfo != null)
+      else if (nMobileID == MobileIdentifier.kMobileIdentifier_Source && sourceDeviceControl.Device != null && sourceDeviceControl.Device.DeviceInfo != null)
       {
-        if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == DeviceOSType.Apple)
+        if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == PlatformKind.iOS)
         {
-          currentType = MobileSystemType.MobileSystemIOS;
+          currentType = MobileSystemType.kMobileSystemType_iOS;
         }
-        else if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == DeviceOSType.Android)
+        else if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == PlatformKind.Android)
         {
-          currentType = MobileSystemType.MobileSystemAndroid;
+          currentType = MobileSystemType.kMobileSystemType_Android;
         }
       }
       return currentType;
@@ -1390,7 +1391,7 @@ namespace MobileTrans
     {
       // Backups are excluded from the device count because their destination is a backup file, not
       // a phone.
-      if (this.currentMode != TransMode.modeBackup)
+      if (this.currentMode != TransMode.kTransMode_Backup)
       {
         if (IsRegistered)
         {
@@ -1499,7 +1500,7 @@ namespace MobileTrans
         // allows and the source is not among them. Otherwise it returns 0.
         if (perDateIMEIS.Length >= deviceLimit)
         {
-          this.transUI.CommonAlertWithString(TransferAlertID.AlertForDeviceLimit, deviceLimit.ToString());
+          this.transUI.CommonAlertWithString(TransferAlertID.kTransferAlertID_TransLimit6thDeviceTip, deviceLimit.ToString());
           return 1;
         }
         return 0;
@@ -1513,7 +1514,7 @@ namespace MobileTrans
       // copy, so every early return has to reset it.
       isCopying = true;
       
-      if (this.currentMode == TransMode.modeBackup)
+      if (this.currentMode == TransMode.kTransMode_Backup)
       {
         
         string BackupDirectoryPath = ZalrelinConfig.AppConfig.Backup.LastestDiretory;
@@ -1545,7 +1546,7 @@ namespace MobileTrans
       if (!IsRegistered && destDeviceControl.Device.Connection.Mode != DeviceConnectionMode.AndroidDebugMode)
       {
         bool isCanCopyOnlyContact = this.transStatistician.CanCopyContacts;
-        if (destDeviceControl.Device.DeviceInfo != null && destDeviceControl.Device.DeviceInfo.OSPlatform == DeviceOSType.WindowsPhone)
+        if (destDeviceControl.Device.DeviceInfo != null && destDeviceControl.Device.DeviceInfo.OSPlatform == PlatformKind.Windows)
         {
           isCanCopyOnlyContact = false;
         }
@@ -1583,7 +1584,7 @@ namespace MobileTrans
       if (IsRegistered || isTrialVersion)
       {
 
-        if (this.currentMode != TransMode.modeBackup)
+        if (this.currentMode != TransMode.kTransMode_Backup)
         {
           #region 验证设备 跟 验证邮箱  并返回 可以传输设备的数
           int limitTime = 0;
@@ -1619,7 +1620,7 @@ namespace MobileTrans
             if (perDateIMEIS.Length == limitTime - 1)
             {
               Syromex.CBS.ProductClient.CommIncreaseDataCollect("ShowLimitedDevice", "ShowLimitedDevice");
-              var willOutLimit = this.transUI.CommonAlertWithString(TransferAlertID.AlertForDeviceWillOutLimit, limitTime.ToString());
+              var willOutLimit = this.transUI.CommonAlertWithString(TransferAlertID.kTransferAlertID_TransLimit5thDeviceTip, limitTime.ToString());
               if (willOutLimit.RunModal() != 0)
               {
                 Syromex.CBS.ProductClient.CommIncreaseDataCollect("ClickBusinessLicense", "ClickBusinessLicense");
@@ -1630,7 +1631,7 @@ namespace MobileTrans
             }
             if (perDateIMEIS.Length >= limitTime)
             {
-              this.transUI.CommonAlertWithString(TransferAlertID.AlertForDeviceLimit, limitTime.ToString());
+              this.transUI.CommonAlertWithString(TransferAlertID.kTransferAlertID_TransLimit6thDeviceTip, limitTime.ToString());
               isCopying = false;
               return;
             }
@@ -1690,21 +1691,21 @@ namespace MobileTrans
               
               RecommendType recommentType = RecommendType.None;
               #region pc recommend
-              DeviceOSType SRC = src.DeviceInfo.OSPlatform;
-              DeviceOSType NewPhone = dst.DeviceInfo.OSPlatform;
-              if (NewPhone == DeviceOSType.Apple)
+              PlatformKind SRC = src.DeviceInfo.OSPlatform;
+              PlatformKind NewPhone = dst.DeviceInfo.OSPlatform;
+              if (NewPhone == PlatformKind.iOS)
               {
                 recommentType = RecommendType.iOS;
               }
-              else if (NewPhone == DeviceOSType.Android)
+              else if (NewPhone == PlatformKind.Android)
               {
                 recommentType = RecommendType.Android;
               }
-              else if (SRC == DeviceOSType.Apple)
+              else if (SRC == PlatformKind.iOS)
               {
                 recommentType = RecommendType.iOS;
               }
-              else if (SRC == DeviceOSType.Android)
+              else if (SRC == PlatformKind.Android)
               {
                 recommentType = RecommendType.Android;
               }
@@ -1735,8 +1736,8 @@ namespace MobileTrans
                 // destination selected and recommend a source.
                 this.BeginInvokeOnMainThread(
 								delegate {
-								    transUI.ChangeMobileState(MobileIdentifier.IDDestMobile, MobileState.StateSelected);
-									transUI.ChangeMobileState(MobileIdentifier.IDSourceMobile, MobileState.StateRecommend);
+								    transUI.ChangeMobileState(MobileIdentifier.kMobileIdentifier_Target, MobileState.kMobileState_Selected);
+									transUI.ChangeMobileState(MobileIdentifier.kMobileIdentifier_Source, MobileState.kMobileState_Recommend);
 								});
               }
             }
@@ -1747,7 +1748,7 @@ namespace MobileTrans
             // This path hands the source device to erase mode. AutoHostDevices then assigns it
             // ahead of any other device.
             shouldEraseDevice = sourceDeviceControl.Device;
-            transUI.modeChanged(TransMode.modeErase, (RestoreMode)(-1));
+            transUI.modeChanged(TransMode.kTransMode_Erase, (RestoreMode)(-1));
           }
           else
           {
@@ -1772,20 +1773,20 @@ namespace MobileTrans
     {
       if (transferCtl != null && transferCtl.CurrentState == TransferWorkState.Working)
       {
-        transUI.SetTranferState(TransferState.TransferCancelling);
-        var alert = transUI.CommonAlert(TransferAlertID.AlertForCancellingTransfer);
+        transUI.SetTranferState(TransferState.kTransferState_Canceling);
+        var alert = transUI.CommonAlert(TransferAlertID.kTransferAlertID_ComfirmCancelTransfer);
         int ret = alert.RunModal();
         // The state is checked again after the modal alert, because the transfer may complete
         // while the alert is open.
         if (ret == (int)NSAlertButtonReturn.DefaultReturn && transferCtl.CurrentState != TransferWorkState.Completed)
         {
-          transUI.SetTranferState(TransferState.TransferCancelled);
+          transUI.SetTranferState(TransferState.kTransferState_DidCancel);
           transferCtl.CancelTransfer();
           transferCtl = null;
         }
         else
         {
-          transUI.SetTranferState(TransferState.TransferCancelRestored);
+          transUI.SetTranferState(TransferState.kTransferState_CancelRestored);
         }
       }
       else
@@ -1844,7 +1845,7 @@ namespace MobileTrans
       }
       
       string tempValue = string.Empty;
-      if (currentMode == TransMode.modeBackup)
+      if (currentMode == TransMode.kTransMode_Backup)
       {
         if (currentBackupDir.Equals(lastBackupDir, StringComparison.InvariantCultureIgnoreCase))
         {
@@ -1857,7 +1858,7 @@ namespace MobileTrans
         Syromex.CBS.ProductClient.CommIncreaseDataCollect("BackupPlace", tempValue);
       }
       
-      if (currentMode == TransMode.modeOneClick)
+      if (currentMode == TransMode.kTransMode_Phone)
       {
         tempValue = string.Empty;
         bool hasSame = false;
@@ -1930,11 +1931,11 @@ namespace MobileTrans
       if (isBackup)
       {
         preKey = "Backup_OS";
-        if (device.DeviceInfo.OSPlatform == DeviceOSType.Android)
+        if (device.DeviceInfo.OSPlatform == PlatformKind.Android)
         {
           tempValue = "Android_Backup";
         }
-        else if (device.DeviceInfo.OSPlatform == DeviceOSType.Apple)
+        else if (device.DeviceInfo.OSPlatform == PlatformKind.iOS)
         {
           tempValue = "iOS_Backup";
         }
@@ -1942,11 +1943,11 @@ namespace MobileTrans
       else
       {
         preKey = "Restore_OS";
-        if (device.DeviceInfo.OSPlatform == DeviceOSType.Android)
+        if (device.DeviceInfo.OSPlatform == PlatformKind.Android)
         {
           tempValue = "Android_Restore";
         }
-        else if (device.DeviceInfo.OSPlatform == DeviceOSType.Apple)
+        else if (device.DeviceInfo.OSPlatform == PlatformKind.iOS)
         {
           tempValue = "iOS_Restore";
         }
@@ -2097,35 +2098,35 @@ namespace MobileTrans
       NSMutableArray result = new NSMutableArray();
       if (param.AppNeedTransfer)
       {
-        result.Add(new NSString(string.Format("{0}", (int)TransferContent.App)));
+        result.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Application)));
       }
       if (param.CallLogNeedTransfer)
       {
-        result.Add(new NSString(string.Format("{0}", (int)TransferContent.CallLog)));
+        result.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Calllog)));
       }
       if (param.ContactNeedTransfer)
       {
-        result.Add(new NSString(string.Format("{0}", (int)TransferContent.Contact)));
+        result.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Contacts)));
       }
       if (param.CalendarNeedTransfer)
       {
-        result.Add(new NSString(string.Format("{0}", (int)TransferContent.Calendar)));
+        result.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransfercontent_Calendar)));
       }
       if (param.MusicNeedTransfer)
       {
-        result.Add(new NSString(string.Format("{0}", (int)TransferContent.Music)));
+        result.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Music)));
       }
       if (param.PhotoNeedTransfer)
       {
-        result.Add(new NSString(string.Format("{0}", (int)TransferContent.Photo)));
+        result.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Picture)));
       }
       if (param.SMSNeedTransfer)
       {
-        result.Add(new NSString(string.Format("{0}", (int)TransferContent.SMS)));
+        result.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_SMS)));
       }
       if (param.VideoNeedTransfer)
       {
-        result.Add(new NSString(string.Format("{0}", (int)TransferContent.Video)));
+        result.Add(new NSString(string.Format("{0}", (int)TransferContent.kTransferContent_Video)));
       }
       return result;
     }
@@ -2162,7 +2163,7 @@ namespace MobileTrans
     private bool isUnknownIOSDevice(IMobileDevice iDevice)
     {
       IUSBDeviceBaseInfo deviceInfo = iDevice.Connection.DeviceInfo as IUSBDeviceBaseInfo;
-      if (iDevice.DeviceInfo.OSPlatform == DeviceOSType.Apple && deviceInfo.ExpectInterfaceStatus == ExpectInterfaceStates.Unknown)
+      if (iDevice.DeviceInfo.OSPlatform == PlatformKind.iOS && deviceInfo.ExpectInterfaceStatus == DeviceNodeStatus.Unknown)
       {
         return true;
       }
@@ -2234,20 +2235,20 @@ namespace MobileTrans
     {
       if (type == BackupFileType.BlackBerry)
       {
-        var passwordAlert = transUI.CommonAlert(TransferAlertID.AlertForBbBackupPassword);
+        var passwordAlert = transUI.CommonAlert(TransferAlertID.kTransferAlertID_BlackBerryBackupFileEncrypted);
         passwordAlert.RunModal();
       }
 
       if (type == BackupFileType.iTunesBackup)
       {
-        var alert = transUI.CommonAlert(TransferAlertID.AlertForiTunesEncrypted);
+        var alert = transUI.CommonAlert(TransferAlertID.kTransferAlertID_iTunesBackupFileEncrypted);
         alert.RunModal();
       }
     }
 
     public void ShowiTunesOpenedAlert(RestoreControl ctl)
     {
-      var alert = transUI.CommonAlert(TransferAlertID.AlertForiTunesOpened);
+      var alert = transUI.CommonAlert(TransferAlertID.kTransferAlertID_CloseiTunesTip);
       alert.RunModal();
     }
 
@@ -2282,7 +2283,7 @@ namespace MobileTrans
 
     public void ReloadMusicStatisticsInformation(RestoreControl ctl, bool forceReload)
     {
-      this.transUI.SetContentState(TransferContent.Music, TransferContentState.Loading);
+      this.transUI.SetContentState(TransferContent.kTransferContent_Music, TransferContentState.kTransferContentState_Loading);
       this.LoadMusicStaticsInfo(forceReload);
     }
 

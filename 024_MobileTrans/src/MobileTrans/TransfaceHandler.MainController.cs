@@ -2,6 +2,7 @@ using System;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
 using MobileTrans.UI;
+using ZALRELIN.Control;
 
 namespace MobileTrans
 {

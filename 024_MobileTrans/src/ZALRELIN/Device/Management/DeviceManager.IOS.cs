@@ -1,0 +1,15 @@
+using App.DeviceLink;
+
+namespace ZALRELIN.Device.Management
+{
+    public static partial class DeviceManager
+    {
+        /// <summary>
+        /// An iPhone, iPad or iPod: 020's device over 018's connection through Apple's mobile-device framework.
+        /// </summary>
+        static partial void CreateIOSDevice(USBDeviceBaseInfo info, ref IMobileDevice device)
+        {
+            device = new App.Media.MobileDevice(new AppleMobileConnection(info));
+        }
+    }
+}
