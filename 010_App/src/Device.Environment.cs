@@ -1,7 +1,8 @@
 using System;
-using ZALRELIN.Device.Extensions;
 using ZALRELIN.Common;
 
+namespace Device
+{
 /// <summary>
 /// Maps the phone's system language to the local name of its camera folder, used when no camera
 /// folder is listed.
@@ -48,4 +49,5 @@ class Environment
         // one, so a missing case picks that folder name.
         return "相机";
     }
+}
 }

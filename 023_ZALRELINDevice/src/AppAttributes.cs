@@ -32,5 +32,8 @@ namespace ZALRELIN.Device
         /// 指定程序能够开机启动。
         /// </summary>
         IsBoot = 1 << 5,
+
+        // The Android device (010) uses these.
+        CanUninstall = 1 << 6,
     }
 }

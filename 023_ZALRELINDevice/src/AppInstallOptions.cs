@@ -27,6 +27,10 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 强制覆盖。
         /// </summary>
-        ForceOverwrite =3
+        ForceOverwrite =3,
+
+        // The Android device (010) uses these.
+        System = 4,
+        Daemon = 8,
     }
 }

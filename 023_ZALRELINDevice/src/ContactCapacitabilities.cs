@@ -42,5 +42,12 @@ namespace ZALRELIN.Device
         IMProviders = 1 << 7,
 
         All = Groups | CustomLabels | MultiOrganizations | MultiNickNames | MultiNotes | MultiDates | IMLabels | IMProviders,
+
+        // The Android device (010) uses these.
+        MultiAccount = 1 << 8,
+        CanReadNote = 1 << 9,
+        CanReadPhoto = 1 << 10,
+        CanWriteNote = 1 << 11,
+        CanWritePhoto = 1 << 12,
     }
 }

@@ -130,6 +130,8 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 支持读取存储空间信息。
         /// </summary>
-        StorageInfos = 1 << 29
+        StorageInfos = 1 << 29,
+        // The Android device (010) uses these.
+        HwCapability = 1 << 30,
     }
 }

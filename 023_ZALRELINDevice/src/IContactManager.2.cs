@@ -25,6 +25,11 @@ namespace ZALRELIN.Device
         Groups = 0x4000,
 
         All = 0xFFFF,
+
+        // The Android device (010) uses these.
+        Name = 0x10,
+        Title = 0x10000,
+        IdentificationName = 0x20000,
     }
 
     public enum PropertyLabelKind

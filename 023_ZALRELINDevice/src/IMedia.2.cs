@@ -30,6 +30,25 @@ namespace ZALRELIN.Device
         Folder = 1 << 8,
         Local = 1 << 9,
         AMS = 1 << 10,
+
+        // The Android device (010) uses these.
+        Busy = 1 << 11,
+        Thumbnail = 1 << 12,
+        CanDecode = 1 << 13,
+        SyncItem = 1 << 14,
+        Visible = 1 << 15,
+        NotExist = 1 << 16,
+        Modified = 1 << 17,
+        CanRemoveItems = 1 << 18,
+        CanAddItems = 1 << 19,
+        CanGetThumbnail = 1 << 20,
+        CanGetEnumerator = 1 << 21,
+        CanGetCount = 1 << 22,
+        CanCreate = 1 << 23,
+        Music = 1 << 24,
+        RingTone = 1 << 25,
+        Podcast = 1 << 26,
+        Others = 1 << 27,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

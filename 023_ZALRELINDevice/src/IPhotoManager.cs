@@ -33,6 +33,19 @@ namespace ZALRELIN.Device
         Artwork = 0x80000,
         ReadWrite = Read | Save,
         All = 0xFFFFF,
+
+        // The Android device (010) uses these.
+        Sync = 0x100000,
+        PrepareSave = 0x200000,
+        Transfer = 0x400000,
+        Decode = 0x800000,
+        Encode = 0x1000000,
+        Display = 0x2000000,
+        Add = 0x4000000,
+        Music = 0x8000000,
+        Video = 0x10000000,
+        Photo = 0x20000000,
+        Enable = 0x40000000,
     }
 
     public interface IPhotoManager : IMobileListSync,
@@ -64,6 +77,9 @@ namespace ZALRELIN.Device
         RecentlyDeleted = 8,
 
         Playlist = 9,
+
+        // The Android device (010) uses these.
+        OtherPhoto = 10,
     }
 
     public enum PhotoType

@@ -76,6 +76,8 @@ namespace ZALRELIN.Device
         SendMsg         = 0x20,
         ListRead        = 0x40,
         ListWrite       = 0x80,
+        CanDeleteSms    = 0x400,
+        CanBackupSms    = 0x800,
     }
 
     public delegate void SmsNotificationEventHandler(object sender, SmsNotificationEventArgs e);

@@ -35,6 +35,9 @@ namespace ZALRELIN.Device
         /// 2945 combines Music, Podcast, iTunesU, MusicVideo and AudioBook.
         /// </summary>
         AllAudio = 2945,
+
+        // The Android device (010) uses these.
+        App = 65536,
     }
 
     public enum MediaType

@@ -55,6 +55,9 @@ namespace ZALRELIN.Device
         Delete,
         Commit,
         Rollback,
+
+        // The Android device (010) uses these.
+        Order,
     }
 
     public delegate void DataItemChangeEventHandler(object sender, DataItemChangeEventArgs e);

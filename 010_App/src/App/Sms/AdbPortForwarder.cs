@@ -33,6 +33,42 @@ namespace App.Sms
         internal bool retryOnFailure = true;
 
         /// <summary>
+        /// Set once the agent answered a connect: whether the agent's features may be offered.
+        /// </summary>
+        internal bool allowAgentSupported;
+
+        internal readonly ChannelNotifier force_fail_notifier;
+
+        /// <summary>
+        /// What the connect does when the agent's protocol check fails.
+        /// </summary>
+        internal class ChannelNotifier
+        {
+            private AdbPortForwarder owner;
+
+            public ChannelNotifier(AdbPortForwarder owner)
+            {
+                this.owner = owner;
+            }
+
+            /// <summary>
+            /// On Windows XP the device info is read even when the agent's protocol check fails.
+            /// </summary>
+            public bool IsXPDevice
+            {
+                get { return ZALRELIN.Common.OSUtils.IsWindows && !ZALRELIN.Common.OSUtils.IsVistaOrUp; }
+            }
+
+            /// <summary>
+            /// Resets the session's channel after a failed read.
+            /// </summary>
+            public void daemon_CheckOutChannel()
+            {
+                this.owner.ResetProtocol();
+            }
+        }
+
+        /// <summary>
         /// constructor
         /// </summary>
         public AdbPortForwarder(IAndroidDeviceConnection dcon)
@@ -45,13 +81,14 @@ namespace App.Sms
 
             // The log handler is static and created once, so every instance subscribes the same
             // delegate.
-            m_device.PacketLogged += _logger_IQConnect ?? (_logger_IQConnect = new PacketLogHandler(PacketTrace.WritePacket));
+            m_device.PacketLog += _logger_IQConnect ?? (_logger_IQConnect = new PacketLogHandler(PacketTrace.WritePacket));
 
-            m_device.SocketConnected += new EventHandler(device_DeviceSocketConnected);
-            m_device.SocketDisconnected += new EventHandler(device_DeviceSocketDisconnected);
-            m_device.SocketDataTerminatedAbnormally += new EventHandler(device_DeviceSocketDataTerminatedAbnormally);
+            m_device.Connected += new EventHandler(device_DeviceSocketConnected);
+            m_device.Disconnected += new EventHandler(device_DeviceSocketDisconnected);
+            m_device.Error += new System.IO.ErrorEventHandler(device_DeviceSocketDataTerminatedAbnormally);
             m_device.PortReplaced += new ReplacePortHandler(device_PortReplaced);
 
+            force_fail_notifier = new ChannelNotifier(this);
             _establishedEndPoints = new List<ForwardSession>();
         }
 
@@ -136,16 +173,16 @@ namespace App.Sms
                 if (m_localPort == 0) m_localPort = ConnectorConfig.ServicePort;
                 if (m_dcon.Forward(task, ref m_localPort, m_devicePort))
                 {
-                    Protocol.SetUrlToConnect(address, m_localPort);
-                    res = Protocol.Connect(mode, 0);
+                    Protocol.SetEndPoint(address, m_localPort);
+                    res = Protocol.ConnectMassTransfer(mode, 0);
 
-                    res = m_device.WaitConnected(20000);
+                    res = m_device.WaitForSync(20000);
                 }
             }
 
             if (!res)
             {
-                Protocol.Disconnect();
+                Protocol.Stop();
             }
 
             return res;
@@ -153,7 +190,7 @@ namespace App.Sms
 
         public void ResetProtocol()
         {
-            m_device.Reset();
+            m_device.ResetSendRecv();
         }
 
         public void ClearOpenForwards()
@@ -194,7 +231,7 @@ namespace App.Sms
             }
             else
             {
-                m_device.Disconnect();
+                m_device.Stop();
             }
         }
 
@@ -213,7 +250,7 @@ namespace App.Sms
             get
             {
                 ForwardSession res = new ForwardSession();
-                res.PacketLogged += _logger_EstablishConnection1 ?? (_logger_EstablishConnection1 = new PacketLogHandler(PacketTrace.WritePacket));
+                res.PacketLog += _logger_EstablishConnection1 ?? (_logger_EstablishConnection1 = new PacketLogHandler(PacketTrace.WritePacket));
                 res.PortReplaced += new ReplacePortHandler(device_PortReplaced);
 
                 // The primary channel sits two ports above the main service port on both sides,
@@ -234,7 +271,7 @@ namespace App.Sms
             get
             {
                 ForwardSession res = new ForwardSession();
-                res.PacketLogged += _logger_EstablishConnection2 ?? (_logger_EstablishConnection2 = new PacketLogHandler(PacketTrace.WritePacket));
+                res.PacketLog += _logger_EstablishConnection2 ?? (_logger_EstablishConnection2 = new PacketLogHandler(PacketTrace.WritePacket));
                 res.PortReplaced += new ReplacePortHandler(device_PortReplaced);
 
                 // The secondary channel sits one port above the main service port, e.g. service

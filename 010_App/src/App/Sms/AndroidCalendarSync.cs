@@ -88,12 +88,12 @@ namespace App.Sms
         {
             switch (purpose) 
 	        {
-                case PurposeOfPrepareSave.AnotherSyncHostDataExists:
+                case PurposeOfPrepareSave.Add:
                     return new DummyAsyncTask(true, completed, userState);
-                case PurposeOfPrepareSave.MobileDataExists:
+                case PurposeOfPrepareSave.Change:
                     // Data already loaded completes at once; otherwise a full Load runs first.
                     return SyncState == SyncState.completed ? new DummyAsyncTask(true, completed, userState) : Load(completed, userState);
-                case PurposeOfPrepareSave.OverWriteAll:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("purpose");

@@ -45,7 +45,7 @@ namespace App.Sms
             _statPlaylist = new StatItem();
 			_statBooks = new StatItem();
 
-			_device.Session.iqProtocol.AddHandler(PacketFactory.GetPacketTag(IQResponsePacket.RESPONSE_STATISTICS),
+			_device.Session.PacketDispatcher2.AddHandler(PacketFactory.GetPacketTag(IQResponsePacket.RESPONSE_STATISTICS),
 				new ReceivePacketHandler(Statistics_ResponseReceived));
         }
 
@@ -131,6 +131,11 @@ namespace App.Sms
         public SyncState SyncState { get { return _syncstate; } }
 
 		public int SyncVersion { get { return _syncVersion; } }
+
+		public MobileSyncMethods SupportSyncMethods
+		{
+		    get { return MobileSyncMethods.Load; }
+		}
 
 		public MobileSyncSupports SyncSupports
 		{

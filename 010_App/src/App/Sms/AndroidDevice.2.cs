@@ -5,7 +5,6 @@ using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using ZALRELIN.Common;
-using ZALRELIN.Data;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
 using ZALRELIN.Device.Android.Protocols;
@@ -56,7 +55,7 @@ namespace App.Sms
 				// versionCode is the installed helper's code on the device; the package is
 				// reinstalled only when the fetched one is strictly newer, so an equal version is
 				// left alone.
-				bool ao = AdbHelper.GetPackageVersion(null, device.DeviceInfo.Serial, config.DaemonName, out var _, out var versionCode);
+				bool ao = AdbHelper.GetPackageVersion(null, device.DeviceInfo.PhysicalSerial, config.DaemonName, out var _, out var versionCode);
 				if (updateTask.LatestPackage.VersionCode > versionCode)
 				{
 					logCollector.SetDataValue("InstallResult", "卸载原版本");
@@ -68,7 +67,7 @@ namespace App.Sms
 					{
 						// Uninstalls by the connection's PSN and the daemon name from the same
 						// config used for the version check.
-						AppUninstallTask uninstallTask = new AppUninstallTask(device.Connection.DeviceInfo.PSN, config.DaemonName, AndroidAppUninstallOptions.none, null, null);
+						AppUninstallTask uninstallTask = new AppUninstallTask(device.Connection.DeviceInfo.PSN, config.DaemonName, AppUninstallOptions.None, null, null);
 						if (ExecuteTask(uninstallTask))
 						{
 							flag = InstallPackage(updateTask.LatestPackage.FilePath);
@@ -94,7 +93,7 @@ namespace App.Sms
 		private bool InstallPackage(string packagePath)
 		{
 			// The system and force flags are combined; both retries use the same options.
-			AsyncTask installTask = device.DaemonManager.InstallApp(packagePath, AppInstallOptions.system | AppInstallOptions.force, null, null);
+			AsyncTask installTask = device.DaemonManager.CreateInstallTask(packagePath, AppInstallOptions.System | AppInstallOptions.ForceOverwrite, null, null);
 			return ExecuteTask(installTask);
 		}
 	}

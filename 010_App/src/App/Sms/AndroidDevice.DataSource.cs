@@ -59,7 +59,7 @@ namespace App.Sms
                 new Packets.IQQuery(EmbeddedStrings.DecodeString(2880))
                 );
 
-            IIQAsyncResult result = device.Session.BeginSendIQ(
+            IIQAsyncResult result = device.Session.SendAsync(
                 packet,
                 new Packets.IQResponseEventHandler(Load_GotVersion),
                 completed,
@@ -184,7 +184,7 @@ namespace App.Sms
             if (source != null)
             {
                 exec = AndroidAppHelper.InstallApp(device.Connection.DeviceInfo.PSN, source,
-                    options.StorageMedia, options, completed, userState);
+                    AppInstallMedia.Auto, options, completed, userState);
             }
             else
             {
@@ -280,6 +280,15 @@ namespace App.Sms
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Forwards the agent's port on the phone to the same port here.
+        /// </summary>
+        public bool forwardPort(IAsyncTaskExecution task)
+        {
+            int port = ConnectorConfig.ServicePort;
+            return device.Connection.Forward(task, ref port, ConnectorConfig.ServicePort);
         }
 
         public string PackageName
@@ -428,6 +437,11 @@ namespace App.Sms
         public int SyncVersion
         {
             get { return syncVersion; }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
         }
 
         public MobileSyncSupports SyncSupports

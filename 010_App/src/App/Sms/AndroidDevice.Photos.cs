@@ -1,4 +1,5 @@
 using System;
+using DORLAVIO.Localization;
 using System.IO;
 using System.Drawing;
 
@@ -26,7 +27,7 @@ namespace App.Sms
             base.OnItemCommited(e);
 
             // Each committed item raises the version kept by the manager's photo list.
-            int version = ((DataItemListInternal)_folder.Manager._photoInternal).IncVersion();
+            int version = ((DataItemListInternal)_folder.Manager.FolderList).IncVersion();
         }
 
         public IPhoto Add(string destFileName)
@@ -248,7 +249,7 @@ namespace App.Sms
                         ErrorCode = (int)exp.ErrorCode;
                         ErrorText = exp.Message;
 
-                        System.Diagnostics.Trace.WriteLine(LoaderManager.GetInstance().GetStringS("message.Failed") + ErrorText);
+                        System.Diagnostics.Trace.WriteLine(ML.GetText("message.Failed", "message.Failed") + ErrorText);
                     }
                 }
                 catch (Exception exp)
@@ -258,7 +259,7 @@ namespace App.Sms
                         Error = exp;
                         ErrorText = exp.Message;
 
-                        System.Diagnostics.Trace.WriteLine(LoaderManager.GetInstance().GetStringS("message.Failed") + ErrorText);
+                        System.Diagnostics.Trace.WriteLine(ML.GetText("message.Failed", "message.Failed") + ErrorText);
                     }
                 }
             }
@@ -516,7 +517,7 @@ namespace App.Sms
                         ErrorCode = (int)exp.ErrorCode;
                         ErrorText = exp.Message;
 
-                        System.Diagnostics.Trace.WriteLine(LoaderManager.GetInstance().GetStringS("message.Failed") + ErrorText);
+                        System.Diagnostics.Trace.WriteLine(ML.GetText("message.Failed", "message.Failed") + ErrorText);
 
                         MarkFailed();
                     }
@@ -527,7 +528,7 @@ namespace App.Sms
                     {
                         ErrorText = exp.Message;
 
-                        System.Diagnostics.Trace.WriteLine(LoaderManager.GetInstance().GetStringS("message.Failed") + ErrorText);
+                        System.Diagnostics.Trace.WriteLine(ML.GetText("message.Failed", "message.Failed") + ErrorText);
 
                         MarkFailed();
                     }

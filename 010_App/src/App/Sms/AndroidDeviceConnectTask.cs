@@ -2,20 +2,12 @@ using System;
 using System.Diagnostics;
 
 using ZALRELIN;
-using ZALRELIN.Client.Commands;
-using ZALRELIN.Client.Commands.Info;
-using ZALRELIN.CommandTransfer;
 using ZALRELIN.Common;
 using ZALRELIN.Common.DataCollect.DriverConnect;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
-using ZALRELIN.Device.Android.ApkDecoder;
-using ZALRELIN.Device.Android.Ocsp;
 using ZALRELIN.Device.Connection;
-using ZALRELIN.Device.Encoders;
-using ZALRELIN.Device.Framework;
-using ZALRELIN.Device.Scheduling;
 
 namespace App.Sms
 {
@@ -118,7 +110,7 @@ namespace App.Sms
                                 LogMessage("客户端发起Daemon报文通道连接已超时，投递刷新Daemon安装包请求", LogLevel.Debug);
                                 //执行刷新Daemon操作
                                 bool isCancelled = this.OnStepChanging("Message_StepPeparingDaemon", TaskStep.Step50);
-                                this.myDevice.DaemonManager.RefreshPackageOnDeviceAsync(this);
+                                this.myDevice.DaemonManager.CheckUpdateDaemon(null, null);
                                 // Cleared right away so one failed round asks for only one package
                                 // refresh.
                                 isNeedExecuteRefreshApp = false;
@@ -164,7 +156,7 @@ namespace App.Sms
                                     }
 
                                     //获取和设备通讯协议版本
-                                    bool protocolAccord = this.ExecuteTask(this.myDevice.DaemonManager.QueryProtocolVersionAsync(null, null), 0.0);
+                                    bool protocolAccord = this.ExecuteTask(this.myDevice.DaemonManager.Load(null, null), 0.0);
                                     if (protocolAccord)
                                     {
                                         continue;
@@ -225,7 +217,7 @@ namespace App.Sms
                                 {
                                     LogMessage("客户端发起Daemon报文通道连接已超时，投递卸载Daemon安装包请求", LogLevel.Warn);
                                     hasLoggedRefreshAppMsg = true;
-                                    ExecuteTask(this.myDevice.DaemonManager.UnInstallPackageAsync(AppUninstallOptions.Default,null,null), 0.0);
+                                    ExecuteTask(this.myDevice.DaemonManager.CreateUninstallTask(AppUninstallOptions.Default,null,null), 0.0);
                                     if (!InstallDaemonApp())
                                     {
                                         break;
@@ -324,7 +316,7 @@ namespace App.Sms
         {
             //用来处理重新安装后连接被拒绝
             isReLauch = true;
-            AsyncTask asyncTask = this.myDevice.DaemonManager.InstallPackageAsync(string.Empty, AppInstallOptions.Default | AppInstallOptions.Daemon, null, null);
+            AsyncTask asyncTask = this.myDevice.DaemonManager.CreateInstallTask(string.Empty, AppInstallOptions.Default | AppInstallOptions.Daemon, null, null);
             bool success = this.ExecuteTask(asyncTask, "Message_StepPeparingDaemon", TaskStep.Step30, 0.0);
 
             IDeviceNodeInfo nodeInfoMsg = null;
@@ -332,18 +324,18 @@ namespace App.Sms
             // second attempt through the nodeInfoMsg null check.
             if (this.myDevice.Connection.Mode == DeviceConnectionMode.Plugin)
             {
-                nodeInfoMsg = this.myDevice.DeviceInfo.NodeInfo;
-                ZALRELIN.Device.Connection.ConnectionDataCollector.SetStepInfo(nodeInfoMsg, ConnectionDataCollectorKeys.DaemonDeployResult.ToString(), asyncTask.ErrorCode, this.myDevice.DaemonManager.PackageInfo.PackageName + "  "+ asyncTask.ErrorText);
+                nodeInfoMsg = ((IUSBDeviceBaseInfo)this.myDevice.Connection.DeviceInfo).DeviceNode;
+                ZALRELIN.Device.Connection.ConnectionDataCollector.SetStepInfo(nodeInfoMsg, ConnectionDataCollectorKeys.DaemonDeployResult.ToString(), asyncTask.ErrorCode, this.myDevice.DaemonManager.PackageName + "  "+ asyncTask.ErrorText);
             }
             //说明已经安装
             if (asyncTask.ErrorCode == 8)
             {
                 Sleep(3000);
-                asyncTask = this.myDevice.DaemonManager.InstallPackageAsync(string.Empty, AppInstallOptions.Default | AppInstallOptions.Daemon, null, null);
+                asyncTask = this.myDevice.DaemonManager.CreateInstallTask(string.Empty, AppInstallOptions.Default | AppInstallOptions.Daemon, null, null);
                 success = this.ExecuteTask(asyncTask, "Message_StepPeparingDaemon", TaskStep.Step30, 0.0);
                 if (nodeInfoMsg != null)
                 {
-                    ZALRELIN.Device.Connection.ConnectionDataCollector.SetStepInfo(nodeInfoMsg, ConnectionDataCollectorKeys.DaemonDeployResult.ToString(), asyncTask.ErrorCode, this.myDevice.DaemonManager.PackageInfo.PackageName + "  " + asyncTask.ErrorText);
+                    ZALRELIN.Device.Connection.ConnectionDataCollector.SetStepInfo(nodeInfoMsg, ConnectionDataCollectorKeys.DaemonDeployResult.ToString(), asyncTask.ErrorCode, this.myDevice.DaemonManager.PackageName + "  " + asyncTask.ErrorText);
                 }
             }
             return success;
@@ -408,7 +400,7 @@ namespace App.Sms
         private bool TryConnectDaemon(IUSBDeviceConnection myConnection, IDeviceBaseInfo devinceInfo)
         {
             this.OnStepChanging("Message_StepConnectDaemonAsync", TaskStep.Step60);
-            bool isAccept = myDevice.SessionMgr.ConnectDaemonAsync(this,devinceInfo.PSN);//连接Daemon服务
+            bool isAccept = myDevice.SessionMgr.ForwardWithId(this,devinceInfo.PSN);//连接Daemon服务
 
             if (myConnection != null)
             {
@@ -421,7 +413,7 @@ namespace App.Sms
                 for (int i = 0; i <= 2 && !this.IsCancelled; i++)
                 {
                     Sleep(1000);
-                    isAccept = myDevice.SessionMgr.ConnectDaemonAsync(this,devinceInfo.PSN);//连接Daemon服务
+                    isAccept = myDevice.SessionMgr.ForwardWithId(this,devinceInfo.PSN);//连接Daemon服务
                     if (isAccept)
                     {
                         if (myConnection != null)
@@ -470,7 +462,7 @@ namespace App.Sms
 
                     // Agent support is decided from daemon readiness before the status is set to
                     // Ready.
-                    myDevice.SessionMgr.allowAgentSupported = myDevice.DaemonManager.IsDaemonReady;
+                    myDevice.SessionMgr.allowAgentSupported = myDevice.IsDaemonReady;
                     this.status = DeviceConnectionStatus.Ready;
                     isCancelled = this.OnStepChanging("Message_StepRefreshDevice", TaskStep.Step200);
                     flag = true;

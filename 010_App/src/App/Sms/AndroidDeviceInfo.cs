@@ -78,28 +78,28 @@ namespace App.Sms
         /// These keys are filled with empty strings up front so that later writes through the
         /// indexer find an entry already there.
         /// </summary>
-        protected override void AddDefaultEntries()
+        protected override void InternalInitialize()
         {
-            this.Info.Add("magicString", string.Empty);
-            this.Info.Add("containsChinese", string.Empty);
-            this.Info.Add("SDCard AvailableMemory", string.Empty);
-            this.Info.Add("SDCard Capacity", string.Empty);
-            this.Info.Add("IPAddress", string.Empty);
-            this.Info.Add("Processor", string.Empty);
-            this.Info.Add("MemoryCapacity", string.Empty);
-            this.Info.Add("Available Memory", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_NAME", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_VERSION", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_ID", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_BUILD", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_SOLUTION_VERSION", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_HOMEPAGE", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_MANUAL_DOWNLOAD", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_UPGRADE_DESCRIPTION", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_UPGRADE_INFOMATION", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_UPGRADE_APK_URL", string.Empty);
-            this.Info.Add("VELLEVIK_ANDROID_OS_VERSION", string.Empty);
-            this.Info.Add("VELLEVIK_PRODUCT_UPGRADE_FORCE", string.Empty);
+            this.myDict.Add("magicString", string.Empty);
+            this.myDict.Add("containsChinese", string.Empty);
+            this.myDict.Add("SDCard AvailableMemory", string.Empty);
+            this.myDict.Add("SDCard Capacity", string.Empty);
+            this.myDict.Add("IPAddress", string.Empty);
+            this.myDict.Add("Processor", string.Empty);
+            this.myDict.Add("MemoryCapacity", string.Empty);
+            this.myDict.Add("Available Memory", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_NAME", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_VERSION", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_ID", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_BUILD", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_SOLUTION_VERSION", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_HOMEPAGE", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_MANUAL_DOWNLOAD", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_UPGRADE_DESCRIPTION", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_UPGRADE_INFOMATION", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_UPGRADE_APK_URL", string.Empty);
+            this.myDict.Add("VELLEVIK_ANDROID_OS_VERSION", string.Empty);
+            this.myDict.Add("VELLEVIK_PRODUCT_UPGRADE_FORCE", string.Empty);
         }
 
         /// <summary>
@@ -108,9 +108,9 @@ namespace App.Sms
         /// </summary>
         private void InitBroadCast()
         {
-            _Device.Session.ReceivePacketMgr.AddHandler(BatteryAction.notify, new ReceivePacketHandler(BatteryNotify));
-            _Device.Session.ReceivePacketMgr.AddHandler(ScreenAction.notify, new ReceivePacketHandler(ScreenNotify));
-            _Device.Session.ReceivePacketMgr.AddHandler(NotifyAction.isrunning, new ReceivePacketHandler(IsNotifyRuning));
+            _Device.Session.PacketDispatcher2.AddHandler(BatteryAction.notify, new ReceivePacketHandler(BatteryNotify));
+            _Device.Session.PacketDispatcher2.AddHandler(ScreenAction.notify, new ReceivePacketHandler(ScreenNotify));
+            _Device.Session.PacketDispatcher2.AddHandler(NotifyAction.isrunning, new ReceivePacketHandler(IsNotifyRuning));
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace App.Sms
                 // The wire value is shifted down by one before the cast, so a device status of 1
                 // maps to the first BatteryStatusType member; this runs even when the level below
                 // fails to parse.
-                BatteryStatusType status = (BatteryStatusType)(body.item.batterystatus - 1);
+                BatteryStatus status = (BatteryStatus)(body.item.batterystatus - 1);
                 BatteryStatus = status;
 
                 if (string.IsNullOrEmpty(level) == false)
@@ -186,7 +186,7 @@ namespace App.Sms
                     if (int.TryParse(level.TrimEnd('%'), out value))
                     {
                         this.BatteryLevel = level;
-                        this.OnBatteryLevelChanged(new BatteryNotifyEventArgs((BatteryNotifyType)body.item.batterystate, status, value));
+                        this.OnBatteryNotification(new BatteryNotifyEventArgs((BatteryNotifyType)body.item.batterystate, status, value));
                     }
                 }
             }
@@ -195,7 +195,7 @@ namespace App.Sms
         public override IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
             this.SyncState = ZALRELIN.Device.SyncState.Receiveing;
-            return _Device.Session.ExcuteTask(new IQPacket(IQPacketType.get, new IQQuery(IQQuery.DeviceInfoQuery)),
+            return _Device.Session.SendAsync(new IQPacket(IQPacketType.get, new IQQuery(IQQuery.DeviceInfoQuery)),
                 new IQResponseEventHandler(
                 (sender, e) =>
                 {
@@ -209,7 +209,7 @@ namespace App.Sms
                             var brand = DataConverter.CapitalizeFirst(device.brand);
                             this.Brand = brand;
                             string manufacturer = this.Manufacturer;
-                            if (this.DeviceIDs == null || !this.DeviceIDs.ManufacturerDetected)
+                            if (this.baseInfo == null || !this.baseInfo.ManufacturerDetected)
                             {
                                 // One manufacturer string is ignored by name, and the value
                                 // already held is kept in its place.
@@ -224,7 +224,7 @@ namespace App.Sms
                             // The model from the daemon is used only when no WPD name is known for
                             // the USB device, so a name already read from Windows Portable Devices
                             // is kept.
-                            if (this.DeviceIDs == null || !(this.DeviceIDs is IUSBDeviceBaseInfo) || !(this.DeviceIDs as IUSBDeviceBaseInfo).HasWpdName)
+                            if (this.baseInfo == null || !(this.baseInfo is IUSBDeviceBaseInfo) || !(this.baseInfo as IUSBDeviceBaseInfo).HasWpdName)
                             {
                                 var model = device.model;
                                 if (model != null)
@@ -313,13 +313,13 @@ namespace App.Sms
 
                             this.DaemonVersion = _Device.DaemonManager.Version;
 
-                            this.Info["device.name"] = _Device.DaemonManager.PreInitInfo.Address;
+                            this.myDict["device.name"] = _Device.Connection.DeviceInfo.Address;
 
                             string timeZone = null;
                             // The time zone comes from an ADB property read with a 20000 ms
                             // timeout, not from the daemon reply; a failed read or an empty value
                             // both fall back to "Pacific Time".
-                            if (AdbHelper.GetDeviceProp(null, this.PhysicalSerial, "persist.sys.timezone", 20000, ref timeZone))
+                            if (AdbHelper.GetDeviceProp(null, this.PhysicalSerial, "persist.sys.timezone", 20000, out timeZone))
                             {
                                 if (string.IsNullOrEmpty(timeZone) == false)
                                 {
@@ -400,7 +400,7 @@ namespace App.Sms
                             // response without one still ends as Received.
                             this.SyncVersion++;
 
-                            this.OnLoaded(e);
+                            this.OnChanged(e);
                         }
                     }
                     else
@@ -412,7 +412,7 @@ namespace App.Sms
                     // SyncCompletedHandler and then through the caller's callback when one came in
                     // as user state.
                     SyncCompletedEventArgs args = e.ToSyncCompletedEventArgs(_Device, this);
-                    this.SyncCompletedHandler(args);
+                    this.OnLoaded(args);
                     if ((e.UserState is SyncCompletedHandler))
                     {
                         ((SyncCompletedHandler)e.UserState)(this, args);
@@ -631,26 +631,26 @@ namespace App.Sms
             }
             set
             {
-                this.Info["VELLEVIK_MAC_ADDRESS"] = value;
+                this.myDict["VELLEVIK_MAC_ADDRESS"] = value;
             }
         }
 
         public string Processor
         {
             get { return GetDictString("Processor", string.Empty); }
-            set { this.Info["Processor"] = value; }
+            set { this.myDict["Processor"] = value; }
         }
 
         public string MemoryCapacity
         {
             get { return GetDictString("MemoryCapacity", string.Empty); }
-            set { this.Info["MemoryCapacity"] = value; }
+            set { this.myDict["MemoryCapacity"] = value; }
         }
 
         public string AvailableMemory
         {
             get { return GetDictString("Available Memory", string.Empty); }
-            set { this.Info["Available Memory"] = value; }
+            set { this.myDict["Available Memory"] = value; }
         }
 
         /// <summary>
@@ -660,7 +660,7 @@ namespace App.Sms
         public string DaemonVersion
         {
             get { return GetDictString("VELLEVIK_ANDROID_OS_VERSION", string.Empty); }
-            set { this.Info["VELLEVIK_ANDROID_OS_VERSION"] = value; }
+            set { this.myDict["VELLEVIK_ANDROID_OS_VERSION"] = value; }
         }
 
         public bool Haspermanent
@@ -683,7 +683,7 @@ namespace App.Sms
 
         public IAsyncTask CheckScreenRotation(SyncCompletedHandler completed, object userState)
         {
-            return _Device.Session.ExcuteTask(
+            return _Device.Session.SendAsync(
                 new IQPacket(IQPacketType.get, new DeviceInfoQuery(MediaAction.screen)),
                 new IQResponseEventHandler(
                     (sender, e) =>
@@ -703,7 +703,7 @@ namespace App.Sms
 
         public IAsyncTask CheckNotifySevice(SyncCompletedHandler completed, object userState)
         {
-            return _Device.Session.ExcuteTask(
+            return _Device.Session.SendAsync(
                 new IQPacket(IQPacketType.get, new NotifyQuery(NotifyAction.isrunning)),
                 new IQResponseEventHandler(
                     (sender, e) =>
@@ -720,7 +720,7 @@ namespace App.Sms
         {
             // No response handler is passed, so only the caller's completion callback sees the
             // result.
-            return _Device.Session.ExcuteTask(new IQPacket(IQPacketType.get, new NotifyQuery(NotifyAction.appjump)), (IQResponseEventHandler)null, completed, userState);
+            return _Device.Session.SendAsync(new IQPacket(IQPacketType.get, new NotifyQuery(NotifyAction.appjump)), (IQResponseEventHandler)null, completed, userState);
         }
 
         #region IAndroidDeviceInfo 成员

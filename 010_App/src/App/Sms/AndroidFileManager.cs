@@ -173,7 +173,7 @@ namespace App.Sms
 		{
 			if (string.IsNullOrEmpty(fileName))
 			{
-				return MediaType.None;
+				return MediaType.Unknown;
 			}
 			// Compared after trimming the leading dot and upper-casing, so the lists hold bare
 			// upper-case extensions. A name with no extension yields an empty string and falls
@@ -209,7 +209,7 @@ namespace App.Sms
 			{
 				return MediaType.Audio;
 			}
-			return MediaType.None;
+			return MediaType.Unknown;
 		}
 
 		public IAsyncTask CreateThumbnail(int index, Size resolution, string path, IStreamStorage storage, MediaType mediaType, SyncCompletedHandler completed, object userState)
@@ -252,7 +252,7 @@ namespace App.Sms
 		public IAsyncTask MoveFile(string srcFileName, string destFileName, bool copy, SyncCompletedHandler completed, object userState)
 		{
 			// One packet serves both operations; the copy flag selects Copy or Move.
-			return device.Session.SendPacket(new IQPacket(IQPacketType.set, new CopyFileQuery(copy ? FileAction.Copy : FileAction.Move, srcFileName, destFileName)), completed, userState);
+			return device.Session.SendAsync(new IQPacket(IQPacketType.set, new CopyFileQuery(copy ? FileAction.copy : FileAction.move, srcFileName, destFileName)), completed, userState);
 		}
 
 		public bool Exists(string path)

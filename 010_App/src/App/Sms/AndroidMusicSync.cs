@@ -150,9 +150,9 @@ namespace App.Sms
         {
             switch (purpose)
             {
-                case PurposeOfPrepareSave.Import:
+                case PurposeOfPrepareSave.Add:
                     return new DummyAsyncTask(true, completed, userState);
-                case PurposeOfPrepareSave.Export:
+                case PurposeOfPrepareSave.Change:
                     // Export needs a full track list. A finished load is reused; otherwise a fresh
                     // load runs first.
                     if (this.SyncState == SyncState.Done)
@@ -413,7 +413,7 @@ namespace App.Sms
         {
             get
             {
-                return ZALRELIN.Conversion.EPEncodeParams.BuildAudioEncodeParams(AudioEncodeFormat.Audio);
+                return ZALRELIN.Conversion.EPEncodeParams.BuildAudioEncodeParams(App.Embedded.PlatformKind.Android);
             }
         }
 
@@ -423,7 +423,7 @@ namespace App.Sms
 
         public MediaCapacitability Capacitabilities
         {
-            get { return MediaCapacitability.Enable | MediaCapacitability.External | MediaCapacitability.Internal; }
+            get { return MediaCapacitability.Enable | MediaCapacitability.Location; }
         }
 
         #endregion

@@ -4,7 +4,6 @@ namespace App.Sms
     using ZALRELIN.Common;
     using ZALRELIN.Device;
     using ZALRELIN.Device.Android;
-    using ZALRELIN.Tasks.Application;
 
     internal class AppInstallTask2 : AsyncTask
     {
@@ -80,7 +79,7 @@ namespace App.Sms
                     {
                         base.OnStepChanging(EmbeddedStrings.DecodeString(10451), TaskStep.Step70);
                         AppItem item = (AppItem) device.AppManager.Applications.Add(this.manager.FallbackPackage.FilePath);
-                        IAsyncTask putTask = item.Put(new FileSource(this.manager.FallbackPackage.FilePath), AppInstallMedia.Default, AppInstallOptions.AllowDowngrade, new SyncCompletedHandler(this.manager.OnInstallCompleted), null);
+                        IAsyncTask putTask = item.Put(new FileSource(this.manager.FallbackPackage.FilePath), AppInstallMedia.Auto, AppInstallOptions.AllowDowngrade, new SyncCompletedHandler(this.manager.OnInstallCompleted), null);
                         if (putTask != null)
                         {
                             bool installed = base.WaitTaskDone(putTask);
@@ -93,7 +92,7 @@ namespace App.Sms
                                     {
                                         base.OnStepChanging(EmbeddedStrings.DecodeString(2893), TaskStep.Step90);
                                     }
-                                    if (!device.Session.c63001a99f5073c0353b2a22be5692ce5)
+                                    if (!device.Session.IsConnected)
                                     {
                                         installed = false;
                                         break;

@@ -117,20 +117,20 @@ namespace App.Sms
                     }
                     if (node.issystem != 0)
                     {
-                        this.AppAttributes2 |= AppAttributes.System;
+                        this.AppAttributes2 |= AppAttributes.IsSystem;
                     }
                     if (node.isrunning != 0)
                     {
-                        this.AppAttributes2 |= AppAttributes.Running;
+                        this.AppAttributes2 |= AppAttributes.IsRunning;
                     }
                     // The logic is inverted here: a zero iscanmove sets MoveNotAllowed.
                     if (node.iscanmove == 0)
                     {
-                        this.AppAttributes2 |= AppAttributes.MoveNotAllowed;
+                        this.AppAttributes2 |= AppAttributes.CanntMove;
                     }
                     if (node.isbootapp != 0)
                     {
-                        this.AppAttributes2 |= AppAttributes.Boot;
+                        this.AppAttributes2 |= AppAttributes.IsBoot;
                     }
                     this.IsExtStorage = (node.isextstorage != 0);
                     // Permissions are rebuilt on every load; empty entries from separators such as
@@ -148,7 +148,7 @@ namespace App.Sms
                             string permission = permissions[i];
                             if (!string.IsNullOrEmpty(permission))
                             {
-                                string description = ML.GetText(permission);
+                                string description = ML.GetText(permission, permission);
                                 try
                                 {
                                     this.Permissions2.Add(permission, description);
@@ -224,7 +224,7 @@ namespace App.Sms
                 '.'
             });
             this.Record.AddedTime3 = DateTime.Now;
-            this.m_MediaAttributes = MediaAttributes.Pending;
+            this.m_MediaAttributes = MediaAttributes.NewAdded;
         }
         public AppItem(AppManager manager, AppResponse.AppNode node)
         {
@@ -251,7 +251,7 @@ namespace App.Sms
         public IAsyncTask MovePlace(AppInstallMedia destMedia, SyncCompletedHandler completed, object userState)
         {
             this.m_MediaAttributes |= MediaAttributes.Busy;
-            this.m_MediaAttributes |= MediaAttributes.MovePending;
+            this.m_MediaAttributes |= MediaAttributes.IsMovingPlace;
             IDaemonManager daemonManager = this.m_Manager.Device.DaemonManager;
             bool hasWriteOperate = this.m_Manager.Device.DeviceInfo.HasRoot && daemonManager != null && daemonManager.HasRootPower;
             IAsyncTask result;
@@ -274,7 +274,7 @@ namespace App.Sms
         private void OnMoveResponse(object sender, IQResponseEventArgs e)
         {
             this.m_MediaAttributes &= ~MediaAttributes.Busy;
-            this.m_MediaAttributes &= ~MediaAttributes.MovePending;
+            this.m_MediaAttributes &= ~MediaAttributes.IsMovingPlace;
             if (e.State == IQResponseType.response)
             {
                 InstallAppResponse responseInfo = e.GetResponse<InstallAppResponse>();
@@ -302,7 +302,7 @@ namespace App.Sms
             if (this.m_Manager.Device.Connection.IsSupportADB)
             {
                 SyncCompletedHandler wrap = (SyncCompletedHandler)Delegate.Combine(new SyncCompletedHandler(this.OnAdbInstallCompleted), completed);
-                return AndroidAppHelper.InstallApp(this.m_Manager.Device.DeviceInfo.PSN, source, installMedia, options, wrap, userState);
+                return AndroidAppHelper.InstallApp(this.m_Manager.Device.DeviceInfo.PhysicalSerial, source, installMedia, options, wrap, userState);
             }
             string directoryName = this.GetInstallDirectory(this.m_Manager.Device.IsStorageExists);
             string name = IStreamSourceHelper.GetFileName(source);
@@ -320,7 +320,7 @@ namespace App.Sms
             // This task is only completed through CompleteInstallTask, so WaitTask blocks until
             // the helper service reports the install through NotifyInstallCompleted.
             this.m_WiFiInstallTask = new AsyncTask(new AsyncTaskWorkCallback(this.WaitForTask), null);
-            return this.m_Manager.Device.FileManager.PutStreamToLocation(preferredPath, source, installMedia, syncCompletedHandler, userState);
+            return this.m_Manager.Device.FileManager.PutStreamToLocation(preferredPath, source, (AppInstallLocation)installMedia, syncCompletedHandler, userState);
         }
         private bool WaitForTask(AsyncTask sender, object userArg)
         {
@@ -329,7 +329,7 @@ namespace App.Sms
         private void OnMoveCompleted(object sender, SyncCompletedEventArgs e)
         {
             this.m_MediaAttributes &= ~MediaAttributes.Busy;
-            this.m_MediaAttributes &= ~MediaAttributes.MovePending;
+            this.m_MediaAttributes &= ~MediaAttributes.IsMovingPlace;
             if (e.Result == SyncResult.Success)
             {
                 // The refresh is waited on without a timeout, so this handler blocks until the
@@ -342,7 +342,7 @@ namespace App.Sms
         {
             // Pending and Busy are cleared before the result is checked, so a failed install also
             // leaves the item idle.
-            this.m_MediaAttributes &= ~MediaAttributes.Pending;
+            this.m_MediaAttributes &= ~MediaAttributes.NewAdded;
             this.m_MediaAttributes &= ~MediaAttributes.Busy;
             if (e.Result == SyncResult.Success)
             {
@@ -385,8 +385,8 @@ namespace App.Sms
         }
         private string GetInstallDirectory(bool isExternalPerference)
         {
-            string internalPath = this.m_Manager.Device.StorageInfos.InternalPath;
-            string externalPath = this.m_Manager.Device.StorageInfos.ExternalPath;
+            string internalPath = this.m_Manager.Device.StorageInfos.MemoryPath;
+            string externalPath = this.m_Manager.Device.StorageInfos.Card.RootPath;
             string result;
             if (isExternalPerference)
             {
@@ -411,7 +411,7 @@ namespace App.Sms
         private void OnUploadCompleted(object sender, SyncCompletedEventArgs e)
         {
             AppInstallTask installTask = (AppInstallTask)sender;
-            this.m_MediaAttributes &= ~MediaAttributes.Pending;
+            this.m_MediaAttributes &= ~MediaAttributes.NewAdded;
             this.m_MediaAttributes &= ~MediaAttributes.Busy;
             if (e.Result == SyncResult.Success)
             {
@@ -560,7 +560,7 @@ namespace App.Sms
         }
         internal void ClearPending()
         {
-            this.m_MediaAttributes &= ~MediaAttributes.Pending;
+            this.m_MediaAttributes &= ~MediaAttributes.NewAdded;
         }
         public PageReadTask CreateSaveTask(SyncItemCompletedHandler callback, object userState)
         {
@@ -569,7 +569,7 @@ namespace App.Sms
             {
                 // An item still pending was never installed on the phone, so deleting it only
                 // needs the local change accepted and no request is sent.
-                if ((this.m_MediaAttributes & MediaAttributes.Pending) == MediaAttributes.Pending)
+                if ((this.m_MediaAttributes & MediaAttributes.NewAdded) == MediaAttributes.NewAdded)
                 {
                     this.AcceptChanges();
                 }
@@ -585,7 +585,7 @@ namespace App.Sms
                         IQPacket requestPacket = new IQPacket(IQPacketType.set, new AppInfoQuery(MediaAction.remove, this.PackageName));
                         return new SyncItemTask(requestPacket, new IQResponseEventHandler(this.OnDeleteResponse), callback, userState, this, SyncItemAction.Delete);
                     }
-                    return new AppUninstallAction(this, this.m_Manager.Device.DeviceInfo.PSN, this.PackageName, AndroidAppUninstallOptions.Default, callback, userState);
+                    return new AppUninstallAction(this, this.m_Manager.Device.DeviceInfo.PhysicalSerial, this.PackageName, AppUninstallOptions.Default, callback, userState);
                 }
             }
             return null;
@@ -776,21 +776,21 @@ namespace App.Sms
         {
             get
             {
-                return (this.AppAttributes & AppAttributes.System) == AppAttributes.System;
+                return (this.AppAttributes & AppAttributes.IsSystem) == AppAttributes.IsSystem;
             }
         }
         public bool IsMoveLocked
         {
             get
             {
-                return (this.AppAttributes & AppAttributes.MoveNotAllowed) == AppAttributes.MoveNotAllowed;
+                return (this.AppAttributes & AppAttributes.CanntMove) == AppAttributes.CanntMove;
             }
         }
         public bool IsBoot
         {
             get
             {
-                return (this.AppAttributes & AppAttributes.Boot) == AppAttributes.Boot;
+                return (this.AppAttributes & AppAttributes.IsBoot) == AppAttributes.IsBoot;
             }
             // Clearing Boot rebuilds the flags from the System, CanUninstall, Running and
             // MoveNotAllowed bits, which has the effect of dropping only Boot.
@@ -798,14 +798,14 @@ namespace App.Sms
             {
                 if (value)
                 {
-                    this.Record.AppAttributes2 |= AppAttributes.Boot;
+                    this.Record.AppAttributes2 |= AppAttributes.IsBoot;
                 }
                 else
                 {
                     AppAttributes appAttributes = AppAttributes.None;
                     if (this.IsSystem)
                     {
-                        appAttributes |= AppAttributes.System;
+                        appAttributes |= AppAttributes.IsSystem;
                     }
                     if (this.IsTrustedPackage)
                     {
@@ -813,11 +813,11 @@ namespace App.Sms
                     }
                     if (this.IsRunning)
                     {
-                        appAttributes |= AppAttributes.Running;
+                        appAttributes |= AppAttributes.IsRunning;
                     }
                     if (this.IsMoveLocked)
                     {
-                        appAttributes |= AppAttributes.MoveNotAllowed;
+                        appAttributes |= AppAttributes.CanntMove;
                     }
                     this.Record.AppAttributes2 = appAttributes;
                 }
@@ -834,7 +834,7 @@ namespace App.Sms
         {
             get
             {
-                return (this.AppAttributes & AppAttributes.Running) == AppAttributes.Running;
+                return (this.AppAttributes & AppAttributes.IsRunning) == AppAttributes.IsRunning;
             }
         }
         public MediaType MediaType
@@ -858,17 +858,17 @@ namespace App.Sms
                 // Host maps to Internal and RemovableMedia to External; any other value is
                 // Unknown.
                 AppInstallMedia current = this.InstallMedia;
-                if (current != AppInstallMedia.Host)
+                if (current != AppInstallMedia.Memory)
                 {
-                    if (current == AppInstallMedia.RemovableMedia)
+                    if (current == AppInstallMedia.SD)
                     {
-                        return StoreMedium.External;
+                        return StoreMedium.SDCard;
                     }
                     return StoreMedium.Unknown;
                 }
                 else
                 {
-                    return StoreMedium.Internal;
+                    return StoreMedium.Memory;
                 }
             }
         }
@@ -879,13 +879,13 @@ namespace App.Sms
                 bool mediaInstall = this.Record.IsExtStorage;
                 if (mediaInstall)
                 {
-                    return AppInstallMedia.RemovableMedia;
+                    return AppInstallMedia.SD;
                 }
-                return AppInstallMedia.Host;
+                return AppInstallMedia.Memory;
             }
             private set
             {
-                this.Record.IsExtStorage = (value == AppInstallMedia.RemovableMedia);
+                this.Record.IsExtStorage = (value == AppInstallMedia.SD);
             }
         }
         public string MimeType

@@ -5,7 +5,6 @@ using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
 using ZALRELIN.Device.Android.Protocols;
 using ZALRELIN.Device.Android.Protocols.Packets;
-using ZALRELIN.Device.Android.Packets;
 
 namespace App.Sms
 {
@@ -26,9 +25,9 @@ namespace App.Sms
 
             // Handlers are registered once per instance and never removed here, so each new
             // AppManager for the same session adds another set.
-            _device.Session.PacketHandlers.AddHandler(AppPackageAddMsgHead.xmlns, OnReceivePackage_AppPackageAddMsgHead);
-            _device.Session.PacketHandlers.AddHandler(AppPackageRemoveMsgHead.xmlns, OnReceivePackage_AppPackageRemoveMsgHead);
-            _device.Session.PacketHandlers.AddHandler(AppMessageNotifyMsgHead.xmlns, OnReceivePackage_AppMessageNotifyMsgHead);
+            _device.Session.PacketDispatcher2.AddHandler(AppPackageAddMsgHead.xmlns, OnReceivePackage_AppPackageAddMsgHead);
+            _device.Session.PacketDispatcher2.AddHandler(AppPackageRemoveMsgHead.xmlns, OnReceivePackage_AppPackageRemoveMsgHead);
+            _device.Session.PacketDispatcher2.AddHandler(AppMessageNotifyMsgHead.xmlns, OnReceivePackage_AppMessageNotifyMsgHead);
         }
 
         /// <summary>
@@ -57,7 +56,7 @@ namespace App.Sms
 
         public IAsyncTask RunApp(String package, SyncCompletedHandler complete, object userState)
         {
-            return Device.Session.SendIQRequestReply(new IQPacket(IQPacketType.set, new RunAppQuery(package)), null, complete, userState);
+            return Device.Session.SendAsync(new IQPacket(IQPacketType.set, new RunAppQuery(package)), null, complete, userState);
             
         }
 
@@ -141,7 +140,7 @@ namespace App.Sms
         {
             // Removes all apps on the device; OnIQResponseReply then empties the local list only
             // if the device answers with a response.
-            return Device.Session.SendIQRequestReply(new IQPacket(IQPacketType.set, new MediaIQQuery("app", MediaAction.remove)), OnIQResponseReply, completed, userState);
+            return Device.Session.SendAsync(new IQPacket(IQPacketType.set, new MediaIQQuery("app", MediaAction.remove)), OnIQResponseReply, completed, userState);
         }
 
         #region IMobilePrepareSaveSync Members
@@ -154,9 +153,9 @@ namespace App.Sms
         {
             switch (purpose)
             {
-                case PurposeOfPrepareSave.ForceRecover:
+                case PurposeOfPrepareSave.Add:
                     return new DummyAsyncTask(true, completed, userState);
-                case PurposeOfPrepareSave.Sync:
+                case PurposeOfPrepareSave.Change:
                     if (_AppItems.SyncState == SyncState.sync)
                     {
                         return new DummyAsyncTask(true, completed, userState);
@@ -165,7 +164,7 @@ namespace App.Sms
                     {
                         return _AppItems.Load(completed, userState);
                     }
-                case PurposeOfPrepareSave.SyncAllData:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("purpose");
@@ -251,7 +250,7 @@ namespace App.Sms
                     _AllowAppInstallTask = null;
                 };
 
-                var task = this.Device.Session.SendIQRequestReply(new IQPacket(IQPacketType.get, new MediaIQQuery("app", MediaAction.prop)), handler, this);
+                var task = this.Device.Session.SendAsync(new IQPacket(IQPacketType.get, new MediaIQQuery("app", MediaAction.prop)), handler, this);
                 // Stored so CancelRunningTask can abort the wait from another thread.
                 _AllowAppInstallTask = task;
                 if (task != null)

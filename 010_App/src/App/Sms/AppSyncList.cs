@@ -45,12 +45,12 @@ namespace App.Sms
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
             const int pageSize = 20;
-            return BeginDownload(pageSize, AppsLoadFlags.All, null, callback, userState);
+            return BeginDownload(pageSize, AppsLoadFlags.List, null, callback, userState);
         }
 
         public IAsyncTask Load(int pageSize, SyncPageReadHandler pageComplated, SyncCompletedHandler callback, object userState)
         {
-            return BeginDownload(pageSize, AppsLoadFlags.All, pageComplated, callback, userState);
+            return BeginDownload(pageSize, AppsLoadFlags.List, pageComplated, callback, userState);
         }
 
         private IAsyncTask BeginDownload(int pageSize, AppsLoadFlags methods, SyncPageReadHandler pagecallback, SyncCompletedHandler callback, object userState)
@@ -59,13 +59,13 @@ namespace App.Sms
             {
                 // Only this path sets Downloading at once; the boot-only path changes the state
                 // from its callbacks.
-                case AppsLoadFlags.All:
+                case AppsLoadFlags.List:
                     {
                         state = SyncState.Downloading;
                         IAsyncTask task = AppRequests.ReadAppInfo(appManager.Session, pageSize, new IQResponseEventHandler(OnAppsReceived), pagecallback, callback, userState);
                         return task;
                     }
-                case AppsLoadFlags.OnlyBoot:
+                case AppsLoadFlags.Boot:
                     {
                         PagedSyncTask comTask = new PagedSyncTask(appManager.Session, null, callback, userState);
 
@@ -169,7 +169,7 @@ namespace App.Sms
                                 foreach (var path in config.AppDataPathList)
                                 {
                                     StoreMedium medium = GuessDataPathExistsMedium(item, path);
-                                    if (medium != StoreMedium.None)
+                                    if (medium != StoreMedium.Unknown)
                                     {
                                         var data = item.AppdataList.Add(path.Path, medium);
                                     }
@@ -182,14 +182,14 @@ namespace App.Sms
                                 // e.g. /data/data/com.example.app/.
                                 var data = item.AppdataList.Add(
                                     String.Format(@"/data/data/{0}/", item.PackageName),
-                                    StoreMedium.HandsetMemory);
+                                    StoreMedium.Memory);
                             }
                         }
                         else
                         {
                             var data = item.AppdataList.Add(
                                 String.Format(@"/data/data/{0}/", item.PackageName),
-                                StoreMedium.HandsetMemory);
+                                StoreMedium.Memory);
                         }
 
                         // Changes are accepted after adding, so freshly loaded items do not show
@@ -298,29 +298,29 @@ namespace App.Sms
         {
             // A kind outside the three known media leaves all three as None, so every lookup below
             // returns empty and the result is None.
-            StoreMedium first = StoreMedium.None;
-            StoreMedium second = StoreMedium.None;
-            StoreMedium third = StoreMedium.None;
+            StoreMedium first = StoreMedium.Unknown;
+            StoreMedium second = StoreMedium.Unknown;
+            StoreMedium third = StoreMedium.Unknown;
 
             switch (dataPath.Kind)
             {
-                case StoreMedium.HandsetMemory:
-                    first = StoreMedium.HandsetMemory;
-                    second = StoreMedium.InsideMemoryCard;
-                    third = StoreMedium.ExternalMemoryCard;
+                case StoreMedium.Memory:
+                    first = StoreMedium.Memory;
+                    second = StoreMedium.BuiltinCard;
+                    third = StoreMedium.SDCard;
                     break;
-                case StoreMedium.InsideMemoryCard:
-                    first = StoreMedium.InsideMemoryCard;
-                    second = StoreMedium.ExternalMemoryCard;
+                case StoreMedium.BuiltinCard:
+                    first = StoreMedium.BuiltinCard;
+                    second = StoreMedium.SDCard;
                     // When a card path is not found, the search falls back to the other card
                     // before handset memory; a handset path tries the inside card, then the
                     // external card.
-                    third = StoreMedium.HandsetMemory;
+                    third = StoreMedium.Memory;
                     break;
-                case StoreMedium.ExternalMemoryCard:
-                    first = StoreMedium.ExternalMemoryCard;
-                    second = StoreMedium.InsideMemoryCard;
-                    third = StoreMedium.HandsetMemory;
+                case StoreMedium.SDCard:
+                    first = StoreMedium.SDCard;
+                    second = StoreMedium.BuiltinCard;
+                    third = StoreMedium.Memory;
                     break;
             }
 
@@ -336,7 +336,7 @@ namespace App.Sms
 
                     if (String.IsNullOrEmpty(path))
                     {
-                        return StoreMedium.None;
+                        return StoreMedium.Unknown;
                     }
                     return third;
                 }
@@ -352,13 +352,13 @@ namespace App.Sms
             IStorageSpaceInfo spaceInfo = null;
             switch (kind)
             {
-                case StoreMedium.HandsetMemory:
+                case StoreMedium.Memory:
                     spaceInfo = storageInfos.Memory;
                     break;
-                case StoreMedium.InsideMemoryCard:
+                case StoreMedium.BuiltinCard:
                     spaceInfo = storageInfos.Card;
                     break;
-                case StoreMedium.ExternalMemoryCard:
+                case StoreMedium.SDCard:
                     spaceInfo = storageInfos.ExternalCard;
                     break;
             }
@@ -413,7 +413,7 @@ namespace App.Sms
                     {
                         if (!String.IsNullOrEmpty(decoder.PackageName))
                         {
-                            IAsyncTask task = appManager.Session.QueryIQActionAsync(new IQPacket(IQPacketType.get, new AppInfoQuery(MediaAction.exist, decoder.PackageName)),
+                            IAsyncTask task = appManager.Session.SendAsync(new IQPacket(IQPacketType.get, new AppInfoQuery(MediaAction.exist, decoder.PackageName)),
                                 new IQResponseEventHandler((sender, e) =>
                                 {
                                     if (e.State == IQResponseType.response)

@@ -15,7 +15,7 @@ namespace App.Sms
         private AppItem mAndroidDevice;
         private string mPackageName;
         private string mSaveToDirectory;
-        private AndroidAppUninstallOptions mUninstallOptions;
+        private AppUninstallOptions mUninstallOptions;
         IAsyncTask mSyncApkMaker;
         IQResponseEventHandler IQResultHandler;
         SyncItemAction SyncItemAction;
@@ -23,9 +23,9 @@ namespace App.Sms
         internal AppUninstallAction(AppItem device,
                                 string packageName,
                                 string saveToDirectory,
-                                AndroidAppUninstallOptions uninstallOptions,
+                                AppUninstallOptions uninstallOptions,
                                 SyncItemCompletedHandler syncItemCompletedHandler, Object workUserState)
-            : base(null, null, workUserState)
+            : base(null, (IQResponseEventHandler)null, workUserState)
         {
             mPackageName = packageName;
             mSaveToDirectory = saveToDirectory;

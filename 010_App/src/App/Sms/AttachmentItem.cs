@@ -37,7 +37,7 @@ namespace App.Sms
     public Stream Open(FileStreamAccess mode, FileOptions options)
     {
       // Documents have no binary content on the device, so there is nothing to open.
-      if (MediaType == MediaType.Document)
+      if (MediaType == MediaType.Text)
       {
         return null;
       }
@@ -48,7 +48,7 @@ namespace App.Sms
         return null;
       }
 
-      return MobileFileStream.OpenMmsPart(message.Thread.Owner.Device.SessionMgr,
+      return MobileFileStream.OpenMmsPart(message.Thread.Context.Device.SessionMgr,
                                                                             RecordId);
     }
 
@@ -61,7 +61,7 @@ namespace App.Sms
     /// <returns>An AsyncTask object.</returns>
     public ZALRELIN.Device.IAsyncTask Get(ZALRELIN.Device.IStreamStorage storage, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
     {
-      return message.Thread.Owner.Device.FileManager.GetFile(Path, storage, completed, userState);
+      return message.Thread.Context.Device.FileManager.GetFile(Path, storage, completed, userState);
     }
 
     /// <summary>
@@ -80,7 +80,7 @@ namespace App.Sms
         throw new InvalidOperationException("MMS not saved in server yet");
       }
 
-      if (MediaType == MediaType.Document)
+      if (MediaType == MediaType.Text)
       {
         return null;
       }
@@ -89,12 +89,20 @@ namespace App.Sms
       SyncCompletedHandler syncEventHandler = new SyncCompletedHandler(this.OnUploadCompleted);
       syncEventHandler += completed;
 
-      ZALRELIN.Device.IAsyncTask task = message.Thread.Owner.Device.FileManager.PutMmsPart(source, RecordId,
+      ZALRELIN.Device.IAsyncTask task = message.Thread.Context.Device.FileManager.PutStream(source, RecordId,
                                                      syncEventHandler, userState);
 
       // Cache the upload file async task.
       uploadTask = task;
       return task;
+    }
+
+    /// <summary>
+    /// Attachments have no thumbnail on the device (GetThumbnailImage gives none either).
+    /// </summary>
+    public ZALRELIN.Device.IAsyncTask GetThumbnail(ZALRELIN.Device.IStreamStorage storage, System.Drawing.Size resolution, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
+    {
+      throw new NotSupportedException();
     }
 
     /// <summary>
@@ -187,7 +195,7 @@ namespace App.Sms
 
     public StoreMedium StoreMedium
     {
-      get { return StoreMedium.Device; }
+      get { return StoreMedium.Memory; }
     }
 
     public MediaAttributes Attributes
@@ -284,7 +292,7 @@ namespace App.Sms
         packet.id = RecordId;
         // Only new or changed parts carry content; any other state sends just the id, so the
         // device keeps what it already has.
-        if (state != DataItemState.Dirty && state != DataItemState.New)
+        if (state != DataItemState.Modified && state != DataItemState.Added)
         {
           return packet;
         }
@@ -292,7 +300,7 @@ namespace App.Sms
         // Documents and parts without a file name get index-based names instead, e.g. index 2
         // gives cid "<image_2>" and name "image_2", with the title sent as text and data left
         // empty.
-        if (MediaType2 != MediaType.Document && !string.IsNullOrEmpty(FileName2))
+        if (MediaType2 != MediaType.Text && !string.IsNullOrEmpty(FileName2))
         {
           packet.cid = "<" + System.IO.Path.GetFileNameWithoutExtension(FileName2) + ">";
           packet.cl = FileName2;

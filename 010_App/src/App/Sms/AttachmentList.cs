@@ -29,7 +29,7 @@ namespace App.Sms
       // The media type passed in is always replaced by the one derived from the content type.
       mediaType = MimeTypes.MediaTypeByMimeType(mimeType);
       // Unknown media falls back to a generic binary type.
-      if (mediaType == MediaType.None)
+      if (mediaType == MediaType.Unknown)
       {
         mimeType = "application/octet-stream";
       }
@@ -125,6 +125,14 @@ namespace App.Sms
 
       mtask.Start();
       return mtask;
+    }
+
+    /// <summary>
+    /// The attachments come with their message, so there is nothing to load.
+    /// </summary>
+    public ZALRELIN.Device.IAsyncTask Load(ZALRELIN.Device.SyncCompletedHandler completed, object userState)
+    {
+      return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
     }
 
     public SmsMessage Session

@@ -2,7 +2,6 @@ namespace App.Sms {
     using System;
     using ZALRELIN.Device;
     using ZALRELIN.Device.Android.Protocols.Packets;
-    using ZALRELIN.Device.Diagnostics;
 	
 	
 	/// <summary>

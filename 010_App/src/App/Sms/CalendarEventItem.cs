@@ -50,10 +50,10 @@ namespace App.Sms
         {
             switch (ItemState)
             {
-                case DataItemState.Add:
-                case DataItemState.Changed:
+                case DataItemState.Added:
+                case DataItemState.Modified:
                     return CreateSyncTask(new IQResponseEventHandler(OnSaveResponse), completed, userState);
-                case DataItemState.Delete:
+                case DataItemState.Deleted:
                     // An Id of 0 means the device never held this event, so the delete is
                     // committed locally and reported as Success at once without a device round
                     // trip. In that case Sync returns null and Save starts nothing.
@@ -84,13 +84,13 @@ namespace App.Sms
             MediaAction action = MediaAction.none;
             switch (ItemState)
             {
-                case DataItemState.Add:
+                case DataItemState.Added:
                     action = MediaAction.add;
                     break;
-                case DataItemState.Delete:
+                case DataItemState.Deleted:
                     action = MediaAction.remove;
                     break;
-                case DataItemState.Changed:
+                case DataItemState.Modified:
                     action = MediaAction.update;
                     break;
             }
@@ -163,7 +163,7 @@ namespace App.Sms
                                 CalendarAttendeeItem attendee = attendees.FindById(attendeeNode.oldid);
                                 if (attendee != null)
                                 {
-                                    attendee.Record.Id = attendeeNode.id;
+                                    attendee.Record.AttendeeId = attendeeNode.id;
                                 }
                             }
                         }
@@ -184,7 +184,7 @@ namespace App.Sms
             // for Add and Changed only.
             CalendarEventNode node = Record.ToNodeForState(this, ItemState);
 
-            if (ItemState == DataItemState.Add || ItemState == DataItemState.Changed)
+            if (ItemState == DataItemState.Added || ItemState == DataItemState.Modified)
             {
                 node.reminders = reminders.GetNodes(ItemState);
                 node.attendees = attendees.GetNodes(ItemState);
@@ -314,7 +314,7 @@ namespace App.Sms
                 Description = calnode.desc;
                 CalendarId = calnode.calendarid;
                 CalendarName = calnode.calendarname;
-                Repeat = calnode.repeat;
+                Repeat = (CalendarEventRepeatType)calnode.repeat;
                 Transparency = (CalendarEventTransparency)calnode.transparency;
                 Interval = calnode.interval;
                 // int.Parse throws on a non-numeric originalid. An empty or missing value maps to
@@ -327,7 +327,7 @@ namespace App.Sms
                 AllDay = calnode.allday != 0;
                 HasAlarm = calnode.hasalarm != 0;
                 Visibility = (CalendarEventVisibility)calnode.visibility;
-                Status = calnode.status;
+                Status = (CalendarEventStatus)calnode.status;
                 TimeZone = calnode.timezone;
                 Duration = DataConverter.ParseTimeSpan(calnode.duration);
                 StartTime = DateTimeUtils.DateTimeFrom1970M(calnode.starttime);
@@ -369,8 +369,8 @@ namespace App.Sms
                 {
                     switch (state)
                     {
-                        case DataItemState.Add:
-                        case DataItemState.Changed:
+                        case DataItemState.Added:
+                        case DataItemState.Modified:
                             {
                                 @eventnode.name = this.Title;
                                 @eventnode.place = this.Place;
@@ -381,7 +381,7 @@ namespace App.Sms
                                     : this.Notes + Environment.NewLine + this.Description;
                                 @eventnode.calendarid = this.CalendarId;
                                 @eventnode.calendarname = this.CalendarName;
-                                @eventnode.repeat = this.Repeat;
+                                @eventnode.repeat = (EventRepeatType)this.Repeat;
                                 @eventnode.repeatuntiltime = this.RepeatUtilTime;
                                 @eventnode.accountname = this.AccountName;
                                 @eventnode.accounttype = this.AccountType;
@@ -397,7 +397,7 @@ namespace App.Sms
                                     @eventnode.hasalarm = 0;
                                 }
                                 @eventnode.visibility = (int)this.Visibility;
-                                @eventnode.status = (int)this.Status;
+                                @eventnode.status = (EventStatus)this.Status;
                                 @eventnode.duration = DataConverter.FormatTimeSpan(this.Duration);
                                 @eventnode.transparency = (int)this.Transparency;
                                 @eventnode.interval = this.Interval;

@@ -66,7 +66,7 @@ namespace App.Sms
             this.syncState = SyncState.Loading;
             // The page size travels in the query itself; the session reports each page through
             // pageCompleted.
-            return this.calendarSync.Session.SendPacket(new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(818), pageSize)), new IQResponseEventHandler(this.OnLoadResponse), pageCompleted, completed, userState);
+            return this.calendarSync.Session.SendAsync(new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(818), pageSize)), new IQResponseEventHandler(this.OnLoadResponse), pageCompleted, completed, userState);
         }
 
         internal void OnLoadResponse(object sender, IQResponseEventArgs e)

@@ -41,7 +41,7 @@ namespace App.Sms
         {
             switch (ItemState)
             {
-                case DataItemState.Inserted:
+                case DataItemState.Added:
                     return SaveCore(new IQResponseEventHandler(OnInserted), completed, userState);
                 case DataItemState.Modified:
                     // Modified calendars also use OnInserted, so a new id from the phone is
@@ -75,7 +75,7 @@ namespace App.Sms
 
             switch (ItemState)
             {
-                case DataItemState.Inserted:
+                case DataItemState.Added:
                     act = MediaAction.add;
                     break;
                 case DataItemState.Deleted:
@@ -171,7 +171,7 @@ namespace App.Sms
 
                 // Only inserts and updates carry name and account fields; a delete sends the id
                 // only.
-                if (itemState == DataItemState.Inserted || itemState == DataItemState.Modified)
+                if (itemState == DataItemState.Added || itemState == DataItemState.Modified)
                 {
                     node.calendarname = title;
                     node.accountname = accountName;

@@ -59,7 +59,7 @@ namespace App.Sms
             // Set before sending so callers see Loading while the request is in flight;
             // OnLoadResponse moves it on.
             this.syncState = SyncState.Loading;
-            return this.calendarSync.Session.SendPacket(new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(801))), new IQResponseEventHandler(this.OnLoadResponse), completed, userState);
+            return this.calendarSync.Session.SendAsync(new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(801))), new IQResponseEventHandler(this.OnLoadResponse), completed, userState);
         }
 
         internal void OnLoadResponse(object sender, IQResponseEventArgs e)

@@ -57,12 +57,12 @@ namespace App.Sms
             PageReadTask task = null;
             switch (ItemState)
             {
-                case DataItemState.Save:
+                case DataItemState.Added:
                     task = InnerSave(MediaAction.add, 
                         this.OnSave_InsertResponsePacketReceived,
                         completed, userState);
                     break;
-                case DataItemState.Delete:
+                case DataItemState.Deleted:
                     // An id of zero means the record never reached the phone, so there is nothing
                     // to remove remotely; the change is accepted locally and the caller is told
                     // the delete succeeded without sending a packet.
@@ -83,7 +83,7 @@ namespace App.Sms
                         }
                     }
                     break;
-                case DataItemState.Modify:
+                case DataItemState.Modified:
                     task = InnerSave(MediaAction.update,
                         null,
                         completed, userState);
@@ -103,7 +103,7 @@ namespace App.Sms
             {
                 // A record changed to another state while the insert was pending is left alone, so
                 // a later delete or edit is not swallowed by this acceptance.
-                if (this.ItemState == DataItemState.Save)
+                if (this.ItemState == DataItemState.Added)
                 {
                     CallLogResponse response = e.GetResponse<CallLogResponse>();
 
@@ -148,7 +148,7 @@ namespace App.Sms
                     // match stores the id so later reads go straight to the lookup by id.
                     if (this.ContactId == 0)
                     {
-                        contact = callManager.Device.ContactManager.PhoneContacts.FindByNumber(this.Number);
+                        contact = callManager.Device.ContactManager.Contacts.FindByNumber(this.Number);
                         if (contact != null)
                         {
                             this.ContactId = contact.Id;
@@ -157,7 +157,7 @@ namespace App.Sms
 
                     if (contact == null)
                     {
-                        contact = callManager.Device.ContactManager.PhoneContacts.Find(this.ContactId);
+                        contact = callManager.Device.ContactManager.Contacts.FindById(this.ContactId);
                     }
 
                     if (contact != null)
@@ -200,29 +200,29 @@ namespace App.Sms
                 switch (calllog.type)
                 {
                     case CallLogType.IncomingCall:
-                        this.calltype = CallType.IncomingSucessed;
+                        this.calltype = CallType.InAccept;
                         break;
                     case CallLogType.IncomingMissed:
-                        this.calltype = CallType.IncomingMissed;
+                        this.calltype = CallType.InMissed;
                         break;
                     case CallLogType.OutgoingCall:
                         // The phone does not separate failed outgoing calls; a duration of zero
                         // marks one as failed, any positive duration as connected.
                         if (this.duration.TotalMilliseconds > 0)
-                            this.calltype = CallType.OutgoingSucessed;
+                            this.calltype = CallType.OutAccept;
                         else
-                            this.calltype = CallType.OutgoingFailed;
+                            this.calltype = CallType.OutMissed;
                         break;
                     case CallLogType.Unsaved:
-                        this.calltype = CallType.UnAnswered;
+                        this.calltype = CallType.Unsaved;
                         break;
                     // Voicemail and unknown types both map to missed incoming calls, so these
                     // types are lost when the record is written back.
                     case CallLogType.VoiceMail:
-                        this.calltype = CallType.IncomingMissed;
+                        this.calltype = CallType.InMissed;
                         break;
                     default:
-                        this.calltype = CallType.IncomingMissed;
+                        this.calltype = CallType.InMissed;
                         break;
                 }
 
@@ -237,8 +237,8 @@ namespace App.Sms
 
                 switch (state)
                 {
-                    case DataItemState.Save:
-                    case DataItemState.Modify:
+                    case DataItemState.Added:
+                    case DataItemState.Modified:
                         // An empty number is sent as "0".
                         packet.number = string.IsNullOrEmpty(this.number) ? "0" : this.number;
                         packet.time = DataConverter.ToUnixMilliseconds(this.time);
@@ -249,23 +249,23 @@ namespace App.Sms
 
                         switch (this.calltype)
                         {
-                            case CallType.IncomingSucessed:
+                            case CallType.InAccept:
                                 packet.type = CallLogType.IncomingCall;
                                 break;
-                            case CallType.IncomingMissed:
+                            case CallType.InMissed:
                                 packet.type = CallLogType.IncomingMissed;
                                 break;
-                            case CallType.OutgoingSucessed:
+                            case CallType.OutAccept:
                                 packet.type = CallLogType.OutgoingCall;
                                 break;
                             // Failed outgoing calls are written as outgoing calls of zero length,
                             // which Update reads back as failed, so the type survives a round
                             // trip.
-                            case CallType.OutgoingFailed:
+                            case CallType.OutMissed:
                                 packet.type = CallLogType.OutgoingCall;
                                 packet.duration = 0;
                                 break;
-                            case CallType.UnAnswered:
+                            case CallType.Unsaved:
                                 packet.type = CallLogType.Unsaved;
                                 break;
                             default:
@@ -276,7 +276,7 @@ namespace App.Sms
                         packet.contactid = this.contactid;
                         break;
                     // A delete sends only the id.
-                    case DataItemState.Delete:
+                    case DataItemState.Deleted:
                         break;
                 }
 

@@ -32,7 +32,7 @@ namespace App.Sms
             // packet never finds it unset.
             callLog = new CallLogList(this);
             // Receive call in notification.
-            device.Session.c2be5e0abe7e542402ad14a41b68baa77.AddHandler(EmbeddedStrings.DecodeString(1599), new ZALRELIN.Device.Android.Protocols.ReceivePacketHandler(OnCallInPacket));
+            device.Session.PacketDispatcher2.AddHandler(EmbeddedStrings.DecodeString(1599), new ZALRELIN.Device.Android.Protocols.ReceivePacketHandler(OnCallInPacket));
         }
         
         internal void RefreshCallLog()
@@ -73,7 +73,7 @@ namespace App.Sms
         
         public ZALRELIN.Device.IAsyncTask ClearAll(ZALRELIN.Device.SyncCompletedHandler completed, object userState)
         {
-            return Session.c8c14146396f1cc03faabd58c3248e50f(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.@set, new ZALRELIN.Device.Android.Protocols.Packets.MediaIQQuery(EmbeddedStrings.DecodeString(1584), ZALRELIN.Device.Android.Protocols.Packets.MediaAction.remove)), new ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler(OnClearAllResponse), completed, userState);
+            return Session.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.@set, new ZALRELIN.Device.Android.Protocols.Packets.MediaIQQuery(EmbeddedStrings.DecodeString(1584), ZALRELIN.Device.Android.Protocols.Packets.MediaAction.remove)), new ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler(OnClearAllResponse), completed, userState);
         }
         
         private void OnClearAllResponse(object sender, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventArgs e)
@@ -96,10 +96,10 @@ namespace App.Sms
         {
             switch (purpose)
             {
-                case ZALRELIN.Device.PurposeOfPrepareSave.Save:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Add:
                     // Plain saves need no call log work, so an already-completed task is returned.
                     return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
-                case ZALRELIN.Device.PurposeOfPrepareSave.Sync:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Change:
                     // A log already marked Synced is not fetched again; a Pending or other state
                     // triggers a full load.
                     if ((callLog.SyncState == ZALRELIN.Device.SyncState.Synced))
@@ -107,7 +107,7 @@ namespace App.Sms
                         return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
                     }
                     return callLog.Load(completed, userState);
-                case ZALRELIN.Device.PurposeOfPrepareSave.Initialize:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Clear:
                     // Clean call log from device.
                     return ClearAll(completed, userState);
                 default:
@@ -161,7 +161,7 @@ namespace App.Sms
         
         public ZALRELIN.Device.IAsyncTask Hangup(ZALRELIN.Device.SyncCompletedHandler completed)
         {
-            return Session.c8c14146396f1cc03faabd58c3248e50f(ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.set, new ZALRELIN.Device.Android.Protocols.Packets.CallQuery(ZALRELIN.Device.Android.Protocols.Packets.MediaAction.hangup), completed, null);
+            return Session.SendAsync(ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.set, new ZALRELIN.Device.Android.Protocols.Packets.CallQuery(ZALRELIN.Device.Android.Protocols.Packets.MediaAction.hangup), completed, null);
         }
         
         public event ZALRELIN.Device.CallInEventHandler CallInNotification

@@ -35,7 +35,7 @@ namespace App.Sms
             /// </summary>
             public void RemapId(int oldId, int newId)
             {
-                AddressProperty property = c8b02c518db943ebf549f9f87eb17177e(oldId);
+                AddressProperty property = FindById(oldId);
                 if (property != null)
                 {
                     property.Id = newId;

@@ -51,7 +51,7 @@ namespace App.Sms
             /// </summary>
             public void RemapId(int oldId, int newId)
             {
-                DateProperty property = c8b02c518db943ebf549f9f87eb17177e(oldId);
+                DateProperty property = FindById(oldId);
                 if (property != null)
                 {
                     property.Id = newId;

@@ -84,7 +84,7 @@ namespace App.Sms
             {
                 get
                 {
-                    var group = contact.AddressBook.GroupList.c8b02c518db943ebf549f9f87eb17177e(GroupId);
+                    var group = contact.AddressBook.GroupList.FindById(GroupId);
                     if (group != null)
                     {
                         return group.Name;

@@ -52,7 +52,7 @@ namespace App.Sms
             /// </summary>
             public void RemapId(int oldId, int newId)
             {
-                OrganizationProperty property = c8b02c518db943ebf549f9f87eb17177e(oldId);
+                OrganizationProperty property = FindById(oldId);
                 if (property != null)
                 {
                     property.Id = newId;

@@ -33,6 +33,17 @@ namespace App.Sms
                 this.contact = contact;
             }
 
+            /// <summary>
+            /// A copy of another list: each entry is cloned.
+            /// </summary>
+            public PropertyListBase(IEnumerable<TProperty> items)
+            {
+                foreach (TProperty item in items)
+                {
+                    ListAdd((TItem)item.Clone());
+                }
+            }
+
             public PropertyListBase(Contact contact,
                 IEnumerable<TProperty> items) : this(items)
             {
@@ -59,9 +70,21 @@ namespace App.Sms
                 return Add();
             }
 
+            public TItem FindById(int id)
+            {
+                foreach (TItem item in this)
+                {
+                    if (item.Id == id)
+                    {
+                        return item;
+                    }
+                }
+                return null;
+            }
+
             TProperty IContactPropertyList<TProperty>.Find(int id)
             {
-                return c8b02c518db943ebf549f9f87eb17177e(id);
+                return FindById(id);
             }
 
             void IContactPropertyList<TProperty>.RejectChanges()

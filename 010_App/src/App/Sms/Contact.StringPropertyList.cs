@@ -46,7 +46,7 @@ namespace App.Sms
             /// </summary>
             public void RemapId(int oldId, int newId)
             {
-                StringProperty property = c8b02c518db943ebf549f9f87eb17177e(oldId);
+                StringProperty property = FindById(oldId);
                 if (property != null)
                 {
                     property.Id = newId;

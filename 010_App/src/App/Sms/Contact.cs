@@ -85,7 +85,7 @@ namespace App.Sms
                     phoneNumbers.Add(new TextProperty(number));
                     // Labels seen on the phone are registered in the shared label list so they can
                     // be offered when editing other contacts.
-                    addressBook.LabelList.CheckAdd(number.name, PropertyLabelType.Phone);
+                    addressBook.LabelList.CheckAdd(number.name, PropertyLabelType.Number);
                 }
                 phoneNumbers.AcceptChanges();
             }
@@ -103,7 +103,7 @@ namespace App.Sms
                 foreach (TextItem im in node.ims)
                 {
                     imAddresses.Add(new IMProperty(im));
-                    addressBook.LabelList.CheckAdd(im.name, PropertyLabelType.IM);
+                    addressBook.LabelList.CheckAdd(im.name, PropertyLabelType.Im);
                 }
                 imAddresses.AcceptChanges();
             }
@@ -156,7 +156,7 @@ namespace App.Sms
                 foreach (TextItem date in node.dates)
                 {
                     dates.Add(new DateProperty(date));
-                    addressBook.LabelList.CheckAdd(date.name, PropertyLabelType.Date);
+                    addressBook.LabelList.CheckAdd(date.name, PropertyLabelType.Dates);
                 }
                 dates.AcceptChanges();
             }
@@ -165,7 +165,7 @@ namespace App.Sms
                 foreach (TextItem sip in node.sip)
                 {
                     sips.Add(new TextProperty(sip));
-                    addressBook.LabelList.CheckAdd(sip.name, PropertyLabelType.Sip);
+                    addressBook.LabelList.CheckAdd(sip.name, PropertyLabelType.SipAddress);
                 }
                 sips.AcceptChanges();
             }
@@ -504,7 +504,7 @@ namespace App.Sms
                 {
                     // Sending also registers each entry's label in the shared label list, so
                     // building a node changes that list as well.
-                    addressBook.LabelList.CheckAdd(number, PropertyLabelType.Phone);
+                    addressBook.LabelList.CheckAdd(number, PropertyLabelType.Number);
                     numberItems.Add(number.Record.ToNode(number.ItemState));
                 }
                 if (numberItems.Count > 0)
@@ -530,7 +530,7 @@ namespace App.Sms
                 var imItems = new List<TextItem>();
                 foreach (IMProperty im in imAddresses.GetSubChanges(state))
                 {
-                    addressBook.LabelList.CheckAdd(im, PropertyLabelType.IM);
+                    addressBook.LabelList.CheckAdd(im, PropertyLabelType.Im);
                     imItems.Add(im.Record.ToNode(im.ItemState));
                 }
                 if (imItems.Count > 0)
@@ -606,7 +606,7 @@ namespace App.Sms
                 var dateItems = new List<TextItem>();
                 foreach (DateProperty date in dates.GetSubChanges(state))
                 {
-                    addressBook.LabelList.CheckAdd(date, PropertyLabelType.Date);
+                    addressBook.LabelList.CheckAdd(date, PropertyLabelType.Dates);
                     dateItems.Add(date.Record.ToNode(date.ItemState));
                 }
                 if (dateItems.Count > 0)
@@ -619,7 +619,7 @@ namespace App.Sms
                 var sipItems = new List<TextItem>();
                 foreach (TextProperty sip in sips.GetSubChanges(state))
                 {
-                    addressBook.LabelList.CheckAdd(sip, PropertyLabelType.Sip);
+                    addressBook.LabelList.CheckAdd(sip, PropertyLabelType.SipAddress);
                     sipItems.Add(sip.Record.ToNode(sip.ItemState));
                 }
                 if (sipItems.Count > 0)

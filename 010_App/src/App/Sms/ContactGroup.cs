@@ -133,7 +133,7 @@ namespace App.Sms {
         {
             switch (ItemState)
             {
-                case DataItemState.Created:
+                case DataItemState.Added:
                     return SyncItem(MediaAction.add, new IQResponseEventHandler(OnAddResponse), completed, userState);
                 case DataItemState.Deleted:
                     // An Id of zero means the phone never held this group, so the delete is
@@ -142,7 +142,7 @@ namespace App.Sms {
                     AcceptChanges();
                     if (completed != null)
                     {
-                        completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.OK, 0, string.Empty, SyncItemAction.change));
+                        completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, string.Empty, SyncItemAction.Modify));
                     }
                     break;
                 case DataItemState.Modified:
@@ -227,7 +227,7 @@ namespace App.Sms {
 			{
 				var node = new ContactGroupNode();
 				node.id = Id3;
-				if (state == DataItemState.Created || state == DataItemState.Modified)
+				if (state == DataItemState.Added || state == DataItemState.Modified)
 				{
 					node.systemid = SystemId;
 					node.name = Name2;

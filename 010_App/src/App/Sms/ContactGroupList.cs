@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ZALRELIN.Device.Android;
-using AdbHelper;
 using ZALRELIN.Device.Android.Protocols.Packets;
 
 namespace App.Sms

@@ -55,7 +55,7 @@ namespace App.Sms
             IQPacket packet = new IQPacket(IQPacketType.get,
                new ContactQuery(MediaAction.sync, pageSize));
 
-            return m_Device.Session.StartRoutineTask(packet, OnPageLoaded, pageCompleted, completed, userState);
+            return m_Device.Session.SendAsync(packet, OnPageLoaded, pageCompleted, completed, userState);
         }
 
         internal void OnPageLoaded(object sender, IQResponseEventArgs e)
@@ -151,7 +151,7 @@ namespace App.Sms
             // task runs with nothing queued.
             foreach (Contact contact in this.GetChanges())
             {
-                aio.AddPageTask(contact.SyncItem(callback, userState));
+                aio.AddPageTask(contact.CreateSaveTask(callback, userState));
             }
 
 
@@ -164,7 +164,7 @@ namespace App.Sms
         /// </summary>
         private void OnSaveCompleted(object sender, SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.Completed)
+            if (e.Result == SyncResult.Success)
             {
                 m_SyncState = SyncState.Succeed;
             }

@@ -123,7 +123,7 @@ namespace App.Sms
             // load still in progress.
             _sync_task_ref = null;
 
-            if (e.Result == SyncResult.Completed)
+            if (e.Result == SyncResult.Success)
             {
                 m_SyncState = SyncState.Succeed;
             }
@@ -170,7 +170,7 @@ namespace App.Sms
         /// </summary>
         private void OnClearCompleted(object sender, SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.Completed)
+            if (e.Result == SyncResult.Success)
             {
                 m_SyncState = SyncState.Succeed;
             }
@@ -217,10 +217,10 @@ namespace App.Sms
         {
             switch (purpose)
             {
-                case PurposeOfPrepareSave.AddData:            
+                case PurposeOfPrepareSave.Add:            
                     return new DummyAsyncTask(true, completed, userState);
         
-                case PurposeOfPrepareSave.ModifyData:
+                case PurposeOfPrepareSave.Change:
                     // Modifying needs existing data, so a load runs unless a full sync already
                     // succeeded.
                     if (SyncState == SyncState.Succeed)
@@ -230,7 +230,7 @@ namespace App.Sms
                     }                        
                     return this.Load(completed, userState);
 
-                case PurposeOfPrepareSave.RemoveData:
+                case PurposeOfPrepareSave.Clear:
                     // Removing data wipes every contact and group on the phone, not only selected
                     // ones.
                     return this.ClearAll(completed, userState);
@@ -270,6 +270,11 @@ namespace App.Sms
             // A change in any one list's version changes this sum, which callers can treat as a
             // change marker.
             get { return m_Accounts.SyncVersion + m_Groups.SyncVersion + m_Contacts.SyncVersion; }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load | MobileSyncMethods.ItemSave; }
         }
 
         public MobileSyncSupports SyncSupports

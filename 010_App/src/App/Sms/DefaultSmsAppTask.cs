@@ -23,7 +23,7 @@ namespace App.Sms
 
             if (string.IsNullOrEmpty(defaultApp))
             {
-                this.defaultApp = StringResource.Empty;
+                this.defaultApp = string.Empty;
             }
         }
 
@@ -44,7 +44,7 @@ namespace App.Sms
                 {
                     IIQAsyncResult task = manager.Device.Session.SendAsync(
                         new IQPacket(IQPacketType.get,
-                            new MediaIQQuery(StringResource.Empty, MediaAction.smsapp)),
+                            new MediaIQQuery(string.Empty, MediaAction.smsapp)),
                                 OnGetResponsePacketReceived, null);
                     if (!WaitTaskDone(task))
                     {
@@ -62,7 +62,7 @@ namespace App.Sms
                         task = manager.Device.Session.SendAsync(new IQPacket(
                             IQPacketType.set,
                             new AppInfoQuery(MediaAction.smsapp, defaultApp)),
-                                null, null);
+                                (IQResponseEventHandler)null, null);
                         //提示
                         bool isCancel = !OnStepChanging("SetSmsApp", TaskStep.Uninstall, defaultApp);
                         if (isCancel)
@@ -93,7 +93,7 @@ namespace App.Sms
                 //用户没设置，则与系统保持一致
                 if (!isUserSet)
                 {
-                    manager.DefaultSmsAppPackageName = systemAppPackageName;
+                    manager.originalSmsApp = systemAppPackageName;
                 }
             }
         }

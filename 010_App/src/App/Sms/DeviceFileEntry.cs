@@ -32,11 +32,11 @@ namespace App.Sms
             // attributes stay at the enum's default.
             if (Response.canread)
             {
-                this._FileAttributes |= FileAttribute.Readable;
+                this._FileAttributes |= FileAttribute.Read;
             }
             if (Response.canwrite)
             {
-                this._FileAttributes |= FileAttribute.Writeable;
+                this._FileAttributes |= FileAttribute.Write;
             }
             this._IsFolder = Response.isdir;
 
@@ -65,12 +65,12 @@ namespace App.Sms
 
             if (Response.canread)
             {
-                this._FileAttributes |= FileAttribute.Readable;
+                this._FileAttributes |= FileAttribute.Read;
             }
 
             if (Response.canwrite)
             {
-                this._FileAttributes |= FileAttribute.Writeable;
+                this._FileAttributes |= FileAttribute.Write;
             }
 
 

@@ -11,29 +11,29 @@ namespace App.Sms
         public static IAsyncTask GetMediaScan(DeviceSession session, IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object state)
         {
             // A plain query under its own namespace, with no action field.
-            return session.SendIQ(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(6694)), responseHandler, completedHandler, state);
+            return session.SendAsync(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(6694)), responseHandler, completedHandler, state);
         }
 
         public static IAsyncTask GetMediaLength(DeviceSession session, IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object state)
         {
-            return session.SendIQ(IQPacketType.get, new DeviceInfoQuery(MediaAction.length), responseHandler, completedHandler, state);
+            return session.SendAsync(IQPacketType.get, new DeviceInfoQuery(MediaAction.length), responseHandler, completedHandler, state);
         }
 
         public static IAsyncTask GetMediaRoot(DeviceSession session, IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object state)
         {
-            return session.SendIQ(IQPacketType.get, new DeviceInfoQuery(MediaAction.root), responseHandler, completedHandler, state);
+            return session.SendAsync(IQPacketType.get, new DeviceInfoQuery(MediaAction.root), responseHandler, completedHandler, state);
         }
 
         public static IAsyncTask RevertMediaData(DeviceSession session, IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object state)
         {
             // Revert, wipe and stop all share one alternate namespace, and only the action tells
             // them apart.
-            return session.SendIQ(IQPacketType.set, new DeviceInfoQuery(MediaAction.revert, EmbeddedStrings.DecodeString(6632)), responseHandler, completedHandler, state);
+            return session.SendAsync(IQPacketType.set, new DeviceInfoQuery(MediaAction.revert, EmbeddedStrings.DecodeString(6632)), responseHandler, completedHandler, state);
         }
 
         public static IAsyncTask WipeMediaData(DeviceSession session, IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object state)
         {
-            return session.SendIQ(IQPacketType.set, new DeviceInfoQuery(MediaAction.wipedata, EmbeddedStrings.DecodeString(6632)), responseHandler, completedHandler, state);
+            return session.SendAsync(IQPacketType.set, new DeviceInfoQuery(MediaAction.wipedata, EmbeddedStrings.DecodeString(6632)), responseHandler, completedHandler, state);
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace App.Sms
         /// </summary>
         public static IAsyncTask StopWipeMediaData(DeviceSession session, IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object state)
         {
-            return session.SendIQ(IQPacketType.set, new DeviceInfoQuery(MediaAction.stopwipedata, EmbeddedStrings.DecodeString(6632)), responseHandler, completedHandler, state);
+            return session.SendAsync(IQPacketType.set, new DeviceInfoQuery(MediaAction.stopwipedata, EmbeddedStrings.DecodeString(6632)), responseHandler, completedHandler, state);
         }
     }
 }

@@ -58,6 +58,40 @@ namespace App.Sms
 
         private PacketDispatcher packetDispatcher = new PacketDispatcher();
 
+        /// <summary>
+        /// True once the device accepted the session's root, until the session stops.
+        /// </summary>
+        private bool isSyncPending;
+
+        /// <summary>
+        /// The counter of packet ids, restarted with each session.
+        /// </summary>
+        private int idCounter;
+
+        internal string GetNextId()
+        {
+            return Interlocked.Increment(ref this.idCounter).ToString(CultureInfo.InvariantCulture);
+        }
+
+        public bool IsEstablished
+        {
+            get { return this.isSyncPending; }
+        }
+
+        /// <summary>
+        /// When set, files go through the agent's data channel even where adb push and pull could carry them.
+        /// </summary>
+        public bool AvoidAdb { get; set; }
+
+        /// <summary>
+        /// Wakes the send thread, which sends a status packet at once and then every StatusInterval while
+        /// the session lasts.
+        /// </summary>
+        public void BeginLongtimePolling()
+        {
+            this.evtAvailable.Set();
+        }
+
         public DeviceSession()
         {
             this.taskQueue = new TaskTable();
@@ -314,13 +348,13 @@ namespace App.Sms
 
                 try
                 {
-                    if (this.EndPoint != null)
+                    if (this.endPoint != null)
                     {
-                        client.Connect(this.EndPoint);
+                        client.Connect(this.endPoint);
                     }
-                    else if (!string.IsNullOrEmpty(this.Host) && this.Port != 0)
+                    else if (!string.IsNullOrEmpty(this.host) && this.Port != 0)
                     {
-                        client.Connect(this.Host, this.Port);
+                        client.Connect(this.host, this.Port);
                     }
                 }
                 catch (Exception e)
@@ -614,7 +648,7 @@ namespace App.Sms
                                         // this code is running on the receive thread.
                                         if (int.TryParse(reader.Value, out processId))
                                         {
-                                            LogMessage(string.Format(NumberFormatInfo.InvariantInfo, EmbeddedStrings.DecodeString(7084), EmbeddedStrings.DecodeString(7036), processId),
+                                            LogPacket(string.Format(NumberFormatInfo.InvariantInfo, EmbeddedStrings.DecodeString(7084), EmbeddedStrings.DecodeString(7036), processId),
                                                 PacketDirection.Recv);
                                             this.ResetSendRecv(true);
                                             this.Stop(false, EventArgs.Empty);
@@ -632,7 +666,7 @@ namespace App.Sms
                                     continue;
                             }
 
-                            LogMessage(string.Format(EmbeddedStrings.DecodeString(7051), reader.Name), PacketDirection.Recv);
+                            LogPacket(string.Format(EmbeddedStrings.DecodeString(7051), reader.Name), PacketDirection.Recv);
 
                             // The root has been accepted, so the session counts as synced. The
                             // send thread begins sending status packets, and WaitForSync callers
@@ -653,7 +687,7 @@ namespace App.Sms
                             this.evtParsed.Set();
 
                         nDepth--;
-                        LogMessage(string.Format(EmbeddedStrings.DecodeString(7062), reader.Name), PacketDirection.Recv);
+                        LogPacket(string.Format(EmbeddedStrings.DecodeString(7062), reader.Name), PacketDirection.Recv);
 
                         // The root's end tag marks the end of the device's stream. Sync is cleared
                         // before Stop so the send thread sends no more status packets.
@@ -808,7 +842,7 @@ namespace App.Sms
         /// <summary>
         /// Process thread. It drains received packets in order. A packet with an id goes to its
         /// waiting task, every packet goes through the dispatcher, and then ReceiveNode is raised.
-        /// When site is set, the event is marshalled through site.BeginInvoke. Otherwise it runs on
+        /// When a SynchronizingObject is set, the event is marshalled through its BeginInvoke. Otherwise it runs on
         /// this thread. An exception from one packet is traced and does not stop the loop.
         /// </summary>
         private void StartProcess()
@@ -836,8 +870,8 @@ namespace App.Sms
                         ReceiveNodeHandler handler = this.ReceiveNode;
                         if (handler != null)
                         {
-                            if (site != null)
-                                site.BeginInvoke(handler, new object[] { this, node });
+                            if (this.synchronizingObject != null)
+                                this.synchronizingObject.BeginInvoke(handler, new object[] { this, node });
                             else
                                 handler(this, node);
                         }
@@ -1023,11 +1057,11 @@ namespace App.Sms
         {
             if (BaseConfig.Instance.Logger.SessionLog)
             {
-                LogMessage(node.OuterXml, PacketDirection.Recv);
+                LogPacket(node.OuterXml, PacketDirection.Recv);
             }
             else if (node.GetAttribute(EmbeddedStrings.DecodeString(6488)) == EmbeddedStrings.DecodeString(6502))
             {
-                LogMessage(node.OuterXml, PacketDirection.Recv);
+                LogPacket(node.OuterXml, PacketDirection.Recv);
             }
             else
             {
@@ -1041,7 +1075,7 @@ namespace App.Sms
                     s.AppendFormat(EmbeddedStrings.DecodeString(7203), firstElem.Name, firstElem.GetAttribute(EmbeddedStrings.DecodeString(7234)));
                 }
                 s.AppendFormat(EmbeddedStrings.DecodeString(7062), name);
-                LogMessage(s.ToString(), PacketDirection.Recv);
+                LogPacket(s.ToString(), PacketDirection.Recv);
             }
 
             this.recvQueue.Enqueue(node);
@@ -1525,7 +1559,7 @@ namespace App.Sms
 
                 OnPacketSent();
 
-                ccs.LogMessage(query, PacketDirection.Send);
+                ccs.LogPacket(query, PacketDirection.Send);
             }
         }
         public class XmlPacketTask : PacketTask
@@ -1560,7 +1594,7 @@ namespace App.Sms
                 // Log the packet
                 if (BaseConfig.Instance.Logger.SessionLog)
                 {
-                    ccs.LogMessage(packetDocXml, PacketDirection.Send);
+                    ccs.LogPacket(packetDocXml, PacketDirection.Send);
                 }
                 else
                 {
@@ -1574,7 +1608,7 @@ namespace App.Sms
                         s.AppendFormat(EmbeddedStrings.DecodeString(7203), firstElem.Name, firstElem.GetAttribute(EmbeddedStrings.DecodeString(7234)));
                     }
                     s.AppendFormat(EmbeddedStrings.DecodeString(7062), eventName);
-                    ccs.LogMessage(s.ToString(), PacketDirection.Send);
+                    ccs.LogPacket(s.ToString(), PacketDirection.Send);
                 }
 
                 OnPacketSent();

@@ -20,7 +20,7 @@ namespace App.Sms
         {
             // A get request; the result comes back through registeredClientCallback and no user
             // token is passed.
-            return session.WriteReadIQ(IQPacketType.get,
+            return session.SendAsync(IQPacketType.get,
                 new QueryFileMd5Query(path), registeredClientCallback, null);
         }
         /// <summary>
@@ -34,7 +34,7 @@ namespace App.Sms
         public static IIQAsyncResult UpdateUid(DeviceSession session, int uid, string path, IQResponseEventHandler registeredClientCallback)
         {
             // A set request that attaches uid to path through UpdateUIdQurey.
-            return session.WriteReadIQ(IQPacketType.set, new UpdateUIdQurey(uid, path), registeredClientCallback, null);
+            return session.SendAsync(IQPacketType.set, new UpdateUIdQurey(uid, path), registeredClientCallback, null);
         }
         /// <summary>
 		/// 创建新文件
@@ -46,7 +46,7 @@ namespace App.Sms
 		public static IIQAsyncResult CreateFile(DeviceSession session, string path, bool isDirectory, IQResponseEventHandler registeredClientCallback)
 		{
             // A single query type covers both cases; isDirectory only sets the isdir flag.
-            return session.WriteReadIQ(IQPacketType.set, new CreateFileQuery(path, isDirectory), registeredClientCallback, null);
+            return session.SendAsync(IQPacketType.set, new CreateFileQuery(path, isDirectory), registeredClientCallback, null);
 		}
         /// <summary>
         /// 发送文件：电脑-->>设备
@@ -61,7 +61,7 @@ namespace App.Sms
         {
             // Sends path, length and port in one request; the port is the one the data is to be
             // sent over.
-            return session.WriteReadIQ(IQPacketType.set, new SendFileQuery(path, length, port), registeredClientCallback, null);
+            return session.SendAsync(IQPacketType.set, new SendFileQuery(path, length, port), registeredClientCallback, null);
         }
         /// <summary>
         /// Cancels a send of path. The length field is always sent as 0 here.
@@ -70,7 +70,7 @@ namespace App.Sms
         {
             // CancelSendQuery sets operation to write, which tells it apart from a cancelled
             // receive.
-            return session.WriteReadIQ(IQPacketType.set, new CancelSendQuery(path, 0), registeredClientCallback, null);
+            return session.SendAsync(IQPacketType.set, new CancelSendQuery(path, 0), registeredClientCallback, null);
         }
         /// <summary>
         /// 接收文件：设备-->>电脑
@@ -84,7 +84,7 @@ namespace App.Sms
         {
             // A get request. The port is picked by the client and given to the device for the
             // data.
-            return session.WriteReadIQ(IQPacketType.get, new ReceiveFileQuery(path, port), registeredClientCallback, null);
+            return session.SendAsync(IQPacketType.get, new ReceiveFileQuery(path, port), registeredClientCallback, null);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace App.Sms
         /// </summary>
         public static IIQAsyncResult CancelReceive(DeviceSession session, string path, IQResponseEventHandler registeredClientCallback)
         {
-            return session.WriteReadIQ(IQPacketType.set, new CancelReceiveQuery(path), registeredClientCallback, null);
+            return session.SendAsync(IQPacketType.set, new CancelReceiveQuery(path), registeredClientCallback, null);
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace App.Sms
         /// </summary>
         public static IIQAsyncResult RequestFileReceive(DeviceSession session, string path, IQResponseEventHandler registeredClientCallback)
         {
-            return session.WriteReadIQ(IQPacketType.set,
+            return session.SendAsync(IQPacketType.set,
                 new FileQuery(FileAction.receivefile, path), registeredClientCallback, null);
         }
         /// <summary>
@@ -113,7 +113,7 @@ namespace App.Sms
         public static IIQAsyncResult DeleteFile(DeviceSession session, string path, IQResponseEventHandler registeredClientCallback)
         {
             // Deletes with the del action; whether a folder can be deleted depends on the device.
-            return session.WriteReadIQ(IQPacketType.set,
+            return session.SendAsync(IQPacketType.set,
                 new FileQuery(FileAction.del, path), registeredClientCallback, null);
         }
 		/// <summary>
@@ -126,7 +126,7 @@ namespace App.Sms
         public static IIQAsyncResult RenameFile(DeviceSession session, string path, string newName, IQResponseEventHandler registeredClientCallback)
 		{			
             // newName is sent as a separate element; path keeps its old value.
-            return session.WriteReadIQ(IQPacketType.set,
+            return session.SendAsync(IQPacketType.set,
                 new RenameFileQuery(path, newName), registeredClientCallback, null);
 		}
 		/// <summary>
@@ -138,7 +138,7 @@ namespace App.Sms
         public static IIQAsyncResult GetFileProperties(DeviceSession session, string path, IQResponseEventHandler registeredClientCallback)
         {       
             // A get request using the prop action.
-            return session.WriteReadIQ(IQPacketType.get,
+            return session.SendAsync(IQPacketType.get,
                 new FileQuery(FileAction.prop, path), registeredClientCallback, null);
         }
 
@@ -152,7 +152,7 @@ namespace App.Sms
         {
             // The same as CreateFile with isDirectory true, but it also takes a completion
             // callback and a user token.
-            return session.WriteReadIQ(IQPacketType.set, new CreateFileQuery(path, true), registeredClientCallback, completedCallback, userTokenObj);
+            return session.SendAsync(IQPacketType.set, new CreateFileQuery(path, true), registeredClientCallback, completedCallback, userTokenObj);
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace App.Sms
         {
             // Uses the overload that takes a prebuilt IQPacket, which is the only one here with a
             // page callback.
-            return session.WriteReadIQ(
+            return session.SendAsync(
                 new IQPacket(IQPacketType.get, 
                     new FileQuery(FileAction.dir, pageSize, path, recursive, option)), 
                 registeredClientCallback, pageCallback, completedCallback, userTokenObj);
@@ -179,7 +179,7 @@ namespace App.Sms
            IQResponseEventHandler registeredClientCallback, SyncPageReadHandler pageCallback,
            SyncCompletedHandler completedCallback, object userTokenObj)
         {
-            return session.WriteReadIQ(
+            return session.SendAsync(
                 new IQPacket(IQPacketType.get,
                     new FileSearchQuery(FileAction.search, pageSize, path, keyWord)),
                 registeredClientCallback, pageCallback, completedCallback, userTokenObj);
@@ -194,7 +194,7 @@ namespace App.Sms
         {
             // Note the argument order: thumbtime comes before type, width and height in the query
             // constructor.
-            return session.WriteReadIQ(IQPacketType.get, 
+            return session.SendAsync(IQPacketType.get, 
                 new MediaThumbnailQuery(pageSize, path, thumbtime, type, width, height), completedCallback, userTokenObj);
         }
         /// <summary>
@@ -208,7 +208,7 @@ namespace App.Sms
         {
             // newStreamMode picks the namespace, FileNSV2 when true and FileNS otherwise, so both
             // sides must use the same mode.
-            return session.WriteReadIQ(IQPacketType.set, new BindPortQuery(port, newStreamMode), registeredClientCallback, null);
+            return session.SendAsync(IQPacketType.set, new BindPortQuery(port, newStreamMode), registeredClientCallback, null);
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace App.Sms
         /// </summary>
         public static IIQAsyncResult BindMms(DeviceSession session, int port, bool newStreamMode, IQResponseEventHandler registeredClientCallback)
         {
-            return session.WriteReadIQ(IQPacketType.set, new BindPortQuery(port, FileAction.bindmms, newStreamMode), registeredClientCallback, null);
+            return session.SendAsync(IQPacketType.set, new BindPortQuery(port, FileAction.bindmms, newStreamMode), registeredClientCallback, null);
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace App.Sms
         /// </summary>
         public static IIQAsyncResult UnbindPort(DeviceSession session, int port, bool newStreamMode, IQResponseEventHandler registeredClientCallback)
         {
-            return session.WriteReadIQ(IQPacketType.set, new BindPortQuery(port, FileAction.unbind, newStreamMode), registeredClientCallback, null);        
+            return session.SendAsync(IQPacketType.set, new BindPortQuery(port, FileAction.unbind, newStreamMode), registeredClientCallback, null);        
         }
 
     }

@@ -14,7 +14,7 @@ namespace App.Sms
         /// </summary>
         public static IAsyncTask ScanMedia(DeviceSession session, string path, IQResponseEventHandler responseHandler, object state)
         {
-            return session.SendIQ(IQPacketType.get, new MediaScanerQuery(path), responseHandler, state);
+            return session.SendAsync(IQPacketType.get, new MediaScanerQuery(path), responseHandler, state);
         }
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace App.Sms
         /// </summary>
         public static IAsyncTask GetImagePage(DeviceSession session, int page, IQResponseEventHandler responseHandler, SyncPageReadHandler pageReadHandler, SyncCompletedHandler completedHandler, object state)
         {
-            return session.SendIQ(new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(5632), page)), responseHandler, pageReadHandler, completedHandler, state);
+            return session.SendAsync(new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(5632), page)), responseHandler, pageReadHandler, completedHandler, state);
         }
 
         /// <summary>
@@ -30,17 +30,17 @@ namespace App.Sms
         /// </summary>
         public static IAsyncTask SendSetQuery(DeviceSession session, IQQuery query, IQResponseEventHandler responseHandler, object state)
         {
-            return session.SendIQ(IQPacketType.set, query, responseHandler, state);
+            return session.SendAsync(IQPacketType.set, query, responseHandler, state);
         }
 
         public static IAsyncTask GetAudioPage(DeviceSession session, int page, IQResponseEventHandler responseHandler, SyncPageReadHandler pageReadHandler, SyncCompletedHandler completedHandler, object state)
         {
-            return session.SendIQ(new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(5564), page)), responseHandler, pageReadHandler, completedHandler, state);
+            return session.SendAsync(new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(5564), page)), responseHandler, pageReadHandler, completedHandler, state);
         }
 
         public static IAsyncTask GetVideoPage(DeviceSession session, int page, IQResponseEventHandler responseHandler, SyncPageReadHandler pageReadHandler, SyncCompletedHandler completedHandler, object state)
         {
-            return session.SendIQ(new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(5347), page)), responseHandler, pageReadHandler, completedHandler, state);
+            return session.SendAsync(new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(5347), page)), responseHandler, pageReadHandler, completedHandler, state);
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace App.Sms
         /// </summary>
         public static IAsyncTask GetPlaylists(DeviceSession session, IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object state)
         {
-            return session.SendIQ(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(5547)), responseHandler, completedHandler, state);
+            return session.SendAsync(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(5547)), responseHandler, completedHandler, state);
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace App.Sms
             }
             IIQAsyncResult result;
                       MMSFileStreamQuery query=new MMSFileStreamQuery(FileAction.initmms,offset,id);
-            result=forwarder.Protocol.SendQuery(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(packetType,query), new IQResponseEventHandler(stream.OnResponse),callback,
+            result=forwarder.Protocol.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(packetType,query), new IQResponseEventHandler(stream.OnResponse),callback,
                             state);
             if(result.WaitDone())
             {
@@ -106,13 +106,13 @@ namespace App.Sms
               ThumbnailType thumbnailType;
             switch(mediaType)
             {
-            case ZALRELIN.Device.MediaType.audio:
+            case ZALRELIN.Device.MediaType.Audio:
               thumbnailType=ThumbnailType.audio;
               break;
-            case ZALRELIN.Device.MediaType.image:
+            case ZALRELIN.Device.MediaType.Image:
               thumbnailType=ThumbnailType.image;
               break;
-            case ZALRELIN.Device.MediaType.video:
+            case ZALRELIN.Device.MediaType.Video:
               thumbnailType=ThumbnailType.video;
               break;
             default:
@@ -129,7 +129,7 @@ namespace App.Sms
             {
 MobileFileStream stream = new MobileFileStream(forwarder, query.path, FileStreamMode.read, FileOptions.SequentialScan, timeout, primary);
 query.port=stream.session.Port;
-IIQAsyncResult result=forwarder.Protocol.SendQuery(IQPacketType.get, query, new IQResponseEventHandler(stream.OnResponse), null, null);
+IIQAsyncResult result=forwarder.Protocol.SendAsync(IQPacketType.get, query, new IQResponseEventHandler(stream.OnResponse), null, null);
             if(result.WaitDone(timeout))
             {
               return stream;
@@ -165,7 +165,7 @@ IIQAsyncResult result=forwarder.Protocol.SendQuery(IQPacketType.get, query, new 
             if(forwarder.retryOnFailure)
             {
               FileStreamQuery query=new FileStreamQuery(path, mode, stream.session.Port, offset);
-              result=forwarder.Protocol.SendQuery(new IQPacket(packetType,query), new IQResponseEventHandler(stream.OnResponse), callback, state);
+              result=forwarder.Protocol.SendAsync(new IQPacket(packetType,query), new IQResponseEventHandler(stream.OnResponse), callback, state);
               if (result.WaitDone(timeout))
               {
                 return stream;
@@ -173,7 +173,7 @@ IIQAsyncResult result=forwarder.Protocol.SendQuery(IQPacketType.get, query, new 
             }
             else if(mode==FileStreamMode.read)
             {
-                    result=forwarder.Protocol.SendQuery(new IQPacket(packetType, new ReceiveFileQuery(path, stream.session.Port)), null, null, state);
+                    result=forwarder.Protocol.SendAsync(new IQPacket(packetType, new ReceiveFileQuery(path, stream.session.Port)), null, null, state);
               if (stream.session.WaitForConnection() && result.WaitDone(timeout))
               {
                 stream.options=stream.options|FileOptions.SequentialScan;
@@ -186,10 +186,10 @@ IIQAsyncResult result=forwarder.Protocol.SendQuery(IQPacketType.get, query, new 
             }
             else
             {
-                    result=forwarder.Protocol.SendQuery(new IQPacket(packetType, new CreateFileQuery(path, false)), null, null, state);
+                    result=forwarder.Protocol.SendAsync(new IQPacket(packetType, new CreateFileQuery(path, false)), null, null, state);
               if (result.WaitDone(timeout))
               {
-                    result=forwarder.Protocol.SendQuery(new IQPacket(packetType,new SendFileQuery(path, offset,stream.session.Port)), new IQResponseEventHandler(stream.OnResponse), callback, state);
+                    result=forwarder.Protocol.SendAsync(new IQPacket(packetType,new SendFileQuery(path, offset,stream.session.Port)), new IQResponseEventHandler(stream.OnResponse), callback, state);
                 if (stream.session.WaitForConnection() && result.WaitDone(timeout))
                 {
                   stream.options=stream.options|FileOptions.SequentialScan;

@@ -64,7 +64,7 @@ namespace App.Sms
         SyncState syncState;
         public MediaCapacitability Capacitabilities
         {
-            get { return MediaCapacitability.Read | MediaCapacitability.Write | MediaCapacitability.Delete; }
+            get { return MediaCapacitability.Read | MediaCapacitability.Save | MediaCapacitability.Delete; }
         }
 
         public MobileSyncMethods SupportSyncMethods
@@ -83,7 +83,7 @@ namespace App.Sms
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
             AsyncTask task = CreateLoadTask(callback, userState);
-            this.syncState = SyncState.同步中;
+            this.syncState = SyncState.Loading;
             task.Start();
             //状态将再AsyncTask的回调中修改。
             return task;
@@ -141,19 +141,19 @@ namespace App.Sms
                         }
                     }
 
-                    this.syncState = SyncState.同步成功;
+                    this.syncState = SyncState.Success;
                     return true;
                 }
                 else
                 {
                     Trace.WriteLine("ZALRELIN Android File load video error.");
-                    this.syncState = SyncState.同步错误;
+                    this.syncState = SyncState.Error;
                 }
             }
             else
             {
                 Trace.WriteLine("ZALRELIN Android File load music error.");
-                this.syncState = SyncState.同步错误;
+                this.syncState = SyncState.Error;
                 return false;
             }
             return false;
@@ -369,8 +369,8 @@ namespace App.Sms
             // Only general and audio are offered; ids follow list order starting at 0, so
             // reordering changes category ids.
             List<MediaCategoryType> types = new List<MediaCategoryType>();
-            types.Add(MediaCategoryType.general);
-            types.Add(MediaCategoryType.audio);
+            types.Add(MediaCategoryType.Media);
+            types.Add(MediaCategoryType.Music);
             int index = 0;
             foreach (MediaCategoryType type in types)
             {
@@ -393,31 +393,31 @@ namespace App.Sms
 
             switch (category)
             {
-                case MediaCategoryType.general:
+                case MediaCategoryType.Media:
                     multilanguage = "AndroidDevice_general";
                     multilanguagecss = "常规";
                     break;
-                case MediaCategoryType.images:
+                case MediaCategoryType.Photo:
                     multilanguage = "AndroidDevice_images";
                     multilanguagecss = "图片";
                     break;
-                case MediaCategoryType.audio:
+                case MediaCategoryType.Music:
                     multilanguage = "AndroidDevice_audio";
                     multilanguagecss = "音频";
                     break;
-                case MediaCategoryType.video:
+                case MediaCategoryType.Movie:
                     multilanguage = "AndroidDevice_video";
                     multilanguagecss = "视频";
                     break;
-                case MediaCategoryType.documents:
+                case MediaCategoryType.Data:
                     multilanguage = "AndroidDevice_documents";
                     multilanguagecss = "文档";
                     break;
-                case MediaCategoryType.apk:
+                case MediaCategoryType.App:
                     multilanguage = "AndroidDevice_apk";
                     multilanguagecss = "应用";
                     break;
-                case MediaCategoryType.ebook:
+                case MediaCategoryType.Book:
                     multilanguage = "AndroidDevice_ebook";
                     multilanguagecss = "电子书";
                     break;

@@ -44,7 +44,7 @@ namespace App.Sms
             session = device.Session;
             // Registered once per instance and never removed here, so the instance stays reachable
             // from the session dispatcher while the session lives.
-            session.Dispatcher.AddHandler(EmbeddedStrings.DecodeString(8749), new ReceivePacketHandler(MsgPacketReceived));
+            session.PacketDispatcher2.AddHandler(EmbeddedStrings.DecodeString(8749), new ReceivePacketHandler(MsgPacketReceived));
         }
 
         /// <summary>
@@ -67,13 +67,13 @@ namespace App.Sms
                 switch (body.media.state)
                 {
                     case MediaMountState.mounted:
-                        mountState = StorageMountState.Mount;
+                        mountState = StorageMountState.Mounted;
                         break;
                     case MediaMountState.shared:
                         mountState = StorageMountState.Shared;
                         break;
                     case MediaMountState.unmounted:
-                        mountState = StorageMountState.UnMount;
+                        mountState = StorageMountState.Unmounted;
                         break;
                     default:
                         break;
@@ -90,7 +90,7 @@ namespace App.Sms
                         // The new state is stored only when the notice disagrees with whether the
                         // card root is currently a directory on the phone; a notice that matches
                         // what is already on disk raises nothing.
-                        if ((mountState == StorageMountState.Mount) != exists)
+                        if ((mountState == StorageMountState.Mounted) != exists)
                         {
                             card.MountState = mountState;
                             changed = true;
@@ -100,7 +100,7 @@ namespace App.Sms
                     if (extCard != null)
                     {
                         bool exists = device.FileManager.IsDirectory(extCard.RootPath);
-                        if ((mountState == StorageMountState.Mount) != exists)
+                        if ((mountState == StorageMountState.Mounted) != exists)
                         {
                             extCard.MountState = mountState;
                             changed = true;
@@ -180,25 +180,25 @@ namespace App.Sms
                     // A total of zero or less is read as no card mounted.
                     if (storageInfos.storageinfo.sdtotal > 0)
                     {
-                        sdcardStatus = StorageMountState.Mount;
+                        sdcardStatus = StorageMountState.Mounted;
                     }
                     else
                     {
-                        sdcardStatus = StorageMountState.UnMount;
+                        sdcardStatus = StorageMountState.Unmounted;
                     }
 
                     // sd_ext.
                     StorageMountState sdextStatus;
                     if (storageInfos.storageinfo.sdexttotal > 0)
                     {
-                        sdextStatus = StorageMountState.Mount;
+                        sdextStatus = StorageMountState.Mounted;
                     }
                     else
                     {
-                        sdextStatus = StorageMountState.UnMount;
+                        sdextStatus = StorageMountState.Unmounted;
                     }
 
-                    memory.Load(StoreMedium.Memory, storageInfos.storageinfo.memtotal, storageInfos.storageinfo.memavailable, EmbeddedStrings.DecodeString(5430), StorageMountState.Mount, false);
+                    memory.Load(StoreMedium.Memory, storageInfos.storageinfo.memtotal, storageInfos.storageinfo.memavailable, EmbeddedStrings.DecodeString(5430), StorageMountState.Mounted, false);
 
                     StorageSpaceInfo proto = new StorageSpaceInfo();
                     if (storageInfos.storageinfo.pathcanwrite)
@@ -211,49 +211,49 @@ namespace App.Sms
                             // the extension card first.
                             if (storageInfos.storageinfo.sdextavail < storageInfos.storageinfo.sdavailable)
                             {
-                                proto.Load(StoreMedium.Card, storageInfos.storageinfo.sdtotal, storageInfos.storageinfo.sdavailable, storageInfos.storageinfo.path, sdcardStatus, storageInfos.storageinfo.pathcanwrite);
+                                proto.Load(StoreMedium.BuiltinCard, storageInfos.storageinfo.sdtotal, storageInfos.storageinfo.sdavailable, storageInfos.storageinfo.path, sdcardStatus, storageInfos.storageinfo.pathcanwrite);
                                 // A new object is assigned to card, so anyone holding the old card
                                 // instance keeps stale data, while extCard is updated in place.
                                 card = proto;
-                                extCard.Load(StoreMedium.ExternalCard, storageInfos.storageinfo.sdexttotal, storageInfos.storageinfo.sdextavail, storageInfos.storageinfo.sdextpath, sdextStatus, storageInfos.storageinfo.sdextpathcanwrite);
+                                extCard.Load(StoreMedium.SDCard, storageInfos.storageinfo.sdexttotal, storageInfos.storageinfo.sdextavail, storageInfos.storageinfo.sdextpath, sdextStatus, storageInfos.storageinfo.sdextpathcanwrite);
                             }
                             else
                             {
-                                proto.Load(StoreMedium.ExternalCard, storageInfos.storageinfo.sdexttotal, storageInfos.storageinfo.sdextavail, storageInfos.storageinfo.sdextpath, sdextStatus, storageInfos.storageinfo.sdextpathcanwrite);
+                                proto.Load(StoreMedium.SDCard, storageInfos.storageinfo.sdexttotal, storageInfos.storageinfo.sdextavail, storageInfos.storageinfo.sdextpath, sdextStatus, storageInfos.storageinfo.sdextpathcanwrite);
                                 card = proto;
-                                extCard.Load(StoreMedium.Card, storageInfos.storageinfo.sdtotal, storageInfos.storageinfo.sdavailable, storageInfos.storageinfo.path, sdcardStatus, storageInfos.storageinfo.pathcanwrite);
+                                extCard.Load(StoreMedium.BuiltinCard, storageInfos.storageinfo.sdtotal, storageInfos.storageinfo.sdavailable, storageInfos.storageinfo.path, sdcardStatus, storageInfos.storageinfo.pathcanwrite);
                             }
                         }
                         else
                         {
-                            proto.Load(StoreMedium.Card, storageInfos.storageinfo.sdtotal, storageInfos.storageinfo.sdavailable, storageInfos.storageinfo.path, sdcardStatus, storageInfos.storageinfo.pathcanwrite);
+                            proto.Load(StoreMedium.BuiltinCard, storageInfos.storageinfo.sdtotal, storageInfos.storageinfo.sdavailable, storageInfos.storageinfo.path, sdcardStatus, storageInfos.storageinfo.pathcanwrite);
                             card = proto;
                             // Without a writable extension path, the second card is filled only
                             // when a path was reported; otherwise it keeps its values from the
                             // previous load.
                             if (!string.IsNullOrEmpty(storageInfos.storageinfo.sdextpath))
                             {
-                                extCard.Load(StoreMedium.ExternalCard, storageInfos.storageinfo.sdexttotal, storageInfos.storageinfo.sdextavail, storageInfos.storageinfo.sdextpath, sdextStatus, storageInfos.storageinfo.sdextpathcanwrite);
+                                extCard.Load(StoreMedium.SDCard, storageInfos.storageinfo.sdexttotal, storageInfos.storageinfo.sdextavail, storageInfos.storageinfo.sdextpath, sdextStatus, storageInfos.storageinfo.sdextpathcanwrite);
                             }
                         }
                     }
                     else if (storageInfos.storageinfo.sdextpathcanwrite)
                     {
-                        proto.Load(StoreMedium.Card, storageInfos.storageinfo.sdexttotal, storageInfos.storageinfo.sdextavail, storageInfos.storageinfo.sdextpath, sdextStatus, storageInfos.storageinfo.sdextpathcanwrite);
+                        proto.Load(StoreMedium.BuiltinCard, storageInfos.storageinfo.sdexttotal, storageInfos.storageinfo.sdextavail, storageInfos.storageinfo.sdextpath, sdextStatus, storageInfos.storageinfo.sdextpathcanwrite);
                         card = proto;
                         if (!string.IsNullOrEmpty(storageInfos.storageinfo.path))
                         {
-                            extCard.Load(StoreMedium.ExternalCard, storageInfos.storageinfo.sdtotal, storageInfos.storageinfo.sdavailable, storageInfos.storageinfo.path, sdcardStatus, storageInfos.storageinfo.pathcanwrite);
+                            extCard.Load(StoreMedium.SDCard, storageInfos.storageinfo.sdtotal, storageInfos.storageinfo.sdavailable, storageInfos.storageinfo.path, sdcardStatus, storageInfos.storageinfo.pathcanwrite);
                         }
                     }
                     else
                     {
                         // With no writable card, internal memory's sizes stand in as the card,
                         // under a fixed root, marked writable and mounted.
-                        card = new StorageSpaceInfo(StoreMedium.Card, memory);
+                        card = new StorageSpaceInfo(StoreMedium.BuiltinCard, memory);
                         card.RootPath = EmbeddedStrings.DecodeString(8455);
                         card.CanWrite = true;
-                        card.MountState = StorageMountState.Mount;
+                        card.MountState = StorageMountState.Mounted;
                     }
 
                     this.maxAvailableRootPath = IStorageSpaceInfosHelper.GetMaxAvailableStorageRootPath(this);
@@ -314,6 +314,11 @@ namespace App.Sms
         public int SyncVersion
         {
             get { return syncVersion; }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
         }
 
         public MobileSyncSupports SyncSupports

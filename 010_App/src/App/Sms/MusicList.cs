@@ -24,7 +24,7 @@ namespace App.Sms
 
 		public IAudio Add(string fileName)
 		{
-			return Add(fileName, MediaCategoryType.All);
+			return Add(fileName, MediaCategoryType.AllAudio);
 		}
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace App.Sms
             }
 
             string path = destFileName;
-            string dirPath = android.Device.StorageInfos.MusicStoragePath;
+            string dirPath = android.Device.StorageInfos.MusicPath;
 
             // Only a bare file name is placed under the music storage path. A name that already
             // has a directory is kept as given.

@@ -7,7 +7,6 @@ using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
 using ZALRELIN.Device.Android.Protocols;
 using ZALRELIN.Device.Android.Protocols.Packets;
-using ZALRELIN.Device.Android.Utility;
 
 
 namespace App.Sms
@@ -30,12 +29,12 @@ namespace App.Sms
         protected override void OnItemCommited(DataItemCommitEventArgs e)
         {
             base.OnItemCommited(e);
-            ((DataItemListInternal)m_videoSource.Manager.Files).IncVersion();
+            ((DataItemListInternal)m_videoSource.Manager.FolderList).IncVersion();
         }
 
         public IVideo Add(string fileName)
         {
-            return Add(fileName, MediaCategoryType.Normal);
+            return Add(fileName, MediaCategoryType.Movie);
         }
 
         public IVideo Add(string fileName, MediaCategoryType category)
@@ -140,17 +139,17 @@ namespace App.Sms
         {
             // The state is set to Running before sending. While it stays Running, OnWork skips its
             // own send, so the packet is not sent twice.
-            State = AsyncTaskState.Running;
+            State = AsyncTaskState.Working;
             this.m_AdbConnection = adbConnection;
             IIQAsyncResult ar;
             if (handler != null)
             {
-                ar = adbConnection.BeginSendReceive(CurrentPacket, handler, m_readHandler,
+                ar = adbConnection.SendAsync(CurrentPacket, handler, m_readHandler,
                                                     new SyncCompletedHandler(AsyncWorkerCompleted), userState);
             }
             else
             {
-                ar = adbConnection.BeginSendReceive(CurrentPacket, new IQResponseEventHandler(OnPacketResponse),
+                ar = adbConnection.SendAsync(CurrentPacket, new IQResponseEventHandler(OnPacketResponse),
                                                     m_readHandler, new SyncCompletedHandler(AsyncWorkerCompleted), userState);
             }
 
@@ -162,9 +161,9 @@ namespace App.Sms
         {
             if (m_AdbConnection != null)
             {
-                if (State == AsyncTaskState.Pending)
+                if (State == AsyncTaskState.Waiting)
                 {
-                    IIQAsyncResult ar = m_AdbConnection.BeginSendReceive(CurrentPacket, new IQResponseEventHandler(OnPacketResponse),
+                    IIQAsyncResult ar = m_AdbConnection.SendAsync(CurrentPacket, new IQResponseEventHandler(OnPacketResponse),
                                                     m_readHandler, new SyncCompletedHandler(AsyncWorkerCompleted), userState);
 
                     ar.ProgressChanged += new ProgressChangedEventHandler(HandleProgressChanged);
@@ -347,12 +346,12 @@ namespace App.Sms
                 case DataItemState.Added:
                     return SyncItemAction.Add;
                 case DataItemState.Modified:
-                    return SyncItemAction.Update;
+                    return SyncItemAction.Modify;
                 case DataItemState.Deleted:
                     return SyncItemAction.Delete;
             }
 
-            return SyncItemAction.Unkown;
+            return SyncItemAction.Unknown;
         }
 
         public IDataItem Item

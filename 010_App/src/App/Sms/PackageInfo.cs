@@ -6,7 +6,6 @@ namespace App.Sms
     using ZALRELIN.Device;
     using ZALRELIN.Device.Android;
     using ZALRELIN.Tasks.Download;
-    using ZALRELIN.Tasks.Controls;
     using DORLAVIO.Localization;
 
     internal class PackageInfo

@@ -84,7 +84,7 @@ namespace App.Sms
             PageReadTask task = null;
             switch (ItemState)
             {
-                case DataItemState.Removed:
+                case DataItemState.Deleted:
                     if (MediaId != 0)
                     {
                         task = GetSaveTask(MediaAction.remove, OnRemoved, completed, userState);
@@ -94,7 +94,7 @@ namespace App.Sms
                         AcceptChanges();
                         if (completed != null)
                         {
-                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Removed));
+                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Delete));
                         }
                     }
                     break;
@@ -173,7 +173,7 @@ namespace App.Sms
         {
             Record.Size5 = ((IFileInfoLength)source).Length;
             attributes |= MediaAttributes.NotExist;
-            return folder.Manager.Device.FileManager.PushFile(Path, source, (SyncCompletedHandler)Delegate.Combine(new SyncCompletedHandler(OnPutCompleted), completed), userState);
+            return folder.Manager.Device.FileManager.PutFile(Path, source, (SyncCompletedHandler)Delegate.Combine(new SyncCompletedHandler(OnPutCompleted), completed), userState);
         }
 
         private void OnPutCompleted(object sender, SyncCompletedEventArgs e)
@@ -201,7 +201,7 @@ namespace App.Sms
 
         public IAsyncTask GetThumbnail(IStreamStorage storage, Size resolution, SyncCompletedHandler completed, object userState)
         {
-            return folder.Manager.Device.FileManager.GetThumbnail(MediaId, resolution, Path, storage, MediaType, completed, userState);
+            return folder.Manager.Device.FileManager.CreateThumbnail(MediaId, resolution, Path, storage, MediaType, completed, userState);
         }
 
         public IAsyncTask SetThumbnail(IStreamSource source, SyncCompletedHandler completed, object userState)
@@ -314,6 +314,13 @@ namespace App.Sms
         public DateTime ModifiedTime
         {
             get { return Record.ModifiedTime5; }
+            set { Record.ModifiedTime5 = value; }
+        }
+
+        public DateTime CreateTime
+        {
+            get { return Record.AddedTime5; }
+            set { Record.AddedTime5 = value; }
         }
 
         /// <summary>
@@ -378,7 +385,7 @@ namespace App.Sms
         {
             get
             {
-                return MediaCategoryType.Photos;
+                return MediaCategoryType.Photo;
             }
         }
 
@@ -417,7 +424,7 @@ namespace App.Sms
             public double Latitude2;
 
             public Size Resolution3;
-            public StoreMedium StoreMedium2 = StoreMedium.Internal;
+            public StoreMedium StoreMedium2 = StoreMedium.Memory;
             public MediaType MediaType3 = MediaType.Photo;
 
             public PhotoRecord()
@@ -449,7 +456,7 @@ namespace App.Sms
                     this.FileName5 = System.IO.Path.GetFileName(node.path);
                     this.Extension5 = System.IO.Path.GetExtension(node.path).TrimStart('.');
                     this.Size5 = node.size;
-                    this.Orientation2 = node.orientation;
+                    this.Orientation2 = (PhotoOrientation)node.orientation;
                     this.AddedTime5 = DataConverter.FromUnixTimestamp(node.addtime);
                     this.ModifiedTime5 = DataConverter.FromUnixTimestamp(node.lastmodified);
                     this.MimeType4 = node.mimetype;
@@ -469,16 +476,16 @@ namespace App.Sms
                 ImageNode node = new ImageNode();
                 node.id = this.Id;
                 // Default is the only state that sends path, size and times.
-                if (state == DataItemState.Default)
+                if (state == DataItemState.Added)
                 {
                     node.path = this.Path5;
                     node.size = this.Size5;
-                    node.orientation = this.Orientation2;
+                    node.orientation = (ImageOrientation)this.Orientation2;
                     node.addtime = DataConverter.ToUnixMilliseconds(this.AddedTime5);
                     node.lastmodified = DataConverter.ToUnixMilliseconds(this.ModifiedTime5);
                     node.mimetype = this.MimeType4;
                 }
-                if (state != DataItemState.Removed)
+                if (state != DataItemState.Deleted)
                 {
                     node.name = this.Name;
                 }

@@ -39,7 +39,7 @@ class PhotoFolder : ZALRELIN.Device.DataItem<PhotoFolder.FolderRecord>, ZALRELIN
   this.category=category;
   // Folders built from a path start with id 0, which marks them as not yet on the device.
   this.Record.id=0;
-  string cameraPath=manager.Device.StorageInfos.CameraPath;
+  string cameraPath=manager.Device.StorageInfos.PicturePath;
   // An empty path becomes the camera path; a bare name with no parent is placed under the camera
   // path; a full path is kept as given.
   if (string.IsNullOrEmpty(path))
@@ -68,7 +68,7 @@ class PhotoFolder : ZALRELIN.Device.DataItem<PhotoFolder.FolderRecord>, ZALRELIN
    this.attributes=ZALRELIN.Device.MediaAttributes.Modified |ZALRELIN.Device.MediaAttributes.SyncItem;
   }
   else {
-   this.category=ZALRELIN.Device.MediaFolderCategory.Photo;
+   this.category=ZALRELIN.Device.MediaFolderCategory.Library;
    this.attributes=ZALRELIN.Device.MediaAttributes.Modified |ZALRELIN.Device.MediaAttributes.Visible | ZALRELIN.Device.MediaAttributes.SyncItem;
   }
   this.photos=new PhotoList(this);
@@ -125,7 +125,7 @@ class PhotoFolder : ZALRELIN.Device.DataItem<PhotoFolder.FolderRecord>, ZALRELIN
   // sent. A deleted one is accepted locally and reported as completed at once, with no task
   // returned.
   switch (this.ItemState) {
-  case ZALRELIN.Device.DataItemState.New:
+  case ZALRELIN.Device.DataItemState.Added:
    query=this.CreateFileTask(ZALRELIN.Device.Android.Protocols.Packets.FileAction.add,
      new ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler(this.OnFileSaved),
      itemCompleted,
@@ -152,7 +152,7 @@ class PhotoFolder : ZALRELIN.Device.DataItem<PhotoFolder.FolderRecord>, ZALRELIN
      itemCompleted(this,
       new ZALRELIN.Device.SyncItemCompletedEventArgs(
        userState, this,
-       ZALRELIN.Device.SyncResult.Completed, 0,
+       ZALRELIN.Device.SyncResult.Success, 0,
        string.Empty,
        ZALRELIN.Device.SyncItemAction.SyncToStorage));
    }

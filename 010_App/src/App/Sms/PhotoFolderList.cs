@@ -32,7 +32,7 @@ namespace App.Sms
             // The folder gets every capability flag and is added through the list's public Add,
             // unlike the camera folder built in DefaultCameraFolder.
             PhotoFolder folder = new PhotoFolder(owner, path, category, MediaAttributes.CanCreate
-                | MediaAttributes.CanEdit
+                | MediaAttributes.CanModify
                 | MediaAttributes.CanRemove
                 | MediaAttributes.CanGetCount
                 | MediaAttributes.CanGetEnumerator);
@@ -59,7 +59,7 @@ namespace App.Sms
                 PhotoFolder folder1 = new PhotoFolder(owner, DataConverter.CombinePaths(this.owner.Device.StorageInfos.Card.RootPath, @"dcim\camera"), MediaFolderCategory.Camera,
                     MediaAttributes.CanCreate
                         | MediaAttributes.CanRemove
-                        | MediaAttributes.CanEdit
+                        | MediaAttributes.CanModify
                         | MediaAttributes.CanGetCount
                         | MediaAttributes.CanGetEnumerator);
                 // ListAdd followed by AcceptChanges makes the created folder look existing rather

@@ -91,7 +91,7 @@ class PhotoSyncManager : ZALRELIN.Device.IPhotoManager, ZALRELIN.Device.IMobileP
  }
 
  void OnSaveCompleted(object sender, ZALRELIN.Device.SyncCompletedEventArgs e) {
-  if (e.Result==ZALRELIN.Device.SyncResult.Completed)
+  if (e.Result==ZALRELIN.Device.SyncResult.Success)
    this.syncState=ZALRELIN.Device.SyncState.Completed;
  }
 
@@ -182,7 +182,7 @@ class PhotoSyncManager : ZALRELIN.Device.IPhotoManager, ZALRELIN.Device.IMobileP
      // With no folders at all, a camera-path folder is created so the list is never left empty; it
      // is exempt from pruning.
      if (this.folderList.Count==0) {
-      string path=this.device.StorageInfos.CameraPath;
+      string path=this.device.StorageInfos.PicturePath;
       rootCamere=this.folderList.FindByPath(path);
       if (rootCamere==null) {
        rootCamere=new PhotoFolder(this, path, ZALRELIN.Device.MediaFolderCategory.OtherPhoto);
@@ -217,7 +217,7 @@ class PhotoSyncManager : ZALRELIN.Device.IPhotoManager, ZALRELIN.Device.IMobileP
  /// confirms.
  /// </summary>
  public ZALRELIN.Device.IAsyncTask ClearAll(ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
-  return this.Session.SendRequest(
+  return this.Session.SendAsync(
    new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(
     ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.set,
     new ZALRELIN.Device.Android.Protocols.Packets.MediaIQQuery(EmbeddedStrings.DecodeString(5632), ZALRELIN.Device.Android.Protocols.Packets.MediaAction.remove)),
@@ -238,14 +238,14 @@ class PhotoSyncManager : ZALRELIN.Device.IPhotoManager, ZALRELIN.Device.IMobileP
 
  public ZALRELIN.Device.IAsyncTask PrepareSave(ZALRELIN.Device.PurposeOfPrepareSave purpose, ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
   switch (purpose) {
-  case ZALRELIN.Device.PurposeOfPrepareSave.DataChanged:
+  case ZALRELIN.Device.PurposeOfPrepareSave.Add:
    return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
-  case ZALRELIN.Device.PurposeOfPrepareSave.DataReset:
+  case ZALRELIN.Device.PurposeOfPrepareSave.Change:
    // A data reset reloads from the device unless a load has already completed.
    if (this.SyncState==ZALRELIN.Device.SyncState.Completed)
     return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
    return this.Load(completed, userState);
-  case ZALRELIN.Device.PurposeOfPrepareSave.Format:
+  case ZALRELIN.Device.PurposeOfPrepareSave.Clear:
    return this.ClearAll(completed, userState);
   default:
    // Any purpose other than the three handled ones is rejected.

@@ -145,8 +145,8 @@ namespace App.Sms {
             node.id = this.Id;
 
             switch (base.ItemState) {
-                case DataItemState.ToAdd:
-                case DataItemState.ToUpdate:
+                case DataItemState.Added:
+                case DataItemState.Modified:
                     node.name = this.Title;
                     node.members = this.items.ToNodes(base.ItemState);
                     break;
@@ -200,10 +200,10 @@ namespace App.Sms {
             DataItemSyncTask task = null;
 
             switch (base.ItemState) {
-                case DataItemState.ToAdd:
+                case DataItemState.Added:
                     task = this.CreateSyncTask(MediaAction.add, this.OnAddResponse, callback, userState);
                     break;
-                case DataItemState.ToDelete:
+                case DataItemState.Deleted:
                     // An Id of 0 is treated as a playlist the phone never held. There is nothing
                     // to remove, so the delete is accepted locally and reported as succeeded at
                     // once with no request.
@@ -213,11 +213,11 @@ namespace App.Sms {
                         this.AcceptChanges();
 
                         if (callback != null) {
-                            callback(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Succeeded, 0, string.Empty, SyncItemAction.Deleted));
+                            callback(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, string.Empty, SyncItemAction.Delete));
                         }
                     }
                     break;
-                case DataItemState.ToUpdate:
+                case DataItemState.Modified:
                     // An update without an Id produces no task, so callers must handle a null
                     // result.
                     if (this.Id != 0) {

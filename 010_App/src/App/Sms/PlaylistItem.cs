@@ -32,13 +32,13 @@ namespace App.Sms {
                 node.mediaid = this.MediaKey;
 
                 switch (state) {
-                    case DataItemState.ToAdd:
+                    case DataItemState.Added:
                         node.state = ZALRELIN.Device.Android.Protocols.Packets.DataUpdateState.Add;
-                        goto case DataItemState.ToUpdate;
-                    case DataItemState.ToUpdate:
+                        goto case DataItemState.Modified;
+                    case DataItemState.Modified:
                         node.order = this.SortOrder;
                         break;
-                    case DataItemState.ToDelete:
+                    case DataItemState.Deleted:
                         node.state = ZALRELIN.Device.Android.Protocols.Packets.DataUpdateState.Remove;
                         break;
                 }

@@ -39,7 +39,7 @@ namespace App.Sms {
                 case DataItemAction.Order:
                     // Only a synced playlist is moved to modified. One still pending add or delete
                     // keeps that state, and its request already carries the members.
-                    if (this.playlist.ItemState == DataItemState.Synced) {
+                    if (this.playlist.ItemState == DataItemState.Unchanged) {
                         this.playlist.SetModified();
                     }
                     break;

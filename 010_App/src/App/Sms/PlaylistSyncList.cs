@@ -96,7 +96,7 @@ namespace App.Sms
 
         private void OnSaveCompleted(object sender, SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.Finished)
+            if (e.Result == SyncResult.Success)
             {
                 syncState = SyncState.Finished;
             }

@@ -9,11 +9,11 @@ namespace App.Sms {
         /// single completion.
         /// </summary>
         public static IAsyncTask QueryInfoPrimary(DeviceSession session, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
-            return session.SendQuery(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(1707)), responseHandler, completedHandler, state);
+            return session.SendAsync(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(1707)), responseHandler, completedHandler, state);
         }
         
         public static IAsyncTask QueryInfoSecondary(DeviceSession session, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
-            return session.SendQuery(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(1722)), responseHandler, completedHandler, state);
+            return session.SendAsync(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(1722)), responseHandler, completedHandler, state);
         }
     }
 }

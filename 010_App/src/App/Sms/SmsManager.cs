@@ -21,12 +21,20 @@ namespace App.Sms
         /// are read from it on every call.
         /// </summary>
         AndroidDevice device;
-        private const SmsCapacitabilities SmsCapabilities = SmsCapacitabilities.CanSendSms | SmsCapacitabilities.CanDeleteSms | SmsCapacitabilities.CanBackupSms;
+        private const SmsCapacitabilities SmsCapabilities = SmsCapacitabilities.SendMsg | SmsCapacitabilities.CanDeleteSms | SmsCapacitabilities.CanBackupSms;
         private SmsThreadList threadList;
         private const string SmsBodyXPath = "/msg/body[@ns='sms']";
         private SmsThreadItem allSmsThread;
         internal string originalSmsApp;
         private ZALRELIN.Device.Transaction transaction;
+        /// <summary>
+        /// The last id given to a message made here; kept above every id the phone reported.
+        /// </summary>
+        internal int NextMessageId;
+        /// <summary>
+        /// Kept above every thread id the phone reported.
+        /// </summary>
+        internal int CurrentSmsThreadId;
         internal int requestCount;
 
         /// <summary>
@@ -49,7 +57,7 @@ namespace App.Sms
                                                                                             DateTime.Now, true);
             // The receive handler is registered in the constructor, so the lists above must
             // already exist before any incoming sms is dispatched.
-            device.Session.MessageHandlers.AddHandler(EmbeddedStrings.DecodeString(7761), 
+            device.Session.PacketDispatcher2.AddHandler(EmbeddedStrings.DecodeString(7761), 
                 this.OnSmsReceived);
         }
 
@@ -103,7 +111,7 @@ namespace App.Sms
                 // notification.
                 if (body != null && body.sms != null && !msgResponsePacket.Id.StartsWith(EmbeddedStrings.DecodeString(7756)))
                 {
-                    SmsDirection direction = SmsDirection.ReceivedSms;
+                    ZALRELIN.Device.SmsDirection direction = ZALRELIN.Device.SmsDirection.Inbox;
 
                     SmsMessage smsItem = null;
 
@@ -128,7 +136,7 @@ namespace App.Sms
                         threadItem.MessageCount = threadItem.Messages.Count;
                         threadItem.Snippet = smsItem.Body;
                         threadItem.Time = smsItem.Time;
-                        if (direction == SmsDirection.ReceivedSms)
+                        if (direction == ZALRELIN.Device.SmsDirection.Inbox)
                         {
                             threadItem.UnReadCount += 1;
                             threadItem.AllRead = false;
@@ -151,7 +159,7 @@ namespace App.Sms
                     allSmsThread.MessageCount = allSmsThread.Messages.Count;
                     allSmsThread.Snippet = global_smsItem.Body;
                     allSmsThread.Time = global_smsItem.Time;
-                    if (direction == SmsDirection.ReceivedSms)
+                    if (direction == ZALRELIN.Device.SmsDirection.Inbox)
                     {
                         allSmsThread.UnReadCount += 1;
                         allSmsThread.AllRead = false; 
@@ -219,7 +227,7 @@ namespace App.Sms
         /// <returns>The async task of the operation.</returns>
         public ZALRELIN.Device.IAsyncTask ClearAll(ZALRELIN.Device.SyncCompletedHandler completed, object userState)
         {
-            return this.Session.SendIQ(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.set, new ZALRELIN.Device.Android.Protocols.Packets.MediaIQQuery("sms", ZALRELIN.Device.Android.Protocols.Packets.MediaAction.remove)),
+            return this.Session.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.set, new ZALRELIN.Device.Android.Protocols.Packets.MediaIQQuery("sms", ZALRELIN.Device.Android.Protocols.Packets.MediaAction.remove)),
                                                this.OnClearAllResponse, completed, userState);
         }
 
@@ -252,17 +260,17 @@ namespace App.Sms
             // purpose throws.
             switch (purpose)
             {
-                case ZALRELIN.Device.PurposeOfPrepareSave.ForBackup:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Add:
                     return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
 
-                case ZALRELIN.Device.PurposeOfPrepareSave.ForSync:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Change:
                     if (threadList.SyncState == ZALRELIN.Device.SyncState.Success)
                     {
                         return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
                     }
                     return threadList.Load(completed, userState);
 
-                case ZALRELIN.Device.PurposeOfPrepareSave.ForUninstall:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);                    
             }
             throw new ArgumentOutOfRangeException(EmbeddedStrings.DecodeString(34));
@@ -278,7 +286,7 @@ namespace App.Sms
         public ZALRELIN.Device.IAsyncTask CheckSave(ZALRELIN.Device.PurposeOfPrepareSave purpose, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
         {
             ZALRELIN.Device.AsyncTask task = null;
-            if (purpose == ZALRELIN.Device.PurposeOfPrepareSave.ForRestore)
+            if (purpose == ZALRELIN.Device.PurposeOfPrepareSave.RestoreSave)
             {
                 // A restore hands control back to the app that was default before, as cached in
                 // originalSmsApp.
@@ -356,7 +364,7 @@ namespace App.Sms
                 }
                 if (this.SupportDefaultSmsApp)
                 {
-                    var results = this.Session.SendIQ(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.get, new ZALRELIN.Device.Android.Protocols.Packets.MediaIQQuery("sms", ZALRELIN.Device.Android.Protocols.Packets.MediaAction.smsapp)),
+                    var results = this.Session.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.get, new ZALRELIN.Device.Android.Protocols.Packets.MediaIQQuery("sms", ZALRELIN.Device.Android.Protocols.Packets.MediaAction.smsapp)),
                         uet.OnInstallAppResponse, this);
                     if (results != null)
                     {
@@ -376,9 +384,9 @@ namespace App.Sms
                 {
                     // The setter is fire-and-forget. No response handler is passed, so a refusal
                     // by the device is not reported here.
-                    var results = this.Session.SendIQ(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(
+                    var results = this.Session.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(
                         ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.set, new ZALRELIN.Device.Android.Protocols.Packets.AppInfoQuery(ZALRELIN.Device.Android.Protocols.Packets.MediaAction.smsapp, value)),
-                        null, null);
+                        (ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler)null, null);
                 }
             }
         }
@@ -493,13 +501,13 @@ namespace App.Sms
         {
             get
             {
-                return ZALRELIN.Conversion.EPEncodeParams.Build(device.DeviceInfo.ScreenSize,ZALRELIN.Device.MediaType.Image,EncodeFormat.Jpeg);
+                return ZALRELIN.Conversion.EPEncodeParams.Build(device.DeviceInfo.ScreenSize,ZALRELIN.Device.MediaType.Image,App.Embedded.PlatformKind.Android);
             }
         }
 
         ZALRELIN.Device.MediaCapacitability ZALRELIN.Device.IMediaCapacitability.Capacitabilities
         {
-            get { return ZALRELIN.Device.MediaCapacitability.Write | ZALRELIN.Device.MediaCapacitability.Add | ZALRELIN.Device.MediaCapacitability.Delete | ZALRELIN.Device.MediaCapacitability.Edit; }
+            get { return ZALRELIN.Device.MediaCapacitability.Save | ZALRELIN.Device.MediaCapacitability.Add | ZALRELIN.Device.MediaCapacitability.Delete; }
         }
 
         #endregion

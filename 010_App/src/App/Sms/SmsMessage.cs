@@ -79,14 +79,14 @@ namespace App.Sms
                 case DataItemState.Added:
                     return OnSave(MediaAction.add, OnAdd, completed, userState);
 
-                case DataItemState.Removed:
+                case DataItemState.Deleted:
                     // A removed item with Id 0 never reached the phone. It is accepted locally,
                     // and the callback reports Succeeded without sending a request.
                     if (Id == 0)
                     {
                         AcceptChanges();
                         if (completed != null)
-                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Succeeded, 0, string.Empty, SyncItemAction.Removed));
+                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, string.Empty, SyncItemAction.Delete));
                         break;
                     }
                     return OnSave(MediaAction.remove, OnRemove, completed, userState);
@@ -117,7 +117,7 @@ namespace App.Sms
         {
             if (e.State == IQResponseType.response)
             {
-                mThread.Context.ThreadList.Refresh();
+                mThread.Context.ThreadList.Invalidate();
 
                 SmsResponse response = e.GetResponse<SmsResponse>();
                 if (response.items == null)
@@ -161,7 +161,7 @@ namespace App.Sms
         }
         void OnRemove(object sender, IQResponseEventArgs e)
         {
-            mThread.Context.ThreadList.Refresh();
+            mThread.Context.ThreadList.Invalidate();
         }
 
         public IAsyncTask SendSms(DeviceSession session, SyncCompletedHandler userCompleted)
@@ -171,7 +171,7 @@ namespace App.Sms
             // The state is set before sending so that progress and response handlers only ever
             // move it forward from Sending.
             SendState = SmsSendState.Sending;
-            IAsyncTask task = session.SendMsg(packet, ChangeAccepted_Handler, userCompleted);
+            IAsyncTask task = session.SendMessageAsync(packet, ChangeAccepted_Handler, userCompleted);
             ((ISyncTaskEvents)task).ProgressChanged += new ProgressChangedEventHandler(task_ProgressChanged);
             return task;
         }
@@ -186,13 +186,13 @@ namespace App.Sms
             {
                 if (e.ProgressPercentage >= 50)
                 {
-                    SendState = SmsSendState.Complete;
+                    SendState = SmsSendState.Sent;
                     return;
                 }
             }
             if (e.ProgressPercentage >= 25)
             {
-                SendState = SmsSendState.Complete;
+                SendState = SmsSendState.Sent;
             }
         }
 
@@ -211,7 +211,7 @@ namespace App.Sms
                     thread = Thread.Context.ThreadList.FindById(threadid);
                     if (thread == null)
                     {
-                        thread = Thread.Context.ThreadList.AddSmsThread(threadid, Record.Number2, sms.sms.contactid, sms.sms.name, Record.Body2, Record.Timestamp);
+                        thread = Thread.Context.ThreadList.CreateThread(threadid, Record.Number2, sms.sms.contactid, sms.sms.name, Record.Body2, Record.Timestamp);
                     }
                     // The message is removed from the old thread before it joins the new one. The
                     // FindById check keeps it from being listed twice.
@@ -232,7 +232,7 @@ namespace App.Sms
                 // the phone as edits.
                 thread.AcceptChanges();
                 AcceptChanges();
-                thread.Context.RaiseSmsNotification(new SmsNotificationEventArgs(thread, this, Number, name, Body, SmsDirection.In));
+                thread.Context.RaiseSmsNotification(new SmsNotificationEventArgs(thread, this, Number, name, Body, ZALRELIN.Device.SmsDirection.Inbox));
             }
         }
 
@@ -249,7 +249,7 @@ namespace App.Sms
             }
             else
             {
-                SendState = SmsSendState.Unsent;
+                SendState = SmsSendState.Fail;
             }
             // The caller's callback runs for both success and failure.
             if (e.UserState is SyncCompletedHandler)
@@ -292,7 +292,7 @@ namespace App.Sms
                             mediaElement.SetAttribute(EmbeddedStrings.DecodeString(7842), EmbeddedStrings.DecodeString(7884));
                             break;
                         case MediaType.Text:
-                        case MediaType.File:
+                        case MediaType.TextFile:
                             if (!string.Equals(att.MimeType, EmbeddedStrings.DecodeString(6784), StringComparison.OrdinalIgnoreCase))
                             {
                                 mediaElement = xdoc.CreateElement(EmbeddedStrings.DecodeString(7895));
@@ -469,7 +469,7 @@ namespace App.Sms
                 // Plain messages carry time in milliseconds. The MMS branch below re-reads the
                 // same value as seconds.
                 Timestamp = DataConverter.FromUnixMilliseconds(node.time);
-                StateCode = node.type;
+                StateCode = (SmsSendState)node.type;
                 ContactKey = node.contactid.ToString(CultureInfo.InvariantCulture);
                 ThreadKey = node.threadid;
                 IsLocked = node.locked == 0 ? false : true;
@@ -478,7 +478,7 @@ namespace App.Sms
                 if (node.parts != null && node.parts.Length > 0)
                 {
                     // Any parts at all mark the message as MMS, whatever smstype said.
-                    SmsKind = SmsType.Mms;
+                    SmsKind = SmsType.MMS;
                     Timestamp = DataConverter.FromUnixSeconds(node.time);
                     foreach (SmsResponse.part mp in node.parts)
                     {
@@ -518,7 +518,7 @@ namespace App.Sms
                         // content.
                         break;
                     case DataItemState.Detached:
-                    case DataItemState.Removed:
+                    case DataItemState.Deleted:
                         node.state = DataUpdateState.Remove;
                         // A removal sends only the id.
                         return node;
@@ -533,7 +533,7 @@ namespace App.Sms
                 node.number = Number2;
                 node.smstype = SmsType.Unknown;
                 node.time = DataConverter.ToUnixMilliseconds(Timestamp);
-                node.type = StateCode;
+                node.type = (PacketSmsSendState)StateCode;
                 node.threadid = item.mThread.Id;
                 node.locked = IsLocked ? 1 : 0;
                 node.read = IsRead ? 1 : 0;
@@ -543,7 +543,7 @@ namespace App.Sms
                 if (!string.IsNullOrEmpty(Subject2)
                     || item.mAttachments != null && item.mAttachments.Count > 0)
                 {
-                    node.smstype = SmsType.Mms;
+                    node.smstype = SmsType.MMS;
                     node.pdu = new SmsResponse.pdu();
                     node.pdu.sub = Subject2;
                     // MMS time goes out in seconds and plain SMS time in milliseconds, mirroring
@@ -556,7 +556,7 @@ namespace App.Sms
                         int ipart = 0;
                         foreach (AttachmentItem att in item.mAttachments)
                         {
-                            SmsResponse.part part = att.Record.ToNode(att.ItemState, ipart);
+                            SmsResponse.part part = att.Record.ToPart(att.ItemState, ipart);
                             parts.Add(part);
                             // m__size is the sum of the attachment sizes. Each size is cast to
                             // int, so a single size above int.MaxValue does not keep its value.

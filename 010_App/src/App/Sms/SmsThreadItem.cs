@@ -62,7 +62,7 @@ namespace App.Sms
             {
                 if (!string.IsNullOrEmpty(number))
                 {
-                    IContact cc = device.Device.ContactManager.DeviceContactList.FindByNumber(number);
+                    IContact cc = device.Device.ContactManager.Contacts.FindByNumber(number);
                     if (cc != null)
                     {
                         contactId = cc.Id;
@@ -89,7 +89,7 @@ namespace App.Sms
             {
                 if (this.Record.numbers.Length > 0)
                 {
-                    ContactList cContacts = this.mDevice.Device.ContactManager.DeviceContactList;
+                    ContactList cContacts = this.mDevice.Device.ContactManager.Contacts;
                     List<SmsContactName> names = new List<SmsContactName>();
                     foreach (string number in this.Record.numbers)
                     {
@@ -155,7 +155,7 @@ namespace App.Sms
             }
             else
             {
-                return this.Sender.Call(new IQPacket(IQPacketType.get,
+                return this.Sender.SendAsync(new IQPacket(IQPacketType.get,
                     new SmsThreadQuery(MediaAction.read, this.Id)), this.OnLoadCompleted, 
                     completed, userState);
             }
@@ -207,7 +207,7 @@ namespace App.Sms
         {
             switch (this.ItemState)
             {
-                case DataItemState.NewAdded:
+                case DataItemState.Added:
                     return this.CreateSaveTask(MediaAction.add, this.DoSaveEvent, completed, userState);
                 case DataItemState.Deleted:
                     // A deleted thread with Id 0 was never stored on the device. It is accepted
@@ -222,7 +222,7 @@ namespace App.Sms
                     }
                     // On this path no task is returned, so the caller receives null.
                     break;
-                case DataItemState.Edited:
+                case DataItemState.Modified:
                     return this.CreateSaveTask(MediaAction.update, this.OnUpdateCompleted, completed, userState);
                 default:
                     break;
@@ -463,13 +463,13 @@ namespace App.Sms
                 {
                     // An update carries only the id and the read flag. Changes to the snippet,
                     // counts or numbers are not sent.
-                    case DataItemState.Edited:
+                    case DataItemState.Modified:
                         //only changed read state
                         node.read = this.allRead ? 1 : 0;
                         break;
                     // Only a new thread sends the full summary. The numbers are joined with ';' so
                     // that CopyFromNode can split them back.
-                    case DataItemState.NewAdded:
+                    case DataItemState.Added:
                         node.state = DataUpdateState.Add;
                         node.msgcount = this.msgCount;
                         node.unreadcount = this.unreadCount;

@@ -65,7 +65,7 @@ namespace App.Sms
                 DeviceSession session = manager.Device.Session;
                 IQPacket packet = new IQPacket(IQPacketType.set, new SmsBatchUpdateQuery(MediaAction.batch, items.ToArray()));
                 return WaitTaskDone(
-                    session.SubmitWork(packet, (sender, e) =>
+                    session.SendAsync(packet, (sender, e) =>
                     {
                         if (e.State == IQResponseType.response)
                         {

@@ -29,7 +29,7 @@ namespace App.Sms
         public IAsyncTask Load(SyncCompletedHandler callback, Object userState)
         {
             syncState = SyncState.FirstTimeCheckingSync;
-            return this.device.Session.SubmitWork(
+            return this.device.Session.SendAsync(
                 new IQPacket(IQPacketType.get, new IQQuery("soundsetting")),
                 (sender, e) =>
                 {
@@ -63,7 +63,7 @@ namespace App.Sms
         public IAsyncTask Save(SyncCompletedHandler callback, Object userState)
         {
             syncState = SyncState.UpdateSync;
-            return this.device.Session.SubmitWork(
+            return this.device.Session.SendAsync(
                  new IQPacket(IQPacketType.set, new SoundSettingQuery(MediaAction.update, settings)),
                  (sender, e) =>
                  {

@@ -32,7 +32,7 @@ namespace App.Sms
             public StoreMedium Storage;
             public MediaType Kind = MediaType.Video;
 
-            public MediaCategoryType Category2 = MediaCategoryType.Normal;
+            public MediaCategoryType Category2 = MediaCategoryType.Movie;
 
             public string MimeType3;
 
@@ -59,7 +59,7 @@ namespace App.Sms
 						// Normal.
 						if (node.folder.id == 3)
 						{
-							this.Category2 = MediaCategoryType.CameraImage;
+							this.Category2 = MediaCategoryType.CameraVideo;
 						}
 					}
 
@@ -68,7 +68,7 @@ namespace App.Sms
 				    this.Resolution2 = DataConverter.ParseSize(node.resolution);
 
                     // Every record built from a node is marked Removable, whatever the node says.
-                    this.Storage = StoreMedium.Removable;
+                    this.Storage = StoreMedium.SDCard;
 
 					this.AddedTime4 = DataConverter.FromUnixTimestamp(node.addtime);
 					this.ModifiedTime3 = DataConverter.FromUnixTimestamp(node.lastmodified);
@@ -85,7 +85,7 @@ namespace App.Sms
 			{
                 VideoNode value = new VideoNode();
                 value.id = Id;
-				if (state == DataItemState.Add)
+				if (state == DataItemState.Added)
 				{
                     value.path = this.Path4;
 					value.size = this.Size4;
@@ -99,7 +99,7 @@ namespace App.Sms
 					value.lastmodified = DataConverter.ToUnixMilliseconds(this.ModifiedTime3);
 				}
 
-                if (state == DataItemState.Add || state == DataItemState.Edit)
+                if (state == DataItemState.Added || state == DataItemState.Modified)
                 {
                     value.name = this.Name;
                 }

@@ -6,11 +6,6 @@ using System.Drawing;
 using ZALRELIN.Device.Android.Protocols.Packets;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
-using ZALRELIN.Device.Android.Transport;
-using ZALRELIN.Device.Android.Sync.FileSystem;
-using ZALRELIN.Device.Android.Sync.FileSync;
-using ZALRELIN.Device.Android.Sync;
-using ZALRELIN.Device.Android.Sync.Media;
 
 namespace App.Sms
 {
@@ -120,7 +115,7 @@ namespace App.Sms
         {
             DataItemState state = this.ItemState;
 
-		    if (state == DataItemState.Remove)
+		    if (state == DataItemState.Deleted)
 		    {
 			    if (this.RecordId == 0)
 			    {
@@ -128,7 +123,7 @@ namespace App.Sms
 
 					if (completed != null)
 					{
-						completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Ok, 0, string.Empty, SyncItemAction.Remove));
+						completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, string.Empty, SyncItemAction.Delete));
 					}
 					return null;
 			    }
@@ -137,7 +132,7 @@ namespace App.Sms
 				    return SetItemTransaction(MediaAction.remove, new IQResponseEventHandler(OnSyncRemoveResponse), completed, userState);
 			    }
 		    }
-            else if (state == DataItemState.Edit)
+            else if (state == DataItemState.Modified)
             {
                 if (this.RecordId != 0)
                 {
@@ -237,7 +232,7 @@ namespace App.Sms
 			if (sender is MediaScanTask)
 			{
 				MediaScanTask fileTask = (MediaScanTask)sender;
-				if (e.Result == SyncResult.Ok)
+				if (e.Result == SyncResult.Success)
 				{
                     if (this.ItemState != DataItemState.Detached)
                     {
@@ -254,7 +249,7 @@ namespace App.Sms
 
         public IAsyncTask GetThumbnail(IStreamStorage storage, System.Drawing.Size resolution, SyncCompletedHandler completed, object userState)
 		{
-			return mFolder.Manager.Device.FileManager.GetThumbnail(RecordId, resolution, Path, storage, this.MediaType, completed, userState);
+			return mFolder.Manager.Device.FileManager.CreateThumbnail(RecordId, resolution, Path, storage, this.MediaType, completed, userState);
 		}
 
 		public IAsyncTask SetThumbnail(IStreamSource source, SyncCompletedHandler completed, object userState)
@@ -329,6 +324,13 @@ namespace App.Sms
         public DateTime ModifiedTime
         {
             get { return this.Record.ModifiedTime3; }
+            set { this.Record.ModifiedTime3 = value; }
+        }
+
+        public DateTime CreateTime
+        {
+            get { return this.Record.AddedTime4; }
+            set { this.Record.AddedTime4 = value; }
         }
 
         public double Duration

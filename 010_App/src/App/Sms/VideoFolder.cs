@@ -38,9 +38,9 @@ namespace App.Sms
             // Name is still taken from the path as it was given.
             if (String.IsNullOrEmpty(DataConverter.GetParentPath(path)))
             {
-                string rootPath = parent.Device.StorageInfos.DefaultInternalPath;
+                string rootPath = parent.Device.StorageInfos.MemoryPath;
 
-                Record.Path2 = System.IO.PathUtils.UnixCombine(rootPath, path);
+                Record.Path2 = ZALRELIN.Common.PathUtils.UnixCombine(rootPath, path);
             }
             else
             {
@@ -135,7 +135,7 @@ namespace App.Sms
                         break;
                     }
 
-                case DataItemState.Removed:
+                case DataItemState.Deleted:
                     {
                         // A removed folder that never got an id has nothing to delete on the
                         // device, so the change is accepted locally and reported as a success
@@ -151,7 +151,7 @@ namespace App.Sms
                             AcceptChanges();
 
                             if (completed != null)
-                                completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Remove));
+                                completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, String.Empty, SyncItemAction.Delete));
                         }
                         break;
                     }

@@ -5,11 +5,6 @@ using System.IO;
 using ZALRELIN.Device.Android.Protocols.Packets;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
-using ZALRELIN.Device.Android.Transport;
-using ZALRELIN.Device.Android.Sync.FileSystem;
-using ZALRELIN.Device.Android.Sync.FileSync;
-using ZALRELIN.Device.Android.Sync;
-using ZALRELIN.Device.Android.Sync.Media;
 
 namespace App.Sms
 {
@@ -59,7 +54,7 @@ namespace App.Sms
 				}
 
 				VideoFolder r = new VideoFolder(mManager, DataConverter.CombinePaths(this.mManager.Device.StorageInfos.Card.RootPath, 
-					Environment.GetVideoFolderNameByLanguage(this.mManager.Device.SystemLanguage)), MediaFolderCategory.Camera, MediaAttributes.CanAdd | MediaAttributes.CanRemove | MediaAttributes.CanAddItems | MediaAttributes.CanRemoveItems);
+					global::Device.Environment.GetVideoFolderNameByLanguage(this.mManager.Device.SystemLanguage)), MediaFolderCategory.Camera, MediaAttributes.CanAdd | MediaAttributes.CanRemove | MediaAttributes.CanAddItems | MediaAttributes.CanRemoveItems);
 				
 				// Added with ListAdd and then AcceptChanges so the synthesized folder counts as
 				// already on the phone rather than as a pending add to sync.

@@ -220,7 +220,7 @@ namespace App.Sms
                     {
                         // The default internal folder is only created when the list is completely
                         // empty. It is exempt from the empty-folder cleanup.
-                        string path = parent.StorageInfos.DefaultInternalPath;
+                        string path = parent.StorageInfos.MemoryPath;
                         VideoFolder defaultVideoFolder = videoFolderList.FindByPath(path);
 
                         if (defaultVideoFolder == null && videoFolderList.Count == 0)
@@ -277,7 +277,7 @@ namespace App.Sms
         {
             // A single remove request asks the phone to clear the videos. The local cache is
             // emptied only after a successful response.
-            return Session.BeginSendIQRequest(new IQPacket(IQPacketType.set, new MediaIQQuery(EmbeddedStrings.DecodeString(5347), MediaAction.remove)),
+            return Session.SendAsync(new IQPacket(IQPacketType.set, new MediaIQQuery(EmbeddedStrings.DecodeString(5347), MediaAction.remove)),
                 new IQResponseEventHandler(ClearAllCallback),
                 completed, userState);
         }
@@ -300,11 +300,11 @@ namespace App.Sms
         {
             // Update needs no preparation. FactoryReset needs a loaded list, so it loads one if
             // needed. UserStorageFormat wipes the videos. Any other purpose throws.
-            if (purpose == PurposeOfPrepareSave.Update)
+            if (purpose == PurposeOfPrepareSave.Add)
             {
                 return new DummyAsyncTask(true, completed, userState);
             }
-            else if (purpose == PurposeOfPrepareSave.FactoryReset)
+            else if (purpose == PurposeOfPrepareSave.Change)
             {
                 if (this.SyncState == SyncState.Loaded)
                 {
@@ -315,7 +315,7 @@ namespace App.Sms
                     return this.Load(completed, userState);
                 }
             }
-            else if (purpose == PurposeOfPrepareSave.UserStorageFormat)
+            else if (purpose == PurposeOfPrepareSave.Clear)
             {
                 return this.ClearAll(completed, userState);
             }
@@ -441,7 +441,7 @@ namespace App.Sms
             {
                 // Encoding settings are rebuilt on every read from the device's screen size.
                 return ZALRELIN.Conversion.EPEncodeParams.Build(parent.DeviceInfo.ScreenSize,
-                    MediaType.Video, AudioEncodeFormat.Mobile);
+                    MediaType.Video, App.Embedded.PlatformKind.Android);
             }
         }
 

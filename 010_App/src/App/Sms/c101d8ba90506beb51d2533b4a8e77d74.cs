@@ -18,7 +18,7 @@ namespace App.Sms {
             // The paged constructor always sets issystem to true, so system apps are included in
             // the request.
             IQPacket iqPacket = new IQPacket(IQPacketType.get, new AppInfoQuery(MediaAction.bootapp, pageSize, true));
-            return session.SendQuery(iqPacket, responseHandler, pageReadHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, pageReadHandler, completedHandler, state);
         }
         
         /// <summary>
@@ -26,7 +26,7 @@ namespace App.Sms {
         /// </summary>
         public static IIQAsyncResult ReadAppInfo(DeviceSession session, int pageSize, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncPageReadHandler pageReadHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
             IQPacket iqPacket = new IQPacket(IQPacketType.get, new AppInfoQuery(MediaAction.read, pageSize, true));
-            return session.SendQuery(iqPacket, responseHandler, pageReadHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, pageReadHandler, completedHandler, state);
         }
         
         /// <summary>
@@ -34,44 +34,44 @@ namespace App.Sms {
         /// </summary>
         public static IIQAsyncResult ReadAppInfoByPackage(DeviceSession session, string packageName, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
             IQPacket iqPacket = new IQPacket(IQPacketType.get, new AppInfoQuery(MediaAction.read, packageName));
-            return session.SendQuery(iqPacket, responseHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, completedHandler, state);
         }
         
         public static IIQAsyncResult ClearAppData(DeviceSession session, string packageName, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
             IQPacket iqPacket = new IQPacket(IQPacketType.set, new AppInfoQuery(MediaAction.clearappdata, packageName));
-            return session.SendQuery(iqPacket, responseHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, completedHandler, state);
         }
         
         public static IIQAsyncResult SetBootApp(DeviceSession session, string packageName, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
             IQPacket iqPacket = new IQPacket(IQPacketType.set, new AppInfoQuery(MediaAction.bootapp, packageName));
-            return session.SendQuery(iqPacket, responseHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, completedHandler, state);
         }
         
         public static IIQAsyncResult GetAppThumbnail(DeviceSession session, string packageName, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
             IQPacket iqPacket = new IQPacket(IQPacketType.get, new AppInfoQuery(MediaAction.thumbnail, packageName));
-            return session.SendQuery(iqPacket, responseHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, completedHandler, state);
         }
         
         public static IIQAsyncResult AddApp(DeviceSession session, string packagePath, ZALRELIN.Device.Android.Protocols.Packets.AppInstallLocation location, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
             IQPacket iqPacket = new IQPacket(IQPacketType.set, new AppQuery(MediaAction.add, packagePath, location));
-            return session.SendQuery(iqPacket, responseHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, completedHandler, state);
         }
         
         public static IIQAsyncResult RemoveApp(DeviceSession session, string packageName, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
             IQPacket iqPacket = new IQPacket(IQPacketType.set, new AppInfoQuery(MediaAction.remove, packageName));
-            return session.SendQuery(iqPacket, responseHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, completedHandler, state);
         }
         
         public static IIQAsyncResult MoveAppToSdCard(DeviceSession session, string packageName, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
             IQPacket iqPacket = new IQPacket(IQPacketType.set, new AppInfoQuery(MediaAction.app2sd, packageName));
-            return session.SendQuery(iqPacket, responseHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, completedHandler, state);
         }
         
         public static IIQAsyncResult GetRunningApps(DeviceSession session, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, ZALRELIN.Device.SyncCompletedHandler completedHandler, object state) {
             // An empty package name leaves item null, so the query carries only the action and
             // applies to no one package.
             IQPacket iqPacket = new IQPacket(IQPacketType.get, new AppInfoQuery(MediaAction.runningapp, string.Empty));
-            return session.SendQuery(iqPacket, responseHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, completedHandler, state);
         }
     }
 }

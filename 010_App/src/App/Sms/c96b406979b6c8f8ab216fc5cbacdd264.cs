@@ -12,7 +12,7 @@ namespace App.Sms {
             // Plain IQQuery with a page size; there is no action element, so the request is a
             // straight paged read.
             IQPacket iqPacket = new IQPacket(IQPacketType.get, new IQQuery(EmbeddedStrings.DecodeString(1584), pageSize));
-            return session.SendQuery(iqPacket, responseHandler, pageReadHandler, completedHandler, state);
+            return session.SendAsync(iqPacket, responseHandler, pageReadHandler, completedHandler, state);
         }
 
     }

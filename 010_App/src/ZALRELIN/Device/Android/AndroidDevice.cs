@@ -571,6 +571,17 @@ namespace ZALRELIN.Device.Android
 		}
 
 		/// <summary>
+		/// Gets the phone's system language, from its device info.
+		/// </summary>
+		internal global::Device.Language SystemLanguage
+		{
+			get
+			{
+				return global::Device.Languages.FromName(m_DeviceInfo.Language);
+			}
+		}
+
+		/// <summary>
 		/// Gets the daemon manager object.
 		/// </summary>
 		public DaemonManager2 DaemonManager
@@ -609,16 +620,16 @@ namespace ZALRELIN.Device.Android
 					DeviceCapacitabilities.Photo |
 					DeviceCapacitabilities.Video |
 					DeviceCapacitabilities.Music |
-					DeviceCapacitabilities.File |
+					DeviceCapacitabilities.FileManagable |
 					DeviceCapacitabilities.Calendar |
-					DeviceCapacitabilities.Call;
+					DeviceCapacitabilities.CallLog;
 				if (m_Connection.Mode == DeviceConnectionMode.USB)
 				{
 					IUSBDeviceBaseInfo usbInfo = m_Connection.DeviceInfo as IUSBDeviceBaseInfo;
 					IDeviceNodeInfo node = usbInfo.DeviceNode.WpdNode;
 					if (node != null)
 					{
-						ret |= DeviceCapacitabilities.Screenshot;
+						ret |= DeviceCapacitabilities.Snapshot;
 					}
 				}
 				// Hardware capability is tied to ADB support, not to the connection mode.

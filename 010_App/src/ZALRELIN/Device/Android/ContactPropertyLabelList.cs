@@ -19,59 +19,59 @@ namespace ZALRELIN.Device.Android
         {
             // The order of the Add calls below is part of the contract: id lookups return the
             // earliest match, and GetLabels collapses only adjacent duplicate names.
-            var cPA = Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            Add(2, "Home", ML.GetText("connectiondatahome", "Home"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPH = Add(2, "Work", ML.GetText("connectiondatahome", "Work"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPM = Add(3, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPO = Add(4, "Other", ML.GetText("connectiondataotherphone", "Other"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPE = Add(5, "Emergency", ML.GetText("connectiondataemergency", "Emergency"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPFax = Add(6, "Fax Number", ML.GetText("connectiondatafax", "Fax Number"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPWF = Add(7, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPHF = Add(8, "Home Fax", ML.GetText("connectiondatahomefax", "Home Fax"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPPF = Add(9, "Other Fax", ML.GetText("connectiondataotherfax", "Other Fax"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPPa = Add(10, "Work Pager", ML.GetText("connectiondataworkpager", "Work Pager"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPC = Add(11, "Other Pager", ML.GetText("connectiondataotherpager", "Other Pager"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPP = Add(12, "Pager", ML.GetText("connectiondatapager", "Pager"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPMPN = Add(13, "Callback", ML.GetText("connectiondatacallbackphone", "Callback"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPT = Add(14, "Telex", ML.GetText("connectiondatatelex", "Telex"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPTTY = Add(15, "TTY/TDD", ML.GetText("connectiondatattytdd", "TTY/TDD"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPW = Add(16, "Work mobile", ML.GetText("connectiondataworkmobile", "Work mobile"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPWO = Add(17, "Other work phone", ML.GetText("connectiondataworkotherphone", "Other work phone"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPA1 = Add(18, "Assistant", ML.GetText("connectiondataassistantphone", "Assistant"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            Add(19, "Car phone", ML.GetText("connectiondatacarphone", "Car phone"), PropertyLabelType.Phone, PropertyLabelKind.System);
-            var cPRPN = Add(20, "Radio phone", ML.GetText("connectiondataradiophone", "Radio phone"), PropertyLabelType.Phone, PropertyLabelKind.System);
+            var cPA = Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(2, "Home", ML.GetText("connectiondatahome", "Home"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPH = Add(2, "Work", ML.GetText("connectiondatahome", "Work"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPM = Add(3, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPO = Add(4, "Other", ML.GetText("connectiondataotherphone", "Other"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPE = Add(5, "Emergency", ML.GetText("connectiondataemergency", "Emergency"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPFax = Add(6, "Fax Number", ML.GetText("connectiondatafax", "Fax Number"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPWF = Add(7, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPHF = Add(8, "Home Fax", ML.GetText("connectiondatahomefax", "Home Fax"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPPF = Add(9, "Other Fax", ML.GetText("connectiondataotherfax", "Other Fax"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPPa = Add(10, "Work Pager", ML.GetText("connectiondataworkpager", "Work Pager"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPC = Add(11, "Other Pager", ML.GetText("connectiondataotherpager", "Other Pager"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPP = Add(12, "Pager", ML.GetText("connectiondatapager", "Pager"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPMPN = Add(13, "Callback", ML.GetText("connectiondatacallbackphone", "Callback"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPT = Add(14, "Telex", ML.GetText("connectiondatatelex", "Telex"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPTTY = Add(15, "TTY/TDD", ML.GetText("connectiondatattytdd", "TTY/TDD"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPW = Add(16, "Work mobile", ML.GetText("connectiondataworkmobile", "Work mobile"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPWO = Add(17, "Other work phone", ML.GetText("connectiondataworkotherphone", "Other work phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPA1 = Add(18, "Assistant", ML.GetText("connectiondataassistantphone", "Assistant"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(19, "Car phone", ML.GetText("connectiondatacarphone", "Car phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            var cPRPN = Add(20, "Radio phone", ML.GetText("connectiondataradiophone", "Radio phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
 
-            var cEA = Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Email, PropertyLabelKind.System);
-            var cEW = Add(2, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Email, PropertyLabelKind.System);
-            Add(3, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Email, PropertyLabelKind.System);
-            Add(4, "Home", ML.GetText("connectiondatahome", "Home"), PropertyLabelType.Email, PropertyLabelKind.System);
+            var cEA = Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Email, PropertyLabelKind.Preset);
+            var cEW = Add(2, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Email, PropertyLabelKind.Preset);
+            Add(3, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Email, PropertyLabelKind.Preset);
+            Add(4, "Home", ML.GetText("connectiondatahome", "Home"), PropertyLabelType.Email, PropertyLabelKind.Preset);
 
             // Address has an entry for id 0 as well as id 1, so an address with id 0 resolves to
             // this label.
-            Add(0, "Address", ML.GetText("connectiondataaddress", "Address"), PropertyLabelType.Address, PropertyLabelKind.System);
-            var cAA = Add(1, "Address", ML.GetText("connectiondataaddress", "Address"), PropertyLabelType.Address, PropertyLabelKind.System);
-            Add(2, "Work", ML.GetText("connectiondatawork", "Work"), PropertyLabelType.Address, PropertyLabelKind.System);
-            Add(3, "Home", ML.GetText("connectiondatahome", "Home"), PropertyLabelType.Address, PropertyLabelKind.System);
-            Add(4, "Other", ML.GetText("connectiondataother", "Other"), PropertyLabelType.Address, PropertyLabelKind.System);
-            Add(5, "Custom", ML.GetText("connectiondatacustom", "Custom"), PropertyLabelType.Address, PropertyLabelKind.System);
-            Add(6, "Office in Business", ML.GetText("connectiondatapob", "Office in Business"), PropertyLabelType.Address, PropertyLabelKind.System);
-            Add(7, "Additional Home", ML.GetText("connectiondataahome", "Additional Home"), PropertyLabelType.Address, PropertyLabelKind.System);
-            Add(8, "Additional Work", ML.GetText("connectiondataawork", "Additional Work"), PropertyLabelType.Address, PropertyLabelKind.System);
+            Add(0, "Address", ML.GetText("connectiondataaddress", "Address"), PropertyLabelType.Address, PropertyLabelKind.Preset);
+            var cAA = Add(1, "Address", ML.GetText("connectiondataaddress", "Address"), PropertyLabelType.Address, PropertyLabelKind.Preset);
+            Add(2, "Work", ML.GetText("connectiondatawork", "Work"), PropertyLabelType.Address, PropertyLabelKind.Preset);
+            Add(3, "Home", ML.GetText("connectiondatahome", "Home"), PropertyLabelType.Address, PropertyLabelKind.Preset);
+            Add(4, "Other", ML.GetText("connectiondataother", "Other"), PropertyLabelType.Address, PropertyLabelKind.Preset);
+            Add(5, "Custom", ML.GetText("connectiondatacustom", "Custom"), PropertyLabelType.Address, PropertyLabelKind.Preset);
+            Add(6, "Office in Business", ML.GetText("connectiondatapob", "Office in Business"), PropertyLabelType.Address, PropertyLabelKind.Preset);
+            Add(7, "Additional Home", ML.GetText("connectiondataahome", "Additional Home"), PropertyLabelType.Address, PropertyLabelKind.Preset);
+            Add(8, "Additional Work", ML.GetText("connectiondataawork", "Additional Work"), PropertyLabelType.Address, PropertyLabelKind.Preset);
             
-            var cN = Add(1, "Name", ML.GetText("connectiondataname", "Name"), PropertyLabelType.CompositeName, PropertyLabelKind.System);
-            Add(3, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.CompositeName, PropertyLabelKind.System);
-            Add(2, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.CompositeName, PropertyLabelKind.System);
+            var cN = Add(1, "Name", ML.GetText("connectiondataname", "Name"), PropertyLabelType.Name, PropertyLabelKind.Preset);
+            Add(3, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Name, PropertyLabelKind.Preset);
+            Add(2, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Name, PropertyLabelKind.Preset);
 
-            Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Title, PropertyLabelKind.System);
-            Add(2, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Title, PropertyLabelKind.System);
-            Add(3, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Title, PropertyLabelKind.System);
+            Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Title, PropertyLabelKind.Preset);
+            Add(2, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Title, PropertyLabelKind.Preset);
+            Add(3, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Title, PropertyLabelKind.Preset);
 
-            Add(1, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Organization, PropertyLabelKind.System);
-            Add(2, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Organization, PropertyLabelKind.System);
+            Add(1, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Organization, PropertyLabelKind.Preset);
+            Add(2, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Organization, PropertyLabelKind.Preset);
 
-            Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.IdentificationName, PropertyLabelKind.System);
-            Add(2, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.IdentificationName, PropertyLabelKind.System);
-            Add(3, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.IdentificationName, PropertyLabelKind.System);
+            Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.IdentificationName, PropertyLabelKind.Preset);
+            Add(2, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.IdentificationName, PropertyLabelKind.Preset);
+            Add(3, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.IdentificationName, PropertyLabelKind.Preset);
         }
 
         internal ContactPropertyLabel Add(int id, string idName, string name, PropertyLabelType ltype, PropertyLabelKind lkind)
@@ -92,7 +92,7 @@ namespace ZALRELIN.Device.Android
         internal ContactPropertyLabel Add(int id, string idName, string name, PropertyLabelType type)
         {
             // This overload always registers the label as System kind.
-            return Add(id, idName, name, type, PropertyLabelKind.System);
+            return Add(id, idName, name, type, PropertyLabelKind.Preset);
         }
 
         public IContactPropertyLabel Find(int id, PropertyLabelType type)
@@ -123,7 +123,7 @@ namespace ZALRELIN.Device.Android
             }
             else
             {
-                return Find(idName, type, PropertyLabelKind.Default);
+                return Find(idName, type, PropertyLabelKind.All);
             }
         }
 
@@ -158,7 +158,7 @@ namespace ZALRELIN.Device.Android
                 // method returns null for it, the same as for a null or empty name.
                 if (!Int32.TryParse(name, out id))
                 {
-                    var plabel = Find(name, labelType, PropertyLabelKind.Default);
+                    var plabel = Find(name, labelType, PropertyLabelKind.All);
                     if (plabel != null)
                     {
                         // This rewrites the caller's property in place from the text label to its
@@ -169,7 +169,7 @@ namespace ZALRELIN.Device.Android
                     {
                         // TryParse has just failed, so id is 0 here and the new Recognized label
                         // has id 0. LabelName and Name both take the raw text from the phone.
-                        plabel = Add(id, name, name, labelType, PropertyLabelKind.Recognized);
+                        plabel = Add(id, name, name, labelType, PropertyLabelKind.User);
                     }
                     return plabel;
                 }
@@ -187,13 +187,13 @@ namespace ZALRELIN.Device.Android
                 {
                     // The ushort.MaxValue mask matches any label type held in the low 16 bits, and
                     // only labels of Recognized kind are searched.
-                    var plabel = Find(name, (PropertyLabelType)ushort.MaxValue, PropertyLabelKind.Recognized);
+                    var plabel = Find(name, (PropertyLabelType)ushort.MaxValue, PropertyLabelKind.User);
                     if (plabel == null)
                     {
                         // The new entry carries every low 16 type bit, so later flag searches for
                         // any such type find it. Its id is 0 because TryParse leaves id at 0 when
                         // it fails.
-                        plabel = Add(id, name, name, (PropertyLabelType)ushort.MaxValue, PropertyLabelKind.Recognized);
+                        plabel = Add(id, name, name, (PropertyLabelType)ushort.MaxValue, PropertyLabelKind.User);
                     }
                     return plabel;
                 }

@@ -33,7 +33,7 @@ namespace ZALRELIN.Device.Android
         {
             this.android = android;
             this.Record = new Music.MusicRecord(id, name, path, addedTime, modifiedTime);
-            attributes = MediaAttributes.Update;
+            attributes = MediaAttributes.Modified;
         }
 
         internal void UpdateRecord(AudioNode node, FolderInfo album, FolderInfo artist, FolderInfo genre)
@@ -48,15 +48,15 @@ namespace ZALRELIN.Device.Android
         public IAsyncTask Put(IStreamSource source, SyncCompletedHandler completed, object userState)
         {
             Record.fileSize = source.Length;
-            attributes |= MediaAttributes.Putting;
+            attributes |= MediaAttributes.IsUploading;
 
-            return android.Device.FileManager.SyncPutFile(Path, source,
+            return android.Device.FileManager.PutFile(Path, source,
                 (SyncCompletedHandler)delegate(object sender, SyncCompletedEventArgs e)
                 {
                     // Both flags are cleared whatever the result, so a failed upload does not
                     // leave the track looking busy or dirty.
-                    attributes &= ~MediaAttributes.Changed;
-                    attributes &= ~MediaAttributes.Putting;
+                    attributes &= ~MediaAttributes.Modified;
+                    attributes &= ~MediaAttributes.IsUploading;
 
                     // Only a MediaScanTask carries the scanner's view of the new file. For any
                     // other sender the record is left as it was.
@@ -66,7 +66,7 @@ namespace ZALRELIN.Device.Android
 
                         // A detached item is no longer in its list, so applying scan data or
                         // accepting changes on it would resurrect stale state.
-                        if (e.Result == SyncResult.Succeed && ItemState != DataItemState.Detached)
+                        if (e.Result == SyncResult.Success && ItemState != DataItemState.Detached)
                         {
                             if (task.ScanResponse != null)
                             {
@@ -99,7 +99,7 @@ namespace ZALRELIN.Device.Android
 
         public IAsyncTask GetThumbnail(IStreamStorage storage, Size resolution, SyncCompletedHandler completed, object userState)
         {
-            return android.Device.FileManager.SyncGetFileThumbnail(Record.id, resolution, Path, storage, MediaType,
+            return android.Device.FileManager.CreateThumbnail(Record.id, resolution, Path, storage, MediaType,
                 completed, userState);
         }
 
@@ -126,7 +126,7 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         internal void ClearSyncFlag()
         {
-            attributes &= ~MediaAttributes.Changed;
+            attributes &= ~MediaAttributes.Modified;
         }
 
         /// <summary>
@@ -170,8 +170,8 @@ namespace ZALRELIN.Device.Android
 
                         if (completed != null)
                         {
-                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Succeed, 0, string.Empty,
-                               SyncItemAction.Erased));
+                            completed(this, new SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, string.Empty,
+                               SyncItemAction.Delete));
                         }
                     }
 
@@ -324,6 +324,14 @@ namespace ZALRELIN.Device.Android
             get { return Record.mimeType; }
         }
 
+        /// <summary>
+        /// A track kept in the phone's own memory.
+        /// </summary>
+        internal bool IsInternal
+        {
+            get { return Record.storeMedium == StoreMedium.Memory; }
+        }
+
         public StoreMedium StoreMedium
         {
             get { return Record.storeMedium; }
@@ -337,6 +345,13 @@ namespace ZALRELIN.Device.Android
         public DateTime ModifiedTime
         {
             get { return Record.modifiedTime; }
+            set { Record.modifiedTime = value; }
+        }
+
+        public DateTime CreateTime
+        {
+            get { return Record.addedTime; }
+            set { Record.addedTime = value; }
         }
 
         public string Artist
@@ -400,9 +415,9 @@ namespace ZALRELIN.Device.Android
             public string genre;
             public int year;
 
-            public StoreMedium storeMedium = StoreMedium.PhoneMemroy;
+            public StoreMedium storeMedium = StoreMedium.Memory;
             public MediaType type = MediaType.Music;
-            public MediaCategoryType cateType = MediaCategoryType.All;
+            public MediaCategoryType cateType = MediaCategoryType.AllAudio;
 
             public MusicRecord()
             {
@@ -457,7 +472,7 @@ namespace ZALRELIN.Device.Android
                 }
                 catch (Exception ex)
                 {
-                    Common.Loger.WriteLine(EmbeddedStrings.DecodeString(5575), ex);
+                    ZALRELIN.Common.Loger.WriteLine(EmbeddedStrings.DecodeString(5575), ex);
                 }
             }
 
@@ -495,7 +510,7 @@ namespace ZALRELIN.Device.Android
                     }
                     catch (Exception ex)
                     {
-                        Common.Loger.WriteLine(EmbeddedStrings.DecodeString(5613), ex);
+                        ZALRELIN.Common.Loger.WriteLine(EmbeddedStrings.DecodeString(5613), ex);
                     }
                 }
             }

@@ -192,22 +192,22 @@ namespace App.Sms
     {
         public static ZALRELIN.Device.IAsyncTask GetThreads(this DeviceSession session, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object userState)
         {
-            return session.SendQuery(IQPacketType.@get, new ZALRELIN.Device.Android.Protocols.Packets.IQQuery("ThreadEvent"), responseHandler, completedHandler, userState);
+            return session.SendAsync(IQPacketType.@get, new ZALRELIN.Device.Android.Protocols.Packets.IQQuery("ThreadEvent"), responseHandler, completedHandler, userState);
         }
 
         public static ZALRELIN.Device.IAsyncTask GetSms(this DeviceSession session, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object userState)
         {
-            return session.SendQuery(IQPacketType.@get, new ZALRELIN.Device.Android.Protocols.Packets.IQQuery("SmsEvent"), responseHandler, completedHandler, userState);
+            return session.SendAsync(IQPacketType.@get, new ZALRELIN.Device.Android.Protocols.Packets.IQQuery("SmsEvent"), responseHandler, completedHandler, userState);
         }
 
         public static ZALRELIN.Device.IAsyncTask GetSms(this DeviceSession session, int threadId, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object userState)
         {
-            return session.SendQuery(IQPacketType.@get, new ZALRELIN.Device.Android.Protocols.Packets.SmsQuery(threadId), responseHandler, completedHandler, userState);
+            return session.SendAsync(IQPacketType.@get, new ZALRELIN.Device.Android.Protocols.Packets.SmsQuery(threadId), responseHandler, completedHandler, userState);
         }
 
         public static ZALRELIN.Device.IAsyncTask GetMmsPart(this DeviceSession session, int mediaId, long length, ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler responseHandler, SyncCompletedHandler completedHandler, object userState)
         {
-            return session.SendQuery(IQPacketType.@set, new ZALRELIN.Device.Android.Protocols.Packets.MMSUpdateQuery(mediaId, length), responseHandler, completedHandler, userState);
+            return session.SendAsync(IQPacketType.@set, new ZALRELIN.Device.Android.Protocols.Packets.MMSUpdateQuery(mediaId, length), responseHandler, completedHandler, userState);
         }
     }
 }
@@ -543,6 +543,8 @@ namespace ZALRELIN.Device.Android.Protocols.Packets
             this.sms.content.value = content;
         }
 
+        public string to;
+
         public SmsNode sms;
 
         public struct SmsNode
@@ -797,6 +799,52 @@ namespace App.Sms
                     e(this, newPort);
                 }
             }
+        }
+
+        /// <summary>
+        /// The device accepted the session: its stream's root came back.
+        /// </summary>
+        public event EventHandler SessionOpened;
+
+        protected virtual void OnCompleted(EventArgs args)
+        {
+            EventHandler e = this.SessionOpened;
+            if (e != null)
+            {
+                e(this, args);
+            }
+        }
+
+        /// <summary>
+        /// The session stopped, its pending requests cancelled.
+        /// </summary>
+        public event EventHandler Exiting;
+
+        protected virtual void OnStop(EventArgs args)
+        {
+            EventHandler e = this.Exiting;
+            if (e != null)
+            {
+                e(this, args);
+            }
+        }
+
+        /// <summary>
+        /// The agent answered from a new process, so a new session starts.
+        /// </summary>
+        public event EventHandler New;
+
+        /// <summary>
+        /// Raises New; true lets the session open again on the new process.
+        /// </summary>
+        protected virtual bool OnProcessIdReceived(int processId)
+        {
+            EventHandler e = this.New;
+            if (e != null)
+            {
+                e(this, EventArgs.Empty);
+            }
+            return true;
         }
 
         public ISynchronizeInvoke SynchronizingObject
