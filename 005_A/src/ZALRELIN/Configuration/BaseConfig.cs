@@ -555,9 +555,12 @@ namespace ZALRELIN.Configuration
                 get { return "PASSWORD_PLACEHOLDER"; }
             }
 
+            /// <summary>
+            /// The adb program: the setting ADBPath when it is set, else the one beside the program.
+            /// </summary>
             public string ADBPath
             {
-                get { return adbPath; }
+                get { return ReadValue("ADBPath", adbPath); }
             }
 
             public string FastbootPath

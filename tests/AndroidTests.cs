@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Xunit;
+using ZALRELIN.Configuration;
+using ZALRELIN.Device;
+using ZALRELIN.Device.Android;
+using ZALRELIN.Device.Android.Protocols.Packets;
+
+namespace MobileTrans.Tests
+{
+    /// <summary>
+    /// 010's adb wrappers against the adb stand-in (stubs/AdbStandIn), whose stand-in phone is a folder, and its
+    /// packet classes. Whole IQ and message packets stop at the hidden string table (their element names and
+    /// type and id attributes), so the packets are tested through their query and reply content.
+    /// </summary>
+    public class AndroidTests : IDisposable
+    {
+        private const string Serial = "STANDIN-01";
+        private readonly string phone = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        public AndroidTests()
+        {
+            if (BaseConfig.Instance == null)
+            {
+                new BaseConfig(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "config.ini"));
+            }
+            BaseConfig.Instance.Drivers.WriteValue("ADBPath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "adb.exe"));
+            Directory.CreateDirectory(phone);
+            File.WriteAllLines(Path.Combine(phone, "device.prop"), new[] { "ro.serialno=" + Serial, "ro.product.model=Stand-in One", "ro.build.version.release=9" });
+            Environment.SetEnvironmentVariable("ADB_STANDIN_PHONE", phone);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("ADB_STANDIN_PHONE", null);
+            Directory.Delete(phone, true);
+        }
+
+        [Fact]
+        public void AdbListsThePhoneAndReadsItsStateAndProperties()
+        {
+            Assert.Equal(new[] { Serial }, AdbHelper.GetDevices(null));
+            Assert.Equal(AndroidDeviceStatus.Online, AdbHelper.GetDeviceState(null, Serial));
+            string model;
+            Assert.True(AdbHelper.GetDeviceModel(null, Serial, out model));
+            Assert.Equal("Stand-in One", model);
+
+            // A serial adb does not list is no device, and its commands fail.
+            Assert.Equal(AndroidDeviceStatus.NoDevice, AdbHelper.GetDeviceState(null, "OTHER"));
+            Assert.False(AdbHelper.GetDeviceProp(null, "OTHER", "ro.product.model", 20000, out model));
+
+            File.WriteAllText(Path.Combine(phone, "state"), "unauthorized");
+            Assert.Equal(AndroidDeviceStatus.Unauthorized, AdbHelper.GetDeviceState(null, Serial));
+        }
+
+        [Fact]
+        public void AFilePushedToThePhoneIsPulledBackUnchanged()
+        {
+            string local = Path.Combine(phone, "local.bin");
+            byte[] content = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
+            File.WriteAllBytes(local, content);
+
+            AsyncTask push = ADBFileHelper.PushFile(Serial, new FileSource(local), "/sdcard/Download/copy.bin", true, null, null);
+            Assert.True(push.Run());
+
+            string back = Path.Combine(phone, "back.bin");
+            AsyncTask pull = ADBFileHelper.PullFile(Serial, "/sdcard/Download/copy.bin", new FileStorage(back), true, null, null);
+            Assert.True(pull.Run());
+            Assert.Equal(content, File.ReadAllBytes(back));
+
+            Assert.False(ADBFileHelper.PullFile(Serial, "/sdcard/missing.bin", new FileStorage(back), true, null, null).Run());
+        }
+
+        [Fact]
+        public void AForwardOfLocalPortZeroHandsBackThePortAdbChose()
+        {
+            int local = 0;
+            Assert.True(AdbHelper.Forward(null, ref local, 5000, Serial));
+            Assert.NotEqual(0, local);
+            Assert.True(AdbHelper.UnForward(null, local, Serial));
+            Assert.False(AdbHelper.UnForward(null, local, Serial));
+        }
+
+        [Fact]
+        public void AQuerySavedIntoItsElementIsReadBackAsAReply()
+        {
+            XmlDocument document = new XmlDocument();
+            XmlElement packet = document.CreateElement("packet");
+            XmlElement query = document.CreateElement("query");
+            packet.AppendChild(query);
+            SmsThreadResponse.SmsThreadNode node = new SmsThreadResponse.SmsThreadNode { id = 7, read = 1, snippet = "hello" };
+            new SmsThreadUpdateQuery(MediaAction.update, node).Save(query);
+
+            Assert.Equal("ThreadEvent", query.GetAttribute("ns"));
+            Assert.Equal("update", query["action"].InnerText);
+            // Fields at their DefaultValue are left out.
+            Assert.Null(query["thread"]["msgcount"]);
+
+            SmsThreadResponse reply = (SmsThreadResponse)new IQResponsePacket(packet, typeof(SmsThreadResponse)).Response;
+            Assert.Equal(7, reply.items.Single().id);
+            Assert.Equal("hello", reply.items.Single().snippet);
+            Assert.False(reply.IsPaging);
+            Assert.True(reply.IsLastPage);
+        }
+
+        [Fact]
+        public void APagedReplyTellsItsPageAndProgress()
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml("<packet><query ns='ThreadEvent' pageindex='1' pagecount='3' pagesize='2' total='5'>"
+                + "<thread id='3'><number>555</number></thread><thread id='4'><msgcount>2</msgcount></thread></query></packet>");
+
+            SmsThreadResponse page = (SmsThreadResponse)new IQResponsePacket(document.DocumentElement, typeof(SmsThreadResponse)).Response;
+            Assert.True(page.IsPaging);
+            Assert.False(page.IsFirstPage);
+            Assert.False(page.IsLastPage);
+            Assert.Equal(66, page.ProgressPercentage);
+            Assert.Equal(5, page.Total);
+            Assert.Equal(new[] { 3, 4 }, page.items.Select(t => t.id));
+            Assert.Equal("555", page.items[0].numbers);
+            Assert.Equal(2, page.items[1].msgcount);
+
+            document.DocumentElement["query"].SetAttribute("pageindex", "2");
+            Assert.True(new IQResponsePacket(document.DocumentElement, typeof(SmsThreadResponse)).Response.IsLastPage);
+        }
+    }
+}
