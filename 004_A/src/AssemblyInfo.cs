@@ -28,3 +28,6 @@ using App.Embedded;
 [assembly: CLSCompliantAttribute(true)]
 
 [assembly: ReliabilityContract(Consistency.MayCorruptInstance, Cer.Success)]
+
+// The tests reach the parts' internal readers and devices.
+[assembly: InternalsVisibleTo("MobileTrans.Tests")]

@@ -40,5 +40,9 @@ namespace ZALRELIN.Device
         /// 支持即时通讯描述。
         /// </summary>
         IMProviders = 1 << 7,
+        /// <summary>
+        /// 支持以上所有能力。
+        /// </summary>
+        All = Groups | CustomLabels | MultiOrganizations | MultiNickNames | MultiNotes | MultiDates | IMLabels | IMProviders,
     }
 }

@@ -23,6 +23,8 @@ namespace ZALRELIN.Device
         Note = 0x1000,
         InternetCall = 0x2000,
         Groups = 0x4000,
+        Name = 0x10,
+        Relate = 0x8000,
 
         All = 0xFFFF,
     }

@@ -74,6 +74,10 @@ namespace ZALRELIN.Device
         MMS             = 0x08,
         MultiRecipients = 0x10,
         SendMsg         = 0x20,
+        Receive         = 0x40,
+        ListClear       = 0x80,
+        AddNumbers      = 0x100,
+        RemoveNumbers   = 0x200,
     }
 
     public delegate void SmsNotificationEventHandler(object sender, SmsNotificationEventArgs e);

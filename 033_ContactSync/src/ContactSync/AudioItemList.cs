@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections;
 using ZALRELIN.Device;
 using ZALRELIN.Device.MtpPlatform;
-using ZALRELIN.Device.Config;
 using System.IO;
 
 namespace ContactSync
@@ -85,7 +84,7 @@ namespace ContactSync
             string fileName = Path.GetFileName(destFilePath);
             // Invalid characters are replaced with '_' first, so the uniqueness check runs on the
             // name that will actually be stored.
-            fileName = MtpDevice.ReplaceInvalidFileNameChars(fileName, '_');
+            fileName = MtpDevice.ReplaceInvalidChars(fileName, '_');
             destFilePath = this.owner.MtpDevice.Storage.StorageMtpObject.FullPath + "\\" + fileName;
             fileName = this.GetUniqueFileName(destFilePath);
             // The path is rebuilt because the unique name may differ from the cleaned one.

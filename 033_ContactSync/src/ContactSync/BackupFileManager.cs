@@ -6,7 +6,7 @@ using System.IO;
 using System.Drawing;
 using Newtonsoft.Json;
 using ZALRELIN.Device;
-using DORLAVIO.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 using System.Xml;
 using System.Diagnostics;
 using ZALRELIN.Device.WinPhone.Serialization;
@@ -89,8 +89,9 @@ internal class BackupFileManager : IFileManager
         {
             // The whole entry is read into the shared buffer, and offset is reset, so each
             // LoadData discards the previous file's bytes and position.
-            buffer = new byte[sourceStream.Length];
-            sourceStream.Read(buffer, 0, (int)sourceStream.Length);
+            // A deflated entry's stream has no length and may return less than asked, so the
+            // entry is read to its end.
+            buffer = ReadToEnd(sourceStream);
             if (buffer.Length < 42)
             {
                 throw new InvalidDataException("Backup data file header is incomplete.");
@@ -136,11 +137,17 @@ internal class BackupFileManager : IFileManager
         /// </summary>
         private void ReadMessageFile(Stream sourceStream)
         {
-            byte[] data = new byte[sourceStream.Length];
-            int count = sourceStream.Read(data, 0, (int)data.Length);
+            byte[] data = ReadToEnd(sourceStream);
             string txt = Encoding.UTF8.GetString(data);
             sourceStream.Flush();
             sourceStream.Close();
+        }
+
+        private static byte[] ReadToEnd(Stream sourceStream)
+        {
+            MemoryStream data = new MemoryStream();
+            sourceStream.CopyTo(data);
+            return data.ToArray();
         }
 
         private void ReadIndex(Stream sourceStream)
@@ -374,15 +381,15 @@ internal class BackupFileManager : IFileManager
                                         new VCardContactReader<ContactStore>(headerText);
                                     int recordStart = offset;
                                     offset
-                                       = init.ParseContact(buffer, offset);
-                                    if (init.Contact != null)
+                                       = init.ParseRecord(buffer, offset);
+                                    if (init.Record != null)
                                     {
                                         List<ContactRecord.GroupPropertyRecord> gps = new List<ContactRecord.GroupPropertyRecord>();
                                         int gid = 0;
                                         // Groups are matched by name across all contacts; the
                                         // first contact to name a group gives it the next id and
                                         // later contacts reuse that id.
-                                        foreach (var g in init.Contact.ContactGroups)
+                                        foreach (var g in init.Record.ContactGroups)
                                         {
                                             bool exists = false;
                                             foreach (var z in groups)
@@ -410,8 +417,8 @@ internal class BackupFileManager : IFileManager
                                         }
                                         // Group references replace whatever the reader filled in,
                                         // using ids from the shared group list.
-                                        init.Contact.Contact.Groups = gps.ToArray();
-                                        list.Add(init.Contact.Contact as T);
+                                        init.Record.Contact.Groups = gps.ToArray();
+                                        list.Add(init.Record.Contact as T);
                                     }
                                     if (offset <= recordStart)
                                     {

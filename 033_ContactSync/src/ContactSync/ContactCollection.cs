@@ -3,8 +3,6 @@ using ZALRELIN.Common;
 using ZALRELIN.Device;
 using ZALRELIN.Device.WinPhone;
 using ZALRELIN.Device.WinPhone.Serialization;
-using WPC=ZALRELIN.Device.WinPhone.Api.Communicate;
-using WR=ZALRELIN.Device.WinPhone.Serialization.Record;
 
 namespace ContactSync
 {
@@ -24,7 +22,7 @@ namespace ContactSync
             this.device = device;
         }
 
-        protected override bool LoadContacts(AsyncTask t, object aToken)
+        protected override bool ExecuteLoad(AsyncTask t, object aToken)
         {
             // The list is cleared before the token check, so a missing token or a failed load
             // leaves it empty rather than stale.
@@ -34,7 +32,7 @@ namespace ContactSync
 				// Without a host token nothing is read, yet the method still reports success.
 				if (!string.IsNullOrEmpty(device.Host.Token))
 				{
-					ContactRecord[] recordArray = device.Host.ContactProperty.Load<ContactRecord>();
+					ContactRecord[] recordArray = device.Host.Backup.ReadRecords<ContactRecord>();
 
 					if (recordArray != null)
 					{
@@ -59,7 +57,7 @@ namespace ContactSync
         }
 
 
-        protected override bool SaveContacts(AsyncTask t, object aToken)
+        protected override bool ExecuteSync(AsyncTask t, object aToken)
         {
             return true;
         }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using ZALRELIN.Device;
 using ZALRELIN.Device.WinPhone;
 using ZALRELIN.Device.WinPhone.Serialization;
-using WR = ZALRELIN.Device.WinPhone.Serialization.Record;
 
 namespace ContactSync
 {

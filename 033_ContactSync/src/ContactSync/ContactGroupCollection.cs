@@ -1,8 +1,6 @@
 using ZALRELIN.Device;
 using ZALRELIN.Device.WinPhone;
 using ZALRELIN.Device.WinPhone.Serialization;
-using WPC=ZALRELIN.Device.WinPhone.Api.Communicate;
-using WR=ZALRELIN.Device.WinPhone.Serialization.Record;
 
 namespace ContactSync
 {
@@ -19,11 +17,11 @@ namespace ContactSync
             this.device = device;
         }
 
-        protected override bool LoadContactGroups(AsyncTask t, object aToken)
+        protected override bool ExecuteLoad(AsyncTask t, object aToken)
         {
             // The result is iterated without a null check, so a null array throws here; any
             // exception leaves the method to the caller.
-            ContactGroupRecord[] rs = device.Host.DataChgProperty.Load<ContactGroupRecord>();
+            ContactGroupRecord[] rs = device.Host.Backup.ReadRecords<ContactGroupRecord>();
 
             foreach (ContactGroupRecord r in rs)
             {
@@ -37,7 +35,7 @@ namespace ContactSync
         }
 
 
-        protected override bool SaveContactGroups(AsyncTask t, object aToken)
+        protected override bool ExecuteSync(AsyncTask t, object aToken)
         {
             return true;
         }

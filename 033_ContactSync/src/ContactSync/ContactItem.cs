@@ -66,9 +66,9 @@ namespace ContactSync
             // with no items.
             if (record.Groups != null)
             {
-                // Adding to a list fires ItemChanged, but the handler only acts in the Original
+                // Adding to a list fires ItemChanged, but the handler only acts in the Unchanged
                 // state, so loading does not itself mark the contact modified unless the state is
-                // already Original at this point.
+                // already Unchanged at this point.
                 foreach (ContactRecord.GroupPropertyRecord propertyRecord in record.Groups)
                 {
                     var property = m_groups.Add();
@@ -183,7 +183,7 @@ namespace ContactSync
             }
         }
         /// <summary>
-        /// Only Add, Insert and Modify mark the contact; any other action, removal included, leaves
+        /// Only Add and Change mark the contact; any other action, removal included, leaves
         /// ItemState unchanged.
         /// </summary>
         private void ProperyList_ItemChanged(object sender, DataItemChangeEventArgs e)
@@ -191,12 +191,11 @@ namespace ContactSync
             switch (e.Action)
             {
                 case DataItemAction.Add:
-                case DataItemAction.Insert:
-                case DataItemAction.Modify:
+                case DataItemAction.Change:
                     {
-                        // SetModified is called only from Original, so a contact already in
+                        // SetModified is called only from Unchanged, so a contact already in
                         // another state, such as newly added, keeps that state.
-                        if (ItemState == DataItemState.Original)
+                        if (ItemState == DataItemState.Unchanged)
                             SetModified(); // 设置状态为修改
                     }
                     break;

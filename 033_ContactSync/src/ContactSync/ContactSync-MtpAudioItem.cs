@@ -308,6 +308,18 @@ public System.DateTime ModifiedTime {
 get {
 return this.Record.ModifiedDate;
 }
+set {
+this.Record.ModifiedDate = value;
+}
+}
+
+public System.DateTime CreateTime {
+get {
+return this.Record.AddedDate;
+}
+set {
+this.Record.AddedDate = value;
+}
 }
 
 public StoreMedium StoreMedium {

@@ -9,7 +9,7 @@ namespace ContactSync {
 
         protected DeviceInfoDictionary deviceInfoDict;
 
-        public BatteryInfo BatteryStatus { get; private set; }
+        public BatteryStatus BatteryStatus { get; private set; }
 
         public IDeviceInfoDictionary DeviceInfoDict {
             get {
@@ -45,8 +45,8 @@ namespace ContactSync {
             this._device = device;
             Model = string.Empty;
             Manufacturer = string.Empty;
-            DisplayName = device.BaseDevice.DeviceInfo.DisplayName;
-            IMEI = device.BaseDevice.DeviceInfo.PSN;
+            DisplayName = device.Connection.DeviceInfo.DisplayName;
+            IMEI = device.Connection.DeviceInfo.PSN;
         }
 
         public IAsyncTask Load(SyncCompletedHandler callback, object userState) {
@@ -65,18 +65,18 @@ namespace ContactSync {
             return true;
         }
         private void synchronDeviceInfo() {
-            Manufacturer = _device.BaseDevice.DeviceInfo.Manufacturer;
-            Model = _device.BaseDevice.DeviceInfo.Model;
-            Alias = _device.BaseDevice.DeviceInfo.Alias;
+            Manufacturer = _device.Connection.DeviceInfo.Manufacturer;
+            Model = _device.Connection.DeviceInfo.Model;
+            Alias = _device.Connection.DeviceInfo.Alias;
             if (OSUtils.IsWindows) {
-                DisplayName = _device.BaseDevice.DeviceInfo.DisplayName;
+                DisplayName = _device.Connection.DeviceInfo.DisplayName;
             } else {
-                var usbCore = _device.BaseDevice.DeviceInfo as IUSBDeviceBaseInfo;
+                var usbCore = _device.Connection.DeviceInfo as IUSBDeviceBaseInfo;
                 if (usbCore != null) {
                     DisplayName = usbCore.DeviceNode.Product;
                 }
                 if (string.IsNullOrEmpty(DisplayName)) {
-                    DisplayName = _device.BaseDevice.DeviceInfo.DisplayName;
+                    DisplayName = _device.Connection.DeviceInfo.DisplayName;
                 }
             }
         }
@@ -99,13 +99,17 @@ namespace ContactSync {
         }
 
         #region implement of IMobileReadSync
-        public AudioEncodeQuality OSPlatform {
-            get { return AudioEncodeQuality.WindowsPhone; }
+        public App.Embedded.PlatformKind OSPlatform {
+            get { return App.Embedded.PlatformKind.Windows; }
             set { }
         }
 
         public MobileSyncSupports SyncSupports {
             get { return MobileSyncSupports.All; }
+        }
+
+        public MobileSyncMethods SupportSyncMethods {
+            get { return MobileSyncMethods.Load; }
         }
 
         public event SyncCompletedHandler Loaded;

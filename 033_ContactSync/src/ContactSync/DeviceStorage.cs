@@ -142,6 +142,14 @@ namespace ContactSync
 			}
 		}
 
+		public ZALRELIN.Device.MobileSyncMethods SupportSyncMethods
+		{
+			get
+			{
+				return ZALRELIN.Device.MobileSyncMethods.Load;
+			}
+		}
+
 		/// <summary>
 		/// Reading this getter also increments the counter, so two reads in a row return different
 		/// values.

@@ -4,15 +4,8 @@ using System.IO;
 using System.Drawing;
 
 using ZALRELIN.Device;
-using ZALRELIN.Device.PortableDevice;
-using ZALRELIN.Device.Host;
 using ZALRELIN.Device.MtpPlatform;
-using ZALRELIN.Device.ProtocolHandler;
-using ZALRELIN.Platform.Components.DriverPackage;
 using System.Diagnostics;
-using ZALRELIN.Platform.Devices;
-using ZALRELIN.Device.MicrosoftDevice;
-using ZALRELIN.Platform.FileSystems;
 
 namespace ContactSync
 {
@@ -571,6 +564,13 @@ namespace ContactSync
         public DateTime ModifiedTime
         {
             get { return Record.ModifiedTime3; }
+            set { Record.ModifiedTime3 = value; }
+        }
+
+        public DateTime CreateTime
+        {
+            get { return Record.AddedTime3; }
+            set { Record.AddedTime3 = value; }
         }
 
         public StoreMedium StoreMedium

@@ -162,6 +162,18 @@ namespace ContactSync {
             get {
                 return Record.ModifiedTime2;
             }
+            set {
+                Record.ModifiedTime2 = value;
+            }
+        }
+
+        public DateTime CreateTime {
+            get {
+                return Record.AddedTime2;
+            }
+            set {
+                Record.AddedTime2 = value;
+            }
         }
 
         /// <summary>

@@ -29,41 +29,41 @@ namespace ContactSync
 
 			// type Phone
 
-			AddLabel(1, "Mobile", ML.GetText(0, "Mobile"), PropertyLabelType.Phone);
+			AddLabel(1, "Mobile", ML.GetText(0, "Mobile"), PropertyLabelType.Number);
 			// Id 2 is also given to the next label. Find(2, Phone) therefore always returns this
 			// one, because it is added first.
-			AddLabel(2, "Work", ML.GetText(1, "Work"), PropertyLabelType.Phone);
-			AddLabel(2, "MobileWork", ML.GetText(1, "MobileWork"), PropertyLabelType.Phone);
+			AddLabel(2, "Work", ML.GetText(1, "Work"), PropertyLabelType.Number);
+			AddLabel(2, "MobileWork", ML.GetText(1, "MobileWork"), PropertyLabelType.Number);
 
 			IContactPropertyLabel phoneMobileHome = AddLabel(3, "MobileHome",
-				ML.GetText(2, "MobileHome"), PropertyLabelType.Phone);
+				ML.GetText(2, "MobileHome"), PropertyLabelType.Number);
 			IContactPropertyLabel phoneMobileSpouse = AddLabel(4, "MobileSpouse",
-				ML.GetText(3, "MobileSpouse"), PropertyLabelType.Phone);
+				ML.GetText(3, "MobileSpouse"), PropertyLabelType.Number);
 			IContactPropertyLabel phoneMobileFriend = AddLabel(5, "MobileFriend",
-				ML.GetText(4, "MobileFriend"), PropertyLabelType.Phone);
+				ML.GetText(4, "MobileFriend"), PropertyLabelType.Number);
 			IContactPropertyLabel phoneMobileOthers = AddLabel(6, "MobileOthers",
-				ML.GetText(5, "MobileOthers"), PropertyLabelType.Phone);
+				ML.GetText(5, "MobileOthers"), PropertyLabelType.Number);
 			IContactPropertyLabel phoneMobileNormal = AddLabel(7, "MobileNormal",
-				ML.GetText(6, "MobileNormal"), PropertyLabelType.Phone);
+				ML.GetText(6, "MobileNormal"), PropertyLabelType.Number);
 
 			#endregion
 
-			AddLabel(8, "Internet", ML.GetText(7, "Internet"), PropertyLabelType.Phone);
-			AddLabel(9, "Email1", ML.GetText(8, "Email1"), PropertyLabelType.Phone);
-			AddLabel(10, "InternetHome", ML.GetText(9, "InternetHome"), PropertyLabelType.Phone);
-			AddLabel(11, "InternetWork", ML.GetText(10, "InternetWork"), PropertyLabelType.Phone);
-			IContactPropertyLabel InternetMobile = AddLabel(12, "InternetMobile", ML.GetText(11, "InternetMobile"), PropertyLabelType.Phone);
-			IContactPropertyLabel InternetSpouse = AddLabel(13, "InternetSpouse", ML.GetText(12, "InternetSpouse"), PropertyLabelType.Phone);
-			IContactPropertyLabel InternetFriend = AddLabel(14, "InternetFriend", ML.GetText(13, "InternetFriend"), PropertyLabelType.Phone);
-			IContactPropertyLabel InternetEntertainment = AddLabel(15, "InternetEntertainment", ML.GetText(14, "InternetEntertainment"), PropertyLabelType.Phone);
-			IContactPropertyLabel InternetOthers = AddLabel(16, "InternetOthers", ML.GetText(15, "InternetOthers"), PropertyLabelType.Phone);
-			IContactPropertyLabel InternetNormal = AddLabel(17, "InternetNormal", ML.GetText(16, "InternetNormal"), PropertyLabelType.Phone);
+			AddLabel(8, "Internet", ML.GetText(7, "Internet"), PropertyLabelType.Number);
+			AddLabel(9, "Email1", ML.GetText(8, "Email1"), PropertyLabelType.Number);
+			AddLabel(10, "InternetHome", ML.GetText(9, "InternetHome"), PropertyLabelType.Number);
+			AddLabel(11, "InternetWork", ML.GetText(10, "InternetWork"), PropertyLabelType.Number);
+			IContactPropertyLabel InternetMobile = AddLabel(12, "InternetMobile", ML.GetText(11, "InternetMobile"), PropertyLabelType.Number);
+			IContactPropertyLabel InternetSpouse = AddLabel(13, "InternetSpouse", ML.GetText(12, "InternetSpouse"), PropertyLabelType.Number);
+			IContactPropertyLabel InternetFriend = AddLabel(14, "InternetFriend", ML.GetText(13, "InternetFriend"), PropertyLabelType.Number);
+			IContactPropertyLabel InternetEntertainment = AddLabel(15, "InternetEntertainment", ML.GetText(14, "InternetEntertainment"), PropertyLabelType.Number);
+			IContactPropertyLabel InternetOthers = AddLabel(16, "InternetOthers", ML.GetText(15, "InternetOthers"), PropertyLabelType.Number);
+			IContactPropertyLabel InternetNormal = AddLabel(17, "InternetNormal", ML.GetText(16, "InternetNormal"), PropertyLabelType.Number);
 
-			IContactPropertyLabel addressLabel = AddLabel(18, "Address", ML.GetText(17, "Address"), PropertyLabelType.Phone);
-			IContactPropertyLabel addressHome = AddLabel(19, "AddressHome", ML.GetText(18, "AddressHome"), PropertyLabelType.Phone);
-			IContactPropertyLabel AddressWork = AddLabel(20, "AddressWork", ML.GetText(19, "AddressWork"), PropertyLabelType.Phone);
-			IContactPropertyLabel workAddress = AddLabel(21, "WorkAddress", ML.GetText(2, "MobileHome"), PropertyLabelType.Phone);
-			IContactPropertyLabel AddressHW = AddLabel(22, "AddressHomeWork", ML.GetText(1, "Work"), PropertyLabelType.Phone);
+			IContactPropertyLabel addressLabel = AddLabel(18, "Address", ML.GetText(17, "Address"), PropertyLabelType.Number);
+			IContactPropertyLabel addressHome = AddLabel(19, "AddressHome", ML.GetText(18, "AddressHome"), PropertyLabelType.Number);
+			IContactPropertyLabel AddressWork = AddLabel(20, "AddressWork", ML.GetText(19, "AddressWork"), PropertyLabelType.Number);
+			IContactPropertyLabel workAddress = AddLabel(21, "WorkAddress", ML.GetText(2, "MobileHome"), PropertyLabelType.Number);
+			IContactPropertyLabel AddressHW = AddLabel(22, "AddressHomeWork", ML.GetText(1, "Work"), PropertyLabelType.Number);
 
 			// type Relate
 
@@ -94,10 +94,10 @@ namespace ContactSync
 
 			// Im label type
 
-			IContactPropertyLabel im_Livecall = AddLabel(1, "Livecall", ML.GetText(37, "Livecall"), PropertyLabelType.InstantMessage);
+			IContactPropertyLabel im_Livecall = AddLabel(1, "Livecall", ML.GetText(37, "Livecall"), PropertyLabelType.Im);
 
-			IContactPropertyLabel im_Yahoo = AddLabel(3, "Yahoo", ML.GetText(38, "Yahoo"), PropertyLabelType.InstantMessage);
-			AddLabel(2, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.InstantMessage);
+			IContactPropertyLabel im_Yahoo = AddLabel(3, "Yahoo", ML.GetText(38, "Yahoo"), PropertyLabelType.Im);
+			AddLabel(2, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.Im);
 
 			#endregion
 
@@ -105,9 +105,9 @@ namespace ContactSync
 
 			// URL type
 
-			IContactPropertyLabel webSiteMobile = AddLabel(1, "Mobile", ML.GetText(0, "Mobile"), PropertyLabelType.WebSite);
-			IContactPropertyLabel webSiteHome = AddLabel(2, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.WebSite);
-			IContactPropertyLabel webSiteNormal = AddLabel(3, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.WebSite);
+			IContactPropertyLabel webSiteMobile = AddLabel(1, "Mobile", ML.GetText(0, "Mobile"), PropertyLabelType.WebSites);
+			IContactPropertyLabel webSiteHome = AddLabel(2, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.WebSites);
+			IContactPropertyLabel webSiteNormal = AddLabel(3, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.WebSites);
 
 			#endregion
 
@@ -115,8 +115,8 @@ namespace ContactSync
 
 			// Group type
 
-			IContactPropertyLabel groupHome = AddLabel(1, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.Group);
-			AddLabel(2, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.Group);
+			IContactPropertyLabel groupHome = AddLabel(1, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.Groups);
+			AddLabel(2, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.Groups);
 
 			#endregion
 
@@ -154,14 +154,14 @@ namespace ContactSync
 		public IContactPropertyLabel Add(
 				int id, string labelName, string dispName, PropertyLabelType type, PropertyLabelKind kind)
 		{
-			cdbf8401c3b08490026a78e0663a90472 label = new cdbf8401c3b08490026a78e0663a90472(
+			Contacts.ContactPropertyLabel label = new Contacts.ContactPropertyLabel(
 				id, labelName, dispName, type, kind);
 			Add(label);
 			return label;
 		}
 
 		/// <summary>
-		/// Every label built into the catalogue gets PropertyLabelKind.Primary. Callers that need
+		/// Every label built into the catalogue gets PropertyLabelKind.Preset. Callers that need
 		/// another kind must use the five-argument Add.
 		/// </summary>
 		internal IContactPropertyLabel AddLabel(int id, string labelName, string dispName, PropertyLabelType type)
@@ -169,7 +169,7 @@ namespace ContactSync
 			var label = Add(
 				id, labelName,
 				dispName, type,
-				PropertyLabelKind.Primary);
+				PropertyLabelKind.Preset);
 			return label;
 		}
 
@@ -202,7 +202,7 @@ namespace ContactSync
 				return Find(id, type);
 			}
 
-			return FindByName(idName, type, PropertyLabelKind.Name);
+			return FindByName(idName, type, PropertyLabelKind.All);
 		}
 
 		public IContactPropertyLabel FindByName(string labelName, PropertyLabelType type, PropertyLabelKind kind)
@@ -211,9 +211,9 @@ namespace ContactSync
 			{
 				// Type and kind are tested as bit flags. Any shared bit is enough to match, so a
 				// combined type or kind matches labels of each type or kind it contains.
-				if ((label.LabelType & type) != PropertyLabelType.Empty)
+				if ((label.LabelType & type) != PropertyLabelType.None)
 				{
-					if ((label.Kind & kind) != PropertyLabelKind.Empty)
+					if ((label.Kind & kind) != PropertyLabelKind.None)
 					{
 						// The name comparison ignores case and uses the current culture. A null
 						// name matches only a label whose name is also null.

@@ -1,7 +1,6 @@
 using ZALRELIN.Device.WinPhone.Serialization;
 using ZALRELIN.Device;
 using ZALRELIN.Device.WinPhone;
-using ZALRELIN.Device.MtpPlatform;
 
 
 namespace ContactSync
@@ -13,9 +12,9 @@ namespace ContactSync
     internal class SmsManager : ISmsManager
     {
         MtpDevice m_Device;
-        const SmsCapacitabilities CAPACITABILTIES = SmsCapacitabilities.Send |
+        const SmsCapacitabilities CAPACITABILTIES = SmsCapacitabilities.SendMsg |
                     SmsCapacitabilities.ListClear |
-                    SmsCapacitabilities.ManageThread;
+                    SmsCapacitabilities.Thread;
         SmsThreadCollection m_SmsThreads;
 
         public SmsManager(MtpDevice device) {

@@ -40,18 +40,18 @@ namespace ContactSync {
                     case 0x38:
                     case 0xE0:
                     case 0xF8:
-                        smsRecord.MessageItem.SendState = SmsSendState.SS_OK;
+                        smsRecord.MessageItem.SendState = SmsSendState.Sent;
                         break;
                     case 0x60:
                     case 0x70:
                     case 0x78:
                         if (buffer[tempOffset + 11] == 0x01)
-                            smsRecord.MessageItem.SendState = SmsSendState.SS_OK;
+                            smsRecord.MessageItem.SendState = SmsSendState.Sent;
                         else if (buffer[tempOffset + 11] == 127)
-                            smsRecord.MessageItem.SendState = SmsSendState.SS_FAIL;
+                            smsRecord.MessageItem.SendState = SmsSendState.Fail;
                         break;
                     default:
-                        smsRecord.MessageItem.SendState = SmsSendState.SS_OK;
+                        smsRecord.MessageItem.SendState = SmsSendState.Sent;
                         break;
                 }
                 if (buffer[tempOffset + 3] == 0x01) {
@@ -65,7 +65,7 @@ namespace ContactSync {
                         case 0x21:
                         case 0x39:
                         default:
-                            smsRecord.MessageItem.SendState = SmsSendState.SS_SENDING;
+                            smsRecord.MessageItem.SendState = SmsSendState.Sending;
                             break;
                     }
                 }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace ContactSync
 {
     /// <summary>
-    /// Reads a single contact record per ParseContact call. Values collected from the record's
+    /// Reads a single contact record per ParseRecord call. Values collected from the record's
     /// fields are held in the fields below and only turned into arrays on the contact by
     /// CompleteContact.
     /// </summary>
@@ -44,7 +44,7 @@ namespace ContactSync
         /// can continue from there. When an exception is caught, the returned offset is the last
         /// one reached before the failure and CompleteContact is not run.
         /// </summary>
-        public override Int32 ParseContact(Byte[] buffer, Int32 offset)
+        public override Int32 ParseRecord(Byte[] buffer, Int32 offset)
         {
             Int16 header;
 
@@ -501,7 +501,7 @@ namespace ContactSync
         /// Returns null if no contact block was parsed, or if T is not a type that _contactStore
         /// can be cast to.
         /// </summary>
-        internal override T Contact
+        internal override T Record
         {
             get
             {

@@ -259,12 +259,12 @@ namespace ContactSync
         }
 
         /// <summary>
-        /// Any result other than Completed, including a partial failure of either subtask, leaves
+        /// Any result other than Success, including a partial failure of either subtask, leaves
         /// the manager in NoData.
         /// </summary>
         private void OnLoadCompletedHandler(object sender, SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.Completed)
+            if (e.Result == SyncResult.Success)
             {
                 mState = SyncState.Normal;
             }
@@ -281,9 +281,9 @@ namespace ContactSync
         {
             // 清空数据
             this.Accounts.Clear();
-            this.Contacts.ListClear();
-            this.Groups.ListClear();
-            this.Labels.Clear();
+            mContacts.ListClear();
+            mGroups.ListClear();
+            mLabels.Clear();
 
             // 更新状态
             mState = SyncState.Normal;
@@ -313,6 +313,11 @@ namespace ContactSync
         public MobileSyncSupports SyncSupports
         {
             get { return MobileSyncSupports.Synchronize; }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
         }
     }
 }

@@ -9,5 +9,10 @@ namespace DORLAVIO.Localization
         {
             return defaultText;
         }
+
+        public static string GetText(int key, string defaultText)
+        {
+            return defaultText;
+        }
     }
 }

@@ -52,7 +52,7 @@ namespace ZALRELIN.Device.WinPhone {
             get;
             set;
         }
-        public AudioEncodeQuality OSPlatform {
+        public App.Embedded.PlatformKind OSPlatform {
             get;
             set;
         }

@@ -184,7 +184,7 @@ namespace ZALRELIN.Device.WinPhone.Serialization
     {
         public String Name;
         public String Type;
-        public ContactSync.AccountKind Kind;
+        public AccountKind Kind;
         public Boolean CanAdd;
     }
 
@@ -209,6 +209,6 @@ namespace ZALRELIN.Device.WinPhone.Serialization
         public String Name;
         public String LabelName;
         public PropertyLabelType LabelType;
-        public Serialization.PropertyLabelKind Kind;
+        public PropertyLabelKind Kind;
     }
 }

@@ -1,0 +1,36 @@
+using System.IO;
+
+namespace ContactSync
+{
+	/// <summary>
+	/// The phone's media over MTP, through 025's MtpPlatform device (Storage): storage figures,
+	/// photos, music and videos.
+	/// </summary>
+	internal partial class MtpDevice
+	{
+		/// <summary>
+		/// The phone's MTP device; null for a phone reached through OneDrive alone.
+		/// </summary>
+		internal ZALRELIN.Device.MtpPlatform.MtpDevice Storage { get; set; }
+
+		partial void InitMedia()
+		{
+			storageInfos = new DeviceStorage(this);
+			photoManager = new PhotoSyncManager(this);
+			musicManager = new MobileMusicManager(this);
+			videoManager = new VideoManager(this);
+		}
+
+		/// <summary>
+		/// The name with every character that a file name may not hold replaced.
+		/// </summary>
+		public static string ReplaceInvalidChars(string name, char replacement)
+		{
+			foreach (char c in Path.GetInvalidFileNameChars())
+			{
+				name = name.Replace(c, replacement);
+			}
+			return name;
+		}
+	}
+}
