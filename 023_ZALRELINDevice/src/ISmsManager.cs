@@ -105,6 +105,7 @@ namespace ZALRELIN.Device
         SMS = 0,
         MMS = 1,
         iMessage = 2,
+        All = 3,
         Unknown = -1,
     }
 
@@ -126,7 +127,9 @@ namespace ZALRELIN.Device
         Draft, 
         Pending, 
         Fail, 
-        Sending
+        Sending,
+        Error,
+        NoService,
     }
 
     public enum SmsChatType

@@ -110,6 +110,11 @@ namespace Contacts
             }
         }
 
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.None; }
+        }
+
         #endregion
 
         #region Some shadow methods

@@ -670,16 +670,14 @@ namespace Contacts
 		/// </summary>
 		private void ItemChanged(object sender, smobiledevice.DataItemChangeEventArgs e)
 		{
-			// Only ReplaceList, Insert and Set mark the contact. Any other action leaves the state
-			// alone.
+			// Only Add and Change mark the contact. Any other action leaves the state alone.
 			smobiledevice.DataItemAction action = e.Action;
-			if (action != smobiledevice.DataItemAction.ReplaceList
-					&& action != smobiledevice.DataItemAction.Insert
-					&& action != smobiledevice.DataItemAction.Set)
+			if (action != smobiledevice.DataItemAction.Add
+					&& action != smobiledevice.DataItemAction.Change)
 			{
 				return;
 			}
-			// Only Unchanged moves to modified, so an Added or Removed contact keeps its state.
+			// Only Unchanged moves to modified, so an Added or Deleted contact keeps its state.
 			if (base.ItemState == smobiledevice.DataItemState.Unchanged)
 			{
 				base.SetModified();
@@ -730,11 +728,11 @@ namespace Contacts
 				case smobiledevice.DataItemState.Added:
 					action = smobiledevice.SyncItemAction.Add;
 					break;
-				case smobiledevice.DataItemState.Changed:
-					action = smobiledevice.SyncItemAction.Replace;
+				case smobiledevice.DataItemState.Modified:
+					action = smobiledevice.SyncItemAction.Modify;
 					break;
-				case smobiledevice.DataItemState.Removed:
-					action = smobiledevice.SyncItemAction.Remove;
+				case smobiledevice.DataItemState.Deleted:
+					action = smobiledevice.SyncItemAction.Delete;
 					break;
 			}
 
@@ -821,10 +819,10 @@ namespace Contacts
 						}
 					}
 					break;
-				case smobiledevice.SyncItemAction.Replace:
+				case smobiledevice.SyncItemAction.Modify:
 					result = transaction.SaveItem((smobiledevice.Symbian.IPIMItem)this);
 					break;
-				case smobiledevice.SyncItemAction.Remove:
+				case smobiledevice.SyncItemAction.Delete:
 					result = transaction.Update(this);
 					break;
 			}

@@ -85,18 +85,18 @@ namespace Contacts
         }
 
         /// <summary>
-        /// Checking always succeeds straight away. Normal skips the load when the data is already
-        /// synchronized. InstallingProgram clears everything. Any other value throws.
+        /// Change always succeeds straight away. Add skips the load when the data is already
+        /// synchronized. Clear clears everything. Any other value throws.
         /// </summary>
         public IAsyncTask PrepareSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
         {
             switch (purpose)
             {
-                case PurposeOfPrepareSave.Checking:
+                case PurposeOfPrepareSave.Change:
                     {
                         return new DummyAsyncTask(true, completed, userState);
                     }
-                case PurposeOfPrepareSave.Normal:
+                case PurposeOfPrepareSave.Add:
                     {
                         // Load the information
                         if (this.SyncState == SyncState.Synchronized)
@@ -106,7 +106,7 @@ namespace Contacts
 
                         return Load(completed, userState);
                     }
-                case PurposeOfPrepareSave.InstallingProgram:
+                case PurposeOfPrepareSave.Clear:
                     {
                         return ClearAll(completed, userState);
                     }
@@ -178,6 +178,11 @@ namespace Contacts
             {
                 return MobileSyncSupports.Load | MobileSyncSupports.CheckSave;
             }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
         }
         #endregion
 
@@ -327,10 +332,10 @@ namespace Contacts
         {
             get
             {
-                return ContactCapacitabilities.CanBusiness |
-                       ContactCapacitabilities.CanCategory |
-                       ContactCapacitabilities.DefaultLabelMap |
-                       ContactCapacitabilities.Others;
+                return ContactCapacitabilities.MultiOrganizations |
+                       ContactCapacitabilities.Groups |
+                       ContactCapacitabilities.CustomLabels |
+                       ContactCapacitabilities.MultiNickNames;
             }
         }
 

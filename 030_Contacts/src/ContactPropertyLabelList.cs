@@ -29,12 +29,12 @@ namespace Contacts {
       }
 
       /// <summary>
-      /// Convenience overload; labels added without a kind are always Standard.
+      /// Convenience overload; labels added without a kind are always Preset.
       /// </summary>
       public ContactPropertyLabel AddLabel(int id, string labelName, string name,
                                            PropertyLabelType labelType) {
          return AddLabel(id, labelName, name, labelType,
-                         PropertyLabelKind.Standard);
+                         PropertyLabelKind.Preset);
       }
 
       /// <summary>
@@ -102,79 +102,79 @@ namespace Contacts {
          AddLabel(33,
                   StringTable.GetString(1561),
                   ML.GetText(StringTable.GetString(1570), StringTable.GetString(1561)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(34,
                   StringTable.GetString(1368),
                   ML.GetText(StringTable.GetString(1351), StringTable.GetString(1368)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(64,
                   StringTable.GetString(1587),
                   ML.GetText(StringTable.GetString(1600), StringTable.GetString(1587)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(35,
                   StringTable.GetString(1621),
                   ML.GetText(StringTable.GetString(1630), StringTable.GetString(1621)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(36,
                   StringTable.GetString(1647),
                   ML.GetText(StringTable.GetString(1654), StringTable.GetString(1647)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(32,
                   StringTable.GetString(1669),
                   ML.GetText(StringTable.GetString(1680), StringTable.GetString(1669)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(96,
                   StringTable.GetString(1699),
                   ML.GetText(StringTable.GetString(1710), StringTable.GetString(1699)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(37,
                   StringTable.GetString(1729),
                   ML.GetText(StringTable.GetString(1738), StringTable.GetString(1729)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(80,
                   StringTable.GetString(1755),
                   ML.GetText(StringTable.GetString(1762), StringTable.GetString(1755)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(112,
                   StringTable.GetString(1777),
                   ML.GetText(StringTable.GetString(1786), StringTable.GetString(1777)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(48,
                   StringTable.GetString(1803),
                   ML.GetText(StringTable.GetString(1814), StringTable.GetString(1803)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(65,
                   StringTable.GetString(1833),
                   ML.GetText(StringTable.GetString(1856), StringTable.GetString(1833)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(81,
                   StringTable.GetString(1885),
                   ML.GetText(StringTable.GetString(1902), StringTable.GetString(1885)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(97,
                   StringTable.GetString(1925),
                   ML.GetText(StringTable.GetString(1946), StringTable.GetString(1925)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(113,
                   StringTable.GetString(1973),
                   ML.GetText(StringTable.GetString(1992), StringTable.GetString(1973)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(66,
                   StringTable.GetString(2017),
                   ML.GetText(StringTable.GetString(2040), StringTable.GetString(2017)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(82,
                   StringTable.GetString(2069),
                   ML.GetText(StringTable.GetString(2086), StringTable.GetString(2069)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(98,
                   StringTable.GetString(2109),
                   ML.GetText(StringTable.GetString(2130), StringTable.GetString(2109)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          AddLabel(114,
                   StringTable.GetString(2157),
                   ML.GetText(StringTable.GetString(2176), StringTable.GetString(2157)),
-                  PropertyLabelType.Text);
+                  PropertyLabelType.Number);
          // From here on, earlier text keys are reused with new ids. Find keeps them apart only
          // through the LabelType argument.
          AddLabel(258,
@@ -204,41 +204,41 @@ namespace Contacts {
          AddLabel(273,
                   StringTable.GetString(1561),
                   ML.GetText(StringTable.GetString(1570), StringTable.GetString(1561)),
-                  PropertyLabelType.Internet);
+                  PropertyLabelType.InternetCall);
          AddLabel(274,
                   StringTable.GetString(1368),
                   ML.GetText(StringTable.GetString(1351), StringTable.GetString(1368)),
-                  PropertyLabelType.Internet);
+                  PropertyLabelType.InternetCall);
          AddLabel(272,
                   StringTable.GetString(1669),
                   ML.GetText(StringTable.GetString(1680), StringTable.GetString(1669)),
-                  PropertyLabelType.Internet);
+                  PropertyLabelType.InternetCall);
          AddLabel(288,
                   StringTable.GetString(2201),
                   ML.GetText(StringTable.GetString(2208), StringTable.GetString(2201)),
-                  PropertyLabelType.Web_page);
+                  PropertyLabelType.WebSites);
          AddLabel(289,
                   StringTable.GetString(2223),
                   ML.GetText(StringTable.GetString(2230), StringTable.GetString(2223)),
-                  PropertyLabelType.Web_page);
+                  PropertyLabelType.WebSites);
          AddLabel(304,
                   StringTable.GetString(2245),
                   ML.GetText(StringTable.GetString(2254), StringTable.GetString(2245)),
-                  PropertyLabelType.Web_page);
+                  PropertyLabelType.WebSites);
          // The Department entry reuses the 1368/1351 strings; it differs from id 34 by both id and
          // type.
          AddLabel(1,
                   StringTable.GetString(1368),
                   ML.GetText(StringTable.GetString(1351), StringTable.GetString(1368)),
-                  PropertyLabelType.Department);
+                  PropertyLabelType.Organization);
          AddLabel(9,
                   StringTable.GetString(2271),
                   ML.GetText(StringTable.GetString(2288), StringTable.GetString(2271)),
-                  PropertyLabelType.Category);
+                  PropertyLabelType.Groups);
          AddLabel(19,
                   StringTable.GetString(2313),
                   ML.GetText(StringTable.GetString(2336), StringTable.GetString(2313)),
-                  PropertyLabelType.Category);
+                  PropertyLabelType.Groups);
       }
    }
 }

@@ -21,11 +21,11 @@ namespace Contacts
         {
             this.manager = manager;
             this.version = 0;
-            this.memory = new StorageSpaceInfo(StoreMedium.PhoneMemory, StringTable.GetString(4638), StorageMountState.Mounted);
-            this.card = new StorageSpaceInfo(StoreMedium.MemoryCard, StringTable.GetString(4645), StorageMountState.Mounted);
+            this.memory = new StorageSpaceInfo(StoreMedium.Memory, StringTable.GetString(4638), StorageMountState.Mounted);
+            this.card = new StorageSpaceInfo(StoreMedium.SDCard, StringTable.GetString(4645), StorageMountState.Mounted);
             // The external card has an empty label, and LoadSpaceInfo never updates it, so it
             // keeps its zero totals.
-            this.externalCard = new StorageSpaceInfo(StoreMedium.MemoryCard, String.Empty, StorageMountState.Mounted);
+            this.externalCard = new StorageSpaceInfo(StoreMedium.SDCard, String.Empty, StorageMountState.Mounted);
         }
 
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
@@ -96,7 +96,7 @@ namespace Contacts
             ret = 128;
             // The value 128 is passed as the second argument. Nothing below runs unless the
             // service returns a non-negative result.
-            ret = NativeFileApi.StartHouseArrestService(connPtr, ret, ref houseArrestRef, path);
+            ret = NativeFileApi.OpenFind(connPtr, ret, ref houseArrestRef, path);
             if (ret >= 0)
             {
                 IntPtr ptr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(RemoteFileInfo)));
@@ -105,7 +105,7 @@ namespace Contacts
                     // Entries are read until the native call returns a negative value, and one
                     // unmanaged buffer is reused for every entry. The buffer is sized from
                     // RemoteFileInfo but read back as NativeFindInfo.
-                    while ((ret = NativeFileApi.ReadNextEntry(houseArrestRef, ptr)) >= 0)
+                    while ((ret = NativeFileApi.GetNextDirFind(houseArrestRef, ptr)) >= 0)
                     {
                         NativeFindInfo entry = (NativeFindInfo)Marshal.PtrToStructure(ptr, typeof(NativeFindInfo));
 
@@ -118,7 +118,7 @@ namespace Contacts
                         item.Size = Marshal.SizeOf(typeof(DeviceInfo2));
                         IntPtr cbPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(DeviceInfo2)));
                         Marshal.StructureToPtr(item, cbPtr, false);
-                        ret = NativeFileApi.OpenFile(connPtr, mask, null, filePath, cbPtr, null);
+                        ret = NativeFileApi.GetFileInfoEx(connPtr, mask, null, filePath, cbPtr, null);
 
                         // Each entry's short name is compared with the labels given to the memory
                         // and card infos, ignoring case. On a match, that entry's path plus a
@@ -141,12 +141,12 @@ namespace Contacts
                         if (ret == 0)
                         {
                             item = (DeviceInfo2)Marshal.PtrToStructure(cbPtr, typeof(DeviceInfo2));
-                            ret = NativeFileApi.CloseFile(cbPtr);
+                            ret = NativeFileApi.TerminateInfo(cbPtr);
                         }
 
                         // Every entry that ReadNextEntry returned is released, whatever happened
                         // while handling it.
-                        ret = NativeFileApi.ReleaseEntry(ptr);
+                        ret = NativeFileApi.FreeFindInfo(ptr);
                     }
                 }
                 finally
@@ -154,7 +154,7 @@ namespace Contacts
                     // The entry buffer is freed and the service stopped even if reading an entry
                     // throws. This runs only when the service started, so houseArrestRef is set.
                     Marshal.FreeCoTaskMem(ptr);
-                    ret = NativeFileApi.StopHouseArrestService(houseArrestRef);
+                    ret = NativeFileApi.CloseFind(houseArrestRef);
                 }
             }
         }
@@ -181,6 +181,11 @@ namespace Contacts
             {
                 return MobileSyncSupports.Read;
             }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
         }
 
         public IStorageSpaceInfo Memory
@@ -453,7 +458,7 @@ namespace Contacts
                 // first three path components, or the full path if there are three or fewer. For
                 // example, a path with components a, b, c and d becomes the root string plus "a",
                 // "b" and "c" joined by the separator.
-                if (category == MediaFolderCategory.Portable)
+                if (category == MediaFolderCategory.Camera)
                 {
                     folder = this.folders.FindFolderByCategory();
                     if (folder == null)
@@ -478,14 +483,14 @@ namespace Contacts
                     // Only non-folder entries marked ReadOnly, with a non-zero length and a
                     // supported extension, are added as videos.
                     if (!tempChild.IsFolder &&
-                        (tempChild.FileAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                        (tempChild.FileAttributes & FileAttribute.Read) == FileAttribute.Read)
                     {
                         if (tempChild.Length > 0)
                         {
                             if (IsSupportedFile(tempChild.Name))
                             {
                                 Trace.WriteLine(StringTable.GetString(4652) + tempChild.Path);
-                                IVideo newVideo = ((VideoFolder)folder).Videos.AddFileInfo(tempChild, this.manager);
+                                IVideo newVideo = ((VideoFolder)folder).Videos.AddFromFile(tempChild, this.manager);
                                 newVideo.AcceptChanges();
                             }
                         }
@@ -529,15 +534,15 @@ namespace Contacts
             String dcimString = StringTable.GetString(4681);
             if (path.Contains(dcimString))
             {
-                return MediaFolderCategory.Portable;
+                return MediaFolderCategory.Camera;
             }
             dcimString = StringTable.GetString(4712);
             if (path.Contains(dcimString))
             {
-                return MediaFolderCategory.Portable;
+                return MediaFolderCategory.Camera;
             }
 
-            return MediaFolderCategory.Standard;
+            return MediaFolderCategory.None;
         }
 
         public DeviceFileManager DeviceManager
@@ -607,7 +612,7 @@ namespace Contacts
         {
             get
             {
-                return MediaCapacitability.Share | MediaCapacitability.Purchase;
+                return MediaCapacitability.Location | MediaCapacitability.Stream;
             }
         }
 

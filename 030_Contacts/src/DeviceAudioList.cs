@@ -28,7 +28,42 @@ namespace Contacts
         public IAudio Add(string fileName)
         {
 
-            return Add(fileName, MediaCategoryType.Other);
+            return Add(fileName, MediaCategoryType.Unknown);
+        }
+
+        /// <summary>
+        /// As in the photo list, a new file is not added to the phone's audio here.
+        /// </summary>
+        public IAudio Add(string fileName, MediaCategoryType category)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// The first item whose path is the given one, ignoring case, or null.
+        /// </summary>
+        public IAudio Find(string path)
+        {
+            foreach (FileMediaItem item in ToArray())
+            {
+                if (String.Compare(item.Path, path, true) == 0)
+                {
+                    return item;
+                }
+            }
+            return null;
+        }
+
+        public IAudio Find(object id)
+        {
+            foreach (FileMediaItem item in ToArray())
+            {
+                if (object.Equals(item.Id, id))
+                {
+                    return item;
+                }
+            }
+            return null;
         }
 
         /// <summary>

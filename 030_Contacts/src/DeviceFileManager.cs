@@ -27,7 +27,7 @@ namespace Contacts
                 m_Device = device;
                 // Attach failures are only traced, so the object is still constructed and later
                 // calls hit the device regardless.
-                int res = NativeFileApi.DeviceAttach(NativeFileApi.GetClientEnvironment(), IntPtr.Zero);
+                int res = NativeFileApi.Initialize(NativeFileApi.Load(), IntPtr.Zero);
             }
             catch (Exception er)
             {
@@ -40,7 +40,7 @@ namespace Contacts
         {
             try
             {
-                NativeFileApi.DeviceDetach(IntPtr.Zero);
+                NativeFileApi.Uninitialize(IntPtr.Zero);
             }
             catch (Exception er)
             {

@@ -59,7 +59,7 @@ namespace Contacts
 
             this.streamInfo.Name = (filePath);
             
-            int result = NativeFileApi.Connect(deviceName, ref KFILE_CONNECT_AND_QUERYSTREAM, out fileHandle, ref connectParam);
+            int result = NativeFileApi.Claim(deviceName, ref KFILE_CONNECT_AND_QUERYSTREAM, out fileHandle, ref connectParam);
 
             if (0 == result)
             {
@@ -72,11 +72,11 @@ namespace Contacts
                     IntPtr ptr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(ContentMetadata)));
                     Marshal.StructureToPtr(this.streamInfo, ptr, false);
 
-                    result = NativeFileApi.QueryStream(fileHandle, devicePath.FileName, (ptr), devicePath.Directory);
+                    result = NativeFileApi.GetFileStats(fileHandle, devicePath.FileName, (ptr), devicePath.Directory);
 
                     if (0 != result && FileStreamAccess.OpenExisting != access)
                     {
-                        int j = NativeFileApi.Disconnect(fileHandle);
+                        int j = NativeFileApi.Release(fileHandle);
                         fileHandle = (IntPtr.Zero);
                     }
 
@@ -85,7 +85,7 @@ namespace Contacts
                     this.streamInfo = ((ContentMetadata)Marshal.PtrToStructure(ptr, typeof(ContentMetadata)));
                     // The native side releases what it attached to the info before the block
                     // itself is freed; keep this order.
-                    NativeFileApi.FreeStreamInfo(ptr);
+                    NativeFileApi.FreePtr(ptr);
                     Marshal.FreeCoTaskMem(ptr);
                     length = this.streamInfo.Length;
 
@@ -97,7 +97,7 @@ namespace Contacts
                 }
                 else
                 {
-                    int ct = NativeFileApi.Disconnect(fileHandle);
+                    int ct = NativeFileApi.Release(fileHandle);
                     fileHandle = IntPtr.Zero;
                 }
             }
@@ -124,7 +124,7 @@ namespace Contacts
 
             if (!(IntPtr.Zero == fileHandle))
             {
-                int j = NativeFileApi.Disconnect(fileHandle);
+                int j = NativeFileApi.Release(fileHandle);
                 fileHandle = (IntPtr.Zero);
             }
             base.Dispose(disposing);
@@ -255,6 +255,32 @@ namespace Contacts
 
             position = l;
             return position;
+        }
+
+        /// <summary>
+        /// Writes the buffered bytes to the phone as the file's new content, when the stream was
+        /// prepared for writing and written to.
+        /// </summary>
+        private bool CommitChanges()
+        {
+            if (!savePrepared || writeBuffer == null || fileHandle == IntPtr.Zero)
+            {
+                return false;
+            }
+            byte[] data = writeBuffer.ToArray();
+            IntPtr ptr = Marshal.AllocCoTaskMem(Math.Max(data.Length, 1));
+            try
+            {
+                Marshal.Copy(data, 0, ptr, data.Length);
+                this.streamInfo.Length = (uint)data.Length;
+                int r = NativeFileApi.WriteView(fileHandle, ref this.streamInfo, ptr, 0, devicePath.Directory);
+                savePrepared = r != 0;
+                return r == 0;
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(ptr);
+            }
         }
 
         public override void SetLength(long value)

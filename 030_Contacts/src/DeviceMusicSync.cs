@@ -2,6 +2,7 @@ using System;
 using ZALRELIN.Device;
 using System.Diagnostics;
 using DORLAVIO.Localization;
+using ZALRELIN.Common;
 using System.IO;
 
 namespace Contacts
@@ -105,7 +106,7 @@ namespace Contacts
                     {
                         // Only files that carry the ReadOnly attribute, are non-empty and have a
                         // listed extension are added; everything else is skipped.
-                        if ((file.FileAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                        if ((file.FileAttributes & FileAttribute.Read) == FileAttribute.Read)
                         {
                             if (file.Length > 0)
                             {
@@ -205,7 +206,7 @@ namespace Contacts
         {
             get 
             {
-                return MediaCapacitability.Audio | MediaCapacitability.Playlist;
+                return MediaCapacitability.Location | MediaCapacitability.Stream;
             }
         }
 

@@ -96,6 +96,21 @@ namespace Contacts
         public DateTime ModifiedTime
         {
             get { return Record.RecordModifiedTime; }
+            set { Record.RecordModifiedTime = value; }
+        }
+
+        public DateTime CreateTime
+        {
+            get { return Record.RecordAddedTime; }
+            set { Record.RecordAddedTime = value; }
+        }
+
+        /// <summary>
+        /// As the phone's photos and videos, a file item is not saved on its own.
+        /// </summary>
+        public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
+        {
+            throw new NotSupportedException();
         }
 
         public StoreMedium StoreMedium
@@ -179,8 +194,8 @@ namespace Contacts
             public long RecordSize;
             public DateTime RecordAddedTime;
             public DateTime RecordModifiedTime;
-            public StoreMedium RecordStoreMedium = StoreMedium.Internal;
-            public MediaType RecordMediaType = MediaType.Picture;
+            public StoreMedium RecordStoreMedium = StoreMedium.Memory;
+            public MediaType RecordMediaType = MediaType.Image;
 
             public void LoadFromFile(IDeviceFileInfo itemInfo)
             {
@@ -199,7 +214,7 @@ namespace Contacts
                 this.RecordModifiedTime = itemInfo.LastWriteTime;
                 // A path containing the marker string is counted as internal storage, and any
                 // other path as external.
-                this.RecordStoreMedium = (itemInfo.Path.Contains(StringTable.GetString(4391))) ? StoreMedium.Internal : StoreMedium.External;
+                this.RecordStoreMedium = (itemInfo.Path.Contains(StringTable.GetString(4391))) ? StoreMedium.Memory : StoreMedium.SDCard;
             }
         }
     }

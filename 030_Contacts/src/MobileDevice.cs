@@ -114,12 +114,12 @@ namespace Contacts
         {
             get
             {
-                return DeviceCapacitabilities.ContactManager
-                     | DeviceCapacitabilities.ApplicationManager
-                     | DeviceCapacitabilities.FileManager
-                     | DeviceCapacitabilities.PhotoManager
-                     | DeviceCapacitabilities.SmsManager
-                     | DeviceCapacitabilities.StorageInfos
+                return DeviceCapacitabilities.Contact
+                     | DeviceCapacitabilities.AppManagable
+                     | DeviceCapacitabilities.FileManagable
+                     | DeviceCapacitabilities.Photo
+                     | DeviceCapacitabilities.Sms
+                     | DeviceCapacitabilities.Memory | DeviceCapacitabilities.Card
                      ;
             }
         }

@@ -146,7 +146,7 @@ namespace Contacts
                 foreach (IDeviceFileInfo deviceinfo in this._fileManager.EnumerateFiles(deviceFile.Path, dirHandle))
                 {
                     // Only read-only files are counted.
-                    if ((deviceinfo.FileAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                    if ((deviceinfo.FileAttributes & FileAttribute.Read) == FileAttribute.Read)
                     {
                         // A file counts once, checked as photo first, then music, then video; any
                         // other extension is ignored.
@@ -256,6 +256,11 @@ namespace Contacts
             {
                 return MobileSyncSupports.Read;
             }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
         }
 
         #endregion

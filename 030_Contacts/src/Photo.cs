@@ -34,7 +34,8 @@ namespace Contacts
         public string Path { get { return Record.Path5; } }
         public long Size { get { return Record.Size3; } }
         public DateTime AddedTime { get { return Record.AddedTime3; } }
-        public DateTime ModifiedTime { get { return Record.ModifiedTime4; } }
+        public DateTime ModifiedTime { get { return Record.ModifiedTime4; } set { Record.ModifiedTime4 = value; } }
+        public DateTime CreateTime { get { return Record.AddedTime3; } set { Record.AddedTime3 = value; } }
         public StoreMedium StoreMedium { get { return Record.StoreMedium3; } }
         public MediaAttributes Attributes { get { return MediaAttributes.None; } }
         public MediaType MediaType { get { return Record.MediaType3; } }
@@ -49,7 +50,7 @@ namespace Contacts
         public double Latitude { get { return Record.Latitude2; } set { Record.Latitude2 = value; } }
         public double Longitude { get { return Record.Longitude2; } set { Record.Longitude2 = value; } }
         public Size Resolution { get { return System.Drawing.Size.Empty; } }
-        public PhotoOrientation Orientation { get { return PhotoOrientation.Top; } }
+        public PhotoOrientation Orientation { get { return PhotoOrientation.Up; } }
 
         public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
         {
@@ -94,7 +95,7 @@ namespace Contacts
             public DateTime ModifiedTime4;
             public double Longitude2;
             public double Latitude2;
-            public StoreMedium StoreMedium3 = StoreMedium.ExternalMemory;
+            public StoreMedium StoreMedium3 = StoreMedium.SDCard;
             public MediaType MediaType3 = MediaType.Unknown;
 
             /// <summary>
@@ -116,11 +117,11 @@ namespace Contacts
                 // The match is case-sensitive. A path written as "E:" is classed as Device.
                 if (fileInfo.Path.Contains("e:"))
                 {
-                    this.StoreMedium3 = StoreMedium.ExternalMemory;
+                    this.StoreMedium3 = StoreMedium.SDCard;
                 }
                 else
                 {
-                    this.StoreMedium3 = StoreMedium.Device;
+                    this.StoreMedium3 = StoreMedium.Memory;
                 }
             }
         }

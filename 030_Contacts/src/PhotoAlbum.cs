@@ -19,11 +19,11 @@ namespace Contacts
             Record.Populate(0, folderInfo.Name, folderInfo.Path);
             _category = category;
             // Taken and saved photo folders get fixed ids 3 and 4. Every other category gets 0.
-            if (category == MediaFolderCategory.TakenPhoto)
+            if (category == MediaFolderCategory.Camera)
             {
                 Record.Id4 = 3;
             }
-            else if (category == MediaFolderCategory.SavedPhoto)
+            else if (category == MediaFolderCategory.Library)
             {
                 Record.Id4 = 4;
             }

@@ -52,7 +52,7 @@ namespace Contacts
         {
             foreach (PhotoAlbum folder in this)
             {
-                if (folder.Category == MediaFolderCategory.CameraRoll)
+                if (folder.Category == MediaFolderCategory.Camera)
                 {
                     return folder;
                 }
@@ -61,6 +61,20 @@ namespace Contacts
         }
 
         #region IPhotoFolderList Members
+
+        public IPhotoFolder Add(string path, MediaFolderCategory category)
+        {
+            return CreateFolder(FolderName(path), path, category);
+        }
+
+        /// <summary>
+        /// The last part of a phone path such as E:\Images\, whichever separator it uses.
+        /// </summary>
+        internal static string FolderName(string path)
+        {
+            string trimmed = path.TrimEnd('\\', '/');
+            return trimmed.Substring(trimmed.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+        }
 
         /// <summary>
         /// When no camera roll album exists, one is created under the storage card root and
@@ -77,7 +91,7 @@ namespace Contacts
                     string path = PathHelper.CombinePath(storeRoot, StringTable.GetString(4567));
 
                     // create camera
-                    camera = new PhotoAlbum(StringTable.GetString(4594), path, MediaFolderCategory.CameraRoll);
+                    camera = new PhotoAlbum(StringTable.GetString(4594), path, MediaFolderCategory.Camera);
                     Add(camera);
                     camera.AcceptChanges();
                 }

@@ -41,6 +41,19 @@ namespace Contacts
                                                    StringTable.GetString(4558)
                                                };
 
+        /// <summary>
+        /// As the video manager, the photos are only read from the phone.
+        /// </summary>
+        public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler callback, object userState)
+        {
+            throw new NotSupportedException();
+        }
+
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
             // Defaults to a page size of 0x32 (50) and no page callback.
@@ -125,7 +138,7 @@ namespace Contacts
                     MediaFolderCategory photoFolderCategory = ParsePhotoFolderCategory(folderPath);
                     // All camera roll folders found anywhere in the tree are merged into the first
                     // camera roll album created.
-                    if (photoFolderCategory == MediaFolderCategory.CameraRoll)
+                    if (photoFolderCategory == MediaFolderCategory.Camera)
                     {
                         photoFolder = m_photoFolders.FindCategoryFolder(); 
                         if (photoFolder == null)
@@ -152,14 +165,14 @@ namespace Contacts
                         {
                             // Only files flagged read-only and longer than zero bytes are taken as
                             // photos.
-                            if ((efi.FileAttributes & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly)
+                            if ((efi.FileAttributes & FileAttribute.Read) == FileAttribute.Read)
                             {
                                 if (efi.Length > 0)
                                 {
                                     if (IsSupportedExtension(efi.Name))
                                     {
                                         System.Diagnostics.Trace.WriteLine(StringTable.GetString(4396) + efi.Path);
-                                        IPhoto photo = ((PhotoAlbum)photoFolder).Photos.AppendItem(efi, m_parent);
+                                        IPhoto photo = ((PhotoAlbum)photoFolder).Photos.AddFile(efi, m_parent);
                                         photo.AcceptChanges();
                                     }
                                 }
@@ -196,17 +209,17 @@ namespace Contacts
         {
             if (path.EndsWith(StringTable.GetString(4425)))  
             {
-                return MediaFolderCategory.WebAlbum;
+                return MediaFolderCategory.Download;
             }
             if (path.Contains(StringTable.GetString(4444)))    
             {
-                return MediaFolderCategory.CameraRoll;
+                return MediaFolderCategory.Camera;
             }
             if (path.Contains(StringTable.GetString(4475))) 
             {
-                return MediaFolderCategory.CameraRoll;
+                return MediaFolderCategory.Camera;
             }
-            return MediaFolderCategory.Normal;
+            return MediaFolderCategory.None;
         }
 
         public IPhotoFolderList Folders
@@ -266,7 +279,7 @@ namespace Contacts
 
         public MediaCapacitability Capacitabilities
         {
-            get { return MediaCapacitability.Read | MediaCapacitability.Write; }
+            get { return MediaCapacitability.Location | MediaCapacitability.Stream; }
         }
 
         #endregion

@@ -12,7 +12,7 @@ namespace Contacts
         /// <summary>
         /// Fixed set reported through Capacitabilities; it does not change per device.
         /// </summary>
-        const SmsCapacitabilities t_Capacitabilities = (SmsCapacitabilities.Send | SmsCapacitabilities.Receive | SmsCapacitabilities.SendToMany | SmsCapacitabilities.AddNumbers | SmsCapacitabilities.RemoveNumbers);
+        const SmsCapacitabilities t_Capacitabilities = (SmsCapacitabilities.SendMsg | SmsCapacitabilities.Receive | SmsCapacitabilities.MultiRecipients | SmsCapacitabilities.AddNumbers | SmsCapacitabilities.RemoveNumbers);
 
         SmsThread _AllSms;
 

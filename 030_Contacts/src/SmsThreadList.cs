@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALRELIN.Device;
 using System.Collections;
-using DORLAVIO.MobileDevice;
 
 namespace Contacts
 {
@@ -106,7 +105,7 @@ namespace Contacts
                     foreach (SmsThread joke in this)
                     {
                         joke.ItemList.SyncLast();
-                        joke.Record.SmsCount = joke.ItemList.Count;
+                        joke.Record.MessageTotal = joke.ItemList.Count;
 
                         joke.BeginEdit();
                         int unread = 0;
@@ -117,7 +116,7 @@ namespace Contacts
                                 unread++;
                             }
                         }
-                        joke.Record.UnreadCount = unread;
+                        joke.Record.UnreadTotal = unread;
 
                         if (joke.ItemList.Count > 0)
                         {

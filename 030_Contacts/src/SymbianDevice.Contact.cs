@@ -216,7 +216,7 @@ namespace Contacts
         private void OnSaveCompleted(object sender, SyncCompletedEventArgs e)
         {
             SyncResult result = e.Result;
-            if (result == SyncResult.Ok)
+            if (result == SyncResult.Success)
                 syncState = SyncState.Loaded;
             else
                 syncState = SyncState.Failed;

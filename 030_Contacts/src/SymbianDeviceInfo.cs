@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Text;
-using ZALRELIN.Utility;
 using ZALRELIN.Device;
 
 namespace Contacts
@@ -61,13 +60,13 @@ namespace Contacts
 			base.SyncState = state;
 
 			SyncCompletedEventArgs args = new SyncCompletedEventArgs(userState,
-				success ? SyncResult.Succeeded : SyncResult.Failed,
+				success ? SyncResult.Success : SyncResult.Failure,
 				0, string.Empty);
 
-			// Changed is raised before LoadCompleted, so completion handlers see state and version
+			// Changed is raised before Loaded, so completion handlers see state and version
 			// already updated.
 			OnChanged(args);
-			OnLoadCompleted(args);
+			OnLoaded(args);
 
 		}
 
@@ -87,13 +86,13 @@ namespace Contacts
 
 				if (iResult >= 0)
 				{
-					base.OSPlatform = OsPlatform.SymbianOS;
+					base.OSPlatform = App.Embedded.PlatformKind.Symbian;
 
 					base.IMEI = SerialNumber;
 
 					// The vendor string becomes the custom name only when it differs, ignoring
-					// case, from the base model. When BaseInfo is null it is always used.
-					if (BaseInfo != null && string.Equals(info.Vendor, BaseInfo.Model, StringComparison.CurrentCultureIgnoreCase))
+					// case, from the base model. When baseInfo is null it is always used.
+					if (baseInfo != null && string.Equals(info.Vendor, baseInfo.Model, StringComparison.CurrentCultureIgnoreCase))
 					{
 					}
 					else
@@ -107,7 +106,7 @@ namespace Contacts
 				StorageInfo query;
 				// This runs even when GetDeviceInfo failed, and then uses whatever the out
 				// parameter holds.
-				iResult = RapiNative.QueryStorageInfo(rpc, info.Label, 65536, out query);
+				iResult = RapiNative.GetStorageInfo(rpc, info.Label, 65536, out query);
 
 				if (iResult >= 0)
 				{

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
-using ZALRELIN.Utilities;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Symbian;
 using System.Runtime.InteropServices;
@@ -140,13 +139,13 @@ namespace Contacts
 
         public void SetMessageBox(SmsType type)
         {
-            // Types other than Mms and ApplicationMms open box 0.
+            // Types other than SMS and MMS open box 0.
             int num = 0;
-            if (type == SmsType.Mms)
+            if (type == SmsType.SMS)
             {
                 num = 4;
             }
-            else if (type == SmsType.ApplicationMms)
+            else if (type == SmsType.MMS)
             {
                 num = 5;
             }
@@ -175,19 +174,19 @@ namespace Contacts
         }
 
         /// <summary>
-        /// Only Mms and ApplicationMms types can be written; any other type returns false without
+        /// Only SMS and MMS types can be written; any other type returns false without
         /// touching the device.
         /// </summary>
         public bool Save(SmsItem message)
         {
             bool result;
-            if (message.SmsType == SmsType.Mms)
+            if (message.SmsType == SmsType.SMS)
             {
                 result = this.WriteSms(message);
             }
             else
             {
-                if (message.SmsType == SmsType.ApplicationMms)
+                if (message.SmsType == SmsType.MMS)
                 {
                     result = this.WriteMms(message);
                 }
@@ -206,13 +205,13 @@ namespace Contacts
         {
             message.ItemId = 0;
             bool result;
-            if (message.SmsType == SmsType.Mms)
+            if (message.SmsType == SmsType.SMS)
             {
                 result = this.WriteSms(message);
             }
             else
             {
-                if (message.SmsType == SmsType.ApplicationMms)
+                if (message.SmsType == SmsType.MMS)
                 {
                     result = this.WriteMms(message);
                 }
@@ -270,10 +269,10 @@ namespace Contacts
                     // message keeps no read or unread mark.
                     switch (message.SendState)
                     {
-                    case SmsSendState.Failed:
+                    case SmsSendState.Fail:
                         num = 2;
                         break;
-                    case SmsSendState.Success:
+                    case SmsSendState.Sent:
                         num = 6;
                         break;
                     case SmsSendState.Error:
@@ -361,10 +360,10 @@ namespace Contacts
                     }
                     switch (message.SendState)
                     {
-                    case SmsSendState.Failed:
+                    case SmsSendState.Fail:
                         num = 2;
                         break;
-                    case SmsSendState.Success:
+                    case SmsSendState.Sent:
                         num = 6;
                         break;
                     case SmsSendState.Error:

@@ -34,9 +34,9 @@ namespace Contacts
                     prepareSta |= DeviceConnectPrepareStatus.DriverInstalled;
                     // DriverStarted is set only when both the device node and the expected
                     // interface report Started.
-                    if (DeviceInfo.DeviceNode.Status == DeviceNodeStatus.Started)
+                    if (DeviceInfo.DeviceNode.Status == DeviceNodeStatus.OK)
                     {
-                        if (di.Status == DeviceNodeStatus.Started)
+                        if (di.Status == DeviceNodeStatus.OK)
                         {
                             prepareSta |= DeviceConnectPrepareStatus.DriverStarted;
                         }

@@ -36,7 +36,7 @@ namespace Contacts
 
             public VideoRecord()
             {
-                StoreMedium2 = StoreMedium.Device;
+                StoreMedium2 = StoreMedium.Memory;
                 MediaType2 = MediaType.Video;
 
             }
@@ -61,9 +61,9 @@ namespace Contacts
                 // Any path containing "C:\" counts as phone memory, and every other path counts as
                 // the memory card.
                 if (fileInfo.Path.Contains("C:\\"))
-                    StoreMedium2 = StoreMedium.Device;
+                    StoreMedium2 = StoreMedium.Memory;
                 else
-                    StoreMedium2 = StoreMedium.MemoryCard;
+                    StoreMedium2 = StoreMedium.SDCard;
             }
         }
         #endregion
@@ -189,6 +189,22 @@ namespace Contacts
             {
                 return Record.ModifiedTime2;
             }
+            set
+            {
+                Record.ModifiedTime2 = value;
+            }
+        }
+
+        public DateTime CreateTime
+        {
+            get
+            {
+                return Record.AddedTime2;
+            }
+            set
+            {
+                Record.AddedTime2 = value;
+            }
         }
 
         public StoreMedium StoreMedium
@@ -227,7 +243,7 @@ namespace Contacts
         {
             get
             {
-                return MediaCategoryType.Video;
+                return MediaCategoryType.Movie;
             }
         }
         #endregion

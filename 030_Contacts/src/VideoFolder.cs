@@ -50,7 +50,7 @@ namespace Contacts
                 case MediaFolderCategory.Camera:
                     Record.Id2 = 3;
                     break;
-                case MediaFolderCategory.MyDocuments:
+                case MediaFolderCategory.Library:
                     Record.Id2 = 4;
                     break;
                 default:

@@ -48,6 +48,11 @@ namespace Contacts
             return folder;
         }
 
+        public IVideoFolder Add(string path, MediaFolderCategory category)
+        {
+            return AddFolder(PhotoFolderList.FolderName(path), path, category);
+        }
+
         public VideoFolder CameraFolder
         {
             get

@@ -1,3 +1,4 @@
+using System;
 using ZALRELIN.Device;
 
 namespace Contacts
@@ -23,7 +24,7 @@ namespace Contacts
         /// </summary>
         public IVideo Add(string fileName)
         {
-            return Add(fileName, MediaCategoryType.Video);
+            return Add(fileName, MediaCategoryType.Movie);
         }
 
         /// <summary>
@@ -35,6 +36,14 @@ namespace Contacts
             var media = new Video(_videoFolder, fileManager, fileInfo);
             base.Add(media);
             return media;
+        }
+
+        /// <summary>
+        /// As in the photo list, a new file is not added to a folder of the phone here.
+        /// </summary>
+        public IVideo Add(string fileName, MediaCategoryType category)
+        {
+            throw new NotSupportedException();
         }
 
         void IVideoList.Clear()

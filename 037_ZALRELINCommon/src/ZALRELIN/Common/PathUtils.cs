@@ -6,6 +6,15 @@ namespace ZALRELIN.Common
 {
     public static class PathUtils
     {
+        /// <summary>
+        /// Whether the file's extension is one of the given ones (each with its dot), ignoring case.
+        /// </summary>
+        public static bool IsSupportFile(string[] extensions, string fileName)
+        {
+            string extension = System.IO.Path.GetExtension(fileName);
+            return System.Array.Exists(extensions, e => string.Equals(e, extension, System.StringComparison.OrdinalIgnoreCase));
+        }
+
         public static string Combine(params string[] paths)
         {
             string result = string.Empty;

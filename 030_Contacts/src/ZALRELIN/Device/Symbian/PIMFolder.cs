@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using System.Diagnostics;
-using ZALRELIN.Utilities;
 
 namespace ZALRELIN.Device.Symbian
 {
