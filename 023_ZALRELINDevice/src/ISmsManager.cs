@@ -74,10 +74,12 @@ namespace ZALRELIN.Device
         MMS             = 0x08,
         MultiRecipients = 0x10,
         SendMsg         = 0x20,
-        Receive         = 0x40,
-        ListClear       = 0x80,
-        AddNumbers      = 0x100,
-        RemoveNumbers   = 0x200,
+        ListRead        = 0x40,
+        ListWrite       = 0x80,
+        Receive         = 0x100,
+        ListClear       = 0x200,
+        AddNumbers      = 0x400,
+        RemoveNumbers   = 0x800,
     }
 
     public delegate void SmsNotificationEventHandler(object sender, SmsNotificationEventArgs e);

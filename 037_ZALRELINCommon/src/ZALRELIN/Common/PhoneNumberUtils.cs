@@ -1,53 +1,55 @@
+using System.Text;
+
 namespace ZALRELIN.Common
 {
     /// <summary>
-    /// Compares phone numbers as a phone would match a caller against its contacts.
+    /// Phone number comparison that ignores the formatting characters people and phones put in a
+    /// number (spaces, dashes, dots, brackets).
     /// </summary>
     public static class PhoneNumberUtils
     {
-        private const int MinMatch = 7;
-
         /// <summary>
-        /// Strict: the numbers' dialable characters (digits, '+', '*', '#') are the same. Loose:
-        /// separators and a leading country or trunk prefix are ignored: the shorter number's digits,
-        /// at least seven, end the longer's, or both have the same digits.
+        /// Whether two numbers are the same. A strict comparison wants the same dialable characters; a
+        /// loose one also matches a number written with a country or trunk prefix against the same
+        /// number without it, when the shorter still has at least seven digits.
         /// </summary>
-        public static bool compare(string a, string b, bool strict)
+        public static bool compare(string a, string b, bool useStrictComparison)
         {
-            if (a == null || b == null)
+            string x = Dialable(a);
+            string y = Dialable(b);
+            if (x.Length == 0 || y.Length == 0)
             {
-                return a == b;
+                return false;
             }
-            if (strict)
-            {
-                return Keep(a, "+*#") == Keep(b, "+*#");
-            }
-            string da = Keep(a, string.Empty);
-            string db = Keep(b, string.Empty);
-            if (da.Length == 0 || db.Length == 0)
-            {
-                return a == b;
-            }
-            if (da == db)
+            if (x == y)
             {
                 return true;
             }
-            string shorter = da.Length < db.Length ? da : db;
-            string longer = da.Length < db.Length ? db : da;
-            return shorter.Length >= MinMatch && longer.EndsWith(shorter, System.StringComparison.Ordinal);
+            if (useStrictComparison)
+            {
+                return false;
+            }
+            x = x.TrimStart('+');
+            y = y.TrimStart('+');
+            string shorter = x.Length <= y.Length ? x : y;
+            string longer = x.Length <= y.Length ? y : x;
+            return shorter.Length >= 7 && longer.EndsWith(shorter);
         }
 
-        private static string Keep(string number, string extra)
+        private static string Dialable(string number)
         {
-            System.Text.StringBuilder kept = new System.Text.StringBuilder(number.Length);
-            foreach (char c in number)
+            StringBuilder sb = new StringBuilder();
+            if (number != null)
             {
-                if ((c >= '0' && c <= '9') || extra.IndexOf(c) >= 0)
+                foreach (char c in number)
                 {
-                    kept.Append(c);
+                    if (char.IsDigit(c) || c == '+' || c == '*' || c == '#')
+                    {
+                        sb.Append(c);
+                    }
                 }
             }
-            return kept.ToString();
+            return sb.ToString();
         }
     }
 }
