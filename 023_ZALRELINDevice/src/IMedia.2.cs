@@ -30,6 +30,12 @@ namespace ZALRELIN.Device
         Folder = 1 << 8,
         Local = 1 << 9,
         AMS = 1 << 10,
+
+        // The Windows Phone's photo folders (033) carry these.
+        Modified = 1 << 11,
+        ReadOnly = 1 << 12,
+        Computed = 1 << 13,
+        Image = 1 << 14,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

@@ -64,11 +64,16 @@ namespace ZALRELIN.Device
         RecentlyDeleted = 8,
 
         Playlist = 9,
+
+        Screenshots = 10,
     }
 
     public enum PhotoType
 	{
 		Camera,
 		AllPhotos,
+		// A photo or a video of the Windows Phone's camera folders (033).
+		Photo,
+		Video,
 	};
 }

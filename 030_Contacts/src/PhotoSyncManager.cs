@@ -279,7 +279,7 @@ namespace Contacts
 
         public MediaCapacitability Capacitabilities
         {
-            get { return MediaCapacitability.Location | MediaCapacitability.Stream; }
+            get { return MediaCapacitability.Read | MediaCapacitability.Save; }
         }
 
         #endregion

@@ -41,7 +41,7 @@ namespace ContactSync
         /// </summary>
         private bool PathExists(string path)
         {
-            using (IEnumerator<IAudio> enumerator = base.GetEnumerator())
+            using (IEnumerator<IAudio> enumerator = ((IEnumerable<IAudio>)this).GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -108,7 +108,7 @@ namespace ContactSync
 
         public IAudio Find(string path)
         {
-            using (IEnumerator<IAudio> enumerator = base.GetEnumerator())
+            using (IEnumerator<IAudio> enumerator = ((IEnumerable<IAudio>)this).GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -127,7 +127,7 @@ namespace ContactSync
         /// </summary>
         public IAudio Find(object id)
         {
-            using (IEnumerator<IAudio> enumerator = base.GetEnumerator())
+            using (IEnumerator<IAudio> enumerator = ((IEnumerable<IAudio>)this).GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {

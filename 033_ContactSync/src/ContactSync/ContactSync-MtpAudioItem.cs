@@ -25,7 +25,7 @@ public double Duration2;
 public long ByteSize;
 public System.DateTime AddedDate;
 public System.DateTime ModifiedDate;
-public  StoreMedium StoreMedium2 = StoreMedium.Phone;
+public  StoreMedium StoreMedium2 = StoreMedium.Memory;
 public  MediaType MediaType2 = MediaType.Audio;
 public  MediaCategoryType Category2 = MediaCategoryType.Music;
 public string Album2;
@@ -111,9 +111,9 @@ return result;
 private bool OnPutWork(AsyncTask task, object state) {
 bool result = false;
 IStreamSource source = (IStreamSource)state;
-if (null != this.itemList.Owner.MtpDevice.PhoneStorage) {
+if (null != this.itemList.Owner.MtpDevice.Storage) {
 if (this.Record.FileName2.Length > 0) {
-MtpObject folder = this.itemList.Owner.MtpDevice.PhoneStorage.GetMtpObjByPath(this.itemList.Owner.MtpDevice.PhoneStorage.StorageMtpObject.FullPath + StringResources.GetString(3062));
+MtpObject folder = this.itemList.Owner.MtpDevice.Storage.GetMtpObjByPath(this.itemList.Owner.MtpDevice.Storage.StorageMtpObject.FullPath + StringResources.GetString(3062));
 using (System.IO.Stream input = source.OpenRead(System.IO.FileOptions.None))
 {
 // Replaces the item's mtpObject, so after a write Title, Path, Size and ObjectId describe the new

@@ -129,7 +129,7 @@ namespace ContactSync
 
         public ZALRELIN.Device.PlaylistKind Kind
         {
-            get { return PlaylistKind.regular; }
+            get { return PlaylistKind.Normal; }
         }
 
         public ZALRELIN.Device.MediaAttributes Attributes
@@ -139,7 +139,7 @@ namespace ContactSync
 
         public ZALRELIN.Device.MediaFolderCategory Category
         {
-            get { return ZALRELIN.Device.MediaFolderCategory.Audio; }
+            get { return ZALRELIN.Device.MediaFolderCategory.Playlist; }
         }
 
         IPlaylistItems IPlaylist.Items
@@ -179,12 +179,12 @@ namespace ContactSync
             if (this.MtpObject == null)
             {
                 // new playlist, create playlist object
-                ZALRELIN.Device.MtpPlatform.MtpObject playlistFolder = this.playlistCollection.Device.Device.Connection.GetMtpObjByPath(this.playlistCollection.Device.Device.Connection.StorageMtpObject.FullPath + StringResources.GetString(3131));
+                ZALRELIN.Device.MtpPlatform.MtpObject playlistFolder = this.playlistCollection.Device.MtpDevice.Storage.GetMtpObjByPath(this.playlistCollection.Device.MtpDevice.Storage.StorageMtpObject.FullPath + StringResources.GetString(3131));
 
                 // After this assignment MtpObject is set, so a later save takes the update branch
                 // instead of creating a second playlist.
                 this.mtpPlayList = new ZALRELIN.Device.MtpPlatform.MtpPlayList(
-                            this.playlistCollection.Device.Device.Connection,
+                            this.playlistCollection.Device.MtpDevice.Storage,
                             playlistFolder,
                             this.Record.Name,
                             null);

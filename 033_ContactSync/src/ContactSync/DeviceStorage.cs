@@ -13,8 +13,8 @@ namespace ContactSync
 		{
 			this.device = device;
 			memory = new StorageSpaceInfo(ZALRELIN.Device.StoreMedium.Memory, StringResources.GetString(3915));
-			card = new StorageSpaceInfo(ZALRELIN.Device.StoreMedium.Card, StringResources.GetString(3926));
-			externalCard = new StorageSpaceInfo(ZALRELIN.Device.StoreMedium.ExternalCard, StringResources.GetString(3935));
+			card = new StorageSpaceInfo(ZALRELIN.Device.StoreMedium.SDCard, StringResources.GetString(3926));
+			externalCard = new StorageSpaceInfo(ZALRELIN.Device.StoreMedium.SDCard, StringResources.GetString(3935));
 		}
 
 		private void OnMountedChanged()

@@ -140,9 +140,9 @@ namespace ContactSync
             public int Year3;//"Year"
             public Size Resolution2 = new Size();//"Resolution"
             public string MimeType4 = string.Empty;
-            public StoreMedium StoreMedium3 = StoreMedium.Generic;
+            public StoreMedium StoreMedium3 = StoreMedium.Unknown;
             public MediaType MediaType3 = MediaType.Image;
-            public MediaCategoryType Category4 = MediaCategoryType.Image;
+            public MediaCategoryType Category4 = MediaCategoryType.Movie;
             public VideoRecord()
             {
             }
@@ -212,12 +212,12 @@ namespace ContactSync
         }
 
         /// <summary>
-        /// Pending changes are accepted only when the whole sync finished with Completed. Any other
+        /// Pending changes are accepted only when the whole sync finished with Success. Any other
         /// result leaves the item dirty, so it is picked up again.
         /// </summary>
         void OnSaveCompleted(object sender, SyncCompletedEventArgs e)
         {
-            if (e.Result == SyncResult.Completed)
+            if (e.Result == SyncResult.Success)
             {
                 AcceptChanges();
             }
@@ -365,16 +365,16 @@ namespace ContactSync
             bool retStatus = false;
             IStreamSource srcStream = (IStreamSource)state;
             
-            if (folder.Manager.Device.Platform != null)
+            if (folder.Manager.MtpDevice.Storage != null)
             {
                 if (Record.FileName4.Length > 0)
                 {
-                    MtpObject parentItem = folder.Manager.Device.Platform.GetMtpObjByPath(folder.Path);
+                    MtpObject parentItem = folder.Manager.MtpDevice.Storage.GetMtpObjByPath(folder.Path);
                     // Creates the target folder on the device when it is missing, so the upload
                     // can go to a folder that does not exist yet.
                     if (parentItem == null)
                     {
-                        parentItem = folder.Manager.Device.Platform.CreateMtpFolder(folder.Path);
+                        parentItem = folder.Manager.MtpDevice.Storage.CreateMtpFolder(folder.Path);
                     }
                     
                     using (Stream sourceStream = srcStream.OpenRead(FileOptions.None))

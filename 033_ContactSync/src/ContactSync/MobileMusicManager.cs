@@ -79,22 +79,22 @@ namespace ContactSync
         }
 
         /// <summary>
-        /// Sync and PrepareFile reload from the device unless the last load left the state Ready,
+        /// Add and Change reload from the device unless the last load left the state Ready,
         /// in which case a finished task is returned at once.
         /// </summary>
         public IAsyncTask PrepareSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
         {
             switch (purpose)
             {
-                case PurposeOfPrepareSave.Sync:
-                case PurposeOfPrepareSave.PrepareFile:
+                case PurposeOfPrepareSave.Add:
+                case PurposeOfPrepareSave.Change:
                     // Any other state, including a failed load, triggers a fresh Load.
                     if (this.SyncState == SyncState.Ready)
                     {
                         return new DummyAsyncTask(true, completed, userState);
                     }
                     return this.Load(completed, userState);
-                case PurposeOfPrepareSave.ClearFile:
+                case PurposeOfPrepareSave.Clear:
                     return this.ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("purpose");
@@ -186,7 +186,7 @@ namespace ContactSync
             get
             {
                 // A new parameter object is built on every read, always at default quality.
-                return ZALRELIN.Conversion.EPEncodeParams.BuildAudioEncodeParams(AudioEncodeQuality.Default);
+                return ZALRELIN.Conversion.EPEncodeParams.BuildAudioEncodeParams(App.Embedded.PlatformKind.Windows);
             }
         }
 
@@ -194,7 +194,7 @@ namespace ContactSync
         {
             get
             {
-                return ZALRELIN.Device.MediaCapacitability.Common;
+                return ZALRELIN.Device.MediaCapacitability.ReadWrite;
             }
         }
 

@@ -13,8 +13,16 @@ namespace ContactSync
 		/// </summary>
 		internal ZALRELIN.Device.MtpPlatform.MtpDevice Storage { get; set; }
 
+		/// <summary>
+		/// The media managers work over the phone's MTP device, so a phone reached through OneDrive
+		/// alone has none.
+		/// </summary>
 		partial void InitMedia()
 		{
+			if (Storage == null)
+			{
+				return;
+			}
 			storageInfos = new DeviceStorage(this);
 			photoManager = new PhotoSyncManager(this);
 			musicManager = new MobileMusicManager(this);

@@ -69,9 +69,9 @@ namespace ContactSync
         {
             switch (e.Action)
             {
-                case DataItemAction.Added:
-                case DataItemAction.Deleted:
-                case DataItemAction.ChangedOnDevice:
+                case DataItemAction.Add:
+                case DataItemAction.Delete:
+                case DataItemAction.Change:
                     // Only an Unchanged folder is moved to modified, so a folder already Added or
                     // Deleted keeps that state.
                     if (this.ItemState == DataItemState.Unchanged)

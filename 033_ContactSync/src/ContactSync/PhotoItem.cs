@@ -23,9 +23,9 @@ namespace ContactSync {
             public DateTime AddedTime2;
             public PhotoType PhotoKind;
             public DateTime ModifiedTime2 = DateTime.MinValue;
-            public PhotoOrientation Orientation2 = PhotoOrientation.R90;
-            public StoreMedium Medium = StoreMedium.Device;
-            public MediaType MediaKind = MediaType.Picture;
+            public PhotoOrientation Orientation2 = PhotoOrientation.Left;
+            public StoreMedium Medium = StoreMedium.Memory;
+            public MediaType MediaKind = MediaType.Image;
             public string MimeType3 = String.Empty;
         }
 
@@ -47,7 +47,7 @@ namespace ContactSync {
                 Record.PhotoKind = m_PhotoKind;
                 // Media kind follows the photo kind: only PhotoType.Video maps to MediaType.Video,
                 // and every other kind counts as a picture.
-                Record.MediaKind = MediaType.Picture;
+                Record.MediaKind = MediaType.Image;
                 if (Record.PhotoKind == PhotoType.Video)
                     Record.MediaKind = MediaType.Video;
             }
@@ -182,7 +182,7 @@ namespace ContactSync {
         /// </summary>
         public PhotoOrientation Orientation {
             get {
-                return PhotoOrientation.Unknown;
+                return PhotoOrientation.Up;
             }
         }
 
@@ -224,8 +224,8 @@ namespace ContactSync {
         public MediaCategoryType Category {
             get {
                 if (MediaType == MediaType.Video)
-                    return MediaCategoryType.Video;
-                return MediaCategoryType.Picture;
+                    return MediaCategoryType.Movie;
+                return MediaCategoryType.Photo;
             }
         }
 
@@ -267,11 +267,11 @@ namespace ContactSync {
             IStreamSource source = (IStreamSource)state;
             // Needs a connection and a non-empty file name; otherwise nothing is sent and the
             // result is false. A null FileName3 throws here.
-            if (m_ParentFolder.Session.Device.Connection != null
+            if (m_ParentFolder.Session.Device.Storage != null
                     && Record.FileName3.Length > 0) {
-                MtpObject folder = m_ParentFolder.Session.Device.Connection.GetMtpObjByPath(m_ParentFolder.Path);
+                MtpObject folder = m_ParentFolder.Session.Device.Storage.GetMtpObjByPath(m_ParentFolder.Path);
                 if (folder == null) {
-                    folder = m_ParentFolder.Session.Device.Connection.CreateMtpFolder(m_ParentFolder.Path);
+                    folder = m_ParentFolder.Session.Device.Storage.CreateMtpFolder(m_ParentFolder.Path);
                 }
 
                 //Begin transfer!
@@ -372,7 +372,7 @@ namespace ContactSync {
         }
 
         internal void ClearMediaAttribute() {
-            m_Attributes &= ~MediaAttributes.Dirty;
+            m_Attributes &= ~MediaAttributes.Modified;
         }
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace ContactSync {
         }
 
         private void OnSaveCompleted(object sender, SyncCompletedEventArgs e) {
-            if (e.Result == SyncResult.Succeeded) {
+            if (e.Result == SyncResult.Success) {
                 AcceptChanges();
             }
         }

@@ -138,16 +138,16 @@ namespace ContactSync
                 FolderList.ListClear();
                 this.syncState = SyncState.Syncing;
 
-                if (this.device.Connection.StorageMtpObject != null)
+                if (this.device.Storage.StorageMtpObject != null)
                 {
                     // playlist folder is stilled not added by default
-                    PhotoFolder allFolder = (PhotoFolder)FolderList.Add(this.Device.Connection.StorageMtpObject.FullPath + StringResources.GetString(3162), MediaFolderCategory.Photo);
+                    PhotoFolder allFolder = (PhotoFolder)FolderList.Add(this.Device.Storage.StorageMtpObject.FullPath + StringResources.GetString(3162), MediaFolderCategory.Library);
                     // The root folders are accepted at once so they do not count as local changes
                     // to save.
                     allFolder.AcceptChanges();
                     // add all in one root photo folder -- any directly children photos under the root folder should be added into it
 
-                    PhotoFolder allVideoFolder = (PhotoFolder)FolderList.Add(this.Device.Connection.StorageMtpObject.FullPath + StringResources.GetString(3181), MediaFolderCategory.Video);
+                    PhotoFolder allVideoFolder = (PhotoFolder)FolderList.Add(this.Device.Storage.StorageMtpObject.FullPath + StringResources.GetString(3181), MediaFolderCategory.Library);
                     allVideoFolder.AcceptChanges();
                     // add all in one root video folder
 
@@ -159,7 +159,7 @@ namespace ContactSync
 
 
                     // quey directory file by file
-                    List<ZALRELIN.Device.MtpPlatform.MtpObject> allfiles = this.device.Connection.GetAllChidrens();
+                    List<ZALRELIN.Device.MtpPlatform.MtpObject> allfiles = this.device.Storage.GetAllChidrens();
                     foreach (ZALRELIN.Device.MtpPlatform.MtpObject file in allfiles)
                     {
                         if (IsPhotoFile(file.Name))
@@ -173,7 +173,7 @@ namespace ContactSync
                                 photoFolder = (PhotoFolder)FolderList.Add(file.Parent.FullPath, folderType);
                             }
 
-                            IPhoto mediaItem = photoFolder.Photos.AddFromDevice(file, PhotoType.StillPhoto);
+                            IPhoto mediaItem = photoFolder.Photos.AddFromMtpObject(file, PhotoType.Photo);
                             // Items read from the device are accepted so the loaded state is not
                             // seen as pending changes.
                             photoFolder.Photos.AcceptChanges();
@@ -225,7 +225,7 @@ namespace ContactSync
         /// <returns>Async task object for this method.</returns>   
         public IAsyncTask ClearAll(SyncCompletedHandler completed, object userState)
         {
-            // Returns null, so Replace in PrepareSave also returns null and not a task.
+            // Returns null, so Clear in PrepareSave also returns null and not a task.
             return null;
         }
 
@@ -242,8 +242,8 @@ namespace ContactSync
             // only sync, do not clear all
             switch (purpose)
             {
-                case PurposeOfPrepareSave.SyncWhole:
-                case PurposeOfPrepareSave.SyncChanges:
+                case PurposeOfPrepareSave.Add:
+                case PurposeOfPrepareSave.Change:
                     // A load already done is reused; a state of Error or Syncing starts a new
                     // load.
                     if (this.SyncState == SyncState.Loaded)    // no need to load again
@@ -251,7 +251,7 @@ namespace ContactSync
                     else
                         return this.Load(completed, userState);
 
-                case PurposeOfPrepareSave.Replace:
+                case PurposeOfPrepareSave.Clear:
                     return this.ClearAll(completed, userState);
 
                 default:
@@ -380,9 +380,9 @@ namespace ContactSync
             get
             {
                 MediaCapacitability mediaSupport = MediaCapacitability.Read
-                    | MediaCapacitability.Write
-                    | MediaCapacitability.CreateRootFolder
-                    | MediaCapacitability.DeleteRootFolder;
+                    | MediaCapacitability.Save
+                    | MediaCapacitability.Create
+                    | MediaCapacitability.Delete;
                 return mediaSupport;
             }
         }

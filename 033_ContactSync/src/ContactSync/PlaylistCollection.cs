@@ -100,10 +100,10 @@ protected bool LoadFromDevice(AsyncTask task, object state) {
 base.Clear();
 this.syncState = SyncState.Syncing;
 // Without a storage root object the list stays empty, but it is still marked Synced.
-if (null != this.manager.MtpDevice.PhoneStorage.StorageMtpObject) {
-System.Collections.Generic.List<MtpObject> children = this.manager.MtpDevice.PhoneStorage.GetAllChidrens();
+if (null != this.manager.MtpDevice.Storage.StorageMtpObject) {
+System.Collections.Generic.List<MtpObject> children = this.manager.MtpDevice.Storage.GetAllChidrens();
 foreach (MtpObject child in children) {
-if (child.FileType == MtpObject.MTP_File_Type.Playlist) {
+if (child.FileType == MtpObject.MTP_File_Type.MTP_playlist) {
 System.Diagnostics.Trace.WriteLine(StringResources.GetString(3075) + child.Name + StringResources.GetString(3118) + child.FileType);
 IPlaylist added = this.AddFromDevice(new MtpPlayList(child));
 }

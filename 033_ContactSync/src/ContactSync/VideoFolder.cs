@@ -105,7 +105,7 @@ namespace ContactSync
 		protected virtual bool SaveItems(ZALRELIN.Device.AsyncTask task, object state)
 		{
 			ZALRELIN.Device.DataItemState itemState = base.ItemState;
-			if (itemState == ZALRELIN.Device.DataItemState.Update)
+			if (itemState == ZALRELIN.Device.DataItemState.Modified)
 			{
 				AcceptChanges();
 			}
@@ -117,7 +117,7 @@ namespace ContactSync
 		/// </summary>
 		private void OnSaveCompleted(object sender, ZALRELIN.Device.SyncCompletedEventArgs e)
 		{
-			if (e.Result == ZALRELIN.Device.SyncResult.Successful)
+			if (e.Result == ZALRELIN.Device.SyncResult.Success)
 			{
 				AcceptChanges();
 			}

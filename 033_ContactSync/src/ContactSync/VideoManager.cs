@@ -54,7 +54,7 @@ namespace ContactSync
 			get
 			{
 				int count = 0;
-				IEnumerator<ZALRELIN.Device.IVideoFolder> enumerator = folders.GetEnumerator();
+				IEnumerator<ZALRELIN.Device.IVideoFolder> enumerator = ((IEnumerable<ZALRELIN.Device.IVideoFolder>)folders).GetEnumerator();
 				try
 				{
 					while (enumerator.MoveNext())
@@ -89,7 +89,7 @@ namespace ContactSync
 		}
 
 		/// <summary>
-		/// Add and Update reuse a completed listing instead of reloading; Refresh calls ClearAll,
+		/// Add and Change reuse a completed listing instead of reloading; Clear calls ClearAll,
 		/// which returns null, so callers get no task.
 		/// </summary>
 		public ZALRELIN.Device.IAsyncTask PrepareSave(ZALRELIN.Device.PurposeOfPrepareSave purpose, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
@@ -97,7 +97,7 @@ namespace ContactSync
 			switch (purpose)
 			{
 			case ZALRELIN.Device.PurposeOfPrepareSave.Add:
-			case ZALRELIN.Device.PurposeOfPrepareSave.Update:
+			case ZALRELIN.Device.PurposeOfPrepareSave.Change:
 			{
 				if (SyncState == ZALRELIN.Device.SyncState.Completed)
 				{
@@ -106,9 +106,9 @@ namespace ContactSync
 				}
 				return ((ZALRELIN.Device.IMobileReadSync)this).Load(completed, userState);
 			}
-			case ZALRELIN.Device.PurposeOfPrepareSave.Refresh:
+			case ZALRELIN.Device.PurposeOfPrepareSave.Clear:
 			{
-				return ((ZALRELIN.Device.IMobileListSync)this).ClearAll(completed, userState);
+				return ClearAll(completed, userState);
 			}
 			}
 			throw new ArgumentOutOfRangeException(StringResources.GetString(1));
@@ -174,7 +174,7 @@ namespace ContactSync
 		{
 			get
 			{
-				return ZALRELIN.Conversion.EPEncodeParams.Build(device.Info.ScreenSize, ZALRELIN.Device.MediaType.Video, AudioEncodeQuality.AAC);
+				return ZALRELIN.Conversion.EPEncodeParams.Build(device.DeviceInfo.ScreenSize, ZALRELIN.Device.MediaType.Video, App.Embedded.PlatformKind.Windows);
 			}
 		}
 
@@ -182,7 +182,7 @@ namespace ContactSync
 		{
 			get
 			{
-				return ZALRELIN.Device.MediaCapacitability.Import | ZALRELIN.Device.MediaCapacitability.Export | ZALRELIN.Device.MediaCapacitability.Delete | ZALRELIN.Device.MediaCapacitability.Convert;
+				return ZALRELIN.Device.MediaCapacitability.Save | ZALRELIN.Device.MediaCapacitability.Read | ZALRELIN.Device.MediaCapacitability.Delete | ZALRELIN.Device.MediaCapacitability.Copy;
 			}
 		}
 
@@ -204,7 +204,7 @@ namespace ContactSync
 					VideoFolder rootFolder;
 					// The root folder is added first with the General category; folders found
 					// later are added as System.
-					rootFolder = (VideoFolder)folders.Add(MtpDevice.Storage.StorageMtpObject.FullPath + StringResources.GetString(3993), ZALRELIN.Device.MediaFolderCategory.General);
+					rootFolder = (VideoFolder)folders.Add(MtpDevice.Storage.StorageMtpObject.FullPath + StringResources.GetString(3993), ZALRELIN.Device.MediaFolderCategory.None);
 					rootFolder.AcceptChanges();
 					Trace.WriteLine(string.Format(StringResources.GetString(4008)));
 					// Success is decided once the root exists, even if no video file is found.
@@ -219,7 +219,7 @@ namespace ContactSync
 							VideoFolder folder = (VideoFolder)folders.Find(mtpObject.Parent.FullPath);
 							if (folder == null)
 							{
-								ZALRELIN.Device.MediaFolderCategory category = ZALRELIN.Device.MediaFolderCategory.System;
+								ZALRELIN.Device.MediaFolderCategory category = ZALRELIN.Device.MediaFolderCategory.None;
 								folder = (VideoFolder)folders.Add(mtpObject.Parent.FullPath, category);
 							}
 							ZALRELIN.Device.IVideo video = folder.Videos.AddFromDevice(mtpObject);

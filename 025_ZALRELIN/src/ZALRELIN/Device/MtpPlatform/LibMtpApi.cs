@@ -131,6 +131,22 @@ namespace ZALRELIN.Device.MtpPlatform
             return result;
         }
 
+        public static int LIBMTP_Create_New_Playlist(ref LIBMTP_mtpdevice_struct device, ref LIBMTP_playlist_struct playlist)
+        {
+            IntPtr native = NativeDevice(device);
+            int result = NativeMethods.LIBMTP_Create_New_Playlist(native, ref playlist);
+            Refresh(native, ref device);
+            return result;
+        }
+
+        public static int LIBMTP_Update_Playlist(ref LIBMTP_mtpdevice_struct device, ref LIBMTP_playlist_struct playlist)
+        {
+            IntPtr native = NativeDevice(device);
+            int result = NativeMethods.LIBMTP_Update_Playlist(native, ref playlist);
+            Refresh(native, ref device);
+            return result;
+        }
+
         public static uint LIBMTP_Create_Folder(ref LIBMTP_mtpdevice_struct device, string name, uint parentId, uint storageId)
         {
             IntPtr native = NativeDevice(device);
@@ -230,6 +246,12 @@ namespace ZALRELIN.Device.MtpPlatform
 
             [DllImport(LibraryName, CallingConvention = CallingConvention.Cdecl)]
             public static extern IntPtr LIBMTP_Get_Playlist(IntPtr device, uint playlistId);
+
+            [DllImport(LibraryName, CallingConvention = CallingConvention.Cdecl)]
+            public static extern int LIBMTP_Create_New_Playlist(IntPtr device, ref LIBMTP_playlist_struct playlist);
+
+            [DllImport(LibraryName, CallingConvention = CallingConvention.Cdecl)]
+            public static extern int LIBMTP_Update_Playlist(IntPtr device, ref LIBMTP_playlist_struct playlist);
 
             [DllImport(LibraryName, CallingConvention = CallingConvention.Cdecl)]
             public static extern uint LIBMTP_Create_Folder(IntPtr device, [MarshalAs(UnmanagedType.LPStr)] string name, uint parentId, uint storageId);

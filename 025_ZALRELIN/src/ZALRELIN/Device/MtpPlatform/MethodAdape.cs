@@ -1005,6 +1005,67 @@ namespace ZALRELIN.Device.MtpPlatform
 
 
         /// <summary>
+        /// Creates the playlist object_mtp names (in its parent folder) on the device with the tracks,
+        /// given by their object ids; newId is the new playlist's object id. (033's MtpPlayList.)
+        /// </summary>
+        public static bool CreatePlaylist(MtpObject object_mtp, List<string> tracks, out string newId)
+        {
+            newId = null;
+            uint playlistId;
+            bool created = WritePlaylist(object_mtp, tracks, true, out playlistId);
+            if (created)
+            {
+                newId = ((int)playlistId).ToString();
+            }
+            return created;
+        }
+
+        /// <summary>
+        /// Replaces the tracks of the playlist object_mtp on the device.
+        /// </summary>
+        public static bool UpdatePlaylist(MtpObject object_mtp, List<string> tracks)
+        {
+            uint playlistId;
+            return WritePlaylist(object_mtp, tracks, false, out playlistId);
+        }
+
+        private static bool WritePlaylist(MtpObject object_mtp, List<string> tracks, bool create, out uint playlistId)
+        {
+            playlistId = 0;
+            string deviceId = (string)(object_mtp.MTPDevice.Device);
+            if (string.IsNullOrEmpty(deviceId) || !currentDevice.ContainsKey(deviceId))
+            {
+                return false;
+            }
+            LIBMTP_playlist_struct playlist = new LIBMTP_playlist_struct();
+            if (!create)
+            {
+                playlist.playlist_id = (uint)int.Parse(object_mtp.ObjectID);
+            }
+            playlist.parent_id = object_mtp.Parent != null ? (uint)int.Parse(object_mtp.Parent.ObjectID) : 0;
+            playlist.pname = Marshal.StringToHGlobalAnsi(object_mtp.Name);
+            playlist.no_tracks = (uint)tracks.Count;
+            playlist.pTracks = Marshal.AllocHGlobal(Math.Max(tracks.Count, 1) * 4);
+            try
+            {
+                for (int i = 0; i < tracks.Count; i++)
+                {
+                    Marshal.WriteInt32(playlist.pTracks, i * 4, int.Parse(tracks[i]));
+                }
+                int ret = create
+                    ? LibMtpApi.LIBMTP_Create_New_Playlist(ref currentDevice[deviceId].Device, ref playlist)
+                    : LibMtpApi.LIBMTP_Update_Playlist(ref currentDevice[deviceId].Device, ref playlist);
+                playlistId = playlist.playlist_id;
+                return ret == 0;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(playlist.pname);
+                Marshal.FreeHGlobal(playlist.pTracks);
+            }
+        }
+
+        /// <summary>
         /// 加载每个list文件中包含的具体的音乐文件列表
         /// </summary>
         /// <param name="object_mtp"></param>
