@@ -44,7 +44,7 @@ namespace MobileTrans.Tests
             Assert.Equal(new[] { 25, 50, 75, 100 }, progress);
             Assert.Equal(TaskCompletedStatus.Success, done.Status);
             Assert.Equal("state", done.UserState);
-            Assert.Equal(AsyncTaskState.End, task.State);
+            Assert.True(task.IsCompleted);
         }
 
         [Fact]

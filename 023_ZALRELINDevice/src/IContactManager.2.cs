@@ -28,6 +28,8 @@ namespace ZALRELIN.Device
         Telephone = 0x10000,
         NormalContact = 0x20000,
         Other = 0x40000,
+        Name = 0x80000,
+        Relate = 0x100000,
 
         All = 0xFFFF,
     }

@@ -42,6 +42,12 @@ namespace ZALRELIN.Device
         CreateNewFolder = 1 << 18,
         Dirty = 1 << 19,
         NoExtendedInfo = 1 << 20,
+
+        // The Windows Phone's photo folders (033) carry these.
+        Modified = 1 << 21,
+        ReadOnly = 1 << 22,
+        Computed = 1 << 23,
+        Image = 1 << 24,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

@@ -88,11 +88,15 @@ namespace ZALRELIN.Device
         User = 10,
         Favorite = 11,
         Screenshot = 12,
+        Screenshots = Screenshot,
     }
 
     public enum PhotoType
 	{
 		Camera,
 		AllPhotos,
+		// A photo or a video of the Windows Phone's camera folders (033).
+		Photo,
+		Video,
 	};
 }

@@ -80,6 +80,10 @@ namespace ZALRELIN.Device
         ToEmail         = 0x200,
         DeliverReport   = 0x400,
         SmsNotification = 0x800,
+        Receive         = 0x1000,
+        ListClear       = 0x2000,
+        AddNumbers      = 0x4000,
+        RemoveNumbers   = 0x8000,
     }
 
     public delegate void SmsNotificationEventHandler(object sender, SmsNotificationEventArgs e);
@@ -107,6 +111,7 @@ namespace ZALRELIN.Device
         SMS = 0,
         MMS = 1,
         iMessage = 2,
+        All = 3,
         Unknown = -1,
     }
 
@@ -128,7 +133,9 @@ namespace ZALRELIN.Device
         Draft, 
         Pending, 
         Fail, 
-        Sending
+        Sending,
+        Error,
+        NoService,
     }
 
     public enum SmsChatType
