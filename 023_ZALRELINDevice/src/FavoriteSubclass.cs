@@ -12,6 +12,9 @@ namespace ZALRELIN.Device
         Face = 3,
         Event = 4,
         Library = 5,
+        ReadLater = 6,
+        BuildInQueue = 7,
+        BlackBerryConnect = 8,
         Selfies = -1,
         Panoramas = -2,
         Videos = -3,
@@ -21,6 +24,8 @@ namespace ZALRELIN.Device
         Screenshots = -7,
         AllImport = -8,
         LastImport = -9,
-        LivePhotos = -10
+        LivePhotos = -10,
+        Photos = -11,
+        TimelinePhotos = -12
     }
 }

@@ -23,13 +23,19 @@ namespace ZALRELIN.Device
         Note = 0x1000,
         InternetCall = 0x2000,
         Groups = 0x4000,
+        CompanyContact = 0x10,
+        FaxNumber = 0x8000,
+        Telephone = 0x10000,
+        NormalContact = 0x20000,
+        Other = 0x40000,
+        Name = 0x80000,
+        Relate = 0x100000,
 
         All = 0xFFFF,
 
         // The Android device (010) uses these.
-        Name = 0x10,
-        Title = 0x10000,
-        IdentificationName = 0x20000,
+        Title = 0x200000,
+        IdentificationName = 0x400000,
     }
 
     public enum PropertyLabelKind

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace ZALRELIN.Device
 {   
     [Flags]
-    public enum MediaAttributes
+    public enum MediaAttributes : long
     {
         /// <summary>
         /// The Can* bits say what may be done with an item, and the bits from 8 to 64 show a
@@ -30,25 +30,42 @@ namespace ZALRELIN.Device
         Folder = 1 << 8,
         Local = 1 << 9,
         AMS = 1 << 10,
+        RestrictPutAsInFile = 1 << 11,
+        RestrictPutAsInDB = 1 << 12,
+        RestrictPutAsThumbnail = 1 << 13,
+        FileGenerate = 1 << 14,
+        ModifiedLocal = 1 << 15,
+        ModifiedInternal = 1 << 16,
+
+        // The BB10 backup's folders and items (012) carry these.
+        Move = 1 << 17,
+        CreateNewFolder = 1 << 18,
+        Dirty = 1 << 19,
+        NoExtendedInfo = 1 << 20,
+
+        // The Windows Phone's photo folders (033) carry these.
+        Modified = 1 << 21,
+        ReadOnly = 1 << 22,
+        Computed = 1 << 23,
+        Image = 1 << 24,
 
         // The Android device (010) uses these.
-        Busy = 1 << 11,
-        Thumbnail = 1 << 12,
-        CanDecode = 1 << 13,
-        SyncItem = 1 << 14,
-        Visible = 1 << 15,
-        NotExist = 1 << 16,
-        Modified = 1 << 17,
-        CanRemoveItems = 1 << 18,
-        CanAddItems = 1 << 19,
-        CanGetThumbnail = 1 << 20,
-        CanGetEnumerator = 1 << 21,
-        CanGetCount = 1 << 22,
-        CanCreate = 1 << 23,
-        Music = 1 << 24,
-        RingTone = 1 << 25,
-        Podcast = 1 << 26,
-        Others = 1 << 27,
+        Busy = 1L << 25,
+        Thumbnail = 1L << 26,
+        CanDecode = 1L << 27,
+        SyncItem = 1L << 28,
+        Visible = 1L << 29,
+        NotExist = 1L << 30,
+        CanRemoveItems = 1L << 31,
+        CanAddItems = 1L << 32,
+        CanGetThumbnail = 1L << 33,
+        CanGetEnumerator = 1L << 34,
+        CanGetCount = 1L << 35,
+        CanCreate = 1L << 36,
+        Music = 1L << 37,
+        RingTone = 1L << 38,
+        Podcast = 1L << 39,
+        Others = 1L << 40,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

@@ -7,7 +7,7 @@ namespace ZALRELIN.Device
     /// Each value is its own bit, so a manager can report several capabilities joined with |.
     /// </summary>
     [Flags]
-    public enum MediaCapacitability
+    public enum MediaCapacitability : long
     {
         Location = 0x01,
         Stream = 0x02,
@@ -32,20 +32,41 @@ namespace ZALRELIN.Device
         Album = 0x40000,
         Artwork = 0x80000,
         ReadWrite = Read | Save,
-        All = 0xFFFFF,
+        DeleteItem = Delete,
+        Export = 0x100000,
+        Import = 0x200000,
+        ModifyMetadata = 0x400000,
+        CreateList = 0x800000,
+        DeleteList = 0x1000000,
+        ModifyList = 0x2000000,
+        FromDevice = 0x4000000,
+        ToDevice = 0x8000000,
+        ToOtherDevice = 0x10000000,
+        SaveToFile = 0x20000000,
+
+        // The BB10 backup's managers (012) report these.
+        List = 0x40000000L,
+        Move = 0x80000000L,
+        SupportFile = 0x100000000L,
+        SupportFileExt = 0x200000000L,
+        MaxImageHeight = 0x400000000L,
+        MaxImageWidth = 0x800000000L,
+        SupportJpeg = 0x1000000000L,
+        SupportLocalPath = 0x2000000000L,
+        All = 0x3FFFFFFFFFL,
 
         // The Android device (010) uses these.
-        Sync = 0x100000,
-        PrepareSave = 0x200000,
-        Transfer = 0x400000,
-        Decode = 0x800000,
-        Encode = 0x1000000,
-        Display = 0x2000000,
-        Add = 0x4000000,
-        Music = 0x8000000,
-        Video = 0x10000000,
-        Photo = 0x20000000,
-        Enable = 0x40000000,
+        Sync = 0x4000000000L,
+        PrepareSave = 0x8000000000L,
+        Transfer = 0x10000000000L,
+        Decode = 0x20000000000L,
+        Encode = 0x40000000000L,
+        Display = 0x80000000000L,
+        Add = 0x100000000000L,
+        Music = 0x200000000000L,
+        Video = 0x400000000000L,
+        Photo = 0x800000000000L,
+        Enable = 0x1000000000000L,
     }
 
     public interface IPhotoManager : IMobileListSync,
@@ -77,14 +98,21 @@ namespace ZALRELIN.Device
         RecentlyDeleted = 8,
 
         Playlist = 9,
+        User = 10,
+        Favorite = 11,
+        Screenshot = 12,
+        Screenshots = Screenshot,
 
         // The Android device (010) uses these.
-        OtherPhoto = 10,
+        OtherPhoto = 13,
     }
 
     public enum PhotoType
 	{
 		Camera,
 		AllPhotos,
+		// A photo or a video of the Windows Phone's camera folders (033).
+		Photo,
+		Video,
 	};
 }

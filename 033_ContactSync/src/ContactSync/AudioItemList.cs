@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections;
 using ZALRELIN.Device;
 using ZALRELIN.Device.MtpPlatform;
-using ZALRELIN.Device.Config;
 using System.IO;
 
 namespace ContactSync
@@ -42,7 +41,7 @@ namespace ContactSync
         /// </summary>
         private bool PathExists(string path)
         {
-            using (IEnumerator<IAudio> enumerator = base.GetEnumerator())
+            using (IEnumerator<IAudio> enumerator = ((IEnumerable<IAudio>)this).GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -85,7 +84,7 @@ namespace ContactSync
             string fileName = Path.GetFileName(destFilePath);
             // Invalid characters are replaced with '_' first, so the uniqueness check runs on the
             // name that will actually be stored.
-            fileName = MtpDevice.ReplaceInvalidFileNameChars(fileName, '_');
+            fileName = MtpDevice.ReplaceInvalidChars(fileName, '_');
             destFilePath = this.owner.MtpDevice.Storage.StorageMtpObject.FullPath + "\\" + fileName;
             fileName = this.GetUniqueFileName(destFilePath);
             // The path is rebuilt because the unique name may differ from the cleaned one.
@@ -109,7 +108,7 @@ namespace ContactSync
 
         public IAudio Find(string path)
         {
-            using (IEnumerator<IAudio> enumerator = base.GetEnumerator())
+            using (IEnumerator<IAudio> enumerator = ((IEnumerable<IAudio>)this).GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -128,7 +127,7 @@ namespace ContactSync
         /// </summary>
         public IAudio Find(object id)
         {
-            using (IEnumerator<IAudio> enumerator = base.GetEnumerator())
+            using (IEnumerator<IAudio> enumerator = ((IEnumerable<IAudio>)this).GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
