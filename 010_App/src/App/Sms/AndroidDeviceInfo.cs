@@ -396,7 +396,7 @@ namespace App.Sms
                                 }
                             }
 
-                            // SyncVersion and OnLoaded move only when a device record came back; a
+                            // SyncVersion and OnChanged move only when a device record came back; a
                             // response without one still ends as Received.
                             this.SyncVersion++;
 
@@ -409,7 +409,7 @@ namespace App.Sms
                     }
 
                     // Completion is reported on every path, failures included, first through
-                    // SyncCompletedHandler and then through the caller's callback when one came in
+                    // the Loaded event and then through the caller's callback when one came in
                     // as user state.
                     SyncCompletedEventArgs args = e.ToSyncCompletedEventArgs(_Device, this);
                     this.OnLoaded(args);
