@@ -137,7 +137,7 @@ namespace App.Media
                     {
                         File.Delete(metadataXmlPath);
                         result = true;
-                        deletedIds.Add(id);
+                        ItemIds.Add(id);
                     }
                     else
                     {
@@ -329,7 +329,7 @@ namespace App.Media
                 byte[] data = null;
                 if (fileSystem.DeleteDirectory(metadataXmlPath))
                 {
-                    using (Stream stream = fileSystem.OpenStream(metadataXmlPath, FileOpenMode.Read))
+                    using (Stream stream = fileSystem.OpenStream(metadataXmlPath, FileOpenMode.RdOnly))
                     {
                         // The buffer is sized to the full stream length, so the whole file is read
                         // into memory in one piece.

@@ -28,7 +28,7 @@ namespace App.Media
             public string Genre2;
             public int Year2;
             public string MimeType2 = string.Empty;
-            public StoreMedium StoreMedium2 = StoreMedium.NAND;
+            public StoreMedium StoreMedium2 = StoreMedium.Memory;
             public MediaType MediaType2 = MediaType.Audio;
             public MediaCategoryType Category2 = MediaCategoryType.Music;
 
@@ -47,7 +47,7 @@ namespace App.Media
                 // together.
                 ObjectId           = track.Duration2;
                 Title2             = track.Name;
-                Path2              = track.FullPath;
+                Path2              = track.FilePath;
                 FileName2          = System.IO.Path.GetFileName(Path2);
                 // The stored extension has no leading dot ("mp3"), unlike the file-name
                 // constructor, which keeps the dot (".mp3").
@@ -75,7 +75,7 @@ namespace App.Media
             public MediaMetaInfo ToFileInfo(DataItemState itemState)
             {
                 m_track.Name         = Title2;
-                m_track.FullPath     = Path2;
+                m_track.FilePath     = Path2;
                 // Seconds back to milliseconds, truncated: 245.0 gives 245000, and 1.2345 gives
                 // 1234.
                 m_track.Gain         = (int)(Duration3 * 1000.0);
@@ -125,7 +125,7 @@ namespace App.Media
             Record.FileName2                 = System.IO.Path.GetFileName(fileName);
             Record.Extension2                = System.IO.Path.GetExtension(fileName);
             Record.Category2                 = category;
-            m_mediaAttributes        = MediaAttributes.Local;
+            m_mediaAttributes        = MediaAttributes.NewAdded;
         }
 
         public AudioFileItem(MediaMetaInfo track)
@@ -161,7 +161,7 @@ namespace App.Media
             // While an upload is in flight, the pending upload operation is handed back with the
             // new callback instead of a second task; any earlier SaveOperation callback is
             // replaced.
-            if ((m_mediaAttributes & MediaAttributes.Updating) == MediaAttributes.Updating)
+            if ((m_mediaAttributes & MediaAttributes.IsUploading) == MediaAttributes.IsUploading)
             {
                 m_saveOperation.CompletedHandler = p_completed;
                 return m_saveOperation;
@@ -185,7 +185,7 @@ namespace App.Media
         {
             // Only one upload per item at a time; a second Put while Updating is set returns null,
             // so callers must check for it.
-            if ((m_mediaAttributes & MediaAttributes.Updating) == MediaAttributes.Updating)
+            if ((m_mediaAttributes & MediaAttributes.IsUploading) == MediaAttributes.IsUploading)
             {
                 return null;
             }
@@ -194,7 +194,7 @@ namespace App.Media
             Record.Size2 = ((IFileInfoLength)source).Length;
             // Updating is set before enqueueing and cleared in SaveOperation.OnCompleting, whether
             // the task succeeds or fails.
-            m_mediaAttributes |= MediaAttributes.Updating;
+            m_mediaAttributes |= MediaAttributes.IsUploading;
             m_saveOperation = new SaveOperation(this, source, completed, userState);
             Session.SecondarySource.Enqueue((IRefreshable)m_saveOperation);
 
@@ -218,12 +218,12 @@ namespace App.Media
         {
             // Downloads by device path, so it needs a record built from a device track; Path2 is
             // never set for locally created items.
-            return DeviceFileManager.StartDownloadTask(Session.Session.Device.FileConnection, Path, storage, completed, userState);
+            return DeviceFileManager.StartDownloadTask(Session.Device.ActiveSession.FileSession, Path, storage, completed, userState);
         }
 
         public Stream Open(FileStreamAccess access, FileOptions options)
         {
-            return Session.Session.FileSystem.Open(Path, access, options);
+            return Session.Device.FileManager.Open(Path, access, options);
         }
 
         public double Duration
@@ -398,7 +398,7 @@ namespace App.Media
                 // from m_source.
                 if (state == DataItemState.Added)
                 {
-                    source.AddTrack(m_item.ObjectId, m_item.Title, m_item.FileName, m_source, MediaLibrarySync.ToInternalCategory(m_item.Category), this);
+                    source.ImportTrack(m_item.ObjectId, m_item.Title, m_item.FileName, m_source, MediaLibrarySync.ToInternalCategory(m_item.Category), this);
                     return;
                 }
 
@@ -412,7 +412,7 @@ namespace App.Media
                             if (!source.RemoveTrack(m_item.ObjectId, this))
                             {
                                 ErrorMessage = StringTable.ReadString(68995);
-                                Outcome = SyncResult.Failed;
+                                Outcome = SyncResult.Failure;
                             }
                         }
                         m_action = SyncItemAction.Delete;
@@ -424,13 +424,13 @@ namespace App.Media
                             if (!source.UpdateTrack(m_item.Record.ToFileInfo(m_item.ItemState), this))
                             {
                                 ErrorMessage = StringTable.ReadString(68995);
-                                Outcome = SyncResult.Failed;
+                                Outcome = SyncResult.Failure;
                             }
                             // A successful device update returns without setting m_action, so the
                             // callback reports the default action.
                             return;
                         }
-                        m_action = SyncItemAction.Update;
+                        m_action = SyncItemAction.Modify;
                         break;
 
                     default:
@@ -450,7 +450,7 @@ namespace App.Media
             {
                 // Cleared before the result check so that a failed save does not leave the item
                 // stuck in Updating and blocking further Puts.
-                m_item.m_mediaAttributes &= ~(MediaAttributes.Local | MediaAttributes.Updating);
+                m_item.m_mediaAttributes &= ~(MediaAttributes.NewAdded | MediaAttributes.IsUploading);
                 if (base.SyncResult == SyncResult.Success)
                 {
                     // After an add, the record is reloaded from the device entry so it gets the
@@ -460,7 +460,7 @@ namespace App.Media
                     {
                         IMediaSource source = GetSource();
                         long trackId;
-                        source.TryGetTrackId(m_item.ObjectId, AccessFlags.Read, out trackId);
+                        source.TryMapTrackId(m_item.ObjectId, AccessFlags.Read, out trackId);
                         MediaMetaInfo info = source.FindTrackEntry(trackId);
                         if (info != null)
                         {

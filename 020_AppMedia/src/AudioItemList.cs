@@ -37,14 +37,14 @@ namespace App.Media {
             return null;
         }
         public IAudio Add(string fileName) {
-            return Add(fileName, MediaCategoryType.AudioLibrary);
+            return Add(fileName, MediaCategoryType.Music);
         }
         public IAudio Add(string destFileName, MediaCategoryType category) {
             AudioFileItem e = new AudioFileItem(destFileName, category);
             long p;
-            // The allocation result is ignored, so the id is set whatever TryAllocateObjectId
+            // The allocation result is ignored, so the id is set whatever TryCreateTrackId
             // returns.
-            bool r = owner.Media.TryAllocateObjectId(out p, MediaLibrarySync.ToInternalCategory(category));
+            bool r = owner.Media.TryCreateTrackId(out p, MediaLibrarySync.ToInternalCategory(category));
             e.SetObjectId(p);
             // The object id is set before the item joins the list, so FindById can match it at
             // once.
@@ -58,7 +58,7 @@ namespace App.Media {
             base.OnItemChanged(e);
             // Only new and updated items take this list as Context; other actions leave it
             // unchanged.
-            if (e.Action == DataItemAction.New || e.Action == DataItemAction.Update) {
+            if (e.Action == DataItemAction.Add || e.Action == DataItemAction.Change) {
                 AudioFileItem p = (AudioFileItem)e.DataItem;
                 p.Context = this;
             }

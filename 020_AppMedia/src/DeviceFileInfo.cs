@@ -52,7 +52,7 @@ namespace App.Media {
     public FileAttribute FileAttributes
     {
       // Every entry reports the same fixed attribute set, whatever the record holds.
-      get { return ZALRELIN.Device.FileAttribute.System | ZALRELIN.Device.FileAttribute.Hidden | ZALRELIN.Device.FileAttribute.ReadOnly | ZALRELIN.Device.FileAttribute.Archive; }
+      get { return ZALRELIN.Device.FileAttribute.System | ZALRELIN.Device.FileAttribute.Hidden | ZALRELIN.Device.FileAttribute.Read | ZALRELIN.Device.FileAttribute.Archive; }
     }
 
     public Boolean IsFolder

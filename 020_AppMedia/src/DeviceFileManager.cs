@@ -168,22 +168,22 @@ namespace App.Media {
 
     public Stream Open(String deviceFile, FileStreamAccess fileAccess, FileOptions options)
     {
-      // Default stays in place when fileAccess matches none of the three cases, for example when
+      // None stays in place when fileAccess matches none of the three cases, for example when
       // no flags are set.
-      var fileMode = FileOpenMode.Default;
+      var fileMode = FileOpenMode.None;
 
       switch (fileAccess)
       {
         // A switch matches exact values only, so Read|Write needs its own case. Neither the Read
         // case nor the Write case catches the combination.
         case FileStreamAccess.Read | FileStreamAccess.Write:
-          fileMode = FileOpenMode.ReadWrite;
+          fileMode = FileOpenMode.Rdwr;
           break;
         case FileStreamAccess.Write:
-          fileMode = FileOpenMode.Write;
+          fileMode = FileOpenMode.WrOnly;
           break;
         case FileStreamAccess.Read:
-          fileMode = FileOpenMode.Read;
+          fileMode = FileOpenMode.RdOnly;
           break;
       }
 
@@ -252,7 +252,7 @@ namespace App.Media {
 
         // The device stream is opened before the local stream is created. If the open throws, no
         // local file is touched.
-        using (var deviceStream = deviceAccess.OpenStream(deviceFile, FileOpenMode.Read))
+        using (var deviceStream = deviceAccess.OpenStream(deviceFile, FileOpenMode.RdOnly))
         {
           // The storage stream is disposed in finally, even when the copy throws. It is disposed
           // before the device stream that encloses it.
@@ -334,7 +334,7 @@ namespace App.Media {
 
         try
         {
-          using (Stream deviceStream = deviceAccess.OpenStream(deviceFile, FileOpenMode.Read))
+          using (Stream deviceStream = deviceAccess.OpenStream(deviceFile, FileOpenMode.RdOnly))
           {
             // The free space check uses the drive root of localFile. It compares that space with
             // the full device stream length before any bytes are written.
@@ -346,7 +346,7 @@ namespace App.Media {
               callback.ErrorCode |= 257;
               // INSUFFICIENT_FREE_SPACE
               callback.ErrorText = StringTable.ReadString(5080);
-              callback.Result = SyncResult.Error;
+              callback.Result = SyncResult.Failure;
             }
             else
             {
@@ -365,7 +365,7 @@ namespace App.Media {
         {
           // Any exception from opening, measuring or copying becomes an Error result, not a thrown
           // exception.
-          callback.Result = SyncResult.Error;
+          callback.Result = SyncResult.Failure;
         }
         callback.NotifyComplete();
         return callback.Result == SyncResult.Success;
@@ -380,7 +380,7 @@ namespace App.Media {
     internal static Boolean CopyStreamToDevice(IFileAccess deviceAccess, String deviceFile, Stream source)
     {
       // ReadWrite opens the existing device file rather than creating it through OpenWrite.
-      using (Stream deviceStream = deviceAccess.OpenStream(deviceFile, FileOpenMode.ReadWrite))
+      using (Stream deviceStream = deviceAccess.OpenStream(deviceFile, FileOpenMode.Rdwr))
       {
         var state = new SyncState2();
 

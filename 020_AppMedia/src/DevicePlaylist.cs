@@ -18,14 +18,14 @@ namespace App.Media
         private MediaAttributes _attributes;
 
         /// <summary>
-        /// Playlist created locally. It starts flagged Created so the save clears the flag once it
+        /// Playlist created locally. It starts flagged NewAdded so the save clears the flag once it
         /// has run.
         /// </summary>
         public DevicePlaylist(long playlistId, string title)
 		{
             Record = new PlaylistRecord(playlistId, title);
 			_items = new PlaylistItemCollection(this);
-            _attributes = MediaAttributes.Created;
+            _attributes = MediaAttributes.NewAdded;
         }
 
         /// <summary>
@@ -62,16 +62,16 @@ namespace App.Media
         {
             switch (base.ItemState)
             {
-                case DataItemState.New:
-                    _attributes |= MediaAttributes.MetaDataDirty;
+                case DataItemState.Added:
+                    _attributes |= MediaAttributes.Modified;
                     break;
 
                 case DataItemState.Modified:
-                    _attributes |= MediaAttributes.MetaDataDirty;
+                    _attributes |= MediaAttributes.Modified;
                     break;
 
                 case DataItemState.Deleted:
-                    _attributes |= MediaAttributes.Deleted;
+                    _attributes |= MediaAttributes.IsDeleteting;
                     break;
             }
 
@@ -120,7 +120,7 @@ namespace App.Media
 
         public MediaFolderCategory Category
         {
-            get { return MediaFolderCategory.Playlist; }
+            get { return MediaFolderCategory.Virtual; }
         }
 
         public PlaylistItemCollection ItemList
@@ -247,7 +247,7 @@ namespace App.Media
             {
                 PlaylistId = playlistId;
                 Name = title;
-                Kind2 = PlaylistKind.User;
+                Kind2 = PlaylistKind.Normal;
                 Added = DateTime.Now;
                 Modified = DateTime.Now;
             }
@@ -259,11 +259,11 @@ namespace App.Media
             /// </summary>
             public PlaylistRecord(DeviceItem2 playlistInfo)
             {
-                PlaylistId = playlistInfo.ItemId;
+                PlaylistId = playlistInfo.Duration2;
                 FolderId = 0;
                 IsFolder2 = false;
                 Name = playlistInfo.Path;
-                Kind2 = (playlistInfo.IsRepeating ? PlaylistKind.Master : PlaylistKind.User);
+                Kind2 = (playlistInfo.IsRepeating ? PlaylistKind.Master : PlaylistKind.Normal);
                 IsSmart2 = playlistInfo.IsRepeating;
                 Criteria = playlistInfo.Artwork;
                 Info = playlistInfo.Thumbnail;
@@ -305,24 +305,24 @@ namespace App.Media
 
                 switch (_playlist.ItemState)
                 {
-                    case DataItemState.New:
+                    case DataItemState.Added:
                         SaveNewPlaylist(db, this);
-                        _action = SyncItemAction.Added;
+                        _action = SyncItemAction.Add;
                         break;
 
                     case DataItemState.Deleted:
                         DeletePlaylist(db, this);
-                        _action = SyncItemAction.Deleted;
+                        _action = SyncItemAction.Delete;
                         break;
 
                     case DataItemState.Modified:
-                        _action = SyncItemAction.Modified;
+                        _action = SyncItemAction.Modify;
                         SavePlaylist(db, this);
                         break;
 
                     // Nothing to write, so the task completes immediately and the callback still
                     // fires with no action set.
-                    case DataItemState.Unmodified:
+                    case DataItemState.Unchanged:
                         NotifyComplete();
                         break;
                 }
@@ -332,21 +332,21 @@ namespace App.Media
             {
                 // The pending flags are cleared whether or not the sync succeeded, so a failed
                 // save does not keep them.
-                _playlist._attributes &= ~(MediaAttributes.Created | MediaAttributes.MetaDataDirty | MediaAttributes.Deleted);
+                _playlist._attributes &= ~(MediaAttributes.NewAdded | MediaAttributes.Modified | MediaAttributes.IsDeleteting);
 
                 // Changes are accepted only on success. On failure, item and playlist states stay
                 // as they were, so a later save retries them.
-                if (base.SyncResult == SyncResult.Succeeded)
+                if (base.SyncResult == SyncResult.Success)
                 {
                     // A new playlist is re-read by its id after saving so the record holds the
                     // values stored on the device. If no info is found, the current record is
                     // kept.
-                    if (_playlist.ItemState == DataItemState.New)
+                    if (_playlist.ItemState == DataItemState.Added)
                     {
                         IMediaSource database = _playlist.Store;
                         long rowId;
-                        bool exists = database.GetPlaylistRowId(_playlist.ItemId, out rowId);
-                        DeviceItem2 info = database.GetPlaylistInfo(rowId);
+                        bool exists = database.TryGetPlaylistTimestamp(_playlist.ItemId, out rowId);
+                        DeviceItem2 info = database.FindPlaylist(rowId);
 
                         if (info != null)
                         {
@@ -378,20 +378,20 @@ namespace App.Media
             private void SaveNewPlaylist(IMediaSource database, ISyncCallback task)
             {
                 DeviceItem2 info;
-                bool exists = database.Load(_playlist.ItemId, _playlist.Title, out info, task);
+                bool exists = database.CreatePlaylist(_playlist.ItemId, _playlist.Title, out info, task);
 
                 // When loading has already completed, the info is fetched again by row id rather
                 // than relying on the out value from Load.
                 if (base.IsCompleted)
                 {
                     long rowId;
-                    database.GetPlaylistRowId(_playlist.ItemId, out rowId);
-                    info = database.GetPlaylistInfo(rowId);
+                    database.TryGetPlaylistTimestamp(_playlist.ItemId, out rowId);
+                    info = database.FindPlaylist(rowId);
                 }
 
                 foreach (PlaylistItem2 sourceItem in (IEnumerable<IPlaylistItem>)_playlist.ItemList)
                 {
-                    database.SetPlaylistTimestamp(info.ItemId, sourceItem.MediaId, new SyncState2());
+                    database.SetPlaylistTimestamp(info.Duration2, sourceItem.MediaId, new SyncState2());
                 }
 
                 _playlist.ReplaceRecord(info);
@@ -431,7 +431,7 @@ namespace App.Media
                             database.AddTrackToPlaylist(_playlist.ItemId, item.MediaId, subTask);
                             break;
 
-                        case DataItemState.New:
+                        case DataItemState.Added:
                             database.SetPlaylistTimestamp(_playlist.ItemId, item.MediaId, subTask);
                             break;
 
@@ -440,7 +440,7 @@ namespace App.Media
                         // record's row id.
                         case DataItemState.Modified:
                             subTask.ReportProgress(20);
-                            database.AddTrackToPlaylist(_playlist.ItemId, item.OriginalRecord.RowId, subTask);
+                            database.AddTrackToPlaylist(_playlist.ItemId, item.OriginalRecord.MediaId, subTask);
                             subTask.ReportProgress(60);
                             database.SetPlaylistTimestamp(_playlist.ItemId, item.MediaId, subTask);
                             subTask.NotifyComplete();

@@ -32,7 +32,7 @@ namespace App.Media
             : base(baseInfo)
         {
             this.mobileDevice = mobileDevice;
-            this.BaseInfo = baseInfo;
+            this.baseInfo = baseInfo;
             this.defaultIcon = baseInfo.LargeIcon;
         }
         /// <summary>
@@ -83,7 +83,7 @@ namespace App.Media
                     {
                         dc.ExitSyncLock();
                     }
-                    owner.OSPlatform = DevicePlatform.IOS;
+                    owner.OSPlatform = App.Embedded.PlatformKind.iOS;
                     // owner is checked for null after it has already been used above, so this test
                     // never fails here.
                     if (owner != null)
@@ -171,47 +171,47 @@ namespace App.Media
                         {
                             owner.IsEnabled = (bool)obj;
                         }
-                        owner.OSPlatform = DevicePlatform.IOS;
+                        owner.OSPlatform = App.Embedded.PlatformKind.iOS;
                         // The icon path always starts from the icon given at construction, not
                         // from the last computed one, so repeated loads do not stack colour
                         // suffixes onto the name.
                         var c3 = owner.defaultIcon;
                         c3 = IPodDevice.BuildIconPath(productName, c3, owner.IconFileName, owner.IconColor);
-                        owner.BaseInfo.LargeIcon = c3;
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3880));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3227));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3273));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3897));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3920));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3945));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3302));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3972));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3993));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3611));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4024));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3820));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4057));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4088));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3707));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4143));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4198));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3588));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(3192));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4253));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4280));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4311));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4330));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4373));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4390));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4433));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4458));
-                        CopyValue(domain, owner.Properties, StringTable.ReadString(4489));
+                        owner.baseInfo.LargeIcon = c3;
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3880));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3227));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3273));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3897));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3920));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3945));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3302));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3972));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3993));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3611));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4024));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3820));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4057));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4088));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3707));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4143));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4198));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3588));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(3192));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4253));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4280));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4311));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4330));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4373));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4390));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4433));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4458));
+                        CopyValue(domain, owner.myDict, StringTable.ReadString(4489));
                     }
                     if (device != null)
                     {
                         owner.Country = NSDictionary.TryGetString(device, StringTable.ReadString(4526));
                         owner.Language = NSDictionary.TryGetString(device, StringTable.ReadString(4539));
-                        CopyValue(device, owner.Properties, StringTable.ReadString(4556));
+                        CopyValue(device, owner.myDict, StringTable.ReadString(4556));
                     }
 
                     if (bdomain != null)
@@ -223,14 +223,14 @@ namespace App.Media
                         }
                         if (bdomain.ContainsKey(StringTable.ReadString(4621)))
                         {
-                            owner.BatteryStatus = ((bool)bdomain[StringTable.ReadString(4621)] == true) ? (BatteryState.Charging) : (BatteryState.Discharging);
+                            owner.BatteryStatus = ((bool)bdomain[StringTable.ReadString(4621)] == true) ? (BatteryStatus.Charging) : (BatteryStatus.Discharging);
                         }
                         // This is applied after the charging flag, so an external-power flag set
                         // to true overrides Charging or Discharging; a false flag keeps the
                         // earlier state.
                         if (bdomain.ContainsKey(StringTable.ReadString(4656)))
                         {
-                            owner.BatteryStatus = ((bool)bdomain[StringTable.ReadString(4656)] == true) ? (BatteryState.External) : (owner).BatteryStatus;
+                            owner.BatteryStatus = ((bool)bdomain[StringTable.ReadString(4656)] == true) ? (BatteryStatus.External) : (owner).BatteryStatus;
                         }
                     }
 
@@ -252,8 +252,8 @@ namespace App.Media
                     {
                         SyncResult = result;
                         owner.SyncState = SyncState.Error;
-                        owner.OnSyncCompleted(new SyncCompletedEventArgs(AsyncState, result, 0, ErrorText));
-                        owner.OnInfoChanged(EventArgs.Empty);
+                        owner.OnLoaded(new SyncCompletedEventArgs(AsyncState, result, 0, ErrorText));
+                        owner.OnChanged(EventArgs.Empty);
                         NotifyComplete();
                         return;
                     }
@@ -262,8 +262,8 @@ namespace App.Media
                     owner.SyncVersion += 1;
                     SyncResult = SyncResult.Success;
                     owner.SyncState = SyncState.Done;
-                    owner.OnInfoChanged(EventArgs.Empty);
-                    owner.OnSyncCompleted(new SyncCompletedEventArgs(AsyncState, result, 0, ErrorText));
+                    owner.OnChanged(EventArgs.Empty);
+                    owner.OnLoaded(new SyncCompletedEventArgs(AsyncState, result, 0, ErrorText));
                     NotifyComplete();
                 }
                 catch
@@ -271,9 +271,9 @@ namespace App.Media
                     Loger.WriteLine(StringTable.ReadString(4681), LogLevel.Error);
                     owner.SyncVersion += 1;
                     owner.SyncState = ZALRELIN.Device.SyncState.Error;
-                    owner.OnInfoChanged(EventArgs.Empty);
+                    owner.OnChanged(EventArgs.Empty);
                     SyncResult = SyncResult.Failure;
-                    owner.OnSyncCompleted(new SyncCompletedEventArgs(AsyncState, Outcome, 0, ErrorMessage));
+                    owner.OnLoaded(new SyncCompletedEventArgs(AsyncState, Outcome, 0, ErrorMessage));
                     NotifyComplete();
                 }
             }
@@ -464,7 +464,7 @@ namespace App.Media
                 Model = baseInfo.Model;
             }
 
-            if (baseInfo.OSPlatform != DevicePlatform.Unknow)
+            if (baseInfo.OSPlatform != App.Embedded.PlatformKind.Unknown)
             {
                 OSPlatform = baseInfo.OSPlatform;
             }
@@ -580,7 +580,7 @@ namespace App.Media
                 OSVersion = descriptor.FirmwareVersion.ToString();
                 SerialNumber = descriptor.Udid;
                 // IsCompatible is copied only when the descriptor marks the value as supported.
-                if ((descriptor.DataKind & DeviceCapability.Supported) == DeviceCapability.Supported)
+                if ((descriptor.DataKind & DeviceCapability.IsSupported) == DeviceCapability.IsSupported)
                 {
                     IsCompatible = descriptor.IsSupported;
                 }
@@ -686,7 +686,7 @@ namespace App.Media
                         {
                             deviceName = value;
                             
-                            OnInfoChanged(EventArgs.Empty);
+                            OnChanged(EventArgs.Empty);
                         }
                     }
                     finally
@@ -704,7 +704,7 @@ namespace App.Media
             }
             set
             {
-                Properties[StringTable.ReadString(3169)] = value;
+                myDict[StringTable.ReadString(3169)] = value;
             }
         }
         public bool IsEnabled
@@ -715,7 +715,7 @@ namespace App.Media
             }
             set
             {
-                Properties[StringTable.ReadString(3192)] = value;
+                myDict[StringTable.ReadString(3192)] = value;
             }
         }
         public string ProductType
@@ -726,7 +726,7 @@ namespace App.Media
             }
             set
             {
-                Properties[StringTable.ReadString(3227)] = value;
+                myDict[StringTable.ReadString(3227)] = value;
             }
         }
         public string HardwareModel
@@ -737,7 +737,7 @@ namespace App.Media
             }
             set
             {
-                Properties[StringTable.ReadString(3250)] = value;
+                myDict[StringTable.ReadString(3250)] = value;
             }
         }
         public Color IconColor
@@ -759,7 +759,7 @@ namespace App.Media
             }
             set
             {
-                Properties[StringTable.ReadString(3273)] = value;
+                myDict[StringTable.ReadString(3273)] = value;
             }
         }
         public string IconFileName
@@ -770,7 +770,7 @@ namespace App.Media
             }
             set
             {
-                Properties[StringTable.ReadString(3302)] = value;
+                myDict[StringTable.ReadString(3302)] = value;
             }
         }
         public string BuildVersion
@@ -781,7 +781,7 @@ namespace App.Media
             }
             set
             {
-                Properties[StringTable.ReadString(3325)] = value;
+                myDict[StringTable.ReadString(3325)] = value;
             }
         }
         public string ModelVariant
@@ -792,7 +792,7 @@ namespace App.Media
             }
             set
             {
-                Properties[StringTable.ReadString(3358)] = value;
+                myDict[StringTable.ReadString(3358)] = value;
             }
         }
         public ulong DeviceId

@@ -85,7 +85,7 @@ namespace App.Media
             m_bHasFormatIOS2 = false;
             m_nConnectionMode = pDeviceBackup.ConnectionMode;
             m_pExistedPhotoDirectory = null;
-            string sDataFolderName = System.IO.PathUtils.Combine(CachePaths.cacheDirectory, pDeviceBackup.CacheKey, StringTable.ReadString(2423));
+            string sDataFolderName = ZALRELIN.Common.PathUtils.Combine(CachePaths.cacheDirectory, pDeviceBackup.CacheKey, StringTable.ReadString(2423));
             if (!System.IO.Directory.Exists(sDataFolderName))
             {
                 System.IO.DirectoryInfo dirInfo = System.IO.Directory.CreateDirectory(sDataFolderName);
@@ -744,14 +744,14 @@ namespace App.Media
                 if (m_bHasFormatIOS2)
                 {
                     pMediaDB = StoreHelper.ResolveStore();
-                    using (Stream stream = m_pFileSession.OpenStream(m_sITunesDBBackupPath, FileOpenMode.Read))
+                    using (Stream stream = m_pFileSession.OpenStream(m_sITunesDBBackupPath, FileOpenMode.RdOnly))
                     {
                         Loger.WriteLine(StringTable.ReadString(12978), LogLevel.Error);
                         long nFileLen = stream.Length;
                         byte[] buffer = new byte[nFileLen];
                         int res = stream.Read(buffer, 0, buffer.Length);
                         Loger.WriteLine(StringTable.ReadString(13035) + nFileLen.ToString(), LogLevel.Error);
-                        int nerror = pMediaDB.Load(buffer, nFileLen);
+                        int nerror = pMediaDB.Write(buffer, nFileLen);
                         Loger.WriteLine(StringTable.ReadString(13122), LogLevel.Debug);
                         if (0 != nerror)
                         {
@@ -783,7 +783,7 @@ namespace App.Media
                     return false;
                 }
                 pITunesDB = DeviceSyncHelper.CreateLibraryObject();
-                using (Stream stream = m_pFileSession.OpenStream(m_sITunesDBHashPath, FileOpenMode.Read))
+                using (Stream stream = m_pFileSession.OpenStream(m_sITunesDBHashPath, FileOpenMode.RdOnly))
                 {
                     Loger.WriteLine(StringTable.ReadString(13291), LogLevel.Error);
                     long nFileLen = stream.Length;
@@ -795,7 +795,7 @@ namespace App.Media
                     Loger.WriteLine(StringTable.ReadString(13366), LogLevel.Error);
                     // The buffer is handed over with its full length even if Read returned fewer
                     // bytes.
-                    return pITunesDB.WriteData(m_pBytesOfITunesDb, m_pBytesOfITunesDb.Length, CipherKeyType.Default, m_nITunesDBType) == 0;
+                    return pITunesDB.WriteData(m_pBytesOfITunesDb, m_pBytesOfITunesDb.Length, CipherKeyType.Standard, m_nITunesDBType) == 0;
                 }
             }
             catch (System.Exception ex)
@@ -881,7 +881,7 @@ namespace App.Media
             if (!success)
             {
                 report.ErrorText = StringTable.ReadString(13438);
-                report.Result = SyncResult.Fail;
+                report.Result = SyncResult.Failure;
             }
             else
             {
@@ -1075,7 +1075,7 @@ namespace App.Media
             {
                 if (m_pFileSession.DeleteDirectory(pTrack.FilePath))
                 {
-                    using (Stream inStream = m_pFileSession.OpenStream(pTrack.FilePath, FileOpenMode.Read))
+                    using (Stream inStream = m_pFileSession.OpenStream(pTrack.FilePath, FileOpenMode.RdOnly))
                     {
                         using (Stream outStream = pStorage.Create(FileOptions.SequentialScan))
                         {
@@ -1086,12 +1086,12 @@ namespace App.Media
                     }
                 }
                 report.ErrorText = StringTable.ReadString(13759);
-                report.Result = SyncResult.Fail;
+                report.Result = SyncResult.Failure;
             }
             else
             {
                 report.ErrorText = StringTable.ReadString(13806);
-                report.Result = SyncResult.Fail;
+                report.Result = SyncResult.Failure;
             }
             report.NotifyComplete();
             return false;
@@ -1406,7 +1406,7 @@ namespace App.Media
                 Loger.WriteLine(StringTable.ReadString(14039), LogLevel.Error);
                 if (pStreamSource == null)
                 {
-                    report.Result = SyncResult.Fail;
+                    report.Result = SyncResult.Failure;
                     report.NotifyComplete();
                     return false;
                 }
@@ -1414,7 +1414,7 @@ namespace App.Media
                 TrackEntry pEntry;
                 if (!CreateTrackEntry(nTrackId, sMediaPathOnDevice, pStreamSource, nKind, out pEntry, out pBitmap))
                 {
-                    report.Result = SyncResult.Fail;
+                    report.Result = SyncResult.Failure;
                     report.NotifyComplete();
                     return false;
                 }
@@ -1423,7 +1423,7 @@ namespace App.Media
                 // 4 MiB or more is refused.
                 if (pDrive.AvailableFreeSpace - 1048576L <= pEntry.FileSize2)
                 {
-                    report.Result = SyncResult.Fail;
+                    report.Result = SyncResult.Failure;
                     report.NotifyComplete();
                     return false;
                 }
@@ -1489,7 +1489,7 @@ namespace App.Media
             foreach (DeviceItem pItem in m_pPlaylists)
             {
                 TrackInfo info;
-                int nError = DeviceSyncHelper.ReadTrackInfo(pItem.Id, m_pITunesDB, out info);
+                int nError = DeviceSyncHelper.ReadTrackInfo(pItem.Duration2, m_pITunesDB, out info);
                 if (info.Width == 0 && info.Depth == 0)
                 {
                     if (info.Bits != 34 && info.Bits != 11)
@@ -1511,7 +1511,7 @@ namespace App.Media
         {
             for (int i = 0; i < m_pPlaylists.Count; i++)
             {
-                if (nPlaylistId == m_pPlaylists[i].Id)
+                if (nPlaylistId == m_pPlaylists[i].Duration2)
                 {
                     return m_pPlaylists[i];
                 }
@@ -1531,7 +1531,7 @@ namespace App.Media
             {
                 Start();
                 long nPlaylistId = TimeConverter.RandomLong();
-                pNewPlaylist = new PlaylistItem(nPlaylistId, sName, string.Empty, DateTime.Now, DateTime.Now, false, false, false, null, null, ItemAction.Default);
+                pNewPlaylist = new PlaylistItem(nPlaylistId, sName, string.Empty, DateTime.Now, DateTime.Now, false, false, false, null, null, ItemAction.Action0);
                 DeviceItem2 pAddedPlaylist = pNewPlaylist;
                 if (m_pITunesDB != null)
                 {
@@ -1740,9 +1740,9 @@ namespace App.Media
             {
                 Loger.WriteLine(StringTable.ReadString(14630), LogLevel.Error);
                 pScaler = new ProgressScaler(report, 5);
-                if (!ProgressHelper.CheckProgress(report, 30, 50))
+                if (!MediaUtils2.TryRemoveRandom(report, 30, 50))
                 {
-                    report.Result = SyncResult.Fail;
+                    report.Result = SyncResult.Failure;
                     report.NotifyComplete();
                     return false;
                 }
@@ -1753,16 +1753,16 @@ namespace App.Media
                 // time check. It does not bypass IsActive or m_bLoadedLib.
                 if (!bForceAbort && Environment.TickCount - m_nLastReleaseTime < _cMinRecoveryInterval || IsActive || !m_bLoadedLib)
                 {
-                    report.Result = SyncResult.Fail;
+                    report.Result = SyncResult.Failure;
                     report.NotifyComplete();
                     // The release time is stamped even on this early exit. Repeated calls
                     // therefore keep pushing the 500 ms window forward.
                     m_nLastReleaseTime = Environment.TickCount;
                     return true;
                 }
-                if (!ProgressHelper.CheckProgress(report, 60, 80))
+                if (!MediaUtils2.TryRemoveRandom(report, 60, 80))
                 {
-                    report.Result = SyncResult.Fail;
+                    report.Result = SyncResult.Failure;
                     report.NotifyComplete();
                     return false;
                 }
@@ -1799,7 +1799,7 @@ namespace App.Media
                 if (!bOpened)
                 {
                     Loger.WriteLine(StringTable.ReadString(14657), LogLevel.Error);
-                    pScaler.Result = SyncResult.Fail;
+                    pScaler.Result = SyncResult.Failure;
                     pScaler.ErrorCode = 1;
                     pScaler.ErrorText = StringTable.ReadString(14724);
                     pScaler.FinishOnce();
@@ -1811,7 +1811,7 @@ namespace App.Media
                     if (!bStoreOpened)
                     {
                         Loger.WriteLine(StringTable.ReadString(14779), LogLevel.Error);
-                        pScaler.Result = SyncResult.Fail;
+                        pScaler.Result = SyncResult.Failure;
                         pScaler.ErrorCode = 1;
                         pScaler.ErrorText = StringTable.ReadString(14844);
                         pScaler.FinishOnce();
@@ -1840,11 +1840,11 @@ namespace App.Media
                             {
                                 System.IO.DirectoryInfo dirInfo = System.IO.Directory.CreateDirectory(m_sArtworkDbRelatedDir);
                             }
-                            using (Stream inst = m_pFileSession.OpenStream(m_sArtworkDbBackupPath, FileOpenMode.Write))
+                            using (Stream inst = m_pFileSession.OpenStream(m_sArtworkDbBackupPath, FileOpenMode.WrOnly))
                             {
                                 MetadataService.SaveArtworkDb(m_pApplePhone, inst);
                             }
-                            using (Stream fsBackup = m_pFileSession.OpenStream(m_sArtworkDbBackupPath, FileOpenMode.Read))
+                            using (Stream fsBackup = m_pFileSession.OpenStream(m_sArtworkDbBackupPath, FileOpenMode.RdOnly))
                             {
                                 bool saved = DeviceFileManager.CopyStreamToDevice(m_pFileSession, m_sIdFile, fsBackup);
                             }
@@ -1859,7 +1859,7 @@ namespace App.Media
                     if (m_pFileSession.DeleteDirectory(m_sIdFile))
                     {
                         Loger.WriteLine(StringTable.ReadString(14984), LogLevel.Error);
-                        using (Stream fsBackup = m_pFileSession.OpenStream(m_sIdFile, FileOpenMode.Read))
+                        using (Stream fsBackup = m_pFileSession.OpenStream(m_sIdFile, FileOpenMode.RdOnly))
                         {
                             // A file of 4 bytes or fewer is treated as having no artwork database
                             // to read.
@@ -1898,7 +1898,7 @@ namespace App.Media
             catch (System.Exception ex)
             {
                 Loger.WriteLine(StringTable.ReadString(15049) + ex.Message, LogLevel.Error);
-                report.Result = SyncResult.Fail;
+                report.Result = SyncResult.Failure;
                 report.ErrorCode = 1;
                 report.ErrorText = StringTable.ReadString(15120);
                 report.NotifyComplete();
@@ -1955,7 +1955,7 @@ namespace App.Media
         /// </summary>
         private void RefreshPlaylist(DeviceItem pPlaylist)
         {
-            long nPlaylistId = pPlaylist.Id;
+            long nPlaylistId = pPlaylist.Duration2;
             bool bRefreshed = false;
             if (DeviceSyncHelper.TryGetTrackInfo(m_pITunesDB, nPlaylistId))
             {
@@ -2045,7 +2045,7 @@ namespace App.Media
                                 {
                                     using (Stream inStream = pFile.SourceStream.OpenRead(FileOptions.SequentialScan))
                                     {
-                                        using (Stream outStream = m_pFileSession.OpenStream(pFile.SourcePath, FileOpenMode.Write))
+                                        using (Stream outStream = m_pFileSession.OpenStream(pFile.SourcePath, FileOpenMode.WrOnly))
                                         {
                                             // Files are copied to the device before the library is
                                             // saved. The saved database can then refer to tracks
@@ -2064,7 +2064,7 @@ namespace App.Media
                                 m_ArtworkImageSupported = false;
                                 if (m_pMediaDB != null)
                                 {
-                                    using (Stream stream = m_pFileSession.OpenStream(m_sITunesDBBackupPath, FileOpenMode.Write))
+                                    using (Stream stream = m_pFileSession.OpenStream(m_sITunesDBBackupPath, FileOpenMode.WrOnly))
                                     {
                                         bool bWritten = StoreHelper.WriteFileToStream(m_pMediaDB, stream);
                                     }
@@ -2100,7 +2100,7 @@ namespace App.Media
                                 }
                                 if (m_pFileSession.DeleteDirectory(m_sArtworkDbBackupPath))
                                 {
-                                    using (Stream stream = m_pFileSession.OpenStream(m_sIdFile, FileOpenMode.Write))
+                                    using (Stream stream = m_pFileSession.OpenStream(m_sIdFile, FileOpenMode.WrOnly))
                                     {
                                         bool bSaved = MetadataService.SaveArtworkDb(m_pApplePhone, stream);
                                     }
@@ -2113,14 +2113,14 @@ namespace App.Media
                                 foreach (PendingSyncResult pResult in m_pPendingResults)
                                 {
                                     // Plain results take their outcome solely from the commit.
-                                    pResult.SyncCallback.Result = !bCommitted ? SyncResult.Fail : SyncResult.Success;
+                                    pResult.SyncCallback.Result = !bCommitted ? SyncResult.Failure : SyncResult.Success;
                                     pResult.SyncCallback.NotifyComplete();
                                 }
                                 foreach (PendingSyncResult pFile in m_pPendingFiles)
                                 {
                                     // File results keep Cancelled or Success from the loop above
                                     // unless the commit failed, which overrides both with Fail.
-                                    pFile.SyncCallback.Result = !bCommitted ? SyncResult.Fail : pFile.SyncCallback.Result;
+                                    pFile.SyncCallback.Result = !bCommitted ? SyncResult.Failure : pFile.SyncCallback.Result;
                                     pFile.SyncCallback.NotifyComplete();
                                 }
                                 Loger.WriteLine(StringTable.ReadString(15220), LogLevel.Error);
@@ -2166,7 +2166,7 @@ namespace App.Media
         {
             try
             {
-                using (Stream stream = m_pFileSession.OpenStream(m_sITunesDBHashPath, FileOpenMode.Write))
+                using (Stream stream = m_pFileSession.OpenStream(m_sITunesDBHashPath, FileOpenMode.WrOnly))
                 {
                     string sRootFolder;
                     if (m_nConnectionMode == 1)
@@ -2255,7 +2255,7 @@ namespace App.Media
             {
                 Start();
                 nPlaylistId = TimeConverter.RandomLong();
-                pNewPlaylist = new PlaylistItem(nPlaylistId, sName, string.Empty, DateTime.Now, DateTime.Now, false, false, false, null, null, ItemAction.Default);
+                pNewPlaylist = new PlaylistItem(nPlaylistId, sName, string.Empty, DateTime.Now, DateTime.Now, false, false, false, null, null, ItemAction.Action0);
                 DeviceItem2 pAddedPlaylist = pNewPlaylist;
                 if (m_pITunesDB != null)
                 {
@@ -2289,7 +2289,7 @@ namespace App.Media
         {
             if (!m_pFileSession.DeleteDirectory(m_sArtworkDbBackupPath))
             {
-                report.Result = SyncResult.Fail;
+                report.Result = SyncResult.Failure;
                 report.ErrorText = StringTable.ReadString(15528);
                 Loger.WriteLine(report.ErrorText, LogLevel.Error);
                 report.NotifyComplete();
@@ -2297,7 +2297,7 @@ namespace App.Media
             }
             if (m_pApplePhone == null || !m_ArtworkImageSupported || !m_bLoadedLib)
             {
-                report.Result = SyncResult.Fail;
+                report.Result = SyncResult.Failure;
                 report.ErrorText = StringTable.ReadString(15528);
                 Loger.WriteLine(report.ErrorText, LogLevel.Error);
                 report.NotifyComplete();
@@ -2307,7 +2307,7 @@ namespace App.Media
             ArtworkInfo[] pArtworks = MetadataService.GetArtworkInfos(320, m_pApplePhone, nTrackId, 0, m_sArtworkDbRelatedDirBackup, out nCount);
             if (pArtworks == null || pArtworks.Length == 0)
             {
-                report.Result = SyncResult.Fail;
+                report.Result = SyncResult.Failure;
                 report.ErrorText = StringTable.ReadString(15591);
                 report.NotifyComplete();
                 return false;
@@ -2316,7 +2316,7 @@ namespace App.Media
             ArtworkInfo pBest = MetadataService.FindBestArtwork(nHeight, nWidth, pArtworks);
             if (pBest == null)
             {
-                report.Result = SyncResult.Fail;
+                report.Result = SyncResult.Failure;
                 report.ErrorText = StringTable.ReadString(15591);
                 report.NotifyComplete();
                 return false;
@@ -2325,7 +2325,7 @@ namespace App.Media
             {
                 for (int nTry = 0; nTry < 3; nTry++)
                 {
-                    using (Stream inStream = m_pFileSession.OpenStream(pBest.ArtworkFilePath, FileOpenMode.Read))
+                    using (Stream inStream = m_pFileSession.OpenStream(pBest.ArtworkFilePath, FileOpenMode.RdOnly))
                     {
                         using (Stream outStream = pStorage.Create(FileOptions.SequentialScan))
                         {
@@ -2354,6 +2354,17 @@ namespace App.Media
             get
             {
                 return m_pDeviceBackup.hostId.ToLower();
+            }
+        }
+
+        /// <summary>
+        /// Music and playlists are written as the caller asks, item by item or all at once.
+        /// </summary>
+        public MobileSyncMethods SyncMethods
+        {
+            get
+            {
+                return MobileSyncMethods.Explicit | MobileSyncMethods.Implicit;
             }
         }
 

@@ -48,18 +48,18 @@ namespace App.Media
                     case DataItemState.Added:
                         {
                             // An added item can only be created from an uploaded stream; without
-                            // UsingStream, or when AddTrack refuses, the task fails at once.
-                            if ((this.item.attributes & MediaAttributes.UsingStream) != MediaAttributes.UsingStream
-                                || !mediaSource.AddTrack(this.item.PersistentId, this.item.Title, this.item.FileName,
+                            // IsUploading, or when ImportTrack refuses, the task fails at once.
+                            if ((this.item.attributes & MediaAttributes.IsUploading) != MediaAttributes.IsUploading
+                                || !mediaSource.ImportTrack(this.item.PersistentId, this.item.Title, this.item.FileName,
                                     this.source, MediaLibrarySync.ToInternalCategory(this.item.Category), this))
                             {
-                                SyncResult = SyncResult.Failed;
+                                SyncResult = SyncResult.Failure;
                                 ErrorText = StringTable.ReadString(69032);
                                 this.NotifyComplete();
                             }
                         }
                         break;
-                    case DataItemState.Update:
+                    case DataItemState.Modified:
                         // An item without a persistent id was never stored on the device, so there
                         // is nothing to update and it reports success.
                         if (this.item.PersistentId != 0)
@@ -68,19 +68,19 @@ namespace App.Media
                                 this))
                             {
                                 ErrorMessage = StringTable.ReadString(68995);
-                                Outcome = SyncResult.Failed;
+                                Outcome = SyncResult.Failure;
                             }
                         }
                         else
                         {
-                            Outcome = SyncResult.Successful;
+                            Outcome = SyncResult.Success;
 
-                            this.action = SyncItemAction.Modified;
+                            this.action = SyncItemAction.Modify;
 
                             this.NotifyComplete();
                         }
                         break;
-                    case DataItemState.Removed:
+                    case DataItemState.Deleted:
                         // Likewise a removal of an item never stored on the device succeeds
                         // without contacting it.
                         if (this.item.PersistentId != 0)
@@ -88,14 +88,14 @@ namespace App.Media
                             if (!mediaSource.RemoveTrack(this.item.PersistentId, this))
                             {
                                 ErrorMessage = StringTable.ReadString(68995);
-                                Outcome = SyncResult.Failed;
+                                Outcome = SyncResult.Failure;
                             }
                         }
                         else
                         {
-                            Outcome = SyncResult.Successful;
+                            Outcome = SyncResult.Success;
 
-                            this.action = SyncItemAction.Removed;
+                            this.action = SyncItemAction.Delete;
 
                             this.NotifyComplete();
                         }
@@ -119,9 +119,9 @@ namespace App.Media
             /// </summary>
             protected override void OnCompleting(EventArgs e)
             {
-                item.attributes &= ~(MediaAttributes.IsManaged | MediaAttributes.UsingStream | MediaAttributes.Managing);
+                item.attributes &= ~(MediaAttributes.NewAdded | MediaAttributes.IsUploading | MediaAttributes.IsDeleteting);
 
-                if (this.SyncResult == SyncResult.Successful)
+                if (this.SyncResult == SyncResult.Success)
                 {
                     if (item.ItemState == DataItemState.Added)
                     {
@@ -130,7 +130,7 @@ namespace App.Media
                         long trackId;
                         // After an add, the id assigned by the device is resolved and the stored
                         // entry is reloaded, so the item reflects the device's record.
-                        mediaSource.ResolveTrackId(item.PersistentId, MediaLibrarySync.ToInternalCategory(item.Category), out trackId);
+                        mediaSource.TryMapTrackId(item.PersistentId, MediaLibrarySync.ToInternalCategory(item.Category), out trackId);
 
 
                         MediaMetaInfo newRecord = mediaSource.FindTrackEntry(trackId);

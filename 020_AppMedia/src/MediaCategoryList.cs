@@ -24,13 +24,13 @@ namespace App.Media {
                 types.Add(MediaCategoryType.Music);
             }
             if((kinds & AccessFlags.Write) == AccessFlags.Write) {
-                types.Add(MediaCategoryType.Video);
+                types.Add(MediaCategoryType.Movie);
             }
             if((kinds & AccessFlags.Execute) == AccessFlags.Execute) {
                 types.Add(MediaCategoryType.Podcast);
             }
             if((kinds & AccessFlags.Create) == AccessFlags.Create) {
-                types.Add(MediaCategoryType.Audiobook);
+                types.Add(MediaCategoryType.AudioBook);
             }
             if((kinds & AccessFlags.Share) == AccessFlags.Share) {
                 types.Add(MediaCategoryType.Other);
@@ -65,7 +65,7 @@ namespace App.Media {
                         defVal = StringTable.ReadString(2434);
                         break;
                     }
-                case MediaCategoryType.Video: {
+                case MediaCategoryType.Movie: {
                         key = StringTable.ReadString(69128);
                         defVal = StringTable.ReadString(2115);
                         break;
@@ -80,7 +80,7 @@ namespace App.Media {
                         defVal = StringTable.ReadString(69245);
                         break;
                     }
-                case MediaCategoryType.Audiobook: {
+                case MediaCategoryType.AudioBook: {
                         key = StringTable.ReadString(69264);
                         defVal = StringTable.ReadString(2510);
                         break;

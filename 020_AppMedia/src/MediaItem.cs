@@ -59,7 +59,7 @@ namespace App.Media
 		public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
 		{
 			IDeviceOperation task = CreateSaveTask(completed, userState);
-			Platform.SecondarySource.Add((IRefreshable)task);
+			Platform.SecondarySource.Enqueue((IRefreshable)task);
 			return task;
 		}
 
@@ -101,14 +101,14 @@ namespace App.Media
 
 			attributes |= MediaAttributes.ThumbnailChanged;
 			writeThumbnailTask = new SaveTask(this, source, completed, userState);
-			Platform.SecondarySource.Add((IRefreshable)writeThumbnailTask);
+			Platform.SecondarySource.Enqueue((IRefreshable)writeThumbnailTask);
 			return writeThumbnailTask;
 		}
 
 		public IAsyncTask GetThumbnail(IStreamStorage storage, Size resolution, SyncCompletedHandler completed, object userState)
 		{
 			ThumbnailTask task = new ThumbnailTask(this, storage, completed, userState);
-			Platform.PrimarySource.Add((IRefreshable)task);
+			Platform.PrimarySource.Enqueue((IRefreshable)task);
 			return task;
 		}
 
@@ -119,12 +119,12 @@ namespace App.Media
 
 		public IAsyncTask Get(IStreamStorage storage, SyncCompletedHandler completed, object userState)
 		{
-			return DeviceFileManager.StartDownloadTask(Platform.Session.Device.Connection, Path, storage, completed, userState);
+			return DeviceFileManager.StartDownloadTask(Platform.Device.ActiveSession.FileSession, Path, storage, completed, userState);
 		}
 
 		public Stream Open(FileStreamAccess access, FileOptions options)
 		{
-			return Platform.Session.StreamManager.Open(Path, access, options);
+			return Platform.Device.FileManager.Open(Path, access, options);
 		}
 
 		public void DeleteItem()
@@ -312,14 +312,14 @@ namespace App.Media
 			{
 				this.ItemId = source.Duration2;
 				this.Title4 = source.Name;
-				this.Path3 = source.StorePath;
+				this.Path3 = source.FilePath;
 				this.FileNameWithExtension = System.IO.Path.GetFileName(this.Path3);
 				// The extension is stored without its dot, so "movie.m4v" yields "m4v".
 				this.Extension3 = System.IO.Path.GetExtension(this.Path3).TrimStart('.');
 				this.Size3 = source.FileSize2;
 				this.Duration4 = (double)source.Gain / 1000d;
 				this.Resolution2 = source.ArtworkSize2;
-				this.StoreMedium3 = StoreMedium.Device;
+				this.StoreMedium3 = StoreMedium.Memory;
 				this.AddedTime3 = source.DateAdded;
 				this.Source = source;
 				this.Category3 = MediaLibrarySync.ToMediaCategoryType(source.Format);
@@ -334,7 +334,7 @@ namespace App.Media
 			{
 				MediaMetaInfo record = new MediaMetaInfo();
 				record.Duration2 = ItemId;
-				record.StorePath = Path3;
+				record.FilePath = Path3;
 				record.FileSize2 = Size3;
 				// The inverse of the constructor's scaling: 90.5 seconds becomes 90500, with any
 				// sub-millisecond part truncated.
@@ -378,7 +378,7 @@ namespace App.Media
 
 			protected override void OnExecute()
 			{
-				SyncResult = SyncResult.OK;
+				SyncResult = SyncResult.Success;
 				IMediaSource media = video.Platform.Media;
 				media.Start();
 				// The pending change is taken from the item's state at run time, not at the time
@@ -386,7 +386,7 @@ namespace App.Media
 				switch (video.ItemState)
 				{
 				case DataItemState.Added:
-					media.AddTrack(video.ItemId, video.Title, video.FileName, source, MediaLibrarySync.ToInternalCategory(video.Category), this);
+					media.ImportTrack(video.ItemId, video.Title, video.FileName, source, MediaLibrarySync.ToInternalCategory(video.Category), this);
 					break;
 				case DataItemState.Deleted:
 					if (video.ItemId != 0)
@@ -394,10 +394,10 @@ namespace App.Media
 						if (!media.RemoveTrack(video.ItemId, this))
 						{
 							ErrorMessage = Local.Strings.ERR_UNABLE_TO_WRITE_THUMBNAIL;
-							Outcome = SyncResult.Error;
+							Outcome = SyncResult.Failure;
 						}
 					}
-					action = SyncItemAction.Deleted;
+					action = SyncItemAction.Delete;
 					break;
 				case DataItemState.Modified:
 					// An item with ItemId 0 was never stored on the device, so there is nothing to
@@ -407,13 +407,13 @@ namespace App.Media
 						if (!media.UpdateTrack(video.Record.ToSourceInfo(video.ItemState), this))
 						{
 							ErrorMessage = Local.Strings.ERR_UNABLE_TO_WRITE_THUMBNAIL;
-							Outcome = SyncResult.Error;
+							Outcome = SyncResult.Failure;
 						}
 						// This path returns before media.Stop(), so the Start above has no
 						// matching Stop in this method.
 						return;
 					}
-					action = SyncItemAction.Modified;
+					action = SyncItemAction.Modify;
 					break;
 				default:
 					// States with nothing to save finish at once.
@@ -435,7 +435,7 @@ namespace App.Media
 				// Both pending flags are cleared whatever the result, so after a failure the item
 				// reports no pending change and Put will accept a new thumbnail.
 				video.attributes &= ~(MediaAttributes.Modified | MediaAttributes.ThumbnailChanged);
-				if (SyncResult == SyncResult.OK)
+				if (SyncResult == SyncResult.Success)
 				{
 					// A newly added track may get a different id on the device, so the stored
 					// entry is looked up again and replaces the local record before changes are
@@ -444,7 +444,7 @@ namespace App.Media
 					{
 						IMediaSource media = GetMediaSource();
 						long trackId;
-						media.TryGetTrackId(video.ItemId, MediaLibrarySync.ToInternalCategory(video.Category), out trackId);
+						media.TryMapTrackId(video.ItemId, MediaLibrarySync.ToInternalCategory(video.Category), out trackId);
 						MediaMetaInfo info = media.FindTrackEntry(trackId);
 						if (info != null)
 						{

@@ -34,10 +34,9 @@ namespace App.Media
                 internal bool Matches(Candidate item)
                 {
                     // The "as" cast yields null for any Candidate that is not a MediaItem, so
-                    // reading Id2 then throws NullReferenceException; callers must pass only
-                    // MediaItem candidates. Matching compares the item's Id2 against
-                    // key.Duration2, not against an Id field.
-                    return ((object)item as MediaLibrary.MediaItem).Id2 == key.Duration2;
+                    // reading its id then throws NullReferenceException; callers must pass only
+                    // MediaItem candidates. Matching compares the two tracks' ids (Duration2).
+                    return ((object)item as MediaLibrary.MediaItem).Duration2 == key.Duration2;
                 }
             }
 
@@ -55,7 +54,7 @@ namespace App.Media
                 {
                     // Matching is by Id alone, so the target field must be set before Matches is
                     // called or it throws.
-                    return item.Id == target.Id;
+                    return item.Duration2 == target.Duration2;
                 }
             }
 

@@ -165,6 +165,12 @@ namespace App.Media
                 set { url = value; }
             }
 
+            /// <summary>The album's name as the track's file names it.</summary>
+            public string AlbumGallery
+            {
+                get { return GetProperty(MediaPropertyKind.MediaFileAlbum); }
+            }
+
             public string SortArtistName
             {
                 get { return GetProperty(MediaPropertyKind.SortArtist); }

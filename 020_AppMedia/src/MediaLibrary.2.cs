@@ -90,7 +90,7 @@ namespace App.Media
             // otherwise false is returned and NotifyComplete is not called on that path.
             if (fileSystem.DeleteDirectory(cur_artwork_info.ArtworkFilePath))
             {
-                using (Stream artwork_source_stream = fileSystem.OpenStream(cur_artwork_info.ArtworkFilePath, FileOpenMode.Read))
+                using (Stream artwork_source_stream = fileSystem.OpenStream(cur_artwork_info.ArtworkFilePath, FileOpenMode.RdOnly))
                 {
                     using (Stream cook_dest_stream = dest_stream.Create(FileOptions.SequentialScan))
                     {
@@ -117,7 +117,7 @@ namespace App.Media
 
             try
             {
-                using (Stream source_stream = fileSystem.OpenStream(media_info.DeviceFilePath, FileOpenMode.Read))
+                using (Stream source_stream = fileSystem.OpenStream(media_info.FilePath, FileOpenMode.RdOnly))
                 {
                     using (Stream dest_file_stream = dest_stream.Create(FileOptions.SequentialScan))
                     {
@@ -160,9 +160,9 @@ namespace App.Media
 
         public bool ImportTrack(long media_id, string name, string file_path, IStreamSource source_stream, AccessFlags media_type, ISyncCallback sync_result)
         {
-            // Every change to the store runs between Suspend2 and EndBatch; the finally block
-            // makes sure EndBatch runs on every exit.
-            Suspend2();
+            // Every change to the store runs between Start and Stop; the finally block
+            // makes sure Stop runs on every exit.
+            Start();
 
             try
             {
@@ -182,7 +182,7 @@ namespace App.Media
                     if (stream.Length + 1048576 >= info.AvailableFreeSpace)
                     {
                         sync_result.ErrorText = StringTable.ReadString(17931);
-                        sync_result.Result = SyncResult.SyncRes_Failed;
+                        sync_result.Result = SyncResult.Failure;
                         sync_result.NotifyComplete();
 
                         return false;
@@ -193,11 +193,11 @@ namespace App.Media
 
                     Bitmap img_thumbnail = null;
                     MediaItem new_media_info = new MediaItem();
-                    new_media_info.Id2 = media_id;
+                    new_media_info.Duration2 = media_id;
 
                     if (!TryReadMetadata(new_media_info, file_path, stream, media_type, out img_thumbnail))
                     {
-                        sync_result.Result = SyncResult.SyncRes_Failed;
+                        sync_result.Result = SyncResult.Failure;
                         sync_result.NotifyComplete();
 
                         return false;
@@ -209,11 +209,11 @@ namespace App.Media
 
                     if (img_thumbnail != null)
                     {
-                        MetadataService.GenerateArtworkFromImage(cachedPaths.ToArray(), progressReporter, img_thumbnail, new_media_info.Id2, new_media_info.State, backupDirectory);
+                        MetadataService.GenerateArtworkFromImage(cachedPaths.ToArray(), progressReporter, img_thumbnail, new_media_info.Duration2, new_media_info.State, backupDirectory);
                     }
 
                     // Track tags are written to the database only for Execute or Create kinds.
-                    if (new_media_info.KindLabel == AccessFlags.Execute || new_media_info.KindLabel == AccessFlags.Create)
+                    if (new_media_info.Format == AccessFlags.Execute || new_media_info.Format == AccessFlags.Create)
                     {
                         List<DeviceItem> item_summaries = DeviceSyncHelper.ReadItemSummaries(database);
 
@@ -237,7 +237,7 @@ namespace App.Media
                 // isClosed is set on every exit, successful or not, before the batch is ended.
                 isClosed = true;
 
-                EndBatch();
+                Stop();
             }
         }
 
@@ -304,7 +304,7 @@ namespace App.Media
 
         public bool CreatePlaylist(long media_id, string value, out DeviceItem2 item, ISyncCallback callback)
         {
-            Suspend2();
+            Start();
 
             try
             {
@@ -324,7 +324,7 @@ namespace App.Media
                 // or not creation threw.
                 isClosed = DetectFormatCode(cryptoKeys) == 1;
 
-                EndBatch();
+                Stop();
             }
         }
 
@@ -337,7 +337,7 @@ namespace App.Media
 
         public bool DeletePlaylist(long media_id, ISyncCallback callback)
         {
-            Suspend2();
+            Start();
 
             try
             {
@@ -350,13 +350,13 @@ namespace App.Media
             }
             finally
             {
-                EndBatch();
+                Stop();
             }
         }
 
         public bool RenamePlaylist(long media_id, string value, ISyncCallback callback)
         {
-            Suspend2();
+            Start();
 
             try
             {
@@ -368,13 +368,13 @@ namespace App.Media
             }
             finally
             {
-                EndBatch();
+                Stop();
             }
         }
 
         public bool SetPlaylistTimestamp(long media_id, long other_media_id, ISyncCallback callback)
         {
-            Suspend2();
+            Start();
 
             try
             {
@@ -386,13 +386,13 @@ namespace App.Media
             }
             finally
             {
-                EndBatch();
+                Stop();
             }
         }
 
         public bool AddTrackToPlaylist(long media_id, long other_media_id, ISyncCallback callback)
         {
-            Suspend2();
+            Start();
 
             try
             {
@@ -405,7 +405,7 @@ namespace App.Media
             }
             finally
             {
-                EndBatch();
+                Stop();
             }
         }
 
@@ -510,13 +510,13 @@ namespace App.Media
                 // separator, so Location must be set before DeviceFilePath.
                 media_info.Location = CreateUniqueName(Path.GetExtension(file_name_real_path));
 
-                media_info.DeviceFilePath = Path.Combine(destinationFolder, (StringTable.ReadString(17961) + media_info.Location).Replace('/', Path.DirectorySeparatorChar));
+                media_info.FilePath = Path.Combine(destinationFolder, (StringTable.ReadString(17961) + media_info.Location).Replace('/', Path.DirectorySeparatorChar));
 
                 // A failure to get a thumbnail is logged and does not fail the import; the
                 // thumbnail simply stays null.
                 try
                 {
-                    thumbnail = ExtractThumbnail(meta_file, file_name_real_path, source_stream, media_info.Category);
+                    thumbnail = ExtractThumbnail(meta_file, file_name_real_path, source_stream, media_info.MediaType);
                 }
                 catch (Exception e)
                 {

@@ -118,7 +118,7 @@ namespace App.Media
 			{
 				MediaLibrary.ArtistRecord newArtist = this.FindArtist(item.TrackArtistId);
 				MediaLibrary.ArtistRecord otherArtist;
-				bool flag = item.KindLabel == AccessFlags.Share;
+				bool flag = item.Format == AccessFlags.Share;
 				if (flag)
 				{
 					int usedId = 0;
@@ -174,7 +174,7 @@ namespace App.Media
 					int association2 = 0;
 					int num2 = 0;
 					this.LoadTrackOrder(ref usedId2, ref usedCount2, ref association2, ref num2, otherArtist.Id);
-					bool flag5 = item.KindLabel == AccessFlags.Share;
+					bool flag5 = item.Format == AccessFlags.Share;
 					if (flag5)
 					{
 						// For Share items the usage value comes from a scalar count keyed by the

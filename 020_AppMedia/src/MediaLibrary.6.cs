@@ -130,9 +130,9 @@ namespace App.Media
                                         // Each container id is added to deletedIds at most once,
                                         // however many files name it.
                                         long ContainnerId = Convert.ToInt64(NSData[StringTable.ReadString(20054)]);
-                                        if (!deletedIds.Contains(ContainnerId))
+                                        if (!ItemIds.Contains(ContainnerId))
                                         {
-                                            deletedIds.Add(ContainnerId);
+                                            ItemIds.Add(ContainnerId);
                                         }
 
 
@@ -170,7 +170,7 @@ namespace App.Media
             AlbumRecord CreateArtistEntry(AlbumRecord SongArtist, AlbumRecord Artist, int CompilationOffset)
             {
                 Artist = new AlbumRecord();
-                Artist.Id = AllocateId(false, SongArtist.Id);
+                Artist.Id = NextId(false, SongArtist.Id);
                 Artist.Name = null;
                 Artist.IsLocked = false;
                 Artist.IsCompilation = false;
@@ -213,7 +213,7 @@ namespace App.Media
                     song.RealAlbumArtistId = VirtualeAlbumArtist.Id;
                     song.AlbumArtistOrder = (int)VirtualeAlbumArtist.Size;
                     string sql = string.Format(StringTable.ReadString(20645), VirtualeAlbumArtist.Id);
-                    if (song.Type == AccessFlags.Read)
+                    if (song.Format == AccessFlags.Read)
                     {
                         if (!VirtualeAlbumArtist.IsLocked)
                         {
@@ -221,7 +221,7 @@ namespace App.Media
                             SqliteQueries.ExecuteUpdate(database, queryString, false);
                         }
                     }
-                    else if (song.Type == AccessFlags.Modify)
+                    else if (song.Format == AccessFlags.Modify)
                     {
                         if (!VirtualeAlbumArtist.IsCompilation)
                         {
@@ -246,7 +246,7 @@ namespace App.Media
                 {
                     // Unnamed entries are placed after every existing order. For example, a
                     // maximum order of 700 gives 800.
-                    int CompilationOffset = GetMaxOrder() + 100;
+                    int CompilationOffset = GetMaxIds();
                     if (SongArtist != null)
                     {
                         if (!string.IsNullOrEmpty(song.Album))
@@ -259,7 +259,7 @@ namespace App.Media
                             // A song with no album reuses the artist of a matching album entry
                             // when one exists. Otherwise it gets a new entry like a song with an
                             // album.
-                            TrackRecord Album = FindArtist(song.Type, null, CompilationOffset, song.AlbumGallery);
+                            TrackRecord Album = FindArtist(song.Format, null, CompilationOffset, song.AlbumGallery);
                             if (Album == null)
                             {
                                 Artist =  CreateArtistEntry(SongArtist, Artist, CompilationOffset);
@@ -277,7 +277,7 @@ namespace App.Media
                         // No unnamed artist exists yet, so a new pair is built. The song artist
                         // takes the id right after Artist.Id, so the allocator must leave that id
                         // free.
-                        Artist.Id = AllocateId(true, 0);
+                        Artist.Id = NextId(true, 0);
                         Artist.Name = null;
                         Artist.IsLocked = false;
                         Artist.IsCompilation = false;
@@ -304,21 +304,19 @@ namespace App.Media
                     Artist.SortName = song.VirtualSortAlbumArtist;
                     // A new named artist takes its flags from the song type: Read sets IsLocked
                     // and Modify sets IsCompilation.
-                    Artist.Id = AllocateId(false, SongArtist == null ? 0 : SongArtist.Id);
+                    Artist.Id = NextId(false, SongArtist == null ? 0 : SongArtist.Id);
                     Artist.IsVisible = false;
-                    Artist.IsLocked = song.Type == AccessFlags.Read;
-                    Artist.IsCompilation = song.Type == AccessFlags.Modify;
+                    Artist.IsLocked = song.Format == AccessFlags.Read;
+                    Artist.IsCompilation = song.Format == AccessFlags.Modify;
                     List<AlbumRecord> pool = LoadArtistEntries();
                     pool.Add(Artist);
                     List<Candidate> data = pool.ConvertAll(new Converter<AlbumRecord, Candidate>(ToTrackRef));
                     // The new artist is ranked among all stored artists, and its order is its
                     // 1-based position times 100. For example, sorted index 2 gives 300.
                     data.Sort(new ArtistOrderComparer());
-                    int NumPhotosize = data.FindIndex(delegate(Candidate row)
-                    {
-                        return row.Id == Artist.Id;
-                    }
-                    );
+                    KeyFilter added = new KeyFilter();
+                    added.expected = Artist;
+                    int NumPhotosize = data.FindIndex(added.Matches);
                     if (NumPhotosize != -1)
                     {
                         song.AlbumArtistId = Artist.Id;
@@ -345,8 +343,8 @@ namespace App.Media
                 {
                     // The flags are only ever OR-ed in, so a later song never clears a flag an
                     // earlier song set.
-                    SongArtist.IsLocked |= song.Type == AccessFlags.Read;
-                    SongArtist.IsCompilation |= song.Type == AccessFlags.Modify;
+                    SongArtist.IsLocked |= song.Format == AccessFlags.Read;
+                    SongArtist.IsCompilation |= song.Format == AccessFlags.Modify;
                     SaveArtistEntry(SongArtist);
                 }
             }

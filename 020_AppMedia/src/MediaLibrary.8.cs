@@ -16,15 +16,15 @@ namespace App.Media
                     ArtistRecord existArtistInfo = FindArtist(false, sourceInfo.VirtualArtist);
                     if (existArtistInfo != null)
                     {
-                        if (sourceInfo.KindLabel != AccessFlags.Share)
+                        if (sourceInfo.Format != AccessFlags.Share)
                             sourceInfo.TrackArtistId = existArtistInfo.Id;
 
                         // Popularity is unsigned, so values above int.MaxValue wrap when cast.
                         sourceInfo.TrackArtistOrder = (int)existArtistInfo.Popularity;
 
                         // The flags are only ever set by a track here, never cleared.
-                        existArtistInfo.IsFavorite |= sourceInfo.KindLabel == AccessFlags.Modify;
-                        existArtistInfo.IsLocked |= sourceInfo.KindLabel == AccessFlags.Read;
+                        existArtistInfo.IsFavorite |= sourceInfo.Format == AccessFlags.Modify;
+                        existArtistInfo.IsLocked |= sourceInfo.Format == AccessFlags.Read;
                         // AlbumCount grows only when this artist has no track yet on the track's
                         // album.
                         if (CountAlbumTracks(existArtistInfo.Id, sourceInfo.AlbumId)==0) {
@@ -38,7 +38,7 @@ namespace App.Media
 
                         // For Share tracks, the track is pointed at a new artwork record rather
                         // than at the existing artist row, which line 23 left unassigned.
-                        if (sourceInfo.KindLabel == AccessFlags.Share)
+                        if (sourceInfo.Format == AccessFlags.Share)
                         {
                             ArtistRecord effactArtistInfo = new ArtistRecord();
                             // The new id is one past the current artist count, so the row count
@@ -83,8 +83,8 @@ namespace App.Media
                         {
                             vArtistInfo.AlbumCount += 1;
                         }
-                        vArtistInfo.IsFavorite |= sourceInfo.KindLabel == AccessFlags.Modify;
-                        vArtistInfo.IsLocked |= sourceInfo.KindLabel == AccessFlags.Read;
+                        vArtistInfo.IsFavorite |= sourceInfo.Format == AccessFlags.Modify;
+                        vArtistInfo.IsLocked |= sourceInfo.Format == AccessFlags.Read;
 
                         vArtistInfo.NewNameOrder = vArtistInfo.Popularity;
                         SaveArtist(vArtistInfo);
@@ -96,9 +96,9 @@ namespace App.Media
                         ResetArtist(holder.expected);
                         vArtistInfo = new ArtistRecord();
                         vArtistInfo.AlbumCount = 1;
-                        vArtistInfo.IsFavorite |= sourceInfo.KindLabel == AccessFlags.Modify;
+                        vArtistInfo.IsFavorite |= sourceInfo.Format == AccessFlags.Modify;
                         vArtistInfo.TrackCount = 1;
-                        vArtistInfo.IsLocked |= sourceInfo.KindLabel == AccessFlags.Read;
+                        vArtistInfo.IsLocked |= sourceInfo.Format == AccessFlags.Read;
                         vArtistInfo.Id = holder.expected.Id + 1;
                         vArtistInfo.Kind = vArtistInfo.Id;
                         vArtistInfo.IsVisible = true;
@@ -142,15 +142,15 @@ namespace App.Media
                 {
                     holder.expected.AlbumCount = 1;
                     holder.expected.TrackCount = 0;
-                    holder.expected.IsFavorite |= sourceInfo.KindLabel == AccessFlags.Modify;
-                    holder.expected.IsLocked |= sourceInfo.KindLabel == AccessFlags.Read;
+                    holder.expected.IsFavorite |= sourceInfo.Format == AccessFlags.Modify;
+                    holder.expected.IsLocked |= sourceInfo.Format == AccessFlags.Read;
                     holder.expected.Id = CountArtistItems() + 1;
                     holder.expected.IsVisible = false;
                     holder.expected.Name = sourceInfo.VirtualArtist;
                     holder.expected.SortName = sourceInfo.VirtualSortArtist;
 
                     ArtistRecord toOrderArtistInfo = null;
-                    if (sourceInfo.KindLabel == AccessFlags.Share)
+                    if (sourceInfo.Format == AccessFlags.Share)
                     {
                         toOrderArtistInfo= new ArtistRecord();
                         // The -1 is temporary. Line 197 replaces it with an id after the current
@@ -213,7 +213,7 @@ namespace App.Media
                             SaveArtist(artistInfo);
                         }
                     }
-                    if (sourceInfo.KindLabel != AccessFlags.Share)
+                    if (sourceInfo.Format != AccessFlags.Share)
                         sourceInfo.TrackArtistId = holder.expected.Kind;
                     sourceInfo.TrackArtistOrder = (int)holder.expected.NewNameOrder;
                     // The placeholder, when present, is moved to just after the last named artist
@@ -237,7 +237,7 @@ namespace App.Media
                     }
                     // The Share record was appended last to toReorderedArtist, so maxArtistId is
                     // the id it received in the loop above.
-                    if (sourceInfo.KindLabel == AccessFlags.Share)
+                    if (sourceInfo.Format == AccessFlags.Share)
                         sourceInfo.TrackArtistId = maxArtistId;
                 }
             }

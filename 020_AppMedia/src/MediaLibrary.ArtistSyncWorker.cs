@@ -28,7 +28,7 @@ namespace App.Media
 
                 MediaLibrary.ArtistInfo i = new ArtistInfo(callback);
                 i.Tracks.AddRange(entities);
-                batches.Add(i);
+                Artists.Add(i);
                 return true;
             }
 
@@ -38,10 +38,10 @@ namespace App.Media
                 // A rename to the same subtitle changes nothing. The callback is told it is
                 // complete right away and false is returned, so the caller can tell that no
                 // database work was queued.
-                if (entity.Subtitle != info.Name)
+                if (entity.Name != info.Name)
                 {
                     var i = new System.Data.SQLite.SQLiteParameter[]{
-					    new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19288), entity.Subtitle)};
+					    new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19288), entity.Name)};
                     var j = new System.Data.SQLite.SQLiteParameter[] { new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19288), info.Name) };
 
                     int k = SqliteQueries.ExecuteScalarInt(database, MediaLibrary.SqlQueries.Text225, i, StringTable.ReadString(19301), true);
@@ -60,13 +60,13 @@ namespace App.Media
                         {
                             var t = new MediaItem();
                             t.SortName = d[StringTable.ReadString(19411)] is System.DBNull ? null : d[StringTable.ReadString(19411)].ToString();
-                            t.Id2 = System.Convert.ToInt64(d[StringTable.ReadString(13509)]);
+                            t.Duration2 = System.Convert.ToInt64(d[StringTable.ReadString(13509)]);
                             names.Add(t);
                         }
 
                         var m1 = new MediaItem();
                         m1.SortName = info.Name;
-                        m1.Id2 = info.Duration2;
+                        m1.Duration2 = info.Duration2;
                         names.Add(m1);
 
                         int pos = 0;
@@ -74,7 +74,7 @@ namespace App.Media
 
                         if (contactConverter == null)
                         {
-                            contactConverter = new Converter<MediaItem, Candidate>(ToItemRef);
+                            contactConverter = new Converter<MediaItem, Candidate>(MediaToCandidate);
                         }
                         var ll = l1.ConvertAll<Candidate>(contactConverter);
                         ll.Sort(new ArtistOrderComparer());
@@ -82,10 +82,9 @@ namespace App.Media
                         // The list always contains the renamed entry, added above with
                         // info.Duration2 as its id, so the search is expected to find it; any
                         // other result means the conversion did not keep the id.
-                        int index = ll.FindIndex(q =>
-                        {
-                            return q.Id == info.Duration2;
-                        });
+                        ReferenceIdFilter renamed = new ReferenceIdFilter();
+                        renamed.key = info;
+                        int index = ll.FindIndex(renamed.Matches);
 
                         if (index != -1)
                         {
@@ -166,7 +165,7 @@ namespace App.Media
 
                     // The callback is queued and not completed here, so completion follows the
                     // later commit of these changes.
-                    contacts.Add(new MediaLibrary.CancelRegistration(callback));
+                    Changes.Add(new MediaLibrary.CancelRegistration(callback));
 
                     return true;
                 }
@@ -185,7 +184,7 @@ namespace App.Media
             public DeviceItem CreateMediaItem(long id, string name, ISyncCallback callback)
             {
                 DeviceItem playlist = new DeviceItem(id, name, string.Empty, DateTime.Now, false, false, 0, false, false);
-                playlist.IsSmart = false;
+                playlist.IsRepeating = false;
                 playlist.MediaKind = -1;
                 playlist.DateModified = DateTime.Now;
                 playlist.ParentId = 0;
@@ -193,21 +192,21 @@ namespace App.Media
                 if (schemaVersion == 1)
                 {
                     var parameters = new System.Data.SQLite.SQLiteParameter[]{
-					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19505), playlist.Id),
-					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19514), TimeConverter.ToCoreDataSeconds(playlist.DateCreated)),
+					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19505), playlist.Duration2),
+					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19514), TimeConverter.ToCoreDataSeconds(playlist.DateAdded)),
 					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19537), TimeConverter.ToCoreDataSeconds(playlist.DateModified)),
 					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19288), name),
-					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19564), playlist.Description),
-					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19583), playlist.IsSmart),
+					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19564), playlist.Title),
+					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19583), playlist.IsRepeating),
 					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19602), playlist.ParentId)
 					};
 
                     // The playlist row is inserted first, and then a matching row keyed by the
                     // same id goes to the archive database.
                     SqliteQueries.ExecuteUpdate(database, MediaLibrary.SqlQueries.Text230, parameters, false);
-                    var xmlPlaylist = string.Format(MediaLibrary.SqlQueries.Text231, playlist.Id);
+                    var xmlPlaylist = string.Format(MediaLibrary.SqlQueries.Text231, playlist.Duration2);
                     SqliteQueries.ExecuteUpdate(archiveDatabase, xmlPlaylist, false);
-                    contacts.Add(new MediaLibrary.CancelRegistration(callback));
+                    Changes.Add(new MediaLibrary.CancelRegistration(callback));
                     return playlist;
                 }
                 else
@@ -237,14 +236,14 @@ namespace App.Media
                     int nameOrder = 0;
                     foreach (var p in playlists)
                     {
-                        if (p.NameOrder > nameOrder)
+                        if (p.PlayOrder > nameOrder)
                         {
-                            nameOrder = p.NameOrder;
+                            nameOrder = p.PlayOrder;
                         }
                     }
 
                     root.Add(StringTable.ReadString(20095), nameOrder + 1);
-                    playlist.NameOrder = nameOrder + 1;
+                    playlist.PlayOrder = nameOrder + 1;
 
                     NSArray playlistRefs = new NSArray();
                     root.Add(StringTable.ReadString(20116), playlistRefs);
@@ -257,13 +256,13 @@ namespace App.Media
                     // 255 becomes "FF". GetMediaItem uses the same rule to find the file again.
                     string plistFilename = string.Format(StringTable.ReadString(17720), Convert.ToString(id, 16).ToUpper());
                     string filePath = Path.Combine(baseDirectory, plistFilename + StringTable.ReadString(17745));
-                    this.deletedIds.Add(playlist.Id);
+                    this.ItemIds.Add(playlist.Duration2);
                     using (Stream fileStream = fileSystem.OpenWrite(filePath))
                     {
                         fileStream.Write(output, 0, output.Length);
                     }
 
-                    contacts.Add(new MediaLibrary.CancelRegistration(callback));
+                    Changes.Add(new MediaLibrary.CancelRegistration(callback));
 
                     return playlist;
                 }
@@ -283,7 +282,7 @@ namespace App.Media
                     var slot = m;
                     var d = playlists.Find(q =>
                     {
-                        return q.Id.Equals(slot.Id);
+                        return q.Duration2.Equals(slot.Duration2);
                     });
 
                     if (d == null)

@@ -16,7 +16,7 @@ namespace App.Media {
         /// level closes. Calls made while the count is already zero do nothing, so an unmatched
         /// call cannot drive the count negative.
         /// </summary>
-        public void EndBatch() {
+        public void Stop() {
             if( pendingBatchCount > 0) {
                 pendingBatchCount--;
                 if( pendingBatchCount == 0) {
@@ -38,7 +38,7 @@ namespace App.Media {
                                     fileSystem.FileExists( directory);
                                 }
                                 using( Stream source = entry.Stream.OpenRead( FileOptions.SequentialScan)) {
-                                    using( Stream target = fileSystem.OpenStream( item.FilePath, FileOpenMode.Write)) {
+                                    using( Stream target = fileSystem.OpenStream( item.FilePath, FileOpenMode.WrOnly)) {
                                         // Copies in 1048576-byte (1 MiB) chunks. The copier
                                         // receives entry.Item and may set its Result, which the
                                         // check below reads.
@@ -116,10 +116,10 @@ namespace App.Media {
                         // The artwork database is rebuilt when new artwork was copied or when
                         // artists are pending.
                         if( artworkChanged || context.Artists.Count > 0) {
-                            using( Stream stream = fileSystem.OpenStream( Path.Combine( backupDirectory, StringTable.ReadString( 12349)), FileOpenMode.Write)) {
+                            using( Stream stream = fileSystem.OpenStream( Path.Combine( backupDirectory, StringTable.ReadString( 12349)), FileOpenMode.WrOnly)) {
                                 MetadataService.WriteArtworkDatabase( progressReporter, stream);
                             }
-                            using( Stream stream = fileSystem.OpenStream( Path.Combine( backupDirectory, StringTable.ReadString( 12349)), FileOpenMode.Read)) {
+                            using( Stream stream = fileSystem.OpenStream( Path.Combine( backupDirectory, StringTable.ReadString( 12349)), FileOpenMode.RdOnly)) {
                                 // The whole artwork file is read into memory. The int cast limits
                                 // it to files under 2 GB, and a single Read call is assumed to
                                 // fill the buffer.
@@ -144,12 +144,12 @@ namespace App.Media {
                                 foreach( DeviceItem deviceItem in deviceItems) {
                                     // Only new items, and items whose action is Execute or Create,
                                     // get their playlist membership rebuilt.
-                                    if( deviceItem.IsNew || deviceItem.Action == ItemAction.Execute || deviceItem.Action == ItemAction.Create) {
+                                    if( deviceItem.IsNew || deviceItem.Playlist == ItemAction.Execute || deviceItem.Playlist == ItemAction.Create) {
                                         ProcessEntry( deviceItem);
                                     }
                                 }
                             }
-                            using( Stream stream = fileSystem.OpenStream( manifestPath, FileOpenMode.Write)) {
+                            using( Stream stream = fileSystem.OpenStream( manifestPath, FileOpenMode.WrOnly)) {
                                 DeviceSyncHelper.ExportLibraryBlock( database, cryptoKeys.ProductType, cryptoKeys.CacheKey, stream);
                             }
                             // For format code 1, the manifest header is rewritten with the host id
@@ -225,7 +225,7 @@ namespace App.Media {
         /// cases the playlist membership is then filled in.
         /// </summary>
         private void ProcessEntry( DeviceItem deviceItem) {
-            long id = deviceItem.Id;
+            long id = deviceItem.Duration2;
             bool updated = false;
             if( DeviceSyncHelper.TryGetTrackInfo( database, id)) {
                 long childId;
@@ -242,11 +242,11 @@ namespace App.Media {
             else {
                 // The modified date is converted to Apple-epoch local time and truncated to int. A
                 // return value of 0 means success.
-                updated = database.UpdateDetails( id, 0, 0, 24, deviceItem.Action != ItemAction.Execute ? 0 : 1, 0, 0L, 0, (int)deviceItem.Action, 0
-                    , (int)TimeConverter.ToAppleEpochLocal( deviceItem.DateModified), deviceItem.Name) == 0;
+                updated = database.UpdateDetails( id, 0, 0, 24, deviceItem.Playlist != ItemAction.Execute ? 0 : 1, 0, 0L, 0, (int)deviceItem.Playlist, 0
+                    , (int)TimeConverter.ToAppleEpochLocal( deviceItem.DateModified), deviceItem.Path) == 0;
             }
             if( updated) {
-                switch( deviceItem.Action) {
+                switch( deviceItem.Playlist) {
                 case ItemAction.Execute:
                     foreach( MediaMetaInfo info in GetTracksByKind( AccessFlags.Execute)) {
                         DeviceSyncHelper.AddToPlaylist( database, id, info.Duration2);
@@ -280,18 +280,18 @@ namespace App.Media {
         }
 
         /// <summary>
-        /// Suspend2 is expected to open a batch level that the EndBatch call in the finally block
+        /// Start opens a batch level that the Stop call in the finally block
         /// closes. Setting isClosed forces the databases to be restored and the manifest to be
         /// re-exported during the flush.
         /// </summary>
         public bool ResetTracks( AccessFlags flags, ISyncCallback callback) {
-            Suspend2();
+            Start();
             try {
                 return context.AddBatch( flags, database, progressReporter, cachedPaths.ToArray(), backupDirectory, callback);
             }
             finally {
                 isClosed = true;
-                EndBatch();
+                Stop();
             }
         }
 
@@ -313,14 +313,14 @@ namespace App.Media {
         }
 
         public bool UpdateTrack( MediaMetaInfo info, ISyncCallback callback) {
-            Suspend2();
+            Start();
             try {
                 DeviceSyncHelper.WriteItemBasics( database, info);
                 return context.UpdateTitleOrder( info, callback);
             }
             finally {
                 isClosed = true;
-                EndBatch();
+                Stop();
             }
         }
 
@@ -329,7 +329,7 @@ namespace App.Media {
         /// batch is still closed and flushed.
         /// </summary>
         public bool RemoveTrack( long id, ISyncCallback callback) {
-            Suspend2();
+            Start();
             try {
                 return context.TryAddPhoto( id, database, progressReporter, cachedPaths.ToArray(), backupDirectory, callback);
             }
@@ -338,7 +338,7 @@ namespace App.Media {
             }
             finally {
                 isClosed = true;
-                EndBatch();
+                Stop();
             }
         }
 

@@ -66,15 +66,15 @@ namespace App.Media
         {
             switch (category)
             {
-                case MediaCategoryType.Audios:
-                case MediaCategoryType.Audiobooks:
+                case MediaCategoryType.Music:
+                case MediaCategoryType.AudioBook:
                     return MobileMusicSyncProvider.fileExtensions;
-                case MediaCategoryType.Podcasts:
-                case MediaCategoryType.ITunesU:
+                case MediaCategoryType.Podcast:
+                case MediaCategoryType.iTunesU:
                     return supportFileExtensions;
-                case MediaCategoryType.Videos:
-                case MediaCategoryType.TVShows:
-                case MediaCategoryType.MusicVideos:
+                case MediaCategoryType.Movie:
+                case MediaCategoryType.TVShow:
+                case MediaCategoryType.MusicVideo:
                 case MediaCategoryType.HomeVideos:
                     return MobileVideoManager.FileExtensions;
                 default:
@@ -92,18 +92,18 @@ namespace App.Media
             MediaType toMediaType = ZALRELIN.Device.MediaType.Video;
             switch (toCategory)
             {
-                case MediaCategoryType.Videos:
-                case MediaCategoryType.TVShows:
-                case MediaCategoryType.MusicVideos:
+                case MediaCategoryType.Movie:
+                case MediaCategoryType.TVShow:
+                case MediaCategoryType.MusicVideo:
                 case MediaCategoryType.HomeVideos:
                     toMediaType = ZALRELIN.Device.MediaType.Video;
                     break;
-                case MediaCategoryType.Audios:
-                case MediaCategoryType.Audiobooks:
+                case MediaCategoryType.Music:
+                case MediaCategoryType.AudioBook:
                     toMediaType = ZALRELIN.Device.MediaType.Audio;
                     break;
-                case MediaCategoryType.Podcasts:
-                case MediaCategoryType.ITunesU:
+                case MediaCategoryType.Podcast:
+                case MediaCategoryType.iTunesU:
                     if (sourceMediaType == ZALRELIN.Device.MediaType.Audio)
                     {
                         toMediaType = MediaType.Audio;
@@ -111,16 +111,16 @@ namespace App.Media
                     break;
             }
 
-            // The audio profile is fixed to HE-AAC at 48 kHz and 64 kb/s whatever the target type.
+            // The encode parameters are those of the iOS platform whatever the target type.
             // Video sizing follows the device's screen size.
-            return EPEncodeParams.Build(device.DeviceDetails.ScreenSize, toMediaType, AudioEncodeProfile.MPEG4AAC_HE_48KHZ_64KB);
+            return EPEncodeParams.Build(Device.DeviceDetails.ScreenSize, toMediaType, App.Embedded.PlatformKind.iOS);
         }
 
         public IEncodeParams EncodeParams
         {
             get
             {
-                return EPEncodeParams.Build(device.DeviceDetails.ScreenSize, ZALRELIN.Device.MediaType.Video, AudioEncodeProfile.MPEG4AAC_HE_48KHZ_64KB);
+                return EPEncodeParams.Build(Device.DeviceDetails.ScreenSize, ZALRELIN.Device.MediaType.Video, App.Embedded.PlatformKind.iOS);
             }
         }
 
@@ -140,7 +140,7 @@ namespace App.Media
             m_state = ZALRELIN.Device.SyncState.Syncing;
             LoadTask proc = LoadAsyncProc(callback, userState);
 
-            primaryGate.Enqueue(proc);
+            PrimarySource.Enqueue(proc);
 
             return proc;
         }
@@ -160,7 +160,7 @@ namespace App.Media
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
             CompositeSyncTask handler = SaveAsyncProc(allCompleted, itemCompleted, userState);
-            secondaryGate.Enqueue(handler);
+            SecondarySource.Enqueue(handler);
             return handler;
         }
 
@@ -200,7 +200,7 @@ namespace App.Media
             if (m_state == SyncState.Synced)
             {
                 IDeviceOperation proc = CreateClearAllTask(callback, userState);
-                secondaryGate.Enqueue((IRefreshable)proc);
+                SecondarySource.Enqueue((IRefreshable)proc);
                 return proc;
             }
             else
@@ -226,8 +226,8 @@ namespace App.Media
         {
             switch (purpose)
             {
-                case ZALRELIN.Device.PurposeOfPrepareSave.For_Read_Save:
-                case ZALRELIN.Device.PurposeOfPrepareSave.For_Read_ReadOne_Save:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Add:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Change:
                     // If the cache is already synced, a completed dummy task is returned so the
                     // library is not read from the device twice.
                     if (SyncState == SyncState.Synced)
@@ -239,7 +239,7 @@ namespace App.Media
 
                 // Preparing a write-only save clears the whole library first, so the batch that
                 // follows replaces the device content.
-                case ZALRELIN.Device.PurposeOfPrepareSave.For_Write_Save:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
 
                 default:
@@ -267,7 +267,7 @@ namespace App.Media
         public bool BeginTransaction()
         {
             TransactionTask p = new TransactionTask(this, null);
-            secondaryGate.Enqueue(p);
+            SecondarySource.Enqueue(p);
             return true;
         }
 
@@ -279,7 +279,7 @@ namespace App.Media
         public IAsyncTask Commit(SyncCompletedHandler completed, object userState)
         {
             CommitTask proc = new CommitTask(this, completed, userState);
-            secondaryGate.Enqueue(proc);
+            SecondarySource.Enqueue(proc);
             return proc;
         }
 
@@ -287,7 +287,7 @@ namespace App.Media
         {
             CountTask proc = new CountTask(this, completed);
 
-            primaryGate.Enqueue(proc);
+            PrimarySource.Enqueue(proc);
 
             return proc;
         }
@@ -297,29 +297,27 @@ namespace App.Media
 
         #region Conversions
         /// <summary>
-        /// Maps a category to the device's internal flag. Videos, Movies and HomeVideos all map to
-        /// Write, so this mapping cannot be reversed one-to-one. ToMediaCategoryType turns Write
-        /// back into Videos only. Unlisted categories throw InvalidCastException.
+        /// Maps a category to the device's internal flag. Movie and HomeVideos both map to Write, so
+        /// this mapping cannot be reversed one-to-one. ToMediaCategoryType turns Write back into
+        /// Movie only. Unlisted categories throw InvalidCastException.
         /// </summary>
         public static AccessFlags ToInternalCategory(ZALRELIN.Device.MediaCategoryType categoryType)
         {
             switch (categoryType)
             {
-                case ZALRELIN.Device.MediaCategoryType.Audios:
+                case ZALRELIN.Device.MediaCategoryType.Music:
                     return AccessFlags.Read;
-                case ZALRELIN.Device.MediaCategoryType.Videos:
+                case ZALRELIN.Device.MediaCategoryType.Movie:
                     return AccessFlags.Write;
-                case ZALRELIN.Device.MediaCategoryType.Movies:
-                    return AccessFlags.Write;
-                case ZALRELIN.Device.MediaCategoryType.Podcasts:
+                case ZALRELIN.Device.MediaCategoryType.Podcast:
                     return AccessFlags.Execute;
-                case ZALRELIN.Device.MediaCategoryType.ITunesU:
+                case ZALRELIN.Device.MediaCategoryType.iTunesU:
                     return AccessFlags.Create;
-                case ZALRELIN.Device.MediaCategoryType.TVShows:
+                case ZALRELIN.Device.MediaCategoryType.TVShow:
                     return AccessFlags.Modify;
-                case ZALRELIN.Device.MediaCategoryType.MusicVideos:
+                case ZALRELIN.Device.MediaCategoryType.MusicVideo:
                     return AccessFlags.Share;
-                case ZALRELIN.Device.MediaCategoryType.Audiobooks:
+                case ZALRELIN.Device.MediaCategoryType.AudioBook:
                     return AccessFlags.Delete;
                 case ZALRELIN.Device.MediaCategoryType.HomeVideos:
                     return AccessFlags.Write;
@@ -337,19 +335,19 @@ namespace App.Media
             switch (categoryType)
             {
                 case AccessFlags.Read:
-                    return ZALRELIN.Device.MediaCategoryType.Audios;
+                    return ZALRELIN.Device.MediaCategoryType.Music;
                 case AccessFlags.Write:
-                    return ZALRELIN.Device.MediaCategoryType.Videos;
+                    return ZALRELIN.Device.MediaCategoryType.Movie;
                 case AccessFlags.Execute:
-                    return ZALRELIN.Device.MediaCategoryType.Podcasts;
+                    return ZALRELIN.Device.MediaCategoryType.Podcast;
                 case AccessFlags.Delete:
-                    return ZALRELIN.Device.MediaCategoryType.Audiobooks;
+                    return ZALRELIN.Device.MediaCategoryType.AudioBook;
                 case AccessFlags.Create:
-                    return ZALRELIN.Device.MediaCategoryType.ITunesU;
+                    return ZALRELIN.Device.MediaCategoryType.iTunesU;
                 case AccessFlags.Modify:
-                    return ZALRELIN.Device.MediaCategoryType.TVShows;
+                    return ZALRELIN.Device.MediaCategoryType.TVShow;
                 case AccessFlags.Share:
-                    return ZALRELIN.Device.MediaCategoryType.MusicVideos;
+                    return ZALRELIN.Device.MediaCategoryType.MusicVideo;
                 case AccessFlags.Admin:
                     return ZALRELIN.Device.MediaCategoryType.HomeVideos;
                 default:
@@ -503,7 +501,7 @@ namespace App.Media
             protected override void OnExecute()
             {
                 IMediaSource media = owner.Media;
-                SyncResult = SyncResult.SetDataSyncSucceeded;
+                SyncResult = SyncResult.Success;
                 // When the media source is already active, the load reports success at once and
                 // does not touch the cache.
                 if (media.IsActive)
@@ -539,20 +537,20 @@ namespace App.Media
                         Dictionary<long, SyncMediaItem> mediaLstNew = new Dictionary<long, SyncMediaItem>();
 
                         // Walks the cache from the end so each item is read before ListClear
-                        // empties it. Items still flagged Updating or Importing are kept aside so
+                        // empties it. Items still flagged IsUploading or NewAdded are kept aside so
                         // a reload does not drop edits that were never saved.
                         for (int i = owner.m_cache_Medias.Count - 1; i >= 0; i--)
                         {
                             SyncMediaItem item = (SyncMediaItem)owner.m_cache_Medias[i];
 
-                            if ((item.Attributes & DataItemAttributes.Updating) == DataItemAttributes.Updating)
+                            if ((item.Attributes & MediaAttributes.IsUploading) == MediaAttributes.IsUploading)
                             {
                                 // Dictionary.Add throws on a duplicate PersistentId. The throw
                                 // lands in the catch below and the whole load is marked failed.
                                 mediaLstInfo.Add(item.PersistentId, item);
                             }
 
-                            if ((item.Attributes & DataItemAttributes.Importing) == DataItemAttributes.Importing)
+                            if ((item.Attributes & MediaAttributes.NewAdded) == MediaAttributes.NewAdded)
                             {
                                 mediaLstNew.Add(item.PersistentId, item);
                             }
@@ -655,7 +653,7 @@ namespace App.Media
                     // On any exception the outcome is marked as failure. The cache may be left
                     // partly rebuilt.
                     Loger.WriteLine(String.Format(StringTable.ReadString(68738), ex.Message), LogLevel.Error);
-                    Outcome = SyncResult.SetDataSyncFailure;
+                    Outcome = SyncResult.Failure;
                     owner.m_state = SyncState.SyncFailed;
                     NotifyComplete();
                     return;
@@ -715,7 +713,7 @@ namespace App.Media
                     throw new ArgumentNullException(StringTable.ReadString(68805));
                 }
                 this.owner = owner;
-                device = owner.device;
+                device = owner.Device;
                 if (owner == null)
                 {
                     throw new ArgumentException(StringTable.ReadString(68830));
@@ -739,14 +737,14 @@ namespace App.Media
                     // The finally block pairs Start with Stop, so the media source is stopped even
                     // if deleting playlists or tracks throws.
                     media.Start();
-                    foreach (DeviceItem2 item in media.GetDevicePlaylists())
+                    foreach (DeviceItem2 item in media.GetPlaylists())
                     {
                         // Playlists flagged IsCompressed are left on the device. Every other
                         // playlist is deleted before the tracks are cleared.
                         if (item.IsCompressed) continue;
-                        bool deleted = media.DeletePlaylist(item.PersistentId, SyncState2.Shared);
+                        bool deleted = media.DeletePlaylist(item.Duration2, SyncState2.Shared);
                     }
-                    bool succeed = media.ClearTracks(media.DetectDeviceKinds(), this);
+                    bool succeed = media.ResetTracks(media.DetectDeviceKinds(), this);
                 }
                 finally
                 {
@@ -756,7 +754,7 @@ namespace App.Media
 
             protected override void OnCompleting(EventArgs e)
             {
-                if (Outcome == SyncResult.SetDataSyncSucceeded)
+                if (Outcome == SyncResult.Success)
                 {
                     owner.m_state = SyncState.Synced;
                     owner.m_cache_Playlists.AcceptChanges();

@@ -57,6 +57,7 @@ namespace App.Media
           private bool isProtected;
           private bool compilation;
           private string location;
+          private string filePath;
           #endregion
 
           /// <summary>
@@ -256,6 +257,15 @@ namespace App.Media
           {
                get { return location; }
                set { location = value; }
+          }
+
+          /// <summary>
+          /// The track file's path on the device.
+          /// </summary>
+          public string FilePath
+          {
+               get { return filePath; }
+               set { filePath = value; }
           }
 
           /// <summary>

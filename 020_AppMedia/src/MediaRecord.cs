@@ -14,7 +14,7 @@ namespace App.Media
             public String extension;
 
             public String mimeType = String.Empty;
-            public StoreMedium storeMedium = StoreMedium.Internal;
+            public StoreMedium storeMedium = StoreMedium.Memory;
 
             /// <summary>
             /// A new record starts with an empty MediaMetaInfo; mimeType defaults to empty and

@@ -231,7 +231,7 @@ namespace App.Media {
                 MobileDevice device = owner.device;
                 if (device == null) {
                     owner.syncState = ZALRELIN.Device.SyncState.Aborted;
-                    SyncResult = ZALRELIN.Device.SyncResult.Failed;
+                    SyncResult = ZALRELIN.Device.SyncResult.Failure;
 
                     ErrorText = StringTable.ReadString(2259);
                     NotifyComplete();
@@ -240,12 +240,12 @@ namespace App.Media {
 
                 ZALRELIN.Serialization.NSDictionary info;
                 try {
-                    info = device.ActiveSession.StorageInfo;
+                    info = device.ActiveSession.Summary;
                     // A null storage dictionary is treated as failure; a dictionary that lacks the
                     // stats entry still succeeds with all parts at zero.
                     if ((!ParseStatistics(info))) {
                         owner.syncState = ZALRELIN.Device.SyncState.Aborted;
-                        SyncResult = ZALRELIN.Device.SyncResult.Failed;
+                        SyncResult = ZALRELIN.Device.SyncResult.Failure;
                         NotifyComplete();
                         return;
                     }
@@ -254,7 +254,7 @@ namespace App.Media {
                     ZALRELIN.Common.Loger.WriteLine(string.Format(StringTable.ReadString(2294), ex.Message),
                         ZALRELIN.Common.LogLevel.Error);
                     owner.syncState = ZALRELIN.Device.SyncState.Aborted;
-                    SyncResult = ZALRELIN.Device.SyncResult.Failed;
+                    SyncResult = ZALRELIN.Device.SyncResult.Failure;
                     NotifyComplete();
                     return;
                 }
@@ -310,7 +310,7 @@ namespace App.Media {
                     return;
                 }
 
-                SyncResult = ZALRELIN.Device.SyncResult.Succeeded;
+                SyncResult = ZALRELIN.Device.SyncResult.Success;
                 owner.syncState = ZALRELIN.Device.SyncState.Idle;
                 // The version is bumped only on a full success, so callers can compare it to
                 // detect fresh statistics.

@@ -205,9 +205,9 @@ namespace App.Media {
 				{
 					IosDeviceBackup temp = this.c_debugReplacer as IosDeviceBackup;
 					if(temp.SyncVersion >= 0x00000010 && temp.SyncVersion <= 0x00000012)
-					return cap | DeviceCapacitabilities.Multimedia;
+					return cap | DeviceCapacitabilities.Media;
 				}
-				return cap | DeviceCapacitabilities.Multimedia | DeviceCapacitabilities.ExtendedDataStorage;
+				return cap | DeviceCapacitabilities.Media | DeviceCapacitabilities.StorageInfos;
 				
 			 }
 			 else if(strModel.Contains(StringTable.ReadString(1101)) ||
@@ -215,7 +215,7 @@ namespace App.Media {
 			 {
 				return  (DeviceCapacitabilities)5513216;
 			 }
-             return cap | DeviceCapacitabilities.Multimedia | DeviceCapacitabilities.CustomInfo;
+             return cap | DeviceCapacitabilities.Media | DeviceCapacitabilities.Statistics;
           }
         }
 

@@ -149,8 +149,8 @@ namespace App.Media
         {
             switch (purpose)
             {
-                case PurposeOfPrepareSave.ss:
-                case PurposeOfPrepareSave.Monitor:
+                case PurposeOfPrepareSave.Add:
+                case PurposeOfPrepareSave.Change:
                     // Both purposes only need loaded data. If the provider is already
                     // Synchronized, a dummy task completes at once instead of reloading.
                     if (SyncState == SyncState.Synchronized)
@@ -161,7 +161,7 @@ namespace App.Media
                     {
                         return Load(completed, userState);
                     }
-                case PurposeOfPrepareSave.ClearAll:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
 
                 default:
@@ -228,7 +228,7 @@ namespace App.Media
 
         public IEncodeParams EncodeParams
         {
-            get { return EPEncodeParams.BuildAudioEncodeParams(AudioEncodeProfile.mp3); }
+            get { return EPEncodeParams.BuildAudioEncodeParams(App.Embedded.PlatformKind.iOS); }
         }
 
         #endregion
@@ -421,7 +421,7 @@ namespace App.Media
 
                     // Success is recorded before the final checkpoint. A stop at 70 still returns
                     // without completing the task.
-                    Outcome = SyncResult.m_success;
+                    Outcome = SyncResult.Success;
                     if (SyncStateHelper.TryReportProgress(progress, 70))
                     {
                         progress.FinishOnce();
@@ -431,7 +431,7 @@ namespace App.Media
                 }
                 catch
                 {
-                    Outcome = SyncResult.m_exception;
+                    Outcome = SyncResult.Failure;
                 }
                 // syncversion is incremented once for each load that reaches this point, including
                 // one whose Outcome is m_exception. Status is Synchronized in both cases.
@@ -487,7 +487,7 @@ namespace App.Media
                     throw new ArgumentNullException("DNE");
                 }
                 m_device = player;
-                minfo = player.minfo;
+                minfo = player.Device;
             }
 
             protected override void OnExecute()
@@ -513,7 +513,7 @@ namespace App.Media
                         // deleted.
                         if (!pl.IsCompressed)
                         {
-                            migration.DeletePlaylist(pl.ObjectId, SyncState2.Shared);
+                            migration.DeletePlaylist(pl.Duration2, SyncState2.Shared);
                         }
                     }
 
@@ -552,7 +552,7 @@ namespace App.Media
             {
                 // Changes are accepted only on success, so the empty local lists become the new
                 // baseline. Any other outcome marks the provider OutOfSynchro.
-                if (Outcome == SyncResult.m_success)
+                if (Outcome == SyncResult.Success)
                 {
                     m_device.status = SyncState.Synchronized;
                     m_device.muslst.AcceptChanges();

@@ -56,19 +56,19 @@ namespace App.Media
                     long cardTotal = NSDictionary.TryGetDateLong(diskUsage, StringTable.ReadString(10416));
                     long cardAvailable = NSDictionary.TryGetDateLong(diskUsage, StringTable.ReadString(10451));
                     string rootPath = string.Empty;
-                    System.IO.DriveInfo[] drives = owner.device.DeviceDetails.Disk.MountDrives;
+                    System.IO.DriveInfo[] drives = owner.device.UsbConnection.DeviceInfo.DeviceNode.MountDrives;
                     // With no mounted drive the card keeps an empty root path.
                     if (drives.Length > 0)
                     {
                         rootPath = drives[0].Name;
                     }
                     // Used is derived, not read: 8000 total with 3000 available gives 5000 used.
-                    owner.memoryInfo = new StorageSpaceInfo(memoryTotal, memoryAvailable, memoryTotal - memoryAvailable, string.Empty, StoreMedium.Memory, StorageMountState.Ok);
-                    owner.cardInfo = new StorageSpaceInfo(cardTotal, cardAvailable, cardTotal - cardAvailable, rootPath, StoreMedium.Card, StorageMountState.Ok);
+                    owner.memoryInfo = new StorageSpaceInfo(memoryTotal, memoryAvailable, memoryTotal - memoryAvailable, string.Empty, StoreMedium.Memory, StorageMountState.Mounted);
+                    owner.cardInfo = new StorageSpaceInfo(cardTotal, cardAvailable, cardTotal - cardAvailable, rootPath, StoreMedium.SDCard, StorageMountState.Mounted);
                 }
                 else
                 {
-                    SyncResult = SyncResult.Fail;
+                    SyncResult = SyncResult.Failure;
                 }
                 SyncResult result = SyncResult;
                 // When this call returns true the run ends here as failed, without bumping the
@@ -96,9 +96,9 @@ namespace App.Media
         /// <summary>
         /// Zeroed defaults so the properties never return null before the first load finishes.
         /// </summary>
-        StorageSpaceInfo memoryInfo = new StorageSpaceInfo(0, 0, 0, string.Empty, StoreMedium.Memory, StorageMountState.Ok);
-        StorageSpaceInfo cardInfo = new StorageSpaceInfo(0, 0, 0, string.Empty, StoreMedium.Card, StorageMountState.Ok);
-        StorageSpaceInfo externalCardInfo = new StorageSpaceInfo(0, 0, 0, string.Empty, StoreMedium.CardExternal, StorageMountState.Ok);
+        StorageSpaceInfo memoryInfo = new StorageSpaceInfo(0, 0, 0, string.Empty, StoreMedium.Memory, StorageMountState.Mounted);
+        StorageSpaceInfo cardInfo = new StorageSpaceInfo(0, 0, 0, string.Empty, StoreMedium.SDCard, StorageMountState.Mounted);
+        StorageSpaceInfo externalCardInfo = new StorageSpaceInfo(0, 0, 0, string.Empty, StoreMedium.SDCard, StorageMountState.Mounted);
         /// <summary>
         /// Single MTA gate that runs load operations one at a time; its Syncing event gives this
         /// class a chance to cancel them.

@@ -133,8 +133,8 @@ namespace App.Media
         {
             switch (purpose)
             {
-                case ZALRELIN.Device.PurposeOfPrepareSave.Write:
-                case ZALRELIN.Device.PurposeOfPrepareSave.ReplaceAllExistingItems:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Add:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Change:
                     {
                         if (SyncState == ZALRELIN.Device.SyncState.CompletedSuccessfully)
                         {
@@ -145,7 +145,7 @@ namespace App.Media
                             return Load(completed, userState);
                         }
                     }
-                case ZALRELIN.Device.PurposeOfPrepareSave.DeleteAllItems:
+                case ZALRELIN.Device.PurposeOfPrepareSave.Clear:
                     {
                         return ClearAll(completed, userState);
                     }
@@ -172,7 +172,7 @@ namespace App.Media
                 foreach (VideoFolder folder in folders)
                 {
                     // Items in SavedVirtualPlaylist folders are left out of the count.
-                    if (folder.Category != ZALRELIN.Device.MediaFolderCategory.SavedVirtualPlaylist)
+                    if (folder.Category != ZALRELIN.Device.MediaFolderCategory.Virtual)
                     {
                         count += folder.ItemCollection.Count;
                     }
@@ -210,7 +210,7 @@ namespace App.Media
         {
             get
             {
-                return ZALRELIN.Conversion.EPEncodeParams.Build(Device.DeviceDetails.ScreenSize, ZALRELIN.Device.MediaType.Video, AudioEncodeProfile.iPhone);
+                return ZALRELIN.Conversion.EPEncodeParams.Build(Device.DeviceDetails.ScreenSize, ZALRELIN.Device.MediaType.Video, App.Embedded.PlatformKind.iOS);
             }
         }
 
@@ -218,7 +218,7 @@ namespace App.Media
         {
             get
             {
-                return ZALRELIN.Device.MediaCapacitability.WriteLiteral | ZALRELIN.Device.MediaCapacitability.RandomFolderAccess
+                return ZALRELIN.Device.MediaCapacitability.WriteLiteral | ZALRELIN.Device.MediaCapacitability.RandomAccess
                     | ZALRELIN.Device.MediaCapacitability.ReadRecentPlaylist | ZALRELIN.Device.MediaCapacitability.TranscodeDestination
                     | ZALRELIN.Device.MediaCapacitability.WriteOptimize;
             }
@@ -264,10 +264,10 @@ namespace App.Media
                     string text = DORLAVIO.Localization.ML.GetText(StringTable.ReadString(69481), StringTable.ReadString(69514));
                     // Folder 0 is a read-only folder holding every movie track. Tracks of other
                     // media types are skipped.
-                    var folder = new VideoFolder(0, text, ZALRELIN.Device.MediaFolderCategory.AllVideos, ZALRELIN.Device.MediaAttributes.ReadOnly | ZALRELIN.Device.MediaAttributes.AllVideos);
+                    var folder = new VideoFolder(0, text, ZALRELIN.Device.MediaFolderCategory.Library, ZALRELIN.Device.MediaAttributes.None);
                     foreach (MediaMetaInfo pid in videoPids)
                     {
-                        if (pid.MediaType == MediaKind2.eMovie)
+                        if (pid.MediaType == MediaKind2.Video)
                         {
                             MediaItem item = new MediaItem(pid);
                             folder.ItemCollection.ListAdd(item);
@@ -290,7 +290,7 @@ namespace App.Media
                         if (!playlist.IsCompressed)
                         {
                             var playlistFolder = new VideoFolder(playlist);
-                            var pids = media.GetPlaylistTrackIds(playlist.Id, AccessFlags.Write);
+                            var pids = media.GetPlaylistTracks(playlist.Duration2, AccessFlags.Write);
                             foreach (long pid in pids)
                             {
                                 MediaMetaInfo originalVideo = media.FindTrackEntry(pid);
@@ -310,14 +310,14 @@ namespace App.Media
                     }
                     // The version is raised and the state set to CompletedSuccessfully only when
                     // all steps pass; an exception instead sets the outcome to Failed.
-                    Outcome = ZALRELIN.Device.SyncResult.Successfully;
+                    Outcome = ZALRELIN.Device.SyncResult.Success;
                     owner.syncVersion++;
                     owner.syncState = ZALRELIN.Device.SyncState.CompletedSuccessfully;
                     owner.folders.AcceptChanges();
                 }
                 catch
                 {
-                    Outcome = ZALRELIN.Device.SyncResult.Failed;
+                    Outcome = ZALRELIN.Device.SyncResult.Failure;
                 }
                 NotifyComplete();
             }
@@ -368,7 +368,7 @@ namespace App.Media
                     media.Start();
                     foreach (var track in media.GetTracksByKind(AccessFlags.All))
                     {
-                        if (track.MediaType == MediaKind2.eMovie)
+                        if (track.MediaType == MediaKind2.Video)
                         {
                             if (firstTrack == null)
                             {
@@ -404,7 +404,7 @@ namespace App.Media
             /// </summary>
             protected override void OnResultReady(ZALRELIN.Device.SyncCompletedEventArgs e)
             {
-                if (SyncResult == ZALRELIN.Device.SyncResult.Successfully)
+                if (SyncResult == ZALRELIN.Device.SyncResult.Success)
                 {
                     owner.syncState = ZALRELIN.Device.SyncState.CompletedSuccessfully;
                 }

@@ -56,9 +56,9 @@ namespace App.Media
 
 			long dbid;
             // The track is registered in the device database before the item joins the list, so
-            // the item never appears here without a persistent ID; if AddTrack throws, nothing is
+            // the item never appears here without a persistent ID; if TryCreateTrackId throws, nothing is
             // added.
-            m_Device.Media.AddTrack(out dbid, MediaLibrarySync.ToInternalCategory(category));
+            m_Device.Media.TryCreateTrackId(out dbid, MediaLibrarySync.ToInternalCategory(category));
 			media.SetPersistentId(dbid);
 			
 			base.Add(media);

@@ -48,8 +48,8 @@ namespace App.Media {
         }
 
         /// <summary>
-        /// Only changed playlists that are neither detached nor removed get a save operation; an
-        /// empty change set still queues an empty composite task.
+        /// Only changed playlists whose save is not already under way (Modified, IsDeleteting) get a
+        /// save operation; an empty change set still queues an empty composite task.
         /// </summary>
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState) {
             CompositeSyncTask task = new CompositeSyncTask(allCompleted, userState);
@@ -58,8 +58,8 @@ namespace App.Media {
             task.Completed += new EventHandler(OnSaveCompleted);
             task.Progress += new EventHandler(OnSaveProgress);
             foreach(DevicePlaylist playlist in GetChanges()) {
-                if((playlist.Attributes & DataItemAttributes.Detached) != DataItemAttributes.Detached) {
-                    if((playlist.Attributes & DataItemAttributes.Removed) != DataItemAttributes.Removed) {
+                if((playlist.Attributes & MediaAttributes.Modified) != MediaAttributes.Modified) {
+                    if((playlist.Attributes & MediaAttributes.IsDeleteting) != MediaAttributes.IsDeleteting) {
                         task.AddChild(playlist.CreateSaveOperation(itemCompleted, userState));
                     }
                 }
@@ -104,7 +104,7 @@ namespace App.Media {
         /// </summary>
         protected override void OnItemChanged(DataItemChangeEventArgs e) {
             base.OnItemChanged(e);
-            if(e.Action == DataItemAction.NewItem || e.Action == DataItemAction.Clear) {
+            if(e.Action == DataItemAction.Add || e.Action == DataItemAction.Clear) {
                 DevicePlaylist playlist = (DevicePlaylist)e.DataItem;
                 playlist.Manager = this;
             }
@@ -219,10 +219,10 @@ namespace App.Media {
                     Dictionary<long, DevicePlaylist> removedItems = new Dictionary<long, DevicePlaylist>();
                     for(int i = owner.Count - 1; i >= 0; i--) {
                         DevicePlaylist playlist = (DevicePlaylist)owner[i];
-                        if((playlist.Attributes & DataItemAttributes.New) == DataItemAttributes.New) {
+                        if((playlist.Attributes & MediaAttributes.NewAdded) == MediaAttributes.NewAdded) {
                             newItems.Add(playlist);
                         }
-                        if((playlist.Attributes & DataItemAttributes.Removed) == DataItemAttributes.Removed) {
+                        if((playlist.Attributes & MediaAttributes.IsDeleteting) == MediaAttributes.IsDeleteting) {
                             // Two local items with the same ItemId and the Removed flag would
                             // throw here on the duplicate key.
                             removedItems.Add(playlist.ItemId, playlist);
@@ -257,11 +257,11 @@ namespace App.Media {
                         }
                         // Device playlists removed locally are not rebuilt; the local removed copy
                         // is put back below instead.
-                        if(!removedItems.ContainsKey(mobilePlaylist.ItemId)) {
+                        if(!removedItems.ContainsKey(mobilePlaylist.Duration2)) {
                             DevicePlaylist item = new DevicePlaylist(mobilePlaylist);
                             int tracksIndex = 0;
                             AccessFlags mediaTypes = source.DetectDeviceKinds();
-                            foreach(long mediaId in source.GetPlaylistTrackIds(mobilePlaylist.ItemId, mediaTypes)) {
+                            foreach(long mediaId in source.GetPlaylistTracks(mobilePlaylist.Duration2, mediaTypes)) {
                                 PlaylistItem2 track = new PlaylistItem2(item, mediaId, tracksIndex++);
                                 item.ItemList.ListAdd(track);
                                 // Tracks and playlists loaded from the device are accepted so they

@@ -15,11 +15,11 @@ playlist.Queue.Enqueue((IRefreshable)e);
 return e;}public IDeviceOperation CreateSaveOperation(
 ZALRELIN.Device.SyncItemCompletedHandler callback,object
 userState){switch(ItemState){
-// Deleted items get MarkForDelete. New and Updated items both get MarkForAdd. The flags are OR'd
+// Deleted items get IsDeleteting. Added and Modified items both get NewAdded. The flags are OR'd
 // in and cleared again in OnCompleting.
-case ZALRELIN.Device.DataItemState.Deleted:attributes|=ZALRELIN.Device.MediaAttributes.MarkForDelete;break;case ZALRELIN.Device.DataItemState.New:
-attributes|=ZALRELIN.Device.MediaAttributes.MarkForAdd;break;case ZALRELIN.Device.DataItemState.Updated:
-attributes|=ZALRELIN.Device.MediaAttributes.MarkForAdd;break;}SaveOperation p=new SaveOperation(playlist,this,callback,userState);
+case ZALRELIN.Device.DataItemState.Deleted:attributes|=ZALRELIN.Device.MediaAttributes.IsDeleteting;break;case ZALRELIN.Device.DataItemState.Added:
+attributes|=ZALRELIN.Device.MediaAttributes.NewAdded;break;case ZALRELIN.Device.DataItemState.Modified:
+attributes|=ZALRELIN.Device.MediaAttributes.NewAdded;break;}SaveOperation p=new SaveOperation(playlist,this,callback,userState);
 // Progress starts the store and completion stops it, so the store only runs while this operation
 // is active.
 p.Progress+=new System.EventHandler(OnOperationProgress);p.Completed+=new System.EventHandler(OnOperationCompleted);
@@ -48,22 +48,22 @@ this.playlist=playlist;this.item=
 item;this.callback=callback;}protected override void OnExecute(){
 // An Unchanged state completes at once with no device call, and action keeps its default value.
 IMediaSource e=playlist.Store;switch(
-playlist.ItemState){case ZALRELIN.Device.DataItemState.New:
-AddItem(e,this);action=ZALRELIN.Device.SyncItemAction.Add;break;case ZALRELIN.Device.DataItemState.Updated:
-action=ZALRELIN.Device.SyncItemAction.Edit;UpdateItem(e,this);break;case ZALRELIN.Device.DataItemState.Deleted:
-RemoveItem(e,this);action=ZALRELIN.Device.SyncItemAction.Remove;break;case ZALRELIN.Device.DataItemState.Unchanged:NotifyComplete();break;}}
+playlist.ItemState){case ZALRELIN.Device.DataItemState.Added:
+AddItem(e,this);action=ZALRELIN.Device.SyncItemAction.Add;break;case ZALRELIN.Device.DataItemState.Modified:
+action=ZALRELIN.Device.SyncItemAction.Modify;UpdateItem(e,this);break;case ZALRELIN.Device.DataItemState.Deleted:
+RemoveItem(e,this);action=ZALRELIN.Device.SyncItemAction.Delete;break;case ZALRELIN.Device.DataItemState.Unchanged:NotifyComplete();break;}}
 /// <summary>
 /// Pending flags are cleared whether or not the sync succeeded. AcceptChanges runs only on success,
 /// so a failed item keeps its state for another Save.
 /// </summary>
 protected override void OnCompleting(System.EventArgs args){item.
-attributes&=~ZALRELIN.Device.MediaAttributes.PendingAction;if(base.SyncResult==ZALRELIN.Device.SyncResult.Success)
+attributes&=~(ZALRELIN.Device.MediaAttributes.NewAdded | ZALRELIN.Device.MediaAttributes.IsDeleteting);if(base.SyncResult==ZALRELIN.Device.SyncResult.Success)
 item.AcceptChanges();if(callback!=null)callback.Invoke(item,new
 ZALRELIN.Device.SyncItemCompletedEventArgs(userState,playlist,base.SyncResult,0,ErrorMessage,
 action));base.OnCompleting(args);}private void AddItem(
 IMediaSource source,ISyncCallback syncCallback){ DeviceItem2 e=
-source.GetDeviceItem(playlist.
-ItemId);bool v=source.SetPlaylistTimestamp(e.ItemId,item.MediaId,syncCallback);
+source.FindPlaylist(playlist.
+ItemId);bool v=source.SetPlaylistTimestamp(e.Duration2,item.MediaId,syncCallback);
 playlist.ReplaceRecord(e);}private void RemoveItem(IMediaSource
 source,ISyncCallback
 syncCallback){if(playlist.ItemId==0L)syncCallback.NotifyComplete();

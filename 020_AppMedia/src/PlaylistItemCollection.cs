@@ -25,11 +25,11 @@ namespace App.Media
 			switch (e.Action)
 			{
 				case DataItemAction.Add:
-				case DataItemAction.Remove:
+				case DataItemAction.Delete:
 				case DataItemAction.Clear:
 					// Only an unmodified playlist is moved to modified. A New or Deleted state is
 					// left alone so the save still adds or deletes it.
-					if (_playlist.ItemState == DataItemState.Unmodified)
+					if (_playlist.ItemState == DataItemState.Unchanged)
 					{
 						_playlist.SetModified();
 					}

@@ -12,37 +12,37 @@ namespace App.Media {
             string path = string.Empty;
             // Paths lacking the store prefix get it prepended, so both prefixed and bare paths
             // reach the same entry.
-            if (info.Path.StartsWith(StringTable.ReadString(2256))) {
-                path = info.Path;
+            if (info.FilePath.StartsWith(StringTable.ReadString(2256))) {
+                path = info.FilePath;
             } else {
                 path = StringTable.ReadString(2256);
-                path += info.Path; 
+                path += info.FilePath; 
             }
             // The store returns zero on success; any other code counts as absent.
-            return store.QueryFile(path) == 0;
+            return store.Open(path) == 0;
         }
 
         public static bool DirectoryExists(IFileStore store, MediaMetaInfo info) {
             string path = string.Empty;
-            if (info.Path.StartsWith(StringTable.ReadString(2256))) {
-                path = info.Path;
+            if (info.FilePath.StartsWith(StringTable.ReadString(2256))) {
+                path = info.FilePath;
             } else {
                 path = StringTable.ReadString(2256);
-                path += info.Path; 
+                path += info.FilePath; 
             }
-            return store.QueryDirectory(path) == 0;
+            return store.Create(path) == 0;
         }
 
         public static bool WriteFileToStream(IFileStore store, System.IO.Stream output) {
             long size = 0;
-            bool ok = store.GetFileSize(out size) == 0;
+            bool ok = store.GetSize(out size) == 0;
             if (!ok) {
                 return false;
             }
             // The whole file is read into one array sized from the store, so a file size beyond
             // array limits fails here.
             byte[] buffer = new byte[size];
-            ok = store.ReadFile(buffer, size) == 0;
+            ok = store.Read(buffer, size) == 0;
             if (!ok) {
                 return false;
             }

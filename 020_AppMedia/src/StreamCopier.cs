@@ -70,7 +70,7 @@ namespace App.Media
                     {
                         if (callback.IsCancelled)
                         {
-                            callback.Result = SyncResult.Canceled;
+                            callback.Result = SyncResult.Cancelled;
                             break;
                         }
                     }
@@ -90,7 +90,7 @@ namespace App.Media
             catch (Exception ex)
             {
                 Loger.WriteLine(string.Format(StringTable.ReadString(69766), ex.Message), LogLevel.Error);
-                callback.Result = SyncResult.Fail;
+                callback.Result = SyncResult.Failure;
                 callback.ErrorText = StringTable.ReadString(69817);
             }
             // Completion is reported even after cancel or failure, and 100 percent is sent

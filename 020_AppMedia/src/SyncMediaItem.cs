@@ -33,9 +33,9 @@ namespace App.Media
             this.FileName = filePath;
             this.Category = category;
 
-            // Items created from a local file start as IsManaged; the save task clears this flag
+            // Items created from a local file start as NewAdded; the save task clears this flag
             // again when it completes.
-            this.attributes = MediaAttributes.IsManaged;
+            this.attributes = MediaAttributes.NewAdded;
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace App.Media
 
             if (task != null)
             {
-                this.Host.SecondarySource.PushTask((IRefreshable)task);
+                this.Host.SecondarySource.Enqueue((IRefreshable)task);
             }
 
             return task;
@@ -94,16 +94,16 @@ namespace App.Media
             // Already in progress, do nothing.
             if (inProgress) return null;
 
-            // A removed item is marked Managing so the flags show work is pending until the task
+            // A removed item is marked IsDeleteting so the flags show work is pending until the task
             // completes and clears them.
-            if (this.ItemState == DataItemState.Removed)
+            if (this.ItemState == DataItemState.Deleted)
             {
-                this.attributes |= MediaAttributes.Managing;
+                this.attributes |= MediaAttributes.IsDeleteting;
             }
 
             // After Put, the upload task already exists and was queued by Put, so the caller's
             // callback is attached to it instead of creating a second task.
-            if ((this.attributes & MediaAttributes.UsingStream) == MediaAttributes.UsingStream)
+            if ((this.attributes & MediaAttributes.IsUploading) == MediaAttributes.IsUploading)
             {
                 inProgress = true;
 
@@ -146,22 +146,22 @@ namespace App.Media
         #region ZALRELIN.Device.IStreamStorage Members
 
         /// <summary>
-        /// Only one stream upload is allowed per item; while UsingStream is set a second Put
+        /// Only one stream upload is allowed per item; while IsUploading is set a second Put
         /// returns null and queues nothing.
         /// </summary>
         public IAsyncTask Put(IStreamSource source, SyncCompletedHandler completed, object userState)
         {
-            if ((this.attributes & MediaAttributes.UsingStream) == MediaAttributes.UsingStream) return null;
+            if ((this.attributes & MediaAttributes.IsUploading) == MediaAttributes.IsUploading) return null;
             else
             {
                 // Size is taken from the source before the upload so the record carries the file
                 // size when the track is added.
                 this.Size = source.Length;
-                this.attributes |= MediaAttributes.UsingStream;
+                this.attributes |= MediaAttributes.IsUploading;
 
                 this.saveTask = new ItemSyncTask(this, source, completed, userState);
 
-                this.Host.SecondarySource.PushTask(this.saveTask);
+                this.Host.SecondarySource.Enqueue(this.saveTask);
 
                 return this.saveTask;
             }
@@ -179,7 +179,7 @@ namespace App.Media
         {
             ThumbnailTask task = new ThumbnailTask(this, storage, completed, userState);
 
-            this.Host.PrimarySource.PushTask(task);
+            this.Host.PrimarySource.Enqueue(task);
 
             return task;
         }
@@ -198,12 +198,12 @@ namespace App.Media
         /// </summary>
         public IAsyncTask Get(IStreamStorage storage, SyncCompletedHandler completed, object userState)
         {
-            return DeviceFileManager.StartDownloadTask(this.Host.Session.Connection.FileService, this.Path, storage, completed, userState);
+            return DeviceFileManager.StartDownloadTask(this.Host.Device.ActiveSession.FileSession, this.Path, storage, completed, userState);
         }
 
         public System.IO.Stream Open(FileStreamAccess access, System.IO.FileOptions options)
         {
-            return this.Host.Session.Stream.Open(this.Path, access, options);
+            return this.Host.Device.FileManager.Open(this.Path, access, options);
         }
 
         #endregion

@@ -26,7 +26,7 @@ namespace App.Media
                 // stays at the base task's default.
                 if (this.item.Host.Media.SendArtwork(this.item.PersistentId, this.storage, Int32.MaxValue, Int32.MaxValue, this))
                 {
-                    this.Outcome = SyncResult.Successful;
+                    this.Outcome = SyncResult.Success;
                 }
             }
         }

@@ -36,14 +36,14 @@ namespace App.Media
         }   // End:Constructor
 
         internal void LoadFromData(DeviceItem2 folder)
-        {   Record.FolderId = folder.Id;
+        {   Record.FolderId = folder.Duration2;
             Record.Title3 = folder.Path;
 
-            this.category = MediaFolderCategory.Normal;
+            this.category = MediaFolderCategory.None;
 
             // Folders loaded from the device always get these fixed rights, and any Hidden flag is
             // cleared.
-            this.attributes = MediaAttributes.CanWrite | MediaAttributes.CanEditTitle | MediaAttributes.CanRead | MediaAttributes.CanDelete;
+            this.attributes = MediaAttributes.CanAdd | MediaAttributes.CanRename | MediaAttributes.CanRead | MediaAttributes.CanRemove;
 
         }   // End:LoadFromData
 
@@ -60,7 +60,7 @@ namespace App.Media
         /// Added or Deleted state is never downgraded to Modified.
         /// </summary>
         private void MediaItemsChangedHandler(object sender, DataItemChangeEventArgs e)
-        {   if ((e.Action == DataItemAction.Add) || (e.Action == DataItemAction.Remove) || (e.Action == DataItemAction.Reset))
+        {   if ((e.Action == DataItemAction.Add) || (e.Action == DataItemAction.Delete) || (e.Action == DataItemAction.Clear))
             {   if (ItemState == DataItemState.Unchanged)
                     SetModified();
             }
@@ -197,7 +197,7 @@ namespace App.Media
             }   // End:Constructor
 
             public void CopyFrom(DeviceItem2 target)
-            {   FolderId = target.Id;
+            {   FolderId = target.Duration2;
                 Title3 = target.Path;
             }   // End:CopyFrom
         }   // End:FolderRecord
@@ -247,7 +247,7 @@ namespace App.Media
                             // the defaults from LoadFromData.
                             folder.LoadFromData(target);
 
-                            action = SyncItemAction.Added;
+                            action = SyncItemAction.Add;
                         }   break;
 
                     case DataItemState.Deleted:
@@ -255,20 +255,20 @@ namespace App.Media
                             {   // Cannot modify/delete the base folder
                                 NotifyComplete();
                             }
-                            else if ((folder.attributes & MediaAttributes.CanWrite) == MediaAttributes.CanWrite)
+                            else if ((folder.attributes & MediaAttributes.CanAdd) == MediaAttributes.CanAdd)
                             {   source.DeletePlaylist(folder.FolderId, this);
                             }
                             else
-                            {   Outcome = SyncResult.Error;
+                            {   Outcome = SyncResult.Failure;
                                 ErrorMessage = StringTable.ReadString(TD_ID_04306);
                                 NotifyComplete();
                             }
 
-                            action = SyncItemAction.Deleted;
+                            action = SyncItemAction.Delete;
                         }   break;
 
                     case DataItemState.Modified:
-                        {   if ((folder.attributes & MediaAttributes.CanEditTitle) == MediaAttributes.CanEditTitle)
+                        {   if ((folder.attributes & MediaAttributes.CanRename) == MediaAttributes.CanRename)
                             {   if (!string.Equals(folder.OriginalRecord.Title3, folder.Title))
                                 {   // Must check to see if we actually changed the name. otherwise we get errors for the readonly ones
                                     // The rename is asynchronous with this task passed in, so
@@ -285,7 +285,7 @@ namespace App.Media
                                 Outcome = SyncResult.Success;
 
                             else
-                            {   Outcome = SyncResult.Error;     ErrorMessage = StringTable.ReadString(DB_ID_04201);
+                            {   Outcome = SyncResult.Failure;     ErrorMessage = StringTable.ReadString(DB_ID_04201);
                             }
 
                             NotifyComplete();

@@ -22,9 +22,9 @@ namespace App.Media
 			long trackId;
 			// The returned flag is ignored, so the folder is created with whatever track id the
 			// call leaves even when it reports failure.
-			bool bRet = m_videos.Media.ParseVideoTrackData(out trackId);
+			bool bRet = m_videos.Media.TryCreatePlaylistId(out trackId);
 
-			VideoFolder folder = new VideoFolder(trackId, path, category, MediaAttributes.Includable | MediaAttributes.Containable | MediaAttributes.DisplayedAsVideo);
+			VideoFolder folder = new VideoFolder(trackId, path, category, MediaAttributes.CanAdd | MediaAttributes.CanModify | MediaAttributes.CanRead);
 			Add(folder);
 			return folder;
 		}
@@ -79,7 +79,7 @@ namespace App.Media
 
 			// Initialized items are linked too, so folders loaded from the device get an owner as
 			// well as newly added ones.
-			if ((e.Action == DataItemAction.Added) || (e.Action == DataItemAction.Initialized))
+			if ((e.Action == DataItemAction.Add) || (e.Action == DataItemAction.Initialized))
 			{
 				VideoFolder _VideoFolder = (VideoFolder)e.DataItem;
 				_VideoFolder.Owner = this;

@@ -15,7 +15,7 @@ namespace App.Media
 
 		public IVideo Add(string fileName)
 		{ 
-			return Add(fileName, MediaCategoryType.MoviesOrVideo);
+			return Add(fileName, MediaCategoryType.Movie);
 		}
 
 		public IVideo Add(string fileName, MediaCategoryType category)
@@ -23,7 +23,7 @@ namespace App.Media
 			long trackId;
 			// The track id is requested in the device's own category, converted from the public
 			// category type.
-			m_videos.SyncSession.Media.ParseVideoTrackData(out trackId, MediaLibrarySync.ToInternalCategory(category));
+			m_videos.SyncSession.Media.TryCreateTrackId(out trackId, MediaLibrarySync.ToInternalCategory(category));
 
 			// The item is stamped with the local time at which it is added.
 			MediaItem mediaFile = new MediaItem(trackId, fileName, category, DateTime.Now);
@@ -36,10 +36,10 @@ namespace App.Media
 			base.OnItemChanged(e);
 
 			// Both added and initialized items are tied to this list's folder as their session.
-			if ((e.Action == DataItemAction.Added) || (e.Action == DataItemAction.Initialized))
+			if ((e.Action == DataItemAction.Add) || (e.Action == DataItemAction.Initialized))
 			{
 				MediaItem _Video = (MediaItem)e.DataItem;
-				_Video.Session = m_videos;
+				_Video.Owner = m_videos;
 			}
 		}
 

@@ -117,7 +117,7 @@ namespace App.Media
                 
                     // Once a track with KindLabel Read has joined the placeholder, it stays
                     // locked; the OR never clears the flag.
-                    placeholder.IsLocked |= item.KindLabel == AccessFlags.Read;
+                    placeholder.IsLocked |= item.Format == AccessFlags.Read;
                     placeholder.NewGenreOrder = placeholder.GenreOrder2;
                     item.GenreId = placeholder.Id;
                     // Item order is the genre id times 100, so a placeholder with id 7 gives 700.
@@ -167,7 +167,7 @@ namespace App.Media
                         filter.expected.TrackCount =
                             IsExcludedKind(item) ? 0 : 1;
                         filter.expected.IsLocked |=
-                            item.KindLabel == AccessFlags.Read;
+                            item.Format == AccessFlags.Read;
                         filter.expected.Id = GetMaxGenreId() + 1;
                         // Zero here is replaced by the sorted position below, which is 1-based.
                         filter.expected.IsVisible = false;
@@ -239,7 +239,7 @@ namespace App.Media
             private bool IsExcludedKind(
                 MediaLibrary.MediaItem item)
             {
-                return !(item.KindLabel == AccessFlags.Read || item.KindLabel == AccessFlags.Modify);
+                return !(item.Format == AccessFlags.Read || item.Format == AccessFlags.Modify);
             }
             
             /// <summary>

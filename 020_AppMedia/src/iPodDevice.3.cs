@@ -99,7 +99,6 @@ namespace App.Media
                         result = new FileStream(newPath, FileMode.Append, FileAccess.ReadWrite);
                         break;
                     case FileOpenMode.RdOnly:
-                    case FileOpenMode.Fa_Rd:
                         // The file must already exist. Other readers may share it, but writers may
                         // not.
                         result = new FileStream(newPath, FileMode.Open, FileAccess.Read,FileShare.Read);

@@ -92,9 +92,9 @@ namespace App.Media
     internal enum MediaKind2
     {
         /// <summary>
-        /// Kind4 and Kind8 are set explicitly, so 3 has no name.
+        /// Photo and Text are set explicitly, so 3 has no name.
         /// </summary>
-        None, Kind1, Video, Kind4 = 4, Kind8 = 8
+        None, Audio, Video, Photo = 4, Text = 8, RingTone = 16
     }
 
     /// <summary>
@@ -103,7 +103,9 @@ namespace App.Media
     /// </summary>
     internal enum FileOpenMode
     {
-        None, CreateNew, CreateAlways, OpenExisting, TruncateExisting = 5
+        None, CreateNew, CreateAlways, OpenExisting, TruncateExisting = 5,
+        /// <summary>The device's file open modes: read, read-write, write (truncating), read-append.</summary>
+        RdOnly = 1, Rdwr = 2, WrOnly = 3, RdAppend = 6
     }
 
     internal enum DeviceKind
@@ -165,7 +167,11 @@ namespace App.Media
         bool SetPlaylistTimestamp(long id, long trackId, ISyncCallback callback);
         bool AddTrackToPlaylist(long id, long trackId, ISyncCallback callback);
         AccessFlags DetectDeviceKinds();
+        void Pause();
+        void Resume();
 
+        /// <summary>True while work of the current batch waits for the outermost Stop.</summary>
+        bool IsActive { get; }
         MobileSyncMethods SyncMethods { get; }
         MobileSyncSupports SupportedSyncModes { get; }
     }
@@ -202,7 +208,9 @@ namespace App.Media
 
     internal enum DeviceCapability
     {
-        Capability1 = 0x1, Capability2 = 0x2, IsSupported = 0x4
+        Capability1 = 0x1, Capability2 = 0x2, IsSupported = 0x4,
+        /// <summary>A media library that this program supports.</summary>
+        Media = IsSupported
     }
 
     internal interface ISyncCallback : IProgressReporter

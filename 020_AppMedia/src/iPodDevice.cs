@@ -113,7 +113,7 @@ namespace App.Media
                 base.SyncResult = SyncResult.Cancelled;
                 base.FireCompleted();
             }
-            else if (base.SyncResult == SyncResult.Passed && next < tasks.Count)
+            else if (base.SyncResult == SyncResult.Success && next < tasks.Count)
             {
                 Start(next);
             }
@@ -133,7 +133,7 @@ namespace App.Media
                 base.SyncResult = SyncResult.Cancelled;
                 base.FireCompleted();
             }
-            else if (base.SyncResult != SyncResult.Passed || next >= tasks.Count)
+            else if (base.SyncResult != SyncResult.Success || next >= tasks.Count)
             {
                 base.FireCompleted();
             }

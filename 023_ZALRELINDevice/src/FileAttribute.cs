@@ -15,6 +15,9 @@ namespace ZALRELIN.Device
         ReadWrite = 3,
         Delete = 4,
         Execute = 8,
-        Full = 15
+        Full = 15,
+        Hidden = 16,
+        System = 32,
+        Archive = 64,
     }
 }

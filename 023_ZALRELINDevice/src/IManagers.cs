@@ -13,6 +13,8 @@ namespace ZALRELIN.Device
         Normal = 0,
         Customer = 0,
         Smart = 1,
+        /// <summary>The device's library playlist, which holds every track.</summary>
+        Master = 2,
     }
 
     public interface IPlaylist : IBaseFolder

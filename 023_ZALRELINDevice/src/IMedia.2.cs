@@ -25,6 +25,14 @@ namespace ZALRELIN.Device
         IsUploading = 1 << 4,
         IsDeleteting = 1 << 5,
         IsMovingPlace = 1 << 6,
+
+        /// <summary>Hidden from view.</summary>
+        Hidden = 1 << 8,
+        CanRead = 1 << 9,
+        /// <summary>The item's metadata was changed and is not saved yet.</summary>
+        Modified = 1 << 10,
+        /// <summary>The item's thumbnail was changed and is not saved yet.</summary>
+        ThumbnailChanged = 1 << 11,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

@@ -18,6 +18,16 @@ namespace ZALRELIN.Device
         UserPositioning = 0x40,
         Create = 0x80,
         EditName = 0x100,
+        Write = 0x200,
+        Delete = 0x400,
+        Category = 0x800,
+        Include_MusicArtist = 0x1000,
+        Include_MusicAlbum = 0x2000,
+        Include_MusicGenres = 0x4000,
+        ReadRecentPlaylist = 0x8000,
+        TranscodeDestination = 0x10000,
+        WriteLiteral = 0x20000,
+        WriteOptimize = 0x40000,
     }
 
     public interface IPhotoManager : IMobileListSync,

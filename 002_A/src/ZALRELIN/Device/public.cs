@@ -35,6 +35,8 @@ namespace ZALRELIN.Device
         /// 2945 combines Music, Podcast, iTunesU, MusicVideo and AudioBook.
         /// </summary>
         AllAudio = 2945,
+        /// <summary>Media of no other category.</summary>
+        Other = 65536,
     }
 
     public enum MediaType
@@ -57,5 +59,6 @@ namespace ZALRELIN.Device
         Photo = Image,
         Music = Audio,
         OnQueueVideo = 1024,
+        RingTone = 2048,
     }
 }

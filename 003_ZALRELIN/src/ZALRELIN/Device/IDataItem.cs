@@ -55,6 +55,10 @@ namespace ZALRELIN.Device
         Delete,
         Commit,
         Rollback,
+        /// <summary>The list was emptied or reset.</summary>
+        Clear,
+        /// <summary>The list was filled from the device.</summary>
+        Initialized,
     }
 
     public delegate void DataItemChangeEventHandler(object sender, DataItemChangeEventArgs e);
