@@ -125,7 +125,7 @@ namespace App.Media
             Record.FileName2                 = System.IO.Path.GetFileName(fileName);
             Record.Extension2                = System.IO.Path.GetExtension(fileName);
             Record.Category2                 = category;
-            m_mediaAttributes        = MediaAttributes.NewAdded;
+            m_mediaAttributes        = MediaAttributes.Local;
         }
 
         public AudioFileItem(MediaMetaInfo track)
@@ -450,7 +450,7 @@ namespace App.Media
             {
                 // Cleared before the result check so that a failed save does not leave the item
                 // stuck in Updating and blocking further Puts.
-                m_item.m_mediaAttributes &= ~(MediaAttributes.NewAdded | MediaAttributes.IsUploading);
+                m_item.m_mediaAttributes &= ~(MediaAttributes.Local | MediaAttributes.IsUploading);
                 if (base.SyncResult == SyncResult.Success)
                 {
                     // After an add, the record is reloaded from the device entry so it gets the

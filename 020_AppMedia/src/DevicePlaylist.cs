@@ -120,7 +120,7 @@ namespace App.Media
 
         public MediaFolderCategory Category
         {
-            get { return MediaFolderCategory.Virtual; }
+            get { return MediaFolderCategory.Playlist; }
         }
 
         public PlaylistItemCollection ItemList

@@ -127,7 +127,7 @@ namespace App.Media
 
         public MediaCapacitability Capacitabilities
         {
-            get { return MediaCapacitability.Write | MediaCapacitability.Delete | MediaCapacitability.Category; }
+            get { return MediaCapacitability.Save | MediaCapacitability.Delete | MediaCapacitability.Category; }
         }
 
         public string[] SupportFileExtensions

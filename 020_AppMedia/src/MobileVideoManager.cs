@@ -264,7 +264,7 @@ namespace App.Media
                     string text = DORLAVIO.Localization.ML.GetText(StringTable.ReadString(69481), StringTable.ReadString(69514));
                     // Folder 0 is a read-only folder holding every movie track. Tracks of other
                     // media types are skipped.
-                    var folder = new VideoFolder(0, text, ZALRELIN.Device.MediaFolderCategory.Library, ZALRELIN.Device.MediaAttributes.None);
+                    var folder = new VideoFolder(0, text, ZALRELIN.Device.MediaFolderCategory.Library, ZALRELIN.Device.MediaAttributes.ReadOnly);
                     foreach (MediaMetaInfo pid in videoPids)
                     {
                         if (pid.MediaType == MediaKind2.Video)

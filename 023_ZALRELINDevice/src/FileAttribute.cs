@@ -17,7 +17,8 @@ namespace ZALRELIN.Device
         Execute = 8,
         Full = 15,
         Hidden = 16,
-        System = 32,
-        Archive = 64,
+        Directory = 32,
+        System = 64,
+        Archive = 128,
     }
 }

@@ -23,6 +23,13 @@ namespace ZALRELIN.Device
         Note = 0x1000,
         InternetCall = 0x2000,
         Groups = 0x4000,
+        CompanyContact = 0x10,
+        FaxNumber = 0x8000,
+        Telephone = 0x10000,
+        NormalContact = 0x20000,
+        Other = 0x40000,
+        Name = 0x80000,
+        Relate = 0x100000,
 
         All = 0xFFFF,
     }

@@ -26,13 +26,34 @@ namespace ZALRELIN.Device
         IsDeleteting = 1 << 5,
         IsMovingPlace = 1 << 6,
 
-        /// <summary>Hidden from view.</summary>
-        Hidden = 1 << 8,
-        CanRead = 1 << 9,
-        /// <summary>The item's metadata was changed and is not saved yet.</summary>
-        Modified = 1 << 10,
+        // The backup archive's folders and playlists (011) carry these.
+        Folder = 1 << 8,
+        Local = 1 << 9,
+        AMS = 1 << 10,
+        RestrictPutAsInFile = 1 << 11,
+        RestrictPutAsInDB = 1 << 12,
+        RestrictPutAsThumbnail = 1 << 13,
+        FileGenerate = 1 << 14,
+        ModifiedLocal = 1 << 15,
+        ModifiedInternal = 1 << 16,
+
+        // The BB10 backup's folders and items (012) carry these.
+        Move = 1 << 17,
+        CreateNewFolder = 1 << 18,
+        Dirty = 1 << 19,
+        NoExtendedInfo = 1 << 20,
+
+        // The Windows Phone's photo folders (033) carry these.
+        Modified = 1 << 21,
+        ReadOnly = 1 << 22,
+        Computed = 1 << 23,
+        Image = 1 << 24,
+
+        // The iPod's media items and folders (020) carry these.
+        Hidden = 1 << 25,
+        CanRead = 1 << 26,
         /// <summary>The item's thumbnail was changed and is not saved yet.</summary>
-        ThumbnailChanged = 1 << 11,
+        ThumbnailChanged = 1 << 27,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

@@ -7,7 +7,7 @@ namespace ZALRELIN.Device
     /// Each value is its own bit, so a manager can report several capabilities joined with |.
     /// </summary>
     [Flags]
-    public enum MediaCapacitability
+    public enum MediaCapacitability : long
     {
         Location = 0x01,
         Stream = 0x02,
@@ -18,16 +18,52 @@ namespace ZALRELIN.Device
         UserPositioning = 0x40,
         Create = 0x80,
         EditName = 0x100,
-        Write = 0x200,
-        Delete = 0x400,
-        Category = 0x800,
-        Include_MusicArtist = 0x1000,
-        Include_MusicAlbum = 0x2000,
-        Include_MusicGenres = 0x4000,
-        ReadRecentPlaylist = 0x8000,
-        TranscodeDestination = 0x10000,
-        WriteLiteral = 0x20000,
-        WriteOptimize = 0x40000,
+
+        // The backup archive's managers (011) report these.
+        Read = 0x200,
+        Save = 0x400,
+        SaveAs = 0x800,
+        Copy = 0x1000,
+        Paste = 0x2000,
+        Delete = 0x4000,
+        Match = 0x8000,
+        PhysicalDelete = 0x10000,
+        BusinessCard = 0x20000,
+        Album = 0x40000,
+        Artwork = 0x80000,
+        ReadWrite = Read | Save,
+        DeleteItem = Delete,
+        Export = 0x100000,
+        Import = 0x200000,
+        ModifyMetadata = 0x400000,
+        CreateList = 0x800000,
+        DeleteList = 0x1000000,
+        ModifyList = 0x2000000,
+        FromDevice = 0x4000000,
+        ToDevice = 0x8000000,
+        ToOtherDevice = 0x10000000,
+        SaveToFile = 0x20000000,
+
+        // The BB10 backup's managers (012) report these.
+        List = 0x40000000L,
+        Move = 0x80000000L,
+        SupportFile = 0x100000000L,
+        SupportFileExt = 0x200000000L,
+        MaxImageHeight = 0x400000000L,
+        MaxImageWidth = 0x800000000L,
+        SupportJpeg = 0x1000000000L,
+        SupportLocalPath = 0x2000000000L,
+        All = 0x3FFFFFFFFFL,
+
+        // The iPod's media managers (020) report these.
+        Category = 0x4000000000L,
+        Include_MusicArtist = 0x8000000000L,
+        Include_MusicAlbum = 0x10000000000L,
+        Include_MusicGenres = 0x20000000000L,
+        ReadRecentPlaylist = 0x40000000000L,
+        TranscodeDestination = 0x80000000000L,
+        WriteLiteral = 0x100000000000L,
+        WriteOptimize = 0x200000000000L,
     }
 
     public interface IPhotoManager : IMobileListSync,
@@ -57,11 +93,20 @@ namespace ZALRELIN.Device
 
         CloudCamera = 7,
         RecentlyDeleted = 8,
+
+        Playlist = 9,
+        User = 10,
+        Favorite = 11,
+        Screenshot = 12,
+        Screenshots = Screenshot,
     }
 
     public enum PhotoType
 	{
 		Camera,
 		AllPhotos,
+		// A photo or a video of the Windows Phone's camera folders (033).
+		Photo,
+		Video,
 	};
 }

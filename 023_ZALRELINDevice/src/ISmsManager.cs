@@ -74,6 +74,16 @@ namespace ZALRELIN.Device
         MMS             = 0x08,
         MultiRecipients = 0x10,
         SendMsg         = 0x20,
+        ListRead        = 0x40,
+        ListWrite       = 0x80,
+        FromDevice      = 0x100,
+        ToEmail         = 0x200,
+        DeliverReport   = 0x400,
+        SmsNotification = 0x800,
+        Receive         = 0x1000,
+        ListClear       = 0x2000,
+        AddNumbers      = 0x4000,
+        RemoveNumbers   = 0x8000,
     }
 
     public delegate void SmsNotificationEventHandler(object sender, SmsNotificationEventArgs e);
@@ -101,6 +111,7 @@ namespace ZALRELIN.Device
         SMS = 0,
         MMS = 1,
         iMessage = 2,
+        All = 3,
         Unknown = -1,
     }
 
@@ -122,7 +133,9 @@ namespace ZALRELIN.Device
         Draft, 
         Pending, 
         Fail, 
-        Sending
+        Sending,
+        Error,
+        NoService,
     }
 
     public enum SmsChatType

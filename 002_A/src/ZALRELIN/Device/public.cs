@@ -22,6 +22,7 @@ namespace ZALRELIN.Device
         Book = 8192,
         Data = 16384,
         Keybag = 32768,
+        Screenshot = 65536,
         /// <summary>
         /// 8067 combines Music, Movie, Podcast, iTunesU, MusicVideo, TVShow, AudioBook and
         /// HomeVideos.
@@ -36,7 +37,7 @@ namespace ZALRELIN.Device
         /// </summary>
         AllAudio = 2945,
         /// <summary>Media of no other category.</summary>
-        Other = 65536,
+        Other = 131072,
     }
 
     public enum MediaType
@@ -59,6 +60,8 @@ namespace ZALRELIN.Device
         Photo = Image,
         Music = Audio,
         OnQueueVideo = 1024,
-        RingTone = 2048,
+        Calendar = 2048,
+        Location = 4096,
+        RingTone = 8192,
     }
 }
