@@ -67,6 +67,15 @@ namespace ZALRELIN.Device
         Video = 0x400000000000L,
         Photo = 0x800000000000L,
         Enable = 0x1000000000000L,
+        // The iPod's media managers (020) report these.
+        Category = 1L << 49,
+        Include_MusicArtist = 1L << 50,
+        Include_MusicAlbum = 1L << 51,
+        Include_MusicGenres = 1L << 52,
+        ReadRecentPlaylist = 1L << 53,
+        TranscodeDestination = 1L << 54,
+        WriteLiteral = 1L << 55,
+        WriteOptimize = 1L << 56,
     }
 
     public interface IPhotoManager : IMobileListSync,

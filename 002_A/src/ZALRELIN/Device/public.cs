@@ -39,6 +39,8 @@ namespace ZALRELIN.Device
 
         // The Android device (010) uses these.
         App = 65536,
+        /// <summary>Media of no other category.</summary>
+        Other = 131072,
     }
 
     public enum MediaType
@@ -63,5 +65,6 @@ namespace ZALRELIN.Device
         OnQueueVideo = 1024,
         Calendar = 2048,
         Location = 4096,
+        RingTone = 8192,
     }
 }
