@@ -18,7 +18,7 @@ namespace MobileTrans.Tests
         /// An IPD database file: the header, the database names, then records of fields, as the
         /// desktop software writes it.
         /// </summary>
-        private class Ipd
+        internal class Ipd
         {
             private readonly List<string> names = new List<string>();
             private readonly MemoryStream records = new MemoryStream();
@@ -59,17 +59,17 @@ namespace MobileTrans.Tests
             }
         }
 
-        private static byte[] Field(byte type, byte[] data)
+        internal static byte[] Field(byte type, byte[] data)
         {
             return BitConverter.GetBytes((short)data.Length).Concat(new[] { type }).Concat(data).ToArray();
         }
 
-        private static byte[] Text(string text)
+        internal static byte[] Text(string text)
         {
             return Encoding.UTF8.GetBytes(text + "\0");
         }
 
-        private static long Ms(DateTime utc)
+        internal static long Ms(DateTime utc)
         {
             return (long)(utc - Epoch).TotalMilliseconds;
         }
@@ -78,7 +78,7 @@ namespace MobileTrans.Tests
         /// The fields of a text message: the header field (sent flag, time, encoding), the numbers,
         /// the body and the conversation.
         /// </summary>
-        private static byte[][] Sms(bool sent, DateTime time, bool unicode, string body, long session, params string[] numbers)
+        internal static byte[][] Sms(bool sent, DateTime time, bool unicode, string body, long session, params string[] numbers)
         {
             var header = new byte[32];
             header[0] = (byte)(sent ? 1 : 0);
@@ -97,7 +97,7 @@ namespace MobileTrans.Tests
         /// <summary>
         /// A Mac desktop backup: its information file, then all databases in one IPD file.
         /// </summary>
-        private static BackupFileInfo WriteBackup(string root, Ipd ipd)
+        internal static BackupFileInfo WriteBackup(string root, Ipd ipd)
         {
             Directory.CreateDirectory(root);
             string bbb = Path.Combine(root, "BlackBerry Bold (2A0B0C0D) (2012-04-02) - Full.bbb");

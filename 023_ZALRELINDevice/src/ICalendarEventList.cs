@@ -31,5 +31,8 @@ namespace ZALRELIN.Device
         /// 返回指定索引处的记录
         /// </summary>
         ICalendarEvent this[int index] { get; }
+
+        /// <summary>Drops the changes not yet saved (the lists' DataItemList does it).</summary>
+        void RejectChanges();
     }
 }

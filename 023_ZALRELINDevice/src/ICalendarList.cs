@@ -30,5 +30,8 @@ namespace ZALRELIN.Device
         /// 返回指定索引处的记录
         /// </summary>
         ICalendar this[int index] { get; }
+
+        /// <summary>Drops the changes not yet saved (the lists' DataItemList does it).</summary>
+        void RejectChanges();
     }
 }

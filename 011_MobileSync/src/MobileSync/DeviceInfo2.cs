@@ -12,7 +12,7 @@ namespace MobileSync {
 	/// Device details kept in a backup archive under DeviceInfo.list; loads and saves run as
 	/// background tasks, and the reported platform is always Backup.
 	/// </summary>
-	class DeviceInfo2 : DeviceInfoContent, IDeviceInfo {
+	class DeviceInfo2 : DeviceInfoContent, IDeviceInfo, IMobileAssignable, IMobileWriteSync {
 		const string FileName = "DeviceInfo.list";
 
 		private BackupMobileDevice backup_;

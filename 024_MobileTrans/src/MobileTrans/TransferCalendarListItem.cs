@@ -13,7 +13,7 @@ namespace MobileTrans
         public TransferCalendarListItem(int initialID, IMobileDevice sourceDevice, IMobileDevice destDevice, IRootTransferTask rootTask)
             : base(initialID, sourceDevice, destDevice, rootTask)
         {
-            listType = TransferContent.Calendar;
+            listType = TransferContent.kTransfercontent_Calendar;
         }
 
         protected override void Init()
@@ -33,10 +33,10 @@ namespace MobileTrans
             IMobilePrepareSaveSync msync = destDevice.CalendarManager as IMobilePrepareSaveSync;
             if (msync != null)
             {
-                PurposeOfPrepareSave purpose = PurposeOfPrepareSave.Append;
+                PurposeOfPrepareSave purpose = PurposeOfPrepareSave.Add;
                 if (rootTask.CleanBeforeTransfer)
                 {
-                    purpose = PurposeOfPrepareSave.Overwrite;
+                    purpose = PurposeOfPrepareSave.Clear;
                 }
                 curTask = msync.CheckSave(purpose, null, null);
                 if (curTask != null)
@@ -72,11 +72,11 @@ namespace MobileTrans
                 PurposeOfPrepareSave purpose;
                 if (rootTask.CleanBeforeTransfer)
                 {
-                    purpose = PurposeOfPrepareSave.Overwrite;
+                    purpose = PurposeOfPrepareSave.Clear;
                 }
                 else
                 {
-                    purpose = PurposeOfPrepareSave.Append;
+                    purpose = PurposeOfPrepareSave.Add;
                 }
                 curTask = msync.PrepareSave(purpose, null, null);
                 if (curTask != null)

@@ -12,7 +12,7 @@ namespace MobileTrans
         public TransferCallLogListItem(int initialID, IMobileDevice sourceDevice, IMobileDevice destDevice, IRootTransferTask rootTask)
             : base(initialID, sourceDevice, destDevice, rootTask)
         {
-            listType = TransferContent.Calllog;
+            listType = TransferContent.kTransferContent_Calllog;
         }
 
         protected override void Init()
@@ -32,10 +32,10 @@ namespace MobileTrans
             IMobilePrepareSaveSync msync = destDevice.CallManager as IMobilePrepareSaveSync;
             if (msync != null)
             {
-                PurposeOfPrepareSave purpose = PurposeOfPrepareSave.Append;
+                PurposeOfPrepareSave purpose = PurposeOfPrepareSave.Add;
                 if (rootTask.CleanBeforeTransfer)
                 {
-                    purpose = PurposeOfPrepareSave.Overwrite;
+                    purpose = PurposeOfPrepareSave.Clear;
                 }
                 curTask = msync.CheckSave(purpose, null, null);
                 if (curTask != null)
@@ -64,11 +64,11 @@ namespace MobileTrans
                 PurposeOfPrepareSave purpose;
                 if (rootTask.CleanBeforeTransfer)
                 {
-                    purpose = PurposeOfPrepareSave.Overwrite;
+                    purpose = PurposeOfPrepareSave.Clear;
                 }
                 else
                 {
-                    purpose = PurposeOfPrepareSave.Append;
+                    purpose = PurposeOfPrepareSave.Add;
                 }
                 curTask = msync.PrepareSave(purpose, null, null);
                 if (curTask != null)

@@ -151,7 +151,7 @@ namespace MobileTrans
 				case SyncResult.Success:
 					newState = DetialStepStates.Finish;
 					break;
-				case SyncResult.Cancel:
+				case SyncResult.Cancelled:
 					newState = DetialStepStates.Cancelled;
 					break;
 				default:
@@ -205,9 +205,9 @@ namespace MobileTrans
 					break;
 				case TransferSteps.ChangeBackupPassword:
 					{
-						if (e.Status == TaskCompletedStatus.Failed)
+						if (e.Status == TaskCompletedStatus.Failure)
 						{
-							ShowAlert(TransferAlertID.TransError, "Remove Backup Password Error.");
+							ShowAlert(TransferAlertID.kTransferAlertID_iOSBackupEncryptError, "Remove Backup Password Error.");
 						}
 					}
 					break;
@@ -234,7 +234,7 @@ namespace MobileTrans
 
 					break;
 				case TransferSteps.FindMyiPhone:
-					ret = ShowAlert(TransferAlertID.Error,
+					ret = ShowAlert(TransferAlertID.kTransferAlertID_iOSFindMyiPhoneError,
 						ML.GetText("INF_Transfer_IOSSMS_FindMyiPhoneError", "Find My iPhone must be disabled before transfer SMS."));
 					if (ret < ModalResult.OK)
 					{
@@ -262,13 +262,13 @@ namespace MobileTrans
 		private ModalResult ShowSetDefaultSMSMessageBox()
 		{
 			string msgText = ML.GetText("INF_NeedSetSmsApp", "Android 4.4 KitKat must set MobileGo as default sms app to transfer SMS.");
-			return ShowAlert(TransferAlertID.NeedSetSMS, msgText);
+			return ShowAlert(TransferAlertID.kTransferAlertID_AndroidSetDefaultSMSApplication, msgText);
 		}
 
 		private ModalResult ShowRestoreDefaultSMSMessageBox()
 		{
 			string msgText = ML.GetText("INF_NeedRestoreSmsApp", "Please restore default sms app to original.");
-			return ShowAlert(TransferAlertID.NeedRestoreSMS, msgText);
+			return ShowAlert(TransferAlertID.kTransferAlertID_AndroidRestoreDefaultSMSApplication, msgText);
 		}
 		
 		#endregion
@@ -385,25 +385,25 @@ namespace MobileTrans
 			switch (stepState)
 			{
 				case StepStates.Normal:
-					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.Waitting);
+					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.kTransferGroupState_Waiting);
 					break;
 				case StepStates.Start:
-					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.Transfering);
+					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.kTransferGroupState_Transfering);
 					break;
 				case StepStates.Loaded:
-					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.Loaded);
+					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.kTransferGroupState_Loaded);
 					break;
 				case StepStates.Finish:
-					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.Done);
+					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.kTransferGroupState_Finished);
 					break;
 				case StepStates.Loading:
-					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.loading);
+					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.kTransferGroupState_Loading);
 					break;
 				case StepStates.Synchron:
-					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.Synchronizing);
+					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.kTransferGroupState_Synchroning);
 					break;
 				case StepStates.Failed:
-					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.Failed);
+					rootTask.TransferUI.SetGroupState(this.GroupID, TransferGroupState.kTransferGroupState_Failed);
 					break;
 			}
 		}

@@ -33,7 +33,7 @@ namespace MobileTrans
 				// One step is added for conversion and one more for the download when the media is
 				// not on disk. The step count sets how progress is split across stages.
 				++stepCount;
-				if (sourceMedia.StoreMedium == StoreMedium.HardDisk)
+				if (sourceMedia.StoreMedium == StoreMedium.Local)
 				{
 					string fileName = sourceMedia.Path;
 					if (!String.IsNullOrEmpty(fileName) && File.Exists(fileName))
@@ -97,7 +97,7 @@ namespace MobileTrans
 				Step = DetialStepStates.Failed;
 				return false;
 			}
-			IStreamSource uploadSource = null;
+			IFileStreamSource uploadSource = null;
 			try
 			{
 				Step = DetialStepStates.Start;
@@ -253,7 +253,7 @@ namespace MobileTrans
 					OnSaveProgress(this, new ProgressChangedEventArgs(100, this));
 					Step = DetialStepStates.Finish;
 					break;
-				case SyncResult.Cancel:
+				case SyncResult.Cancelled:
 					Step = DetialStepStates.Cancelled;
 					break;
 				default:

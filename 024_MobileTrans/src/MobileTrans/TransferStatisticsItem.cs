@@ -158,7 +158,7 @@ namespace MobileTrans
                 if (sourceManager != null &&
                     device != null &&
                     (DeviceCapaci & ItemCapacity) == ItemCapacity &&
-                    (sourceManager.SyncSupports & SyncSupports.Read) == SyncSupports.Read)
+                    (sourceManager.SyncSupports & MobileSyncSupports.Read) == MobileSyncSupports.Read)
                 {
                     ret = true;
                     IMobileStatistics statisticsManager = sourceManager as IMobileStatistics;
@@ -249,8 +249,8 @@ namespace MobileTrans
 				}
 				break;
 			case "ChangeBackupPassword":
-				if (e.Status == TaskCompletedStatus.Failed) {
-					ShowAlert (MobileTrans.UI.TransferAlertID.AlreadyRunningExit, "Remove Backup Password Error.");
+				if (e.Status == TaskCompletedStatus.Failure) {
+					ShowAlert (MobileTrans.UI.TransferAlertID.kTransferAlertID_iOSBackupEncryptError, "Remove Backup Password Error.");
 				}
 				break;
 			}

@@ -3,7 +3,6 @@ using System;
 using MonoMac.Foundation;
 using MonoMac.ObjCRuntime;
 using MonoMac.AppKit;
-using MonoMac.CoreGraphics;
 
 namespace MobileTrans
 {

@@ -1,5 +1,5 @@
 using System;
-using ZALRELIN.Device;
+using App.Embedded;
 
 namespace ZALRELIN.Configuration.MT
 {
@@ -195,7 +195,7 @@ namespace ZALRELIN.Configuration.MT
         /// </summary>
         public static ZalrelinConfig AppConfig = null;
 
-        public ZalrelinConfig(string FileName, DevicePlatform defaultPlatform,
+        public ZalrelinConfig(string FileName, PlatformKind defaultPlatform,
                 int productId, string productShortName, string productFullName)
             : base(FileName, productId, productShortName, productFullName)
         {
@@ -211,7 +211,7 @@ namespace ZALRELIN.Configuration.MT
         /// <summary>
         /// Uses product id 818 and empty product names by default.
         /// </summary>
-        public ZalrelinConfig(string FileName) : this(FileName, DevicePlatform.All, 818, string.Empty, string.Empty)
+        public ZalrelinConfig(string FileName) : this(FileName, PlatformKind.MainPlatforms, 818, string.Empty, string.Empty)
         {
 
         }
