@@ -297,9 +297,11 @@ namespace ZALRELIN.Device
         /// <summary>The agent on the device is reached without adb.</summary>
         AndroidUsbForward,
         Plugin,
-        AndroidDebugMode,
         MobileDriver,
+        /// <summary>The program's own backup archive, written to or read from (011).</summary>
         Backup,
+        /// <summary>MainController's name for the backup archive as a destination.</summary>
+        AndroidDebugMode = Backup,
         Restore,
         Tunnel,
         iTunesBackup,
