@@ -12,6 +12,11 @@ namespace MonoMac.Foundation
 		public uint Count {
 			get { return (uint) Items.Count; }
 		}
+
+		public T GetItem<T> (int index) where T : NSObject
+		{
+			return (T) Items [index];
+		}
 	}
 
 	public class NSMutableArray : NSArray

@@ -1,0 +1,9 @@
+namespace ZALRELIN.Control
+{
+    public enum ConnectionPageType
+    {
+        Welcome,
+        Info,
+        winphone
+    }
+}
