@@ -131,6 +131,9 @@ namespace ZALRELIN.Device
         /// 支持读取存储空间信息。
         /// </summary>
         StorageInfos = 1 << 29,
-        SyncAfterConvert = 1 << 30
+        SyncAfterConvert = 1 << 30,
+
+        // The Android device (010) uses these.
+        HwCapability = 1 << 31,
     }
 }

@@ -28,8 +28,14 @@ namespace ZALRELIN.Device
         Telephone = 0x10000,
         NormalContact = 0x20000,
         Other = 0x40000,
+        Name = 0x80000,
+        Relate = 0x100000,
 
         All = 0xFFFF,
+
+        // The Android device (010) uses these.
+        Title = 0x200000,
+        IdentificationName = 0x400000,
     }
 
     public enum PropertyLabelKind

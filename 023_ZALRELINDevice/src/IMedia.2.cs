@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace ZALRELIN.Device
 {   
     [Flags]
-    public enum MediaAttributes
+    public enum MediaAttributes : long
     {
         /// <summary>
         /// The Can* bits say what may be done with an item, and the bits from 8 to 64 show a
@@ -42,6 +42,35 @@ namespace ZALRELIN.Device
         CreateNewFolder = 1 << 18,
         Dirty = 1 << 19,
         NoExtendedInfo = 1 << 20,
+
+        // The Windows Phone's photo folders (033) carry these.
+        Modified = 1 << 21,
+        ReadOnly = 1 << 22,
+        Computed = 1 << 23,
+        Image = 1 << 24,
+
+        // The Android device (010) uses these.
+        Busy = 1L << 25,
+        Thumbnail = 1L << 26,
+        CanDecode = 1L << 27,
+        SyncItem = 1L << 28,
+        Visible = 1L << 29,
+        NotExist = 1L << 30,
+        CanRemoveItems = 1L << 31,
+        CanAddItems = 1L << 32,
+        CanGetThumbnail = 1L << 33,
+        CanGetEnumerator = 1L << 34,
+        CanGetCount = 1L << 35,
+        CanCreate = 1L << 36,
+        Music = 1L << 37,
+        RingTone = 1L << 38,
+        Podcast = 1L << 39,
+        Others = 1L << 40,
+        // The iPod's media items and folders (020) carry these.
+        Hidden = 1L << 41,
+        CanRead = 1L << 42,
+        /// <summary>The item's thumbnail was changed and is not saved yet.</summary>
+        ThumbnailChanged = 1L << 43,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

@@ -54,6 +54,28 @@ namespace ZALRELIN.Device
         SupportJpeg = 0x1000000000L,
         SupportLocalPath = 0x2000000000L,
         All = 0x3FFFFFFFFFL,
+
+        // The Android device (010) uses these.
+        Sync = 0x4000000000L,
+        PrepareSave = 0x8000000000L,
+        Transfer = 0x10000000000L,
+        Decode = 0x20000000000L,
+        Encode = 0x40000000000L,
+        Display = 0x80000000000L,
+        Add = 0x100000000000L,
+        Music = 0x200000000000L,
+        Video = 0x400000000000L,
+        Photo = 0x800000000000L,
+        Enable = 0x1000000000000L,
+        // The iPod's media managers (020) report these.
+        Category = 1L << 49,
+        Include_MusicArtist = 1L << 50,
+        Include_MusicAlbum = 1L << 51,
+        Include_MusicGenres = 1L << 52,
+        ReadRecentPlaylist = 1L << 53,
+        TranscodeDestination = 1L << 54,
+        WriteLiteral = 1L << 55,
+        WriteOptimize = 1L << 56,
     }
 
     public interface IPhotoManager : IMobileListSync,
@@ -88,11 +110,18 @@ namespace ZALRELIN.Device
         User = 10,
         Favorite = 11,
         Screenshot = 12,
+        Screenshots = Screenshot,
+
+        // The Android device (010) uses these.
+        OtherPhoto = 13,
     }
 
     public enum PhotoType
 	{
 		Camera,
 		AllPhotos,
+		// A photo or a video of the Windows Phone's camera folders (033).
+		Photo,
+		Video,
 	};
 }

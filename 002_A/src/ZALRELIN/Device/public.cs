@@ -36,6 +36,11 @@ namespace ZALRELIN.Device
         /// 2945 combines Music, Podcast, iTunesU, MusicVideo and AudioBook.
         /// </summary>
         AllAudio = 2945,
+
+        // The Android device (010) uses these.
+        App = 65536,
+        /// <summary>Media of no other category.</summary>
+        Other = 131072,
     }
 
     public enum MediaType
@@ -60,5 +65,6 @@ namespace ZALRELIN.Device
         OnQueueVideo = 1024,
         Calendar = 2048,
         Location = 4096,
+        RingTone = 8192,
     }
 }

@@ -55,6 +55,13 @@ namespace ZALRELIN.Device
         Delete,
         Commit,
         Rollback,
+
+        // The Android device (010) uses these.
+        Order,
+        /// <summary>The list was emptied or reset.</summary>
+        Clear,
+        /// <summary>The list was filled from the device.</summary>
+        Initialized,
     }
 
     public delegate void DataItemChangeEventHandler(object sender, DataItemChangeEventArgs e);

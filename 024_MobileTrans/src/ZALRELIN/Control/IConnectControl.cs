@@ -6,9 +6,7 @@ namespace ZALRELIN.Control
     public interface IConnectControl
     {
         event EventHandler DeviceChanged;
-
         event EventHandler DeviceLoaded;
-
         event EventHandler DeviceDisConnected;
 
         IMobileDevice Device { get; set; }

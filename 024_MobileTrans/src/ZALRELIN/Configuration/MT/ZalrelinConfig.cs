@@ -1,6 +1,5 @@
 using System;
 using App.Embedded;
-using ZALRELIN.Device;
 
 namespace ZALRELIN.Configuration.MT
 {
