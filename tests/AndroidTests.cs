@@ -15,6 +15,7 @@ namespace MobileTrans.Tests
     /// packet classes. Whole IQ and message packets stop at the hidden string table (their element names and
     /// type and id attributes), so the packets are tested through their query and reply content.
     /// </summary>
+    [Collection("AdbStandIn")]
     public class AndroidTests : IDisposable
     {
         private const string Serial = "STANDIN-01";

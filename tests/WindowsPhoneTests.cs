@@ -23,6 +23,11 @@ namespace MobileTrans.Tests
 
         public WindowsPhoneTests()
         {
+            // The signed-in phone downloads into the settings' cache folder.
+            if (ZALRELIN.Configuration.BaseConfig.Instance == null)
+            {
+                new ZALRELIN.Configuration.BaseConfig(Path.Combine(folder, "config.ini"));
+            }
             Directory.CreateDirectory(folder);
         }
 

@@ -6,6 +6,7 @@ using ZALRELIN.Device;
 using ZALRELIN.Device.Interop;
 using ZALRELIN.Device.Connection;
 using ZALRELIN.Device.Android;
+using App.Embedded;
 
 namespace AdbConnections
 {
@@ -30,12 +31,12 @@ namespace AdbConnections
         /// <summary>
         /// Returns null for an empty ID or a non-Android kind.
         /// </summary>
-        public static IAsyncTaskControl CreateConnectTask(DeviceKind connectionType, string deviceID, string deviceRemark, 
+        public static IAsyncTask CreateConnectTask(PlatformKind connectionType, string deviceID, string deviceRemark, 
             SyncCompletedHandler onSyncCompleted, object state)
         {
             if (!string.IsNullOrEmpty(deviceID))
             {
-                if (connectionType == DeviceKind.Android)
+                if (connectionType == PlatformKind.Android)
                 {
                     if (!deviceID.Contains(":")) // 补足端口号
                         deviceID += ":5555";

@@ -52,17 +52,17 @@ namespace AdbConnections
                     // a usable driver state before Prepared is set. Other platforms skip this
                     // driver check.
                     secondInterface = this.UsbDeviceInfo.FindExpectInterfaceByClass();
-                    if (mainInterface.Status == DeviceNodeStatus.NoProblem && secondInterface != null)
+                    if (mainInterface.Status == DeviceNodeStatus.OK && secondInterface != null)
                     {
                         // An expected interface bound to the LibUSB class never counts as
                         // Prepared.
                         if (secondInterface.ClassGuid != DeviceClassGuids.LibUSBClassId)
                         {
-                            // A DriverLoadFailure is still accepted when capability bit 0x2 is set
+                            // A DriverFailedLoad is still accepted when capability bit 0x2 is set
                             // and bit 0x400 is clear. For example, 0x002 passes, while 0x402 and
                             // 0x400 do not.
-                            if (secondInterface.Status == DeviceNodeStatus.NoProblem
-                                || ((secondInterface.Status == DeviceNodeStatus.DriverLoadFailure) && ((int)secondInterface.Capacility & 0x402) == 0x2))
+                            if (secondInterface.Status == DeviceNodeStatus.OK
+                                || ((secondInterface.Status == DeviceNodeStatus.DriverFailedLoad) && ((int)secondInterface.Capacility & 0x402) == 0x2))
                             {
                                 flags |= DeviceConnectPrepareStatus.Prepared;
                             }
@@ -168,7 +168,7 @@ namespace AdbConnections
 
             switch (this.UsbDeviceInfo.WorkingMode)
             {
-                case DeviceWorkingMode.NormalOS:
+                case DeviceWorkingMode.Normal:
                 case DeviceWorkingMode.ProgramOS:
                     if (this.OnShutdowning(kind))
                     {
@@ -180,7 +180,7 @@ namespace AdbConnections
                         return task.ExecuteTask(AdbHelper.GetExecuteTask(command, this.UsbDeviceInfo.PSN));
                     }
                     break;
-                case DeviceWorkingMode.BootOS:
+                case DeviceWorkingMode.Bootloader:
                 case DeviceWorkingMode.Recovery:
                     // Bootloader and recovery modes go through fastboot. Success means the helper
                     // returned no output, so a null or empty string counts as success.
@@ -243,7 +243,7 @@ namespace AdbConnections
             {
                 // Without an explicit address, the address is read from the dhcp.wlan0.ipaddress
                 // property. An empty value leaves address null, and then no connect is attempted.
-                if (AdbHelper.GetDeviceProp(task, this.UsbDeviceInfo.PSN, "dhcp.wlan0.ipaddress", -1, ref ipText) && !string.IsNullOrEmpty(ipText))
+                if (AdbHelper.GetDeviceProp(task, this.UsbDeviceInfo.PSN, "dhcp.wlan0.ipaddress", -1, out ipText) && !string.IsNullOrEmpty(ipText))
                 {
                     address = IPAddress.Parse(ipText);
                 }
@@ -253,11 +253,11 @@ namespace AdbConnections
             // runs only when an address is known, and it is sent without a serial because it
             // targets the adb server.
             if (AdbHelper.Execute(task, 
-                string.Format("tcpip {0}", portNumber.ToString(NumberFormatInfo.InvariantInfo)), psn, ref output)
+                string.Format("tcpip {0}", portNumber.ToString(NumberFormatInfo.InvariantInfo)), psn, out output)
                 && address != null)
             {
                 success = AdbHelper.Execute(task, 
-                    string.Format("connect {0}:{1}", address, portNumber.ToString(NumberFormatInfo.InvariantInfo)), string.Empty, ref output);
+                    string.Format("connect {0}:{1}", address, portNumber.ToString(NumberFormatInfo.InvariantInfo)), string.Empty, out output);
             }
 
             if (success)
@@ -278,12 +278,12 @@ namespace AdbConnections
             // The disconnect is sent only if a network listen succeeded earlier. Its result is
             // ignored.
             if (!string.IsNullOrEmpty(m_RemoteAddress))
-                AdbHelper.Execute(task, string.Format("disconnect {0}", this.m_RemoteAddress), string.Empty, ref output); // 禁止监听端口
+                AdbHelper.Execute(task, string.Format("disconnect {0}", this.m_RemoteAddress), string.Empty, out output); // 禁止监听端口
 
             // Only the result of switching back to USB is returned. Listeners are notified
             // whatever that result is.
             var r =
-                AdbHelper.Execute(task, "usb", this.UsbDeviceInfo.PSN, ref output); // 重新监听USB端口
+                AdbHelper.Execute(task, "usb", this.UsbDeviceInfo.PSN, out output); // 重新监听USB端口
 
             OnTcpListenChanged(EventArgs.Empty);
             return r;
@@ -395,7 +395,7 @@ namespace AdbConnections
                             // The state checks stop once any device is found not Online.
                             if (bNoOfflineAdb)
                             {
-                                AndroidDeviceStatus adbStatus = AdbHelper.GetDeviceState(target);
+                                AndroidDeviceStatus adbStatus = AdbHelper.GetDeviceState(this, target);
                                 if (adbStatus != AndroidDeviceStatus.Online)
                                     bNoOfflineAdb = false;
                             }

@@ -8,6 +8,7 @@ using ZALRELIN.Common;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
 using ZALRELIN.Device.Connection;
+using App.Embedded;
 
 namespace AdbConnections
 {
@@ -384,7 +385,6 @@ namespace AdbConnections
 							return task.ExecuteTask(AdbHelper.GetExecuteTask(command, base.DeviceInfo.PSN, null, null));
 						}
 						break;
-					case DeviceWorkingMode.Fastboot:
 					case DeviceWorkingMode.Bootloader:
 						if (base.OnShutdowning(kind))
 						{
@@ -457,11 +457,11 @@ namespace AdbConnections
 			DeviceBaseInfo deviceInfo = USBDriverManager.FindDeviceInfoByModel(manufacturer, model);
 			if (deviceInfo == null)
 			{
-				deviceInfo = new DeviceBaseInfo(id, address, string.Empty, manufacturer, string.Empty, model, DeviceKind.Android, string.Empty, string.Empty, false);
+				deviceInfo = new DeviceBaseInfo(id, address, string.Empty, manufacturer, string.Empty, model, PlatformKind.Android, string.Empty, string.Empty, false);
 			}
 			else
 			{
-				deviceInfo = new DeviceBaseInfo(id, address, deviceInfo.Alias, deviceInfo.Manufacturer, deviceInfo.Brand, deviceInfo.Model, DeviceKind.Android, deviceInfo.SmallIcon, deviceInfo.LargeIcon, deviceInfo.IsUnknown);
+				deviceInfo = new DeviceBaseInfo(id, address, deviceInfo.Alias, deviceInfo.Manufacturer, deviceInfo.Brand, deviceInfo.Model, PlatformKind.Android, deviceInfo.SmallIcon, deviceInfo.LargeIcon, deviceInfo.IsUnknown);
 			}
 			deviceInfo.Address = address;
 			return deviceInfo;

@@ -3,7 +3,6 @@ using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
 using ZALRELIN.Device.Connection;
 using ZALRELIN.Device.Interop;
-using ZALRELIN.Device.Utilities;
 
 namespace AdbConnections
 {

@@ -3,6 +3,7 @@ using System;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Connection;
+using App.Embedded;
 
 namespace AdbConnections
 {
@@ -19,7 +20,7 @@ namespace AdbConnections
 
         public string Id { get { return m_Id; } }
 
-        public DeviceKind OSPlatform { get { return DeviceKind.Android; } }
+        public PlatformKind OSPlatform { get { return PlatformKind.Android; } }
 
         /// <summary>
         /// Equality requires the same ID string, Android platform, and wireless ADB mode together.

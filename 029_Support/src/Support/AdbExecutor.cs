@@ -19,7 +19,7 @@ namespace Support
             {
                 string parameter = StringTable.GetString(317);
                 parameter += command;
-                result = AdbHelper.Execute(execution, parameter, deviceKey, ref output);
+                result = AdbHelper.Execute(execution, parameter, deviceKey, out output);
             }
             catch
             {

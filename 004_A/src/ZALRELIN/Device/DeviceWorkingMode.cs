@@ -28,6 +28,11 @@ namespace ZALRELIN.Device
         ///<summary>
         ///恢复（Restore）模式。
         ///</summary>
-        Restore=4
+        Restore=4,
+        ///<summary>
+        ///An Android phone's programming (download) mode: adb can restart it, but its connection cannot wait
+        ///for it to become ready.
+        ///</summary>
+        ProgramOS=5
     }
 }

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Xml;
 using ZALRELIN.Device.Android;
 using Support;
+using App.Sms;
 
 namespace ZALRELIN.Device.SEAndroid
 {
@@ -113,7 +114,7 @@ namespace ZALRELIN.Device.SEAndroid
                                 {
                                     try
                                     {
-                                        AdbExecutor.ExecuteAdbCommand(this, applications[i].PackageName, _device.DeviceInfo.DeviceKey, out response);
+                                        AdbExecutor.ExecuteAdbCommand(this, applications[i].PackageName, _device.DeviceInfo.PhysicalSerial, out response);
                                         applications[i].Delete();
                                         bool b = applications[i].Save(null, null).WaitDone();
                                         OnProgress((i + 1) * 100 / applications.Count);
@@ -139,12 +140,12 @@ namespace ZALRELIN.Device.SEAndroid
                             OnStepChanged(WipeStep.Music);
                             // This step also clears videos. 50 marks the point between the two
                             // clears.
-                            IAsyncTask tesk = _device.MusicManager.ClearAll(null, null);
+                            IAsyncTask tesk = ((AndroidMusicSync)_device.MusicManager).ClearAll(null, null);
                             succeed = tesk.WaitDone();
                             if (succeed)
                             {
                                 OnProgress(50);
-                                IAsyncTask video_task = _device.VideoManager.ClearAll(null, null);
+                                IAsyncTask video_task = ((VideoManager)_device.VideoManager).ClearAll(null, null);
                                 succeed = video_task.WaitDone();
                             }
                         }
@@ -160,7 +161,7 @@ namespace ZALRELIN.Device.SEAndroid
                         if (!_cancle)
                         {
                             this.OnStepChanged(WipeStep.Image);
-                            IAsyncTask task = _device.PhotoManager.ClearAll(null, null);
+                            IAsyncTask task = ((PhotoSyncManager)_device.PhotoManager).ClearAll(null, null);
                             succeed = task.WaitDone();
                         }
                         OnProgress(100);
@@ -184,7 +185,7 @@ namespace ZALRELIN.Device.SEAndroid
 
                                 // Starting the wipe only begins the process. Later status arrives
                                 // as session messages that the handler below watches.
-                                IAsyncTask task = _device.StorageInfos.StartWipe(null, null);
+                                IAsyncTask task = _device.StorageInfos.LoadAsync(null, null);
                                 succeed = task.WaitDone();
                                 bool completionReceived = false, rebootReceived = false, errorReceived = false;
 
@@ -195,7 +196,7 @@ namespace ZALRELIN.Device.SEAndroid
                                 string handlerKey = StringTable.GetString(1);
                                 // Each message sets at most one flag, checked in order:
                                 // completion, then reboot, then error.
-                                _device.Session.SessionImplementation.AddHandler(handlerKey,
+                                _device.Session.PacketDispatcher2.AddHandler(handlerKey,
                                     delegate(object sender, XmlElement xmlElement)
                                         {
                                             if (xmlElement.InnerText.Contains(StringTable.GetString(464)))
@@ -222,7 +223,7 @@ namespace ZALRELIN.Device.SEAndroid
                                     {
                                         // On cancel the device is told through PostState.
                                         // cancelled also stops phase two from starting.
-                                        asyncTask = _device.StorageInfos.PostState(null, null);
+                                        asyncTask = _device.StorageInfos.LoadBackgroundAsync(null, null);
                                         succeed = asyncTask.WaitDone();
                                         cancelled = true;
                                         break;
@@ -254,7 +255,7 @@ namespace ZALRELIN.Device.SEAndroid
                                     {
                                         if (_cancle)
                                         {
-                                            asyncTask = _device.StorageInfos.PostState(null, null);
+                                            asyncTask = _device.StorageInfos.LoadBackgroundAsync(null, null);
                                             succeed = asyncTask.WaitDone();
                                             cancelled = true;
                                             break;
@@ -267,7 +268,7 @@ namespace ZALRELIN.Device.SEAndroid
                                             // only consecutive Clean results count toward the
                                             // limit.
                                             errorCount = (_device.StorageInfos.SyncState != SyncState.Clean) ? 0 : errorCount + 1;
-                                            _device.StorageInfos.UpdateValues();
+                                            // Load's reply has already set the values read below.
                                             long total = (_device.StorageInfos.ExternalCard.Total + _device.StorageInfos.Card.Total + _device.StorageInfos.Memory.Total);
                                             long havaleSpace = (_device.StorageInfos.ExternalCard.Available + _device.StorageInfos.Card.Available + _device.StorageInfos.Memory.Available);
                                             // Used space is mapped onto 5..100. Example: total 100
@@ -311,13 +312,13 @@ namespace ZALRELIN.Device.SEAndroid
                                 OnStepChanged(WipeStep.Recover);
                                 // Results of the individual clears are not checked. Only the
                                 // factory reset below decides succeed.
-                                bool t = _device.SmsManager.ClearAll(null, null).WaitDone();
+                                bool t = ((SmsManager)_device.SmsManager).ClearAll(null, null).WaitDone();
                                 OnProgress(20);
                                 bool b = _device.ContactManager.ClearAll(null, null).WaitDone();
                                 OnProgress(40);
-                                bool bb = _device.CallManager.ClearAll(null, null).WaitDone();
+                                bool bb = ((CallManagerAdapter)_device.CallManager).ClearAll(null, null).WaitDone();
                                 OnProgress(60);
-                                bool bbb = _device.CalendarManager.ClearAll(null, null).WaitDone();
+                                bool bbb = ((AndroidCalendarSync)_device.CalendarManager).ClearAll(null, null).WaitDone();
                                 OnProgress(80);
                                 #endregion
 
@@ -327,9 +328,9 @@ namespace ZALRELIN.Device.SEAndroid
                                     String strResult = String.Empty;
                                     // The three commands run in order. A failure in one skips the
                                     // remaining ones, and the exception is only traced.
-                                    AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(58), _device.DeviceInfo.DeviceKey, out strResult);
-                                    bool tt = AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(121), _device.DeviceInfo.DeviceKey, out strResult);
-                                    bool ttt = AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(182), _device.DeviceInfo.DeviceKey, out strResult);
+                                    AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(58), _device.DeviceInfo.PhysicalSerial, out strResult);
+                                    bool tt = AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(121), _device.DeviceInfo.PhysicalSerial, out strResult);
+                                    bool ttt = AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(182), _device.DeviceInfo.PhysicalSerial, out strResult);
                                 }
                                 catch (Exception e)
                                 {
