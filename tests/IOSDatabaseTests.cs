@@ -154,12 +154,14 @@ namespace MobileTrans.Tests
         {
             public ICalendar Add() { return null; }
             public ICalendar Find(int id) { return this.FirstOrDefault(c => c.Id == id); }
+            public void RejectChanges() { }
         }
 
         class EvList : SyncList<ICalendarEvent>, ICalendarEventList
         {
             public ICalendarEvent Add() { return null; }
             public ICalendarEvent Find(int id) { return this.FirstOrDefault(e => e.Id == id); }
+            public void RejectChanges() { }
         }
 
         internal static readonly string[] CalendarSchema =

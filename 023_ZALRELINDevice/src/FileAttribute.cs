@@ -17,6 +17,8 @@ namespace ZALRELIN.Device
         Execute = 8,
         Full = 15,
         Hidden = 16,
-        Directory = 32
+        Directory = 32,
+        System = 64,
+        Archive = 128,
     }
 }

@@ -66,6 +66,11 @@ namespace ZALRELIN.Device
         RingTone = 1L << 38,
         Podcast = 1L << 39,
         Others = 1L << 40,
+        // The iPod's media items and folders (020) carry these.
+        Hidden = 1L << 41,
+        CanRead = 1L << 42,
+        /// <summary>The item's thumbnail was changed and is not saved yet.</summary>
+        ThumbnailChanged = 1L << 43,
     }    
 
     public partial interface IMedia : IFileMedia, IBaseMedia, IDataItem, IMobileItemSync

@@ -58,6 +58,10 @@ namespace ZALRELIN.Device
 
         // The Android device (010) uses these.
         Order,
+        /// <summary>The list was emptied or reset.</summary>
+        Clear,
+        /// <summary>The list was filled from the device.</summary>
+        Initialized,
     }
 
     public delegate void DataItemChangeEventHandler(object sender, DataItemChangeEventArgs e);
