@@ -31,8 +31,10 @@ namespace MobileTrans
 			CocoaBag.InitializeURLCoder (new URLCoder ());
 			TimeZoneConvert.InitializeConverter (new TimeZoneConverter ());
 			transUI = TransfaceBinding.Create ();
-			// With 024: a MainController, given transUI through InitializeComponent, and handed to the TransfaceHandler.
-			transUI.Delegate = new TransfaceHandler ();
+			// The program's controller drives the window layer and answers its callbacks through the TransfaceHandler.
+			var controller = new MainController ();
+			controller.InitializeComponent (transUI);
+			transUI.Delegate = new TransfaceHandler (controller);
 			transUI.CollectDelegate = new TransfaceDataCollectHandler ();
 			transUI.ConnectWindow.MakeKeyAndOrderFront (this);
 		}
