@@ -14,7 +14,8 @@ namespace MobileTrans.Tests
             var output = new StringWriter();
             var input = Console.In;
             var printed = Console.Out;
-            Console.SetIn(new StringReader("changeWorkMode: kTransMode_Backup\n"));
+            // The page is left again, so the program's controller stops following the phones that later tests connect.
+            Console.SetIn(new StringReader("changeWorkMode: kTransMode_Backup\nexitTranferPage\n"));
             Console.SetOut(output);
             try
             {
