@@ -9,16 +9,6 @@ using ZALRELIN.Device;
 
 namespace MobileTrans.Tests
 {
-    /// <summary>
-    /// The data folder these tests point elsewhere is the whole program's (the start's settings, the
-    /// backups' folder), so they run while no other test does.
-    /// </summary>
-    [CollectionDefinition("Data folder", DisableParallelization = true)]
-    public class DataFolderCollection
-    {
-    }
-
-    [Collection("Data folder")]
     public class LogCollectorTests
     {
         class DataFolder : BaseConfig

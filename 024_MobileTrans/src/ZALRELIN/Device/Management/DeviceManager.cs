@@ -15,8 +15,8 @@ namespace ZALRELIN.Device.Management
     /// <summary>
     /// The phones this computer reaches. It listens to USB arrival (015's DeviceNotifier, on the Mac) and
     /// makes each phone's device object through the connection of its platform (DeviceManager.Android.cs,
-    /// DeviceManager.IOS.cs, DeviceManager.Windows.cs, each joining with its parts). A phone that no
-    /// connection serves is listed in ConnectionHub.UnsupportDevices.
+    /// DeviceManager.IOS.cs). A phone that no connection serves (a classic BlackBerry; a Windows Phone,
+    /// whose device 033 makes from a OneDrive token alone) is listed in ConnectionHub.UnsupportDevices.
     /// </summary>
     public static partial class DeviceManager
     {
