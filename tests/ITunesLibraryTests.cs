@@ -12,7 +12,7 @@ namespace MobileTrans.Tests
         // An empty library in the .itl layout: a big-endian outer container whose header carries
         // the version, and whose one child is the deflated, AES-encrypted payload of four sections
         // (tracks, playlists, albums, artists), each holding only its item counter.
-        static byte[] EmptyLibrary(Endian payloadEndian)
+        internal static byte[] EmptyLibrary(Endian payloadEndian)
         {
             var payload = new MemoryStream();
             using (var writer = new EndianAwareBinaryWriter(payload, payloadEndian))

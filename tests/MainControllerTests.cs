@@ -7,7 +7,9 @@ using System.Reflection;
 using System.Threading;
 using App.Embedded;
 using Xunit;
+using ZALRELIN.Configuration;
 using ZALRELIN.Device;
+using ZALRELIN.Device.Android;
 using ZALRELIN.Device.Connection;
 using ZALRELIN.Device.Management;
 
@@ -21,7 +23,7 @@ namespace MobileTrans.Tests
     public class MainControllerTests
     {
         /// <summary>A phone's USB connection: it connects at once, or when HoldFirst waits in its first connect until cancelled.</summary>
-        class PhoneConnection : VirtualDeviceConnection
+        internal class PhoneConnection : VirtualDeviceConnection
         {
             public bool HoldFirst;
             public readonly List<DeviceShutdownKind> Shutdowns = new List<DeviceShutdownKind>();
@@ -55,10 +57,12 @@ namespace MobileTrans.Tests
             }
         }
 
-        class Phone : IMobileDevice
+        /// <summary>A phone; with Contents, it holds that device's call log and messages.</summary>
+        internal class Phone : IMobileDevice
         {
             readonly PhoneConnection connection;
-            readonly IDeviceInfo info;
+            readonly DeviceInfo info;
+            public IMobileDevice Contents;
 
             public Phone(string id, PlatformKind platform)
             {
@@ -68,8 +72,9 @@ namespace MobileTrans.Tests
 
             public PhoneConnection PhoneConnection { get { return connection; } }
             public IDeviceConnection Connection { get { return connection; } }
-            public IDeviceInfo DeviceInfo { get { return info; } }
-            public DeviceCapacitabilities Capacitabilities { get { return default(DeviceCapacitabilities); } }
+            public DeviceInfo DeviceInfo { get { return info; } }
+            IDeviceInfo IMobileDevice.DeviceInfo { get { return info; } }
+            public DeviceCapacitabilities Capacitabilities { get { return Contents == null ? default(DeviceCapacitabilities) : DeviceCapacitabilities.CallLog | DeviceCapacitabilities.Sms; } }
             public IDaemonManager DaemonManager { get { return null; } }
             public Bitmap GetScreenshot() { return null; }
             public IDeviceSettings Settings { get { return null; } }
@@ -78,13 +83,13 @@ namespace MobileTrans.Tests
             public IStorageSpaceInfos StorageInfos { get { return null; } }
             public IFileManager FileManager { get { return null; } }
             public IContactManager ContactManager { get { return null; } }
-            public ISmsManager SmsManager { get { return null; } }
+            public ISmsManager SmsManager { get { return Contents == null ? null : Contents.SmsManager; } }
             public IPhotoManager PhotoManager { get { return null; } }
             public IMusicManager MusicManager { get { return null; } }
             public IVideoManager VideoManager { get { return null; } }
             public IAppManager AppManager { get { return null; } }
             public IMediaLibManager MediaManager { get { return null; } }
-            public ICallManager CallManager { get { return null; } }
+            public ICallManager CallManager { get { return Contents == null ? null : Contents.CallManager; } }
             public ICalendarManager CalendarManager { get { return null; } }
             public void Dispose() { }
         }
@@ -123,16 +128,16 @@ namespace MobileTrans.Tests
         }
 
         /// <summary>Runs the program with the phones connected and the commands typed; what it printed.</summary>
-        static string Run(Phone[] phones, params string[] commands)
+        internal static string Run(IMobileDevice[] phones, params string[] commands)
         {
             var output = new StringWriter();
             TextWriter synchronized = TextWriter.Synchronized(output);
             System.Func<string> printed = () => { lock (synchronized) { return output.ToString(); } };
             var input = Console.In;
             var console = Console.Out;
-            foreach (Phone phone in phones)
+            for (int i = 0; i < phones.Length; i++)
             {
-                Usb("Insert", phone.Connection.DeviceInfo.Id, phone);
+                Usb("Insert", "usb" + i, phones[i]);
             }
             Console.SetIn(new Script(printed, commands.Concat(new[] { "exitTranferPage" }).ToArray()));
             Console.SetOut(synchronized);
@@ -144,9 +149,9 @@ namespace MobileTrans.Tests
             {
                 Console.SetIn(input);
                 Console.SetOut(console);
-                foreach (Phone phone in phones)
+                for (int i = 0; i < phones.Length; i++)
                 {
-                    Usb("Remove", phone.Connection.DeviceInfo.Id);
+                    Usb("Remove", "usb" + i);
                 }
             }
             return printed();
@@ -232,6 +237,40 @@ namespace MobileTrans.Tests
 
             Assert.Equal(DeviceShutdownKind.Reboot, Assert.Single(phones[0].PhoneConnection.Shutdowns));
             Assert.Equal(DeviceShutdownKind.Reboot, Assert.Single(phones[1].PhoneConnection.Shutdowns));
+        }
+
+        [Fact]
+        public void APhoneAdbReachesOverTheNetworkIsShownInTheDestinationSlot()
+        {
+            if (BaseConfig.Instance == null)
+            {
+                new BaseConfig(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "config.ini"));
+            }
+            BaseConfig.Instance.Drivers.WriteValue("ADBPath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "adb.exe"));
+            string phone = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(phone);
+            File.WriteAllLines(Path.Combine(phone, "device.prop"), new[] { "ro.serialno=192.168.7.20:5555", "ro.product.model=Stand-in One" });
+            Environment.SetEnvironmentVariable("ADB_STANDIN_PHONE", phone);
+            try
+            {
+                string printed = Run(new Phone[0], "changeWorkMode: kTransMode_Phone", "wait mobile:didChangeState: 1 2");
+
+                // adb's phone is an Android phone over adb's network connection; it fills the destination slot
+                // (1), which connects it (1) until its connect stops at 009's hidden strings (2).
+                IMobileDevice device = Assert.Single(DeviceManager.Devices);
+                Assert.IsType<AndroidDevice>(device);
+                Assert.Equal("192.168.7.20:5555", device.Connection.DeviceInfo.Id);
+                Assert.Contains("mobileDidChangeConnectCount: 1", printed);
+                Assert.Contains("mobile:didChangeState: 1 1", printed);
+                Assert.Contains("mobile:didChangeState: 1 2", printed);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ADB_STANDIN_PHONE", null);
+                Directory.Delete(phone, true);
+            }
+            // Once adb no longer lists it, the phone leaves.
+            Assert.Empty(DeviceManager.Devices);
         }
     }
 }

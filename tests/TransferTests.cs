@@ -128,7 +128,7 @@ namespace MobileTrans.Tests
         }
 
         /// <summary>A classic BlackBerry backup with two calls and one message, read as the statistics read them.</summary>
-        private IMobileDevice BlackBerrySource()
+        internal static IMobileDevice BlackBerrySource(string directory)
         {
             var ipd = new BB.Ipd("Phone Call Logs", "SMS Messages");
             ipd.Record("Phone Call Logs", BB.Field(0x03, BitConverter.GetBytes(95)), BB.Field(0x0c, BB.Text("+15550001111")));
@@ -143,7 +143,7 @@ namespace MobileTrans.Tests
         /// <summary>A transfer as MainController's copy button starts it; answers StartTransfer's result.</summary>
         private int Transfer(Output output, TransferParam param, int contactLimit, TransMode mode, Action<TransferController, string> watch = null)
         {
-            IMobileDevice source = BlackBerrySource();
+            IMobileDevice source = BlackBerrySource(directory);
             IMobileDevice dest = BackupFileManager.CreateDevice("Test Phone");
             Transface ui = Window();
             TransferController controller = new TransferController(dest, source, param, contactLimit, ui);
@@ -226,7 +226,7 @@ namespace MobileTrans.Tests
         [Fact]
         public void ContentsTheSourceDoesNotHandleAreShownUnsupportedAndNothingCanBeCopied()
         {
-            IMobileDevice source = BlackBerrySource();
+            IMobileDevice source = BlackBerrySource(directory);
             IMobileDevice dest = BackupFileManager.CreateDevice("Test Phone");
             var output = new Output();
             var items = new TransferItemController();

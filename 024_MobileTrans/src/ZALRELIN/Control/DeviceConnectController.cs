@@ -153,7 +153,7 @@ namespace ZALRELIN.Control
         {
             if (device != null && (state == MobileState.kMobileState_ConnectSucceed || state == MobileState.kMobileState_WinPhone))
             {
-                transUI.ChangeMobileName(Slot, device.DeviceInfo.DisplayName);
+                transUI.ChangeMobileName(Slot, device.DeviceInfo.DisplayName ?? string.Empty);
             }
             ShowState(state);
         }
@@ -230,7 +230,7 @@ namespace ZALRELIN.Control
             }
             bool winphone = target.DeviceInfo.OSPlatform == PlatformKind.Windows;
             currentPage = winphone ? ConnectionPageType.winphone : ConnectionPageType.Info;
-            transUI.ChangeMobileName(Slot, target.DeviceInfo.DisplayName);
+            transUI.ChangeMobileName(Slot, target.DeviceInfo.DisplayName ?? string.Empty);
             ShowState(winphone ? MobileState.kMobileState_WinPhone : MobileState.kMobileState_ConnectSucceed);
             Raise(DeviceLoaded);
         }

@@ -1,16 +1,53 @@
+using System.Collections.Generic;
 using AdbConnections;
 using ZALRELIN.Device.Android;
+using ZALRELIN.Device.Connection;
 
 namespace ZALRELIN.Device.Management
 {
     public static partial class DeviceManager
     {
+        // The phones adb reaches over the network, by their "host:port" serials.
+        static readonly HashSet<string> networkSerials = new HashSet<string>();
+
         /// <summary>
         /// An Android phone: 010's AndroidDevice over adb through 009's USB connection.
         /// </summary>
         static partial void CreateAndroidDevice(USBDeviceBaseInfo info, ref IMobileDevice device)
         {
             device = new AndroidDevice(new AdbUsbConnection(info));
+        }
+
+        /// <summary>
+        /// The phones adb lists over the network (009's AdbWirelessConnections): a new one is an AndroidDevice
+        /// over its connection, under its serial; one that adb no longer lists leaves.
+        /// </summary>
+        static partial void ListNetworkDevices()
+        {
+            var found = new List<IWirelessConnectionInfo>();
+            AdbWirelessConnections.AddWirelessDevices(null, found);
+            var added = new List<IWirelessConnectionInfo>();
+            var gone = new List<string>();
+            lock (syncRoot)
+            {
+                gone.AddRange(networkSerials);
+                foreach (IWirelessConnectionInfo info in found)
+                {
+                    if (!gone.Remove(info.Id) && networkSerials.Add(info.Id))
+                    {
+                        added.Add(info);
+                    }
+                }
+                networkSerials.ExceptWith(gone);
+            }
+            foreach (IWirelessConnectionInfo info in added)
+            {
+                Insert(info.Id, new AndroidDevice((IAndroidDeviceConnection)info.CreateConnection()));
+            }
+            foreach (string serial in gone)
+            {
+                Remove(serial);
+            }
         }
     }
 }

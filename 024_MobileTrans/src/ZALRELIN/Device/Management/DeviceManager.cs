@@ -15,8 +15,10 @@ namespace ZALRELIN.Device.Management
     /// <summary>
     /// The phones this computer reaches. It listens to USB arrival (015's DeviceNotifier, on the Mac) and
     /// makes each phone's device object through the connection of its platform (DeviceManager.Android.cs,
-    /// DeviceManager.IOS.cs). A phone that no connection serves (a classic BlackBerry; a Windows Phone,
-    /// whose device 033 makes from a OneDrive token alone) is listed in ConnectionHub.UnsupportDevices.
+    /// DeviceManager.IOS.cs); the phones adb reaches over the network, which no arrival announces, are
+    /// listed again whenever the phones are asked for. A phone that no connection serves (a classic
+    /// BlackBerry; a Windows Phone, whose device 033 makes from a OneDrive token alone) is listed in
+    /// ConnectionHub.UnsupportDevices.
     /// </summary>
     public static partial class DeviceManager
     {
@@ -35,12 +37,14 @@ namespace ZALRELIN.Device.Management
         public static event USBDeviceEventHandler UnsupportDeviceRemoved;
 
         /// <summary>
-        /// The phones connected now, as a copy: arrivals and removals come on other threads.
+        /// The phones connected now, as a copy: arrivals and removals come on other threads. adb's network
+        /// phones are listed again first.
         /// </summary>
         public static List<IMobileDevice> Devices
         {
             get
             {
+                ListNetworkDevices();
                 lock (syncRoot)
                 {
                     return new List<IMobileDevice>(devices);
@@ -152,6 +156,8 @@ namespace ZALRELIN.Device.Management
         }
 
         static partial void CreateAndroidDevice(USBDeviceBaseInfo info, ref IMobileDevice device);
+
+        static partial void ListNetworkDevices();
 
         static partial void CreateIOSDevice(USBDeviceBaseInfo info, ref IMobileDevice device);
 
