@@ -196,8 +196,8 @@ namespace ZALRELIN.Device
         Transaction = 0x8,
         Batch = Transaction,
 
-        /// <summary>Items are written one by one inside a batch.</summary>
-        ItemAsBatch = 0x10,
+        /// <summary>The write-mode bits: masked with this, a list's methods say whether it is saved whole or item by item.</summary>
+        ItemAsBatch = ListSave | ItemSave,
 
         Sync = Load | ListSave,
         AllSync = Sync, PullPush = Sync, ReadAndWrite = Sync, RWSync = Sync, ListSync = Sync, TwoWay = Sync,
