@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Security;
 
 namespace Syromex.COM
@@ -20,6 +21,19 @@ namespace Syromex.COM
         public const int CLASS_E_NOAGGREGATION = unchecked((int)0x80040110);
         public const int E_NOINTERFACE = unchecked((int)0x80004002);
         public const int E_CANCELLED = unchecked((int)0x800704C7);
+        public const int CLSCTX_LOCAL_SERVER = 4;
+        public const int REGCLS_MULTIPLEUSE = 1;
+        #endregion
+
+        #region Native Methods
+        /// <summary>
+        /// Offers a class factory in COM's class table; the cookie is what CoRevokeClassObject takes back.
+        /// </summary>
+        [DllImport("ole32.dll", ExactSpelling = true)]
+        public static extern int CoRegisterClassObject(ref Guid rclsid, [MarshalAs(UnmanagedType.IUnknown)] object pUnk, int dwClsContext, int flags, out int lpdwRegister);
+
+        [DllImport("ole32.dll", ExactSpelling = true)]
+        public static extern int CoRevokeClassObject(int dwRegister);
         #endregion
 
         #region Interface Definition

@@ -721,12 +721,15 @@ namespace Syromex.COM
         {
             if (this.classObjectCookie != -1)
             {
+                COMNative.CoRevokeClassObject(this.classObjectCookie);
                 this.classObjectCookie = -1;
             }
         }
 
         public void RegisterClassObject() 
         {
+            // A local server's factory, offered to every client until it is revoked.
+            Marshal.ThrowExceptionForHR(COMNative.CoRegisterClassObject(ref this.classId, this, COMNative.CLSCTX_LOCAL_SERVER, COMNative.REGCLS_MULTIPLEUSE, out this.classObjectCookie));
         }
 
         public int LockServer(bool flock) 
