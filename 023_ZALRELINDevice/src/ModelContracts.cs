@@ -37,4 +37,11 @@ namespace ZALRELIN.Device
     public interface IContactAddressPropertyList : INamedPropertyList<IAddressProperty>
     {
     }
+
+    /// <summary>
+    /// The base of IStorageItem; no member of it is called anywhere.
+    /// </summary>
+    public interface IPropertyCustomModify
+    {
+    }
 }

@@ -98,12 +98,12 @@ namespace Embedded
         }
         public static string CombineUnixPath(string basePath, string relativePath)
         {
-            return System.IO.PathUtils.UnixCombine(basePath, relativePath);
+            return PathUtils.UnixCombine(basePath, relativePath);
         }
 
         public static void DeleteFileSafely(string filePath)
         {
-            FileUtils.SafeDeleteFile(filePath, true);
+            FileUtils.SafeDeleteFile(filePath);
         }
     }
 }

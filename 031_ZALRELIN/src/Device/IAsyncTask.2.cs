@@ -61,4 +61,23 @@ namespace ZALRELIN.Device
         /// <returns><see cref="IAsyncTaskCompletedEventArgs"/> 의 결과 개체</returns>
         IAsyncTaskCompletedEventArgs WaitResult(int millisecondsTimeout);
     }
+
+  public static class IAsyncTaskHelper {
+    /// <summary>
+    /// Blocks for up to millisecondsTimeout through WaitResult and returns the Result of its
+    /// completion arguments.
+    /// </summary>
+    public static object WaitResultValue(this IAsyncTask This, int millisecondsTimeout) {
+      IAsyncTaskCompletedEventArgs res = This.WaitResult(millisecondsTimeout);
+      return res.Result;
+    }
+
+    /// <summary>
+    /// Same wait, but returns the error code from the completion arguments.
+    /// </summary>
+    public static int WaitResultErrorCode(this IAsyncTask This, int millisecondsTimeout) {
+      IAsyncTaskCompletedEventArgs res = This.WaitResult(millisecondsTimeout);
+      return res.ErrorCode;
+    }
+  }
 }

@@ -50,25 +50,6 @@ namespace ZALRELIN.Device {
 
 
 
-  public static class IAsyncTaskHelper {
-    /// <summary>
-    /// Blocks for up to millisecondsTimeout through WaitResult and returns the Result of its
-    /// completion arguments.
-    /// </summary>
-    public static object WaitResultValue(this IAsyncTask This, int millisecondsTimeout) {
-      IAsyncTaskCompletedEventArgs res = This.WaitResult(millisecondsTimeout);
-      return res.Result;
-    }
-
-    /// <summary>
-    /// Same wait, but returns the error code from the completion arguments.
-    /// </summary>
-    public static int WaitResultErrorCode(this IAsyncTask This, int millisecondsTimeout) {
-      IAsyncTaskCompletedEventArgs res = This.WaitResult(millisecondsTimeout);
-      return res.ErrorCode;
-    }
-  }
-
   /// <summary>
   /// Implemented by tasks that report output line by line. HandledOutput tells callers whether any
   /// handler was ever attached.

@@ -6,7 +6,6 @@ namespace ZALRELIN.DriverInstall
 
     [ComImport]
     [Guid("45DAF66A-C1D7-42B0-9671-CCE17CE57186")]
-    [CoClass(typeof(MGDriverInstService))]
     [InterfaceType(ComInterfaceType.InterfaceIsDual)]
     public interface IMGDriverInstService
     {
