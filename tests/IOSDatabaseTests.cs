@@ -228,5 +228,45 @@ namespace MobileTrans.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void ACountLimitedRepeatWithNoStoredEndReadsAndSavesItsEstimatedEnd()
+        {
+            double start = Unix(Noon) - Offset2001;
+            string source = MakeDb(CalendarSchema.Concat(new[]
+            {
+                "INSERT INTO Calendar (store_id, title, supported_entity_types) VALUES (1, 'Home', 4)",
+                "INSERT INTO CalendarItem (summary, start_date, end_date, calendar_id) VALUES ('Run', " + start + ", " + (start + 3600) + ", 1)",
+                "INSERT INTO Recurrence (frequency, interval, count, end_date, owner_id) VALUES (1, 1, 5, NULL, 1)",
+            }).ToArray());
+            string target = MakeDb(CalendarSchema);
+            try
+            {
+                var calendars = new CalList();
+                var events = new EvList();
+                using (ICalendarDB db = new CalendarDB(new Version(9, 0), source))
+                {
+                    calendars.Add(new Cal { Record = db.GetCalendarList().Single() });
+                    events.Add(new Ev { Record = db.GetCalendarEventList().Single() });
+                }
+                Assert.Equal(Noon.AddDays(4), events[0].RepeatUntilTime.ToUniversalTime());
+
+                using (ICalendarDB db = new CalendarDB(new Version(9, 0), target))
+                    Assert.True(db.SaveCalendar(calendars, events));
+                using (var check = new SQLiteConnection("Data Source=" + target))
+                using (var until = new SQLiteCommand("SELECT end_date FROM Recurrence", check))
+                using (var count = new SQLiteCommand("SELECT COUNT(*) FROM OccurrenceCache", check))
+                {
+                    check.Open();
+                    Assert.Equal(start + 4 * 86400, until.ExecuteScalar());
+                    Assert.Equal(5L, count.ExecuteScalar());
+                }
+            }
+            finally
+            {
+                File.Delete(source);
+                File.Delete(target);
+            }
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace MobileTrans.Tests
 {
     /// <summary>
     /// Issue 16's jobs from the program's start with typed commands. Restoring to a phone stops before its
-    /// transfer here: the restore sources that run offer nothing to copy (README).
+    /// transfer here: the test phones take nothing that the restore sources that run offer (README).
     /// </summary>
     [Collection("Console")]
     public class RestoreJobTests : IDisposable
@@ -156,13 +156,15 @@ namespace MobileTrans.Tests
 
                 string printed = MainControllerTests.Run(new IMobileDevice[0], "changeWorkMode: kTransMode_Restore",
                     "changeRestoreMode: kRestoreMode_FromiTunesMusic", "wait Road", "changeiTunesMusicSelects: ,", "changeiTunesMusicSelects: 1",
-                    "wait setiTunesMusicSelectSize: \"4.1 KB\"");
+                    "wait setiTunesMusicSelectSize: \"4.1 KB\"", "wait content:didChangeItemCount: 32 1");
 
                 Assert.Contains("{\"ID\" = \"1\"; \"DisplayName\" = \"Road\"; \"Count\" = \"1\"; \"Size\" = \"4096\"}", printed);
                 int none = printed.IndexOf("changeiTunesMusicSelects: ()", StringComparison.Ordinal);
                 int road1 = printed.IndexOf("changeiTunesMusicSelects: (\"1\")", StringComparison.Ordinal);
                 Assert.Contains("setiTunesMusicSelectSize: \"0 B\"", printed.Substring(none, road1 - none));
                 Assert.Contains("setiTunesMusicSelectSize: \"4.1 KB\"", printed.Substring(road1));
+                // The library offers music (32): the chosen playlist's one song is counted.
+                Assert.Contains("content:didChangeItemCount: 32 1", printed.Substring(road1));
             }
             finally
             {

@@ -2,6 +2,7 @@ namespace System
 {
     /// <summary>
     /// Conversions between dates and the seconds counted from the Unix (1970) and Apple (2001) epochs, in UTC.
+    /// A stored 0 from 2001 is no date (DateTime.MinValue), and MinValue is stored as 0.
     /// </summary>
     public static class DateTimeUtils
     {
@@ -10,12 +11,12 @@ namespace System
 
         public static double ToEpoch2001(this DateTime time)
         {
-            return (time.ToUniversalTime() - Epoch2001).TotalSeconds;
+            return time == DateTime.MinValue ? 0 : (time.ToUniversalTime() - Epoch2001).TotalSeconds;
         }
 
         public static DateTime DateTimeFrom2001(this double seconds)
         {
-            return Epoch2001.AddSeconds(seconds).ToLocalTime();
+            return seconds == 0 ? DateTime.MinValue : Epoch2001.AddSeconds(seconds).ToLocalTime();
         }
 
         public static DateTime DateTimeFrom1970(this double seconds)

@@ -139,7 +139,7 @@ namespace App.Contacts
             {
                 // Full access and normal backups expose different capability sets; the two sets
                 // share no flags.
-                return this.IsFullAccess ? (DeviceCapacitabilities.Contact | DeviceCapacitabilities.Calendar) : (DeviceCapacitabilities.Photo | DeviceCapacitabilities.SyncAfterConvert | DeviceCapacitabilities.StorageInfos | DeviceCapacitabilities.FileManagable | DeviceCapacitabilities.Video);
+                return this.IsFullAccess ? (DeviceCapacitabilities.Contact | DeviceCapacitabilities.Calendar | DeviceCapacitabilities.Music) : (DeviceCapacitabilities.Photo | DeviceCapacitabilities.SyncAfterConvert | DeviceCapacitabilities.StorageInfos | DeviceCapacitabilities.FileManagable | DeviceCapacitabilities.Video);
             }
         }
 
