@@ -408,7 +408,57 @@ namespace App.Backup.Internal {
               }
 
               if (messageItems.Count > 0) {
-                AddMessageThreads(messageItems, lstData);
+                Dictionary<long, MsgThreadRecord> msgThreadHash = new Dictionary<long, MsgThreadRecord>();
+
+                Dictionary<MsgThreadRecord, List<MsgItemRecord>> lstsms = new Dictionary<MsgThreadRecord, List<MsgItemRecord>>();
+
+                foreach (MessageItemHolder message in messageItems) {
+                  if (msgThreadHash.ContainsKey(message.SessionId)) {
+                    lstsms[msgThreadHash[message.SessionId]].Add(message.Message);
+                  }
+                  else {
+                    MsgThreadRecord msgThreadRecord = new MsgThreadRecord();
+                    msgThreadHash.Add(message.SessionId, msgThreadRecord);
+                    lstsms.Add(msgThreadRecord, new List<MsgItemRecord>() { message.Message });
+                  }
+
+                }
+
+                int id = 1;
+                try {
+                  foreach (KeyValuePair<MsgThreadRecord, List<MsgItemRecord>> thread in lstsms) {
+                    List<string> lstNumber = new List<string>();
+                    List<MsgItemRecord> lstMsgItem = new List<MsgItemRecord>();
+                    foreach (MsgItemRecord record in thread.Value) {
+                      if (!string.IsNullOrEmpty(record.Number)) {
+                        string[] numbers = record.Number.Split(',');
+                        foreach (string number in numbers) {
+                          if (!lstNumber.Contains(number)) {
+                            lstNumber.Add(number);
+                          }
+                          lstMsgItem.Add(CopyMsgItemRecord(record, number));
+                        }
+                      }
+                      else {
+                        string defaultnumber = " ";
+                        lstNumber.Add(defaultnumber);
+                        lstMsgItem.Add(CopyMsgItemRecord(record, defaultnumber));
+                      }
+                    }
+
+                    thread.Key.MessageCount = thread.Value.Count;
+                    thread.Key.Numbers = lstNumber.ToArray();
+                    thread.Key.Id = id++;
+                    thread.Key.Items = lstMsgItem.ToArray();
+                    thread.Key.AllRead = true;
+                    thread.Key.UnReadCount = 0;
+
+                    lstData.Add(thread.Key as T);
+                  }
+                }
+                catch (Exception e) {
+                  Trace.WriteLine(e);
+                }
               }
             }
 
@@ -436,63 +486,6 @@ namespace App.Backup.Internal {
       
       Trace.WriteLine("finish read data from backup");
       return lstData.ToArray();
-    }
-
-    /// <summary>
-    /// Groups the messages read into conversation threads, one a session, and adds the threads to the result.
-    /// </summary>
-    private void AddMessageThreads<T>(IList<MessageItemHolder> messageItems, List<T> lstData) where T : class {
-      Dictionary<long, MsgThreadRecord> msgThreadHash = new Dictionary<long, MsgThreadRecord>();
-
-      Dictionary<MsgThreadRecord, List<MsgItemRecord>> lstsms = new Dictionary<MsgThreadRecord, List<MsgItemRecord>>();
-
-      foreach (MessageItemHolder message in messageItems) {
-        if (msgThreadHash.ContainsKey(message.SessionId)) {
-          lstsms[msgThreadHash[message.SessionId]].Add(message.Message);
-        }
-        else {
-          MsgThreadRecord msgThreadRecord = new MsgThreadRecord();
-          msgThreadHash.Add(message.SessionId, msgThreadRecord);
-          lstsms.Add(msgThreadRecord, new List<MsgItemRecord>() { message.Message });
-        }
-
-      }
-
-      int id = 1;
-      try {
-        foreach (KeyValuePair<MsgThreadRecord, List<MsgItemRecord>> thread in lstsms) {
-          List<string> lstNumber = new List<string>();
-          List<MsgItemRecord> lstMsgItem = new List<MsgItemRecord>();
-          foreach (MsgItemRecord record in thread.Value) {
-            if (!string.IsNullOrEmpty(record.Number)) {
-              string[] numbers = record.Number.Split(',');
-              foreach (string number in numbers) {
-                if (!lstNumber.Contains(number)) {
-                  lstNumber.Add(number);
-                }
-                lstMsgItem.Add(CopyMsgItemRecord(record, number));
-              }
-            }
-            else {
-              string defaultnumber = " ";
-              lstNumber.Add(defaultnumber);
-              lstMsgItem.Add(CopyMsgItemRecord(record, defaultnumber));
-            }
-          }
-
-          thread.Key.MessageCount = thread.Value.Count;
-          thread.Key.Numbers = lstNumber.ToArray();
-          thread.Key.Id = id++;
-          thread.Key.Items = lstMsgItem.ToArray();
-          thread.Key.AllRead = true;
-          thread.Key.UnReadCount = 0;
-
-          lstData.Add(thread.Key as T);
-        }
-      }
-      catch (Exception e) {
-        Trace.WriteLine(e);
-      }
     }
 
     public T[] ReadNonWindowsRecords<T>() where T : class {
@@ -712,7 +705,56 @@ namespace App.Backup.Internal {
             }
 
             if (messageItems.Count > 0) {
-              AddMessageThreads(messageItems, lstData);
+              Dictionary<long, MsgThreadRecord> msgThreadHash = new Dictionary<long, MsgThreadRecord>();
+
+              Dictionary<MsgThreadRecord, List<MsgItemRecord>> lstsms = new Dictionary<MsgThreadRecord, List<MsgItemRecord>>();
+
+              foreach (MessageItemHolder message in messageItems) {
+                if (msgThreadHash.ContainsKey(message.SessionId)) {
+                  lstsms[msgThreadHash[message.SessionId]].Add(message.Message);
+                }
+                else {
+                  MsgThreadRecord msgThreadRecord = new MsgThreadRecord();
+                  msgThreadHash.Add(message.SessionId, msgThreadRecord);
+                  lstsms.Add(msgThreadRecord, new List<MsgItemRecord>() { message.Message });
+                }
+              }
+
+              int id = 1;
+              try {
+                foreach (KeyValuePair<MsgThreadRecord, List<MsgItemRecord>> thread in lstsms) {
+                  List<string> lstNumber = new List<string>();
+                  List<MsgItemRecord> lstMsgItem = new List<MsgItemRecord>();
+                  foreach (MsgItemRecord record in thread.Value) {
+                    if (!string.IsNullOrEmpty(record.Number)) {
+                      string[] numbers = record.Number.Split(',');
+                      foreach (string number in numbers) {
+                        if (!lstNumber.Contains(number)) {
+                          lstNumber.Add(number);
+                        }
+                        lstMsgItem.Add(CopyMsgItemRecord(record, number));
+                      }
+                    }
+                    else {
+                      string defaultnumber = " ";
+                      lstNumber.Add(defaultnumber);
+                      lstMsgItem.Add(CopyMsgItemRecord(record, defaultnumber));
+                    }
+                  }
+
+                  thread.Key.MessageCount = thread.Value.Count;
+                  thread.Key.Numbers = lstNumber.ToArray();
+                  thread.Key.Id = id++;
+                  thread.Key.Items = lstMsgItem.ToArray();
+                  thread.Key.AllRead = true;
+                  thread.Key.UnReadCount = 0;
+
+                  lstData.Add(thread.Key as T);
+                }
+              }
+              catch (Exception e) {
+                Trace.WriteLine(e);
+              }
             }
 
             break;
