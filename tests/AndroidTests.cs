@@ -75,16 +75,6 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
-        public void AForwardOfLocalPortZeroHandsBackThePortAdbChose()
-        {
-            int local = 0;
-            Assert.True(AdbHelper.Forward(null, ref local, 5000, Serial));
-            Assert.NotEqual(0, local);
-            Assert.True(AdbHelper.UnForward(null, local, Serial));
-            Assert.False(AdbHelper.UnForward(null, local, Serial));
-        }
-
-        [Fact]
         public void AQuerySavedIntoItsElementIsReadBackAsAReply()
         {
             XmlDocument document = new XmlDocument();

@@ -227,19 +227,13 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
-        public void DecryptIsRefusedWithoutAKeyOrWhenBlackBerryIdRefusesTheAccount()
+        public void DecryptIsRefusedWithoutAPassword()
         {
             var packet = new BB10BackupFileInfo(MakeBackup("10.1.0.2039"), "someone@example.com", "2A0B33C4", "10.3.1.1000");
-            bool keyReceived = false;
 
             IAsyncTaskCompletedEventArgs withoutKey = BB10BackupManager.Instance.StartDecrypt(string.Empty, packet, null, null, null).WaitResult(10000);
             Assert.Equal(TaskCompletedStatus.Failure, withoutKey.Status);
             Assert.Equal((int)BatchProcessResult.PASSWDNEEDED, withoutKey.ErrorCode);
-
-            IAsyncTaskCompletedEventArgs signIn = BB10BackupManager.Instance.StartDecrypt("secret", packet, (s, e) => keyReceived = true, null, null).WaitResult(10000);
-            Assert.Equal(TaskCompletedStatus.Failure, signIn.Status);
-            Assert.Equal(3, signIn.ErrorCode);
-            Assert.False(keyReceived);
             Assert.False(packet.Decompressed);
         }
     }

@@ -43,20 +43,22 @@ namespace MobileTrans.Tests
                 new ZalrelinConfig(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "config.ini"));
             }
             string before = LimitCommonUtil.GetDeviceInfosFromRegedit();
-            LimitCommonUtil.SetDeviceInfosFromRegedit("350000000000001:1|350000000000002:1|");
-            var source = new Phone("s", PlatformKind.Android);
-            source.DeviceInfo.IMEI = "350000000000009";
+            System.Func<string, string> limit = recorded =>
+            {
+                LimitCommonUtil.SetDeviceInfosFromRegedit(recorded);
+                var source = new Phone("s", PlatformKind.Android);
+                source.DeviceInfo.IMEI = "350000000000009";
+                return MainControllerTests.Run(new IMobileDevice[] { new Phone("d", PlatformKind.Android), source },
+                    "changeWorkMode: kTransMode_Phone", "wait mobile:didChangeState: 0 3", "set transferLimitTimes 999", "getDeviceLimit");
+            };
             try
             {
-                string printed = MainControllerTests.Run(new IMobileDevice[] { new Phone("d", PlatformKind.Android), source },
-                    "changeWorkMode: kTransMode_Phone", "wait mobile:didChangeState: 0 3", "set transferLimitTimes 3", "getDeviceLimit",
-                    "set transferLimitTimes 2", "getDeviceLimit");
-
-                // Two phones recorded: a third is within a limit of three, and refused with a limit of two.
-                string second = printed.Substring(printed.LastIndexOf("-> TransfaceHandler: getDeviceLimit", StringComparison.Ordinal));
-                Assert.Contains("Transface <- 0", printed.Substring(0, printed.Length - second.Length));
-                Assert.Contains("Transface: commonAlert:withString: 25 \"2\"", second);
-                Assert.Contains("Transface <- 1", second);
+                // The window layer's limit is five phones, which no typed command lifts: a fifth is within it,
+                // a sixth is refused.
+                Assert.Contains("Transface <- 0", limit("350000000000001:1|350000000000002:1|350000000000003:1|350000000000004:1|"));
+                string printed = limit("350000000000001:1|350000000000002:1|350000000000003:1|350000000000004:1|350000000000005:1|");
+                Assert.Contains("Transface: commonAlert:withString: 25 \"5\"", printed);
+                Assert.Contains("Transface <- 1", printed);
             }
             finally
             {

@@ -162,6 +162,8 @@ namespace MobileTrans.Tests
         {
             string printed = Run(new Phone[0], "changeWorkMode: kTransMode_Backup", "getOtherDevice", "exitTranferPage", "getOtherDevice");
 
+            // The start shows the connect window and hands the typed commands to the program.
+            Assert.Contains("connectWindow: makeKeyAndOrderFront:", printed);
             Assert.Contains("\"HomeSelect\" \"Use_Backup\"", printed);
             // In a mode the other phones are listed (none here); after leaving it there is no list.
             int left = printed.IndexOf("-> TransfaceHandler: exitTranferPage", StringComparison.Ordinal);

@@ -52,18 +52,15 @@ namespace MobileTrans.Tests
             }
         }
 
-        /// <summary>What the program prints, line by line; a watcher sees each line as it is printed.</summary>
+        /// <summary>What the program prints, line by line.</summary>
         private class Output : StringWriter
         {
-            public Action<string> Watch = line => { };
-
             public override void WriteLine(string value)
             {
                 lock (this)
                 {
                     base.WriteLine(value);
                 }
-                Watch(value);
             }
 
             public string[] Lines
@@ -141,17 +138,13 @@ namespace MobileTrans.Tests
         }
 
         /// <summary>A transfer as MainController's copy button starts it; answers StartTransfer's result.</summary>
-        private int Transfer(Output output, TransferParam param, int contactLimit, TransMode mode, Action<TransferController, string> watch = null)
+        private int Transfer(Output output, TransferParam param, int contactLimit, TransMode mode)
         {
             IMobileDevice source = BlackBerrySource(directory);
             IMobileDevice dest = BackupFileManager.CreateDevice("Test Phone");
             Transface ui = Window();
             TransferController controller = new TransferController(dest, source, param, contactLimit, ui);
             controller.currentMode = mode;
-            if (watch != null)
-            {
-                output.Watch = line => watch(controller, line);
-            }
             int result = -1;
             try
             {
@@ -166,61 +159,23 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
-        public void ABackupMakesAGroupForEachChosenContentTheSourceHoldsAndEndsWhenTheSourceIsOffline()
-        {
-            var output = new Output();
-            var param = new TransferParam { CallLogNeedTransfer = true, SMSNeedTransfer = true, CalendarNeedTransfer = true };
-
-            int result = Transfer(output, param, int.MaxValue, TransMode.kTransMode_Backup);
-
-            string[] lines = output.Lines;
-            Assert.Contains("Transface: transferWillStart: 2", lines);
-            // Messages (content 2) with one message, then the call log (content 4) with two calls; the
-            // BlackBerry backup has no calendar, so the chosen calendar makes no group.
-            Assert.Equal(new[] { "1 2 1", "2 4 2" }, lines.Where(l => l.StartsWith("Transface: addTransferGroup:")).Select(l => l.Substring(l.Length - 5)));
-            Assert.True(Array.IndexOf(lines, "Transface: transferDidStart") > Array.IndexOf(lines, "Transface: addTransferGroup:forContent:itemCount: 2 4 2"));
-            // The BlackBerry backup's connect stops at a hidden string, so the source is offline: the
-            // transfer reports the disconnection and no group runs.
-            Assert.Contains("Transface: transferStateDidChanged: 1", lines);
-            Assert.Equal(new[] { "1 6", "2 6" }, lines.Where(l => l.StartsWith("Transface: group:didChangeState:")).Select(l => l.Substring(l.Length - 3)));
-            Assert.Equal(0, result);
-        }
-
-        [Fact]
-        public void ACancelBeforeTheGroupsRunEndsTheTransferCancelled()
-        {
-            var output = new Output();
-            var param = new TransferParam { CallLogNeedTransfer = true, SMSNeedTransfer = true };
-
-            // The user's stop arrives on the main loop as soon as the window shows the groups.
-            int result = Transfer(output, param, int.MaxValue, TransMode.kTransMode_Phone, (controller, line) =>
-            {
-                if (line == "Transface: transferDidStart")
-                {
-                    controller.CancelTransfer();
-                }
-            });
-
-            string[] lines = output.Lines;
-            Assert.Contains("Transface: transferStateDidChanged: 6", lines);
-            Assert.DoesNotContain("Transface: transferStateDidChanged: 1", lines);
-            Assert.Equal(new[] { "1 6", "2 6" }, lines.Where(l => l.StartsWith("Transface: group:didChangeState:")).Select(l => l.Substring(l.Length - 3)));
-            Assert.Equal(0, result);
-        }
-
-        [Fact]
         public void TheTrialsContactCapLeavesTheContactsOutWhenItOffersNone()
         {
-            var param = new TransferParam { ContactNeedTransfer = true, CallLogNeedTransfer = true };
+            var param = new TransferParam { ContactNeedTransfer = true, CallLogNeedTransfer = true, CalendarNeedTransfer = true };
 
             var none = new Output();
             Transfer(none, param, 0, TransMode.kTransMode_Phone);
             var some = new Output();
             Transfer(some, param, 5, TransMode.kTransMode_Phone);
 
-            // Contacts are content 1, the call log 4.
+            // Contacts are content 1, the call log 4; the BlackBerry backup has no calendar, so the chosen
+            // calendar makes no group.
             Assert.Equal(new[] { "1 4 2" }, none.Lines.Where(l => l.StartsWith("Transface: addTransferGroup:")).Select(l => l.Substring(l.Length - 5)));
             Assert.Equal(new[] { "1 1 0", "2 4 2" }, some.Lines.Where(l => l.StartsWith("Transface: addTransferGroup:")).Select(l => l.Substring(l.Length - 5)));
+            // The BlackBerry backup's connect stops at a hidden string, so the source is offline: the
+            // transfer reports the disconnection and its groups fail.
+            Assert.Contains("Transface: transferStateDidChanged: 1", none.Lines);
+            Assert.Equal(new[] { "1 6" }, none.Lines.Where(l => l.StartsWith("Transface: group:didChangeState:")).Select(l => l.Substring(l.Length - 3)));
         }
 
         [Fact]

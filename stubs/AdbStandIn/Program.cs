@@ -47,7 +47,6 @@ namespace AdbStandIn
                     Console.WriteLine();
                     return 0;
                 case "kill-server":
-                case "start-server":
                     return 0;
             }
             if (serial != null && serial != Serial)
@@ -124,21 +123,10 @@ namespace AdbStandIn
 
         private static int Shell(List<string> rest)
         {
-            if (rest.Count >= 1 && rest[0] == "getprop")
+            if (rest.Count == 2 && rest[0] == "getprop")
             {
-                Dictionary<string, string> properties = Properties;
-                if (rest.Count == 1)
-                {
-                    foreach (KeyValuePair<string, string> property in properties)
-                    {
-                        Console.WriteLine("[" + property.Key + "]: [" + property.Value + "]");
-                    }
-                }
-                else
-                {
-                    string value;
-                    Console.WriteLine(properties.TryGetValue(rest[1], out value) ? value : string.Empty);
-                }
+                string value;
+                Console.WriteLine(Properties.TryGetValue(rest[1], out value) ? value : string.Empty);
                 return 0;
             }
             return Fail("/system/bin/sh: " + string.Join(" ", rest) + ": not found");
@@ -148,14 +136,6 @@ namespace AdbStandIn
         {
             string file = Path.Combine(home, "forwards");
             List<string> forwards = File.Exists(file) ? File.ReadAllLines(file).Where(l => l.Length > 0).ToList() : new List<string>();
-            if (rest.Count == 1 && rest[0] == "--list")
-            {
-                foreach (string forward in forwards)
-                {
-                    Console.WriteLine(Serial + " " + forward);
-                }
-                return 0;
-            }
             if (rest.Count == 2 && rest[0] == "--remove")
             {
                 if (forwards.RemoveAll(f => f.Split(' ')[0] == rest[1]) == 0)
@@ -199,11 +179,6 @@ namespace AdbStandIn
                 return Fail("adb: error: failed to stat " + package + ": No such file or directory");
             }
             string target = PhonePath("/data/app/" + Path.GetFileName(package));
-            if (File.Exists(target) && !rest.Contains("-r"))
-            {
-                Console.WriteLine("Failure [INSTALL_FAILED_ALREADY_EXISTS]");
-                return 1;
-            }
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             File.Copy(package, target, true);
             Console.WriteLine("Success");
@@ -217,10 +192,6 @@ namespace AdbStandIn
                 return Fail("adb: error: cannot stat '" + rest.FirstOrDefault() + "': No such file or directory");
             }
             string target = PhonePath(rest[1]);
-            if (rest[1].EndsWith("/") || Directory.Exists(target))
-            {
-                target = Path.Combine(target, Path.GetFileName(rest[0]));
-            }
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             File.Copy(rest[0], target, true);
             Console.WriteLine(rest[0] + ": 1 file pushed.");
@@ -234,8 +205,7 @@ namespace AdbStandIn
             {
                 return Fail("adb: error: failed to stat remote object '" + rest.FirstOrDefault() + "': No such file or directory");
             }
-            string target = Directory.Exists(rest[1]) ? Path.Combine(rest[1], Path.GetFileName(source)) : rest[1];
-            File.Copy(source, target, true);
+            File.Copy(source, rest[1], true);
             Console.WriteLine(rest[0] + ": 1 file pulled.");
             return 0;
         }

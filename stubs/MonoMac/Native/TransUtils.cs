@@ -1,8 +1,6 @@
-// Stand-in for the product's native helper classes TransUtils and TunesUtils, which
-// 032_MobileTransUI/src/TransUtils.cs and TunesUtils.cs bind; they answer class messages. Of
-// TransUtils, the messages whose work can be done here: the single-instance check, percent coding
-// and the registration warning. TunesUtils holds iTunes' auto-sync switch for this run, as there is
-// no iTunes here.
+// Stand-in for the product's native helper class TransUtils, which 032_MobileTransUI/src/TransUtils.cs
+// binds; it answers class messages. The messages that the program sends: the single-instance check and
+// percent coding.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -55,38 +53,6 @@ namespace MonoMac.Native
 		static string RemovingPercentEncoding (string text)
 		{
 			return Uri.UnescapeDataString (text);
-		}
-
-		[Export ("warnRegistration:exitApplication:")]
-		static void WarnRegistration (string message, bool exitApplication)
-		{
-			Console.WriteLine ("TransUtils: warnRegistration: \"{0}\"", message);
-			if (exitApplication)
-				NSApplication.SharedApplication.Terminate (null);
-		}
-	}
-
-	[Register ("TunesUtils")]
-	sealed class TunesUtilsNative
-	{
-		static bool autoSyncOpened = true;
-
-		[Export ("openiTunesAutoSync")]
-		static void OpeniTunesAutoSync ()
-		{
-			autoSyncOpened = true;
-		}
-
-		[Export ("closeiTunesAutoSync")]
-		static void CloseiTunesAutoSync ()
-		{
-			autoSyncOpened = false;
-		}
-
-		[Export ("isiTunesAutoSyncOpened")]
-		static bool IsiTunesAutoSyncOpened ()
-		{
-			return autoSyncOpened;
 		}
 	}
 }

@@ -2,7 +2,9 @@
 // 032_MobileTransUI/src/TransAPI.cs binds. It prints each message it receives with its arguments,
 // answers its window getters with windows and its alerts with alerts, and reads typed commands on
 // standard input, one a line, which it hands to its delegate (or its collect delegate) as the
-// native buttons would. README.md lists the commands.
+// native buttons would. README.md lists the commands. It answers transferLimitTimes, the device limit,
+// with 5, the limit that the program's alerts are named for (kTransferAlertID_TransLimit5thDeviceTip,
+// ...6thDeviceTip); no typed command changes it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,9 +23,10 @@ namespace MonoMac.Native
 	{
 		static readonly string [] windowGetters = {
 			"androidAuthorizeTipWindow", "androidRecommendationWindow", "androidReconnectTipWindow", "connectWindow",
-			"feedbackWindow", "InstallDeamonWindow", "iosRecommendationWindow", "LGPTPWindow", "transferWindow",
-			"trialLimitWindow", "usbDebugTipWindow", "displayiOSRecoveryModeView:",
+			"InstallDeamonWindow", "iosRecommendationWindow", "LGPTPWindow", "transferWindow", "trialLimitWindow",
+			"usbDebugTipWindow",
 		};
+		const int transferLimitTimes = 5;
 
 		readonly Dictionary<string, NSWindow> windows = new Dictionary<string, NSWindow> ();
 		// What the getters answer, as set by the typed "set <selector> <value>".
@@ -43,9 +46,11 @@ namespace MonoMac.Native
 			case "setCollectDelegate:":
 				collectDelegate = (IntPtr) args [0];
 				return null;
+			case "transferLimitTimes":
+				return transferLimitTimes;
 			}
 			if (windowGetters.Contains (selector))
-				return Window (selector.TrimEnd (':'));
+				return Window (selector);
 			if (selector.Contains ("Alert:"))
 				return new NSAlert ("alert " + Describe (selector, args));
 			object answer;
@@ -89,6 +94,10 @@ namespace MonoMac.Native
 				app.StopModalWithCode (int.Parse (words [1], CultureInfo.InvariantCulture));
 				return;
 			case "set":
+				if (words [1] == "transferLimitTimes") {
+					Console.WriteLine ("Transface: transferLimitTimes is the device limit, {0}; no command changes it", transferLimitTimes);
+					return;
+				}
 				int number;
 				answers [words [1]] = int.TryParse (words [2], out number) ? (object) number : words [2];
 				return;

@@ -24,15 +24,13 @@ namespace MonoMac.Foundation
 		{
 		}
 
-		/// <summary>isWrapper: the class binds a native class of that name instead of defining one.</summary>
+		/// <summary>isWrapper: the class binds a native class of that name instead of defining one (unread here).</summary>
 		public RegisterAttribute (string name, bool isWrapper)
 		{
 			Name = name;
-			IsWrapper = isWrapper;
 		}
 
 		public string Name { get; private set; }
-		public bool IsWrapper { get; private set; }
 	}
 
 	[AttributeUsage (AttributeTargets.Class)]
