@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
+using App.Embedded;
 using MobileTrans.UI;
 using Xunit;
 using ZALRELIN.Common;
@@ -141,9 +142,9 @@ namespace MobileTrans.Tests
         }
 
         /// <summary>A transfer as MainController's copy button starts it; answers StartTransfer's result.</summary>
-        private int Transfer(Output output, TransferParam param, int contactLimit, TransMode mode, Action<TransferController, string> watch = null)
+        private int Transfer(Output output, TransferParam param, int contactLimit, TransMode mode, Action<TransferController, string> watch = null, IMobileDevice source = null)
         {
-            IMobileDevice source = BlackBerrySource(directory);
+            source = source ?? BlackBerrySource(directory);
             IMobileDevice dest = BackupFileManager.CreateDevice("Test Phone");
             Transface ui = Window();
             TransferController controller = new TransferController(dest, source, param, contactLimit, ui);
@@ -205,6 +206,23 @@ namespace MobileTrans.Tests
             Assert.Contains("Transface: transferStateDidChanged: 6", lines);
             Assert.DoesNotContain("Transface: transferStateDidChanged: 1", lines);
             Assert.Equal(new[] { "1 6", "2 6" }, lines.Where(l => l.StartsWith("Transface: group:didChangeState:")).Select(l => l.Substring(l.Length - 3)));
+            Assert.Equal(0, result);
+        }
+
+        [Fact]
+        public void AGroupWhoseListSaveFailsEndsFailed()
+        {
+            var output = new Output();
+            var phone = new MainControllerTests.Phone("s", PlatformKind.Android) { Contents = BlackBerrySource(directory) };
+            Assert.True(phone.Connection.BeginConnect(DeviceConnectionToStatus.Ready, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone(10000));
+
+            int result = Transfer(output, new TransferParam { CallLogNeedTransfer = true }, int.MaxValue, TransMode.kTransMode_Backup, source: phone);
+
+            // The archive saves its call log as a list, which stops at 008's hidden strings (Calllogs.list): the
+            // group ends failed (6), not finished (2), and so does the backup.
+            string[] states = output.Lines.Where(l => l.StartsWith("Transface: group:didChangeState:")).ToArray();
+            Assert.Equal("Transface: group:didChangeState: 1 6", states.Last());
+            Assert.DoesNotContain("Transface: group:didChangeState: 1 2", states);
             Assert.Equal(0, result);
         }
 

@@ -197,7 +197,7 @@ namespace ZALRELIN.Control
 			try
 			{
 				group.PrepareTransfer();
-				done = !canceled && group.Transfer() && group.StepState != StepStates.Failed;
+				done = !canceled && group.Transfer() && group.StepState == StepStates.Finish;
 			}
 			catch (Exception e)
 			{
