@@ -242,36 +242,46 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
-        public void APhoneAdbReachesOverTheNetworkIsShownInTheDestinationSlot()
+        public void PhonesAdbReachesOverTheNetworkFillEachSlotOnce()
         {
             if (BaseConfig.Instance == null)
             {
                 new BaseConfig(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "config.ini"));
             }
             BaseConfig.Instance.Drivers.WriteValue("ADBPath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "adb.exe"));
-            string phone = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(phone);
-            File.WriteAllLines(Path.Combine(phone, "device.prop"), new[] { "ro.serialno=192.168.7.20:5555", "ro.product.model=Stand-in One" });
-            Environment.SetEnvironmentVariable("ADB_STANDIN_PHONE", phone);
+            string[] serials = { "192.168.7.20:5555", "192.168.7.21:5555" };
+            string[] phones = serials.Select(serial =>
+            {
+                string phone = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                Directory.CreateDirectory(phone);
+                File.WriteAllLines(Path.Combine(phone, "device.prop"), new[] { "ro.serialno=" + serial, "ro.product.model=Stand-in One" });
+                return phone;
+            }).ToArray();
+            Environment.SetEnvironmentVariable("ADB_STANDIN_PHONE", string.Join(Path.PathSeparator.ToString(), phones));
             try
             {
-                string printed = Run(new Phone[0], "changeWorkMode: kTransMode_Phone", "wait mobile:didChangeState: 1 2");
+                string printed = Run(new Phone[0], "changeWorkMode: kTransMode_Phone", "wait mobile:didChangeState: 1 2", "wait mobile:didChangeState: 0 2");
 
-                // adb's phone is an Android phone over adb's network connection; it fills the destination slot
-                // (1), which connects it (1) until its connect stops at 009's hidden strings (2).
-                IMobileDevice device = Assert.Single(DeviceManager.Devices);
-                Assert.IsType<AndroidDevice>(device);
-                Assert.Equal("192.168.7.20:5555", device.Connection.DeviceInfo.Id);
-                Assert.Contains("mobileDidChangeConnectCount: 1", printed);
-                Assert.Contains("mobile:didChangeState: 1 1", printed);
+                // adb's phones are Android phones over adb's network connection.
+                Assert.Equal(serials, DeviceManager.Devices.Select(device => device.Connection.DeviceInfo.Id).OrderBy(id => id));
+                Assert.All(DeviceManager.Devices, device => Assert.IsType<AndroidDevice>(device));
+                // Each reaches the program once, as an arrival: the destination slot (1), then the source (0), is
+                // filled and connects (1) once, until its connect stops at 009's hidden strings (2).
+                Assert.Contains("mobileDidChangeConnectCount: 2", printed);
+                Assert.Single(printed.Split('\n'), line => line.Contains("mobile:didChangeState: 1 1"));
+                Assert.Single(printed.Split('\n'), line => line.Contains("mobile:didChangeState: 0 1"));
                 Assert.Contains("mobile:didChangeState: 1 2", printed);
+                Assert.Contains("mobile:didChangeState: 0 2", printed);
             }
             finally
             {
                 Environment.SetEnvironmentVariable("ADB_STANDIN_PHONE", null);
-                Directory.Delete(phone, true);
+                foreach (string phone in phones)
+                {
+                    Directory.Delete(phone, true);
+                }
             }
-            // Once adb no longer lists it, the phone leaves.
+            // Once adb no longer lists them, the phones leave.
             Assert.Empty(DeviceManager.Devices);
         }
     }

@@ -1,6 +1,7 @@
-// Stand-in for adb, the Android debug bridge, which is an outside program. It answers as adb does for one
-// stand-in phone, whose state is a folder: the environment variable ADB_STANDIN_PHONE names it (by default the
-// folder "phone" beside this program). In that folder:
+// Stand-in for adb, the Android debug bridge, which is an outside program. It answers as adb does for its
+// stand-in phones, each of whose state is a folder: the environment variable ADB_STANDIN_PHONE names them,
+// separated as paths are (by default the folder "phone" beside this program); "-s serial" picks one, and
+// without it the first answers. In each folder:
 //   device.prop   the phone's system properties, one "name=value" a line; ro.serialno is its serial
 //   state         adb's state of the phone (device, offline, unauthorized, recovery, bootloader); device when absent
 //   forwards      the port forwards, one "tcp:local tcp:remote" a line
@@ -26,6 +27,8 @@ namespace AdbStandIn
             {
                 home = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "phone");
             }
+            string[] phones = home.Split(Path.PathSeparator);
+            home = phones[0];
             List<string> words = new List<string>(args);
             string serial = null;
             if (words.Count >= 2 && words[0] == "-s")
@@ -43,11 +46,19 @@ namespace AdbStandIn
             {
                 case "devices":
                     Console.WriteLine("List of devices attached");
-                    Console.WriteLine(Serial + "\t" + State);
+                    foreach (string phone in phones)
+                    {
+                        home = phone;
+                        Console.WriteLine(Serial + "\t" + State);
+                    }
                     Console.WriteLine();
                     return 0;
                 case "kill-server":
                     return 0;
+            }
+            for (int i = 1; i < phones.Length && serial != null && serial != Serial; i++)
+            {
+                home = phones[i];
             }
             if (serial != null && serial != Serial)
             {

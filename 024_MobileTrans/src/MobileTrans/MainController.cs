@@ -733,6 +733,8 @@ namespace MobileTrans
       {
         return;
       }
+      // Phones that arrive together are placed one at a time, so that two never both find a slot empty.
+      lock (this)
       try
       {
         Console.WriteLine("SafeDeviceInserted... " + device.DeviceInfo.SerialNumber);

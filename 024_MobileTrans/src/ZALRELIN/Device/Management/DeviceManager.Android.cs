@@ -20,9 +20,9 @@ namespace ZALRELIN.Device.Management
 
         /// <summary>
         /// The phones adb lists over the network (009's AdbWirelessConnections): a new one is an AndroidDevice
-        /// over its connection, under its serial; one that adb no longer lists leaves.
+        /// over its connection, arrived under its serial for Devices to insert; one that adb no longer lists leaves.
         /// </summary>
-        static partial void ListNetworkDevices()
+        static partial void ListNetworkDevices(Dictionary<string, IMobileDevice> arrived)
         {
             var found = new List<IWirelessConnectionInfo>();
             AdbWirelessConnections.AddWirelessDevices(null, found);
@@ -42,7 +42,7 @@ namespace ZALRELIN.Device.Management
             }
             foreach (IWirelessConnectionInfo info in added)
             {
-                Insert(info.Id, new AndroidDevice((IAndroidDeviceConnection)info.CreateConnection()));
+                arrived[info.Id] = new AndroidDevice((IAndroidDeviceConnection)info.CreateConnection());
             }
             foreach (string serial in gone)
             {

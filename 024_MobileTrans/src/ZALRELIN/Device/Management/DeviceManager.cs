@@ -38,17 +38,25 @@ namespace ZALRELIN.Device.Management
 
         /// <summary>
         /// The phones connected now, as a copy: arrivals and removals come on other threads. adb's network
-        /// phones are listed again first.
+        /// phones are listed again first; a new one is inserted after the copy, so that it reaches the program
+        /// once, as a USB arrival does: through DeviceInserted, not also through the list handed out.
         /// </summary>
         public static List<IMobileDevice> Devices
         {
             get
             {
-                ListNetworkDevices();
+                var arrived = new Dictionary<string, IMobileDevice>();
+                ListNetworkDevices(arrived);
+                List<IMobileDevice> copy;
                 lock (syncRoot)
                 {
-                    return new List<IMobileDevice>(devices);
+                    copy = new List<IMobileDevice>(devices);
                 }
+                foreach (KeyValuePair<string, IMobileDevice> phone in arrived)
+                {
+                    Insert(phone.Key, phone.Value);
+                }
+                return copy;
             }
         }
 
@@ -157,7 +165,7 @@ namespace ZALRELIN.Device.Management
 
         static partial void CreateAndroidDevice(USBDeviceBaseInfo info, ref IMobileDevice device);
 
-        static partial void ListNetworkDevices();
+        static partial void ListNetworkDevices(Dictionary<string, IMobileDevice> arrived);
 
         static partial void CreateIOSDevice(USBDeviceBaseInfo info, ref IMobileDevice device);
 
