@@ -299,9 +299,14 @@ namespace System.IO
                             // 1110 0000-1110 1111 1110xxxx 10xxxxxx 10xxxxxx
                             charByteCounter = 2;
                         }
+                        else if (((curbyte >= 0xF0) & (curbyte <= 0xF7)))
+                        {
+                            // 1111 0000-1111 0111 11110xxx 10xxxxxx 10xxxxxx 10xxxxxx
+                            charByteCounter = 3;
+                        }
                         else
                         {
-                            // Lead bytes 0x80-0xBF (a stray continuation byte) and 0xF0-0xFF reach
+                            // Lead bytes 0x80-0xBF (a stray continuation byte) and 0xF8-0xFF reach
                             // this branch; these reject the whole stream.
                             return false;
                         }
