@@ -309,6 +309,7 @@ namespace ZALRELIN.Common
                 var sourcePos = m_sourceStream.Seek(m_position, SeekOrigin.Begin);
                 m_sourceStream.Write(bytes, 0, count);
 
+                m_mappingStream.Seek(m_position, SeekOrigin.Begin);
                 var cachedPos = m_mappingStream.Write(buf, count);
                 m_position += writeLen;
             }
@@ -341,6 +342,17 @@ namespace ZALRELIN.Common
             // Write the data down...
             var sourcePos = m_sourceStream.Seek(cachedOffset, SeekOrigin.Begin);
 			m_sourceStream.Write (buffer, offset, count);
+
+            var newEnd = cachedOffset + count;
+            if (newEnd > m_sourceLength)
+            {
+                m_mappingStream.SetLength(newEnd);
+                m_sourceLength = newEnd;
+                lock (m_bufferedPages.SyncRoot)
+                {
+                    m_bufferedPages.Length = (int)((m_sourceLength + UnitCount - 1) / UnitCount);
+                }
+            }
 
             var cachedPos = m_mappingStream.Seek(cachedOffset, SeekOrigin.Begin);
 			m_mappingStream.Write (buffer, offset, count);
