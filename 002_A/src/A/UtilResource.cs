@@ -190,12 +190,12 @@ namespace A
         /// <summary>
         /// 语种文件类型
         /// </summary>
-        Language = 0x11,
+        Language = 0x20,
 
         /// <summary>
         /// 语种文件类型
         /// </summary>
-        Locale = 0x11,
+        Locale = 0x20,
 
         /// <summary>
         /// 资源描述符类型
