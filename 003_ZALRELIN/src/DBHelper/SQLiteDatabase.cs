@@ -1145,6 +1145,8 @@ namespace DBHelper
 
                     // The param rules are the same as in Update(string[], SQLiteParameter[][]). A
                     // failing statement's exception goes to the caller.
+                    try
+                    {
                     for (int i = 0; i < query.Length; i++)
                     {
                         if (param == null)
@@ -1156,6 +1158,19 @@ namespace DBHelper
                             PrepareCommand(cmd, query[i], param[i]);
                         }
                         cmd.ExecuteNonQuery();
+                    }
+                    }
+                    catch
+                    {
+                        try
+                        {
+                            trans.Rollback();//回滚事务
+                        }
+                        finally
+                        {
+                            trans.Dispose();//销毁该transaction
+                        }
+                        throw;
                     }
                     return trans;
                 }
