@@ -464,9 +464,21 @@ public sealed class SqliteHelper : IDisposable
 	public int UpdateDataList<T>(string tableName, IList<T> dataList)
 	{
 		var entry = GetCacheEntry(tableName, typeof(T));
-		// The serialized rows are saved through the same cached adapter via UpdateDataTable.
+		// The serialized rows are saved through the same cached adapter.
 		var table = entry.Serializer.Serialize(dataList);
-		return UpdateDataTable(tableName, table);
+		if (_connection.State != ConnectionState.Open)
+		{
+			_connection.Open();
+		}
+		try
+		{
+			return entry.Adapter.Update(table);
+		}
+		catch (Exception ex)
+		{
+			Loger.Write("更新表出现错误", ex);
+			return 0;
+		}
 	}
 
 	public int ExecuteNonQuery(string cmdText, params SQLiteParameter[] p)
@@ -697,17 +709,26 @@ public sealed class SqliteHelper : IDisposable
 			}
 			var sQLiteTransaction = _connection.BeginTransaction();
 			sQLiteCommand.Transaction = sQLiteTransaction;
-			for (var i = 0; i < cmdArray.Length; i++)
+			try
 			{
-				if (ps == null)
+				for (var i = 0; i < cmdArray.Length; i++)
 				{
-					PrepareCommand(sQLiteCommand, cmdArray[i], null);
+					if (ps == null)
+					{
+						PrepareCommand(sQLiteCommand, cmdArray[i], null);
+					}
+					else
+					{
+						PrepareCommand(sQLiteCommand, cmdArray[i], ps[i]);
+					}
+					sQLiteCommand.ExecuteNonQuery();
 				}
-				else
-				{
-					PrepareCommand(sQLiteCommand, cmdArray[i], ps[i]);
-				}
-				sQLiteCommand.ExecuteNonQuery();
+			}
+			catch
+			{
+				sQLiteTransaction.Rollback();
+				sQLiteTransaction.Dispose();
+				throw;
 			}
 			return sQLiteTransaction;
 		}
