@@ -186,7 +186,8 @@ namespace ZALRELIN.Device
 
 					// actually delete
 
-					this.originalValues = this.currentValues;
+					if (this.originalValues == null)
+						this.originalValues = this.currentValues;
 					this.currentValues = default(T);
 
 					this.ownerList.NotifyItemChanged(this, DataItemAction.Delete);
