@@ -169,12 +169,11 @@ namespace ZALRELIN.Device
         {
             if (!string.IsNullOrEmpty(this._id))
             {
-                // This hash is case-sensitive while Equals ignores case, so ids differing only in
-                // case can hash apart.
-                return this._id.GetHashCode();
+                // This hash ignores case, matching Equals.
+                return StringComparer.OrdinalIgnoreCase.GetHashCode(this._id);
             }
 
-            return base.GetHashCode();
+            return 0;
         }
 
         /// <summary>
