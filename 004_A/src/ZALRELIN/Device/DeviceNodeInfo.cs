@@ -73,6 +73,10 @@ namespace ZALRELIN.Device
                 // after ChangeId or Relocate.
                 AssignOldId(id);
 
+                driverKey = String.Empty;
+                devicePath = String.Empty;
+                physicalDeviceObjectName = String.Empty;
+
                 serial = DescriptorTools.GetDeviceInstanceSerial(id);
                 hardwareId = DescriptorTools.GetDeviceHardwareId(id);
                 // VID and PID text is parsed as hexadecimal, so "1A2B" gives 6699. If parsing
@@ -175,7 +179,7 @@ namespace ZALRELIN.Device
             // such equal objects can hash differently, so hashed collections may not treat them as
             // one.
             if (!String.IsNullOrEmpty(id))
-                return id.GetHashCode();
+                return StringComparer.OrdinalIgnoreCase.GetHashCode(id);
             else
                 return base.GetHashCode();
         }
@@ -636,8 +640,8 @@ namespace ZALRELIN.Device
             get
             {
                 // Cached after the first non-empty result. An empty result is looked up again on
-                // every call. ChangeId does not clear this cache, so after an id change it can
-                // still hold the old device's value.
+                // every call. Load clears this cache, so after an id change the new device's
+                // value is fetched.
                 if (String.IsNullOrEmpty(driverKey))
                 {
                     driverKey = DescriptorTools.GetDeviceInstanceDrv(id);
