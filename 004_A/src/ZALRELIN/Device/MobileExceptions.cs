@@ -248,7 +248,7 @@ public class MobileFileTooLargeException : MobileIOException
 	/// <summary>
 	/// Initializes a new instance of the <see cref="MobileFileTooLargeException"/> class.
 	/// </summary>
-	public MobileFileTooLargeException() : this(ResourceStrings.GetString(730), (int)MobileFileErrorCode.NotSupported)
+	public MobileFileTooLargeException() : this(ResourceStrings.GetString(730), (int)MobileFileErrorCode.FileTooLarge)
 		{
 		}
 	}
