@@ -1061,6 +1061,7 @@ namespace A {
                                     // The flag is set before the loop, so files that fail to move
                                     // are not retried by this instance.
                                     movedLegacyBackups = true;
+                                    Directory.CreateDirectory(path);
                                     FileInfo[] candidates = legacyFiles;
                                     for (int index = 0; index < DSC.I(candidates); index++) {
                                         FileInfo file = candidates[index];
@@ -1420,10 +1421,9 @@ namespace A {
                 if (!string.IsNullOrEmpty(fileName)) {
                     string folder;
                     if (!string.IsNullOrEmpty(subDirectory)) {
-                        // Invalid file name characters are removed only from the ends, so
-                        // "?Album?" becomes "Album". If nothing is left, the file goes straight
-                        // into directory.
-                        folder = subDirectory.Trim(Path.GetInvalidFileNameChars());
+                        // Invalid file name characters are removed, so "?Album?" becomes
+                        // "Album". If nothing is left, the file goes straight into directory.
+                        folder = string.Concat(subDirectory.Trim(Path.GetInvalidFileNameChars()).Split(Path.GetInvalidFileNameChars()));
                         if (!string.IsNullOrEmpty(folder)) {
                             directory = Path.Combine(directory, folder);
                         }
@@ -1443,7 +1443,7 @@ namespace A {
                 if (!string.IsNullOrEmpty(fileName)) {
                     string folder;
                     if (!string.IsNullOrEmpty(subDirectory)) {
-                        folder = subDirectory.Trim(Path.GetInvalidFileNameChars());
+                        folder = string.Concat(subDirectory.Trim(Path.GetInvalidFileNameChars()).Split(Path.GetInvalidFileNameChars()));
                         if (!string.IsNullOrEmpty(folder)) {
                             directory = Path.Combine(directory, folder);
                         }
