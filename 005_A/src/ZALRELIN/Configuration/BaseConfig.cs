@@ -1017,14 +1017,15 @@ namespace ZALRELIN.Configuration
                                 if (myfolders.Length > 0)
                                 {
                                     haveMoved = true;
+                                    Directory.CreateDirectory(dir);
                                     foreach (var item in myfolders)
                                     {
                                         try
                                         {
-                                            // The target folder is created only after this loop,
-                                            // so on the first run a move can fail. An IOException
-                                            // deletes the old file instead of keeping it. Other
-                                            // errors are logged and the file is left where it was.
+                                            // The target folder is created before this loop. An
+                                            // IOException deletes the old file instead of keeping
+                                            // it. Other errors are logged and the file is left
+                                            // where it was.
                                             item.MoveTo(Path.Combine(dir, item.Name));
                                         }
                                         catch (IOException)
