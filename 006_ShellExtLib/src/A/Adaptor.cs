@@ -56,6 +56,7 @@ namespace A
       {
         long position = APC.I(ai, ak, SeekOrigin.Begin);
         ai.CopyTo(pstm, cb, pcbRead, pcbWritten);
+        ak = APC.I(ai, 0, SeekOrigin.Current);
       }
 		}
 		
@@ -633,6 +634,7 @@ namespace System.Runtime.InteropServices
       if(pNativeData != IntPtr.Zero)
       {
         string text = Marshal.PtrToStringBSTR(pNativeData);
+        return text;
       }
       return null;
     }
