@@ -767,7 +767,7 @@ namespace Syromex.COM
                 System.Reflection.ConstructorInfo result_constructorInfo = classType.GetConstructor(new Type[0]);
                 if (result_constructorInfo != null)
                 {
-                    ppvObject = new InstanceDescriptor(result_constructorInfo, new object[0], false);
+                    ppvObject = result_constructorInfo.Invoke(new object[0]);
                 }
                 else
                 {
