@@ -21,12 +21,13 @@ namespace Syromex.COM
             this.info = new FileInfo(fileName ?? string.Empty);
         }
         /// <summary>
-        /// This constructor leaves fullName unset, so FullName returns null for objects built from
-        /// a FileSystemInfo.
+        /// This constructor takes fullName from the given FileSystemInfo, so FullName returns its
+        /// full path.
         /// </summary>
         public ComStreamFileInfo(FileSystemInfo fileInfo)
         {
             this.info = fileInfo;
+            this.fullName = fileInfo.FullName;
         }
 
         public virtual string Name
