@@ -54,6 +54,7 @@ namespace System.IO {
             lock(_syncReader) {
                 Syromex.COM.IStreamHelper.Seek(stream, _position, SeekOrigin.Begin);
                 stream.CopyTo(pstm, cb, pcbRead, pcbWritten);
+                _position = Syromex.COM.IStreamHelper.Seek(stream, 0, SeekOrigin.Current);
             }
         }
 
