@@ -14,7 +14,7 @@ namespace ZALRELIN.Device.Android.Common.Apk.directory
 
         public ZipRODirectory(String zipFile)
         {
-            baseStream = new FileStream(zipFile, FileMode.Open, FileAccess.Read, FileShare.Read);
+            baseStream = new MemoryStream(File.ReadAllBytes(zipFile));
         }
 
         public ZipRODirectory(Stream zipStream)
