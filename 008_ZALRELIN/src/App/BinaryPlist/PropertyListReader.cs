@@ -274,7 +274,7 @@ namespace App.BinaryPlist
 				}
 				// Unlike integers, malformed real text throws FormatException here rather than
 				// falling back to 0.
-				return double.Parse(text, NumberStyles.Number, NumberFormatInfo.InvariantInfo);
+				return double.Parse(text, NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo);
 			}
 			return 0.0;
 		}
