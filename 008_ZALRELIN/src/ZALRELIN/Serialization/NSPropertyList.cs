@@ -500,9 +500,9 @@ namespace ZALRELIN.Serialization {
                   }
                 }
               }
-              // NumberStyles.Number allows sign, decimal point and thousands separators but no
-              // exponent, so text like 1e5 throws FormatException.
-              return Double.Parse(data, NumberStyles.Number, NumberFormatInfo.InvariantInfo);
+              // NumberStyles.Number allows sign, decimal point and thousands separators; the
+              // exponent flag also accepts text like 1e5.
+              return Double.Parse(data, NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo);
             case 4:
               return true;
             case 5:
