@@ -1264,10 +1264,9 @@ namespace ZALRELIN.Serialization
 						object val = prop.GetValue( obj, null );
 						if ( prop.PropertyType.IsEnum )
 						{
-							// The (int) cast throws for enums whose underlying type is not int;
-							// the error is traced and the member reads as null. The boxed int then
-							// never matches in GetEnumValue, so the int is returned.
-							return ( GetEnumValue( prop.PropertyType, (int)val ) );
+							// The value stays boxed as the enum type so that GetEnumValue can
+							// match it against the XmlEnum names.
+							return ( GetEnumValue( prop.PropertyType, val ) );
 						}
 						else if ( prop.PropertyType.IsGenericType )
 						{
