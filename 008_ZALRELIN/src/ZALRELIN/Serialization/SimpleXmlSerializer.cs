@@ -66,7 +66,7 @@ namespace ZALRELIN.Serialization
 			foreach (MemberInfo memberInfo in members)
 			{
 				Type memberType = GetMemberType(memberInfo);
-				if (memberType.IsArray)
+				if (memberType.IsArray && memberType != typeof(byte[]))
 				{
 					DeserializeArray(Node, obj, memberInfo, memberType);
 					continue;
@@ -137,7 +137,14 @@ namespace ZALRELIN.Serialization
 				}
 			}
 
-			return value;
+			try
+			{
+				return Enum.Parse(enumType, value.ToString(), true);
+			}
+			catch (ArgumentException)
+			{
+				return value;
+			}
 		}
 
 		private void DeserializeMember(
@@ -285,7 +292,7 @@ namespace ZALRELIN.Serialization
 			{
 				obj = Node.InnerText;
 			}
-			else if (memberType.IsPrimitive || memberType == typeof(string))
+			else if (memberType.IsPrimitive || memberType == typeof(string) || memberType == typeof(byte[]))
 			{
 				obj = Node.InnerText;
 			}
@@ -311,7 +318,7 @@ namespace ZALRELIN.Serialization
 			}
 			else if (!itemType.IsNested && itemType.IsValueType)
 			{
-				obj = Node.InnerText;
+				obj = Convert.ChangeType(Node.InnerText, itemType);
 			}
 			else if (itemType.IsPrimitive || itemType == typeof(string))
 			{
@@ -415,13 +422,15 @@ namespace ZALRELIN.Serialization
 		{
 			IEnumerable obj = (IEnumerable)Construct(memberType);
 			MethodInfo addMethod = memberType.GetMethod(StringTable.ReadString(1132), new Type[] { typeof(object) });
+			if (addMethod == null && memberType.IsGenericType && memberType.GetGenericArguments().Length == 1)
+				addMethod = memberType.GetMethod(StringTable.ReadString(1132), memberType.GetGenericArguments());
 			XmlArrayItemAttribute itemAttr = (XmlArrayItemAttribute)Attribute.GetCustomAttribute(memberInfo, typeof(XmlArrayItemAttribute), true);
 			if (itemAttr != null)
 			{
 				if (addMethod != null)
 				{
 					string itemName = itemAttr.ElementName;
-					Type itemType = itemAttr.Type;
+					Type itemType = itemAttr.Type ?? addMethod.GetParameters()[0].ParameterType;
 					foreach (XmlNode childNode in Node.ChildNodes)
 					{
 						if (string.IsNullOrEmpty(itemName))
@@ -443,7 +452,7 @@ namespace ZALRELIN.Serialization
 							if (itemName == childNode.Name)
 							{
 								XmlElement item = (XmlElement)childNode;
-								object o = Deserialize(item, itemType);
+								object o = DeserializeArrayItem(item, itemType);
 								object res = addMethod.Invoke(obj, new object[] { o });
 							}
 						}
@@ -604,7 +613,14 @@ namespace ZALRELIN.Serialization
 
 				XmlElement element = Node.OwnerDocument.CreateElement(elemName);
 				XmlNode n = Node.AppendChild(element);
-				Serialize(element, item);
+				if (itemType.IsPrimitive || item is string)
+				{
+					element.InnerText = item.ToString();
+				}
+				else
+				{
+					Serialize(element, item);
+				}
 			}
 		}
 
@@ -768,7 +784,7 @@ namespace ZALRELIN.Serialization
 						return Convert.ToBase64String((byte[])val);
 					}
 
-					return Convert.ChangeType(val, fieldInfo.FieldType);
+					return (val is IConvertible) ? Convert.ChangeType(val, fieldInfo.FieldType) : val;
 				} 
 				catch(Exception exc)
 				{
@@ -784,7 +800,7 @@ namespace ZALRELIN.Serialization
 					object val = propertyInfo.GetValue(obj, null);
 					if (propertyInfo.PropertyType.IsEnum)
 					{
-						return GetEnumValue(propertyInfo.PropertyType, (int)val);
+						return GetEnumValue(propertyInfo.PropertyType, val);
 					}
 					else if (propertyInfo.PropertyType.IsGenericType)
 					{
@@ -795,7 +811,7 @@ namespace ZALRELIN.Serialization
 						return Convert.ToBase64String((byte[])val);
 					}
 
-					return Convert.ChangeType(val, propertyInfo.PropertyType);
+					return (val is IConvertible) ? Convert.ChangeType(val, propertyInfo.PropertyType) : val;
 				}
 				catch(Exception exc)
 				{
