@@ -293,6 +293,7 @@ namespace AdbConnections
 				{
 					try
 					{
+						int sdkLevel, baseSdkLevel;
 						if (version == StringResources.GetString(552) || version == StringResources.GetString(557))
 						{
 							deviceInfo.OSVersion = new Version(5, 0);
@@ -301,7 +302,7 @@ namespace AdbConnections
 						{
 							deviceInfo.OSVersion = new Version(5, 1);
 						}
-						else if (string.Compare(version, StringResources.GetString(552)) > 0)
+						else if (int.TryParse(version, out sdkLevel) && int.TryParse(StringResources.GetString(552), out baseSdkLevel) && sdkLevel > baseSdkLevel)
 						{
 							deviceInfo.OSVersion = new Version(5, 0);
 						}
