@@ -171,6 +171,7 @@ namespace App.Sms
                 // Zero means no local port chosen yet; Forward takes the port by ref and may
                 // change it, and the chosen value is kept for later reuse and unforwarding.
                 if (m_localPort == 0) m_localPort = ConnectorConfig.ServicePort;
+                res = false;
                 if (m_dcon.Forward(task, ref m_localPort, m_devicePort))
                 {
                     Protocol.SetEndPoint(address, m_localPort);
