@@ -181,7 +181,7 @@ namespace App.Sms
                 && _destFileName.Contains(external.RootPath);
 
             // 1.Use ADB on Desktop OS
-            if (device.Connection.IsSupportADB && (inPhoneSdCard || !sessionInfo.AvoidAdb))
+            if (device.Connection.IsSupportADB && (inPhoneSdCard || (sessionInfo != null && !sessionInfo.AvoidAdb)))
             {
                 // The ADB push decides the result on its own; the protocol path below is never
                 // tried as a fallback when this push fails.
@@ -483,7 +483,7 @@ namespace App.Sms
             DeviceSession sessionInfo = ConnectionInfo;
 
             // 1.Use ADB on Desktop OS
-            if (device.Connection.IsSupportADB && !sessionInfo.AvoidAdb && !string.IsNullOrEmpty(remotePath))
+            if (device.Connection.IsSupportADB && sessionInfo != null && !sessionInfo.AvoidAdb && !string.IsNullOrEmpty(remotePath))
             {
                 return ExecuteTask(ADBFileHelper.PullFile(
                     device.Connection.DeviceInfo.PSN,
