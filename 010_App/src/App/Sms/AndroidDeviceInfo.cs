@@ -240,7 +240,7 @@ namespace App.Sms
                                     }
                                 }
 
-                                if (model != this.Model)
+                                if (model != null && model != this.Model)
                                 {
                                     this.Model = model.Trim();
                                 }
