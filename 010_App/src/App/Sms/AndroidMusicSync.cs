@@ -21,6 +21,9 @@ namespace App.Sms
         AudioCategoryList _genres;
         PlaylistSyncList _playlists;
         SyncState _musicState;
+        Dictionary<int, FolderInfo> _albumIndexes = new Dictionary<int, FolderInfo>();
+        Dictionary<int, FolderInfo> _artistIndexes = new Dictionary<int, FolderInfo>();
+        Dictionary<int, FolderInfo> _genreIndexes = new Dictionary<int, FolderInfo>();
 
         public AndroidMusicSync(AndroidDevice device)
         {
@@ -272,6 +275,9 @@ namespace App.Sms
                     _albums.Clear();
                     _artists.Clear();
                     _genres.Clear();
+                    _albumIndexes.Clear();
+                    _artistIndexes.Clear();
+                    _genreIndexes.Clear();
                 }
                 // A response may carry no items, for example an empty library. The category lists
                 // then stay empty.
@@ -279,9 +285,9 @@ namespace App.Sms
 
                 if (raw.items != null)
                 {
-                    Dictionary<int, FolderInfo> albumIndexes = new Dictionary<int, FolderInfo>();
-                    Dictionary<int, FolderInfo> artistIndexes = new Dictionary<int, FolderInfo>();
-                    Dictionary<int, FolderInfo> genreIndexes = new Dictionary<int, FolderInfo>();
+                    Dictionary<int, FolderInfo> albumIndexes = _albumIndexes;
+                    Dictionary<int, FolderInfo> artistIndexes = _artistIndexes;
+                    Dictionary<int, FolderInfo> genreIndexes = _genreIndexes;
 
                     foreach (AudioNode raw_music in raw.items)
                     {
