@@ -624,12 +624,14 @@ namespace App.Sms
         {
             // The lock pairs with CompleteInstallTask so the task reference is read consistently;
             // a null task means there is nothing to wait for and counts as done.
+            AsyncTask task;
             lock (this)
             {
-                if (this.m_WiFiInstallTask != null)
-                {
-                    return this.m_WiFiInstallTask.WaitDone(milliseconds);
-                }
+                task = this.m_WiFiInstallTask;
+            }
+            if (task != null)
+            {
+                return task.WaitDone(milliseconds);
             }
             return true;
         }
