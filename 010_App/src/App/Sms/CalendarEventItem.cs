@@ -146,9 +146,10 @@ namespace App.Sms
                     if (node.oldid != 0 && node.id != 0)
                     {
                         CalendarEventItem exceptionItem = FindByOriginId(node.oldid);
-                        if (exceptionItem != null)
+                        while (exceptionItem != null && node.id != node.oldid)
                         {
                             exceptionItem.OriginID = node.id;
+                            exceptionItem = FindByOriginId(node.oldid);
                         }
                         Record.Id = node.id;
                     }
