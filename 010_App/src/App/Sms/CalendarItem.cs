@@ -114,10 +114,9 @@ namespace App.Sms
 
                             foreach (CalendarEventItem evt in _man.Events)
                             {
-                                // Events that still point to the old id and are not yet marked for
-                                // sync are moved to the new id and marked, so they are sent with
-                                // it; events already marked are left alone.
-                                if (evt.CalendarId == item.oldid && !evt.ShouldSync)
+                                // Events that still point to the old id are moved to the new id
+                                // and marked for sync, so they are sent with it.
+                                if (evt.CalendarId == item.oldid)
                                 {
                                     evt.CalendarId = Record.id;
                                     evt.ShouldSync = true;
