@@ -96,9 +96,8 @@ namespace App.Sms
             }
 
 
-            // Reached when already synced; result is still false unless a running load finished,
-            // which returns earlier.
-            return result;
+            // Reached when already synced, so the data is available.
+            return true;
         }
 
         /// <summary>
