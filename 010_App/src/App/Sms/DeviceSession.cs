@@ -1848,6 +1848,9 @@ namespace App.Sms
             public MsgPacketTask(MsgPacket packet, SyncCompletedHandler callback, object userState)
                 : base(packet)
             {
+                this.Completed += callback;
+
+                this.userState = userState;
             }
 
             public MsgPacketTask(MsgPacket packet, MsgResponseEventHandler handler, object userState)
