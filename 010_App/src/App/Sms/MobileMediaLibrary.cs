@@ -306,9 +306,9 @@ namespace App.Sms
         {
             foreach (var item in this)
             {
-                // Ids are compared by reference as objects, so a boxed value equal in content but
-                // a different instance will not match.
-                if (item.Id == id)
+                // Ids are compared by value, so a boxed value equal in content matches even when it
+                // is a different instance.
+                if (Object.Equals(item.Id, id))
                 {
                     return item;
                 }
