@@ -124,7 +124,8 @@ class PhotoSyncManager : ZALRELIN.Device.IPhotoManager, ZALRELIN.Device.IMobileP
      }
     }
    }
-   if (msg.items!=null) {
+   if (msg.items!=null || msg.IsFirstPage) {
+    if (msg.items!=null)
     foreach (ZALRELIN.Device.Android.Protocols.Packets.ImageNode item in msg.items) {// 更新数据
      // Items with no folder, folder id 0 or an empty path are skipped entirely.
      if (item.folder!=null && item.folder.id!=0&&!string.IsNullOrEmpty(item.path)) {
