@@ -169,6 +169,7 @@ namespace App.Sms {
                 task.AddCompletedHandler(callback, userState);
             } else {
                 task = this.CreateSave(callback, userState);
+                this.pendingTask = task;
                 // With a synchronization context, the send is posted to run after the current
                 // message finishes. Without one, a 500 ms timer stands in for that.
                 var context = SynchronizationContext.Current;
