@@ -238,6 +238,7 @@ namespace App.Sms
             if (e.State == ZALRELIN.Device.Android.Protocols.Packets.IQResponseType.response)
             {
                 this.threadList.ListClear();
+                this.allSmsThread.Messages.ListClear();
                 this.threadList.MarkStatDirty();
                 this.threadList.SyncState = ZALRELIN.Device.SyncState.Success;
             }
@@ -619,10 +620,15 @@ namespace App.Sms
                 if (e.State == ZALRELIN.Device.Android.Protocols.Packets.IQResponseType.response)
                 {
                     var response = e.GetResponse<ZALRELIN.Device.Android.Protocols.Packets.InstallAppResponse>();
-                    // The answer is written to both the returned value and originalSmsApp. The
+                    // The answer is written to the returned value, and to originalSmsApp unless it
+                    // names this app itself. The
                     // IsDefaultSmsApp setter and a ForRestore check later switch back to this
                     // cached name.
-                    owner.originalSmsApp = appName = response.item.packagename;
+                    appName = response.item.packagename;
+                    if (!string.Equals(appName, ConnectorConfig.DataDirectory, StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        owner.originalSmsApp = appName;
+                    }
                 }
             }
         }
