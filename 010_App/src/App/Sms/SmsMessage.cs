@@ -493,7 +493,7 @@ namespace App.Sms
                             {
                                 att.Size = node.pdu.m__size;
                             }
-                            item.mAttachments.ListAdd(att);
+                            item.AttachmentList.ListAdd(att);
                             att.AcceptChanges();
                         }
                     }
@@ -551,7 +551,7 @@ namespace App.Sms
                     node.time = DataConverter.ToUnixSeconds(Timestamp);
 
                     List<SmsResponse.part> parts = new List<SmsResponse.part>();
-                    if (item.mAttachments != null)
+                    if (item.mAttachments != null && item.mAttachments.Count > 0)
                     {
                         int ipart = 0;
                         foreach (AttachmentItem att in item.mAttachments)
@@ -566,7 +566,7 @@ namespace App.Sms
                     }
                     else
                     {
-                        // With a subject but no attachment list, the body is sent as one text
+                        // With a subject but no attachments, the body is sent as one text
                         // part.
                         SmsResponse.part part = new SmsResponse.part();
                         part.ct = EmbeddedStrings.DecodeString(8000);
