@@ -185,10 +185,13 @@ namespace App.Sms
 
         private void CreateFolder_Completed(object sender, IQResponseEventArgs e)
         {
-            // After a successful add or update the folder gets a random positive id, not one read
-            // from the response. This makes FolderId nonzero, so later saves take the removal and
+            // A folder that has no id yet gets a random positive id, not one read from the
+            // response. This makes FolderId nonzero, so later saves take the removal and
             // update paths.
-            Record.Id = new Random(Guid.NewGuid().GetHashCode()).Next(1, int.MaxValue);
+            if (Record.Id == 0)
+            {
+                Record.Id = new Random(Guid.NewGuid().GetHashCode()).Next(1, int.MaxValue);
+            }
         }
 
         private void RemoveFolder_Completed(object sender, IQResponseEventArgs e)
