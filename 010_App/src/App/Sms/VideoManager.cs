@@ -17,6 +17,8 @@ namespace App.Sms
         AndroidDevice parent;
         VideoFolderList videoFolderList = null;
         SyncState videoSyncState = SyncState.None;
+        Dictionary<int, VideoFolder> loadingVideoFolders = new Dictionary<int, VideoFolder>();
+        Dictionary<string, VideoItem> loadingVideoItems = new Dictionary<string, VideoItem>();
 
         public VideoManager(AndroidDevice parent)
         {
@@ -120,8 +122,13 @@ namespace App.Sms
             {
                 VideoResponse response = e.GetResponse<VideoResponse>();
 
-                Dictionary<int, VideoFolder> oldVideoFolders = new Dictionary<int, VideoFolder>();
-                Dictionary<string, VideoItem> oldVideoItems = new Dictionary<string, VideoItem>();
+                Dictionary<int, VideoFolder> oldVideoFolders = loadingVideoFolders;
+                Dictionary<string, VideoItem> oldVideoItems = loadingVideoItems;
+                if (e.IsFirstPage)
+                {
+                    oldVideoFolders.Clear();
+                    oldVideoItems.Clear();
+                }
                 // On the first page every cached item is taken out of its folder. Hidden items are
                 // remembered by their lower-cased path so later pages can reuse them instead of
                 // creating duplicates.
