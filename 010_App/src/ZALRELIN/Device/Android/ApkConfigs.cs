@@ -88,7 +88,10 @@ namespace ZALRELIN.Device.Android
                 {
                     if (string.IsNullOrEmpty(config.Version))
                     {
-                        result = config;
+                        if (result == null)
+                        {
+                            result = config;
+                        }
                         continue;
                     }
                     // If either string does not parse, only an exact text match is accepted.
@@ -139,8 +142,8 @@ namespace ZALRELIN.Device.Android
                         {
                             if (!string.IsNullOrEmpty(result.Version))
                             {
-                                // Replaces the current pick only if that pick does not already
-                                // cover the new entry, so "2" beats "2.1" when both match.
+                                // Replaces the current pick only if the new entry does not cover
+                                // that pick, so "2.1" beats "2" when both match.
                                 if (!CompareVersion(ConfigVersion, new Version(result.Version)))
                                 {
                                     result = config;
@@ -210,9 +213,19 @@ namespace ZALRELIN.Device.Android
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(TextVersion), new XmlRootAttribute(EmbeddedStrings.DecodeString(586)));
             if (File.Exists(BaseConfig.Instance.Backup.ApksInfoConfigPath) == true)
             {
-                using (Stream xmlStream = File.OpenRead(BaseConfig.Instance.Backup.ApksInfoConfigPath))
+                Version currentVersion;
+                try
                 {
-                    _textVersion = xmlSerializer.Deserialize(xmlStream) as TextVersion;
+                    using (Stream xmlStream = File.OpenRead(BaseConfig.Instance.Backup.ApksInfoConfigPath))
+                    {
+                        _textVersion = xmlSerializer.Deserialize(xmlStream) as TextVersion;
+                    }
+                    currentVersion = new Version(_textVersion.Version);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                    return DownloadCondfigFile(BaseConfig.Instance.Backup.ApksInfoConfigPath);
                 }
 
                 String VersionString = _textVersion.Version;
@@ -221,9 +234,8 @@ namespace ZALRELIN.Device.Android
                 String ServerVersion = HttpHelper.Instance.Get(VersionUrl, 10000);
                 if (string.IsNullOrEmpty(ServerVersion) == false)
                 {
-                    // Both strings must parse as versions, otherwise this throws to the caller of
-                    // Load.
-                    Version currentVersion = new Version(VersionString);
+                    // The server string must parse as a version, otherwise this throws to the
+                    // caller of Load.
                     Version serverVersion = new Version(ServerVersion);
                     // The server number is compared to the version inside the local file, so
                     // "1.10" counts as newer than "1.9".
