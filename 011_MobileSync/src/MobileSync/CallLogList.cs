@@ -13,8 +13,8 @@ namespace MobileSync
         private const string CALLLOG_NAME = "Calllogs.list";
 
         /// <summary>
-        /// Source of ids for calls added through Add; it starts at zero, so the first added call
-        /// gets id 1.
+        /// Source of ids for calls added through Add; it starts at zero and is raised to the
+        /// highest id loaded from the file, so an added call gets the next id after it.
         /// </summary>
         private int _uid = 0;
         
@@ -89,6 +89,8 @@ namespace MobileSync
                         // Items loaded from the file are marked unchanged so they are not written
                         // back as new.
                         item.AcceptChanges();
+                        if (item.Id > this._uid)
+                            this._uid = item.Id;
                     }
                 }
 
@@ -101,8 +103,8 @@ namespace MobileSync
         public ICallItem Add(string number, DateTime time, TimeSpan duration, CallType calltype)
         {
             CallLogItem item = new CallLogItem(this._cm, number, time, duration, calltype);
-            // Ids come from a counter local to this list and are not checked against ids loaded
-            // from the file, so they may repeat.
+            // Ids come from a counter local to this list that is kept above the ids loaded from
+            // the file.
             item.Id = ++this._uid; // 模拟唯一ID
             Add(item);
             return item;
