@@ -263,8 +263,8 @@ namespace MobileSync
 		private VideoManager manager;
 
 		/// <summary>
-		/// Ids come from this counter, which starts at 0 and is never moved past the ids of loaded
-		/// folders, so a new folder can get an id a loaded folder already has.
+		/// Ids come from this counter, which starts at 0 and is moved past the ids of folders
+		/// already in the list before a new folder takes the next one.
 		/// </summary>
 		private long lastId;
 
@@ -283,7 +283,7 @@ namespace MobileSync
 						return item;
 					}
 				}
-				VideoFolder2 folder = new VideoFolder2(manager, lastId = lastId + 1, PathHelper.CombinePath(manager.Host.StorageInfos.Card.RootPath, StringTable.GetString(1508)), ZALRELIN.Device.MediaFolderCategory.Camera);
+				VideoFolder2 folder = new VideoFolder2(manager, NextId(), PathHelper.CombinePath(manager.Host.StorageInfos.Card.RootPath, StringTable.GetString(1508)), ZALRELIN.Device.MediaFolderCategory.Camera);
 				base.ListAdd(folder);
 				folder.AcceptChanges();
 				return folder;
@@ -306,9 +306,22 @@ namespace MobileSync
 		public ZALRELIN.Device.IVideoFolder Add(string path, ZALRELIN.Device.MediaFolderCategory category)
 		{
 			path = PathHelper.NormalizeSlashes(path);
-			VideoFolder2 folder = new VideoFolder2(manager, lastId = lastId + 1, path, category);
+			VideoFolder2 folder = new VideoFolder2(manager, NextId(), path, category);
 			Add(folder);
 			return folder;
+		}
+
+		private long NextId()
+		{
+			foreach (VideoFolder2 item in (IEnumerable<ZALRELIN.Device.IVideoFolder>)this)
+			{
+				long id = Convert.ToInt64(item.Record.Id);
+				if (id > lastId)
+				{
+					lastId = id;
+				}
+			}
+			return lastId = lastId + 1;
 		}
 
 		public ZALRELIN.Device.IVideoFolder Find(string path)
