@@ -56,9 +56,14 @@ namespace MobileSync
             folder.DefaultFolderId = defaultFolderId;
             folder.Title = name;
             folder.SubClass = subClass;
-            // Ids start at 1 and only grow while this list lives; the counter is never seeded from
-            // loaded folders, so a new id can equal the id of a folder read from the device.
-            folder.Id = idCounter += 1;
+            // Ids start at 1 and only grow while this list lives; ids already held by folders in
+            // this list, including those read from the device, are skipped.
+            do
+            {
+                idCounter += 1;
+            }
+            while (Find(idCounter) != null);
+            folder.Id = idCounter;
 
             // add the item to the folder list
             Add(folder);
