@@ -41,9 +41,15 @@ namespace MobileSync
         {
             // create the wrapped item
             FavoriteItem item = new FavoriteItem(parent);
-            // Ids start at 1 per list and are not seeded from loaded entries, so a new item can
-            // repeat an id read from the device; FindById and RemoveById then return the first or
-            // last match.
+            // Ids continue after the highest id already in the list, so a new item does not
+            // repeat an id read from the device.
+            foreach (IFavoriteItem existing in this)
+            {
+                if (existing.Id is long && (long)existing.Id > idCounter)
+                {
+                    idCounter = (long)existing.Id;
+                }
+            }
             item.Id = idCounter += 1;
             item.FolderId = folderId;
             item.MediaId = photoId;
