@@ -167,7 +167,7 @@ namespace MobileSync
 
         /// <summary>
         /// Shared across all playlists, so ids given to new items are unique within the process
-        /// run, not per playlist. It starts at zero and does not consider ids of loaded items.
+        /// run, not per playlist. It starts at zero and is raised past the ids of loaded items.
         /// </summary>
         static int sn_itemId;
 
@@ -176,6 +176,7 @@ namespace MobileSync
         {
             this.m_playlist = playlist;
             Record = record;
+            if (record.Id > sn_itemId) sn_itemId = (int)record.Id;
         }
 
         /// <summary>
@@ -269,8 +270,8 @@ namespace MobileSync
         {
             foreach (PlaylistItem item in this)
             {
-                // Compares a boxed int; an id passed as a long, as in the record, never matches.
-                if (item.ItemId.Equals(id)) return item;
+                // Matches an id boxed as an int or as a long, as in the record.
+                if (item.ItemId.Equals(id) || ((IObjectIdKeyDataItem)item).Id.Equals(id)) return item;
             }
 
             return null;
@@ -334,7 +335,7 @@ namespace MobileSync
 
         /// <summary>
         /// Per-collection counter for new playlist ids; it starts at zero on every instance and
-        /// ignores the ids of loaded playlists.
+        /// is raised past the ids of loaded playlists.
         /// </summary>
         int sn_dataKey;
 
@@ -359,6 +360,7 @@ namespace MobileSync
                 foreach (var record in playlists.Playlists)
                 {
                     Playlist playlistInfo = new Playlist(this, record);
+                    if (playlistInfo.PlaylistId > sn_dataKey) sn_dataKey = playlistInfo.PlaylistId;
                     // ListAdd adds without marking an addition; AcceptChanges then resets any
                     // state set while the record was attached.
                     base.ListAdd(playlistInfo);
@@ -399,8 +401,8 @@ namespace MobileSync
 
         IPlaylist IPlaylists.Find(object id)
         {
-            // The id must be a boxed int; other types throw on the cast.
-            return Find((int)id);
+            // The id may be a boxed int or long whose value fits in an int.
+            return Find(Convert.ToInt32(id));
         }
 
         public Playlist Find(int id)
