@@ -75,6 +75,7 @@ namespace MobileSync
 			this.calllog.Reset();
 			this.medias.Reset();
 			this.playlists.Reset();
+			this.books.Reset();
 		}
 
 		public IAsyncTask Load(SyncCompletedHandler callback, object userState)
