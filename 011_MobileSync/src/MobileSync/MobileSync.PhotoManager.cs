@@ -24,7 +24,7 @@ using System.IO;
 			this.favoriteFolders = new FavoriteFolderList(this);
 		}
 
-		private static string[] supportFileExtensions = new string[] { "xls", "doc", "ppt", "ini", "txt" };
+		private static string[] supportFileExtensions = new string[] { "jpg", "jpeg", "png", "bmp", "gif" };
 		/// <summary>
 		/// Both lists are cleared first, so a reload replaces the contents instead of appending. A
 		/// missing or unreadable list file leaves the lists empty and still reports success.
