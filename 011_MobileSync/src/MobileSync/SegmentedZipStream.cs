@@ -132,9 +132,9 @@ namespace MobileSync
 
             // Builds a pattern from the base name, the first extension letter and one '?' per
             // remaining letter, so "a.zip" searches "a.z??" and finds a.z001 but not a.z1000. With
-            // an empty extension, Length - 1 is -1 and the string constructor throws.
+            // an empty extension, no '?' is added.
             string searchPattern =
-                 Path.ChangeExtension(file.Name, null) + "." + prefix + new string('?', fileExtension.Length - 1);
+                 Path.ChangeExtension(file.Name, null) + "." + prefix + new string('?', Math.Max(0, fileExtension.Length - 1));
             return directory.GetFiles(searchPattern, SearchOption.TopDirectoryOnly);
         }
 
@@ -178,7 +178,7 @@ namespace MobileSync
                         // FAT, FAT16 and FAT12 each get a different fixed limit here; the values
                         // are not derived from one another, so change each case only on its own
                         // grounds.
-                        this.segmentSize = (long)2 * 1024 * 1024 * 1024 * 1024 - 1024;
+                        this.segmentSize = int.MaxValue;
                     }
                     break;
                 case "FAT16":
@@ -264,6 +264,8 @@ namespace MobileSync
                         // longer archive cannot be picked up on a later open.
                         foreach (FileInfo segmentFile in segmentFiles)
                             segmentFile.Delete();
+                        if (mode == FileMode.Truncate)
+                            this.fileMode = FileMode.Create;
                     }
                     break;
                 case FileMode.CreateNew:
