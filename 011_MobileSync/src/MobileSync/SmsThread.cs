@@ -66,6 +66,7 @@ namespace MobileSync
 					item = contact.FullName;
 				}
 			}
+			base.Record.DisplayName = item;
 			// A single number always gives a one-element array, even when number is null.
 			base.Record.Numbers = new string[1] { number };
 		}
