@@ -98,6 +98,10 @@ namespace MobileSync
                 {
                     SmsThread thread = new SmsThread(manager, item);
                     base.ListAdd(thread);
+                    if (thread.Id > this.id)
+                    {
+                        this.id = thread.Id;
+                    }
                     // Accepting changes right after each add keeps loaded data from being seen as
                     // new edits.
                     thread.AcceptChanges();
