@@ -106,9 +106,10 @@ namespace ZALRELIN.Device.Backup.Archive
                     }
                     catch (Exception ex)
                     {
-                        // Commit and close errors are logged and not rethrown, so a caller cannot
-                        // tell from Flush alone whether data was written.
+                        // Commit and close errors are logged and rethrown, so a caller can tell
+                        // from Flush whether data was written.
                         ZALRELIN.Common.Loger.Write("ArchiveDevice, ArchiveInfo.Flush", ex);
+                        throw;
                     }
                     finally
                     {
