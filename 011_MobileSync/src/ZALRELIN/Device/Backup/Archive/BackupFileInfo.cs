@@ -41,6 +41,13 @@ namespace ZALRELIN.Device.Backup.Archive
 				this.backupDevice.Dispose();
 				this.backupDevice = null;
 			}
+			else
+			{
+				foreach (FileInfo file in SegmentedZipStream.FindSegmentFiles(this.archiveInfo))
+				{
+					file.Delete();
+				}
+			}
 		}
 
 		public IMobileDevice Device
