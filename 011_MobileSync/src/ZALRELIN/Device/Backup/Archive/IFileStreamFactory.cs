@@ -199,11 +199,12 @@ namespace ZALRELIN.Device.Backup.Archive
                     }
                 }
                 // A null result means there is no parent, for example on a root path. A
-                // single-segment name gives an empty string, and "/" is then appended to it.
+                // single-segment name gives an empty string, which stands for the archive root.
                 var parentPath = Path.GetDirectoryName(path);
                 if (parentPath == null)
                     return null;
-                var parent = new ArchiveDirectoryInfo(archive, parentPath + "/");
+                parentPath = parentPath.Replace(Path.DirectorySeparatorChar, '/');
+                var parent = new ArchiveDirectoryInfo(archive, parentPath.Length == 0 ? parentPath : parentPath + "/");
                 return parent;
             }
         }
@@ -351,9 +352,10 @@ namespace ZALRELIN.Device.Backup.Archive
                 var path = this.DirectoryName;
                 if (path == null)
                     return null;
-                // No trailing '/' is added here, so this directory's depth and prefix follow the
-                // rules for an unslashed name.
-                return new ArchiveDirectoryInfo(archive, path);
+                // The separator is turned into '/' and a trailing '/' is added, so this
+                // directory's depth and prefix match the zip entry names.
+                path = path.Replace(Path.DirectorySeparatorChar, '/');
+                return new ArchiveDirectoryInfo(archive, path.Length == 0 ? path : path + "/");
             }
         }
 
