@@ -43,6 +43,7 @@ namespace ZALRELIN.Device.Backup {
 					// 复位，为再次启动线程做准备
 					bReturn = waitHandle_.Reset();
 				}
+				stop_ = false;
 			}
 
 			// The handle is closed only after Join, since the worker may still be waiting on it.
