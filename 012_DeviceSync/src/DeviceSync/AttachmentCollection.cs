@@ -56,14 +56,14 @@ namespace DeviceSync
         }
 
         /// <summary>
-        /// Compares boxed ids with ==, which checks reference identity, not value; two separately
-        /// boxed equal ints do not match.
+        /// Compares boxed ids with object.Equals, which checks value, not reference identity; two
+        /// separately boxed equal ints match.
         /// </summary>
         public IAttachment Find(object id)
         {
             foreach (var item in this)
             {
-                if ((item as IObjectIdKeyDataItem).Id == id)
+                if (object.Equals((item as IObjectIdKeyDataItem).Id, id))
                 {
                     return item;
                 }
