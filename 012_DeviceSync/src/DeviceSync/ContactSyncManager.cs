@@ -55,6 +55,9 @@ namespace DeviceSync
             if (m_Device.IsConnected)
             {
                 ContactsImportTask task = new ContactsImportTask(this, m_Device.WorkspacePath, m_Device.VersionKind, completed, userState);
+                task.Completed += m_PrepareTask_Completed;
+                m_PrepareTask = task;
+                m_ReadState = SyncState.LOADING;
                 task.Start();
                 return task;
             }
