@@ -68,9 +68,8 @@ namespace DeviceSync
             }
 
             /// <summary>
-            /// Any exception stops the read and returns the contacts built so far. The caller
-            /// cannot tell a partial list from a complete one. A null row collection gives an empty
-            /// list.
+            /// Any exception stops the read and is passed on to the caller, so a partial list is
+            /// never returned. A null row collection gives an empty list.
             /// </summary>
             public System.Collections.Generic.List<Contact> ReadContacts()
             {
@@ -91,8 +90,8 @@ namespace DeviceSync
                 }
                 catch (System.Exception)
                 {
+                    throw;
                 }
-                return result;
             }
 
             #region name subTable
@@ -113,7 +112,7 @@ namespace DeviceSync
                         try
                         {
                             ContactsImportTask.SubKind subKind = ParseSubKind(row);
-                            var text = BBS10Util.SafeGetStr(row, "SubKind");
+                            var text = BBS10Util.SafeGetStr(row, "Detail");
                             var version = BBS10Util.SafeGetStr(row, "Version");
                             switch (subKind)
                             {
@@ -176,8 +175,8 @@ namespace DeviceSync
                     {
                         string rawLabel = BBS10Util.SafeGetStr(row, "SubKind");
                         string label = GetLabel(rawLabel);
-                        // An unconvertible Modified value throws here. The exception reaches the
-                        // catch in ReadContacts and ends the whole import with a partial list. The
+                        // An unconvertible Modified value throws here. The exception passes
+                        // through ReadContacts and ends the whole import as failed. The
                         // date is stored as UTC.
                         System.DateTime localDate = System.Convert.ToDateTime(row["Modified"]).ToLocalTime();
                         {
@@ -310,6 +309,7 @@ namespace DeviceSync
             {
                 System.Collections.Generic.List<System.Data.SQLite.SQLiteParameter> parameters = new System.Collections.Generic.List<System.Data.SQLite.SQLiteParameter>();
                 parameters.Add(new System.Data.SQLite.SQLiteParameter("@Id", contact.Id));
+                parameters.Add(new System.Data.SQLite.SQLiteParameter("@ParentKind", ContactsImportTask.PropertyKind.org_affiliation.ToString()));
 
                 System.Data.DataRowCollection rows = ContactsImportTask.SqlQuery.QueryRows(helper, ContactsImportTask.SqlStatements.SelectOrganizations, parameters.ToArray());
                 if (rows != null)
@@ -580,8 +580,9 @@ namespace DeviceSync
             {
                 using (ContactsDbReader reader = new ContactsDbReader(this, syncManager))
                 {
-                    // The lists are cleared before reading. If the import fails afterwards, the
-                    // previous contacts are already gone.
+                    // The contacts are read before the lists are cleared, so a failed read keeps
+                    // the previous contacts.
+                    System.Collections.Generic.List<Contact> contacts = reader.ReadContacts();
                     syncManager.ContactList.ListClear();
                     syncManager.GroupList.ListClear();
                     syncManager.AccountList.Clear();
@@ -591,7 +592,6 @@ namespace DeviceSync
                     syncManager.GroupList.SyncState = SyncState.Completed;
                     // The reader is disposed, which closes the database, before ContactList is
                     // marked complete.
-                    System.Collections.Generic.List<Contact> contacts = reader.ReadContacts();
                     foreach (Contact contact in contacts)
                     {
                         syncManager.ContactList.ListAdd(contact);
@@ -758,7 +758,7 @@ namespace DeviceSync
         private static class SqlStatements
         {
             public static readonly string SelectContacts = "SELECT * FROM accounts";
-            public static readonly string SelectNameParts = "SELECT * FROM attributes WHERE AccountId = @Id AND ParentKind = @ParentKind AND (SubKind = 'bbm_pin' OR SubKind = 'facebook' OR SubKind = 'google_talk' OR SubKind = 'msn' OR SubKind = 'skype' OR SubKind = 'twitter' OR SubKind = 'yahoo_messenger' OR SubKind = 'other' OR SubKind = 'profile') AND LENGTH(value)";
+            public static readonly string SelectNameParts = "SELECT * FROM attributes WHERE AccountId = @Id AND ParentKind = @ParentKind AND (SubKind = 'surname' OR SubKind = 'given' OR SubKind = 'middle' OR SubKind = 'prefix' OR SubKind = 'suffix' OR SubKind = 'nickname') AND LENGTH(value)";
             public static readonly string SelectDates = "SELECT * FROM metadata WHERE AccountId = @Id AND Kind = 'date'";
             public static readonly string SelectOrganizations = "SELECT * FROM attributes WHERE AccountId = @Id AND ParentKind = @ParentKind AND (SubKind = 'org_name' OR SubKind = 'department' OR SubKind = 'title')";
             /// <summary>
