@@ -43,8 +43,7 @@ namespace DeviceSync
 
 			/// <summary>
 			/// Splits the name into title, file name and extension; for "IMG 1.jpg" these are "IMG
-			/// 1", "IMG 1.jpg" and "jpg". The passed modified time is not stored: ModifiedTime2 is
-			/// always reset to DateTime.MinValue.
+			/// 1", "IMG 1.jpg" and "jpg". The passed modified time is stored in ModifiedTime2.
 			/// </summary>
 			public void Initialize(int id, Guid recordGuid, string fullName, MediaType mediaType, DateTime addedTime, DateTime modifiedTime)
 			{
@@ -65,7 +64,7 @@ namespace DeviceSync
 				RecordGuid = recordGuid;
 				MediaKind = mediaType;
 				AddedTime2 = addedTime;
-				ModifiedTime2 = DateTime.MinValue;
+				ModifiedTime2 = modifiedTime;
 				Longitude2 = double.PositiveInfinity;
 				Latitude2 = double.PositiveInfinity;
 			}
