@@ -47,9 +47,8 @@ namespace DeviceSync
 		{
 			foreach (ISmsThread thread in this)
 			{
-				// Compares array references, not the numbers they contain, so only the exact array
-				// held by the thread matches.
-				if (thread.Numbers == numbers)
+				// Compares the numbers the arrays contain, element by element and in order.
+				if (StringUtils.StringArrayEquals(thread.Numbers, numbers))
 					return thread;
 			}
 			return null;
