@@ -173,10 +173,8 @@ namespace ZALRELIN.Device.BlackBerry
                 ThreadRecord tr = new ThreadRecord();
                 tr.AllRead = true;
                 tr.UnReadCount = 0;
-                // MessageTimestamp is not selected by Sql_Thread, so its value depends on the
-                // mapper. When it keeps the default of -1, the thread time is one second before
-                // the local epoch.
-                tr.Time = ConvertTime(convRecord.MessageTimestamp, false);
+                // Timestamp is selected by Sql_Thread and holds the conversation time in seconds.
+                tr.Time = ConvertTime(convRecord.Timestamp, false);
                 tr.Id = convRecord.ConversationId;
                 tr.AccountId = "319096843"; //AccountId
                 string recipient = string.Empty;
