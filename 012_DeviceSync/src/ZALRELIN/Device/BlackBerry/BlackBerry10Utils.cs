@@ -30,7 +30,10 @@ namespace ZALRELIN.Device.BlackBerry
                 string dirName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(dirPath), "bb_bak");
                 List<FileInfo> allFileInfo = new List<FileInfo>();
                 DirectoryInfo directoryInfo2 = new DirectoryInfo(dirName);
-                allFileInfo.AddRange(directoryInfo2.GetFiles("*", SearchOption.AllDirectories));
+                if (directoryInfo2.Exists)
+                {
+                    allFileInfo.AddRange(directoryInfo2.GetFiles("*", SearchOption.AllDirectories));
+                }
 
                 matchName = PrivateFindFile(allFileInfo.ToArray(), string.Empty, fileName);
             }
