@@ -37,8 +37,8 @@ namespace ZALRELIN.Device.BlackBerry
         public string SecretKey { get { return _SecretKey; } }
 
         /// <summary>
-        /// Private, so outside code gets the packet only through this class's own members.
+        /// The packet that was worked on.
         /// </summary>
-        IBBBackupFileInfo Value { get { return _Value; } }
+        public IBBBackupFileInfo Value { get { return _Value; } }
     }
 }
