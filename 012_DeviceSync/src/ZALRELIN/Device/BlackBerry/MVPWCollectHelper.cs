@@ -96,7 +96,7 @@ namespace ZALRELIN.Device.BlackBerry
                         var fileName = BlackBerry10Utils.ConvertFileName(fileInfo.Name);
                         // The raw extension is tested here, whereas the name passed on has already
                         // been converted.
-                        if (this.audioFormat.Contains(fileInfo.Extension.ToLower()))
+                        if (fileInfo.Extension.Length > 0 && this.audioFormat.Contains(fileInfo.Extension.ToLower()))
                         {
                             CopyFileToForder(3, fileInfo, fileName);
                         }
@@ -145,7 +145,7 @@ namespace ZALRELIN.Device.BlackBerry
             Trace.WriteLine("Read video from device");
             this.videoList = new List<string>();
             CopyNoMediaPhotoFile(false, true);
-            CopyNoMediaAIPFile(false, true, true);
+            CopyNoMediaAIPFile(false, true, false);
             var storagCard = Path.Combine(this.workPath, "storage_card");
             if (Directory.Exists(storagCard))
             {
@@ -260,6 +260,11 @@ namespace ZALRELIN.Device.BlackBerry
             {
                 var fileName = BlackBerry10Utils.ConvertFileName(imgFileInfo.Name);
                 string extendName = imgFileInfo.Extension.ToLower();
+                if (extendName.Length == 0)
+                {
+                    continue;
+                }
+
                 if (this.photoFormat.Contains(extendName))
                 {
                     if (collectPhoto)
