@@ -235,9 +235,9 @@ namespace ZALRELIN.Device.BlackBerry
         {
             get
             {
-                // This throws when GetSimThreadList has not run, or returned early, because
-                // _smsList is then still null.
-                return _smsList.ToArray();
+                // An empty array is returned when GetSimThreadList has not run, or returned early,
+                // because _smsList is then still null.
+                return _smsList == null ? new SmsRecord[0] : _smsList.ToArray();
             }
         }
 
@@ -309,7 +309,7 @@ namespace ZALRELIN.Device.BlackBerry
                         sr.SendState = SmsSendState.InBox;
                         // Read state is set only for inbox messages, where status 1 means unread;
                         // drafts, outbox and sent items keep the default Read value of SmsRecord.
-                        sr.Read = (md.status == 1);
+                        sr.Read = (md.status != 1);
                         break;
                     //草稿
                     case 2:
@@ -513,6 +513,11 @@ namespace ZALRELIN.Device.BlackBerry
         private string GetRootPath(string p)
         {//mms文件           
             string dn = Path.GetDirectoryName(p);
+            if (dn == null)
+            {
+                return null;
+            }
+            dn = dn.Replace('\\', '/');
             // When the parent folder ends with "/mms", the current path itself is returned, so the
             // search covers the folder just below mms.
             if (dn.ToLower().EndsWith(@"/mms"))
@@ -532,9 +537,8 @@ namespace ZALRELIN.Device.BlackBerry
                     if (!string.IsNullOrEmpty(ext))
                     {
                         // FileInfo.Extension keeps its leading dot while ext has it trimmed, so
-                        // with a non-empty ext this comparison never matches and every file is
-                        // skipped.
-                        if (f.Extension.ToLower() != ext)
+                        // the dot is trimmed before comparing.
+                        if (f.Extension.TrimStart('.').ToLower() != ext.ToLower())
                         {
                             continue;
                         }
