@@ -111,6 +111,7 @@ namespace App.Backup.Internal
             catch (Exception ex)
             {
                 Trace.WriteLine("CallerIdSectionParser::Parse " + ex.Message);
+                this._messageinfo = null;
                 return indexOffset;
             }
 
@@ -119,7 +120,7 @@ namespace App.Backup.Internal
         internal override T Record
         {
             // Null before a successful ReadRecord.
-            get { return this._messageinfo.CallRecord as T; }
+            get { return this._messageinfo == null ? null : this._messageinfo.CallRecord as T; }
         }
     }
 }
