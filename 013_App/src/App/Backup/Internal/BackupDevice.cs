@@ -113,11 +113,11 @@ namespace App.Backup.Internal
 
         /// <summary>
         /// These flags must match the members that actually return data; Statistics and Settings
-        /// throw despite their flags.
+        /// throw and so are not advertised.
         /// </summary>
         public DeviceCapacitabilities Capacitabilities
         {
-            get { return DeviceCapacitabilities.Statistics | DeviceCapacitabilities.IfNotifyAppRunning | DeviceCapacitabilities.GetDeviceSettings | DeviceCapacitabilities.StorageInfos; }
+            get { return DeviceCapacitabilities.IfNotifyAppRunning | DeviceCapacitabilities.StorageInfos; }
         }
 
         private MobileContactManager _ContactManager = null;
