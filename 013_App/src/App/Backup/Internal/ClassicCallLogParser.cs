@@ -130,7 +130,7 @@ namespace App.Backup.Internal
         internal override T Record
         {
             // Null if ReadRecord never succeeded, because _callinfo is then null.
-            get { return this._callinfo.CallRecord as T; }
+            get { return this._callinfo == null ? null : this._callinfo.CallRecord as T; }
         }
     }
 }
