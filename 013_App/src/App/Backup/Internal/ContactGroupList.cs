@@ -21,14 +21,16 @@ namespace App.Backup.Internal
         protected override bool OnRead(AsyncTask task, object state)
         {
             _IClass[] records = manager.Device.FileManager.ReadRecords<_IClass>();
-            // Because of the break, at most one group record is added per read, and the list is
-            // not cleared before it.
+            // Every group record is added per read; the list is not cleared before it.
             foreach (_IClass record in records)
             {
                 ContactGroup group = new ContactGroup(manager, record);
                 base.ListAdd(group);
                 group.AcceptChanges();
-                break;
+                if (group.Id > lastId)
+                {
+                    lastId = group.Id;
+                }
             }
             return true;
         }
@@ -37,7 +39,7 @@ namespace App.Backup.Internal
         public IContactGroup Add()
         {
             ContactGroup group = new ContactGroup(manager);
-            // Ids start at 1 per instance and ignore the ids of loaded groups.
+            // Ids continue after the highest id of the loaded groups.
             group.Id = ++lastId;
             base.Add(group);
             return group;
