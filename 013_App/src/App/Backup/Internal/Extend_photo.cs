@@ -159,7 +159,7 @@ namespace App.Backup.Internal
                     string szExt = Path.GetExtension(bfi.LocalPath).Trim(new char[] { '.' });
                     if (string.IsNullOrEmpty(szExt))
                         continue;
-                    if (PhotoFileExtensions.Contains(szExt) == false)
+                    if (PhotoFileExtensions.Contains(szExt.ToLowerInvariant()) == false)
                         continue;
 
                     string szFileName = Path.GetDirectoryName(bfi.Path);
@@ -228,7 +228,7 @@ namespace App.Backup.Internal
 
         IFavoriteFolder IFavoriteFolders.Find(object id)
         {
-            return FindById((long)id);
+            return FindById(Convert.ToInt64(id));
         }
 
         public IFavoriteFolder FindById(long id)
