@@ -335,6 +335,10 @@ namespace App.Backup.Internal
                         index += (int)length1 + (RecordLength - pos);
                         pos = RecordLength;
                     }
+                    else
+                    {
+                        pos += 3;
+                    }
                 }
 
                 return index;
