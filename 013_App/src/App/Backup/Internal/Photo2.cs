@@ -68,7 +68,7 @@ namespace App.Backup.Internal
 		{
 			base.Record.Id = info.Id;
 			base.Record.CreateTime = info.CreateTime;
-			base.Record.Extension2 = System.IO.Path.GetExtension(info.Path).TrimStart('.');
+			base.Record.Extension2 = (System.IO.Path.GetExtension(info.Path) ?? string.Empty).TrimStart('.');
 			base.Record.Title3 = info.Title;
 			base.Record.FileName2 = System.IO.Path.GetFileName(info.Path);
 			base.Record.Medium = ZALRELIN.Device.StoreMedium.SDCard;
