@@ -48,9 +48,9 @@ namespace Syromex.NORNELIX
 			NorneLixObject obj = new NorneLixObject();
 			obj.doc = doc;
 			obj.nodeRoot = doc.CreateElement(nodeName);
-			// InnerText also escapes when saving, so a value like "a&b" ends up as "a&amp;amp;b"
+			// InnerText escapes when saving, so a value like "a&b" ends up as "a&amp;b"
 			// in the output.
-			obj.nodeRoot.InnerText = WsXMLHandler.replaceSpecialChar(nodeValue);
+			obj.nodeRoot.InnerText = nodeValue;
 			
 			nodeRoot.AppendChild(obj.nodeRoot);
 
@@ -143,7 +143,7 @@ namespace Syromex.NORNELIX
 			NorneLixObject obj = new NorneLixObject();
 			obj.doc = doc;
 			obj.nodeRoot = doc.CreateElement(nodeName);
-			obj.nodeRoot.InnerText = WsXMLHandler.replaceSpecialChar(nodeValue);
+			obj.nodeRoot.InnerText = nodeValue;
 			
 			XmlNode node = rootMessage.AppendChild(obj.nodeRoot);
 
