@@ -158,7 +158,10 @@ namespace DeviceSupport
             DeviceRegistry.DeviceEntry device;
 
             // check first if we've already cached a version of this device.
-            if (!devicesByPath.TryGetValue(path, out device))
+            bool cached;
+            lock (syncRoot)
+                cached = devicesByPath.TryGetValue(path, out device);
+            if (!cached)
             {
                 SafeIoObjectHandle iPhone = DeviceRegistry.OpenDeviceHandle(path);
 
@@ -230,9 +233,11 @@ namespace DeviceSupport
                     }
                     // Registering the same path again replaces the cached entry; the handle map
                     // lets a removal, which brings only a handle, find the path again.
-                    devicesByPath[iPhoneGUID.ToString()] = _thiPhone;
+                    lock (syncRoot)
+                        devicesByPath[iPhoneGUID.ToString()] = _thiPhone;
                     
-                    pathsByHandle[handle.DangerousGetHandle()] = _thiPhone.Path;
+                    lock (syncRoot)
+                        pathsByHandle[handle.DangerousGetHandle()] = _thiPhone.Path;
 
                     return _thiPhone;
                 }
@@ -267,7 +272,10 @@ namespace DeviceSupport
                 string path;
                 // Handles never registered are skipped, so a removal with no matching arrival
                 // raises no event.
-                if (pathsByHandle.TryGetValue(cp, out path))
+                bool known;
+                lock (syncRoot)
+                    known = pathsByHandle.TryGetValue(cp, out path);
+                if (known)
                 {
                     DeviceRegistry.DeviceEntry _iPhone = FindDevice(path);
                     if (_iPhone != null)
@@ -286,7 +294,8 @@ namespace DeviceSupport
                             _iPhone.Handle = null;
                         }
                     }
-                    pathsByHandle.Remove(cp);
+                    lock (syncRoot)
+                        pathsByHandle.Remove(cp);
                 }                
             }
 		}
