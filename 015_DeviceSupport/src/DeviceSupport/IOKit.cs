@@ -205,11 +205,10 @@ namespace DeviceSupport {
         }
 
         /// <summary>
-        /// Version and Revision sit between the IUnknown entries and Probe. With Pack = 1 they take
-        /// four bytes before the next pointer, so this layout only lines up with a native table
-        /// packed the same way.
+        /// Version and Revision sit between the IUnknown entries and Probe. With default packing
+        /// the next pointer is aligned to its natural size, matching the native table layout.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        [StructLayout(LayoutKind.Sequential)]
         public class PlugInVtbl : IUnknownVtbl {
             public ushort Version;
             public ushort Revision;
