@@ -34,7 +34,7 @@ namespace System.Windows.WIA
         /// 创建一个目前的枚举对象拷贝。
         /// </summary>
         /// <returns>新枚举对象的 IEnumWiaItem 接口指针。</returns>
-        IWiaItem2 Clone();
+        IEnumWiaItem2 Clone();
 
         /// <summary>
         /// 返回包含枚举的元素数目的值。
