@@ -168,7 +168,7 @@ namespace System.Windows.WPD {
         /// </summary>
         void GetBufferValue(
             [In] ref tagpropertykey key,
-            [Out] IntPtr ppValue,
+            out IntPtr ppValue,
             out uint pcbValue);
 
         void SetIPortableDeviceValuesValue(
