@@ -113,8 +113,8 @@ namespace DriverUpdate
             {
                 base.ErrorText = wasTimestampRequestTask.ResultObject.ToString();
             }
-            // Always returns true, so a failed upload still counts as success for OnWork.
-            return true;
+            // Returns the request result, so a failed upload counts as failure for OnWork.
+            return flag;
         }
 
         private bool CheckDriver()
