@@ -586,7 +586,7 @@ namespace Syromex.IOSDatabase.Calendars
                         || calendarEvent.Repeat == CalendarEventRepeatType.None
                         || calendarEvent.RepeatUntilTime == DateTime.MinValue)
                     {
-                        tempUntilTime = DateTime.MinValue;
+                        tempUntilTime = DateTime.MaxValue;
                     }
                     else
                     {
@@ -615,8 +615,8 @@ namespace Syromex.IOSDatabase.Calendars
 
                     // Always writes at least one OccurrenceCache row, even when the until date is
                     // before the start. The loop then stops after the first step once the start
-                    // date passes tempUntilTime.Date. With MinValue as the until date, only the
-                    // first occurrence is written.
+                    // date passes tempUntilTime.Date. With no until date, occurrences are written
+                    // up to the two-year cap.
                     do
                     {
                         //计算对应的值。
