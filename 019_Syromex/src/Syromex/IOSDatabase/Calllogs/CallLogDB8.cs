@@ -20,12 +20,10 @@ namespace Syromex.IOSDatabase.Calllogs
         { }
 
         /// <summary>
-        /// Deletes the ZCALLRECORD row with key sroutPk and rebuilds ZRRECENTS row 1. If no add
-        /// succeeded, pk 0 is deleted.
+        /// Makes sure ZRRECENTS row 1 exists.
         /// </summary>
         public void Commit()
         {
-            DeleteRecord(sroutPk);
             UpdateZRRecentsBySroutPk(1);
         }
 
@@ -108,9 +106,9 @@ namespace Syromex.IOSDatabase.Calllogs
         /// </summary>
         int UpdateZRRecentsBySroutPk(int sroutPk)
         {
-            // The row is deleted first, so the check below always sees it gone and a fresh row
-            // with fixed timer totals is inserted.
-            int res = helper.ExecuteNonQuery("DELETE FROM ZRRECENTS WHERE Z_PK = @Z_PK", new SQLiteParameter("@Z_PK", sroutPk));
+            // An existing row is kept; a fresh row with empty timer totals is inserted only when
+            // none exists.
+            int res = 0;
             if (helper.ExecuteIntScalar("select Z_PK from ZRRECENTS where Z_PK=@Z_PK", new SQLiteParameter("@Z_PK", sroutPk)) != sroutPk)
             {
                 CoreDataCallTimerRecord _zRRecents = new CoreDataCallTimerRecord()
@@ -119,10 +117,10 @@ namespace Syromex.IOSDatabase.Calllogs
                     Z_ENT = 1,
                     Z_OPT = 1,
                     ZTIMER_ALL = 0f,
-                    ZTIMER_INCOMING = 26573f,
+                    ZTIMER_INCOMING = 0f,
                     ZTIMER_LAST = 0f,
-                    ZTIMER_LIFETIME = 66218f,
-                    ZTIMER_OUTGOING = 7500f
+                    ZTIMER_LIFETIME = 0f,
+                    ZTIMER_OUTGOING = 0f
                 };
                 res = helper.UpdateTableByDataItem("ZRRECENTS", DataItemState.Added, _zRRecents);
             }
