@@ -27,6 +27,10 @@ namespace App.Media
                 DeviceItem setting
                     = GetMediaItem(id);
                 List<long> batchIdList = new List<long>();
+                if (setting == null)
+                {
+                    return batchIdList;
+                }
                 var sql = FormatGroupingSort(flags, string.Empty, SqlQueries.Text028, SqlQueries.Text029);
                 if (setting.IsSql)
                 {
