@@ -76,6 +76,8 @@ namespace App.Media
       {
         Trace.WriteLine("### Exception during CompoundCopyOperation.OnRun():" + ex.Message);
         Trace.WriteLine(ex.StackTrace);
+        ErrorText = ex.Message;
+        NotifyComplete();
       }
     }
 
