@@ -196,7 +196,7 @@ namespace App.Media {
 
       public String Combine(String path1, String path2)
       {
-        return System.IO.Path.Combine(path1, path2);
+        return System.IO.Path.Combine(path1, path2).Replace(System.IO.Path.DirectorySeparatorChar, DirectorySeparatorChar);
       }
 
       public Char DirectorySeparatorChar
@@ -292,7 +292,7 @@ namespace App.Media {
 
       protected override Boolean OnWork(Object workUserState)
       {
-        if (!deviceAccess.DeleteDirectory(deviceFile))
+        if (deviceAccess.PathExists(deviceFile))
         {
           this.ErrorText = string.Format(StringTable.ReadString(5129),
                                          deviceFile);
