@@ -272,8 +272,8 @@ namespace App.Media
                     iPodDeviceInit(header);
                     Log(StringTable.ReadString(8259), LogLevel.Info);
                     // A cached description with no unique id counts as stale. It is fetched again
-                    // and overwrites the cache even if the new fetch failed, then parsed a second
-                    // time.
+                    // and, when the new fetch returns text, overwrites the cache and is parsed a
+                    // second time.
                     if (string.IsNullOrEmpty(_UniqueId))
                     {
                         Log(StringTable.ReadString(8399), LogLevel.Info);
@@ -285,8 +285,11 @@ namespace App.Media
                         {
                             Log(StringTable.ReadString(8571) + ex.Message, LogLevel.Error);
                         }
-                        File.WriteAllText(driveMrxFile, header);
-                        iPodDeviceInit(header);
+                        if (!string.IsNullOrEmpty(header))
+                        {
+                            File.WriteAllText(driveMrxFile, header);
+                            iPodDeviceInit(header);
+                        }
                     }
                 }
                 else
@@ -421,10 +424,11 @@ namespace App.Media
                 XmlValueSplite(dString, StringTable.ReadString(9526), StringTable.ReadString(9181), out strs);
                 if (strs.Length >= 2)
                 {
-                    // Convert.ToInt32 returns 0 for a null string, which GetModel treats as the
+                    // An empty value gives 0, which GetModel treats as the
                     // default case and leaves _model unchanged; a non-numeric value throws and
                     // aborts the rest of the parse.
-                    _productId = Convert.ToInt32(XmlValue(strs[1], StringTable.ReadString(9198), StringTable.ReadString(9217)));
+                    string productIdText = XmlValue(strs[1], StringTable.ReadString(9198), StringTable.ReadString(9217));
+                    _productId = string.IsNullOrEmpty(productIdText) ? 0 : Convert.ToInt32(productIdText);
                 }
                 XmlValueSplite(dString, StringTable.ReadString(9565), StringTable.ReadString(9181), out versionStrs);
                 if (versionStrs.Length >= 2)
@@ -481,13 +485,13 @@ namespace App.Media
         }
 
         /// <summary>
-        /// Returns true without any work once a drive letter is known, so track counts are gathered
+        /// Returns true without any work once the sync session exists, so track counts are gathered
         /// only on the first successful call.
         /// </summary>
         public bool EnsureBackupReady()
         {
             Log(StringTable.ReadString(9794), LogLevel.Info);
-            if (string.IsNullOrEmpty(_DriveLetters))
+            if (_syncSession == null)
             {
                 LoadiPodDetails(m_Device);
                 if (string.IsNullOrEmpty(_DriveLetters))
