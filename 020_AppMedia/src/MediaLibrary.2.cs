@@ -86,8 +86,8 @@ namespace App.Media
 
             bool successful_flag = false;
 
-            // The artwork is streamed only when this call on the artwork path returns true;
-            // otherwise false is returned and NotifyComplete is not called on that path.
+            // The artwork is streamed only when the artwork file exists; otherwise false is
+            // returned. NotifyComplete is called on both paths.
             if (fileSystem.DeleteDirectory(cur_artwork_info.ArtworkFilePath))
             {
                 using (Stream artwork_source_stream = fileSystem.OpenStream(cur_artwork_info.ArtworkFilePath, FileOpenMode.RdOnly))
@@ -98,8 +98,9 @@ namespace App.Media
                     }
                 }
 
-                result.NotifyComplete();
             }
+
+            result.NotifyComplete();
 
             return successful_flag;
         }
@@ -132,9 +133,11 @@ namespace App.Media
             }
             catch (Exception e)
             {
-                // Any open or copy failure is logged and reported as false; the callback is not
-                // completed on this path.
+                // Any open or copy failure is logged and reported as false; the callback is
+                // marked failed and completed on this path.
                 Loger.WriteLine(e.Message, LogLevel.Error);
+                sync_result.Result = SyncResult.Failure;
+                sync_result.NotifyComplete();
                 return false;
             }
         }
@@ -227,9 +230,13 @@ namespace App.Media
                     return true;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // Exceptions turn into false without completing the callback.
+                // Exceptions are logged and turn into false after the callback is marked failed
+                // and completed.
+                Loger.WriteLine(e.Message, LogLevel.Error);
+                sync_result.Result = SyncResult.Failure;
+                sync_result.NotifyComplete();
                 return false;
             }
             finally
