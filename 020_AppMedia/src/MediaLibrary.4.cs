@@ -125,8 +125,7 @@ namespace App.Media
                 SqliteQueries.ExecuteUpdate(database, cmd, true);
 
                 // findIndex is -1 when no listed title equals the count, and also when the query
-                // returned no rows; indexing titleOrderCountList with it then throws
-                // ArgumentOutOfRangeException.
+                // returned no rows; the final update below is then skipped.
                 int findIndex = titleList.IndexOf(count);
                 // Each title with a known order gets that order written back. Rows marked -1 are
                 // skipped, so their order is left as Text163 set it.
@@ -140,7 +139,7 @@ namespace App.Media
                 }
 
                 // The title matching the count gets one further update with its own order value.
-                if (titleOrderCountList[findIndex] != -1)
+                if (findIndex >= 0 && titleOrderCountList[findIndex] != -1)
                 {
                     cmd = string.Format(SqlQueries.Text176, titleOrderCountList[findIndex]);
                     SqliteQueries.ExecuteUpdate(database, cmd, true);
@@ -361,11 +360,14 @@ namespace App.Media
                         if (artistIds.Count != 0)
                         {
                             long artistId = Convert.ToInt64(artistIds[0]);
-                            // LoadAlbum's result is used without a null check here, unlike the
-                            // other places it is called.
-                            long size = LoadAlbum(artistId).Size;
-                            string cmd_update_artist = string.Format(SqlQueries.Text189, artistId, size, album.TrackId);
-                            SqliteQueries.ExecuteUpdate(database, cmd_update_artist, false);
+                            // The artist link is rewritten only when the artist record can be loaded.
+                            AlbumRecord relArtist = LoadAlbum(artistId);
+                            if (relArtist != null)
+                            {
+                                long size = relArtist.Size;
+                                string cmd_update_artist = string.Format(SqlQueries.Text189, artistId, size, album.TrackId);
+                                SqliteQueries.ExecuteUpdate(database, cmd_update_artist, false);
+                            }
                         }
                     }
                 }
