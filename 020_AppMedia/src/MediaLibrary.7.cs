@@ -200,7 +200,7 @@ namespace App.Media
                 oBean.Year = Convert.ToInt32(oDict[StringTable.ReadString(20447)]);
                 oBean.ArtistId = ((oDict[StringTable.ReadString(21365)] is DBNull)) ? -1L : Convert.ToInt64(oDict[StringTable.ReadString(21365)]);
                 oBean.ArtistOrder = ((oDict[StringTable.ReadString(21382)] is DBNull)) ? -1L : Convert.ToInt64(oDict[StringTable.ReadString(21382)]);
-                oBean.AlbumId2 = Convert.ToInt64(oDict[StringTable.ReadString(21407)]);
+                oBean.AlbumId2 = (string.Empty.Equals(oDict[StringTable.ReadString(21407)])) ? 0L : Convert.ToInt64(oDict[StringTable.ReadString(21407)]);
                 oBean.FilePath = (!(oDict[StringTable.ReadString(21426)] is DBNull)) ? oDict[StringTable.ReadString(21426)].ToString() : string.Empty;
                 oBean.IsDeleted = (Convert.ToInt32(oDict[StringTable.ReadString(21048)]) == 1) ? true : false;
                 oBean.IsHidden = (Convert.ToInt32(oDict[StringTable.ReadString(21029)]) == 1) ? true : false;
