@@ -168,14 +168,12 @@ namespace App.Media {
                             isClosed = false;
                         }
 
-                        // Every playlist entry is reported as Success at this point, including
-                        // entries whose copy failed and were rolled back earlier. The artwork
-                        // bitmaps are disposed here.
+                        // Every playlist entry is notified with the result it already holds. The
+                        // artwork bitmaps are disposed here.
                         foreach( MediaEntry entry in context.Playlists) {
                             if( entry.Artwork != null) {
                                 entry.Artwork.Dispose();
                             }
-                            entry.Item.Result = ZALRELIN.Device.SyncResult.Success;
                             entry.Item.NotifyComplete();
                         }
                         foreach( ArtistInfo artist in context.Artists) {
