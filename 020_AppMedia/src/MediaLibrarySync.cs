@@ -518,8 +518,9 @@ namespace App.Media
                 // pauses the media source.
                 if (!((IStatusControl)media).CheckAccess(scaler))
                 {
-                    NotifyComplete();
+                    Outcome = SyncResult.Failure;
                     owner.m_state = SyncState.SyncFailed;
+                    NotifyComplete();
                     return;
                 }
 
@@ -725,7 +726,7 @@ namespace App.Media
                 // State is reset to None before anything on the device is removed. OnCompleting
                 // then sets it to Synced or SyncFailed from the outcome.
                 owner.m_state = SyncState.None;
-                owner.m_cache_Playlists.ListClear();
+                owner.m_cache_Medias.ListClear();
                 owner.m_cache_Albums.Clear();
                 owner.m_cache_Artists.Clear();
                 owner.m_cache_Genres.Clear();
