@@ -373,7 +373,7 @@ namespace App.Media
                /// </summary>
                public IDictionaryEnumerator GetEnumerator()
                {
-                    return properties.GetEnumerator();
+                    return ((IDictionary)properties).GetEnumerator();
                }
 
                /// <summary>
