@@ -50,10 +50,10 @@ namespace App.Media {
         private void OnGateSyncing(object sender,
                                    SyncingEventArgs args
         ) {
-            // Any status other than NotFound cancels the pending sync, so the gate's cancellation
+            // Any status other than Connected cancels the pending sync, so the gate's cancellation
             // is tied to the USB link state rather than to the task itself.
             if ((device.UsbConnection.Status !=
-                 ZALRELIN.Device.DeviceConnectionStatus.NotFound)) {
+                 ZALRELIN.Device.DeviceConnectionStatus.Connected)) {
                 args.Cancel = true;
             }
         }
