@@ -232,11 +232,13 @@ namespace App.Media {
                     // A true result means cancellation; each such check ends the task with
                     // progress finished.
                     if(SyncStateHelper.TryReportProgress(scaler, 20)) {
+                        RestorePending(newItems, removedItems);
                         scaler.FinishOnce();
                         return;
                     }
                     DeviceItem2[] devicePlaylists = source.GetPlaylists();
                     if(SyncStateHelper.TryReportProgress(scaler, 50)) {
+                        RestorePending(newItems, removedItems);
                         scaler.FinishOnce();
                         return;
                     }
@@ -247,6 +249,7 @@ namespace App.Media {
                         // With no device playlists the loop does not run, so the division by count
                         // is never reached at zero.
                         if(SyncStateHelper.TryReportProgress(scaler, index * 100 / count)) {
+                            RestorePending(newItems, removedItems);
                             scaler.FinishOnce();
                             return;
                         }
@@ -299,6 +302,15 @@ namespace App.Media {
                     owner.syncState = SyncState.Error;
                 }
                 base.OnCompleting(e);
+            }
+
+            private void RestorePending(List<DevicePlaylist> newItems, Dictionary<long, DevicePlaylist> removedItems) {
+                foreach(DevicePlaylist newItem in newItems) {
+                    owner.ListAdd(newItem);
+                }
+                foreach(KeyValuePair<long, DevicePlaylist> removed in removedItems) {
+                    owner.ListAdd(removed.Value);
+                }
             }
         }
         #endregion
