@@ -48,8 +48,9 @@ namespace App.Media
       Reset();
       if (!this.IsCancelled)
       {
-        // Any exception from the events or OnExecute is traced and swallowed, so Completed is not
-        // raised after a failure.
+        // Any exception from the events or OnExecute is traced and stored in ErrorMessage; one
+        // thrown before Completed marks the task failed, completes it and raises Completed.
+        bool executed = false;
         try
         {
 
@@ -61,6 +62,7 @@ namespace App.Media
           // through NotifyComplete.
           OnExecute();
 
+          executed = true;
           OnStarted(EventArgs.Empty);
 
 
@@ -69,6 +71,13 @@ namespace App.Media
         {
           Trace.WriteLine("### Exception during iPodCopyOperation.OnRun():" + ex.Message);
           Trace.Write(ex.StackTrace);
+          ErrorMessage = ex.Message;
+          if (!executed)
+          {
+            Outcome = SyncResult.Failure;
+            NotifyComplete();
+            OnStarted(EventArgs.Empty);
+          }
         }
       }
     }
