@@ -112,7 +112,7 @@ namespace App.Media
                         placeholder.GenreOrder2 = UInt32.MaxValue;
                         placeholder.Id = GetMaxGenreId() + 1;
                         placeholder.IsVisible = true;
-                        placeholder.Name = "None";
+                        placeholder.Name = string.Empty;
                     }
                 
                     // Once a track with KindLabel Read has joined the placeholder, it stays
