@@ -96,7 +96,7 @@ namespace App.Media
                 switch (fopenmode)
                 {
                     case FileOpenMode.RdAppend:
-                        result = new FileStream(newPath, FileMode.Append, FileAccess.ReadWrite);
+                        result = new FileStream(newPath, FileMode.Append, FileAccess.Write);
                         break;
                     case FileOpenMode.RdOnly:
                         // The file must already exist. Other readers may share it, but writers may
@@ -148,9 +148,9 @@ namespace App.Media
                 // newPath is already resolved, so OpenStream gets either an existing absolute path
                 // or a combined one. Combining a rooted path again leaves it unchanged.
                 Stream stream = this.OpenStream(newPath, fopenmode);
-                // OpenStream reports failure with Stream.Null rather than null, so this branch is
-                // taken on failure as well.
-                if (stream != null)
+                // OpenStream reports failure with Stream.Null rather than null, so that is what is
+                // compared here.
+                if (stream != System.IO.Stream.Null)
                 {
                     using (stream)
                     {
