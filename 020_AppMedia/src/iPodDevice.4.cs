@@ -255,7 +255,7 @@ namespace App.Media
 
     /// <summary>
     /// Fields are marshalled in declaration order with default sequential layout, so reordering
-    /// them changes the native layout. DataBuffer and SenseInfoOffset are pointer-sized, so the
+    /// them changes the native layout. DataBuffer is pointer-sized, so the
     /// struct is larger in a 64-bit process than in a 32-bit one, and any size taken from it
     /// differs by process bitness.
     /// </summary>
@@ -272,7 +272,7 @@ namespace App.Media
         public uint DataTransferLength;
         public uint TimeOutValue;
         public IntPtr DataBuffer;
-        public IntPtr SenseInfoOffset;
+        public uint SenseInfoOffset;
         /// <summary>
         /// The marshaller needs an array of exactly 16 bytes here. A shorter array makes
         /// marshalling throw, so allocate the full 16 even when the command block is shorter.
