@@ -180,7 +180,7 @@ namespace App.Contacts
                     int typeSecondFirst = 0;
                     int typeSecondLatter = 0;
 
-                    string iosFormat = "iPhone {0}";
+                    string iosFormat = "{0} {1}";
 
                     // Without a comma both numbers stay 0 and no family branch runs, so typeStr
                     // stays empty.
@@ -314,7 +314,7 @@ namespace App.Contacts
                                         }
                                         break;
                                     case 4:
-                                        iosFormat = "iPhone {0}";
+                                        iosFormat = "{0} {1}";
                                         if (typeSecondLatter == 4)
                                         {
                                             typeStr = StringDecoder.DecodeString(9428);
