@@ -81,9 +81,9 @@ namespace App.Contacts
 
         public System.IO.Stream Open(string deviceFile, FileStreamAccess mode, FileOptions options)
         {
-            // mode and options are ignored; the file always opens with File.Open defaults for
-            // FileMode.Open.
-            return File.Open(deviceFile, FileMode.Open);
+            // mode and options are ignored; the file always opens read-only with FileMode.Open,
+            // shared for reading.
+            return File.Open(deviceFile, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
     }
 }
