@@ -47,8 +47,8 @@ namespace App.Contacts
             if (account != null)
             {
                 g_accounId = account.Id;
-                AccountName = account.Name;
-                AccountType = account.Type;
+                AccountName = AccountName ?? account.Name;
+                AccountType = AccountType ?? account.Type;
             }    
         }
 
