@@ -419,6 +419,8 @@ namespace App.Contacts
             // the earlier results instead of appending duplicates.
             this.audioList.ListClear();
             BackupDiretoryManager.PlayList.Clear();
+            this.playlistCollection = new PlaylistCollection(this);
+            BackupDiretoryManager.TransferPlaylistIds.Clear();
 
             string music_library_file_path = OwnerDevice.BackupInfo.ITunesMusicLibraryITLPath;
             // A missing library file is not an error: the load still reports success and leaves
@@ -452,7 +454,7 @@ namespace App.Contacts
                         // Tracks are admitted when their media kind is 1, when they appear in the
                         // library's music playlist, or when the extension check matches; the
                         // exclusion list below is applied after this.
-                        string trackType = Path.GetExtension(t.Path).Replace(".", String.Empty).ToLower();
+                        string trackType = Path.GetExtension(t.Path).ToLower();
                         if (t.MediaKind == 1
                             || ids.Contains(t.Id)
                             || plists.Contains(trackType))
