@@ -47,6 +47,7 @@ namespace App.Contacts
             Record = new MediaRecord();
             Record.Title3 = System.IO.Path.GetFileNameWithoutExtension(filePath);
             Record.FileName3 = System.IO.Path.GetFileName(filePath);
+            Record.Path3 = filePath;
             // Unlike the track constructor, this keeps the leading dot in Extension3, so the two
             // sources give differently shaped extensions.
             Record.Extension3 = System.IO.Path.GetExtension(filePath);
