@@ -36,7 +36,7 @@ namespace App.Contacts
 			public int SortKey = -1;
 			/// <summary>
 			/// Sets the name parts from the path and resets the location to "unknown". The
-			/// modifiedTime argument is not stored and ModifiedTime2 becomes DateTime.MinValue.
+			/// modifiedTime argument is stored in ModifiedTime2.
 			/// </summary>
 			public void Initialize(int itemId, Guid itemGuid, string path, MediaType mediaType, DateTime addedTime, DateTime modifiedTime)
 			{
@@ -60,7 +60,7 @@ namespace App.Contacts
 				this.ItemGuid = itemGuid;
 				this.MediaKind = mediaType;
 				this.AddedTime2 = addedTime;
-				this.ModifiedTime2 = DateTime.MinValue;
+				this.ModifiedTime2 = modifiedTime;
 				// Positive infinity means "no location". A real coordinate is always finite, so it
 				// cannot be confused with one.
 				this.Latitude2 = double.PositiveInfinity;
