@@ -104,7 +104,9 @@ namespace App.Contacts
                     }
                     return this.Load(callback, userState);
                 case PurposeOfPrepareSave.Clear:
-                    return this.CreateValidateTask(callback, userState);
+                    AsyncTask validateTask = (AsyncTask)this.CreateValidateTask(callback, userState);
+                    validateTask.Start();
+                    return validateTask;
                 default:
                     throw new ArgumentOutOfRangeException(StringDecoder.DecodeString(1));
             }
