@@ -62,15 +62,15 @@ namespace ZALRELIN.Device.iTunesBackup
                 try
                 {
                     stringInfo = NSDictionary.FromFile(infoPath);
-                    if (stringInfo.ContainsKey("Lockdown"))
-                        _mainfest.IMEI = stringInfo["Lockdown"].ToString();
-                    if (stringInfo.ContainsKey("Applications"))
-                        _mainfest.DisplayName = stringInfo["Applications"].ToString();
+                    if (stringInfo.ContainsKey("IMEI"))
+                        _mainfest.IMEI = stringInfo["IMEI"].ToString();
+                    if (stringInfo.ContainsKey("Display Name"))
+                        _mainfest.DisplayName = stringInfo["Display Name"].ToString();
                     if (stringInfo.ContainsKey("iTunes Version"))
                         _mainfest.MyiTunesVersion = new Version(stringInfo["iTunes Version"].ToString());
-                    // The name and the display name both come from the same "Applications" key.
-                    if (stringInfo.ContainsKey("Applications"))
-                        _name = stringInfo["Applications"].ToString();
+                    // The name and the display name both come from the same "Display Name" key.
+                    if (stringInfo.ContainsKey("Display Name"))
+                        _name = stringInfo["Display Name"].ToString();
                 }
                 catch
                 {
@@ -308,8 +308,7 @@ namespace ZALRELIN.Device.iTunesBackup
         }
 
         /// <summary>
-        /// The folder is removed only when Device has been accessed. Otherwise the call does
-        /// nothing.
+        /// The cached device, if any, is disposed first, and then the folder is removed.
         /// </summary>
         public void Delete()
         {
@@ -317,8 +316,8 @@ namespace ZALRELIN.Device.iTunesBackup
             {
                 _device.Dispose();
                 _device = null;
-                Directory.Delete(FilePath, true);
             }
+            Directory.Delete(FilePath, true);
         }
 
         /// <summary>
