@@ -136,7 +136,7 @@ namespace Syromex.iTunes
 				encodingFlag = PropertyEncoding.Unicode;
 
 				// Get bytes
-				bytes = Encoding.Unicode.GetBytes(value);
+				bytes = this.__GetEncoding(encodingFlag).GetBytes(value);
 			}
 			else
 			{
