@@ -101,6 +101,9 @@ namespace Syromex.iTunes
 					ContentDot contentDot =
 						(ContentDot) keys.Children.Find("hptu");
 
+					if (contentDot == null)
+						contentDot = (ContentDot) keys.Children.Find("puth");
+
 					contentDot.Data = System.Text.Encoding.UTF8.GetBytes(value);
 				}
 				catch (Exception e)
