@@ -348,8 +348,8 @@ namespace Syromex.iTunes
 
         public short Year
         {
-            get { return EndianAwareBinaryReader.ReadInt16(m_data.Header, 40, m_endian); }
-            set { EndianAwareBinaryWriter.Write(m_data.Header, 40, value, m_endian); }
+            get { return EndianAwareBinaryReader.ReadInt16(m_data.Header, 42, m_endian); }
+            set { EndianAwareBinaryWriter.Write(m_data.Header, 42, value, m_endian); }
         }
 
         public short Bitrate
