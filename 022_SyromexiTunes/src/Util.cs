@@ -174,8 +174,7 @@ namespace Syromex.iTunes
         {
             byte[] signatureBytes = Encoding.ASCII.GetBytes(signature);
             int value = ToInt32(signatureBytes, 0);
-            // Writes at offset 4 no matter what offset is passed in.
-            EndianAwareBinaryWriter.WriteInt(buffer, 4, value, endian);
+            EndianAwareBinaryWriter.WriteInt(buffer, offset, value, endian);
         }
 
         public static string ReadSignature(BinaryReader reader)
