@@ -62,15 +62,14 @@ namespace ZALRELIN.Device
     }
 
     /// <summary>
-    /// Thread and Folders both equal 0x02, so testing one flag also matches the other. Bit 0x04 is
-    /// not used and bit 0x01 has no name.
+    /// Each capability has its own bit. Bit 0x01 has no name.
     /// </summary>
     [Flags]
     public enum SmsCapacitabilities
     {
         None            = 0x00,
         Thread          = 0x02,
-        Folders         = 0x02,
+        Folders         = 0x04,
         MMS             = 0x08,
         MultiRecipients = 0x10,
         SendMsg         = 0x20,
