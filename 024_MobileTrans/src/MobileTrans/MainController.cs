@@ -307,7 +307,7 @@ namespace MobileTrans
     {
       this.BeginInvokeOnMainThread(delegate
       {
-        this.transUI.iCloudDownloadProgress((long)((int)progress), (long)((int)size));
+        this.transUI.iCloudDownloadProgress(progress, size);
       });
     }
 
@@ -2076,7 +2076,7 @@ namespace MobileTrans
           var contact = device.ContactManager.Contacts[i];
           var contactName = contact.FullName;
           // For contacts without a name, the first phone number is used, then the first email. If
-          // neither exists, a null name is added.
+          // neither exists, an empty name is added.
           if (string.IsNullOrEmpty(contactName))
           {
             if (contact.PhoneNumbers.Count > 0)
@@ -2088,7 +2088,7 @@ namespace MobileTrans
               contactName = contact.Emails[0].Value;
             }
           }
-          result.Add(new NSString(contactName));
+          result.Add(new NSString(contactName ?? string.Empty));
         }
       }
       return result;
