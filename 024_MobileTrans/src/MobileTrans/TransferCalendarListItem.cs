@@ -105,6 +105,11 @@ namespace MobileTrans
         {
             StepState = StepStates.Start;
             bool success = true;
+            if (sourceDevice.CalendarManager == null)
+            {
+                StepState = StepStates.Finish;
+                return true;
+            }
 
 			MobileSyncMethods supportSyncMethods = ((IMobileSync)destDevice.CalendarManager).SupportSyncMethods;
 
