@@ -129,6 +129,12 @@ namespace MobileTrans
 					ShowProgressStep(sourceDevice.CallManager.CallLog.Count, true);
 					StepState = StepStates.Finish;
 				}
+				else
+				{
+					curTask = null;
+					StepState = StepStates.Failed;
+					return false;
+				}
 				curTask = null;
 			}
 			else
