@@ -127,7 +127,7 @@ namespace MobileTrans
 					uploadSource = new DeviceStreamSource(sourceMedia, true);
 				}
 
-				if (rootTask.IsCanceled)
+				if (rootTask != null && rootTask.IsCanceled)
 					return false;
 
 				if (uploadSource != null)
