@@ -351,7 +351,7 @@ namespace ZALRELIN.Conversion {
             param.SampleRate = 44100;
             param.Channel = 2;
             param.AudioBitrate = 128000;
-            param.AudioEncoder = Syromex.Multimedia.MediaUtils.MakeFourCC(MediaType.ContainerTypes.M4A);
+            param.AudioEncoder = Syromex.Multimedia.MediaUtils.MakeFourCC(MediaType.CodecTypes.AAC_ADTS);
             param.FormatExt = FormatExt;
             return param;
         }
