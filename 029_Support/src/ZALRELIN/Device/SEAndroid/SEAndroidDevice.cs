@@ -72,6 +72,7 @@ namespace ZALRELIN.Device.SEAndroid
                 if (value != this._device)
                 {
                     _device = (AndroidDevice)value;
+                    _wipeManager = null;
                     _device.Connection.AddService(typeof(IWipeDevice), this);
                     _device.Connection.AddService(typeof(IWipeManager), _CreateService);
                 }
