@@ -217,7 +217,7 @@ namespace ZALRELIN.Device.SEAndroid
                                 // Phase one waits for completion, an error message, a disconnect
                                 // or a cancel. Progress rises by one every 10 one-second sleeps
                                 // and is held below 5, so it reports 1 to 4 and then jumps to 5.
-                                while (!completionReceived && _device.Connection.IsOnline && !errorReceived)
+                                while (succeed && !completionReceived && _device.Connection.IsOnline && !errorReceived)
                                 {
                                     if (_cancle)
                                     {
@@ -249,7 +249,7 @@ namespace ZALRELIN.Device.SEAndroid
                                 // Phase two polls storage every 5 seconds. It ends after 5
                                 // consecutive Clean states or exceptions, or on reboot,
                                 // disconnect, cancel or an error message.
-                                while (errorCount < 5 && _device.Connection.IsOnline && !rebootReceived && !cancelled && !errorReceived)
+                                while (succeed && errorCount < 5 && _device.Connection.IsOnline && !rebootReceived && !cancelled && !errorReceived)
                                 {
                                     try
                                     {
@@ -351,6 +351,7 @@ namespace ZALRELIN.Device.SEAndroid
                             {
                                 Trace.WriteLine(StringTable.GetString(280));
                                 Trace.WriteLine(e);
+                                succeed = false;
                             }
 
                         }
