@@ -272,7 +272,7 @@ namespace Contacts
 											(int)stamp.Build,
 											(int)stamp.Major,
 											(int)stamp.Minor,
-											(int)Math.Min((byte)12, stamp.Patch),
+											(int)Math.Min((byte)23, stamp.Patch),
 											(int)Math.Min((byte)59, stamp.Revision),
 											(int)Math.Min((byte)59, stamp.Flags)
 											);
