@@ -173,9 +173,10 @@ namespace Contacts
             if (PrepareRead())
             {
                 int n = count;
-                if (position + count > length)
+                long end = Math.Min(length, (long)this.streamInfo.Length);
+                if (position + count > end)
                 {
-                    n = (int)(length - position);
+                    n = (int)Math.Max(0, end - position);
                 }
 
                 if (n > 0)
@@ -211,9 +212,17 @@ namespace Contacts
 
             if (CanWrite)
             {
+                if (writeBuffer == null)
+                {
+                    bool b = PrepareWrite();
+                }
                 writeBuffer.Position = position;
                 writeBuffer.Write(buffer, offset, count);
                 position += count;
+                if (position > length)
+                {
+                    length = position;
+                }
             }
         }
 
