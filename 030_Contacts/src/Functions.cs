@@ -111,6 +111,7 @@ namespace Contacts
             // All date fields below take the UTC parts of the time. ToDateTime reads them back as
             // UTC and turns them into local time.
             dateTime = TimeZone.CurrentTimeZone.ToUniversalTime(dateTime);
+            DateTime localTime = TimeZone.CurrentTimeZone.ToLocalTime(dateTime);
 
             time.Size = Marshal.SizeOf((object)time);
             time.Build = (ushort)dateTime.Year;
@@ -120,9 +121,9 @@ namespace Contacts
             time.Revision = (byte)dateTime.Minute;
             time.Flags = (byte)dateTime.Second;
 
-            // The daylight check is done on the converted value. Reserved ends up as either 60 or
+            // The daylight check is done on the local value. Reserved ends up as either 60 or
             // 0 minutes.
-            if (TimeZone.CurrentTimeZone.IsDaylightSavingTime(dateTime))
+            if (TimeZone.CurrentTimeZone.IsDaylightSavingTime(localTime))
             {
                 time.Reserved = 60;
             }
@@ -131,7 +132,7 @@ namespace Contacts
                 time.Reserved = 0;
             }
 
-            TimeSpan span = TimeZone.CurrentTimeZone.GetUtcOffset(dateTime);
+            TimeSpan span = TimeZone.CurrentTimeZone.GetUtcOffset(localTime);
 
             // This holds the UTC offset in minutes with the daylight part taken out. For example,
             // UTC+2 during daylight saving gives an offset of 120 and Reserved of 60, so
