@@ -524,7 +524,7 @@ namespace Contacts
                                         str = str.Remove(0, 2);
                                     }
                                 }
-                                if (path.EndsWith(str, System.StringComparison.CurrentCultureIgnoreCase))
+                                if (str != null && path.EndsWith(str, System.StringComparison.CurrentCultureIgnoreCase))
                                 {
                                     this.deviceName = pdwPartnerID.Label;
                                     // The deviceName parameter is overwritten as well. This makes
