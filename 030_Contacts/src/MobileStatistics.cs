@@ -78,9 +78,8 @@ namespace Contacts
 
                 using (PimDatabase folder = new PimDatabase(devNum, 5))
                 {
-                    // This adds to the previous MMS count, while contacts and SMS are overwritten;
-                    // repeated loads make it grow, e.g. 3 then 6.
-                    this._MMS.Count += folder.CountFolders();
+                    // The MMS count is overwritten, like contacts and SMS.
+                    this._MMS.Count = folder.CountFolders();
                 }
 
                 // Media counts are reset before the scan because ScanFolderRecursive only adds to
