@@ -114,8 +114,8 @@ namespace Contacts
                 // same value.
                 this.AddedTime3 = fileInfo.LastWriteTime;
                 this.ModifiedTime4 = fileInfo.LastWriteTime;
-                // The match is case-sensitive. A path written as "E:" is classed as Device.
-                if (fileInfo.Path.Contains("e:"))
+                // The match ignores case, so "E:" and "e:" are both classed as ExternalMemory.
+                if (fileInfo.Path.IndexOf("e:", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     this.StoreMedium3 = StoreMedium.SDCard;
                 }
