@@ -82,6 +82,7 @@ namespace Contacts
 
                 storageMode = mode;
                 handle = this.OpenHandle(databaseName, mode);
+                _notifyDelegate = this.OnNotify;
                 this.RegisterNotify(handle);
                 this.LoadFolderList();
                 // This session is held until Close, keeping _refCount at one or more while the
@@ -446,8 +447,7 @@ namespace Contacts
             enumCond.Flags = folder.Id;
             enumCond.Category = 0;
 
-            this.DeleteFolder(enumCond);
-            return true;
+            return this.DeleteFolder(enumCond);
         }
         protected int FindItem(ItemIdentifier check, string annivDesc)
         {
