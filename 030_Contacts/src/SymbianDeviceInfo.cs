@@ -280,10 +280,15 @@ namespace Contacts
 				base.OnProgress(10);
 
 				//异步动作
-				result = owner.TryReadDeviceInfo();
-
-				//异步流程结束，输出结果
-				owner.ReportLoadResult(result, (object)base.AsyncState);
+				try
+				{
+					result = owner.TryReadDeviceInfo();
+				}
+				finally
+				{
+					//异步流程结束，输出结果
+					owner.ReportLoadResult(result, (object)base.AsyncState);
+				}
 
 				// The result is reported through ReportLoadResult before this return value reaches
 				// the base task.
