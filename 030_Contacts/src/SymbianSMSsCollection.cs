@@ -294,7 +294,10 @@ namespace Contacts
                     {
                         NativeInterop.SetToNow(ref uiData.Flags);
                     }
-                    this.AddItem(message, uiData);
+                    if (!this.AddItem(message, uiData))
+                    {
+                        return false;
+                    }
                 }
                 finally
                 {
@@ -313,7 +316,7 @@ namespace Contacts
             catch (Exception ex)
             {
                 // Any failure, including from AddItem, is rethrown as a device write exception;
-                // the method otherwise always returns true, whatever AddItem returned.
+                // the method otherwise returns false when AddItem does and true when it succeeds.
                 throw new SymbianSetInfoToDeviceException("WriteMMs: " + ex.Message);
             }
 
@@ -380,6 +383,10 @@ namespace Contacts
                     NativeInterop.SetToNow(ref uiData.Flags);
 
                     bool flag = this.AddItem(message, uiData);
+                    if (!flag)
+                    {
+                        return false;
+                    }
                 }
                 finally
                 {
