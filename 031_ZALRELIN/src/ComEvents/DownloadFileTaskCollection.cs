@@ -52,7 +52,9 @@ namespace ComEvents {
 		/// IDownloadFileTaskCollection::Clear
 		/// </summary>
 		void IDownloadFileTaskCollection.Clear() {
-			this.Clear();
+			lock (this.SyncRoot) {
+				this.Clear();
+			}
 		}
 
 		#endregion
