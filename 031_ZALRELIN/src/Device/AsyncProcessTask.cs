@@ -333,7 +333,7 @@ namespace ZALRELIN.Device {
 
       // Only the UntilTerminated loop sets processExited. Under UntilIdle or None no exit code is
       // recorded, and the process is killed only if the task was cancelled.
-      if (this.processExited) {
+      if (this.processExited && !IsCancelled) {
         if (!IsCancelled) {
           if (!IsCompleted) {
             if (waitBy == ExecuteWait.UntilTerminated) {
