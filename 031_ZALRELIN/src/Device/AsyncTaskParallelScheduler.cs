@@ -189,7 +189,6 @@ namespace ZALRELIN.Device {
 
                         if( task.StartByScheduler( this, synchronous ) ) {
                             if( synchronous ) {
-                                this._workingTasks.Add( task );
                                 result = true;
                             }
                         }
