@@ -503,13 +503,19 @@ namespace ZALRELIN.Device
 				previousState = this.IsCompleted;
 				this.CompletedFlag = true;
 			}
-			if (!previousState)
+			try
 			{
-				OnCompleted(e);
+				if (!previousState)
+				{
+					OnCompleted(e);
+				}
 			}
-			// The handle is set after the handlers have run, so a waiter sees the results written
-			// by the handlers.
-			SetAsCompleted();
+			finally
+			{
+				// The handle is set after the handlers have run, so a waiter sees the results written
+				// by the handlers.
+				SetAsCompleted();
+			}
 		}
 		private void SetAsCompleted()
 		{
@@ -546,7 +552,8 @@ namespace ZALRELIN.Device
 			// Cancellation overrides the caller's flag. A false flag keeps a stored non-success
 			// status instead of forcing Failure. For example, Timeout stays Timeout.
 			TaskCompletedStatus status = flagCancelled ? TaskCompletedStatus.Cancelled
-				: (isSucceed ? TaskCompletedStatus.Success : this.CompletedStatus);
+				: (isSucceed ? TaskCompletedStatus.Success
+					: (this.CompletedStatus == TaskCompletedStatus.Success ? TaskCompletedStatus.Failure : this.CompletedStatus));
 			return this.GetCompletedEventArgs(status);
 		}
 		public SyncCompletedEventArgs GetCompletedEventArgs(TaskCompletedStatus status)
