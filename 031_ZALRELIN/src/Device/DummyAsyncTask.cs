@@ -37,6 +37,7 @@ namespace ZALRELIN.Device {
 		/// <param name="userState">ユーザーデータ</param>
 		public DummyAsyncTask(bool isSuccess, SyncCompletedHandler completed, object userState)
 			: base(completed, userState) {
+			this.isSuccess = isSuccess;
 			this.IsSuccess = isSuccess;
 			this.userState = userState;
 		}
@@ -51,6 +52,7 @@ namespace ZALRELIN.Device {
 			// The handler is not passed to the base class. It is kept here and called from
 			// OnCompleted with SyncItemAction.None.
 			this.itemCompletedHandler = completed;
+			this.isSuccess = isSuccess;
 			this.IsSuccess = isSuccess;
 			this.userState = userState;
 		}
