@@ -107,9 +107,10 @@ namespace ZALRELIN.Device
 				}
 				catch ( System.Exception ex )
 				{
-					// An exception from one task is only traced; the loop goes on and the task
-					// still counts as completed.
+					// An exception from one task is traced and marks the work as failed; the loop
+					// goes on and the task still counts as completed.
 					Trace.WriteLine( "TaskManager: Schedule work have exception>>" + ex.ToString() );
+					IsSuccess = false;
 				}
 				
 				m_nCompletedNumber++;
