@@ -19,7 +19,7 @@ namespace ZALRELIN.Device
         int _Transactions = 0;
         /// <summary>
         /// Pending TaskEntry items. It is always locked through its own SyncRoot, and RemoveTask
-        /// replaces the instance, so a lock taken on the old queue stops guarding the new one.
+        /// rebuilds it in place, so the same instance is always guarded.
         /// </summary>
         Queue _Tasks;
         /// <summary>
@@ -463,7 +463,10 @@ namespace ZALRELIN.Device
                     }
                 }
 
-                _Tasks = tasks;
+                while (tasks.Count > 0)
+                {
+                    _Tasks.Enqueue(tasks.Dequeue());
+                }
             }
             return ret;
         }
@@ -489,8 +492,8 @@ namespace ZALRELIN.Device
             {
                 Array tasks = _Tasks.ToArray();
                 _Tasks.Clear();
-                // Depths in the queue never fall, so at the first entry with a depth at or above
-                // level, all later entries go too.
+                // Every entry with a depth at or above level is dropped; entries from outer levels
+                // stay in their order.
                 foreach (TaskEntry info in tasks)
                 {
                     if (info.level < level)
@@ -499,8 +502,8 @@ namespace ZALRELIN.Device
                     }
                     else
                     {
-                        // 같거나 큰 잘못된 위치라면 끝을 넘겼음
-                        break;
+                        // 같거나 큰 레벨은 제거합니다.
+                        continue;
                     }
                 }
             }
