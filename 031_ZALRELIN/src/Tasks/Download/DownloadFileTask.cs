@@ -341,7 +341,7 @@ namespace ZALRELIN.Tasks.Download
                         int newTickCount = System.Environment.TickCount;
                         // Worked example: 5,000 of 20,000 bytes gives 25 percent.
                         int percent = (int)((tmpDownloadedLength * 100) / tmpTotalLength);
-                        if (tmpTotalLength <= 0)
+                        if (this.totalLength <= 0)
                         {
                             if (percent >= 50)
                             {
@@ -961,7 +961,7 @@ namespace ZALRELIN.Tasks.Download
                 {
                     if (s.Trim().StartsWith(ffileNameName, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        string sp = s.Substring(ffileNameName.Length + 1).Trim('\"').Trim();
+                        string sp = s.Trim().Substring(ffileNameName.Length).Trim('\"').Trim();
                         if (!string.IsNullOrEmpty(sp))
                         {
                             // The extension from the server's name overrides the one taken from
