@@ -2343,6 +2343,8 @@ namespace App.Media
                 report.NotifyComplete();
                 return true;
             }
+            report.Result = SyncResult.Failure;
+            report.NotifyComplete();
             return success;
         }
 
