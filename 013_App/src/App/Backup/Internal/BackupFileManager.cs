@@ -314,7 +314,7 @@ namespace App.Backup.Internal {
 
                 }
 
-                if (!string.IsNullOrEmpty(call.Record.Number))
+                if (call.Record != null && !string.IsNullOrEmpty(call.Record.Number))
                   lstData.Add(call.Record as T);
 
                 if (m_Pos <= startPos)
@@ -524,7 +524,7 @@ namespace App.Backup.Internal {
                     CallLogParserBase<CalllogRecord> calllogRecord = new ClassicCallLogParser<CalllogRecord>(phoneType);
                     calllogRecord.ReadRecord(itembuf, 0);
 
-                    if (!string.IsNullOrEmpty(calllogRecord.Record.Number))
+                    if (calllogRecord.Record != null && !string.IsNullOrEmpty(calllogRecord.Record.Number))
                       lstData.Add(calllogRecord.Record as T);
                   }
                   else if (types.IndexOf(CallExch_GUID) == startlenCalllog) {
@@ -537,7 +537,7 @@ namespace App.Backup.Internal {
 
                     }
 
-                    if (!string.IsNullOrEmpty(CalllogExchRecord.Record.Number))
+                    if (CalllogExchRecord.Record != null && !string.IsNullOrEmpty(CalllogExchRecord.Record.Number))
                       lstData.Add(CalllogExchRecord.Record as T);
                   }
                 }                
