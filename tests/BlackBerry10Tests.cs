@@ -116,6 +116,7 @@ namespace MobileTrans.Tests
             Assert.Equal("Hello", received.Content);
             Assert.Equal("+15550001", received.Number);
             Assert.Equal(SmsSendState.InBox, received.SendState);
+            Assert.False(received.Read);
             Assert.Equal(new DateTime(1970, 1, 1).ToLocalTime().AddMilliseconds(sent), received.Time);
             Assert.Equal(SmsSendState.Sent, ann.Items.Single(m => m.Id == 11).SendState);
 

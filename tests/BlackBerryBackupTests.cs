@@ -214,5 +214,25 @@ namespace MobileTrans.Tests
                 Directory.Delete(root, true);
             }
         }
+
+        [Fact]
+        public void ACallRecordThatCannotBeReadIsLeftOut()
+        {
+            // The first phone-history record's time is past the calendar's end.
+            var ipd = new Ipd("Phone History");
+            ipd.Record("Phone History", Field(0x03, BitConverter.GetBytes(long.MaxValue)), Field(0x05, Text("+15550006666")));
+            ipd.Record("Phone History", Field(0x03, BitConverter.GetBytes(Ms(new DateTime(2012, 3, 5, 8, 0, 0, DateTimeKind.Utc)))), Field(0x05, Text("+15550003333")));
+            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            try
+            {
+                ICallItemList calls = WriteBackup(root, ipd).Device.CallManager.CallLog;
+                Assert.Equal(TaskCompletedStatus.Success, Load(calls).Status);
+                Assert.Equal("+15550003333", Assert.Single(calls).Number);
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
     }
 }
