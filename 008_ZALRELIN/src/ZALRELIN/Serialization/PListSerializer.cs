@@ -1244,9 +1244,9 @@ namespace ZALRELIN.Serialization
 					else
 					{
 						// Convert.ChangeType leaves a value that is already of the target type as
-						// it is, but any other value that cannot be converted throws and is
-						// traced, making the member read as null.
-						return ( Convert.ChangeType( val, field.FieldType ) );
+						// it is; a value that is not IConvertible, such as an instance held by a
+						// member typed as a base class or object, is kept as it is.
+						return ( ( val is IConvertible ) ? Convert.ChangeType( val, field.FieldType ) : val );
 					}
 				}
 				catch ( Exception ex )
@@ -1278,7 +1278,7 @@ namespace ZALRELIN.Serialization
 						}
 						else
 						{
-							return ( Convert.ChangeType( val, prop.PropertyType ) );
+							return ( ( val is IConvertible ) ? Convert.ChangeType( val, prop.PropertyType ) : val );
 						}
 					}
 					catch ( Exception ex )
