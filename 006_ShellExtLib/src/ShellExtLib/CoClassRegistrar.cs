@@ -97,11 +97,11 @@ namespace ShellExtLib
               vIID == new Guid(Constants.IID_IDispatch)
               )
             {
-                // This finds a public parameterless constructor only. ppv gets an
-                // InstanceDescriptor for it, not an instance of the class.
+                // This finds a public parameterless constructor only. ppv gets an instance
+                // of the class made with it.
                 var ctor = _clsType.GetConstructor(new Type[0]);
                 if (ctor != null)
-                    ppv = new System.ComponentModel.Design.Serialization.InstanceDescriptor(ctor, new object[] { }, false);
+                    ppv = ctor.Invoke(new object[] { });
                 else
                     Marshal.ThrowExceptionForHR(Constants.E_NOINTERFACE);
             }
