@@ -37,6 +37,13 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
+        public void AnXmlRealInExponentNotationIsRead()
+        {
+            byte[] xml = System.Text.Encoding.UTF8.GetBytes("<plist version=\"1.0\"><dict><key>r</key><real>1.5E+3</real></dict></plist>");
+            Assert.Equal(1500.0, NSPropertyList.FromData(xml).ContentDict["r"]);
+        }
+
+        [Fact]
         public void BinaryPropertyListIsRead()
         {
             // {"a": 1, "b": "hi"} in the binary format: five objects, one-byte offsets and references.
