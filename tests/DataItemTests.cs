@@ -59,6 +59,23 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
+        public void AnEditedItemThatIsDeletedAndRejectedGetsItsOriginalBack()
+        {
+            var list = new DataItemList<PersonItem, IPerson>();
+            var ann = new PersonItem(new Person { Name = "Ann", Age = 30 });
+            list.Add(ann);
+            list.AcceptChanges();
+            ann.BeginEdit();
+            ann.Record.Age = 31;
+            ann.EndEdit();
+
+            ann.Delete();
+            ann.RejectChanges();
+            Assert.Equal(DataItemState.Unchanged, ann.ItemState);
+            Assert.Equal(30, ann.Record.Age);
+        }
+
+        [Fact]
         public void SqliteHelperReadsRowsBackAsRecords()
         {
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".db");
