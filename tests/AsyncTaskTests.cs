@@ -1,7 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 using ZALRELIN.Device;
+using ZALRELIN.Tasks.Download;
 
 namespace MobileTrans.Tests
 {
@@ -121,6 +125,43 @@ namespace MobileTrans.Tests
             Assert.Equal("disk full", multi.ErrorText);
             Assert.True(skipped.IsCompleted);
             Assert.False(skipped.IsSuccess);
+        }
+
+        [Fact]
+        public void ADownloadIsSavedUnderTheNameTheServerGives()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/get/";
+            probe.Stop();
+            string folder = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var server = new Thread(() =>
+            {
+                HttpListenerContext context = listener.GetContext();
+                context.Response.ContentType = "application/octet-stream";
+                // No space after the semicolon and an unquoted name.
+                context.Response.AddHeader("Content-Disposition", "attachment;filename=report.txt");
+                context.Response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                context.Response.Close();
+            });
+            server.Start();
+            try
+            {
+                var task = new DownloadFileTask(Path.Combine(folder, "update.bin"), url, null, DownloadFileExistBehavior.ReplaceFile, null);
+
+                Assert.True(task.Run());
+                Assert.Equal(3, File.ReadAllBytes(Path.Combine(folder, "report.txt")).Length);
+            }
+            finally
+            {
+                server.Join(10000);
+                listener.Close();
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
         }
     }
 }
