@@ -68,7 +68,7 @@ namespace MobileTrans.Tests
             Directory.CreateDirectory(folder);
             try
             {
-                File.WriteAllText(Path.Combine(folder, "Info.plist"), Plist("<key>Device Name</key><string>Ann's iPhone</string><key>IMEI</key><string>013977000123456</string><key>iTunes Version</key><string>12.1</string>"));
+                File.WriteAllText(Path.Combine(folder, "Info.plist"), Plist("<key>Device Name</key><string>Ann's iPhone</string><key>Display Name</key><string>Ann's iPhone</string><key>IMEI</key><string>013977000123456</string><key>iTunes Version</key><string>12.1</string>"));
                 File.WriteAllText(Path.Combine(folder, "Status.plist"), Plist("<key>BackupState</key><string>new</string><key>Date</key><date>2015-03-01T12:00:00Z</date><key>IsFullBackup</key><false/><key>SnapshotState</key><string>finished</string><key>Version</key><string>2.4</string>"));
                 File.WriteAllText(Path.Combine(folder, "Manifest.plist"), Plist("<key>IsEncrypted</key><false/><key>Lockdown</key><dict><key>ProductType</key><string>iPhone8,1</string><key>ProductVersion</key><string>7.1.2</string><key>SerialNumber</key><string>C39ABC</string><key>DeviceName</key><string>Ann's iPhone</string></dict>"));
                 var manifest = new Manifest(NewManifest(folder));
@@ -104,6 +104,7 @@ namespace MobileTrans.Tests
                 manifest.AddFile("HomeDomain", Path.Combine(folder, SmsFile), "Library/SMS/sms.db");
 
                 Assert.True(info.ParseBackupInfo());
+                Assert.Equal("Ann's iPhone", info.Name);
                 Assert.Equal(Noon, info.CreationTime.ToUniversalTime());
                 Assert.False(info.IsEncryption);
                 Assert.Equal(new[] { AddressBookFile, CallHistoryFile, SmsFile }, info.BackupFileRecordList.Select(r => r.key));
