@@ -56,11 +56,18 @@ namespace MobileSync
 
         /// <summary>
         /// Ids are numbered from 1 within this list only, so two threads may each hold a message
-        /// with the same id.
+        /// with the same id. A new id follows the highest one already in the list.
         /// </summary>
         public SmsItem CreateItem()
         {
             SmsItem rl = new SmsItem(thread);
+            foreach (SmsItem item in this)
+            {
+                if (item.Id > this.id)
+                {
+                    this.id = item.Id;
+                }
+            }
             rl.Id = ++this.id;
 
             this.Add(rl);
