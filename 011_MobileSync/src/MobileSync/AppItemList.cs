@@ -20,8 +20,8 @@ namespace MobileSync
         const string DevicePath = "Apps";
         private AppManager appManager;
         /// <summary>
-        /// This counts the items added in this session and gives each new one the next Id, starting
-        /// at 1. It is never reset, not even when the list is cleared or reloaded.
+        /// This gives each new item the next Id, starting at 1 and kept above the ids of loaded
+        /// items. It is never reset, not even when the list is cleared or reloaded.
         /// </summary>
         private int adduserid;
         
@@ -64,6 +64,8 @@ namespace MobileSync
                         this.ListAdd(application);
                         // Each loaded item is accepted so it does not count as newly added.
                         application.AcceptChanges();
+                        if (application.Id > adduserid)
+                            adduserid = application.Id;
                     }
                 }
             }
