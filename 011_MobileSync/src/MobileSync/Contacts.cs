@@ -52,6 +52,8 @@ namespace MobileSync
                     ListAdd(obContact);
 
                     obContact.AcceptChanges();
+                    if (obContact.Id > m_iNewRecordId)
+                        m_iNewRecordId = obContact.Id;
                 }
 
                 // Both branches return true, so a missing or unreadable listing on the device
@@ -98,8 +100,8 @@ namespace MobileSync
         {
             ContactItem obContact = new ContactItem(m_obDevice);
             // Ids for new contacts come from a per-collection counter that starts at zero and is
-            // only incremented, so the first new contact gets 1. The counter does not look at ids
-            // already loaded from the device, so a new id can equal a loaded one.
+            // only incremented, so the first new contact gets 1. Loading raises the counter past
+            // the ids read from the device, so a new id does not repeat a loaded one.
             obContact.Id = ++m_iNewRecordId;
             Add(obContact);
 
@@ -223,6 +225,8 @@ namespace MobileSync
                     ListAdd(obGroup);
 
                     obGroup.AcceptChanges();
+                    if (obGroup.Id > m_iNewRecordId)
+                        m_iNewRecordId = obGroup.Id;
                 }
                 // Both branches return true; an absent group listing yields no groups rather than
                 // an error.
@@ -262,8 +266,7 @@ namespace MobileSync
         {
             ContactGroup obNewGroup = new ContactGroup(m_obDevice);
             // New group ids come from this collection's own counter, which starts at zero, so the
-            // first is 1. Loaded group ids are not consulted, so duplicates with device ids are
-            // possible.
+            // first is 1. Loading raises it past the loaded group ids.
             obNewGroup.Id = ++m_iNewRecordId;
             Add(obNewGroup);
 
