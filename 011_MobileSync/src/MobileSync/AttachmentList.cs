@@ -29,7 +29,15 @@ namespace MobileSync
 		public IAttachment Add(string title, string fileName, string mimeType, MediaType mediaType)
 		{
 			FileAttachment dataAttachment = new FileAttachment(this.owner, title, fileName, mimeType, mediaType);
-			// Ids start at 1 and count up within this list instance only.
+			// Ids start at 1 and count up within this list instance only, after the highest id
+			// already in it.
+			foreach (FileAttachment item in this)
+			{
+				if (item.Id > idCounter)
+				{
+					idCounter = (int)item.Id;
+				}
+			}
 			dataAttachment.Id = idCounter = idCounter + 1;
 			base.Add(dataAttachment);
 			return dataAttachment;
