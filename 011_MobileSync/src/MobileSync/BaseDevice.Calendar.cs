@@ -146,6 +146,7 @@ namespace MobileSync
                     ListAdd(item);
 
                     item.AcceptChanges();
+                    if (item.Id > newId) newId = item.Id;
                 }
             }
 
@@ -164,9 +165,8 @@ namespace MobileSync
         {
             CalendarItem rt = new CalendarItem(device);
 
-            // Ids start at 1 and only increase for the life of this list. They are not checked
-            // against ids loaded from storage, so a new item can share an id with a loaded one,
-            // and Find then returns whichever comes first.
+            // Ids start at 1 and only increase for the life of this list; loading raises the
+            // counter past the ids read from storage, so a new item does not share one.
             rt.Id = ++newId;
 
             Add(rt);
@@ -755,6 +755,7 @@ namespace MobileSync
                     ListAdd(item);
 
                     item.AcceptChanges();
+                    if (item.Id > newId) newId = item.Id;
                 }
             }
 
@@ -771,8 +772,8 @@ namespace MobileSync
         {
             CalendarEventItem rt = new CalendarEventItem(device);
 
-            // Same id rule as CalendarList.Add: the counter starts at 0 per list and is not
-            // checked against loaded ids.
+            // Same id rule as CalendarList.Add: the counter starts at 0 per list and is raised
+            // past the loaded ids.
             rt.Id = ++newId;
 
             Add(rt);
