@@ -45,11 +45,14 @@ using System.IO;
 					PhotoFolder folder = new PhotoFolder(this, folderRecord);
 					folders.ListAdd(folder);
 					folder.AcceptChanges();
+					// New folders and photos take ids after the highest loaded ones.
+					if (folderRecord.Id > folders.idCounter) folders.idCounter = folderRecord.Id;
 					foreach (Photo photoRecord in folderRecord.Items)
 					{
 						PhotoMedia photo = new PhotoMedia(folder, photoRecord);
 						folder.Photos.ListAdd(photo);
 						photo.AcceptChanges();
+						if (photoRecord.Id > idCounter) idCounter = photoRecord.Id;
 					}
 				}
 			}
@@ -153,7 +156,7 @@ using System.IO;
 	internal class PhotoFolderList : DataItemList<PhotoFolder, IPhotoFolder>, IPhotoFolderList
 	{
 		private PhotoManager manager;
-		private long idCounter;
+		internal long idCounter;
 
 		public PhotoFolderList(PhotoManager manager)
 		{
