@@ -15,8 +15,8 @@ namespace MobileSync
     {
         VideoFolder2 device;
         /// <summary>
-        /// Last id handed out. The first id is 1, and ids are not reused within this list, even
-        /// after a removal.
+        /// Last id handed out. The first id is 1, a new id follows the highest one already in the
+        /// list, and ids are not reused within this list, even after a removal.
         /// </summary>
         long itemId;
         
@@ -38,6 +38,13 @@ namespace MobileSync
         public IVideo Add(string destFileName, MediaCategoryType category)
         {
             string filePath = PathHelper.CombinePath(device.Path, PathUtils.ReplaceFileNameInvalidChars(destFileName));
+            foreach (Video item in this)
+            {
+                if (item.Record.Id > itemId)
+                {
+                    itemId = item.Record.Id;
+                }
+            }
             Video result = new Video(device, ++itemId, filePath, category);
 
             result.StoreMedium2 = device.Medium;
