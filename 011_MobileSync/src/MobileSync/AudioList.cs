@@ -59,8 +59,14 @@ namespace MobileSync {
                 remoteFileName = ZALRELIN.Common.PathUtils.ReplaceFileNameInvalidChars(destFileName);
             }
 
-            // The id counter is raised before use, so the first item added gets id 1. The category
-            // argument is ignored, and every item is created as Music.
+            // The id counter is moved past the ids already in the list and raised before use, so
+            // the first item added gets id 1. The category argument is ignored, and every item is
+            // created as Music.
+            foreach (AudioItem item in this) {
+                if (item.Record.Id > lastAudioId) {
+                    lastAudioId = item.Record.Id;
+                }
+            }
             AudioItem audio = new AudioItem(manager, ++lastAudioId, remoteFileName, MediaCategoryType.Music);
             base.Add(audio);
             return audio;
