@@ -91,7 +91,8 @@ namespace App.Sms
                 this.systemAppPackageName = response.item.packagename;
 
                 //用户没设置，则与系统保持一致
-                if (!isUserSet)
+                // An answer that names this app itself is not the user's original app and is not kept.
+                if (!isUserSet && !string.Equals(systemAppPackageName, ConnectorConfig.DataDirectory, System.StringComparison.InvariantCultureIgnoreCase))
                 {
                     manager.originalSmsApp = systemAppPackageName;
                 }
