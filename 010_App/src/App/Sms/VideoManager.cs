@@ -160,10 +160,11 @@ namespace App.Sms
                     }
                 }
 
-                if (response.items != null)
+                // A last page without items still puts back the hidden items taken out above.
+                if (response.items != null || e.IsLastPage)
                 {
                     //add or set files listed by response
-                    foreach (VideoNode node in response.items)
+                    foreach (VideoNode node in response.items ?? new VideoNode[0])
                     {
                         // Nodes with no folder, or with folder id 0, are skipped.
                         if (node.folder != null && node.folder.id != 0) //is it a file?
