@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using App.Embedded;
 using Xunit;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device;
@@ -72,6 +73,18 @@ namespace MobileTrans.Tests
             Assert.Equal(content, File.ReadAllBytes(back));
 
             Assert.False(ADBFileHelper.PullFile(Serial, "/sdcard/missing.bin", new FileStorage(back), true, null, null).Run());
+        }
+
+        [Fact]
+        public void AFailedPortForwardDoesNotConnectTheAgent()
+        {
+            var info = new USBDeviceBaseInfo("IOService:/AppleUSBHostController/Stand-in@14100000", "Stand-in", "Stand-in", "Stand-in", "One", PlatformKind.Android, string.Empty, string.Empty, false);
+            info.PSN = "OTHER";
+            var device = new AndroidDevice(new AdbConnections.AdbUsbConnection(info));
+
+            // adb lists no such phone, so its forward fails and no session is made.
+            Assert.False(device.SessionMgr.ForwardDefault(null, "localhost"));
+            device.SessionMgr.Dispose();
         }
 
         [Fact]
