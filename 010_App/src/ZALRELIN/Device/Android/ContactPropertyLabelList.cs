@@ -91,7 +91,7 @@ namespace ZALRELIN.Device.Android
 
         internal ContactPropertyLabel Add(int id, string idName, string name, PropertyLabelType type)
         {
-            // This overload always registers the label as System kind.
+            // This overload always registers the label as Preset kind.
             return Add(id, idName, name, type, PropertyLabelKind.Preset);
         }
 
@@ -116,7 +116,7 @@ namespace ZALRELIN.Device.Android
         {
             int id;
             // Numeric text is looked up by id with an exact type match. Any other text is looked
-            // up by name among labels of Default kind, using flag matching.
+            // up by name among labels of All kind, using flag matching.
             if (Int32.TryParse(idName, out id))
             {
                 return Find(id, type);
@@ -167,7 +167,7 @@ namespace ZALRELIN.Device.Android
                     }
                     else
                     {
-                        // TryParse has just failed, so id is 0 here and the new Recognized label
+                        // TryParse has just failed, so id is 0 here and the new User label
                         // has id 0. LabelName and Name both take the raw text from the phone.
                         plabel = Add(id, name, name, labelType, PropertyLabelKind.User);
                     }
@@ -186,7 +186,7 @@ namespace ZALRELIN.Device.Android
                 if (!Int32.TryParse(name, out id))
                 {
                     // The ushort.MaxValue mask matches any label type held in the low 16 bits, and
-                    // only labels of Recognized kind are searched.
+                    // only labels of User kind are searched.
                     var plabel = Find(name, (PropertyLabelType)ushort.MaxValue, PropertyLabelKind.User);
                     if (plabel == null)
                     {
