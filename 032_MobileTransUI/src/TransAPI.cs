@@ -340,7 +340,7 @@ namespace MobileTrans.UI
 		NSWindow InstallDeamonWindow { get; }
 
 		// @property (nonatomic, readonly) NSWindow * iOSRecommendationWindow;
-		[Export ("iosRecommendationWindow")]
+		[Export ("iOSRecommendationWindow")]
 		NSWindow iOSRecommendationWindow { get; }
 
 		// @property (nonatomic, retain) NSWindow * LGPTPWindow;
@@ -356,7 +356,7 @@ namespace MobileTrans.UI
 		NSWindow TrialLimitWindow { get; }
 
 		// @property (nonatomic, readonly) NSWindow * USBDebugTipWindow;
-		[Export ("usbDebugTipWindow")]
+		[Export ("USBDebugTipWindow")]
 		NSWindow USBDebugTipWindow { get; }
 	}
 }

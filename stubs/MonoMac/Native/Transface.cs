@@ -23,8 +23,8 @@ namespace MonoMac.Native
 	{
 		static readonly string [] windowGetters = {
 			"androidAuthorizeTipWindow", "androidRecommendationWindow", "androidReconnectTipWindow", "connectWindow",
-			"InstallDeamonWindow", "iosRecommendationWindow", "LGPTPWindow", "transferWindow", "trialLimitWindow",
-			"usbDebugTipWindow",
+			"InstallDeamonWindow", "iOSRecommendationWindow", "LGPTPWindow", "transferWindow", "trialLimitWindow",
+			"USBDebugTipWindow",
 		};
 		const int transferLimitTimes = 5;
 
