@@ -185,8 +185,9 @@ namespace MobileTrans.Tests
             phone.initDevice();
             IMobileDevice device = phone;
 
-            IAsyncTask contacts = device.ContactManager.Load(null, null);
-            Assert.True(contacts.WaitDone(10000));
+            var contacts = (AsyncTask)device.ContactManager.Load(null, null);
+            Assert.False(contacts.WaitDone(10000));
+            Assert.True(contacts.IsCompleted);
             Assert.Empty(device.ContactManager.Contacts);
 
             var threads = (AsyncTask)device.SmsManager.Threads.Load(null, null);

@@ -48,9 +48,10 @@ namespace ContactSync
             }
             catch (Exception ex)
             {
-                // Any load error is only written to the console; the state below is still set to
-                // synchronized and true is returned.
+                // Any load error is written to the console and reported as a failed load; the
+                // state is not marked synchronized.
                 Console.WriteLine("获取通讯录出错:" + ex);
+                return false;
             }
             syncState = SyncState.Synchronized;
             return true;
@@ -65,9 +66,15 @@ namespace ContactSync
         public Contact CreateContact()
         {
             Contact contact = new Contact(device);
-            // Ids count up from the field, which starts at zero and is not seeded from loaded
-            // records, so the first created contact gets 1 even if a loaded contact already has
-            // that id.
+            // Ids count up from the field, which is first raised to the highest id already in the
+            // list, so a created contact never reuses the id of a loaded contact.
+            foreach (IContact _contact in this)
+            {
+                if (_contact.Id > id)
+                {
+                    id = _contact.Id;
+                }
+            }
             contact.Id = (id = id + 1);
             base.Add(contact);
             return contact;
