@@ -45,8 +45,14 @@ namespace ContactSync
         public IContactGroup Add()
         {
             ContactGroup group = new ContactGroup(device);
-            // Ids count up from zero independently of loaded groups, so a new group can share an
-            // id with a loaded one.
+            // Ids continue after the highest id already held in the list.
+            foreach (IContactGroup g in this)
+            {
+                if (g.Id > id)
+                {
+                    id = g.Id;
+                }
+            }
             group.Id = (id = id + 1);
             base.Add(group);
             return group;
