@@ -81,6 +81,13 @@ namespace ContactSync
                 this.Owner = owner;
             }
 
+            public override object Clone()
+            {
+                GroupProperty copy = (GroupProperty)base.Clone();
+                copy.Owner = this.Owner;
+                return copy;
+            }
+
             public int GroupId
             {
                 get { return Record.GroupId; }
