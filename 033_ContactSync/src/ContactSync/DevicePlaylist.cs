@@ -196,23 +196,26 @@ namespace ContactSync
                 // The list sent holds every entry, not only the added ones.
                 this.mtpPlayList.addPlayListItem(newList);
 
-                // The update result is not checked; a failed update still leaves the playlist
-                // marked clean.
+                // A failed update throws, so the playlist is not marked clean.
                 bool result = this.mtpPlayList.updatePlayList();
+                if (!result)
+                {
+                    throw new InvalidOperationException("Playlist update failed.");
+                }
             }
         }
         #endregion
 
         /// <summary>
-        /// Runs on the async save task. The flag is cleared before writing, so if SavePlayListItems
-        /// throws the playlist is no longer dirty and the next Save skips it.
+        /// Runs on the async save task. The flag is cleared after writing, so if SavePlayListItems
+        /// throws the playlist stays dirty and the next Save writes it again.
         /// </summary>
         protected virtual bool OnSaveWork(ZALRELIN.Device.AsyncTask sender, object parameter)
         {
             if (isChanged)
             {
-                isChanged = false;
                 SavePlayListItems();
+                isChanged = false;
                 AcceptChanges();
             }
             return true;
