@@ -194,8 +194,8 @@ namespace ContactSync
         #region IDataItem 成员
         /// <summary>
         /// Runs as the body of the task started by Save. A device delete happens only when the item
-        /// is in the Deleted state, and the state change is then accepted no matter what the delete
-        /// call returned. Every other state returns true without touching the device.
+        /// is in the Deleted state, and the state change is then accepted only when the delete call
+        /// succeeded; a failed delete returns false. Every other state returns true without touching the device.
         /// </summary>
         protected virtual bool DeleteDeviceFile(AsyncTask task, object state)
         {
@@ -204,6 +204,8 @@ namespace ContactSync
             {
                 case DataItemState.Deleted:
                     bool bRet = mtpObject.delMtpFile();
+                    if (!bRet)
+                        return false;
                     AcceptChanges();
                     break;
 
@@ -486,9 +488,9 @@ namespace ContactSync
         #region IFileMedia 成员
 
         /// <summary>
-        /// The getter reads only the device object and returns null before upload. The setter
-        /// writes only the record, so a freshly added item reads back null even though the unique
-        /// name is stored for the upload.
+        /// The getter reads the device object when one exists and the record before upload. The setter
+        /// writes only the record, so a freshly added item reads back the unique name stored for the
+        /// upload.
         /// </summary>
         public string FileName
         {
@@ -497,7 +499,7 @@ namespace ContactSync
                 if (mtpObject != null)
                     return mtpObject.Name;
                 else
-                    return null;
+                    return Record.FileName4;
             }
             set
             {
