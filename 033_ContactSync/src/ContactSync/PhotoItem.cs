@@ -360,10 +360,11 @@ namespace ContactSync {
         }
 
         /// <summary>
-        /// This task is never started here, unlike the ones returned by Put and Get.
+        /// This task is started here, like the ones returned by Put and Get.
         /// </summary>
         public IAsyncTask GetThumbnail(IStreamStorage storage, Size resolution, SyncCompletedHandler completed, object userState) {
             var task = new AsyncTask(ExecuteGetThumbnail, storage, completed, userState);
+            task.Start();
             return task;
         }
 
@@ -376,14 +377,17 @@ namespace ContactSync {
         }
 
         /// <summary>
-        /// Only an item whose state is Deleted is removed from the device and then accepted. Any
-        /// other state does nothing, yet true is still returned.
+        /// Only an item whose state is Deleted is removed from the device and, if that succeeds,
+        /// accepted; a failed removal returns false. Any other state does nothing, yet true is
+        /// still returned.
         /// </summary>
         protected virtual bool DeleteFromDevice(AsyncTask task, object state) {
             DataItemState itemState = ItemState;
             switch (itemState) {
                 case DataItemState.Deleted:
                     bool deleted = m_MtpObject.delMtpFile();
+                    if (!deleted)
+                        return false;
                     AcceptChanges();
                     break;
                 default:
