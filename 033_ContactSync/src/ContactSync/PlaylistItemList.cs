@@ -68,14 +68,15 @@ namespace ContactSync
         /// <returns>True if successful, else false -- specifically, if the specified item is not found.</returns>
         public bool RemoveById(object id)
         {
-            // Walks from the end and removes only the last match. Removing here does not mark the
-            // playlist dirty, so a Save after a removal alone writes nothing.
+            // Walks from the end and removes only the last match. Removing here marks the
+            // playlist dirty so the next Save writes it.
             for (int i = base.Count - 1; i >= 0; --i)
             {
                 ZALRELIN.Device.IPlaylistItem item = base[i];
                 if (((IObjectIdKeyDataItem)item).Id.Equals(id))
                 {
                     base.RemoveAt(i);
+                    this.playlist.MarkDirty();
                     return true;
                 }
             }
@@ -88,21 +89,28 @@ namespace ContactSync
         }
 
         /// <summary>
-        /// Clear, Remove and RemoveAt also leave the playlist's dirty flag as it is.
+        /// Clear, Remove and RemoveAt also mark the owning playlist dirty.
         /// </summary>
         void IPlaylistItems.Clear()
         {
             base.Clear();
+            this.playlist.MarkDirty();
         }
 
         bool IPlaylistItems.Remove(IPlaylistItem item)
         {
-            return base.Remove(item);
+            bool removed = base.Remove(item);
+            if (removed)
+            {
+                this.playlist.MarkDirty();
+            }
+            return removed;
         }
 
         void IPlaylistItems.RemoveAt(int index)
         {
             base.RemoveAt(index);
+            this.playlist.MarkDirty();
         }
 
 
