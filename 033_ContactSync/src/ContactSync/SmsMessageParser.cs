@@ -114,6 +114,8 @@ namespace ContactSync {
                             }
                         } else {
                             id += 3;
+                            if (id >= RecordLength)
+                                break;
                         }
                     } else {
                         break;
