@@ -63,7 +63,7 @@ namespace SolroTor
         [DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto, ExactSpelling = true)] public static extern System.Boolean IsWindowUnicode(
             System.Runtime.InteropServices.HandleRef hWnd);
 
-        [DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto, ExactSpelling = true)] public static extern System.Boolean GetMessage(
+        [DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)] public static extern System.Boolean GetMessage(
             [System.Runtime.InteropServices.InAttribute()][System.Runtime.InteropServices.OutAttribute()] ref MSG msg,
             System.Runtime.InteropServices.HandleRef hWnd,
             System.Int32 filterMin,
