@@ -174,6 +174,7 @@ namespace Syromex.Multimedia.Converter
 #if DEBUG || TRACE
                     Trace.WriteLine("InitDecoder New MediaDecoder ex : " + ex.Message);
 #endif
+                    return;
                 }
             }
 
