@@ -13,7 +13,8 @@ namespace Syromex.Multimedia.Converter
     {
         private VideoPreview m_VideoPreview;
         private volatile bool m_Save;
-        private bool m_bGetting;
+        private volatile bool m_bGetting;
+        private readonly object m_Lock = new object();
 
         public ConverterPreview()
         {
@@ -42,16 +43,19 @@ namespace Syromex.Multimedia.Converter
         }
 
         /// <summary>
-        /// Waits until any GetImage that is still reading a frame has finished before blocking
-        /// further reads. Once this returns, no new frame read will start.
+        /// Blocks further reads and waits until any GetImage that is still reading a frame has
+        /// finished. Once this returns, no new frame read will start.
         /// </summary>
         public void LeaveSafe()
         {
+            lock (m_Lock)
+            {
+                m_Save = false;
+            }
             while (m_bGetting)
             {
                 Thread.Sleep(1);
             }
-            m_Save = false;
         }
 
         /// <summary>
@@ -102,11 +106,17 @@ namespace Syromex.Multimedia.Converter
                 if(curTime2 - curTime > 100)
                     return rlt;
             }
-            if (m_Save)
+            // Set while the frame is being read so that LeaveSafe waits for it. The finally
+            // block clears it even if GetFrame throws.
+            bool getting;
+            lock (m_Lock)
             {
-                // Set while the frame is being read so that LeaveSafe waits for it. The finally
-                // block clears it even if GetFrame throws.
-                m_bGetting = true;
+                getting = m_Save;
+                if (getting)
+                    m_bGetting = true;
+            }
+            if (getting)
+            {
                 try
                 {
                     //Get preview image
