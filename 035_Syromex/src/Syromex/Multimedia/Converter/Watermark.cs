@@ -107,7 +107,8 @@ namespace Syromex.Multimedia.Converter
                 Marshal.StructureToPtr(header, m_lpbi, true);
                 param.lpbi = m_lpbi;
 
-                // If the image has no pixel bytes, lpBits in param is not touched by this branch.
+                // If the image has no pixel bytes, lpBits in param is left as zero.
+                param.lpBits = IntPtr.Zero;
                 if (null != this.Image.Bits)
                 {
                     if (this.Image.Bits.Length > 0)
