@@ -6,7 +6,7 @@ using Xunit;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// The media-converter server (035) as its own program: it starts only with its switch.
+    /// The media-converter server (035) as its own program: it serves unless told to register or unregister.
     /// </summary>
     public class ConverterTests
     {
@@ -25,9 +25,9 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
-        public void WithoutASwitchTheServerEndsAtOnce()
+        public void WithRegServerTheServerEndsAtOnce()
         {
-            using (Process converter = StartConverter("", null))
+            using (Process converter = StartConverter("-RegServer", null))
             {
                 Assert.True(converter.WaitForExit(60000));
                 Assert.Equal(0, converter.ExitCode);
@@ -36,7 +36,7 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
-        public void WithRegServerItServesInItsMessageLoopUntilStopped()
+        public void WithEmbeddingItServesInItsMessageLoopUntilStopped()
         {
             // The message loop needs a display: a virtual one.
             var xinfo = new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp")
@@ -50,7 +50,7 @@ namespace MobileTrans.Tests
                 try
                 {
                     string display = ":" + xvfb.StandardOutput.ReadLine();
-                    using (Process converter = StartConverter("/regserver", display))
+                    using (Process converter = StartConverter("-Embedding", display))
                     {
                         bool ended = converter.WaitForExit(5000);
                         string error = ended ? converter.StandardError.ReadToEnd() : "";

@@ -44,9 +44,9 @@ namespace Syromex.Multimedia.Converter
             Environment.CurrentDirectory = exeFilePath;
             MediaUtils.AppendMultimediaLibsEnvPath(exeFilePath);
 
-            // The server only starts when one of these switches is on the command line. A launch
-            // with none of them returns at once without registering a factory.
-            if (HasSwitch("RegServer") || HasSwitch("UnregServer"))
+            // The server only starts when neither of these switches is on the command line. A
+            // register or unregister launch returns at once without registering a factory.
+            if (!HasSwitch("RegServer") && !HasSwitch("UnregServer"))
             {
                 // The handler is attached before the factory is registered and the server
                 // initialised, so a client that connects and releases at once still triggers
