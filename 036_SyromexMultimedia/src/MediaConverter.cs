@@ -316,6 +316,7 @@ namespace Syromex.Multimedia
             }
             solroTor.EndConfigConverterWorkTask();
             prevTime = -1L;
+            prevPercent = 0;
             // Returns the native result of starting the task; progress then arrives through
             // ProgressNotify.
             return solroTor.StartWorkTask();
