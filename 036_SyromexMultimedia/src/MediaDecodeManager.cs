@@ -110,13 +110,27 @@ namespace Syromex.Multimedia
         public static IMediaInfo GetMediaInfo(string mediaPath, IComStreamSource pSource, FILE_TYPE fileType, DEC_MODEL decModel)
         {
             IPlayDecMgr decMgr = getPlayDecMgr();
+            IntPtr unkSource = IntPtr.Zero;
             if (pSource != null && !Marshal.IsComObject(pSource))
             {
-                IntPtr unkSource = Marshal.GetIUnknownForObject(pSource);
+                unkSource = Marshal.GetIUnknownForObject(pSource);
             }
 
-            IMediaInfo mediaInfo = decMgr.GetMediaInfo(mediaPath, pSource, decModel);
-            return mediaInfo;
+            try
+            {
+                IMediaInfo mediaInfo = decMgr.GetMediaInfo(mediaPath, pSource, decModel);
+                return mediaInfo;
+            }
+            finally
+            {
+                if (unkSource != IntPtr.Zero)
+                {
+                    if (Marshal.Release(unkSource) <= 0)
+                    {
+                        COMHelper.DisposeComObject(pSource);
+                    }
+                }
+            }
         }
         public static IMarshalBitmapData GetThumbnail(string mediaPath, DecParam videoDecParam, DEC_MODEL mode, double pickTime, bool removeBlackPicture)
         {
