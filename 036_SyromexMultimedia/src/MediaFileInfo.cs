@@ -54,6 +54,7 @@ namespace Syromex.Multimedia
                     year = metaMediaInfo.GetYear();
                     genre = metaMediaInfo.GetGenre();
                     publisher = metaMediaInfo.GetPublisher();
+                    attachPic = metaMediaInfo.GetAttachPic();
                 }
                 else if (!string.IsNullOrEmpty(path))
                 {//WindowsMedia的特殊处理，其他TAG也可以读到artist、album等信息但图像读不到
@@ -225,9 +226,12 @@ namespace Syromex.Multimedia
             {
                 if (programInfos.Count > 0)
                 {
-                    if (programInfos[0].AudioStreams.Count > 0)
+                    for (int i = 0; i < programInfos[0].AudioStreams.Count; i++)
                     {
-                        return programInfos[0].AudioStreams[0];
+                        if (programInfos[0].AudioStreams[i] != null)
+                        {
+                            return programInfos[0].AudioStreams[i];
+                        }
                     }
                 }
                 return null;
