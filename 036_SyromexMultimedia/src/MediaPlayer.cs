@@ -63,6 +63,7 @@ namespace Syromex.Multimedia
 
 			//get player interface instance
 			m_IPlayer = (IMediaPlayer) Marshal.GetObjectForIUnknown(penginePtr);
+			Marshal.Release(penginePtr);
 
 			//set the callback.
 			m_Callback = new PlayerCallback(this.DoCallback);
@@ -89,6 +90,12 @@ namespace Syromex.Multimedia
 
 				//clear callback
 				m_IPlayer.SetCallBack(null, IntPtr.Zero);
+
+				if (m_Views != null)
+				{
+					m_Views.Dispose();
+					m_Views = null;
+				}
 
 				//call interop release & dispose
 				if (m_IVolumeAdj != null)
@@ -276,7 +283,10 @@ namespace Syromex.Multimedia
 				m_IAudSource = audioSource;
 				// One volume adjuster is kept across sources; only its source is swapped.
 				if (m_IVolumeAdj == null)
+				{
 					this.m_IVolumeAdj = new AudioVolumeAdjustment(audioSource);
+					this.m_IVolumeAdj.Volume = m_bMute ? 0 : m_nVolumeValue;
+				}
 				else
 					this.m_IVolumeAdj.Source = audioSource;
 
@@ -378,9 +388,9 @@ namespace Syromex.Multimedia
 						else
 							length = m_dbPlayLength;
 					}
-					else
-						//set the video play setting to interface
-						m_IPlayer.SetPlayTime(begin, length);
+
+					//set the video play setting to interface
+					m_IPlayer.SetPlayTime(begin, length);
 
 					this.m_dbBeginPlayTime = begin;
 					// PlayLength now holds the requested range, which the progress percentage is
