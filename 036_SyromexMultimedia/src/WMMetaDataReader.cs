@@ -298,9 +298,9 @@ namespace Syromex.Multimedia
         }
 
         /// <summary>
-        /// Stores the value as UTF-16LE with no byte-order mark or terminator, and a null or empty
-        /// value stores zero bytes. The length is a UInt16, so the value must stay at or below
-        /// 65535 bytes (32767 characters).
+        /// Stores the value as UTF-16LE with a two-byte zero terminator and no byte-order mark, and
+        /// a null or empty value stores zero bytes. The length is a UInt16, so the stored bytes,
+        /// terminator included, must stay at or below 65535 (32766 characters).
         /// </summary>
         public bool SetFieldByName(string attrName, string value)
         {
@@ -352,7 +352,7 @@ namespace Syromex.Multimedia
         {
             if (!string.IsNullOrEmpty(str))
             {
-                return System.Text.Encoding.Unicode.GetBytes(str);
+                return System.Text.Encoding.Unicode.GetBytes(str + "\0");
             }
             else
             {
