@@ -17,7 +17,7 @@ namespace ZALRELIN.Common
         public static void ZipFileList(string[] fileList, string zipedFile) 
         {
             string destDir = Path.GetDirectoryName(zipedFile);
-            if (!Directory.Exists(destDir))
+            if (!string.IsNullOrEmpty(destDir) && !Directory.Exists(destDir))
             {
                 Directory.CreateDirectory(destDir);
             }
@@ -99,7 +99,7 @@ namespace ZALRELIN.Common
             }
 
             string destDir = Path.GetDirectoryName(ZipedFileName);
-            if (!Directory.Exists(destDir))
+            if (!string.IsNullOrEmpty(destDir) && !Directory.Exists(destDir))
             {
                 DirectoryInfo di = Directory.CreateDirectory(destDir);
             }
@@ -187,7 +187,7 @@ namespace ZALRELIN.Common
 
             // Replace removes every occurrence of parentPath, not only the leading one. Entry
             // names keep the platform separator.
-            ZipEntry entry = new ZipEntry(fileName.Replace(parentPath, string.Empty))
+            ZipEntry entry = new ZipEntry(string.IsNullOrEmpty(parentPath) ? fileName : fileName.Replace(parentPath, string.Empty))
             {
                 DateTime = DateTime.Now,
                 Size = fStream.Length
@@ -207,12 +207,12 @@ namespace ZALRELIN.Common
         {
             // Extracts next to the archive, with no password and no progress; the success flag is
             // dropped.
-            bool result = UnZipFile(SourceZipFile, Path.GetDirectoryName(SourceZipFile), null, null);
+            bool result = UnZipFile(SourceZipFile, Path.GetDirectoryName(Path.GetFullPath(SourceZipFile)), null, null);
         }
 
         public static void UnZipFile(string SourceZipFile, System.ComponentModel.ProgressChangedEventHandler progressEvent)
         {
-            bool result = UnZipFile(SourceZipFile, Path.GetDirectoryName(SourceZipFile), null, progressEvent);
+            bool result = UnZipFile(SourceZipFile, Path.GetDirectoryName(Path.GetFullPath(SourceZipFile)), null, progressEvent);
         }
 
         public static void UnZipInnerFile(string SourceZipFile, string innerFileName, string UnZipPath)
