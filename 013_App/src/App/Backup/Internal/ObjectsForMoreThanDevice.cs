@@ -207,6 +207,10 @@ namespace App.Backup.Internal
                             else
                             {
                                 pos += 3;
+                                if (pos >= RecordLength)
+                                {
+                                    break;
+                                }
                             }
                         }
                         else
