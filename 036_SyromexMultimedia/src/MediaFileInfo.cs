@@ -211,9 +211,12 @@ namespace Syromex.Multimedia
             {
                 if (programInfos.Count > 0)
                 {
-                    if (programInfos[0].VideoStreams.Count > 0)
+                    for (int i = 0; i < programInfos[0].VideoStreams.Count; i++)
                     {
-                        return programInfos[0].VideoStreams[0];
+                        if (programInfos[0].VideoStreams[i] != null)
+                        {
+                            return programInfos[0].VideoStreams[i];
+                        }
                     }
                 }
                 return null;
