@@ -127,13 +127,15 @@ return result;
 }
 
 /// <summary>
-/// Deletes the phone file only if the item is Detached or Deleted. Always reports success, even
-/// when nothing was removed.
+/// Deletes the phone file only if the item is Detached or Deleted; a failed delete reports
+/// failure and leaves the item pending. Reports success when nothing was to be removed.
 /// </summary>
 protected virtual bool DeleteMtpFile(AsyncTask task, object state) {
 DataItemState itemState = base.ItemState;
 if ((itemState == DataItemState.Detached) || (itemState == DataItemState.Deleted)) {
 bool deleted = this.mtpObject.delMtpFile();
+if (!deleted)
+return false;
 this.AcceptChanges();
 }
 return true;
