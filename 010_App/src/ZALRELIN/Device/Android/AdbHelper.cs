@@ -364,20 +364,10 @@ namespace ZALRELIN.Device.Android
         {
             return new AsyncTask("PushFile", delegate(AsyncTask task, object arg)
             {
-                IFileSystemInfo file = source as IFileSystemInfo;
-                string localPath = file != null && File.Exists(file.FullName) ? file.FullName : null;
                 string temporary = null;
                 try
                 {
-                    if (localPath == null)
-                    {
-                        localPath = temporary = Path.GetTempFileName();
-                        using (Stream input = source.OpenRead(FileOptions.SequentialScan))
-                        using (Stream output = File.Create(temporary))
-                        {
-                            input.CopyTo(output);
-                        }
-                    }
+                    string localPath = LocalFile(source, out temporary);
                     string text;
                     return AdbHelper.Execute(task, string.Format("push \"{0}\" \"{1}\"", localPath, remotePath), serial, out text);
                 }
@@ -389,6 +379,27 @@ namespace ZALRELIN.Device.Android
                     }
                 }
             }, null, completed, userState);
+        }
+
+        /// <summary>
+        /// The source's own file when it is a file on this computer; else a temporary copy of it, whose
+        /// path is also given in temporary for the caller to delete (even when the copy fails).
+        /// </summary>
+        internal static string LocalFile(IStreamSource source, out string temporary)
+        {
+            IFileSystemInfo file = source as IFileSystemInfo;
+            temporary = null;
+            if (file != null && File.Exists(file.FullName))
+            {
+                return file.FullName;
+            }
+            temporary = Path.GetTempFileName();
+            using (Stream input = source.OpenRead(FileOptions.SequentialScan))
+            using (Stream output = File.Create(temporary))
+            {
+                input.CopyTo(output);
+            }
+            return temporary;
         }
 
         public static AsyncTask PullFile(string serial, string remotePath, IStreamStorage storage, bool overwrite, SyncCompletedHandler completed, object userState)
@@ -441,20 +452,10 @@ namespace ZALRELIN.Device.Android
             }
             return new AsyncTask("InstallApp", delegate(AsyncTask task, object arg)
             {
-                IFileSystemInfo file = source as IFileSystemInfo;
-                string localPath = file != null && File.Exists(file.FullName) ? file.FullName : null;
                 string temporary = null;
                 try
                 {
-                    if (localPath == null)
-                    {
-                        localPath = temporary = Path.GetTempFileName();
-                        using (Stream input = source.OpenRead(FileOptions.SequentialScan))
-                        using (Stream output = File.Create(temporary))
-                        {
-                            input.CopyTo(output);
-                        }
-                    }
+                    string localPath = ADBFileHelper.LocalFile(source, out temporary);
                     task.OnStepChanging("Upload", TaskStep.Upload);
                     string text;
                     return AdbHelper.Execute(task, string.Format("install {0} \"{1}\"", flags, localPath), serial, out text);
