@@ -1,4 +1,4 @@
-// Stand-in for the product's native helper class that 017_Product/src/Product/Helper binds: WSHPHelper,
+// Stand-in for the product's native helper class that src/Product/Helper binds: WSHPHelper,
 // the shared helper that keeps the program's usage counts for upload. The usage counts are kept in memory
 // for this run and printed as they are counted. There is no server: nothing is uploaded.
 using System;

@@ -1,6 +1,6 @@
 // Stand-in for the product's native registration classes: IMRegisterMgr, the registration store that
-// 027_ProductRegistrationManager/src/IMRegisterMgr.cs binds, and RegisterCtl, the register and about
-// window that 028_Embedded/src/Product/Registration/RegisterCtl.cs binds. Registration is not rebuilt:
+// src/Product/Registration/Manager/IMRegisterMgr.cs binds, and RegisterCtl, the register and about
+// window that src/Product/Registration/RegisterCtl.cs binds. Registration is not rebuilt:
 // the store always answers unregistered, refuses every email and code and has no trial days left. The
 // window prints each message it receives and takes no code.
 using System;

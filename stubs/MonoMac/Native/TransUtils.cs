@@ -1,4 +1,4 @@
-// Stand-in for the product's native helper class TransUtils, which 032_MobileTransUI/src/TransUtils.cs
+// Stand-in for the product's native helper class TransUtils, which src/MobileTrans/UI/TransUtils.cs
 // binds; it answers class messages. The messages that the program sends: the single-instance check and
 // percent coding.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the product's native window layer: the Objective-C class Transface that
-// 032_MobileTransUI/src/TransAPI.cs binds. It prints each message it receives with its arguments,
+// src/MobileTrans/UI/TransAPI.cs binds. It prints each message it receives with its arguments,
 // answers its window getters with windows and its alerts with alerts, and reads typed commands on
 // standard input, one a line, which it hands to its delegate (or its collect delegate) as the
 // native buttons would. README.md lists the commands. It answers transferLimitTimes, the device limit,
