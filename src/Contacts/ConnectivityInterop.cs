@@ -175,55 +175,55 @@ namespace Contacts
 
 		/// <summary>Opens the database of the given kind on the phone with that serial number.</summary>
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, EntryPoint = "CAOpenCA", ExactSpelling = true)]
-		public static extern int c6ffc244631154b87b94292dbd3868640(string serialNumber, ref int media, int kind, out IntPtr database);
+		public static extern int OpenDatabase(string serialNumber, ref int media, int kind, out IntPtr database);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CACloseCA", ExactSpelling = true)]
-		public static extern int c39af77d3bd679bc90b2157a172fec487(IntPtr database);
+		public static extern int CloseDatabase(IntPtr database);
 
 		/// <summary>State 0x10 registers the callback, 0x20 unregisters it.</summary>
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CARegisterNotifyCallback", ExactSpelling = true)]
-		public static extern int c1f420d1c2566a62f7864b88d5b4b30c0(IntPtr database, int state, ConnectionEventCallback callback);
+		public static extern int SetCallback(IntPtr database, int state, ConnectionEventCallback callback);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CAGetFolderInfo", ExactSpelling = true)]
-		public static extern int c5554208f5c517d41e0ba32dc35ff2250(IntPtr database, ref NativeFileInfo folders);
+		public static extern int GetFolderInfo(IntPtr database, ref NativeFileInfo folders);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CAFreeFolderInfoStructure", ExactSpelling = true)]
-		public static extern int c6d8751ecb12e64c147400f8b160e5029(ref NativeFileInfo folders);
+		public static extern int FreeFolderInfo(ref NativeFileInfo folders);
 
 		/// <summary>The ids of the items of a folder.</summary>
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CAGetIDList", ExactSpelling = true)]
-		public static extern int c58770a70ae4a1dcbd115b43258b7ae4e(IntPtr database, int folderId, int options, ref HandleInfo ids);
+		public static extern int GetIdList(IntPtr database, int folderId, int options, ref HandleInfo ids);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CAFreeIdListStructure", ExactSpelling = true)]
-		public static extern int c05137299c8d6b1818dfbc1f485b03410(ref HandleInfo ids);
+		public static extern int FreeIdList(ref HandleInfo ids);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CABeginOperation", ExactSpelling = true)]
-		public static extern int cb7e0f06b48cb6fde48826c8ab0a6688b(IntPtr database, int options, out IntPtr operation);
+		public static extern int BeginOperation(IntPtr database, int options, out IntPtr operation);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CACommitOperations", ExactSpelling = true)]
-		public static extern int c716c263261e1c12b844dd702c163bdde(IntPtr operation, IntPtr callback);
+		public static extern int CommitOperations(IntPtr operation, IntPtr callback);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CAEndOperation", ExactSpelling = true)]
-		public static extern int c931d0d7c656b54aa2f5154e83726c71c(IntPtr operation);
+		public static extern int EndOperation(IntPtr operation);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, EntryPoint = "CARenameFolder", ExactSpelling = true)]
-		public static extern int c98907b0c8c55c0c2e807dd3781bda3cc(IntPtr operation, ref ItemIdentifier folder, string name);
+		public static extern int RenameFolder(IntPtr operation, ref ItemIdentifier folder, string name);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode, EntryPoint = "CACreateFolder", ExactSpelling = true)]
-		public static extern int c98cc8395bddf3762d2b0c3f1d9285b49(IntPtr operation, ref ItemIdentifier folder, string name);
+		public static extern int CreateFolder(IntPtr operation, ref ItemIdentifier folder, string name);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CADeleteFolder", ExactSpelling = true)]
-		public static extern int c49c9957d4589330ae583838c06d09b75(IntPtr operation, ref ItemIdentifier folder);
+		public static extern int DeleteFolder(IntPtr operation, ref ItemIdentifier folder);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CADeleteItem", ExactSpelling = true)]
-		public static extern int caa1933f3df13feca1f9339388e71ea63(IntPtr operation, ref ItemIdentifier item, int options);
+		public static extern int DeleteItem(IntPtr operation, ref ItemIdentifier item, int options);
 
 		/// <summary>Writes an item's data of the given type (1: the item's own structure).</summary>
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CAWriteItem", ExactSpelling = true)]
-		public static extern int ccd61673e964ee8081a97c2c5cd191ac8(IntPtr operation, ref ItemIdentifier item, int options, int type, ref NativeSlotTable data);
+		public static extern int WriteItem(IntPtr operation, ref ItemIdentifier item, int options, int type, ref NativeSlotTable data);
 
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CAWriteItem", ExactSpelling = true)]
-		public static extern int ccd61673e964ee8081a97c2c5cd191ac8(IntPtr operation, ref ItemIdentifier item, int options, int type, IntPtr data);
+		public static extern int WriteItem(IntPtr operation, ref ItemIdentifier item, int options, int type, IntPtr data);
 
 		/// <summary>Reads an item's data of the given type into data; FreePimData releases it.</summary>
 		[DllImport("ConnAPI", CallingConvention = CallingConvention.StdCall, EntryPoint = "CAReadItem", ExactSpelling = true)]

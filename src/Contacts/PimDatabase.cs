@@ -61,7 +61,7 @@ namespace Contacts
             {
                 bool ret = this.ReleaseSession();
                 this.UnregisterNotify(handle);
-                int hr = ComNative.c6d8751ecb12e64c147400f8b160e5029(ref _pimFolderList);
+                int hr = ComNative.FreeFolderInfo(ref _pimFolderList);
                 this.CloseHandle(handle);
                 // The delegate is kept in a field until after unregistering, so native code never
                 // calls back into a collected delegate.
@@ -94,21 +94,21 @@ namespace Contacts
         {
             nint handle;
             int port = 1;
-            int hr = ComNative.c6ffc244631154b87b94292dbd3868640(devicePortName, ref port, mode, out handle);
+            int hr = ComNative.OpenDatabase(devicePortName, ref port, mode, out handle);
             return handle;
         }
         private void CloseHandle(nint pHandle)
         {
-            int hr = ComNative.c39af77d3bd679bc90b2157a172fec487(pHandle);
+            int hr = ComNative.CloseDatabase(pHandle);
         }
         private void RegisterNotify(nint pHandle)
         {
             // 0x10 registers the callback; UnregisterNotify passes 0x20 with the same delegate.
-            int hr = ComNative.c1f420d1c2566a62f7864b88d5b4b30c0(pHandle, 0x10, _notifyDelegate);
+            int hr = ComNative.SetCallback(pHandle, 0x10, _notifyDelegate);
         }
         private void UnregisterNotify(nint pHandle)
         {
-            ComNative.c1f420d1c2566a62f7864b88d5b4b30c0(pHandle, 0x20, _notifyDelegate);
+            ComNative.SetCallback(pHandle, 0x20, _notifyDelegate);
         }
         private void RaiseItemChanged(int type, ItemIdentifier check)
         {
@@ -177,7 +177,7 @@ namespace Contacts
             {
                 if (handle != IntPtr.Zero)
                 {
-                    hr = ComNative.cb7e0f06b48cb6fde48826c8ab0a6688b(handle, 0, out _piCollection);
+                    hr = ComNative.BeginOperation(handle, 0, out _piCollection);
                     // A failed open leaves the pointer zero, so the call returns false and the
                     // count is not incremented.
                     if (hr < 0)
@@ -221,12 +221,12 @@ namespace Contacts
 
                     if (isFinal == true)
                     {
-                        hr = ComNative.c716c263261e1c12b844dd702c163bdde(_piCollection, IntPtr.Zero);
+                        hr = ComNative.CommitOperations(_piCollection, IntPtr.Zero);
                     }
 
                     ret = hr >= 0;
                     // The collection is freed even when the preceding call failed.
-                    hr = ComNative.c931d0d7c656b54aa2f5154e83726c71c(_piCollection);
+                    hr = ComNative.EndOperation(_piCollection);
                     _piCollection = IntPtr.Zero;
                 }
             }
@@ -280,7 +280,7 @@ namespace Contacts
         {
             // The size field must be set before the native call fills the structure.
             _pimFolderList.Size = Marshal.SizeOf(_pimFolderList);
-            int hr = ComNative.c5554208f5c517d41e0ba32dc35ff2250(handle, ref _pimFolderList);
+            int hr = ComNative.GetFolderInfo(handle, ref _pimFolderList);
         }
 
         public bool ReadFolders(int indexNo, int fileCount)
@@ -292,13 +292,13 @@ namespace Contacts
             int hr = 0;
             HandleInfo info = new HandleInfo();
             info.Size = Marshal.SizeOf(info);
-            hr = ComNative.c58770a70ae4a1dcbd115b43258b7ae4e(handle, folderInfo.Flags, 0, ref info);
+            hr = ComNative.GetIdList(handle, folderInfo.Flags, 0, ref info);
             // On this specific result code, the enumeration is retried once after a one second
             // pause. A second failure is logged and returns false.
             if (hr == -2145386491)
             {
                 System.Threading.Thread.Sleep(1000);
-                hr = ComNative.c58770a70ae4a1dcbd115b43258b7ae4e(handle, folderInfo.Flags, 0, ref info);
+                hr = ComNative.GetIdList(handle, folderInfo.Flags, 0, ref info);
             }
             if (hr < 0)
             {
@@ -351,7 +351,7 @@ namespace Contacts
 
             // The enumeration buffer is released whether or not a session was obtained. The method
             // still returns true even if this release fails.
-            hr = ComNative.c05137299c8d6b1818dfbc1f485b03410(ref info);
+            hr = ComNative.FreeIdList(ref info);
             if (hr < 0)
             {
                 Trace.TraceError(StringTable.GetString(3114), MethodBase.GetCurrentMethod(), hr);
@@ -462,11 +462,11 @@ namespace Contacts
             {
                 if (check.Category != 0)
                 {
-                    ret = ComNative.c98907b0c8c55c0c2e807dd3781bda3cc(piCollection, ref check, annivDesc);
+                    ret = ComNative.RenameFolder(piCollection, ref check, annivDesc);
                 }
                 else
                 {
-                    ret = ComNative.c98cc8395bddf3762d2b0c3f1d9285b49(piCollection, ref check, annivDesc);
+                    ret = ComNative.CreateFolder(piCollection, ref check, annivDesc);
                 }
 
                 this.CheckResult();
@@ -561,7 +561,7 @@ namespace Contacts
                         Marshal.Copy(uid, 0, condition.Handle, condition.Revision);
                     }
 
-                    int hr = ComNative.ccd61673e964ee8081a97c2c5cd191ac8(piCollection, ref condition, 0, 1, ref anniv);
+                    int hr = ComNative.WriteItem(piCollection, ref condition, 0, 1, ref anniv);
                     this.CheckResult();
                     ret = hr >= 0;
                 }
@@ -606,7 +606,7 @@ namespace Contacts
                         Marshal.Copy(itemUID, 0, condition.Handle, condition.Revision);
                     }
 
-                    hr = ComNative.ccd61673e964ee8081a97c2c5cd191ac8(piCollection, ref condition, 0, 0x01, pAnniv);
+                    hr = ComNative.WriteItem(piCollection, ref condition, 0, 0x01, pAnniv);
                     this.CheckResult();
                     ret = hr >= 0;
                 }
@@ -641,7 +641,7 @@ namespace Contacts
             nint piCollection;
             if (this.TryGetHandle(out piCollection))
             {
-                hr = ComNative.c49c9957d4589330ae583838c06d09b75(piCollection, ref cond);
+                hr = ComNative.DeleteFolder(piCollection, ref cond);
                 this.CheckResult();
                 bool released = this.ReleaseSession();
             }
@@ -659,7 +659,7 @@ namespace Contacts
             nint piCollection;
             if (this.TryGetHandle(out piCollection))
             {
-                hr = ComNative.caa1933f3df13feca1f9339388e71ea63(piCollection, ref cond, 0);
+                hr = ComNative.DeleteItem(piCollection, ref cond, 0);
                 this.CheckResult();
                 bool released = this.ReleaseSession();
             }
@@ -696,13 +696,13 @@ namespace Contacts
             int hr = 0;
             HandleInfo info = new HandleInfo();
             info.Size = Marshal.SizeOf(info);
-            hr = ComNative.c58770a70ae4a1dcbd115b43258b7ae4e(handle, folderInfo.Flags, 0, ref info);
+            hr = ComNative.GetIdList(handle, folderInfo.Flags, 0, ref info);
             // Counts only on success, and the buffer is released only when it was obtained, so a
             // failed folder adds zero.
             if (hr >= 0)
             {
                 buffCount += info.Kind;
-                hr = ComNative.c05137299c8d6b1818dfbc1f485b03410(ref info);
+                hr = ComNative.FreeIdList(ref info);
             }
         }
         #endregion
