@@ -418,7 +418,7 @@ namespace App.Media
             private DeviceItem CreateEntry(Dictionary<string, object> row)
             {
                 DeviceItem playlist = new DeviceItem();
-                playlist.Duration2 = Convert.ToInt64(row[StringTable.ReadString(13509)]);
+                playlist.Id = Convert.ToInt64(row[StringTable.ReadString(13509)]);
                 object name = row[StringTable.ReadString(20045)];
                 playlist.Path = name is DBNull ? string.Empty : name.ToString();
                 playlist.IsSql = true;
@@ -447,7 +447,7 @@ namespace App.Media
                 document.Load(file.FullName);
                 NSDictionary root = new NSDictionary(document);
                 DeviceItem playlist = new DeviceItem();
-                playlist.Duration2 = Convert.ToInt64(root[StringTable.ReadString(20054)]);
+                playlist.Id = Convert.ToInt64(root[StringTable.ReadString(20054)]);
                 playlist.Path = NSDictionary.TryGetString(root, StringTable.ReadString(20045));
                 if (root.ContainsKey(StringTable.ReadString(20095)))
                     playlist.PlayOrder = Convert.ToInt32(root[StringTable.ReadString(20095)]);

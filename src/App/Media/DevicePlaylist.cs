@@ -259,7 +259,7 @@ namespace App.Media
             /// </summary>
             public PlaylistRecord(DeviceItem2 playlistInfo)
             {
-                PlaylistId = playlistInfo.Duration2;
+                PlaylistId = playlistInfo.Id;
                 FolderId = 0;
                 IsFolder2 = false;
                 Name = playlistInfo.Path;
@@ -391,7 +391,7 @@ namespace App.Media
 
                 foreach (PlaylistItem2 sourceItem in (IEnumerable<IPlaylistItem>)_playlist.ItemList)
                 {
-                    database.SetPlaylistTimestamp(info.Duration2, sourceItem.MediaId, new SyncState2());
+                    database.SetPlaylistTimestamp(info.Id, sourceItem.MediaId, new SyncState2());
                 }
 
                 _playlist.ReplaceRecord(info);

@@ -1489,7 +1489,7 @@ namespace App.Media
             foreach (DeviceItem pItem in m_pPlaylists)
             {
                 TrackInfo info;
-                int nError = DeviceSyncHelper.ReadTrackInfo(pItem.Duration2, m_pITunesDB, out info);
+                int nError = DeviceSyncHelper.ReadTrackInfo(pItem.Id, m_pITunesDB, out info);
                 if (info.Width == 0 && info.Depth == 0)
                 {
                     if (info.Bits != 34 && info.Bits != 11)
@@ -1511,7 +1511,7 @@ namespace App.Media
         {
             for (int i = 0; i < m_pPlaylists.Count; i++)
             {
-                if (nPlaylistId == m_pPlaylists[i].Duration2)
+                if (nPlaylistId == m_pPlaylists[i].Id)
                 {
                     return m_pPlaylists[i];
                 }
@@ -1955,7 +1955,7 @@ namespace App.Media
         /// </summary>
         private void RefreshPlaylist(DeviceItem pPlaylist)
         {
-            long nPlaylistId = pPlaylist.Duration2;
+            long nPlaylistId = pPlaylist.Id;
             bool bRefreshed = false;
             if (DeviceSyncHelper.TryGetTrackInfo(m_pITunesDB, nPlaylistId))
             {

@@ -229,7 +229,7 @@ namespace App.Media
 
         public DeviceItem(long id, string name, string title, DateTime dateAdded, bool isCompressed, bool isLocked, int playOrder, bool shuffled, bool shuffleItems)
         {
-            Duration2 = id;
+            Id = id;
             Path = name;
             Title = title;
             DateAdded = dateAdded;
@@ -241,7 +241,7 @@ namespace App.Media
         }
 
         /// <summary>The playlist's id.</summary>
-        public long Duration2 { get; set; }
+        public long Id { get; set; }
         /// <summary>The playlist's name.</summary>
         public string Path { get; set; }
         public string Title { get; set; }

@@ -54,7 +54,7 @@ namespace App.Media
                 {
                     // Matching is by Id alone, so the target field must be set before Matches is
                     // called or it throws.
-                    return item.Duration2 == target.Duration2;
+                    return item.Id == target.Id;
                 }
             }
 

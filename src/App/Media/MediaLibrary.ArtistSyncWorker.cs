@@ -192,7 +192,7 @@ namespace App.Media
                 if (schemaVersion == 1)
                 {
                     var parameters = new System.Data.SQLite.SQLiteParameter[]{
-					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19505), playlist.Duration2),
+					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19505), playlist.Id),
 					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19514), TimeConverter.ToCoreDataSeconds(playlist.DateAdded)),
 					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19537), TimeConverter.ToCoreDataSeconds(playlist.DateModified)),
 					    new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19288), name),
@@ -204,7 +204,7 @@ namespace App.Media
                     // The playlist row is inserted first, and then a matching row keyed by the
                     // same id goes to the archive database.
                     SqliteQueries.ExecuteUpdate(database, MediaLibrary.SqlQueries.Text230, parameters, false);
-                    var xmlPlaylist = string.Format(MediaLibrary.SqlQueries.Text231, playlist.Duration2);
+                    var xmlPlaylist = string.Format(MediaLibrary.SqlQueries.Text231, playlist.Id);
                     SqliteQueries.ExecuteUpdate(archiveDatabase, xmlPlaylist, false);
                     Changes.Add(new MediaLibrary.CancelRegistration(callback));
                     return playlist;
@@ -256,7 +256,7 @@ namespace App.Media
                     // 255 becomes "FF". GetMediaItem uses the same rule to find the file again.
                     string plistFilename = string.Format(StringTable.ReadString(17720), Convert.ToString(id, 16).ToUpper());
                     string filePath = Path.Combine(baseDirectory, plistFilename + StringTable.ReadString(17745));
-                    this.ItemIds.Add(playlist.Duration2);
+                    this.ItemIds.Add(playlist.Id);
                     using (Stream fileStream = fileSystem.OpenWrite(filePath))
                     {
                         fileStream.Write(output, 0, output.Length);
@@ -282,7 +282,7 @@ namespace App.Media
                     var slot = m;
                     var d = playlists.Find(q =>
                     {
-                        return q.Duration2.Equals(slot.Duration2);
+                        return q.Id.Equals(slot.Id);
                     });
 
                     if (d == null)

@@ -250,7 +250,7 @@ namespace App.Media
 
         private static long GetSize(DeviceItem playlist)
         {
-            return playlist.Duration2;
+            return playlist.Id;
         }
 
         #endregion

@@ -223,7 +223,7 @@ namespace App.Media {
         /// cases the playlist membership is then filled in.
         /// </summary>
         private void ProcessEntry( DeviceItem deviceItem) {
-            long id = deviceItem.Duration2;
+            long id = deviceItem.Id;
             bool updated = false;
             if( DeviceSyncHelper.TryGetTrackInfo( database, id)) {
                 long childId;

@@ -743,7 +743,7 @@ namespace App.Media
                         // Playlists flagged IsCompressed are left on the device. Every other
                         // playlist is deleted before the tracks are cleared.
                         if (item.IsCompressed) continue;
-                        bool deleted = media.DeletePlaylist(item.Duration2, SyncState2.Shared);
+                        bool deleted = media.DeletePlaylist(item.Id, SyncState2.Shared);
                     }
                     bool succeed = media.ResetTracks(media.DetectDeviceKinds(), this);
                 }

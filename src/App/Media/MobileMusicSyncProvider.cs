@@ -513,7 +513,7 @@ namespace App.Media
                         // deleted.
                         if (!pl.IsCompressed)
                         {
-                            migration.DeletePlaylist(pl.Duration2, SyncState2.Shared);
+                            migration.DeletePlaylist(pl.Id, SyncState2.Shared);
                         }
                     }
 

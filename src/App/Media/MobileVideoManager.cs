@@ -290,7 +290,7 @@ namespace App.Media
                         if (!playlist.IsCompressed)
                         {
                             var playlistFolder = new VideoFolder(playlist);
-                            var pids = media.GetPlaylistTracks(playlist.Duration2, AccessFlags.Write);
+                            var pids = media.GetPlaylistTracks(playlist.Id, AccessFlags.Write);
                             foreach (long pid in pids)
                             {
                                 MediaMetaInfo originalVideo = media.FindTrackEntry(pid);

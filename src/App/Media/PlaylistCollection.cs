@@ -260,11 +260,11 @@ namespace App.Media {
                         }
                         // Device playlists removed locally are not rebuilt; the local removed copy
                         // is put back below instead.
-                        if(!removedItems.ContainsKey(mobilePlaylist.Duration2)) {
+                        if(!removedItems.ContainsKey(mobilePlaylist.Id)) {
                             DevicePlaylist item = new DevicePlaylist(mobilePlaylist);
                             int tracksIndex = 0;
                             AccessFlags mediaTypes = source.DetectDeviceKinds();
-                            foreach(long mediaId in source.GetPlaylistTracks(mobilePlaylist.Duration2, mediaTypes)) {
+                            foreach(long mediaId in source.GetPlaylistTracks(mobilePlaylist.Id, mediaTypes)) {
                                 PlaylistItem2 track = new PlaylistItem2(item, mediaId, tracksIndex++);
                                 item.ItemList.ListAdd(track);
                                 // Tracks and playlists loaded from the device are accepted so they

@@ -58,7 +58,7 @@ namespace App.Media
                this.thumbnail = thumbnail;
           }
 
-          public long Duration2 
+          public long Id 
           { 
                get { return pid; } 
           }

@@ -63,7 +63,7 @@ ZALRELIN.Device.SyncItemCompletedEventArgs(userState,playlist,base.SyncResult,0,
 action));base.OnCompleting(args);}private void AddItem(
 IMediaSource source,ISyncCallback syncCallback){ DeviceItem2 e=
 source.FindPlaylist(playlist.
-ItemId);bool v=source.SetPlaylistTimestamp(e.Duration2,item.MediaId,syncCallback);
+ItemId);bool v=source.SetPlaylistTimestamp(e.Id,item.MediaId,syncCallback);
 playlist.ReplaceRecord(e);}private void RemoveItem(IMediaSource
 source,ISyncCallback
 syncCallback){if(playlist.ItemId==0L)syncCallback.NotifyComplete();

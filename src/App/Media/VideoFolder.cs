@@ -36,7 +36,7 @@ namespace App.Media
         }   // End:Constructor
 
         internal void LoadFromData(DeviceItem2 folder)
-        {   Record.FolderId = folder.Duration2;
+        {   Record.FolderId = folder.Id;
             Record.Title3 = folder.Path;
 
             this.category = MediaFolderCategory.None;
@@ -197,7 +197,7 @@ namespace App.Media
             }   // End:Constructor
 
             public void CopyFrom(DeviceItem2 target)
-            {   FolderId = target.Duration2;
+            {   FolderId = target.Id;
                 Title3 = target.Path;
             }   // End:CopyFrom
         }   // End:FolderRecord

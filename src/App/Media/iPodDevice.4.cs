@@ -65,7 +65,7 @@ namespace App.Media
 
     internal interface DeviceItem2
     {
-        long Duration2 { get; }
+        long Id { get; }
         string Path { get; }
         string Title { get; }
         DateTime DateAdded { get; }
