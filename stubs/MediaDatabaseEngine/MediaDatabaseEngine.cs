@@ -145,7 +145,7 @@ namespace App.Media
         internal static bool ClearItemType(IDeviceStorage library, long id) { return false; }
         internal static bool AddToPlaylist(IDeviceStorage library, long playlistId, long trackId) { return false; }
         internal static bool RemoveFromPlaylist(IDeviceStorage library, long playlistId, long trackId) { return false; }
-        internal static bool UpdateNodeRecord(IDeviceStorage library, DeviceItem2 playlist) { return false; }
+        internal static bool UpdateNodeRecord(IDeviceStorage library, IPlaylistInfo playlist) { return false; }
         internal static bool WriteItemBasics(IDeviceStorage library, MediaMetaInfo track) { return false; }
         internal static bool WriteTrackTags(IDeviceStorage library, List<DeviceItem> playlists, MediaMetaInfo track, int syncVersion) { return false; }
         internal static bool WriteTrackRecord(IDeviceStorage library, MediaMetaInfo track, AccessFlags kind, int artworkIndex, int artworkPixels, int syncVersion) { return false; }

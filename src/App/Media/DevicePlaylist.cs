@@ -31,13 +31,13 @@ namespace App.Media
         /// <summary>
         /// Playlist read from the device. Attributes start empty, since nothing is pending.
         /// </summary>
-        public DevicePlaylist(DeviceItem2 playlistInfo)
+        public DevicePlaylist(IPlaylistInfo playlistInfo)
         {
             ReplaceRecord(playlistInfo);
             _items = new PlaylistItemCollection(this);
         }
 
-        public void ReplaceRecord(DeviceItem2 playlistInfo)
+        public void ReplaceRecord(IPlaylistInfo playlistInfo)
         {
             Record = new PlaylistRecord(playlistInfo);
         }
@@ -257,7 +257,7 @@ namespace App.Media
             /// also marked smart. Folder fields are always reset to zero or false for device-read
             /// playlists.
             /// </summary>
-            public PlaylistRecord(DeviceItem2 playlistInfo)
+            public PlaylistRecord(IPlaylistInfo playlistInfo)
             {
                 PlaylistId = playlistInfo.Id;
                 FolderId = 0;
@@ -346,7 +346,7 @@ namespace App.Media
                         IMediaSource database = _playlist.Store;
                         long rowId;
                         bool exists = database.TryGetPlaylistTimestamp(_playlist.ItemId, out rowId);
-                        DeviceItem2 info = database.FindPlaylist(rowId);
+                        IPlaylistInfo info = database.FindPlaylist(rowId);
 
                         if (info != null)
                         {
@@ -377,7 +377,7 @@ namespace App.Media
             /// </summary>
             private void SaveNewPlaylist(IMediaSource database, ISyncCallback task)
             {
-                DeviceItem2 info;
+                IPlaylistInfo info;
                 bool exists = database.CreatePlaylist(_playlist.ItemId, _playlist.Title, out info, task);
 
                 // When loading has already completed, the info is fetched again by row id rather

@@ -1483,7 +1483,7 @@ namespace App.Media
         /// <summary>
         /// Keeps playlists with no width and depth whose bits are neither 34 nor 11.
         /// </summary>
-        private DeviceItem2[] FilterPlaylists()
+        private IPlaylistInfo[] FilterPlaylists()
         {
             List<DeviceItem> mediaList = new List<DeviceItem>();
             foreach (DeviceItem pItem in m_pPlaylists)
@@ -1501,13 +1501,13 @@ namespace App.Media
             return mediaList.ToArray();
         }
 
-        public DeviceItem2[] GetPlaylists()
+        public IPlaylistInfo[] GetPlaylists()
         {
             Loger.WriteLine(StringTable.ReadString(14155), LogLevel.Error);
             return FilterPlaylists();
         }
 
-        public DeviceItem2 FindPlaylist(long nPlaylistId)
+        public IPlaylistInfo FindPlaylist(long nPlaylistId)
         {
             for (int i = 0; i < m_pPlaylists.Count; i++)
             {
@@ -1525,14 +1525,14 @@ namespace App.Media
             return GetTrackIdsByKind(nPlaylistId, nKind);
         }
 
-        public bool CreatePlaylist(string sName, out DeviceItem2 pNewPlaylist, ISyncCallback report)
+        public bool CreatePlaylist(string sName, out IPlaylistInfo pNewPlaylist, ISyncCallback report)
         {
             try
             {
                 Start();
                 long nPlaylistId = TimeConverter.RandomLong();
                 pNewPlaylist = new PlaylistItem(nPlaylistId, sName, string.Empty, DateTime.Now, DateTime.Now, false, false, false, null, null, ItemAction.Action0);
-                DeviceItem2 pAddedPlaylist = pNewPlaylist;
+                IPlaylistInfo pAddedPlaylist = pNewPlaylist;
                 if (m_pITunesDB != null)
                 {
                     DeviceSyncHelper.UpdateNodeRecord(m_pITunesDB, pAddedPlaylist);
@@ -2249,14 +2249,14 @@ namespace App.Media
         /// The nPlaylistId argument is replaced by a new random id, so the caller's value never
         /// reaches the library.
         /// </summary>
-        public bool CreatePlaylist(long nPlaylistId, string sName, out DeviceItem2 pNewPlaylist, ISyncCallback report)
+        public bool CreatePlaylist(long nPlaylistId, string sName, out IPlaylistInfo pNewPlaylist, ISyncCallback report)
         {
             try
             {
                 Start();
                 nPlaylistId = TimeConverter.RandomLong();
                 pNewPlaylist = new PlaylistItem(nPlaylistId, sName, string.Empty, DateTime.Now, DateTime.Now, false, false, false, null, null, ItemAction.Action0);
-                DeviceItem2 pAddedPlaylist = pNewPlaylist;
+                IPlaylistInfo pAddedPlaylist = pNewPlaylist;
                 if (m_pITunesDB != null)
                 {
                     bool bWritten = DeviceSyncHelper.UpdateNodeRecord(m_pITunesDB, pAddedPlaylist);

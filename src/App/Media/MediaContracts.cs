@@ -221,7 +221,7 @@ namespace App.Media
     /// A playlist of the device's library as the library reads and writes it: a row of the
     /// library's database (IsSql), a playlist file, or a record of the engine's iTunesDB.
     /// </summary>
-    internal class DeviceItem : DeviceItem2
+    internal class DeviceItem : IPlaylistInfo
     {
         public DeviceItem()
         {

@@ -255,7 +255,7 @@ namespace App.Media
             return true;
         }
 
-        public DeviceItem2[] GetPlaylists()
+        public IPlaylistInfo[] GetPlaylists()
         {
             List<DeviceItem> media_ids_infos = context.GetDistinctMediaItems();
 
@@ -278,7 +278,7 @@ namespace App.Media
             return media_ids_infos.ToArray();
         }
 
-        public DeviceItem2 FindPlaylist(long pid)
+        public IPlaylistInfo FindPlaylist(long pid)
         {
             return context.GetMediaItem(pid);
         }
@@ -309,7 +309,7 @@ namespace App.Media
             return true;
         }
 
-        public bool CreatePlaylist(long media_id, string value, out DeviceItem2 item, ISyncCallback callback)
+        public bool CreatePlaylist(long media_id, string value, out IPlaylistInfo item, ISyncCallback callback)
         {
             Start();
 

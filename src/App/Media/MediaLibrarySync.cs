@@ -738,7 +738,7 @@ namespace App.Media
                     // The finally block pairs Start with Stop, so the media source is stopped even
                     // if deleting playlists or tracks throws.
                     media.Start();
-                    foreach (DeviceItem2 item in media.GetPlaylists())
+                    foreach (IPlaylistInfo item in media.GetPlaylists())
                     {
                         // Playlists flagged IsCompressed are left on the device. Every other
                         // playlist is deleted before the tracks are cleared.

@@ -507,7 +507,7 @@ namespace App.Media
                     // Stop runs even when a delete throws.
                     migration.Start();
 
-                    foreach (DeviceItem2 pl in migration.GetPlaylists())
+                    foreach (IPlaylistInfo pl in migration.GetPlaylists())
                     {
                         // Playlists with IsCompressed set are kept. All other playlists are
                         // deleted.

@@ -284,7 +284,7 @@ namespace App.Media
                         owner.syncState = ZALRELIN.Device.SyncState.NotLoaded;
                         return;
                     }
-                    foreach (DeviceItem2 playlist in media.GetPlaylists())
+                    foreach (IPlaylistInfo playlist in media.GetPlaylists())
                     {
                         // Compressed playlists are not loaded as folders.
                         if (!playlist.IsCompressed)

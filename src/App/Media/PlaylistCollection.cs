@@ -236,7 +236,7 @@ namespace App.Media {
                         scaler.FinishOnce();
                         return;
                     }
-                    DeviceItem2[] devicePlaylists = source.GetPlaylists();
+                    IPlaylistInfo[] devicePlaylists = source.GetPlaylists();
                     if(SyncStateHelper.TryReportProgress(scaler, 50)) {
                         RestorePending(newItems, removedItems);
                         scaler.FinishOnce();
@@ -245,7 +245,7 @@ namespace App.Media {
                     int count = devicePlaylists.Length;
                     int index = 0;
                     scaler.AdvanceStep();
-                    foreach(DeviceItem2 mobilePlaylist in devicePlaylists) {
+                    foreach(IPlaylistInfo mobilePlaylist in devicePlaylists) {
                         // With no device playlists the loop does not run, so the division by count
                         // is never reached at zero.
                         if(SyncStateHelper.TryReportProgress(scaler, index * 100 / count)) {

@@ -6,7 +6,7 @@ namespace App.Media
      /// One playlist entry. Identity, path, dates, flags and image data are fixed at construction,
      /// while playback state and the start and end positions stay mutable.
      /// </summary>
-     internal class PlaylistItem : DeviceItem2
+     internal class PlaylistItem : IPlaylistInfo
      {
           #region Private members
 

@@ -61,7 +61,7 @@ attributes&=~(ZALRELIN.Device.MediaAttributes.NewAdded | ZALRELIN.Device.MediaAt
 item.AcceptChanges();if(callback!=null)callback.Invoke(item,new
 ZALRELIN.Device.SyncItemCompletedEventArgs(userState,playlist,base.SyncResult,0,ErrorMessage,
 action));base.OnCompleting(args);}private void AddItem(
-IMediaSource source,ISyncCallback syncCallback){ DeviceItem2 e=
+IMediaSource source,ISyncCallback syncCallback){ IPlaylistInfo e=
 source.FindPlaylist(playlist.
 ItemId);bool v=source.SetPlaylistTimestamp(e.Id,item.MediaId,syncCallback);
 playlist.ReplaceRecord(e);}private void RemoveItem(IMediaSource

@@ -26,7 +26,7 @@ namespace App.Media
         /// The video list is built before LoadFromData so the collection exists while the record is
         /// filled in.
         /// </summary>
-        public VideoFolder(DeviceItem2 folder)
+        public VideoFolder(IPlaylistInfo folder)
         {   this.videos = new VideoList(this);
 
             LoadFromData(folder);
@@ -35,7 +35,7 @@ namespace App.Media
 
         }   // End:Constructor
 
-        internal void LoadFromData(DeviceItem2 folder)
+        internal void LoadFromData(IPlaylistInfo folder)
         {   Record.FolderId = folder.Id;
             Record.Title3 = folder.Path;
 
@@ -196,7 +196,7 @@ namespace App.Media
             {
             }   // End:Constructor
 
-            public void CopyFrom(DeviceItem2 target)
+            public void CopyFrom(IPlaylistInfo target)
             {   FolderId = target.Id;
                 Title3 = target.Path;
             }   // End:CopyFrom
@@ -240,7 +240,7 @@ namespace App.Media
 
                 switch (folder.ItemState)
                 {   case DataItemState.Added:
-                        {   DeviceItem2 target;
+                        {   IPlaylistInfo target;
                             source.CreatePlaylist(folder.FolderId, folder.Title, out target, this);
                             // Reloads the record from what the device returned, replacing the
                             // local FolderId and title and resetting category and attributes to

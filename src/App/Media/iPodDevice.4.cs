@@ -63,7 +63,7 @@ namespace App.Media
         StandardRightsWrite = 0x00020000, Synchronize = 0x00100000, WriteDac = 0x00040000, WriteOwner = 0x00080000 
     }
 
-    internal interface DeviceItem2
+    internal interface IPlaylistInfo
     {
         long Id { get; }
         string Path { get; }
@@ -156,11 +156,11 @@ namespace App.Media
         bool TryCreateTrackId(out long trackId, AccessFlags kind);
         bool ImportTrack(long trackId, string name, string path, IStreamSource source, AccessFlags kind, ISyncCallback callback);
         bool TryMapTrackId(long sourceId, AccessFlags kind, out long result);
-        DeviceItem2[] GetPlaylists();
-        DeviceItem2 FindPlaylist(long id);
+        IPlaylistInfo[] GetPlaylists();
+        IPlaylistInfo FindPlaylist(long id);
         long[] GetPlaylistTracks(long id, AccessFlags kind);
         bool TryCreatePlaylistId(out long id);
-        bool CreatePlaylist(long id, string name, out DeviceItem2 playlist, ISyncCallback callback);
+        bool CreatePlaylist(long id, string name, out IPlaylistInfo playlist, ISyncCallback callback);
         bool TryGetPlaylistTimestamp(long id, out long result);
         bool DeletePlaylist(long id, ISyncCallback callback);
         bool RenamePlaylist(long id, string name, ISyncCallback callback);
