@@ -9,7 +9,6 @@ using ZALRELIN.Common;
 
 using Syromex.COM;
 using Syromex.Multimedia;
-using AbstractMetaFile = TagLib.File;
 using IPicture = TagLib.IPicture;
 using MediaTypes = TagLib.MediaTypes;
 using TagTypes = TagLib.TagTypes;
@@ -458,7 +457,7 @@ namespace App.Media
             // Get metadata
             long last_source_position = source_stream.Position;
 
-            AbstractMetaFile meta_file = MediaUtils2.OpenMetaFile(file_name_real_path, source_stream);
+            TagLib.File meta_file = MediaUtils2.OpenMetaFile(file_name_real_path, source_stream);
 
             // OpenMetaFile may move the stream; the position is restored so the media-info decoder
             // reads from the same place the caller handed in.
@@ -543,7 +542,7 @@ namespace App.Media
         /// Prefers the first embedded tag picture; only for video with no usable tag picture does
         /// it ask the decoder for a frame. Returns null when neither yields an image.
         /// </summary>
-        private Bitmap ExtractThumbnail(AbstractMetaFile meta_file, string target_file_name, Stream source_stream, MediaKind2 media_kind)
+        private Bitmap ExtractThumbnail(TagLib.File meta_file, string target_file_name, Stream source_stream, MediaKind2 media_kind)
         {
 
             Bitmap image = null;

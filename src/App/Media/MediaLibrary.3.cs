@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using Syromex.Multimedia;
-using AbstractMetaFile = TagLib.File;
 using IPicture = TagLib.IPicture;
 using MediaTypes = TagLib.MediaTypes;
 using TagTypes = TagLib.TagTypes;
@@ -23,7 +22,7 @@ namespace App.Media
 		/// <param name="tagFile"></param>		
 		/// <param name="mediaInfo"></param>
 		/// <param name="format"></param>
-		private void PopulateTrack(MediaItem info, string path, AbstractMetaFile tagFile, IMediaFileInfo mediaInfo, AccessFlags format)
+		private void PopulateTrack(MediaItem info, string path, TagLib.File tagFile, IMediaFileInfo mediaInfo, AccessFlags format)
 		{						
 			// Populates a library record from the file name, then tag data (tagFile), then stream
 			// data (mediaInfo), each later source overriding earlier values; either source may be

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 using System.Drawing.Imaging;
-using AbstractMetaFile = TagLib.File;
 using IPicture = TagLib.IPicture;
 using MediaTypes = TagLib.MediaTypes;
 using TagTypes = TagLib.TagTypes;
@@ -101,13 +100,13 @@ namespace App.Media
         /// Wraps the stream in a file abstraction and opens a tag reader. Any failure is logged and
         /// gives null, so callers must check for null.
         /// </summary>
-        public static AbstractMetaFile OpenMetaFile(String name, Stream stream)
+        public static TagLib.File OpenMetaFile(String name, Stream stream)
         {
             StreamFileAbstraction file = new StreamFileAbstraction(name, stream);
 
             try
             {
-                return AbstractMetaFile.Create(file);
+                return TagLib.File.Create(file);
             }
             catch (Exception ex)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using AbstractMetaFile = TagLib.File;
 using IPicture = TagLib.IPicture;
 using MediaTypes = TagLib.MediaTypes;
 using TagTypes = TagLib.TagTypes;
@@ -11,7 +10,7 @@ namespace App.Media
     /// <summary>
     /// Hands a single caller-owned stream to the tag library for both reading and writing.
     /// </summary>
-    internal class StreamFileAbstraction : AbstractMetaFile.IFileAbstraction
+    internal class StreamFileAbstraction : TagLib.File.IFileAbstraction
     {
         private String name;
         private Stream stream;
