@@ -4,8 +4,8 @@ using System.Runtime.InteropServices;
 namespace Contacts
 {
 	// The Symbian phone is reached through Nokia's PC connectivity library (ConnAPI), a host that is
-	// not part of this source and not installed on this machine. These are its calls as the part
-	// makes them: device management (RapiNative), the phone's file system (NativeFileApi) and its
+	// not part of this source and not installed on this machine. These are its calls as the Contacts
+	// namespace makes them: device management (RapiNative), the phone's file system (NativeFileApi) and its
 	// contacts and messages (ComNative). Where the library is absent, the first call throws
 	// DllNotFoundException; RapiSession.Initialize catches it, so no phone is found.
 

@@ -3,7 +3,7 @@ using System;
 namespace Contacts
 {
 	/// <summary>
-	/// The part's string resources: its messages and the name of the connectivity suite's main
+	/// The Contacts namespace's string resources: its messages and the name of the connectivity suite's main
 	/// program. Their resource is not part of this source, so no entry can be read.
 	/// </summary>
 	internal static class ResStringTable
@@ -45,7 +45,7 @@ namespace Contacts
 	}
 
 	/// <summary>
-	/// Decodes the part's encoded embedded resource, the hidden string table that StringTable reads.
+	/// Decodes the Contacts namespace's encoded embedded resource, the hidden string table that StringTable reads.
 	/// Its codec and resource are not part of this source, so nothing can be decoded.
 	/// </summary>
 	internal static class StreamHelper

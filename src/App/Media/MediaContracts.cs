@@ -8,7 +8,7 @@ using ZALRELIN.Device;
 namespace App.Media
 {
     /// <summary>
-    /// The media part's hidden string table. Its encoded resource and decoder are not part of this
+    /// App.Media's hidden string table. Its encoded resource and decoder are not part of this
     /// source, so no entry can be read.
     /// </summary>
     internal static class StringTable
@@ -20,7 +20,7 @@ namespace App.Media
     }
 
     /// <summary>
-    /// Reads the media part's hidden embedded resources; their decoder is not part of this source.
+    /// Reads App.Media's hidden embedded resources; their decoder is not part of this source.
     /// </summary>
     internal static class ResourceStreamReader
     {

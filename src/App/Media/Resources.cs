@@ -1,7 +1,7 @@
 namespace App.Media
 {
     /// <summary>
-    /// The media part's messages and names.
+    /// App.Media's messages and names.
     /// </summary>
     internal static class Resources
     {

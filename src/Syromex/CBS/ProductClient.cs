@@ -4,7 +4,7 @@ namespace Syromex.CBS
 {
 	/// <summary>
 	/// The program's usage counts: each call adds one to the counter of that target and key in the product
-	/// helper (017's WSHPHelper), which keeps them for upload.
+	/// helper (Product.Helper's WSHPHelper), which keeps them for upload.
 	/// </summary>
 	public static class ProductClient
 	{

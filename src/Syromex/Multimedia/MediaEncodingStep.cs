@@ -2,7 +2,7 @@ namespace Syromex.Multimedia
 {
     /// <summary>
     /// The steps of a conversion. MediaConverter reports them under the first names, and the
-    /// converter server (035) reads the same steps under its mes* names.
+    /// converter server (Syromex.Converter) reads the same steps under its mes* names.
     /// </summary>
     public enum MediaEncodingStep
     {
