@@ -188,7 +188,7 @@ namespace App.Media
             /// </summary>
             private void LoadTrackDetails(MediaItem item)
             {
-                List<Dictionary<string, object>> rows = SqliteQueries.QueryRecords(dataDatabase, string.Format(SqlQueries.Text010, item.Duration2), locationColumns);
+                List<Dictionary<string, object>> rows = SqliteQueries.QueryRecords(dataDatabase, string.Format(SqlQueries.Text010, item.PersistentId), locationColumns);
                 if (rows.Count != 1)
                     return;
                 Dictionary<string, object> row = rows[0];
@@ -275,7 +275,7 @@ namespace App.Media
                     album = new TrackRecord();
                     album.TrackId = NextId(true, item.AlbumArtistId);
                     album.DiscNumber = MapRoleToCode(item.Format);
-                    album.AlbumId2 = item.Duration2;
+                    album.AlbumId2 = item.PersistentId;
                     album.ArtistId = item.AlbumArtistId;
                     album.ArtistOrder = item.AlbumArtistOrder;
                     album.Title = item.Album;
@@ -303,14 +303,14 @@ namespace App.Media
             public void ImportMetadata(MediaItem item, IDeviceStorage storage, INativeDevice artwork, string[] artworkFolders, string artworkFolder)
             {
                 if (storage != null)
-                    DeviceSyncHelper.ClearItemType(storage, item.Duration2);
-                MetadataService.RemoveArtwork(artworkFolders, artwork, item.Duration2, item.State, artworkFolder);
+                    DeviceSyncHelper.ClearItemType(storage, item.PersistentId);
+                MetadataService.RemoveArtwork(artworkFolders, artwork, item.PersistentId, item.State, artworkFolder);
                 WriteTrackOrder(item);
-                RewriteArtistFiles(item.Duration2);
-                SqliteQueries.ExecuteUpdate(database, string.Format(SqlQueries.Text012, item.Duration2), true);
-                SqliteQueries.ExecuteUpdate(database, string.Format(SqlQueries.Text013, item.Duration2), true);
-                SqliteQueries.ExecuteUpdate(dataDatabase, string.Format(SqlQueries.Text014, item.Duration2), true);
-                SqliteQueries.ExecuteUpdate(archiveDatabase, string.Format(SqlQueries.Text015, item.Duration2), true);
+                RewriteArtistFiles(item.PersistentId);
+                SqliteQueries.ExecuteUpdate(database, string.Format(SqlQueries.Text012, item.PersistentId), true);
+                SqliteQueries.ExecuteUpdate(database, string.Format(SqlQueries.Text013, item.PersistentId), true);
+                SqliteQueries.ExecuteUpdate(dataDatabase, string.Format(SqlQueries.Text014, item.PersistentId), true);
+                SqliteQueries.ExecuteUpdate(archiveDatabase, string.Format(SqlQueries.Text015, item.PersistentId), true);
                 SyncTrackArtist(item);
                 SyncAlbumArtistSortNames(item);
                 SyncComposer(item);
@@ -345,7 +345,7 @@ namespace App.Media
                     item.TitleOrder = SqliteQueries.ExecuteScalarInt(database, SqlQueries.Text226, name, StringTable.ReadString(19482), false);
                     return;
                 }
-                item.TitleOrder = NewOrder(string.Format(StringTable.ReadString(19312), item.Duration2), item);
+                item.TitleOrder = NewOrder(string.Format(StringTable.ReadString(19312), item.PersistentId), item);
                 SqliteQueries.ExecuteUpdate(database, string.Format(SqlQueries.Text157, item.TitleOrder), true);
             }
 
@@ -367,7 +367,7 @@ namespace App.Media
                     return;
                 }
                 MediaItem show = new MediaItem();
-                show.Duration2 = item.Duration2;
+                show.PersistentId = item.PersistentId;
                 show.SortName = item.ShowName;
                 item.SeriesNameOrder = NewOrder(SqlQueries.Text152, show);
                 SqliteQueries.ExecuteUpdate(database, string.Format(SqlQueries.Text153, item.SeriesNameOrder), true);
@@ -377,7 +377,7 @@ namespace App.Media
             private void WriteSeriesNameSort(MediaItem item)
             {
                 if (item.SeriesNameOrder >= 100)
-                    SqliteQueries.ExecuteUpdate(database, string.Format(SqlQueries.Text154, item.Duration2, item.SeriesNameOrder), true);
+                    SqliteQueries.ExecuteUpdate(database, string.Format(SqlQueries.Text154, item.PersistentId, item.SeriesNameOrder), true);
             }
 
             /// <summary>
@@ -391,7 +391,7 @@ namespace App.Media
                 {
                     MediaItem name = new MediaItem();
                     name.SortName = row[StringTable.ReadString(19411)] is DBNull ? null : row[StringTable.ReadString(19411)].ToString();
-                    name.Duration2 = Convert.ToInt64(row[StringTable.ReadString(13509)]);
+                    name.PersistentId = Convert.ToInt64(row[StringTable.ReadString(13509)]);
                     names.Add(name);
                 }
                 names.Add(item);

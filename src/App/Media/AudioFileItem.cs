@@ -42,10 +42,10 @@ namespace App.Media
 
             public AudioRecord(MediaMetaInfo track)
             {
-                // ObjectId is filled from track.Duration2 and Duration3 from track.Gain;
+                // ObjectId is filled from track.PersistentId and Duration3 from track.Gain;
                 // ToFileInfo writes Duration3 back into Gain, so the two mappings must change
                 // together.
-                ObjectId           = track.Duration2;
+                ObjectId           = track.PersistentId;
                 Title2             = track.Name;
                 Path2              = track.FilePath;
                 FileName2          = System.IO.Path.GetFileName(Path2);

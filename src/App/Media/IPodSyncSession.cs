@@ -508,14 +508,14 @@ namespace App.Media
         }
 
         /// <summary>
-        /// Linear lookup by Duration2, which serves as the track id throughout this class. It
+        /// Linear lookup by PersistentId, which serves as the track id throughout this class. It
         /// returns null when no entry matches.
         /// </summary>
         private TrackEntry GetTrackEntryById(long nTrackId)
         {
             for (int i = 0; i < m_pMediaProperty.Count; i++)
             {
-                if (nTrackId == m_pMediaProperty[i].Duration2)
+                if (nTrackId == m_pMediaProperty[i].PersistentId)
                 {
                     return m_pMediaProperty[i];
                 }
@@ -556,7 +556,7 @@ namespace App.Media
                         // against type 6 because 2 & 6 == 2.
                         if ((int)pEntry.Format == ((int)pEntry.Format & nDbType))
                         {
-                            pTrackIds.Add(pEntry.Duration2);
+                            pTrackIds.Add(pEntry.PersistentId);
                             break;
                         }
                     }
@@ -589,7 +589,7 @@ namespace App.Media
                 TrackEntry pItemInfo = new TrackEntry();
                 MediaItemInfo pInfo;
                 int nRe = DeviceSyncHelper.ReadDeviceItem(i, m_pITunesDB, out pInfo);
-                pItemInfo.Duration2 = pInfo.DBTrack.pid;
+                pItemInfo.PersistentId = pInfo.DBTrack.pid;
                 pItemInfo.FileSize2 = (long)pInfo.DBTrack.filesize;
                 pItemInfo.Bitrate = (int)pInfo.DBTrack.bitrate;
                 pItemInfo.BPM = pInfo.DBTrack.BPM;
@@ -906,7 +906,7 @@ namespace App.Media
             {
                 ZALRELIN.Serialization.NSDictionary pDict = new ZALRELIN.Serialization.NSDictionary();
                 pDict.Add(StringTable.ReadString(13465), StringTable.ReadString(13484));
-                ((Dictionary<string, object>)pDict).Add(StringTable.ReadString(13509), pTrack.Duration2);
+                ((Dictionary<string, object>)pDict).Add(StringTable.ReadString(13509), pTrack.PersistentId);
                 ((System.Collections.ArrayList)m_pPListArray).Add(pDict);
             }
             return true;
@@ -961,7 +961,7 @@ namespace App.Media
         {
             foreach (MediaMetaInfo pEntry in m_pMediaProperty)
             {
-                if (pEntry.Duration2 == nTrackId)
+                if (pEntry.PersistentId == nTrackId)
                 {
                     return pEntry;
                 }
@@ -985,7 +985,7 @@ namespace App.Media
                     bool bWritten = DeviceSyncHelper.WriteItemBasics(m_pITunesDB, pTrack);
                     if (bWritten)
                     {
-                        int nIndex = m_pMediaProperty.FindIndex(t => t.Duration2 == pTrack.Duration2);
+                        int nIndex = m_pMediaProperty.FindIndex(t => t.PersistentId == pTrack.PersistentId);
                         if (nIndex >= 0)
                         {
                             m_pMediaProperty[nIndex].Name = pTrack.Name;
@@ -1028,10 +1028,10 @@ namespace App.Media
                         }
                         if (m_pFileSession.DeleteDirectory(m_sArtworkDbBackupPath) && m_pExistedPhotoDirectory != null && m_pExistedPhotoDirectory.Length > 1)
                         {
-                            MetadataService.RemoveArtwork(m_pExistedPhotoDirectory, m_pApplePhone, pTrack.Duration2, 0, m_sArtworkDbRelatedDirBackup);
+                            MetadataService.RemoveArtwork(m_pExistedPhotoDirectory, m_pApplePhone, pTrack.PersistentId, 0, m_sArtworkDbRelatedDirBackup);
                         }
                         DeleteDeviceFile(pTrack.FilePath);
-                        int nIndex = m_pMediaProperty.FindIndex(t => t.Duration2 == nTrackId);
+                        int nIndex = m_pMediaProperty.FindIndex(t => t.PersistentId == nTrackId);
                         if (nIndex >= 0)
                         {
                             m_pMediaProperty.RemoveAt(nIndex);
@@ -1268,7 +1268,7 @@ namespace App.Media
                 if (null != af || null != file)
                 {
                     pResult = new TrackEntry();
-                    pResult.Duration2 = nTrackId;
+                    pResult.PersistentId = nTrackId;
                     SetArtworkByLibraryId(pResult, sMediaPathOnDevice, af, file);
                     pResult.Format = nKind;
                     // FileSize2 is the source stream length, which is the byte count later copied
@@ -1445,14 +1445,14 @@ namespace App.Media
                     // gives 102399.
                     nPixelCount = pBitmap.Height * pBitmap.Width - 1;
                     nArtworkIndex = MetadataService.GetNextArtworkIndex(m_pApplePhone);
-                    MetadataService.AddArtwork(m_pExistedPhotoDirectory, m_pApplePhone, pBitmap, pEntry.Duration2, nArtworkIndex, m_sArtworkDbRelatedDirBackup);
+                    MetadataService.AddArtwork(m_pExistedPhotoDirectory, m_pApplePhone, pBitmap, pEntry.PersistentId, nArtworkIndex, m_sArtworkDbRelatedDirBackup);
                 }
                 pEntry.ArtworkIndex = nArtworkIndex;
                 pEntry.ArtworkPixelCount = nPixelCount;
                 if (m_pITunesDB != null)
                 {
                     bool bWritten = DeviceSyncHelper.WriteTrackRecord(m_pITunesDB, pEntry, nKind, pEntry.ArtworkIndex, pEntry.ArtworkPixelCount, m_nSyncVersion);
-                    bool bMatched = DeviceSyncHelper.MatchesFirstItemInList(m_pITunesDB, pEntry.Duration2);
+                    bool bMatched = DeviceSyncHelper.MatchesFirstItemInList(m_pITunesDB, pEntry.PersistentId);
                     if (m_bHasFormatIOS2)
                     {
                         bool bStored = StoreHelper.DirectoryExists(m_pMediaDB, pEntry);
@@ -1460,7 +1460,7 @@ namespace App.Media
                 }
                 // The bitmap's ownership passes to the queue. Stop disposes it when the batch
                 // ends.
-                rel = AddPendingFile(pEntry.Duration2, pEntry.Duration2.ToString(), pEntry.FilePath, pStreamSource, pBitmap, report);
+                rel = AddPendingFile(pEntry.PersistentId, pEntry.PersistentId.ToString(), pEntry.FilePath, pStreamSource, pBitmap, report);
             }
             catch (System.Exception ex)
             {
@@ -1984,13 +1984,13 @@ namespace App.Media
                     case ItemAction.Execute:
                         foreach (MediaMetaInfo pTrack in GetTracksByKind(AccessFlags.Execute))
                         {
-                            bool bAdded = DeviceSyncHelper.AddToPlaylist(m_pITunesDB, nPlaylistId, pTrack.Duration2);
+                            bool bAdded = DeviceSyncHelper.AddToPlaylist(m_pITunesDB, nPlaylistId, pTrack.PersistentId);
                         }
                         break;
                     case ItemAction.Create:
                         foreach (MediaMetaInfo pTrack in GetTracksByKind(AccessFlags.Create))
                         {
-                            bool bAdded = DeviceSyncHelper.AddToPlaylist(m_pITunesDB, nPlaylistId, pTrack.Duration2);
+                            bool bAdded = DeviceSyncHelper.AddToPlaylist(m_pITunesDB, nPlaylistId, pTrack.PersistentId);
                         }
                         break;
                     default:
@@ -2035,7 +2035,7 @@ namespace App.Media
                                     // in-memory list. This keeps the database from referring to a
                                     // file that was never copied.
                                     DeviceSyncHelper.ClearItemType(m_pITunesDB, pFile.TrackId);
-                                    int nIndex = m_pMediaProperty.FindIndex(t => t.Duration2 == pFile.TrackId);
+                                    int nIndex = m_pMediaProperty.FindIndex(t => t.PersistentId == pFile.TrackId);
                                     if (nIndex >= 0)
                                     {
                                         m_pMediaProperty.RemoveAt(nIndex);
@@ -2439,7 +2439,7 @@ namespace App.Media
 
             public TrackEntry(MediaMetaInfo pInfo)
             {
-                Duration2 = pInfo.Duration2;
+                PersistentId = pInfo.PersistentId;
                 Album = pInfo.Album;
                 AlbumArtist = pInfo.AlbumArtist;
                 Artist = pInfo.Artist;

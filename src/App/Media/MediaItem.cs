@@ -310,7 +310,7 @@ namespace App.Media
 			/// </summary>
 			public MediaRecord(MediaMetaInfo source)
 			{
-				this.ItemId = source.Duration2;
+				this.ItemId = source.PersistentId;
 				this.Title4 = source.Name;
 				this.Path3 = source.FilePath;
 				this.FileNameWithExtension = System.IO.Path.GetFileName(this.Path3);
@@ -333,7 +333,7 @@ namespace App.Media
 			public MediaMetaInfo ToSourceInfo(DataItemState itemState)
 			{
 				MediaMetaInfo record = new MediaMetaInfo();
-				record.Duration2 = ItemId;
+				record.PersistentId = ItemId;
 				record.FilePath = Path3;
 				record.FileSize2 = Size3;
 				// The inverse of the constructor's scaling: 90.5 seconds becomes 90500, with any

@@ -33,7 +33,7 @@ namespace App.Media {
                 // SaveBaseLocation must run first because this row needs item.BaseLocationId; the
                 // location text is built into the SQL by string formatting, so quotes are doubled
                 // through QuoteLiteralText.
-                string sql = string.Format(SqlQueries.Text143, item.Duration2, item.BaseLocationId, QuoteLiteralText(item.Location), item.ExtensionHash, item.LocationKindId, TimeConverter.ToCoreDataSeconds(item.DateAdded), item.FileSize2);
+                string sql = string.Format(SqlQueries.Text143, item.PersistentId, item.BaseLocationId, QuoteLiteralText(item.Location), item.ExtensionHash, item.LocationKindId, TimeConverter.ToCoreDataSeconds(item.DateAdded), item.FileSize2);
                 SqliteQueries.ExecuteUpdate(dataDatabase, sql, false);
             }
 
@@ -113,7 +113,7 @@ namespace App.Media {
                 ResolveTitleOrder(item);
                 ResolveSeriesNameOrder(item);
                 SQLiteParameter[] parameters = new SQLiteParameter[40];
-                parameters[0] = new SQLiteParameter(StringTable.ReadString(19505), item.Duration2);
+                parameters[0] = new SQLiteParameter(StringTable.ReadString(19505), item.PersistentId);
                 parameters[1] = new SQLiteParameter(StringTable.ReadString(20740), (int)item.Kind);
                 long modifiedSeconds = TimeConverter.ToCoreDataSeconds(item.DateModified);
                 // A negative seconds value stands for a date the converter could not place after
@@ -178,10 +178,10 @@ namespace App.Media {
                 }
                 parameters[39] = new SQLiteParameter(StringTable.ReadString(22823), releasedSeconds);
                 // The last three placeholders are always written as zero.
-                string infoSql = string.Format(SqlQueries.Text145, item.Duration2, item.FileKindCode, item.Bitrate, item.SampleRate, item.DurationMilliseconds, 0, 0, 0);
-                string archiveSql = string.Format(SqlQueries.Text146, item.Duration2);
+                string infoSql = string.Format(SqlQueries.Text145, item.PersistentId, item.FileKindCode, item.Bitrate, item.SampleRate, item.DurationMilliseconds, 0, 0, 0);
+                string archiveSql = string.Format(SqlQueries.Text146, item.PersistentId);
                 // The main track row goes in first, then its info row, then the archive row, all
-                // keyed by Duration2; a failure part way leaves the earlier rows in place, since
+                // keyed by PersistentId; a failure part way leaves the earlier rows in place, since
                 // nothing here wraps them in a transaction.
                 SqliteQueries.ExecuteUpdate(database, SqlQueries.Text144, parameters, false);
                 SqliteQueries.ExecuteUpdate(database, infoSql, false);
@@ -189,7 +189,7 @@ namespace App.Media {
                 List<SQLiteParameter> videoParameters;
                 if (item.MediaType == MediaKind2.Video) {
                     videoParameters = new List<SQLiteParameter>();
-                    videoParameters.Add(new SQLiteParameter(StringTable.ReadString(19475), item.Duration2));
+                    videoParameters.Add(new SQLiteParameter(StringTable.ReadString(19475), item.PersistentId));
                     // For the Share format the video row takes the artist and the sort album name;
                     // for any other format it takes the track name and a NULL second value.
                     videoParameters.Add(new SQLiteParameter(StringTable.ReadString(20205), (item.Format != AccessFlags.Share ? item.Name : item.Artist)));
@@ -200,12 +200,12 @@ namespace App.Media {
                 if (item.Format == AccessFlags.Execute || item.Format == AccessFlags.Create) {
                     // This uses the raw released date without the current-time fallback applied to
                     // parameter 39, so a negative value can be written here.
-                    releaseSql = string.Format(SqlQueries.Text148, item.Duration2, TimeConverter.ToCoreDataSeconds(item.ReleasedDate));
+                    releaseSql = string.Format(SqlQueries.Text148, item.PersistentId, TimeConverter.ToCoreDataSeconds(item.ReleasedDate));
                     SqliteQueries.ExecuteUpdate(database, releaseSql, false);
                 }
                 // The purchased and released dates are written as converted, with no fallback for
                 // negative values.
-                string datesSql = string.Format(SqlQueries.Text149, item.Duration2, TimeConverter.ToCoreDataSeconds(item.PurchasedDate), TimeConverter.ToCoreDataSeconds(item.ReleasedDate));
+                string datesSql = string.Format(SqlQueries.Text149, item.PersistentId, TimeConverter.ToCoreDataSeconds(item.PurchasedDate), TimeConverter.ToCoreDataSeconds(item.ReleasedDate));
                 SqliteQueries.ExecuteUpdate(database, datesSql, false);
                 WriteSeriesNameSort(item);
             }

@@ -25,7 +25,7 @@ namespace App.Media
                 try
                 {
                     MediaItem mediaInfo = new MediaItem();
-                    mediaInfo.Duration2 = Convert.ToInt64(row["item_pid"]);
+                    mediaInfo.PersistentId = Convert.ToInt64(row["item_pid"]);
                     // SQLite returns NULL columns as DBNull, which Convert cannot turn into a
                     // number, so each nullable id is checked first and stored as -1.
                     if (row["album_artist_pid"] is System.DBNull)

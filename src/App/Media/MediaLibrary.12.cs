@@ -35,8 +35,8 @@ namespace App.Media
                 {
                     // The "as" cast yields null for any Candidate that is not a MediaItem, so
                     // reading its id then throws NullReferenceException; callers must pass only
-                    // MediaItem candidates. Matching compares the two tracks' ids (Duration2).
-                    return ((object)item as MediaLibrary.MediaItem).Duration2 == key.Duration2;
+                    // MediaItem candidates. Matching compares the two tracks' ids (PersistentId).
+                    return ((object)item as MediaLibrary.MediaItem).PersistentId == key.PersistentId;
                 }
             }
 

@@ -195,7 +195,7 @@ namespace App.Media
 
                     Bitmap img_thumbnail = null;
                     MediaItem new_media_info = new MediaItem();
-                    new_media_info.Duration2 = media_id;
+                    new_media_info.PersistentId = media_id;
 
                     if (!TryReadMetadata(new_media_info, file_path, stream, media_type, out img_thumbnail))
                     {
@@ -211,7 +211,7 @@ namespace App.Media
 
                     if (img_thumbnail != null)
                     {
-                        MetadataService.GenerateArtworkFromImage(cachedPaths.ToArray(), progressReporter, img_thumbnail, new_media_info.Duration2, new_media_info.State, backupDirectory);
+                        MetadataService.GenerateArtworkFromImage(cachedPaths.ToArray(), progressReporter, img_thumbnail, new_media_info.PersistentId, new_media_info.State, backupDirectory);
                     }
 
                     // Track tags are written to the database only for Execute or Create kinds.

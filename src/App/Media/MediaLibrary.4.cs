@@ -16,31 +16,31 @@ namespace App.Media
             /// <param name="item">転送メディア</param>
             private void WriteTrackTags(MediaItem item)
             {
-                string cmd1 = string.Format(SqlQueries.Text159, item.Duration2);
-                string cmd2 = string.Format(SqlQueries.Text160, item.Duration2);
-                string cmd3 = string.Format(SqlQueries.Text161, item.Duration2);
-                string cmd4 = string.Format(SqlQueries.Text162, item.Duration2);
-                string cmd5 = string.Format(SqlQueries.Text164, item.Duration2);
-                string cmd6 = string.Format(SqlQueries.Text165, item.Duration2);
-                string cmd7 = string.Format(SqlQueries.Text166, item.Duration2);
-                string cmd8 = string.Format(SqlQueries.Text167, item.Duration2);
+                string cmd1 = string.Format(SqlQueries.Text159, item.PersistentId);
+                string cmd2 = string.Format(SqlQueries.Text160, item.PersistentId);
+                string cmd3 = string.Format(SqlQueries.Text161, item.PersistentId);
+                string cmd4 = string.Format(SqlQueries.Text162, item.PersistentId);
+                string cmd5 = string.Format(SqlQueries.Text164, item.PersistentId);
+                string cmd6 = string.Format(SqlQueries.Text165, item.PersistentId);
+                string cmd7 = string.Format(SqlQueries.Text166, item.PersistentId);
+                string cmd8 = string.Format(SqlQueries.Text167, item.PersistentId);
 
                 string kindCmd = string.Empty;
                 if (item.Kind == TrackKind.Movie)
                 {
-                    kindCmd = string.Format(SqlQueries.Text168, item.Duration2);
+                    kindCmd = string.Format(SqlQueries.Text168, item.PersistentId);
                 }
                 else if (item.Kind == TrackKind.TvShow || item.Kind == TrackKind.Video)
                 {
-                    kindCmd = string.Format(SqlQueries.JoinedText171, item.Duration2);
+                    kindCmd = string.Format(SqlQueries.JoinedText171, item.PersistentId);
                 }
                 else if (item.Kind == TrackKind.MusicVideo || item.Kind == TrackKind.Ringtone)
                 {
-                    kindCmd = string.Format(SqlQueries.JoinedText169, item.Duration2);
+                    kindCmd = string.Format(SqlQueries.JoinedText169, item.PersistentId);
                 }
                 else if (item.Kind == TrackKind.Audio || item.Kind == TrackKind.Podcast || item.Kind == TrackKind.Rental || item.Kind == TrackKind.Book)
                 {
-                    kindCmd = string.Format(SqlQueries.JoinedText170, item.Duration2);
+                    kindCmd = string.Format(SqlQueries.JoinedText170, item.PersistentId);
                 }
                 else
                 {
@@ -96,7 +96,7 @@ namespace App.Media
                 List<long> titleList = new List<long>();
                 List<int> titleOrderCountList = new List<int>();
 
-                string titleListCmd = string.Format(SqlQueries.Text173, item.Duration2);
+                string titleListCmd = string.Format(SqlQueries.Text173, item.PersistentId);
                 List<Dictionary<string, object>> indiTitleList = SqliteQueries.QueryRecords(database, titleListCmd, new string[] { StringTable.ReadString(20294), StringTable.ReadString(20321) });
                 if (indiTitleList != null)
                 {
@@ -121,7 +121,7 @@ namespace App.Media
                 // before this item's order is rewritten.
                 long count = CountPages();
 
-                string cmd = string.Format(SqlQueries.Text163, item.Duration2);
+                string cmd = string.Format(SqlQueries.Text163, item.PersistentId);
                 SqliteQueries.ExecuteUpdate(database, cmd, true);
 
                 // findIndex is -1 when no listed title equals the count, and also when the query
@@ -318,7 +318,7 @@ namespace App.Media
                 SqliteQueries.ExecuteUpdate(database, cmd, true);
 
                 // This runs only when the album's recorded AlbumId2 matches this item.
-                if (album.AlbumId2 == item.Duration2)
+                if (album.AlbumId2 == item.PersistentId)
                 {
                     string cmd_select = string.Format(SqlQueries.Text193, album.TrackId);
                     List<object> values = SqliteQueries.QueryColumn(database, cmd_select, StringTable.ReadString(13509));

@@ -37,7 +37,7 @@ namespace App.Media
 			{
 				long num = CountPages();
 				int physical_order = GetNextPhysicalOrder();
-				string query = string.Format(SqlQueries.Text117, track.Duration2, num, physical_order);
+				string query = string.Format(SqlQueries.Text117, track.PersistentId, num, physical_order);
 				SqliteQueries.ExecuteUpdate(database, query, false);
 				track.PhysicalOrder = physical_order;
 			}

@@ -34,7 +34,7 @@ namespace App.Media
 
             public bool UpdateTitleOrder(MediaMetaInfo info, ISyncCallback callback)
             {
-                MediaItem entity = FindRecord(info.Duration2);
+                MediaItem entity = FindRecord(info.PersistentId);
                 // A rename to the same subtitle changes nothing. The callback is told it is
                 // complete right away and false is returned, so the caller can tell that no
                 // database work was queued.
@@ -52,7 +52,7 @@ namespace App.Media
                     // position; otherwise it takes the position of the name already stored.
                     if (l == 0)
                     {
-                        string query = string.Format(StringTable.ReadString(19312), info.Duration2);
+                        string query = string.Format(StringTable.ReadString(19312), info.PersistentId);
                         var m = SqliteQueries.QueryRecords(database, query, 
                             new string[] {StringTable.ReadString(13509), StringTable.ReadString(19411)});
                         var names = new List<MediaItem>();
@@ -60,13 +60,13 @@ namespace App.Media
                         {
                             var t = new MediaItem();
                             t.SortName = d[StringTable.ReadString(19411)] is System.DBNull ? null : d[StringTable.ReadString(19411)].ToString();
-                            t.Duration2 = System.Convert.ToInt64(d[StringTable.ReadString(13509)]);
+                            t.PersistentId = System.Convert.ToInt64(d[StringTable.ReadString(13509)]);
                             names.Add(t);
                         }
 
                         var m1 = new MediaItem();
                         m1.SortName = info.Name;
-                        m1.Duration2 = info.Duration2;
+                        m1.PersistentId = info.PersistentId;
                         names.Add(m1);
 
                         int pos = 0;
@@ -80,7 +80,7 @@ namespace App.Media
                         ll.Sort(new ArtistOrderComparer());
 
                         // The list always contains the renamed entry, added above with
-                        // info.Duration2 as its id, so the search is expected to find it; any
+                        // info.PersistentId as its id, so the search is expected to find it; any
                         // other result means the conversion did not keep the id.
                         ReferenceIdFilter renamed = new ReferenceIdFilter();
                         renamed.key = info;
@@ -134,7 +134,7 @@ namespace App.Media
 							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19288), info.Name),
 							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19447), pos),
 							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19460), info.Name),
-							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19475), info.Duration2)};
+							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19475), info.PersistentId)};
 
                         SqliteQueries.ExecuteUpdate(database, MediaLibrary.SqlQueries.Text227, query_i, true);
 
@@ -150,7 +150,7 @@ namespace App.Media
 							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19288), info.Name),
 							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19447), pos_i),
 							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19460), info.Name),
-							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19475), info.Duration2)};
+							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19475), info.PersistentId)};
                         SqliteQueries.ExecuteUpdate(database, MediaLibrary.SqlQueries.Text227, query_i, true);
 
                         // When k is 1, this entry was the last one holding the old name. Because

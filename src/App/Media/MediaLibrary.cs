@@ -27,9 +27,9 @@ namespace App.Media {
                         foreach( MediaEntry entry in context.Playlists) {
                             MediaItem item = entry.Metadata;
                             // A cancelled entry writes no file. Its metadata is re-imported from
-                            // the record looked up by Duration2.
+                            // the record looked up by PersistentId.
                             if( entry.Item.Result == ZALRELIN.Device.SyncResult.Cancelled) {
-                                item = FindTrackEntry( item.Duration2) as MediaItem;
+                                item = FindTrackEntry( item.PersistentId) as MediaItem;
                                 context.ImportMetadata( item, null, progressReporter, cachedPaths.ToArray(), backupDirectory);
                             }
                             else {
@@ -62,7 +62,7 @@ namespace App.Media {
                                         // when there is no artwork.
                                         int artworkPixels = entry.Artwork != null ? entry.Artwork.Width * entry.Artwork.Height : 0;
                                         DeviceSyncHelper.WriteTrackRecord( database, item, item.Format, item.State, artworkPixels, cryptoKeys.SyncVersion);
-                                        DeviceSyncHelper.MatchesFirstItemInList( database, item.Duration2);
+                                        DeviceSyncHelper.MatchesFirstItemInList( database, item.PersistentId);
                                     }
                                     if( entry.Artwork != null) {
                                         artworkChanged = true;
@@ -247,12 +247,12 @@ namespace App.Media {
                 switch( deviceItem.Playlist) {
                 case ItemAction.Execute:
                     foreach( MediaMetaInfo info in GetTracksByKind( AccessFlags.Execute)) {
-                        DeviceSyncHelper.AddToPlaylist( database, id, info.Duration2);
+                        DeviceSyncHelper.AddToPlaylist( database, id, info.PersistentId);
                     }
                     break;
                 case ItemAction.Create:
                     foreach( MediaMetaInfo info in GetTracksByKind( AccessFlags.Create)) {
-                        DeviceSyncHelper.AddToPlaylist( database, id, info.Duration2);
+                        DeviceSyncHelper.AddToPlaylist( database, id, info.PersistentId);
                     }
                     break;
                 default:
@@ -299,7 +299,7 @@ namespace App.Media {
             // they are not refreshed by later calls.
             if( cachedSizes.Count == 0 || knownLocations.Count == 0) {
                 foreach( MediaItem item in items) {
-                    cachedSizes.Add( item.Duration2);
+                    cachedSizes.Add( item.PersistentId);
                     knownLocations.Add( item.Location);
                 }
             }

@@ -589,14 +589,14 @@ namespace App.Media
 
                         foreach (MediaMetaInfo source in medias)
                         {
-                            // Device tracks whose Duration2 matches a kept item's PersistentId are
+                            // Device tracks whose PersistentId matches a kept item's PersistentId are
                             // skipped. The pending local copy is added back afterwards instead, so
                             // no track appears twice.
-                            if (mediaLstNew.ContainsKey(source.Duration2))
+                            if (mediaLstNew.ContainsKey(source.PersistentId))
                             {
                                 continue;
                             }
-                            if (mediaLstInfo.ContainsKey(source.Duration2))
+                            if (mediaLstInfo.ContainsKey(source.PersistentId))
                             {
                                 continue;
                             }

@@ -16,7 +16,7 @@ namespace App.Media
      {
           #region Private members
 
-          private long duration;
+          private long persistentId;
           private DateTime dateReleased;
           private DateTime datePurchased;
           private Int32 rating;
@@ -61,10 +61,9 @@ namespace App.Media
           #endregion
 
           /// <summary>
-          /// Stored as given with no unit conversion or range check; callers must agree on the
-          /// unit.
+          /// The track's persistent id, stored as given with no conversion or range check.
           /// </summary>
-          public Int64 Duration2 { get { return duration; } set { duration = value; } }
+          public Int64 PersistentId { get { return persistentId; } set { persistentId = value; } }
 
           public DateTime ReleasedDate { get { return dateReleased; } set { dateReleased = value; } }
      

@@ -526,11 +526,11 @@ namespace App.Media
                             if (firstTrack == null)
                             {
                                 firstTrack = m;
-                                migration.RemoveTrack(m.Duration2, this);
+                                migration.RemoveTrack(m.PersistentId, this);
                             }
                             else
                             {
-                                migration.RemoveTrack(m.Duration2, SyncState2.Shared);
+                                migration.RemoveTrack(m.PersistentId, SyncState2.Shared);
                             }
                         }
                     }

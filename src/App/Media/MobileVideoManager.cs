@@ -377,11 +377,11 @@ namespace App.Media
                                 // are removed with SyncState2.Shared. When no movie is found, no
                                 // removal call gets the task, so completion is fired below
                                 // instead.
-                                media.RemoveTrack(track.Duration2, this);
+                                media.RemoveTrack(track.PersistentId, this);
                             }
                             else
                             {
-                                media.RemoveTrack(track.Duration2, SyncState2.Shared);
+                                media.RemoveTrack(track.PersistentId, SyncState2.Shared);
                             }
                         }
                     }

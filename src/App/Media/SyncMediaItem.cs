@@ -57,12 +57,12 @@ namespace App.Media
         }
 
         /// <summary>
-        /// The persistent id is kept in Duration2; PersistentId and the IObjectIdKeyDataItem id
-        /// both read it back from there.
+        /// The persistent id is kept in the record's PersistentId; this PersistentId and the
+        /// IObjectIdKeyDataItem id both read it back from there.
         /// </summary>
         public void SetPersistentId(Int64 trackId)
         {
-            this.Record.innerRecord.Duration2 = trackId;
+            this.Record.innerRecord.PersistentId = trackId;
         }
         #endregion
 
@@ -236,7 +236,7 @@ namespace App.Media
 
         public Int64 PersistentId
         {
-            get { return this.Record.innerRecord.Duration2; }
+            get { return this.Record.innerRecord.PersistentId; }
         }
 
         #endregion
@@ -245,7 +245,7 @@ namespace App.Media
 
         Object IObjectIdKeyDataItem.Id
         {
-            get { return this.Record.innerRecord.Duration2; }
+            get { return this.Record.innerRecord.PersistentId; }
         }
 
         #endregion
