@@ -367,7 +367,7 @@ namespace Contacts
                 for (int i = 0; i < strArray.Length; i++)
                 {
                     (ptr)[0].Size = size;
-                    (ptr)[0].Index = (int)2;
+                    (ptr)[0].Index = 2;
                     (ptr)[0].Handle = Marshal.StringToCoTaskMemUni(strArray[i]);
                     ptr++;
 

@@ -262,16 +262,12 @@ namespace App.Media
             // later by ReserveNewId are not overwritten by this pass.
             if (pendingSizes.Count == 0)
             {
-                List<long> tmp = pendingSizes;
-
-                List<DeviceItem> media_id_infos = media_ids_infos;
-
                 if (idConverter == null)
                 {
                     idConverter = new Converter<DeviceItem, long>(GetSize);
                 }
 
-                tmp.AddRange(media_id_infos.ConvertAll<long>(idConverter));
+                pendingSizes.AddRange(media_ids_infos.ConvertAll<long>(idConverter));
             }
 
             return media_ids_infos.ToArray();
