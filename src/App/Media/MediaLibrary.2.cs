@@ -142,7 +142,7 @@ namespace App.Media
         }
 
         /// <summary>
-        /// Draws random ids until one is not in cachedSizes, then records it there so later calls
+        /// Draws random ids until one is not in trackIds, then records it there so later calls
         /// cannot return it again.
         /// </summary>
         public bool TryCreateTrackId(out long media_id, AccessFlags media_type)
@@ -153,9 +153,9 @@ namespace App.Media
             {
                 media_id = MediaUtils2.NewRandomId();
             }
-            while (cachedSizes.Contains(media_id));
+            while (trackIds.Contains(media_id));
 
-            cachedSizes.Add(media_id);
+            trackIds.Add(media_id);
 
             return true;
         }
@@ -258,16 +258,16 @@ namespace App.Media
         {
             List<DeviceItem> media_ids_infos = context.GetDistinctMediaItems();
 
-            // pendingSizes is filled from the current items only while it is empty, so ids added
-            // later by ReserveNewId are not overwritten by this pass.
-            if (pendingSizes.Count == 0)
+            // playlistIds is filled from the current items only while it is empty, so ids added
+            // later by TryCreatePlaylistId are not overwritten by this pass.
+            if (playlistIds.Count == 0)
             {
                 if (idConverter == null)
                 {
-                    idConverter = new Converter<DeviceItem, long>(GetSize);
+                    idConverter = new Converter<DeviceItem, long>(GetPlaylistId);
                 }
 
-                pendingSizes.AddRange(media_ids_infos.ConvertAll<long>(idConverter));
+                playlistIds.AddRange(media_ids_infos.ConvertAll<long>(idConverter));
             }
 
             return media_ids_infos.ToArray();
@@ -284,8 +284,8 @@ namespace App.Media
         }
 
         /// <summary>
-        /// Same retry scheme as GenerateUniqueId but against pendingSizes, which GetAllItems may
-        /// already hold item sizes in.
+        /// Same retry scheme as TryCreateTrackId but against playlistIds, which GetPlaylists may
+        /// already hold the playlists' ids in.
         /// </summary>
         public bool TryCreatePlaylistId(out long media_id)
         {
@@ -295,9 +295,9 @@ namespace App.Media
             {
                 temp_id = MediaUtils2.NewRandomId();
             }
-            while (pendingSizes.Contains(temp_id));
+            while (playlistIds.Contains(temp_id));
 
-            pendingSizes.Add(temp_id);
+            playlistIds.Add(temp_id);
 
             media_id = temp_id;
 

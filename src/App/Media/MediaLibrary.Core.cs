@@ -61,11 +61,11 @@ namespace App.Media
         /// <summary>The artwork files' names, as the artwork engine is given them.</summary>
         private readonly List<string> cachedPaths = new List<string>();
         /// <summary>Track ids in use, so new ids don't repeat them.</summary>
-        private readonly List<long> cachedSizes = new List<long>();
+        private readonly List<long> trackIds = new List<long>();
         /// <summary>Track file names in use on the drive.</summary>
         private readonly List<string> knownLocations = new List<string>();
         /// <summary>Playlist ids in use.</summary>
-        private readonly List<long> pendingSizes = new List<long>();
+        private readonly List<long> playlistIds = new List<long>();
         private Converter<DeviceItem, long> idConverter;
 
         #endregion
@@ -112,9 +112,9 @@ namespace App.Media
                     if (File.Exists(manifestName))
                         File.Copy(manifestName, manifestPath, true);
                     context.OpenDatabases();
-                    cachedSizes.Clear();
+                    trackIds.Clear();
                     knownLocations.Clear();
-                    pendingSizes.Clear();
+                    playlistIds.Clear();
                     OpenManifest();
                     isCancelled = false;
                 }
@@ -248,7 +248,7 @@ namespace App.Media
             }
         }
 
-        private static long GetSize(DeviceItem playlist)
+        private static long GetPlaylistId(DeviceItem playlist)
         {
             return playlist.Id;
         }

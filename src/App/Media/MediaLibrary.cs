@@ -297,9 +297,9 @@ namespace App.Media {
             List<MediaItem> items = context.LoadRecords( flags);
             // The caches are filled only while one of them is still empty. Once both hold entries
             // they are not refreshed by later calls.
-            if( cachedSizes.Count == 0 || knownLocations.Count == 0) {
+            if( trackIds.Count == 0 || knownLocations.Count == 0) {
                 foreach( MediaItem item in items) {
-                    cachedSizes.Add( item.PersistentId);
+                    trackIds.Add( item.PersistentId);
                     knownLocations.Add( item.Location);
                 }
             }
