@@ -8,7 +8,7 @@ using ZALRELIN.Device;
 namespace App.Media
 {
     /// <summary>
-    /// The media part's hidden string table. Its encoded resource and decoder are not part of this
+    /// App.Media's hidden string table. Its encoded resource and decoder are not part of this
     /// source, so no entry can be read.
     /// </summary>
     internal static class StringTable
@@ -20,7 +20,7 @@ namespace App.Media
     }
 
     /// <summary>
-    /// Reads the media part's hidden embedded resources; their decoder is not part of this source.
+    /// Reads App.Media's hidden embedded resources; their decoder is not part of this source.
     /// </summary>
     internal static class ResourceStreamReader
     {
@@ -221,7 +221,7 @@ namespace App.Media
     /// A playlist of the device's library as the library reads and writes it: a row of the
     /// library's database (IsSql), a playlist file, or a record of the engine's iTunesDB.
     /// </summary>
-    internal class DeviceItem : DeviceItem2
+    internal class DeviceItem : IPlaylistInfo
     {
         public DeviceItem()
         {
@@ -229,7 +229,7 @@ namespace App.Media
 
         public DeviceItem(long id, string name, string title, DateTime dateAdded, bool isCompressed, bool isLocked, int playOrder, bool shuffled, bool shuffleItems)
         {
-            Duration2 = id;
+            Id = id;
             Path = name;
             Title = title;
             DateAdded = dateAdded;
@@ -241,7 +241,7 @@ namespace App.Media
         }
 
         /// <summary>The playlist's id.</summary>
-        public long Duration2 { get; set; }
+        public long Id { get; set; }
         /// <summary>The playlist's name.</summary>
         public string Path { get; set; }
         public string Title { get; set; }

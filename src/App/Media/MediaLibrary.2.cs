@@ -9,7 +9,6 @@ using ZALRELIN.Common;
 
 using Syromex.COM;
 using Syromex.Multimedia;
-using AbstractMetaFile = TagLib.File;
 using IPicture = TagLib.IPicture;
 using MediaTypes = TagLib.MediaTypes;
 using TagTypes = TagLib.TagTypes;
@@ -143,7 +142,7 @@ namespace App.Media
         }
 
         /// <summary>
-        /// Draws random ids until one is not in cachedSizes, then records it there so later calls
+        /// Draws random ids until one is not in trackIds, then records it there so later calls
         /// cannot return it again.
         /// </summary>
         public bool TryCreateTrackId(out long media_id, AccessFlags media_type)
@@ -154,9 +153,9 @@ namespace App.Media
             {
                 media_id = MediaUtils2.NewRandomId();
             }
-            while (cachedSizes.Contains(media_id));
+            while (trackIds.Contains(media_id));
 
-            cachedSizes.Add(media_id);
+            trackIds.Add(media_id);
 
             return true;
         }
@@ -196,7 +195,7 @@ namespace App.Media
 
                     Bitmap img_thumbnail = null;
                     MediaItem new_media_info = new MediaItem();
-                    new_media_info.Duration2 = media_id;
+                    new_media_info.PersistentId = media_id;
 
                     if (!TryReadMetadata(new_media_info, file_path, stream, media_type, out img_thumbnail))
                     {
@@ -212,7 +211,7 @@ namespace App.Media
 
                     if (img_thumbnail != null)
                     {
-                        MetadataService.GenerateArtworkFromImage(cachedPaths.ToArray(), progressReporter, img_thumbnail, new_media_info.Duration2, new_media_info.State, backupDirectory);
+                        MetadataService.GenerateArtworkFromImage(cachedPaths.ToArray(), progressReporter, img_thumbnail, new_media_info.PersistentId, new_media_info.State, backupDirectory);
                     }
 
                     // Track tags are written to the database only for Execute or Create kinds.
@@ -255,30 +254,26 @@ namespace App.Media
             return true;
         }
 
-        public DeviceItem2[] GetPlaylists()
+        public IPlaylistInfo[] GetPlaylists()
         {
             List<DeviceItem> media_ids_infos = context.GetDistinctMediaItems();
 
-            // pendingSizes is filled from the current items only while it is empty, so ids added
-            // later by ReserveNewId are not overwritten by this pass.
-            if (pendingSizes.Count == 0)
+            // playlistIds is filled from the current items only while it is empty, so ids added
+            // later by TryCreatePlaylistId are not overwritten by this pass.
+            if (playlistIds.Count == 0)
             {
-                List<long> tmp = pendingSizes;
-
-                List<DeviceItem> media_id_infos = media_ids_infos;
-
                 if (idConverter == null)
                 {
-                    idConverter = new Converter<DeviceItem, long>(GetSize);
+                    idConverter = new Converter<DeviceItem, long>(GetPlaylistId);
                 }
 
-                tmp.AddRange(media_id_infos.ConvertAll<long>(idConverter));
+                playlistIds.AddRange(media_ids_infos.ConvertAll<long>(idConverter));
             }
 
             return media_ids_infos.ToArray();
         }
 
-        public DeviceItem2 FindPlaylist(long pid)
+        public IPlaylistInfo FindPlaylist(long pid)
         {
             return context.GetMediaItem(pid);
         }
@@ -289,8 +284,8 @@ namespace App.Media
         }
 
         /// <summary>
-        /// Same retry scheme as GenerateUniqueId but against pendingSizes, which GetAllItems may
-        /// already hold item sizes in.
+        /// Same retry scheme as TryCreateTrackId but against playlistIds, which GetPlaylists may
+        /// already hold the playlists' ids in.
         /// </summary>
         public bool TryCreatePlaylistId(out long media_id)
         {
@@ -300,16 +295,16 @@ namespace App.Media
             {
                 temp_id = MediaUtils2.NewRandomId();
             }
-            while (pendingSizes.Contains(temp_id));
+            while (playlistIds.Contains(temp_id));
 
-            pendingSizes.Add(temp_id);
+            playlistIds.Add(temp_id);
 
             media_id = temp_id;
 
             return true;
         }
 
-        public bool CreatePlaylist(long media_id, string value, out DeviceItem2 item, ISyncCallback callback)
+        public bool CreatePlaylist(long media_id, string value, out IPlaylistInfo item, ISyncCallback callback)
         {
             Start();
 
@@ -458,7 +453,7 @@ namespace App.Media
             // Get metadata
             long last_source_position = source_stream.Position;
 
-            AbstractMetaFile meta_file = MediaUtils2.OpenMetaFile(file_name_real_path, source_stream);
+            TagLib.File meta_file = MediaUtils2.OpenMetaFile(file_name_real_path, source_stream);
 
             // OpenMetaFile may move the stream; the position is restored so the media-info decoder
             // reads from the same place the caller handed in.
@@ -543,7 +538,7 @@ namespace App.Media
         /// Prefers the first embedded tag picture; only for video with no usable tag picture does
         /// it ask the decoder for a frame. Returns null when neither yields an image.
         /// </summary>
-        private Bitmap ExtractThumbnail(AbstractMetaFile meta_file, string target_file_name, Stream source_stream, MediaKind2 media_kind)
+        private Bitmap ExtractThumbnail(TagLib.File meta_file, string target_file_name, Stream source_stream, MediaKind2 media_kind)
         {
 
             Bitmap image = null;

@@ -589,14 +589,14 @@ namespace App.Media
 
                         foreach (MediaMetaInfo source in medias)
                         {
-                            // Device tracks whose Duration2 matches a kept item's PersistentId are
+                            // Device tracks whose PersistentId matches a kept item's PersistentId are
                             // skipped. The pending local copy is added back afterwards instead, so
                             // no track appears twice.
-                            if (mediaLstNew.ContainsKey(source.Duration2))
+                            if (mediaLstNew.ContainsKey(source.PersistentId))
                             {
                                 continue;
                             }
-                            if (mediaLstInfo.ContainsKey(source.Duration2))
+                            if (mediaLstInfo.ContainsKey(source.PersistentId))
                             {
                                 continue;
                             }
@@ -738,12 +738,12 @@ namespace App.Media
                     // The finally block pairs Start with Stop, so the media source is stopped even
                     // if deleting playlists or tracks throws.
                     media.Start();
-                    foreach (DeviceItem2 item in media.GetPlaylists())
+                    foreach (IPlaylistInfo item in media.GetPlaylists())
                     {
                         // Playlists flagged IsCompressed are left on the device. Every other
                         // playlist is deleted before the tracks are cleared.
                         if (item.IsCompressed) continue;
-                        bool deleted = media.DeletePlaylist(item.Duration2, SyncState2.Shared);
+                        bool deleted = media.DeletePlaylist(item.Id, SyncState2.Shared);
                     }
                     bool succeed = media.ResetTracks(media.DetectDeviceKinds(), this);
                 }

@@ -507,13 +507,13 @@ namespace App.Media
                     // Stop runs even when a delete throws.
                     migration.Start();
 
-                    foreach (DeviceItem2 pl in migration.GetPlaylists())
+                    foreach (IPlaylistInfo pl in migration.GetPlaylists())
                     {
                         // Playlists with IsCompressed set are kept. All other playlists are
                         // deleted.
                         if (!pl.IsCompressed)
                         {
-                            migration.DeletePlaylist(pl.Duration2, SyncState2.Shared);
+                            migration.DeletePlaylist(pl.Id, SyncState2.Shared);
                         }
                     }
 
@@ -526,11 +526,11 @@ namespace App.Media
                             if (firstTrack == null)
                             {
                                 firstTrack = m;
-                                migration.RemoveTrack(m.Duration2, this);
+                                migration.RemoveTrack(m.PersistentId, this);
                             }
                             else
                             {
-                                migration.RemoveTrack(m.Duration2, SyncState2.Shared);
+                                migration.RemoveTrack(m.PersistentId, SyncState2.Shared);
                             }
                         }
                     }

@@ -284,13 +284,13 @@ namespace App.Media
                         owner.syncState = ZALRELIN.Device.SyncState.NotLoaded;
                         return;
                     }
-                    foreach (DeviceItem2 playlist in media.GetPlaylists())
+                    foreach (IPlaylistInfo playlist in media.GetPlaylists())
                     {
                         // Compressed playlists are not loaded as folders.
                         if (!playlist.IsCompressed)
                         {
                             var playlistFolder = new VideoFolder(playlist);
-                            var pids = media.GetPlaylistTracks(playlist.Duration2, AccessFlags.Write);
+                            var pids = media.GetPlaylistTracks(playlist.Id, AccessFlags.Write);
                             foreach (long pid in pids)
                             {
                                 MediaMetaInfo originalVideo = media.FindTrackEntry(pid);
@@ -377,11 +377,11 @@ namespace App.Media
                                 // are removed with SyncState2.Shared. When no movie is found, no
                                 // removal call gets the task, so completion is fired below
                                 // instead.
-                                media.RemoveTrack(track.Duration2, this);
+                                media.RemoveTrack(track.PersistentId, this);
                             }
                             else
                             {
-                                media.RemoveTrack(track.Duration2, SyncState2.Shared);
+                                media.RemoveTrack(track.PersistentId, SyncState2.Shared);
                             }
                         }
                     }

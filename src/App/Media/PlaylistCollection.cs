@@ -236,7 +236,7 @@ namespace App.Media {
                         scaler.FinishOnce();
                         return;
                     }
-                    DeviceItem2[] devicePlaylists = source.GetPlaylists();
+                    IPlaylistInfo[] devicePlaylists = source.GetPlaylists();
                     if(SyncStateHelper.TryReportProgress(scaler, 50)) {
                         RestorePending(newItems, removedItems);
                         scaler.FinishOnce();
@@ -245,7 +245,7 @@ namespace App.Media {
                     int count = devicePlaylists.Length;
                     int index = 0;
                     scaler.AdvanceStep();
-                    foreach(DeviceItem2 mobilePlaylist in devicePlaylists) {
+                    foreach(IPlaylistInfo mobilePlaylist in devicePlaylists) {
                         // With no device playlists the loop does not run, so the division by count
                         // is never reached at zero.
                         if(SyncStateHelper.TryReportProgress(scaler, index * 100 / count)) {
@@ -260,11 +260,11 @@ namespace App.Media {
                         }
                         // Device playlists removed locally are not rebuilt; the local removed copy
                         // is put back below instead.
-                        if(!removedItems.ContainsKey(mobilePlaylist.Duration2)) {
+                        if(!removedItems.ContainsKey(mobilePlaylist.Id)) {
                             DevicePlaylist item = new DevicePlaylist(mobilePlaylist);
                             int tracksIndex = 0;
                             AccessFlags mediaTypes = source.DetectDeviceKinds();
-                            foreach(long mediaId in source.GetPlaylistTracks(mobilePlaylist.Duration2, mediaTypes)) {
+                            foreach(long mediaId in source.GetPlaylistTracks(mobilePlaylist.Id, mediaTypes)) {
                                 PlaylistItem2 track = new PlaylistItem2(item, mediaId, tracksIndex++);
                                 item.ItemList.ListAdd(track);
                                 // Tracks and playlists loaded from the device are accepted so they

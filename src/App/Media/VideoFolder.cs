@@ -26,7 +26,7 @@ namespace App.Media
         /// The video list is built before LoadFromData so the collection exists while the record is
         /// filled in.
         /// </summary>
-        public VideoFolder(DeviceItem2 folder)
+        public VideoFolder(IPlaylistInfo folder)
         {   this.videos = new VideoList(this);
 
             LoadFromData(folder);
@@ -35,8 +35,8 @@ namespace App.Media
 
         }   // End:Constructor
 
-        internal void LoadFromData(DeviceItem2 folder)
-        {   Record.FolderId = folder.Duration2;
+        internal void LoadFromData(IPlaylistInfo folder)
+        {   Record.FolderId = folder.Id;
             Record.Title3 = folder.Path;
 
             this.category = MediaFolderCategory.None;
@@ -196,8 +196,8 @@ namespace App.Media
             {
             }   // End:Constructor
 
-            public void CopyFrom(DeviceItem2 target)
-            {   FolderId = target.Duration2;
+            public void CopyFrom(IPlaylistInfo target)
+            {   FolderId = target.Id;
                 Title3 = target.Path;
             }   // End:CopyFrom
         }   // End:FolderRecord
@@ -240,7 +240,7 @@ namespace App.Media
 
                 switch (folder.ItemState)
                 {   case DataItemState.Added:
-                        {   DeviceItem2 target;
+                        {   IPlaylistInfo target;
                             source.CreatePlaylist(folder.FolderId, folder.Title, out target, this);
                             // Reloads the record from what the device returned, replacing the
                             // local FolderId and title and resetting category and attributes to
