@@ -96,9 +96,9 @@ namespace DriverUpdate
             list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(450), this.deviceVendor));
             // Vendor, product and revision are taken from the normalized id, the one with '#' in
             // place of '&'.
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(149), UsbIdentifierHelper.ce373b883bb01d9848c912fb779717e73(this.hardwareId)));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(156), UsbIdentifierHelper.c3835a5332fdf1e5d207d009ca3e1ff25(this.hardwareId)));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(163), UsbIdentifierHelper.c1dfaa396b860a72efd4ec75bf4c2ac54(this.hardwareId)));
+            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(149), UsbIdentifierHelper.GetVendorId(this.hardwareId)));
+            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(156), UsbIdentifierHelper.GetProductId(this.hardwareId)));
+            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(163), UsbIdentifierHelper.GetRevision(this.hardwareId)));
             list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(168), this.osInfo.ToString()));
             list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(457), this.clientParameter));
             list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(472), this.driverHash));

@@ -55,7 +55,7 @@ namespace DriverUpdate
                     return false;
                 }
             }
-            Dictionary<string, string> dictionary = UsbIdentifierHelper.c00d79bb06c40213f198c0bd9a2b2dd16(this.hardwareId);
+            Dictionary<string, string> dictionary = UsbIdentifierHelper.GetDrivers(this.hardwareId);
             foreach (KeyValuePair<string, string> keyValuePair in dictionary)
             {
                 // Entries whose key equals either of the two string-table values are skipped. The

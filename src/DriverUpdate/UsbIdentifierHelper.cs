@@ -16,7 +16,7 @@ namespace DriverUpdate
         /// their child devices (interfaces), each with the instance id whose installed driver is
         /// exported for it. Empty when no such device is present.
         /// </summary>
-        internal static Dictionary<string, string> c00d79bb06c40213f198c0bd9a2b2dd16(string hardwareId)
+        internal static Dictionary<string, string> GetDrivers(string hardwareId)
         {
             Dictionary<string, string> drivers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (DescriptorTools.DeviceEntry device in DescriptorTools.FindDeviceInstances(Guid.Empty, "USB", true))
@@ -34,19 +34,19 @@ namespace DriverUpdate
         }
 
         /// <summary>The vendor id's hex digits ("04E8"), or an empty string.</summary>
-        internal static string ce373b883bb01d9848c912fb779717e73(string hardwareId)
+        internal static string GetVendorId(string hardwareId)
         {
             return ReadField(hardwareId, "VID");
         }
 
         /// <summary>The product id's hex digits ("6860"), or an empty string.</summary>
-        internal static string c3835a5332fdf1e5d207d009ca3e1ff25(string hardwareId)
+        internal static string GetProductId(string hardwareId)
         {
             return ReadField(hardwareId, "PID");
         }
 
         /// <summary>The revision's digits ("0400"), or an empty string.</summary>
-        internal static string c1dfaa396b860a72efd4ec75bf4c2ac54(string hardwareId)
+        internal static string GetRevision(string hardwareId)
         {
             return ReadField(hardwareId, "REV");
         }
