@@ -48,9 +48,9 @@ namespace DriverUpdate
             this.extraParameter = extraParameter;
         }
 
-        public static readonly string CheckUrl = StringTable.c352af7572601783797e2f2250bc94a53(1034);
+        public static readonly string CheckUrl = StringTable.GetString(1034);
 
-        public static readonly string DownloadUrl = StringTable.c352af7572601783797e2f2250bc94a53(1186);
+        public static readonly string DownloadUrl = StringTable.GetString(1186);
 
         /// <summary>
         /// Each device gets its own folder under app data, and the folder is created on first
@@ -62,7 +62,7 @@ namespace DriverUpdate
             get
             {
                 string myAppDataPath = BaseConfig.MyAppDataPath;
-                string text = Path.Combine(myAppDataPath, StringTable.c352af7572601783797e2f2250bc94a53(416));
+                string text = Path.Combine(myAppDataPath, StringTable.GetString(416));
                 text = Path.Combine(text, this.hardwareId.Replace('\\', '-'));
                 if (!Directory.Exists(text))
                 {
@@ -91,21 +91,21 @@ namespace DriverUpdate
         private bool UploadDriver()
         {
             List<RequestParameter> list = new List<RequestParameter>();
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(136), this.hardwareId));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(443), this.deviceClass));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(450), this.deviceVendor));
+            list.Add(new RequestParameter(StringTable.GetString(136), this.hardwareId));
+            list.Add(new RequestParameter(StringTable.GetString(443), this.deviceClass));
+            list.Add(new RequestParameter(StringTable.GetString(450), this.deviceVendor));
             // Vendor, product and revision are taken from the normalized id, the one with '#' in
             // place of '&'.
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(149), UsbIdentifierHelper.GetVendorId(this.hardwareId)));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(156), UsbIdentifierHelper.GetProductId(this.hardwareId)));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(163), UsbIdentifierHelper.GetRevision(this.hardwareId)));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(168), this.osInfo.ToString()));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(457), this.clientParameter));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(472), this.driverHash));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(493), this.extraParameter));
+            list.Add(new RequestParameter(StringTable.GetString(149), UsbIdentifierHelper.GetVendorId(this.hardwareId)));
+            list.Add(new RequestParameter(StringTable.GetString(156), UsbIdentifierHelper.GetProductId(this.hardwareId)));
+            list.Add(new RequestParameter(StringTable.GetString(163), UsbIdentifierHelper.GetRevision(this.hardwareId)));
+            list.Add(new RequestParameter(StringTable.GetString(168), this.osInfo.ToString()));
+            list.Add(new RequestParameter(StringTable.GetString(457), this.clientParameter));
+            list.Add(new RequestParameter(StringTable.GetString(472), this.driverHash));
+            list.Add(new RequestParameter(StringTable.GetString(493), this.extraParameter));
             string fileName = Path.GetFileName(this.zipFilePath);
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(512), fileName));
-            list.Add(new RequestFileParameter(StringTable.c352af7572601783797e2f2250bc94a53(529), this.zipFilePath));
+            list.Add(new RequestParameter(StringTable.GetString(512), fileName));
+            list.Add(new RequestFileParameter(StringTable.GetString(529), this.zipFilePath));
             WasTimestampRequestTask wasTimestampRequestTask = new WasTimestampRequestTask(DriverDownloadTask.DownloadUrl, true, true, list.ToArray());
             bool flag = base.ExecuteTask(wasTimestampRequestTask);
             // The server's response text is kept in ErrorText only when the request failed.
@@ -121,18 +121,18 @@ namespace DriverUpdate
         {
             if (string.IsNullOrEmpty(this.hardwareId))
             {
-                base.ErrorText = StringTable.c352af7572601783797e2f2250bc94a53(550);
+                base.ErrorText = StringTable.GetString(550);
                 return false;
             }
             if (this.osInfo == -1)
             {
-                base.ErrorText = string.Format(StringTable.c352af7572601783797e2f2250bc94a53(587), this.osInfo);
+                base.ErrorText = string.Format(StringTable.GetString(587), this.osInfo);
                 return false;
             }
             WasTimestampRequestTask wasTimestampRequestTask = new WasTimestampRequestTask(DriverDownloadTask.CheckUrl, true, true, new RequestParameter[]
             {
-                new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(136), this.hardwareId),
-                new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(168), this.osInfo.ToString())
+                new RequestParameter(StringTable.GetString(136), this.hardwareId),
+                new RequestParameter(StringTable.GetString(168), this.osInfo.ToString())
             });
             bool result = base.ExecuteTask(wasTimestampRequestTask);
             JObject resultObject = wasTimestampRequestTask.ResultObject;
@@ -140,15 +140,15 @@ namespace DriverUpdate
             {
                 return false;
             }
-            object value = resultObject.SelectToken(StringTable.c352af7572601783797e2f2250bc94a53(620));
+            object value = resultObject.SelectToken(StringTable.GetString(620));
             // A particular status value in the response is treated as a refusal and ends the task.
             // SelectToken returning null here would throw.
-            if (value.ToString() == StringTable.c352af7572601783797e2f2250bc94a53(643))
+            if (value.ToString() == StringTable.GetString(643))
             {
-                base.ErrorText = StringTable.c352af7572601783797e2f2250bc94a53(646);
+                base.ErrorText = StringTable.GetString(646);
                 return false;
             }
-            JToken listToken = resultObject.SelectToken(StringTable.c352af7572601783797e2f2250bc94a53(689));
+            JToken listToken = resultObject.SelectToken(StringTable.GetString(689));
             JArray items;
             // With several items, the last non-null class and vendor win. Every non-empty hash is
             // collected, and duplicates are ignored.
@@ -159,17 +159,17 @@ namespace DriverUpdate
                     while (enumerator.MoveNext())
                     {
                         JToken item = enumerator.Current;
-                        object classValue = item.SelectToken(StringTable.c352af7572601783797e2f2250bc94a53(443));
+                        object classValue = item.SelectToken(StringTable.GetString(443));
                         if (classValue != null)
                         {
                             this.deviceClass = classValue.ToString();
                         }
-                        object vendorValue = item.SelectToken(StringTable.c352af7572601783797e2f2250bc94a53(450));
+                        object vendorValue = item.SelectToken(StringTable.GetString(450));
                         if (vendorValue != null)
                         {
                             this.deviceVendor = vendorValue.ToString();
                         }
-                        object hashValue = item.SelectToken(StringTable.c352af7572601783797e2f2250bc94a53(698));
+                        object hashValue = item.SelectToken(StringTable.GetString(698));
                         if (hashValue != null)
                         {
                             string text = hashValue.ToString();
@@ -189,13 +189,13 @@ namespace DriverUpdate
         private bool ExportDriver(string sourcePath, string outputDirectory)
         {
             string appPath = BaseConfig.AppPath;
-            ProcessStartInfo processStartInfo = new ProcessStartInfo(Path.Combine(appPath, StringTable.c352af7572601783797e2f2250bc94a53(727)));
+            ProcessStartInfo processStartInfo = new ProcessStartInfo(Path.Combine(appPath, StringTable.GetString(727)));
             processStartInfo.ErrorDialogParentHandle = IntPtr.Zero;
             processStartInfo.CreateNoWindow = true;
             processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // Formats the field driverSourcePath, not the sourcePath argument. The two are the
             // same only because OnWork passes the field in.
-            processStartInfo.Arguments = string.Format(StringTable.c352af7572601783797e2f2250bc94a53(758), this.driverSourcePath, outputDirectory);
+            processStartInfo.Arguments = string.Format(StringTable.GetString(758), this.driverSourcePath, outputDirectory);
             processStartInfo.UseShellExecute = false;
             processStartInfo.RedirectStandardOutput = true;
             processStartInfo.RedirectStandardError = true;
@@ -218,7 +218,7 @@ namespace DriverUpdate
                     }
                     else
                     {
-                        base.ErrorText = StringTable.c352af7572601783797e2f2250bc94a53(946);
+                        base.ErrorText = StringTable.GetString(946);
                         result = false;
                     }
                 }
@@ -226,14 +226,14 @@ namespace DriverUpdate
                 {
                     // The zip is written next to the work folder, at the folder path plus a
                     // suffix, so the zip is not included in itself.
-                    this.zipFilePath = outputDirectory + StringTable.c352af7572601783797e2f2250bc94a53(854);
+                    this.zipFilePath = outputDirectory + StringTable.GetString(854);
                     ZipHelper.ZipDirectory(outputDirectory, this.zipFilePath);
                     // The hash comes from a file inside the exported folder, not from the zip. If
                     // no file matches, the export counts as failed.
                     this.driverHash = this.ComputeDriverHash(outputDirectory);
                     if (string.IsNullOrEmpty(this.driverHash))
                     {
-                        base.ErrorText = StringTable.c352af7572601783797e2f2250bc94a53(863);
+                        base.ErrorText = StringTable.GetString(863);
                         result = false;
                     }
                     else
@@ -244,7 +244,7 @@ namespace DriverUpdate
             }
             else
             {
-                base.ErrorText = StringTable.c352af7572601783797e2f2250bc94a53(783);
+                base.ErrorText = StringTable.GetString(783);
                 result = false;
             }
             return result;
@@ -254,7 +254,7 @@ namespace DriverUpdate
         {
             // Only the first file returned by the pattern is hashed, and GetFiles does not
             // guarantee the order of its results. An empty result gives an empty string.
-            string[] files = Directory.GetFiles(directory, StringTable.c352af7572601783797e2f2250bc94a53(1023));
+            string[] files = Directory.GetFiles(directory, StringTable.GetString(1023));
             if (files != null && files.Length > 0)
             {
                 return HashHelper.ComputeFileMD5(files[0], true);

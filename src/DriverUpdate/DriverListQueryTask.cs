@@ -21,7 +21,7 @@ namespace DriverUpdate
             this.revisionId = revisionId;
         }
 
-        private static readonly string QueryUrl = StringTable.c352af7572601783797e2f2250bc94a53(258);
+        private static readonly string QueryUrl = StringTable.GetString(258);
 
         /// <summary>
         /// Keyed by item key, separator and driver key. The value holds the item key and driver key
@@ -41,11 +41,11 @@ namespace DriverUpdate
             // '&' is sent as '#'. For example, "USB\VID_1234&PID_5678" becomes
             // "USB\VID_1234#PID_5678", the same form DriverDownloadTask sends.
             string value = this.hardwareId.Replace('&', '#');
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(136), value));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(149), this.vendorId));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(156), this.productId));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(163), this.revisionId));
-            list.Add(new RequestParameter(StringTable.c352af7572601783797e2f2250bc94a53(168), this.osInfo));
+            list.Add(new RequestParameter(StringTable.GetString(136), value));
+            list.Add(new RequestParameter(StringTable.GetString(149), this.vendorId));
+            list.Add(new RequestParameter(StringTable.GetString(156), this.productId));
+            list.Add(new RequestParameter(StringTable.GetString(163), this.revisionId));
+            list.Add(new RequestParameter(StringTable.GetString(168), this.osInfo));
             WasTimestampRequestTask wasTimestampRequestTask = new WasTimestampRequestTask(DriverListQueryTask.QueryUrl, true, true, list.ToArray());
             bool result = base.ExecuteTask(wasTimestampRequestTask);
             JObject resultObject = wasTimestampRequestTask.ResultObject;
@@ -56,26 +56,26 @@ namespace DriverUpdate
             }
             // If the list token is missing or is not an array, the result is failure, not an empty
             // success.
-            if (!(resultObject.SelectToken(StringTable.c352af7572601783797e2f2250bc94a53(181)) is JArray items))
+            if (!(resultObject.SelectToken(StringTable.GetString(181)) is JArray items))
             {
                 return false;
             }
             foreach (JToken item in items)
             {
-                object itemKey = item.SelectToken(StringTable.c352af7572601783797e2f2250bc94a53(202));
+                object itemKey = item.SelectToken(StringTable.GetString(202));
                 // Items with no key, or with no driver array, are skipped without an error.
                 if (itemKey != null)
                 {
-                    if (!(item.SelectToken(StringTable.c352af7572601783797e2f2250bc94a53(217)) is JArray drivers))
+                    if (!(item.SelectToken(StringTable.GetString(217)) is JArray drivers))
                     {
                         continue;
                     }
                     foreach (JToken driver in drivers)
                     {
-                        object driverKey = driver.SelectToken(StringTable.c352af7572601783797e2f2250bc94a53(240));
+                        object driverKey = driver.SelectToken(StringTable.GetString(240));
                         if (driverKey != null)
                         {
-                            string key = itemKey.ToString() + StringTable.c352af7572601783797e2f2250bc94a53(255) + driverKey.ToString();
+                            string key = itemKey.ToString() + StringTable.GetString(255) + driverKey.ToString();
                             // Duplicate item/driver pairs in the response are stored once. The
                             // first occurrence is kept.
                             if (!this.driverEntries.ContainsKey(key))

@@ -60,7 +60,7 @@ namespace DriverUpdate
             {
                 // Entries whose key equals either of the two string-table values are skipped. The
                 // comparison ignores case.
-                if (string.Compare(keyValuePair.Key, StringTable.c352af7572601783797e2f2250bc94a53(1), true) != 0 && string.Compare(keyValuePair.Key, StringTable.c352af7572601783797e2f2250bc94a53(28), true) != 0)
+                if (string.Compare(keyValuePair.Key, StringTable.GetString(1), true) != 0 && string.Compare(keyValuePair.Key, StringTable.GetString(28), true) != 0)
                 {
                     DriverDownloadTask downloadTask = new DriverDownloadTask(keyValuePair.Key, OSUtils.GetCloudDriverOSInfo(), keyValuePair.Value, this.clientParameter, this.extraParameter);
                     // The result is not checked, so the device is recorded as handled even if
@@ -121,7 +121,7 @@ namespace DriverUpdate
             get
             {
                 string myAppDataPath = BaseConfig.MyAppDataPath;
-                return Path.Combine(myAppDataPath, StringTable.c352af7572601783797e2f2250bc94a53(93));
+                return Path.Combine(myAppDataPath, StringTable.GetString(93));
             }
         }
     }

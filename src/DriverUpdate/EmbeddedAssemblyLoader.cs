@@ -44,7 +44,7 @@ namespace DriverUpdate
             if (args.Name.StartsWith(text))
             {
                 Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(text);
-                byte[] buffer = StreamHelper.cfd435ed9140eb30a081054b0c631fa99(97L, manifestResourceStream);
+                byte[] buffer = StreamHelper.Decode(97L, manifestResourceStream);
                 return Assembly.Load(buffer);
             }
             return null;

@@ -11,7 +11,7 @@ namespace DriverUpdate
     /// </summary>
     internal static class StringTable
     {
-        internal static string c352af7572601783797e2f2250bc94a53(int offset)
+        internal static string GetString(int offset)
         {
             throw new NotSupportedException("The hidden string table is not part of this source (entry " + offset + ").");
         }
@@ -19,7 +19,7 @@ namespace DriverUpdate
 
     internal static class StreamHelper
     {
-        internal static byte[] cfd435ed9140eb30a081054b0c631fa99(long key, Stream stream)
+        internal static byte[] Decode(long key, Stream stream)
         {
             throw new NotSupportedException("The hidden string table and embedded assembly are not part of this source.");
         }

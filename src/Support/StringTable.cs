@@ -20,7 +20,7 @@ namespace Support
                 byte[] resourceNameBytes = System.Convert.FromBase64String(s);
                 s = System.Text.Encoding.UTF8.GetString(resourceNameBytes, 0, resourceNameBytes.Length);
                 System.IO.Stream m = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(s);
-                StringTable.StringData = ccad10f1ebebdf22fc619a18cb479257f.cfd435ed9140eb30a081054b0c631fa99(97L, m);
+                StringTable.StringData = StringTableDecoder.Decode(97L, m);
             }
         }
 

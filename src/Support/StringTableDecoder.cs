@@ -7,9 +7,9 @@ namespace Support
     /// Decodes the encoded resource that StringTable (the part's hidden string table) reads. That resource and
     /// its decoding are not part of this source, so nothing can be decoded.
     /// </summary>
-    internal static class ccad10f1ebebdf22fc619a18cb479257f
+    internal static class StringTableDecoder
     {
-        internal static byte[] cfd435ed9140eb30a081054b0c631fa99(long key, Stream stream)
+        internal static byte[] Decode(long key, Stream stream)
         {
             throw new NotSupportedException("The hidden string table is not part of this source (StringTable).");
         }
