@@ -11,10 +11,10 @@ using ZALRELIN.Device.Connection;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// 009's adb connections against the adb stand-in (stubs/AdbStandIn). This machine's USB device layer is a
+    /// AdbConnections' adb connections against the adb stand-in (stubs/AdbStandIn). This machine's USB device layer is a
     /// stand-in that sees no device node, so a USB phone's node has no serial and no interfaces: the connection
     /// finds the phone in adb's list by the rules for that case. A connect that waits for the phone to be ready
-    /// (not only attached) stops at 009's hidden string table once adb says the phone is there.
+    /// (not only attached) stops at AdbConnections' hidden string table once adb says the phone is there.
     /// </summary>
     [Collection("AdbStandIn")]
     public class AdbConnectionTests : IDisposable

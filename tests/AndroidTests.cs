@@ -12,7 +12,7 @@ using ZALRELIN.Device.Android.Protocols.Packets;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// 010's adb wrappers against the adb stand-in (stubs/AdbStandIn), whose stand-in phone is a folder, and its
+    /// ZALRELIN.Device.Android's adb wrappers against the adb stand-in (stubs/AdbStandIn), whose stand-in phone is a folder, and its
     /// packet classes. Whole IQ and message packets stop at the hidden string table (their element names and
     /// type and id attributes), so the packets are tested through their query and reply content.
     /// </summary>

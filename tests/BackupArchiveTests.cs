@@ -13,7 +13,7 @@ using ZALRELIN.Device.Backup.Archive;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// The program's own backup archive (011), as MainController uses it: BackupFileManager makes
+    /// The program's own backup archive (MobileSync), as MainController uses it: BackupFileManager makes
     /// the destination for a phone, the transfer writes into it through the device's file manager,
     /// and the archive is opened again as a device and deleted through its BackupFileInfo. Listing
     /// (BackupFileManager.GetFiles), the archive's lists (contacts, messages, DeviceInfo.list…) and

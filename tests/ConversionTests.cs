@@ -9,7 +9,7 @@ using ZALRELIN.Device;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// 026: the encode parameters and the conversion task's own rules. ConvertSettings stops at its
+    /// ZALRELIN.Conversion: the encode parameters and the conversion task's own rules. ConvertSettings stops at its
     /// hidden strings and a conversion at the multimedia engine's stand-in, so the task is given
     /// its settings here.
     /// </summary>

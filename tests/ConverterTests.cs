@@ -6,7 +6,7 @@ using Xunit;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// The media-converter server (035) as its own program: it serves unless told to register or unregister.
+    /// The media-converter server (Syromex.Multimedia.Converter) as its own program: it serves unless told to register or unregister.
     /// </summary>
     public class ConverterTests
     {

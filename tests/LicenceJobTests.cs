@@ -9,7 +9,7 @@ using Phone = MobileTrans.Tests.MainControllerTests.Phone;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// Issue 17's rules from the program's start with typed commands, behind the registration stand-in, which
+    /// The licence rules from the program's start with typed commands, behind the registration stand-in, which
     /// always answers unregistered. The trial's five-contact cap, the warning before the last device and the
     /// register sheet after a copy are not reached here (README).
     /// </summary>

@@ -121,7 +121,7 @@ namespace MobileTrans.Tests
             }
         }
 
-        /// <summary>DeviceManager's arrival or removal of a USB device (internal), as 015's USB arrival calls it.</summary>
+        /// <summary>DeviceManager's arrival or removal of a USB device (internal), as DeviceSupport's USB arrival calls it.</summary>
         static void Usb(string method, params object[] args)
         {
             typeof(DeviceManager).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
@@ -266,7 +266,7 @@ namespace MobileTrans.Tests
                 Assert.Equal(serials, DeviceManager.Devices.Select(device => device.Connection.DeviceInfo.Id).OrderBy(id => id));
                 Assert.All(DeviceManager.Devices, device => Assert.IsType<AndroidDevice>(device));
                 // Each reaches the program once, as an arrival: the destination slot (1), then the source (0), is
-                // filled and connects (1) once, until its connect stops at 009's hidden strings (2).
+                // filled and connects (1) once, until its connect stops at AdbConnections' hidden strings (2).
                 Assert.Contains("mobileDidChangeConnectCount: 2", printed);
                 Assert.Single(printed.Split('\n'), line => line.Contains("mobile:didChangeState: 1 1"));
                 Assert.Single(printed.Split('\n'), line => line.Contains("mobile:didChangeState: 0 1"));

@@ -9,7 +9,7 @@ using ZALRELIN.Device;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// Issue 16's jobs from the program's start with typed commands. Restoring to a phone stops before its
+    /// Restore jobs from the program's start with typed commands. Restoring to a phone stops before its
     /// transfer here: the test phones take nothing that the restore sources that run offer (README).
     /// </summary>
     [Collection("Console")]

@@ -10,9 +10,9 @@ using Phone = MobileTrans.Tests.MainControllerTests.Phone;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// Issue 15's jobs from the program's start with typed commands: phones holding a classic BlackBerry
+    /// Transfer jobs from the program's start with typed commands: phones holding a classic BlackBerry
     /// backup's call log (2 calls) and messages (1), handed to DeviceManager as USB arrival would. A copy
-    /// from phone to phone stops at 011's hidden strings before its trial sheet (README), so the copies
+    /// from phone to phone stops at MobileSync's hidden strings before its trial sheet (README), so the copies
     /// here are backups into the program's archive.
     /// </summary>
     [Collection("Console")]

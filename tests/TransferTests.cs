@@ -17,9 +17,9 @@ using BB = MobileTrans.Tests.BlackBerryBackupTests;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// Copying phone to phone and backing a phone up (024's TransferItemController and TransferController),
-    /// as MainController calls them, on the native window's stand-in: a classic BlackBerry backup (013) as
-    /// the source, whose call log and messages are read, and the program's backup archive (011) as the
+    /// Copying phone to phone and backing a phone up (ZALRELIN.Control's TransferItemController and TransferController),
+    /// as MainController calls them, on the native window's stand-in: a classic BlackBerry backup (ZALRELIN.Device.BlackBerry.Archive) as
+    /// the source, whose call log and messages are read, and the program's backup archive (MobileSync) as the
     /// destination. The copy itself stops at hidden strings (the BlackBerry backup's connect, the archive's
     /// list writer), so these tests hold the controllers' own rules.
     /// </summary>
@@ -168,7 +168,7 @@ namespace MobileTrans.Tests
 
             int result = Transfer(output, new TransferParam { CallLogNeedTransfer = true }, int.MaxValue, TransMode.kTransMode_Backup, source: phone);
 
-            // The archive saves its call log as a list, which stops at 008's hidden strings (Calllogs.list): the
+            // The archive saves its call log as a list, which stops at App.BinaryPlist's hidden strings (Calllogs.list): the
             // group ends failed (6), not finished (2), and so does the backup.
             string[] states = output.Lines.Where(l => l.StartsWith("Transface: group:didChangeState:")).ToArray();
             Assert.Equal("Transface: group:didChangeState: 1 6", states.Last());

@@ -13,7 +13,7 @@ using ZALRELIN.Device.WinPhone.Serialization;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// 033: the Windows Phone backup readers on records and backups made here, and OneDrive's refusal.
+    /// ContactSync: the Windows Phone backup readers on records and backups made here, and OneDrive's refusal.
     /// </summary>
     public class WindowsPhoneTests : IDisposable
     {

@@ -18,8 +18,8 @@ using ZALRELIN.Device.Connection;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// The erase (029's wipe under SEControl), reached here as MainController reaches it behind its registration
-    /// check. The Android wipe's steps ask the phone's agent app, whose requests stop at 010's hidden string
+    /// The erase (ZALRELIN.Device.SEAndroid's wipe under SEControl), reached here as MainController reaches it behind its registration
+    /// check. The Android wipe's steps ask the phone's agent app, whose requests stop at ZALRELIN.Device.Android's hidden string
     /// table, so on the stand-in phone the wipe fails at its first step.
     /// </summary>
     [Collection("AdbStandIn")]

@@ -1,7 +1,8 @@
 using System;
 
-// The obfuscator's markers and string lookups that 002's clear and obfuscated code calls. The
-// encoded tables behind the lookups are not part of this source, so each lookup refuses.
+// The obfuscator's markers and string lookups that the clear and obfuscated code of A, System and
+// ZALRELIN.Common calls. The encoded tables behind the lookups are not part of this source, so each
+// lookup refuses.
 namespace A
 {
     [AttributeUsage(AttributeTargets.All)]

@@ -3,7 +3,7 @@ using System.IO;
 namespace ContactSync
 {
 	/// <summary>
-	/// The phone's media over MTP, through 025's MtpPlatform device (Storage): storage figures,
+	/// The phone's media over MTP, through ZALRELIN.Device.MtpPlatform's device (Storage): storage figures,
 	/// photos, music and videos.
 	/// </summary>
 	internal partial class MtpDevice

@@ -71,7 +71,7 @@ namespace MobileTrans
 	{
 		public const string BackupWillEncrypt = "BackupWillEncrypt";
 		public const string ChangeBackupPassword = "ChangeBackupPassword";
-		/// <summary>Android's default messaging app is being changed (010's DefaultSmsAppTask).</summary>
+		/// <summary>Android's default messaging app is being changed (App.Sms's DefaultSmsAppTask).</summary>
 		public const string ChangeSmsApp = "SetSmsApp";
 		public const string FindMyiPhone = "FindMyiPhone";
 	}

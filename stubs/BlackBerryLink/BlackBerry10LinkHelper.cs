@@ -1,12 +1,13 @@
-// Stand-in for BlackBerry Link's helper, which 012's DecryptHelper calls to decrypt a BB10 backup: it
-// signs in to BlackBerry ID (a sign-in service) for the backup's key and decrypts the backup's parts
-// with it. Neither the service nor BlackBerry Link is on this machine, so sign-in is always refused.
+// Stand-in for BlackBerry Link's helper, which ZALRELIN.Device.BlackBerry's DecryptHelper calls to
+// decrypt a BB10 backup: it signs in to BlackBerry ID (a sign-in service) for the backup's key and
+// decrypts the backup's parts with it. Neither the service nor BlackBerry Link is on this machine, so
+// sign-in is always refused.
 namespace ZALRELIN.Device.BlackBerry
 {
     public class BlackBerry10LinkHelper
     {
         /// <summary>
-        /// The code for a refused account or password (013's BBDecryptErrorCode.UserNameOrPswError).
+        /// The code for a refused account or password (BBDecryptErrorCode.UserNameOrPswError).
         /// </summary>
         private const int AccountRefused = 3;
 

@@ -1,5 +1,5 @@
 // Stand-in for the Windows device-setup layer (SetupAPI and CfgMgr32 through DescriptorTools,
-// DeviceOperations and DriveOperations) that 004's USB device-node tree reads. This machine has no
+// DeviceOperations and DriveOperations) that ZALRELIN.Device's USB device-node tree reads. This machine has no
 // such device tree: every query answers as for a device instance that is not there.
 using System;
 using System.Collections.Generic;

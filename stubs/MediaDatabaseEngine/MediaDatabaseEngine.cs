@@ -1,4 +1,4 @@
-// Stand-in for the native iPod media-database engine behind 020 (App.Media): the COM library that
+// Stand-in for the native iPod media-database engine behind App.Media: the COM library that
 // reads, edits and signs the player's iTunesDB/iTunesCDB (IDeviceStorage) and its artwork database
 // (INativeDevice, IFileStore), with the managed faces DeviceSyncHelper and MetadataService and the
 // COM factory ServiceProvider. The engine is a native host this machine lacks, so it is not rebuilt:

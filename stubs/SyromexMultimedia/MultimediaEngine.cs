@@ -1,4 +1,4 @@
-// Stand-in for the native "WS" multimedia engine behind 036_SyromexMultimedia and 035_Syromex: its
+// Stand-in for the native "WS" multimedia engine behind Syromex.Multimedia and Syromex.Multimedia.Converter: its
 // class factory, and its interfaces, structures, enums and callbacks as far as the wrappers call them.
 // The engine (decoders, encoders, filters, player) is not part of this source and is not rebuilt here.
 // WSInterfaceFactory answers every class with REGDB_E_CLASSNOTREG, so each wrapper stops at its

@@ -1,4 +1,4 @@
-// Stand-in for the Windows Media Format SDK (WMVCore.dll) behind 036's WMMetaDataReader: its
+// Stand-in for the Windows Media Format SDK (WMVCore.dll) behind Syromex.Multimedia's WMMetaDataReader: its
 // interfaces, enums and attribute names as far as the reader calls them. The SDK is Windows-only;
 // here WMCreateEditor and WMCreateSyncReader fail to load, so the reader is never opened.
 // The interfaces carry no GUIDs or vtable order.

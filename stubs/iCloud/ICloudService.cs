@@ -1,6 +1,6 @@
 // Stand-in for iCloud, Apple's cloud store of a phone's backups, and its sign-in with an Apple ID. The
 // service is a sign-in host that this machine lacks and is not rebuilt; this source holds only the
-// program's calls to it (024's RestoreControl). It accepts no Apple ID: every sign-in is refused, and
+// program's calls to it (ZALRELIN.Control's RestoreControl). It accepts no Apple ID: every sign-in is refused, and
 // with no session there is no backup to list, download or decrypt.
 using System;
 
