@@ -10,9 +10,9 @@ namespace A
     {
     }
 
-    static class CVK
+    static class HiddenStrings
     {
-        internal static string I(int index)
+        internal static string GetString(int index)
         {
             throw new NotSupportedException("The hidden string table is not part of this source (entry " + index + ").");
         }

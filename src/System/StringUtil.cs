@@ -72,7 +72,7 @@ namespace System
         {
             if (args == null)
             {
-                throw new ArgumentNullException(CVK.I(5576));
+                throw new ArgumentNullException(HiddenStrings.GetString(5576));
             }
             // A null first element returns an empty result even when later elements are non-null.
             // The generic overload below behaves differently.
@@ -117,7 +117,7 @@ namespace System
         {
             if (values == null)
             {
-                throw new ArgumentNullException(CVK.I(5576));
+                throw new ArgumentNullException(HiddenStrings.GetString(5576));
             }
             if (separator == null)
             {
@@ -234,7 +234,7 @@ namespace System
         [VSK]
         public static string NormalizeNewLine(string data)
         {
-            return StringUtils.ReplaceNewLine(data, CVK.I(5589));
+            return StringUtils.ReplaceNewLine(data, HiddenStrings.GetString(5589));
         }
 
         /// <summary>
