@@ -335,8 +335,7 @@ namespace AdbConnections
 		}
 		public override DeviceConnectPrepareStatus ConnectPrepareCheck()
 		{
-			DeviceConnectPrepareStatus status = DeviceConnectPrepareStatus.Ready;
-			return status;
+			return DeviceConnectPrepareStatus.Ready;
 		}
 		protected override bool DoWaitReady(IAsyncTaskExecution task, WaitReadyState expectState, ConnectionOptions options)
 		{

@@ -43,8 +43,7 @@ namespace AdbConnections
                 info.Address = sp[0];
             }
 
-            var conn = new AdbDeviceConnection(info);
-            return conn;
+            return new AdbDeviceConnection(info);
         }
 
         #endregion

@@ -172,8 +172,7 @@ throw new System.NotSupportedException();
 /// Unlike Put and Save, this task is returned without being started, so the caller must start it.
 /// </summary>
 public IAsyncTask Get(IStreamStorage storage, SyncCompletedHandler completed, object userState) {
-AsyncTask task = new AsyncTask(new AsyncTaskWorkCallback(this.OnGetWork), storage, completed, userState);
-return task;
+return new AsyncTask(new AsyncTaskWorkCallback(this.OnGetWork), storage, completed, userState);
 }
 
 /// <summary>

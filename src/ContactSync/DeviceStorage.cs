@@ -122,8 +122,7 @@ namespace ContactSync
 		public ZALRELIN.Device.IAsyncTask Load(ZALRELIN.Device.SyncCompletedHandler completed, object userState)
 		{
 			// The task is returned unstarted; the caller must start it or LoadStorage never runs.
-			ZALRELIN.Device.AsyncTask task = new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(LoadStorage), null, completed, userState);
-			return task;
+			return new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(LoadStorage), null, completed, userState);
 		}
 
 		public ZALRELIN.Device.SyncState SyncState

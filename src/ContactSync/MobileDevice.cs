@@ -310,8 +310,7 @@ namespace ContactSync
         /// </summary>
         public IAsyncTask Get(IStreamStorage storage, SyncCompletedHandler completed, object userState)
         {
-            AsyncTask tsk = new AsyncTask(ReadFromDevice, storage, completed, userState);
-            return tsk;
+            return new AsyncTask(ReadFromDevice, storage, completed, userState);
         }
 
         bool ReadFromDevice(AsyncTask task, object state)

@@ -75,8 +75,7 @@ return this.Save(allCompleted, userState);
 /// The returned task is not started; the caller must start it.
 /// </summary>
 public IAsyncTask Save(SyncCompletedHandler completed, object userState) {
-AsyncTask task = new AsyncTask(new AsyncTaskWorkCallback(this.SaveAllWork), null, completed, userState);
-return task;
+return new AsyncTask(new AsyncTaskWorkCallback(this.SaveAllWork), null, completed, userState);
 }
 
 /// <summary>
@@ -123,8 +122,7 @@ return true;
 /// The task is returned without being started.
 /// </summary>
 public IAsyncTask Load(SyncCompletedHandler callback, object userState) {
-AsyncTask task = new AsyncTask(new AsyncTaskWorkCallback(this.LoadFromDevice), null, callback, userState);
-return task;
+return new AsyncTask(new AsyncTaskWorkCallback(this.LoadFromDevice), null, callback, userState);
 }
 
 bool IPlaylists.Contains(IPlaylist item) {

@@ -101,8 +101,7 @@ namespace ContactSync
 			{
 				if (SyncState == ZALRELIN.Device.SyncState.Completed)
 				{
-					ZALRELIN.Device.DummyAsyncTask task = new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
-					return task;
+					return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
 				}
 				return ((ZALRELIN.Device.IMobileReadSync)this).Load(completed, userState);
 			}

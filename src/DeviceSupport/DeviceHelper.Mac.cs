@@ -699,8 +699,7 @@ namespace DeviceSupport
             {
                 if( IoKitNative.IOObjectConformsTo( handle, NativeConstants.ResolvedStringTwo ) )
                 {
-                    UsbDeviceProperties properties = new UsbDeviceProperties( propertyDictionary );
-                    return properties;
+                    return new UsbDeviceProperties( propertyDictionary );
                 }
             }
             return null;

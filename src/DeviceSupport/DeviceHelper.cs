@@ -88,8 +88,7 @@ namespace ZALRELIN.Device.Interop.Mac
 		{
 		if(pNativeData != System.IntPtr.Zero)
 			{
-				string p = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(pNativeData);
-				return p;
+				return System.Runtime.InteropServices.Marshal.PtrToStringAnsi(pNativeData);
 			}
 			return null;
 		}

@@ -58,8 +58,7 @@ namespace DeviceSupport
             // only honoured through the shell, so this line must stay even when the caller leaves
             // it false.
             startInfo.UseShellExecute = true;
-            var c = new AsyncProcessTask(startInfo);
-            return c;
+            return new AsyncProcessTask(startInfo);
         }
 
         /// <summary>

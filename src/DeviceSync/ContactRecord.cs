@@ -59,8 +59,7 @@ namespace DeviceSync
         public override object Clone()
         {
             // Any copying is done by the base Clone; the Photo array may be shared.
-            ContactRecord clone = (ContactRecord)base.Clone();
-            return clone;
+            return (ContactRecord)base.Clone();
         }
 
         #endregion

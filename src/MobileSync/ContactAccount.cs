@@ -39,8 +39,7 @@ namespace MobileSync {
 		/// mutable.
 		/// </summary>
 		public virtual object Clone() {
-			ContactAccount account = (ContactAccount)MemberwiseClone();
-			return account;
+			return (ContactAccount)MemberwiseClone();
 		}
 
 		#endregion

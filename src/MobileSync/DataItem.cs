@@ -625,8 +625,7 @@ namespace MobileSync
 					// first match in list order wins, and null is returned when nothing matches.
 					if (string.Equals(itemPath, path, StringComparison.CurrentCultureIgnoreCase))
 					{
-						TItem result = item;
-						return result;
+						return item;
 					}
 				}
 			}

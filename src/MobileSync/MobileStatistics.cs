@@ -80,8 +80,7 @@ namespace MobileSync
 
 		public IAsyncTask Load(SyncCompletedHandler callback, object userState)
 		{
-			DummyAsyncTask dummyAsyncTask = new DummyAsyncTask(false, callback, userState);
-			return dummyAsyncTask;
+			return new DummyAsyncTask(false, callback, userState);
 		}
 
 		public SyncState SyncState

@@ -37,8 +37,7 @@ namespace MobileSync {
         }
 
         internal ZALRELIN.Device.AsyncTask CreateSaveTask(ZALRELIN.Device.SyncCompletedHandler allCompleted, ZALRELIN.Device.SyncItemCompletedHandler itemCompleted, object userState) {
-            ZALRELIN.Device.AsyncTask task = new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(SaveWorker), itemCompleted, allCompleted, userState);
-            return task;
+            return new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(SaveWorker), itemCompleted, allCompleted, userState);
         }
 
         private bool SaveWorker(ZALRELIN.Device.AsyncTask task, object userState) {
@@ -49,8 +48,7 @@ namespace MobileSync {
         /// The task is only created here and not started; the caller has to start it.
         /// </summary>
         public ZALRELIN.Device.IAsyncTask ClearAll(ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
-            ZALRELIN.Device.AsyncTask task = new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(ClearAllWorker), null, completed, userState);
-            return task;
+            return new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(ClearAllWorker), null, completed, userState);
         }
 
         private bool ClearAllWorker(ZALRELIN.Device.AsyncTask task, object userState) {
@@ -72,23 +70,19 @@ namespace MobileSync {
                 // Adding needs no preparation, so a dummy task that already reports success
                 // is returned.
                 case ZALRELIN.Device.PurposeOfPrepareSave.Add: {
-                        ZALRELIN.Device.IAsyncTask dummyTask = new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
-                        return dummyTask;
+                        return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
                     }
                 case ZALRELIN.Device.PurposeOfPrepareSave.Change: {
                         // Editing or deleting needs loaded data; a reload happens only when the
                         // last load did not complete.
                         if (this.SyncState == ZALRELIN.Device.SyncState.Complete) {
-                            ZALRELIN.Device.IAsyncTask dummyTask = new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
-                            return dummyTask;
+                            return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
                         }
 
-                        ZALRELIN.Device.IAsyncTask task = this.Load(completed, userState);
-                        return task;
+                        return this.Load(completed, userState);
                     }
                 case ZALRELIN.Device.PurposeOfPrepareSave.Clear: {
-                        ZALRELIN.Device.IAsyncTask task = this.ClearAll(completed, userState);
-                        return task;
+                        return this.ClearAll(completed, userState);
                     }
                 default:
                     // Any purpose not handled above throws.

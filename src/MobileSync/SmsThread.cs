@@ -83,14 +83,12 @@ namespace MobileSync
 
 		public IAsyncTask Load(SyncCompletedHandler completed, object userState)
 		{
-			DummyAsyncTask dummyAsyncTask = new DummyAsyncTask(false, completed, userState);
-			return dummyAsyncTask;
+			return new DummyAsyncTask(false, completed, userState);
 		}
 
 		public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
 		{
-			DummyAsyncTask dummyAsyncTask = new DummyAsyncTask(false, completed, userState);
-			return dummyAsyncTask;
+			return new DummyAsyncTask(false, completed, userState);
 		}
 
 		public ISmsItem SendSms(string toNumber, string content, SmsType smsType, SyncCompletedHandler completed, out IAsyncTask task)

@@ -34,8 +34,7 @@ namespace MobileSync {
         internal ZALRELIN.Device.AsyncTask CreateSaveTask(ZALRELIN.Device.SyncCompletedHandler allCompleted, 
             ZALRELIN.Device.SyncItemCompletedHandler
             itemCompleted, object userState) {
-            ZALRELIN.Device.AsyncTask task = new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(SaveWorker), itemCompleted, allCompleted, userState);
-            return task;
+            return new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(SaveWorker), itemCompleted, allCompleted, userState);
         }
 
         private bool SaveWorker(ZALRELIN.Device.AsyncTask task, object userState) {

@@ -16,8 +16,7 @@ namespace MobileSync {
         ///   Creates the task that loads the index list.
         /// </summary>
         internal ZALRELIN.Device.AsyncTask CreateLoadTask(ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
-            ZALRELIN.Device.AsyncTask task = new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(LoadWorker), null, completed, userState);
-            return task;
+            return new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(LoadWorker), null, completed, userState);
         }
 
         private bool LoadWorker(ZALRELIN.Device.AsyncTask task, object userState) {

@@ -30,8 +30,7 @@ namespace MobileSync
 
 		internal AsyncTask CreateTask(SyncCompletedHandler callback, object userState)
 		{
-			AsyncTask task = new AsyncTask(RunSync, null, callback, userState);
-			return task;
+			return new AsyncTask(RunSync, null, callback, userState);
 		}
         private bool RunSync(AsyncTask task, object userState)
         {

@@ -255,8 +255,7 @@ namespace MobileTrans
 		public ModalResult ShowAlert(TransferAlertID alertId, string message)
 		{
 			NSAlert alert = rootTask.TransferUI.CommonAlert(alertId);
-			var ret = (ModalResult)alert.RunSheetModal(rootTask.TransferUI.TransferWindow);
-			return ret;
+			return (ModalResult)alert.RunSheetModal(rootTask.TransferUI.TransferWindow);
 		}
 
 		private ModalResult ShowSetDefaultSMSMessageBox()

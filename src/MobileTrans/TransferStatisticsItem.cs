@@ -258,8 +258,7 @@ namespace MobileTrans
 
 		public ModalResult ShowAlert(MobileTrans.UI.TransferAlertID alertId, string message){
 			var alert = transUI.CommonAlert (alertId);
-			var result = (ModalResult)alert.RunSheetModal (transUI.TransferWindow);
-			return result;
+			return (ModalResult)alert.RunSheetModal (transUI.TransferWindow);
 		}
 		
        	/// <summary>

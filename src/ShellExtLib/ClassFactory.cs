@@ -446,8 +446,7 @@ namespace ShellExtLib
 
 		public static int ClassCount(bool fLock)
 		{
-			int rValue = LockServer(fLock);
-			return rValue;
+			return LockServer(fLock);
 		}
 
 		/// <summary>

@@ -223,8 +223,7 @@ namespace System.IO
 
 
             // The streams are handed over, not owned: the task does not dispose either one.
-            AsyncCopyStreamTask task = new AsyncCopyStreamTask(This, destination, bufferSize, complted, userState);
-            return task;
+            return new AsyncCopyStreamTask(This, destination, bufferSize, complted, userState);
         }
 
 
@@ -366,8 +365,7 @@ namespace System.IO
             {
                 // ComputeHash reads from the current position to the end and leaves the stream
                 // there; the position is not restored.
-                byte[] hashBytes = hashGenerator.ComputeHash(This);
-                return hashBytes;
+                return hashGenerator.ComputeHash(This);
             }
         }
 
@@ -394,8 +392,7 @@ namespace System.IO
             using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
             {
                 // As with SHA1, hashing starts at the current position and consumes the stream.
-                byte[] hashBytes = md5.ComputeHash(This);
-                return hashBytes;
+                return md5.ComputeHash(This);
             }
         }
 
