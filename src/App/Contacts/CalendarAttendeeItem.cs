@@ -10,37 +10,37 @@ namespace App.Contacts
     {
         public class AttendeeRecord : DataRecord
         {
-            public int Id2;
-            public string Name2;
-            public string Email2;
+            public int Id;
+            public string Name;
+            public string Email;
         }
         public CalendarAttendeeItem(string name, string email)
         {
             // Seeding from a fresh Guid hash keeps two attendees made in the same tick from
             // sharing a seed, but Ids can still collide and are not stable across runs.
-            this.Record.Id2 = (new Random(Guid.NewGuid().GetHashCode())).Next();
+            this.Record.Id = (new Random(Guid.NewGuid().GetHashCode())).Next();
 
-            Record.Name2 = name;
-            Record.Email2 = email;
+            Record.Name = name;
+            Record.Email = email;
         }
 
         #region ICalendarAttendeeItem Members
 
         public int Id
         {
-            get { return Record.Id2; }
+            get { return Record.Id; }
         }
 
         public string Name
         {
-            get { return Record.Name2; }
-            set { Record.Name2 = value; }
+            get { return Record.Name; }
+            set { Record.Name = value; }
         }
 
         public string Email
         {
-            get { return Record.Email2; }
-            set { Record.Email2 = value; }
+            get { return Record.Email; }
+            set { Record.Email = value; }
         }
 
         #endregion

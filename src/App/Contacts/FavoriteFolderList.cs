@@ -17,7 +17,7 @@ namespace App.Contacts
         {
             public int Number;
             public Guid ItemGuid;
-            public string Title2;
+            public string Title;
             public Guid KeyPhotoGuid;
             public MediaFolderCategory FolderCategory;
             public FavoriteSubClass SubClass;
@@ -37,8 +37,8 @@ namespace App.Contacts
         public object CoverMediaId { get { return Record.KeyPhotoGuid; } set { Record.KeyPhotoGuid = (Guid)value; } }
         public IFavoriteItems Items { get { return items; } }
         internal FavoriteItemList ItemList { get { return items; } }
-        public string Title { get { return Record.Title2; } set { Record.Title2 = value; } }
-        public string Path { get { return Record.Title2; } }
+        public string Title { get { return Record.Title; } set { Record.Title = value; } }
+        public string Path { get { return Record.Title; } }
         public MediaFolderCategory Category { get { return Record.FolderCategory; } }
         public MediaAttributes Attributes { get { return MediaAttributes.None; } }
 

@@ -17,7 +17,7 @@ namespace App.Contacts
         {
             public int Number;
             public Guid ItemGuid;
-            public string Title2;
+            public string Title;
             public Guid KeyPhotoGuid;
             public MediaFolderCategory FolderCategory;
             public ToggleState State;
@@ -29,7 +29,7 @@ namespace App.Contacts
             {
                 Number = number;
                 ItemGuid = itemGuid;
-                Title2 = title;
+                Title = title;
                 FolderCategory = category;
                 State = state;
             }
@@ -51,8 +51,8 @@ namespace App.Contacts
         public Guid PersistentId { get { return Record.ItemGuid; } }
         public Guid ObjectId { get { return Record.ItemGuid; } }
         object IObjectIdKeyDataItem.Id { get { return ObjectId; } }
-        public string Title { get { return Record.Title2; } set { Record.Title2 = value; } }
-        public string Path { get { return Record.Title2; } }
+        public string Title { get { return Record.Title; } set { Record.Title = value; } }
+        public string Path { get { return Record.Title; } }
         public MediaFolderCategory Category { get { return Record.FolderCategory; } }
         public MediaAttributes Attributes { get { return MediaAttributes.None; } }
 

@@ -18,25 +18,25 @@ namespace App.Contacts
 		{
 			public int Number;
 			public Guid ItemGuid;
-			public string Title2;
-			public string FileName2;
-			public string Extension2;
-			public string Path2;
-			public long Size2;
-			public DateTime AddedTime2;
-			public DateTime ModifiedTime2;
-			public double Longitude2 = double.PositiveInfinity;
-			public double Latitude2 = double.PositiveInfinity;
-			public double Duration2;
-			public Size Resolution2;
-			public PhotoOrientation Orientation2;
+			public string Title;
+			public string FileName;
+			public string Extension;
+			public string Path;
+			public long Size;
+			public DateTime AddedTime;
+			public DateTime ModifiedTime;
+			public double Longitude = double.PositiveInfinity;
+			public double Latitude = double.PositiveInfinity;
+			public double Duration;
+			public Size Resolution;
+			public PhotoOrientation Orientation;
 			public StoreMedium StorageLocation = StoreMedium.Memory;
 			public MediaType MediaKind = MediaType.Video;
-			public string MimeType2 = string.Empty;
+			public string MimeType = string.Empty;
 			public int SortKey = -1;
 			/// <summary>
 			/// Sets the name parts from the path and resets the location to "unknown". The
-			/// modifiedTime argument is stored in ModifiedTime2.
+			/// modifiedTime argument is stored in ModifiedTime.
 			/// </summary>
 			public void Initialize(int itemId, Guid itemGuid, string path, MediaType mediaType, DateTime addedTime, DateTime modifiedTime)
 			{
@@ -49,22 +49,22 @@ namespace App.Contacts
 					// Example: "a/clip.mp4" gives title "clip", file name "clip.mp4" and extension
 					// "mp4". The dot is trimmed, and a name with no extension gives an empty
 					// string.
-					Title2 = System.IO.Path.GetFileNameWithoutExtension(path);
-					FileName2 = System.IO.Path.GetFileName(path);
-					Extension2 = System.IO.Path.GetExtension(path).TrimStart('.');
-					// Path2 is set to empty here rather than to the path argument.
-					this.Path2 = string.Empty;
+					Title = System.IO.Path.GetFileNameWithoutExtension(path);
+					FileName = System.IO.Path.GetFileName(path);
+					Extension = System.IO.Path.GetExtension(path).TrimStart('.');
+					// Path is set to empty here rather than to the path argument.
+					this.Path = string.Empty;
 				}
 
 				this.Number = itemId;
 				this.ItemGuid = itemGuid;
 				this.MediaKind = mediaType;
-				this.AddedTime2 = addedTime;
-				this.ModifiedTime2 = modifiedTime;
+				this.AddedTime = addedTime;
+				this.ModifiedTime = modifiedTime;
 				// Positive infinity means "no location". A real coordinate is always finite, so it
 				// cannot be confused with one.
-				this.Latitude2 = double.PositiveInfinity;
-				this.Longitude2 = double.PositiveInfinity;
+				this.Latitude = double.PositiveInfinity;
+				this.Longitude = double.PositiveInfinity;
 			}
 		}
 
@@ -104,18 +104,18 @@ namespace App.Contacts
 		}
 
 		/// <summary>
-		/// Reads the file length only when the size is negative. If the file at Path2 does not
+		/// Reads the file length only when the size is negative. If the file at Path does not
 		/// exist, the negative size is kept.
 		/// </summary>
 		private void UpdateFileSize()
 		{
-			if(Record.Size2 < 0)
+			if(Record.Size < 0)
 			{
-				FileInfo fileInfo = new FileInfo(Record.Path2);
+				FileInfo fileInfo = new FileInfo(Record.Path);
 
 				if (fileInfo.Exists)
 				{
-					Record.Size2 = fileInfo.Length;
+					Record.Size = fileInfo.Length;
 				}
 			}
 		}
@@ -191,25 +191,25 @@ namespace App.Contacts
 		/// saves and reloads.
 		/// </summary>
 		public Guid ObjectId { get { return Record.ItemGuid; } }
-		public string Title { get { return Record.Title2; } set { Record.Title2 = value; } }
-		public string FileName { get { return Record.FileName2; } }
-		public string Extension { get { return Record.Extension2; } }
-		public string Path { get { return Record.Path2; } set { Record.Path2 = value; } }
-		public long Size { get { return Record.Size2; } set { Record.Size2 = value; } }
-		public DateTime AddedTime { get { return Record.AddedTime2; } set { Record.AddedTime2 = value; } }
-		public DateTime CreateTime { get { return Record.AddedTime2; } set { Record.AddedTime2 = value; } }
-		public DateTime ModifiedTime { get { return Record.ModifiedTime2; } set { Record.ModifiedTime2 = value; } }
-		public double Latitude { get { return Record.Latitude2; } set { Record.Latitude2 = value; } }
-		public double Longitude { get { return Record.Longitude2; } set { Record.Longitude2 = value; } }
+		public string Title { get { return Record.Title; } set { Record.Title = value; } }
+		public string FileName { get { return Record.FileName; } }
+		public string Extension { get { return Record.Extension; } }
+		public string Path { get { return Record.Path; } set { Record.Path = value; } }
+		public long Size { get { return Record.Size; } set { Record.Size = value; } }
+		public DateTime AddedTime { get { return Record.AddedTime; } set { Record.AddedTime = value; } }
+		public DateTime CreateTime { get { return Record.AddedTime; } set { Record.AddedTime = value; } }
+		public DateTime ModifiedTime { get { return Record.ModifiedTime; } set { Record.ModifiedTime = value; } }
+		public double Latitude { get { return Record.Latitude; } set { Record.Latitude = value; } }
+		public double Longitude { get { return Record.Longitude; } set { Record.Longitude = value; } }
 		public int SortIndex { get { return Record.SortKey; } }
-		public PhotoOrientation Orientation { get { return Record.Orientation2; } }
+		public PhotoOrientation Orientation { get { return Record.Orientation; } }
 		/// <summary>
 		/// Unlike Storage, this does not check for a missing folder.
 		/// </summary>
 		public Guid FolderId { get { return Folder.PersistentId; } }
 		public StoreMedium StoreMedium { get { return Record.StorageLocation; } }
 		public MediaType MediaType { get { return Record.MediaKind; } set { Record.MediaKind = value; } }
-		public string MimeType { get { return Record.MimeType2; } }
+		public string MimeType { get { return Record.MimeType; } }
 		public MediaAttributes Attributes { get { return _attributes; } }
 		/// <summary>
 		/// A picture is a Screenshot when its folder is in the screenshot category, and a Photo
@@ -232,8 +232,8 @@ namespace App.Contacts
 				return MediaCategoryType.Movie;
 			}
 		}
-		public Size Resolution { get { return Record.Resolution2; } set { Record.Resolution2 = value; } }
-		public double Duration { get { return Record.Duration2; } }
+		public Size Resolution { get { return Record.Resolution; } set { Record.Resolution = value; } }
+		public double Duration { get { return Record.Duration; } }
 
 		public string Artist { get { return string.Empty; } set { } }
 		public string Album { get { return string.Empty; } set { } }

@@ -135,9 +135,9 @@ namespace App.Contacts
                 // to the localized default name.
                 if (row.kind == AlbumKind.Library)
                 {
-                    if (string.IsNullOrEmpty(playlist.Title2))
+                    if (string.IsNullOrEmpty(playlist.Title))
                     {
-                        playlist.Title2 = ML.GetText(StringDecoder.DecodeString(9897), StringDecoder.DecodeString(9930));
+                        playlist.Title = ML.GetText(StringDecoder.DecodeString(9897), StringDecoder.DecodeString(9930));
                     }
                     libraryPlaylist = playlist;
                 }
@@ -313,14 +313,14 @@ namespace App.Contacts
             {
                 target.Number = this.Id;
                 target.ItemGuid = ToGuid(this.uid);
-                target.Title2 = this.title;
+                target.Title = this.title;
                 target.KeyPhotoGuid = ToGuid(this.keyphotouid);
                 switch (this.kind)
                 {
                     case AlbumKind.Favorites:
                         target.FolderCategory = MediaFolderCategory.User;
                         target.State = ToggleState.Disabled;
-                        target.Title2 = ML.GetText(StringDecoder.DecodeString(15225), StringDecoder.DecodeString(15264));
+                        target.Title = ML.GetText(StringDecoder.DecodeString(15225), StringDecoder.DecodeString(15264));
                         break;
 
                     case AlbumKind.Shared:
@@ -331,7 +331,7 @@ namespace App.Contacts
                     case AlbumKind.Moments:
                         target.FolderCategory = MediaFolderCategory.Virtual;
                         target.State = ToggleState.Disabled;
-                        target.Title2 = ML.GetText(StringDecoder.DecodeString(15287), StringDecoder.DecodeString(15318));
+                        target.Title = ML.GetText(StringDecoder.DecodeString(15287), StringDecoder.DecodeString(15318));
                         break;
 
                     case AlbumKind.Library:
@@ -355,7 +355,7 @@ namespace App.Contacts
             {
                 target.Number = this.Id;
                 target.ItemGuid = ToGuid(this.uid);
-                target.Title2 = this.title;
+                target.Title = this.title;
                 target.KeyPhotoGuid = ToGuid(this.keyphotouid);
                 switch (this.kind)
                 {
@@ -415,42 +415,42 @@ namespace App.Contacts
             {
                 target.Number = this.Id;
                 target.ItemGuid = ToGuid(this.uid);
-                target.Title2 = this.title;
-                target.FileName2 = this.filename;
+                target.Title = this.title;
+                target.FileName = this.filename;
                 // Path, extension and fallback title are set only when a file name exists;
                 // otherwise those fields keep whatever the target already held.
                 if (!string.IsNullOrEmpty(this.filename))
                 {
-                    if (string.IsNullOrEmpty(target.Title2))
+                    if (string.IsNullOrEmpty(target.Title))
                     {
-                        target.Title2 = Path.GetFileNameWithoutExtension(this.filename);
+                        target.Title = Path.GetFileNameWithoutExtension(this.filename);
                     }
                     // Directory and file name are joined with Unix separators because they are
                     // device paths, for example "DCIM/100APPLE" and "IMG_0001.JPG".
-                    target.Path2 = PathUtils.UnixCombine(this.directory, this.filename);
+                    target.Path = PathUtils.UnixCombine(this.directory, this.filename);
                     // The extension is stored without its dot, so "IMG_0001.JPG" gives "JPG".
-                    target.Extension2 = Path.GetExtension(this.filename).TrimStart(new char[] { '.' });
+                    target.Extension = Path.GetExtension(this.filename).TrimStart(new char[] { '.' });
                 }
                 // Dates are stored as rounded numbers by the query and converted here by
                 // DateConverter.
-                target.AddedTime2 = DateConverter.ToDateTime(this.createdtime);
-                target.ModifiedTime2 = DateConverter.ToDateTime(this.modifiedtime);
-                target.Size2 = this.filesize;
+                target.AddedTime = DateConverter.ToDateTime(this.createdtime);
+                target.ModifiedTime = DateConverter.ToDateTime(this.modifiedtime);
+                target.Size = this.filesize;
                 target.SortKey = this.thumbnailIndex;
-                target.Resolution2 = new Size(this.width, this.height);
-                target.Duration2 = this.duration;
+                target.Resolution = new Size(this.width, this.height);
+                target.Duration = this.duration;
                 // Location data is read only when it is exactly 16 bytes: two doubles, latitude at
                 // offset 0 and longitude at offset 8, in the machine's byte order. Any other
                 // length leaves both as positive infinity, meaning no location.
                 if ((this.locationdata != null) && (this.locationdata.Length == 0x10))
                 {
-                    target.Latitude2 = BitConverter.ToDouble(this.locationdata, 0);
-                    target.Longitude2 = BitConverter.ToDouble(this.locationdata, 8);
+                    target.Latitude = BitConverter.ToDouble(this.locationdata, 0);
+                    target.Longitude = BitConverter.ToDouble(this.locationdata, 8);
                 }
                 else
                 {
-                    target.Latitude2 = double.PositiveInfinity;
-                    target.Longitude2 = double.PositiveInfinity;
+                    target.Latitude = double.PositiveInfinity;
+                    target.Longitude = double.PositiveInfinity;
                 }
                 // Asset kinds other than Photo and Video leave MediaKind unchanged.
                 switch (this.kind)

@@ -352,7 +352,7 @@ namespace App.Contacts
 
                                 foreach (MediaItem.MediaRecord row in db.GetAssetsInFolder(folder))
                                 {
-                                    string path = Device.BackupInfo.GetPhotoPath(row.Path2);
+                                    string path = Device.BackupInfo.GetPhotoPath(row.Path);
                                     // Assets whose file is missing from the backup are skipped,
                                     // and their numbers are not observed.
                                     if (!File.Exists(path))

@@ -227,18 +227,18 @@ namespace App.Contacts
         public class TrackRecord : DataRecord
         {
             public long TrackId;
-            public string Name, FileName4, Extension4, Path4;
-            public double Duration4;
-            public long Size4;
-            public DateTime AddedTime4, ModifiedTime4;
-            public string Album3, Artist3, Genre3;
-            public int Year3;
+            public string Name, FileName, Extension, Path;
+            public double Duration;
+            public long Size;
+            public DateTime AddedTime, ModifiedTime;
+            public string Album, Artist, Genre;
+            public int Year;
 
-            public string MimeType4 = string.Empty;
+            public string MimeType = string.Empty;
 
-            public StoreMedium StoreMedium2 = StoreMedium.Local;
-            public MediaType MediaType2 = MediaType.Audio;
-            public MediaCategoryType Category3 = MediaCategoryType.Music;
+            public StoreMedium StoreMedium = StoreMedium.Local;
+            public MediaType MediaType = MediaType.Audio;
+            public MediaCategoryType Category = MediaCategoryType.Music;
 
             Track track;
 
@@ -250,24 +250,24 @@ namespace App.Contacts
             {
                 this.TrackId = track.Id;
                 this.Name = track.Name;
-                this.Path4 = track.Path;
+                this.Path = track.Path;
                 // Path.GetFileName and GetExtension throw on invalid path characters, and return
                 // null when the track path is null, which makes TrimStart throw.
-                this.FileName4 = System.IO.Path.GetFileName(Path4);
+                this.FileName = System.IO.Path.GetFileName(Path);
                 // The leading dot is stripped, so "a/b.mp3" gives "mp3"; the file-name constructor
                 // below keeps the dot, giving ".mp3".
-                this.Extension4 = System.IO.Path.GetExtension(Path4).TrimStart('.');
+                this.Extension = System.IO.Path.GetExtension(Path).TrimStart('.');
                 // TotalTime is divided as an integer when it is an integer type, so 3999 ms yields
                 // 3 seconds, not 3.999.
-                this.Duration4 = track.TotalTime / 1000;
-                this.Size4 = track.Size;
-                this.AddedTime4 = track.DateAdded;
-                this.ModifiedTime4 = track.DateModified;
+                this.Duration = track.TotalTime / 1000;
+                this.Size = track.Size;
+                this.AddedTime = track.DateAdded;
+                this.ModifiedTime = track.DateModified;
 
-                this.Album3 = track.Album;
-                this.Artist3 = track.Artist;
-                this.Genre3 = track.Genre;
-                this.Year3 = track.Year;
+                this.Album = track.Album;
+                this.Artist = track.Artist;
+                this.Genre = track.Genre;
+                this.Year = track.Year;
 
                 this.track = track;
             }
@@ -290,9 +290,9 @@ namespace App.Contacts
         {
             this.Record = new TrackRecord();
             this.Record.Name = System.IO.Path.GetFileNameWithoutExtension(fileName);
-            this.Record.FileName4 = System.IO.Path.GetFileName(fileName);
-            this.Record.Extension4 = System.IO.Path.GetExtension(fileName);
-            this.Record.Category3 = category;
+            this.Record.FileName = System.IO.Path.GetFileName(fileName);
+            this.Record.Extension = System.IO.Path.GetExtension(fileName);
+            this.Record.Category = category;
 
             this.attributes = MediaAttributes.FileGenerate;
         }
@@ -388,36 +388,36 @@ namespace App.Contacts
         {
             get
             {
-                return this.Record.Duration4;
+                return this.Record.Duration;
             }
         }
         public string MimeType
         {
-            get { return Record.MimeType4; }
+            get { return Record.MimeType; }
         }
 
         public string Artist
         {
-            get { return Record.Artist3; }
-            set { Record.Artist3 = value; }
+            get { return Record.Artist; }
+            set { Record.Artist = value; }
         }
 
         public string Album
         {
-            get { return Record.Album3; }
-            set { Record.Album3 = value; }
+            get { return Record.Album; }
+            set { Record.Album = value; }
         }
 
         public string Genre
         {
-            get { return Record.Genre3; }
-            set { Record.Genre3 = value; }
+            get { return Record.Genre; }
+            set { Record.Genre = value; }
         }
 
         public int Year
         {
-            get { return Record.Year3; }
-            set { Record.Year3 = value; }
+            get { return Record.Year; }
+            set { Record.Year = value; }
         }
 
         public string Title
@@ -436,7 +436,7 @@ namespace App.Contacts
         {
             get
             {
-                return Record.FileName4;
+                return Record.FileName;
             }
         }
 
@@ -444,7 +444,7 @@ namespace App.Contacts
         {
             get
             {
-                return Record.Path4;
+                return Record.Path;
             }
         }
 
@@ -452,7 +452,7 @@ namespace App.Contacts
         {
             get
             {
-                return Record.Extension4;
+                return Record.Extension;
             }
         }
 
@@ -460,7 +460,7 @@ namespace App.Contacts
         {
             get
             {
-                return Record.Size4;
+                return Record.Size;
             }
         }
 
@@ -468,33 +468,33 @@ namespace App.Contacts
         {
             get
             {
-                return Record.AddedTime4;
+                return Record.AddedTime;
             }
         }
 
         public DateTime CreateTime
         {
-            get { return Record.AddedTime4; }
-            set { Record.AddedTime4 = value; }
+            get { return Record.AddedTime; }
+            set { Record.AddedTime = value; }
         }
 
         public DateTime ModifiedTime
         {
             get
             {
-                return Record.ModifiedTime4;
+                return Record.ModifiedTime;
             }
-            set { Record.ModifiedTime4 = value; }
+            set { Record.ModifiedTime = value; }
         }
 
         public StoreMedium StoreMedium
         {
-            get { return Record.StoreMedium2; }
+            get { return Record.StoreMedium; }
         }
 
         public MediaType MediaType
         {
-            get { return Record.MediaType2; }
+            get { return Record.MediaType; }
         }
 
         public MediaAttributes Attributes
@@ -504,7 +504,7 @@ namespace App.Contacts
 
         public MediaCategoryType Category
         {
-            get { return Record.Category3; }
+            get { return Record.Category; }
         }
 
         /// <summary>

@@ -213,13 +213,13 @@ namespace App.Contacts
         public class PlaylistItemRecord : DataRecord
         {
             public int ItemId;
-            public int Order2;
-            public int MediaId2;
+            public int Order;
+            public int MediaId;
         }
 
         public PlaylistItem2(int mediaId)
         {
-            Record.MediaId2 = mediaId;
+            Record.MediaId = mediaId;
             // Item ids are random, not derived from the track, so they differ each time a playlist
             // is built and may collide.
             Record.ItemId = new System.Random(System.Guid.NewGuid().GetHashCode()).Next();
@@ -227,13 +227,13 @@ namespace App.Contacts
 
         public object MediaId
         {
-            get { return Record.MediaId2; }
+            get { return Record.MediaId; }
         }
 
         public int Order
         {
-            get { return Record.Order2; }
-            set { Record.Order2 = value; }
+            get { return Record.Order; }
+            set { Record.Order = value; }
         }
 
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]

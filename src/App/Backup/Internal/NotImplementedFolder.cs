@@ -21,15 +21,15 @@ namespace App.Backup.Internal
 		{
 			public int Id;
 
-			public string Title2;
+			public string Title;
 
-			public ZALRELIN.Device.MediaFolderCategory Category2;
+			public ZALRELIN.Device.MediaFolderCategory Category;
 
 			public void Assign(int id, string title, ZALRELIN.Device.MediaFolderCategory category)
 			{
 				this.Id = id;
-				this.Title2 = title;
-				this.Category2 = category;
+				this.Title = title;
+				this.Category = category;
 			}
 		}
 
@@ -78,8 +78,8 @@ namespace App.Backup.Internal
 		internal void LoadAlbum(ZALRELIN.Device.BlackBerry.IAlbumInfo album)
 		{
 			base.Record.Id = album.Id;
-			base.Record.Title2 = album.Title;
-			base.Record.Category2 = ZALRELIN.Device.MediaFolderCategory.Virtual;
+			base.Record.Title = album.Title;
+			base.Record.Category = ZALRELIN.Device.MediaFolderCategory.Virtual;
 			this.attributes = ZALRELIN.Device.MediaAttributes.None;
 		}
 
@@ -108,7 +108,7 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.Category2;
+				return base.Record.Category;
 			}
 		}
 
@@ -156,7 +156,7 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.Title2;
+				return base.Record.Title;
 			}
 			set
 			{
@@ -164,7 +164,7 @@ namespace App.Backup.Internal
 				// it untouched.
 				if (Title != value)
 				{
-					base.Record.Title2 = value;
+					base.Record.Title = value;
 				}
 			}
 		}

@@ -14,8 +14,8 @@ namespace App.Backup.Internal
 
 		System.DateTime ZALRELIN.Device.IMedia.ModifiedTime
 		{
-			get { return base.Record.ModifiedTime2; }
-			set { base.Record.ModifiedTime2 = value; }
+			get { return base.Record.ModifiedTime; }
+			set { base.Record.ModifiedTime = value; }
 		}
 
 		public ZALRELIN.Device.IAsyncTask GetThumbnail(ZALRELIN.Device.IStreamStorage storage, System.Drawing.Size resolution, ZALRELIN.Device.SyncCompletedHandler completed, object userState)

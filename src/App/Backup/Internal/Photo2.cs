@@ -10,29 +10,29 @@ namespace App.Backup.Internal
 		{
 			public int Id;
 
-			public string Title3;
+			public string Title;
 
-			public string FileName2;
+			public string FileName;
 
-			public string Extension2;
+			public string Extension;
 
-			public string Path2;
+			public string Path;
 
-			public long Size2;
+			public long Size;
 
 			public System.DateTime CreateTime;
 
 			public ZALRELIN.Device.BlackBerry.PhotoType PhotoKind;
 
-			public System.DateTime ModifiedTime2 = System.DateTime.MinValue;
+			public System.DateTime ModifiedTime = System.DateTime.MinValue;
 
-			public ZALRELIN.Device.PhotoOrientation Orientation2 = ZALRELIN.Device.PhotoOrientation.Up;
+			public ZALRELIN.Device.PhotoOrientation Orientation = ZALRELIN.Device.PhotoOrientation.Up;
 
 			public ZALRELIN.Device.StoreMedium Medium = ZALRELIN.Device.StoreMedium.Unknown;
 
-			public ZALRELIN.Device.MediaType MediaType2 = ZALRELIN.Device.MediaType.Photo;
+			public ZALRELIN.Device.MediaType MediaType = ZALRELIN.Device.MediaType.Photo;
 
-			public string MimeType2 = string.Empty;
+			public string MimeType = string.Empty;
 		}
 
 		/// <summary>
@@ -44,14 +44,14 @@ namespace App.Backup.Internal
 			Photo2 photo = this;
 			Photo2.PhotoRecord record = new Photo2.PhotoRecord();
 			record.Id = id;
-			record.Title3 = title;
-			record.FileName2 = System.IO.Path.GetFileName(path);
+			record.Title = title;
+			record.FileName = System.IO.Path.GetFileName(path);
 			// Extension is stored without the dot, e.g. "a/b.JPG" gives "JPG"; a path with no
 			// extension gives an empty string.
-			record.Extension2 = System.IO.Path.GetExtension(path).TrimStart('.');
-			record.Path2 = path;
+			record.Extension = System.IO.Path.GetExtension(path).TrimStart('.');
+			record.Path = path;
 			record.CreateTime = createTime;
-			record.MediaType2 = mediaType;
+			record.MediaType = mediaType;
 			photo.Record = record;
 		}
 
@@ -68,30 +68,30 @@ namespace App.Backup.Internal
 		{
 			base.Record.Id = info.Id;
 			base.Record.CreateTime = info.CreateTime;
-			base.Record.Extension2 = (System.IO.Path.GetExtension(info.Path) ?? string.Empty).TrimStart('.');
-			base.Record.Title3 = info.Title;
-			base.Record.FileName2 = System.IO.Path.GetFileName(info.Path);
+			base.Record.Extension = (System.IO.Path.GetExtension(info.Path) ?? string.Empty).TrimStart('.');
+			base.Record.Title = info.Title;
+			base.Record.FileName = System.IO.Path.GetFileName(info.Path);
 			base.Record.Medium = ZALRELIN.Device.StoreMedium.SDCard;
-			// Any other type leaves MediaType2 as it was, Photo by default.
+			// Any other type leaves MediaType as it was, Photo by default.
 			switch (info.Type)
 			{
 			case ZALRELIN.Device.BlackBerry.PhotoType.Video:
-				base.Record.MediaType2 = ZALRELIN.Device.MediaType.Video;
+				base.Record.MediaType = ZALRELIN.Device.MediaType.Video;
 				break;
 			case ZALRELIN.Device.BlackBerry.PhotoType.Photo:
-				base.Record.MediaType2 = ZALRELIN.Device.MediaType.Photo;
+				base.Record.MediaType = ZALRELIN.Device.MediaType.Photo;
 				break;
 			}
-			// A null or empty path keeps the earlier Path2 and does not clear it, while FileName
+			// A null or empty path keeps the earlier Path and does not clear it, while FileName
 			// and Extension are still taken from info.Path.
 			if (!string.IsNullOrEmpty(info.Path))
 			{
-				base.Record.Path2 = info.Path;
+				base.Record.Path = info.Path;
 			}
 			base.Record.PhotoKind = info.Type;
-			base.Record.Size2 = info.Size;
+			base.Record.Size = info.Size;
 			// The MIME type is looked up from the extension without its dot.
-			base.Record.MimeType2 = ZALRELIN.Common.MimeTypes.MimeTypeByExtension(base.Record.Extension2);
+			base.Record.MimeType = ZALRELIN.Common.MimeTypes.MimeTypeByExtension(base.Record.Extension);
 		}
 
 		internal void LoadId(int id)
@@ -165,11 +165,11 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.Title3;
+				return base.Record.Title;
 			}
 			set
 			{
-				base.Record.Title3 = value;
+				base.Record.Title = value;
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.FileName2;
+				return base.Record.FileName;
 			}
 		}
 
@@ -185,7 +185,7 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.Extension2;
+				return base.Record.Extension;
 			}
 		}
 
@@ -193,11 +193,11 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.Path2;
+				return base.Record.Path;
 			}
 			set
 			{
-				base.Record.Path2 = value;
+				base.Record.Path = value;
 			}
 		}
 
@@ -205,7 +205,7 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.Size2;
+				return base.Record.Size;
 			}
 		}
 
@@ -221,7 +221,7 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.ModifiedTime2;
+				return base.Record.ModifiedTime;
 			}
 		}
 
@@ -229,7 +229,7 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.Orientation2;
+				return base.Record.Orientation;
 			}
 		}
 
@@ -264,7 +264,7 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.MediaType2;
+				return base.Record.MediaType;
 			}
 		}
 
@@ -272,7 +272,7 @@ namespace App.Backup.Internal
 		{
 			get
 			{
-				return base.Record.MimeType2;
+				return base.Record.MimeType;
 			}
 		}
 
