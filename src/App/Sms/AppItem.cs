@@ -15,24 +15,24 @@ namespace App.Sms
     {
         internal class AppRecord : DataRecord
         {
-            public string PackageName2;
+            public string PackageName;
             public string AppName;
-            public string FileName3;
-            public byte[] IconData2;
-            public string Path3;
-            public string DataPath2;
-            public DateTime AddedTime3;
-            public string Version2;
-            public int VersionCode2;
-            public long Size3;
-            public long CacheSize2;
-            public long DataSize2;
-            public long Memory2;
-            public AppAttributes AppAttributes2;
+            public string FileName;
+            public byte[] IconData;
+            public string Path;
+            public string DataPath;
+            public DateTime AddedTime;
+            public string Version;
+            public int VersionCode;
+            public long Size;
+            public long CacheSize;
+            public long DataSize;
+            public long Memory;
+            public AppAttributes AppAttributes;
             public bool IsExtStorage;
-            public int Id2;
-            public string Extension3 = "apk";
-            public Dictionary<string, string> Permissions2 = new Dictionary<string, string>();
+            public int Id;
+            public string Extension = "apk";
+            public Dictionary<string, string> Permissions = new Dictionary<string, string>();
             public AppRecord()
             {
             }
@@ -45,12 +45,12 @@ namespace App.Sms
                 ApkDecoder apkDecoder = new ApkDecoder(localPath);
                 if (apkDecoder.Decode())
                 {
-                    this.PackageName2 = apkDecoder.PackageName;
+                    this.PackageName = apkDecoder.PackageName;
                     this.AppName = apkDecoder.GetAppName(string.Empty, string.Empty);
-                    this.IconData2 = apkDecoder.DefaultAppIcon;
-                    this.Version2 = apkDecoder.VersionName;
-                    this.VersionCode2 = apkDecoder.VersionCode;
-                    this.Size3 = apkDecoder.PackageSize;
+                    this.IconData = apkDecoder.DefaultAppIcon;
+                    this.Version = apkDecoder.VersionName;
+                    this.VersionCode = apkDecoder.VersionCode;
+                    this.Size = apkDecoder.PackageSize;
                 }
             }
             public void LoadFromApkStream(Stream stream)
@@ -58,85 +58,85 @@ namespace App.Sms
                 ApkDecoder apkDecoder = new ApkDecoder(stream);
                 if (apkDecoder.Decode())
                 {
-                    this.PackageName2 = apkDecoder.PackageName;
+                    this.PackageName = apkDecoder.PackageName;
                     this.AppName = apkDecoder.GetAppName(string.Empty, string.Empty);
-                    this.IconData2 = apkDecoder.DefaultAppIcon;
-                    this.Version2 = apkDecoder.VersionName;
-                    this.VersionCode2 = apkDecoder.VersionCode;
-                    this.Size3 = apkDecoder.PackageSize;
+                    this.IconData = apkDecoder.DefaultAppIcon;
+                    this.Version = apkDecoder.VersionName;
+                    this.VersionCode = apkDecoder.VersionCode;
+                    this.Size = apkDecoder.PackageSize;
                 }
             }
             public void LoadFromAppNode(AppResponse.AppNode node, AppItem appInfo)
             {
                 try
                 {
-                    this.AppAttributes2 = AppAttributes.None;
+                    this.AppAttributes = AppAttributes.None;
                     this.AppName = node.appname;
-                    this.PackageName2 = node.packagename;
+                    this.PackageName = node.packagename;
                     // The data path is derived from the package name, for example
                     // "/data/data/com.example/".
-                    this.DataPath2 = string.Format("/data/data/{0}/", node.packagename);
+                    this.DataPath = string.Format("/data/data/{0}/", node.packagename);
                     if (node.icon != null)
                     {
                         try
                         {
-                            this.IconData2 = Convert.FromBase64String(node.icon);
+                            this.IconData = Convert.FromBase64String(node.icon);
                         }
                         catch (Exception decodeError)
                         {
                             System.Diagnostics.Trace.WriteLine("Base64字符转图片错误" + decodeError.Message);
                         }
                     }
-                    this.Path3 = node.sourcedir;
-                    this.FileName3 = System.IO.Path.GetFileName(node.sourcedir);
+                    this.Path = node.sourcedir;
+                    this.FileName = System.IO.Path.GetFileName(node.sourcedir);
                     // A missing source path gives an empty extension; otherwise the leading dot is
                     // removed, so "base.apk" gives "apk".
-                    this.Extension3 = (!string.IsNullOrEmpty(node.sourcedir)) ? System.IO.Path.GetExtension(node.sourcedir).TrimStart(new char[]
+                    this.Extension = (!string.IsNullOrEmpty(node.sourcedir)) ? System.IO.Path.GetExtension(node.sourcedir).TrimStart(new char[]
 					{
 						'.'
 					}) : string.Empty;
-                    this.Version2 = node.versionname;
-                    this.VersionCode2 = node.versioncode;
-                    this.Size3 = node.size;
-                    this.CacheSize2 = node.cachesize;
-                    this.DataSize2 = node.datasize;
-                    this.Id2 = node.uid;
-                    // The node reports memory in units 1000 times smaller than Memory2 holds, so a
+                    this.Version = node.versionname;
+                    this.VersionCode = node.versioncode;
+                    this.Size = node.size;
+                    this.CacheSize = node.cachesize;
+                    this.DataSize = node.datasize;
+                    this.Id = node.uid;
+                    // The node reports memory in units 1000 times smaller than Memory holds, so a
                     // node value of 5,000 is stored as 5,000,000.
-                    this.Memory2 = node.memory * 1000;
-                    this.AddedTime3 = DataConverter.FromUnixMilliseconds(node.installdate);
+                    this.Memory = node.memory * 1000;
+                    this.AddedTime = DataConverter.FromUnixMilliseconds(node.installdate);
                     // These two packages are marked CanUninstall by name; all other flags come
                     // from the node's integer fields, where any non-zero value means true.
-                    if (string.Equals(this.PackageName2, "com.android.providers.telephony", StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(this.PackageName, "com.android.providers.telephony", StringComparison.OrdinalIgnoreCase))
                     {
-                        this.AppAttributes2 |= AppAttributes.CanUninstall;
+                        this.AppAttributes |= AppAttributes.CanUninstall;
                     }
-                    else if (string.Equals(this.PackageName2, "com.android.phone", StringComparison.OrdinalIgnoreCase))
+                    else if (string.Equals(this.PackageName, "com.android.phone", StringComparison.OrdinalIgnoreCase))
                     {
-                        this.AppAttributes2 |= AppAttributes.CanUninstall;
+                        this.AppAttributes |= AppAttributes.CanUninstall;
                     }
                     if (node.issystem != 0)
                     {
-                        this.AppAttributes2 |= AppAttributes.IsSystem;
+                        this.AppAttributes |= AppAttributes.IsSystem;
                     }
                     if (node.isrunning != 0)
                     {
-                        this.AppAttributes2 |= AppAttributes.IsRunning;
+                        this.AppAttributes |= AppAttributes.IsRunning;
                     }
                     // The logic is inverted here: a zero iscanmove sets MoveNotAllowed.
                     if (node.iscanmove == 0)
                     {
-                        this.AppAttributes2 |= AppAttributes.CanntMove;
+                        this.AppAttributes |= AppAttributes.CanntMove;
                     }
                     if (node.isbootapp != 0)
                     {
-                        this.AppAttributes2 |= AppAttributes.IsBoot;
+                        this.AppAttributes |= AppAttributes.IsBoot;
                     }
                     this.IsExtStorage = (node.isextstorage != 0);
                     // Permissions are rebuilt on every load; empty entries from separators such as
                     // a trailing ';' are skipped, and a repeated permission keeps its first
                     // description.
-                    this.Permissions2.Clear();
+                    this.Permissions.Clear();
                     if (node.permissions != null)
                     {
                         string[] permissions = node.permissions.Split(new char[]
@@ -151,7 +151,7 @@ namespace App.Sms
                                 string description = ML.GetText(permission, permission);
                                 try
                                 {
-                                    this.Permissions2.Add(permission, description);
+                                    this.Permissions.Add(permission, description);
                                 }
                                 catch (ArgumentException)
                                 {
@@ -177,22 +177,22 @@ namespace App.Sms
                 {
                     AppResponse.AppNode appNode = new AppResponse.AppNode();
                     appNode.appname = this.AppName;
-                    appNode.packagename = this.PackageName2;
-                    if (this.IconData2 != null)
+                    appNode.packagename = this.PackageName;
+                    if (this.IconData != null)
                     {
-                        appNode.icon = Convert.ToBase64String(this.IconData2);
+                        appNode.icon = Convert.ToBase64String(this.IconData);
                     }
-                    appNode.sourcedir = this.Path3;
-                    appNode.versionname = this.Version2;
-                    appNode.versioncode = this.VersionCode2;
-                    appNode.size = this.Size3;
-                    appNode.cachesize = this.CacheSize2;
-                    appNode.datasize = this.DataSize2;
-                    appNode.installdate = DataConverter.ToUnixMilliseconds(this.AddedTime3);
-                    // Memory2 is truncated to int before dividing, so values beyond the int range
+                    appNode.sourcedir = this.Path;
+                    appNode.versionname = this.Version;
+                    appNode.versioncode = this.VersionCode;
+                    appNode.size = this.Size;
+                    appNode.cachesize = this.CacheSize;
+                    appNode.datasize = this.DataSize;
+                    appNode.installdate = DataConverter.ToUnixMilliseconds(this.AddedTime);
+                    // Memory is truncated to int before dividing, so values beyond the int range
                     // wrap; for in-range values 5,000,000 becomes 5,000, the reverse of the
                     // multiply in LoadFromAppNode.
-                    appNode.memory = (int)this.Memory2 / 1000;
+                    appNode.memory = (int)this.Memory / 1000;
                     appNode.isextstorage = ((!this.IsExtStorage) ? 0 : 1);
                     return appNode;
                 }
@@ -218,12 +218,12 @@ namespace App.Sms
             // Until installed, the display name and file name come from the local file name, and
             // the item is marked Pending so deleting it sends nothing to the phone.
             this.Record.AppName = System.IO.Path.GetFileNameWithoutExtension(localPath);
-            this.Record.FileName3 = System.IO.Path.GetFileName(localPath);
-            this.Record.Extension3 = System.IO.Path.GetExtension(localPath).TrimStart(new char[]
+            this.Record.FileName = System.IO.Path.GetFileName(localPath);
+            this.Record.Extension = System.IO.Path.GetExtension(localPath).TrimStart(new char[]
             {
                 '.'
             });
-            this.Record.AddedTime3 = DateTime.Now;
+            this.Record.AddedTime = DateTime.Now;
             this.m_MediaAttributes = MediaAttributes.NewAdded;
         }
         public AppItem(AppManager manager, AppResponse.AppNode node)
@@ -287,7 +287,7 @@ namespace App.Sms
                     // second decode is unguarded, so a malformed icon throws here.
                     if (responseInfo.item.icon != null)
                     {
-                        this.Record.IconData2 = Convert.FromBase64String(responseInfo.item.icon);
+                        this.Record.IconData = Convert.FromBase64String(responseInfo.item.icon);
                     }
                 }
             }
@@ -296,7 +296,7 @@ namespace App.Sms
         {
             // The source must also implement IFileInfoLength; otherwise this cast throws before
             // any state is changed.
-            this.Record.Size3 = ((IFileInfoLength)source).Length;
+            this.Record.Size = ((IFileInfoLength)source).Length;
             this.m_MediaAttributes |= MediaAttributes.Busy;
             this.m_Stream = source;
             if (this.m_Manager.Device.Connection.IsSupportADB)
@@ -358,7 +358,7 @@ namespace App.Sms
                             {
                                 if (apkDecoder.DecodePackage())
                                 {
-                                    this.Record.PackageName2 = apkDecoder.PackageName;
+                                    this.Record.PackageName = apkDecoder.PackageName;
                                 }
                             }
                         }
@@ -367,7 +367,7 @@ namespace App.Sms
                     {
                         System.Diagnostics.Trace.WriteLine(ex.Message);
                     }
-                    this.Record.AddedTime3 = DateTime.Now;
+                    this.Record.AddedTime = DateTime.Now;
                     IAsyncTask asyncTask = this.LoadAllInfo(null, null);
                     if (asyncTask != null)
                     {
@@ -484,20 +484,20 @@ namespace App.Sms
                         {
                             try
                             {
-                                this.Record.IconData2 = Convert.FromBase64String(responseInfo.item.icon);
+                                this.Record.IconData = Convert.FromBase64String(responseInfo.item.icon);
                             }
                             catch (Exception ex)
                             {
                                 System.Diagnostics.Trace.WriteLine("Base64字符转图片错误" + ex.Message);
                             }
-                            if (this.Record.IconData2 != null)
+                            if (this.Record.IconData != null)
                             {
                                 // The icon is written only when the item is still attached and a
                                 // decoded icon exists; a failed decode keeps any earlier icon
                                 // data.
                                 using (Stream stream = storage.Create(FileOptions.SequentialScan))
                                 {
-                                    stream.Write(this.Record.IconData2, 0, this.Record.IconData2.Length);
+                                    stream.Write(this.Record.IconData, 0, this.Record.IconData.Length);
                                 }
                             }
                         }
@@ -659,7 +659,7 @@ namespace App.Sms
         {
             get
             {
-                return this.Record.PackageName2;
+                return this.Record.PackageName;
             }
         }
         public string DisplayName
@@ -673,91 +673,91 @@ namespace App.Sms
         {
             get
             {
-                return this.Record.FileName3;
+                return this.Record.FileName;
             }
         }
         public string Extension
         {
             get
             {
-                return this.Record.Extension3;
+                return this.Record.Extension;
             }
         }
         public byte[] IconData
         {
             get
             {
-                return this.Record.IconData2;
+                return this.Record.IconData;
             }
         }
         public string Path
         {
             get
             {
-                return this.Record.Path3;
+                return this.Record.Path;
             }
         }
         public string DataPath
         {
             get
             {
-                return this.Record.DataPath2;
+                return this.Record.DataPath;
             }
         }
         public DateTime AddedTime
         {
             get
             {
-                return this.Record.AddedTime3;
+                return this.Record.AddedTime;
             }
         }
         public string Version
         {
             get
             {
-                return this.Record.Version2;
+                return this.Record.Version;
             }
         }
         public int VersionCode
         {
             get
             {
-                return this.Record.VersionCode2;
+                return this.Record.VersionCode;
             }
         }
         public long Size
         {
             get
             {
-                return this.Record.Size3;
+                return this.Record.Size;
             }
         }
         public long CacheSize
         {
             get
             {
-                return this.Record.CacheSize2;
+                return this.Record.CacheSize;
             }
         }
         public long DataSize
         {
             get
             {
-                return this.Record.DataSize2;
+                return this.Record.DataSize;
             }
         }
         public long Memory
         {
             get
             {
-                return this.Record.Memory2;
+                return this.Record.Memory;
             }
         }
         public int Id
         {
             get
             {
-                return this.Record.Id2;
+                return this.Record.Id;
             }
         }
         public MediaAttributes Attributes
@@ -771,7 +771,7 @@ namespace App.Sms
         {
             get
             {
-                return this.Record.AppAttributes2;
+                return this.Record.AppAttributes;
             }
         }
         public bool IsSystem
@@ -800,7 +800,7 @@ namespace App.Sms
             {
                 if (value)
                 {
-                    this.Record.AppAttributes2 |= AppAttributes.IsBoot;
+                    this.Record.AppAttributes |= AppAttributes.IsBoot;
                 }
                 else
                 {
@@ -821,7 +821,7 @@ namespace App.Sms
                     {
                         appAttributes |= AppAttributes.CanntMove;
                     }
-                    this.Record.AppAttributes2 = appAttributes;
+                    this.Record.AppAttributes = appAttributes;
                 }
             }
         }
@@ -850,7 +850,7 @@ namespace App.Sms
         {
             get
             {
-                return this.Record.AddedTime3;
+                return this.Record.AddedTime;
             }
         }
         public StoreMedium StoreMedium
@@ -901,7 +901,7 @@ namespace App.Sms
         {
             get
             {
-                return this.Record.Permissions2;
+                return this.Record.Permissions;
             }
         }
         public AppdataDirectoryCollection AppdataList

@@ -144,9 +144,9 @@ namespace App.Sms
       IAttachment attr = src as IAttachment;
       if (attr != null)
       {
-        Record.Size2 = attr.Size;
-        Record.AddedTime2 = attr.AddedTime;
-        Record.ModifiedTime2 = attr.ModifiedTime;
+        Record.Size = attr.Size;
+        Record.AddedTime = attr.AddedTime;
+        Record.ModifiedTime = attr.ModifiedTime;
       }
     }
 
@@ -166,8 +166,8 @@ namespace App.Sms
 
     public string MimeType
     {
-      get { return Record.MimeType2; }
-      set { Record.MimeType2 = value; }
+      get { return Record.MimeType; }
+      set { Record.MimeType = value; }
     }
 
     public string Data
@@ -177,8 +177,8 @@ namespace App.Sms
 
     public string FileName
     {
-      get { return Record.FileName2; }
-      set { Record.FileName2 = value; }
+      get { return Record.FileName; }
+      set { Record.FileName = value; }
     }
 
     public string Path
@@ -189,8 +189,8 @@ namespace App.Sms
 
     public string Extension
     {
-      get { return Record.Extension2; }
-      set { Record.Extension2 = value; }
+      get { return Record.Extension; }
+      set { Record.Extension = value; }
     }
 
     public StoreMedium StoreMedium
@@ -205,20 +205,20 @@ namespace App.Sms
 
     public string Title
     {
-      get { return Record.Title2; }
-      set { Record.Title2 = value; }
+      get { return Record.Title; }
+      set { Record.Title = value; }
     }
 
     public MediaType MediaType
     {
-      get { return Record.MediaType2; }
-      set { Record.MediaType2 = value; }
+      get { return Record.MediaType; }
+      set { Record.MediaType = value; }
     }
 
     public long Size
     {
-      get { return Record.Size2; }
-      internal set { Record.Size2 = value; }
+      get { return Record.Size; }
+      internal set { Record.Size = value; }
     }
 
     /// <summary>
@@ -235,16 +235,16 @@ namespace App.Sms
     }
     public class AttachmentRecord : ZALRELIN.Device.DataRecord
     {
-      public string Extension2;
+      public string Extension;
       public int RecordId;
-      public DateTime AddedTime2;
-      public DateTime ModifiedTime2;
-      public long Size2;
-      public MediaType MediaType2;
+      public DateTime AddedTime;
+      public DateTime ModifiedTime;
+      public long Size;
+      public MediaType MediaType;
       public string Data = string.Empty;
-      public string FileName2 = string.Empty;
-      public string MimeType2 = string.Empty;
-      public string Title2 = string.Empty;
+      public string FileName = string.Empty;
+      public string MimeType = string.Empty;
+      public string Title = string.Empty;
 
       public AttachmentRecord()
       {
@@ -254,31 +254,31 @@ namespace App.Sms
       {
         RecordId = part.id;
         Data = part.data;
-        MimeType2 = part.ct;
-        Title2 = part.text;
-        MediaType2 = MimeTypes.MediaTypeByMimeType(part.ct);
+        MimeType = part.ct;
+        Title = part.text;
+        MediaType = MimeTypes.MediaTypeByMimeType(part.ct);
         // The content location stands in when the part has no name.
-        FileName2 = string.IsNullOrEmpty(part.name) ? part.cl : part.name;
-        MimeType2 = part.ct;
+        FileName = string.IsNullOrEmpty(part.name) ? part.cl : part.name;
+        MimeType = part.ct;
         // Path.GetExtension throws on invalid path characters; the name is then kept as it is.
         try
         {
-          string ext = System.IO.Path.GetExtension(FileName2);
+          string ext = System.IO.Path.GetExtension(FileName);
           // With no extension in the name, one is derived from the content type and appended, e.g.
           // "photo" with a type mapping to "jpg" becomes "photo.jpg".
           if (string.IsNullOrEmpty(ext))
           {
-            ext = MimeTypes.ExtensionByMimeType(MimeType2);
+            ext = MimeTypes.ExtensionByMimeType(MimeType);
             if (!string.IsNullOrEmpty(ext))
             {
-              FileName2 += "." + ext;
+              FileName += "." + ext;
             }
           }
           if (!string.IsNullOrEmpty(ext))
           {
-            // Extension2 is kept without the leading dot, and stays unset when no extension can be
+            // Extension is kept without the leading dot, and stays unset when no extension can be
             // found.
-            Extension2 = ext.TrimStart(new char[] { '.' });
+            Extension = ext.TrimStart(new char[] { '.' });
           }
         }
         catch
@@ -300,15 +300,15 @@ namespace App.Sms
         // Documents and parts without a file name get index-based names instead, e.g. index 2
         // gives cid "<image_2>" and name "image_2", with the title sent as text and data left
         // empty.
-        if (MediaType2 != MediaType.Text && !string.IsNullOrEmpty(FileName2))
+        if (MediaType != MediaType.Text && !string.IsNullOrEmpty(FileName))
         {
-          packet.cid = "<" + System.IO.Path.GetFileNameWithoutExtension(FileName2) + ">";
-          packet.cl = FileName2;
-          packet.name = FileName2;
+          packet.cid = "<" + System.IO.Path.GetFileNameWithoutExtension(FileName) + ">";
+          packet.cl = FileName;
+          packet.name = FileName;
           // The data field opens with a fixed prefix, then a random number from 10000 to 999999999
           // seeded from a new Guid's hash, a decoded separator, and the file name, so two parts
           // with the same name still get different data values.
-          packet.data = "/9j/4AAQSkZJRgABAgEBLAEsAAD/" + new System.Random(System.Guid.NewGuid().GetHashCode()).Next(10000, 999999999) + EmbeddedStrings.DecodeString(8271) + FileName2;
+          packet.data = "/9j/4AAQSkZJRgABAgEBLAEsAAD/" + new System.Random(System.Guid.NewGuid().GetHashCode()).Next(10000, 999999999) + EmbeddedStrings.DecodeString(8271) + FileName;
         }
         else
         {
@@ -316,11 +316,11 @@ namespace App.Sms
           packet.cl = string.Format(System.Globalization.NumberFormatInfo.InvariantInfo, "image_{0:d}", index);
           packet.name = packet.cl;
           packet.data = string.Empty;
-          packet.text = Title2;
+          packet.text = Title;
         }
         // The generated data is copied back so Path and Data match what was sent.
         Data = packet.data;
-        packet.ct = MimeType2;
+        packet.ct = MimeType;
         return packet;
       }
     }

@@ -24,7 +24,7 @@ namespace App.Sms
 
             public AddressProperty(string name)
             {
-                Record.Name5 = name;
+                Record.Name = name;
             }
 
             public AddressProperty(AddressItem item)
@@ -58,56 +58,56 @@ namespace App.Sms
 
             public string Name
             {
-                get { return Record.Name5; }
-                set { Record.Name5 = value; }
+                get { return Record.Name; }
+                set { Record.Name = value; }
             }
 
             public string Address
             {
-                get { return Record.Address2; }
-                set { Record.Address2 = value; }
+                get { return Record.Address; }
+                set { Record.Address = value; }
             }
 
             public string Country
             {
-                get { return Record.Country2; }
-                set { Record.Country2 = value; }
+                get { return Record.Country; }
+                set { Record.Country = value; }
             }
 
             public string Province
             {
-                get { return Record.Province2; }
-                set { Record.Province2 = value; }
+                get { return Record.Province; }
+                set { Record.Province = value; }
             }
 
             public string City
             {
-                get { return Record.City2; }
-                set { Record.City2 = value; }
+                get { return Record.City; }
+                set { Record.City = value; }
             }
 
             public string Street
             {
-                get { return Record.Street2; }
-                set { Record.Street2 = value; }
+                get { return Record.Street; }
+                set { Record.Street = value; }
             }
 
             public string PostalCode
             {
-                get { return Record.PostalCode2; }
-                set { Record.PostalCode2 = value; }
+                get { return Record.PostalCode; }
+                set { Record.PostalCode = value; }
             }
 
             public string POBox
             {
-                get { return Record.POBox2; }
-                set { Record.POBox2 = value; }
+                get { return Record.POBox; }
+                set { Record.POBox = value; }
             }
 
             public string ExtendedData
             {
-                get { return Record.ExtendedData2; }
-                set { Record.ExtendedData2 = value; }
+                get { return Record.ExtendedData; }
+                set { Record.ExtendedData = value; }
             }
 
             #endregion
@@ -130,21 +130,21 @@ namespace App.Sms
                 #region Methods
 
                 /// <summary>
-                /// The node's neighborhood field is stored in ExtendedData2 and is sent back in the
+                /// The node's neighborhood field is stored in ExtendedData and is sent back in the
                 /// same field by ToNode.
                 /// </summary>
                 public void LoadFrom(AddressItem item)
                 {
                     RecordId = item.id;
-                    Name5 = item.name;
-                    Address2 = item.address;
-                    Country2 = item.country;
-                    Province2 = item.province;
-                    City2 = item.city;
-                    Street2 = item.street;
-                    PostalCode2 = item.postcode;
-                    POBox2 = item.pobox;
-                    ExtendedData2 = item.neighborhood;
+                    Name = item.name;
+                    Address = item.address;
+                    Country = item.country;
+                    Province = item.province;
+                    City = item.city;
+                    Street = item.street;
+                    PostalCode = item.postcode;
+                    POBox = item.pobox;
+                    ExtendedData = item.neighborhood;
                 }
 
                 /// <summary>
@@ -163,15 +163,15 @@ namespace App.Sms
                             {
                                 node.state = DataUpdateState.Add;
                             }
-                            node.name = Name5;
-                            node.address = Address2;
-                            node.country = Country2;
-                            node.province = Province2;
-                            node.city = City2;
-                            node.street = Street2;
-                            node.postcode = PostalCode2;
-                            node.pobox = POBox2;
-                            node.neighborhood = ExtendedData2;
+                            node.name = Name;
+                            node.address = Address;
+                            node.country = Country;
+                            node.province = Province;
+                            node.city = City;
+                            node.street = Street;
+                            node.postcode = PostalCode;
+                            node.pobox = POBox;
+                            node.neighborhood = ExtendedData;
                             break;
                         case DataItemState.Deleted:
                             node.state = DataUpdateState.Remove;
@@ -187,15 +187,15 @@ namespace App.Sms
                 #region Fields
 
                 public Int32 RecordId;
-                public string Name5;
-                public string Address2;
-                public string Country2;
-                public string Province2;
-                public string City2;
-                public string Street2;
-                public string PostalCode2;
-                public string POBox2;
-                public string ExtendedData2;
+                public string Name;
+                public string Address;
+                public string Country;
+                public string Province;
+                public string City;
+                public string Street;
+                public string PostalCode;
+                public string POBox;
+                public string ExtendedData;
 
                 #endregion
             }

@@ -25,8 +25,8 @@ namespace App.Sms
 
             public DateProperty(string name, DateTime value)
             {
-                Record.Name4 = name;
-                Record.Value3 = value;
+                Record.Name = name;
+                Record.Value = value;
             }
 
             public DateProperty(TextItem item)
@@ -55,8 +55,8 @@ namespace App.Sms
 
             public DateTime Value
             {
-                get { return Record.Value3; }
-                set { Record.Value3 = value; }
+                get { return Record.Value; }
+                set { Record.Value = value; }
             }
 
             public int Id
@@ -67,8 +67,8 @@ namespace App.Sms
 
             public string Name
             {
-                get { return Record.Name4; }
-                set { Record.Name4 = value; }
+                get { return Record.Name; }
+                set { Record.Name = value; }
             }
 
             #endregion
@@ -78,8 +78,8 @@ namespace App.Sms
             public class DateRecord : DataRecord
             {
                 public Int32 RecordId;
-                public string Name4;
-                public DateTime Value3;
+                public string Name;
+                public DateTime Value;
                 public Boolean IsPrimary;
 
                 public DateRecord()
@@ -92,20 +92,20 @@ namespace App.Sms
                 public void LoadFrom(TextItem item)
                 {
                     RecordId = item.id;
-                    Name4 = item.name;
+                    Name = item.name;
                     IsPrimary = item.primary != 0;
 
                     // The exact format is tried first, and then a general invariant-culture parse.
-                    // If both fail, Value3 is left as DateTime.MinValue, and no error is raised.
+                    // If both fail, Value is left as DateTime.MinValue, and no error is raised.
                     if (!DateTime.TryParseExact(item.value, EmbeddedStrings.DecodeString(1765), CultureInfo.InvariantCulture,
-                        DateTimeStyles.AssumeUniversal, out Value3))
+                        DateTimeStyles.AssumeUniversal, out Value))
                     {
                         DateTime.TryParse(item.value, CultureInfo.InvariantCulture,
-                            DateTimeStyles.AssumeUniversal, out Value3);
+                            DateTimeStyles.AssumeUniversal, out Value);
                     }
                     // With AssumeUniversal, a parsed value comes back as local time, so it is
                     // turned back to UTC here and the stored value is always in UTC.
-                    Value3 = Value3.ToUniversalTime();
+                    Value = Value.ToUniversalTime();
                 }
 
                 /// <summary>
@@ -125,10 +125,10 @@ namespace App.Sms
                             {
                                 node.state = DataUpdateState.Add;
                             }
-                            node.name = Name4;
+                            node.name = Name;
                             node.primary = IsPrimary ? 1 : 0;
                             node.value =
-                                Value3.ToString(EmbeddedStrings.DecodeString(1765), CultureInfo.InvariantCulture);
+                                Value.ToString(EmbeddedStrings.DecodeString(1765), CultureInfo.InvariantCulture);
                             break;
                         case DataItemState.Deleted:
                             node.state = DataUpdateState.Remove;

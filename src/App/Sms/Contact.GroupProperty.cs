@@ -32,7 +32,7 @@ namespace App.Sms
                 int groupId)
             {
                 this.contact = contact;
-                Record.GroupId2 = groupId;
+                Record.GroupId = groupId;
             }
 
             internal GroupProperty(Contact contact,
@@ -71,8 +71,8 @@ namespace App.Sms
 
             public int GroupId
             {
-                get { return Record.GroupId2; }
-                set { Record.GroupId2 = value; }
+                get { return Record.GroupId; }
+                set { Record.GroupId = value; }
             }
 
             /// <summary>
@@ -100,7 +100,7 @@ namespace App.Sms
             public class GroupRecord : DataRecord
             {
                 public Int32 RecordId;
-                public Int32 GroupId2;
+                public Int32 GroupId;
 
                 public GroupRecord()
                 {
@@ -112,7 +112,7 @@ namespace App.Sms
                 public void LoadFrom(GroupItem item)
                 {
                     RecordId = item.id;
-                    GroupId2 = item.groupid;
+                    GroupId = item.groupid;
                 }
 
                 /// <summary>
@@ -132,7 +132,7 @@ namespace App.Sms
                                 node.state = DataUpdateState.Add;
                             }
                             node.id = RecordId;
-                            node.groupid = GroupId2;
+                            node.groupid = GroupId;
                             break;
                         case DataItemState.Deleted:
                             node.state = DataUpdateState.Remove;

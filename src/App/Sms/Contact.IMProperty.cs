@@ -31,13 +31,13 @@ namespace App.Sms
             public IMProperty(NamelessItem item)
             {
                 Record.RecordId = item.id;
-                Record.Value2 = item.value;
+                Record.Value = item.value;
             }
 
             public IMProperty(string name, string value)
             {
-                Record.Name3 = name;
-                Record.Value2 = value;
+                Record.Name = name;
+                Record.Value = value;
             }
 
             #endregion
@@ -67,26 +67,26 @@ namespace App.Sms
 
             public string Name
             {
-                get { return Record.Name3; }
-                set { Record.Name3 = value; }
+                get { return Record.Name; }
+                set { Record.Name = value; }
             }
 
             public string ServiceProvider
             {
-                get { return Record.ServiceProvider2; }
-                set { Record.ServiceProvider2 = value; }
+                get { return Record.ServiceProvider; }
+                set { Record.ServiceProvider = value; }
             }
 
             public string Value
             {
-                get { return Record.Value2; }
-                set { Record.Value2 = value; }
+                get { return Record.Value; }
+                set { Record.Value = value; }
             }
 
             public int Primary
             {
-                get { return Record.Primary2; }
-                set { Record.Primary2 = value; }
+                get { return Record.Primary; }
+                set { Record.Primary = value; }
             }
 
             #endregion
@@ -96,10 +96,10 @@ namespace App.Sms
             public class IMRecord : DataRecord
             {
                 public Int32 RecordId;
-                public string Name3;
-                public string ServiceProvider2;
-                public string Value2;
-                public Int32 Primary2;
+                public string Name;
+                public string ServiceProvider;
+                public string Value;
+                public Int32 Primary;
 
                 public IMRecord()
                 {
@@ -115,10 +115,10 @@ namespace App.Sms
                 public void LoadFrom(TextItem item)
                 {
                     RecordId = item.id;
-                    Name3 = item.name;
-                    ServiceProvider2 = item.name;
-                    Value2 = item.value;
-                    Primary2 = item.primary;
+                    Name = item.name;
+                    ServiceProvider = item.name;
+                    Value = item.value;
+                    Primary = item.primary;
                 }
 
                 /// <summary>
@@ -137,15 +137,15 @@ namespace App.Sms
                             {
                                 node.state = DataUpdateState.Add;
                             }
-                            node.name = Name3;
+                            node.name = Name;
                             // If there is no label, the service provider is sent in its place,
                             // since the node has only one name field.
                             if (string.IsNullOrEmpty(node.name))
                             {
-                                node.name = ServiceProvider2;
+                                node.name = ServiceProvider;
                             }
-                            node.value = Value2;
-                            node.primary = Primary2;
+                            node.value = Value;
+                            node.primary = Primary;
                             break;
                         case DataItemState.Deleted:
                             node.state = DataUpdateState.Remove;
@@ -171,7 +171,7 @@ namespace App.Sms
                             {
                                 node.state = DataUpdateState.Add;
                             }
-                            node.value = Value2;
+                            node.value = Value;
                             break;
                         case DataItemState.Deleted:
                             node.state = DataUpdateState.Remove;

@@ -26,9 +26,9 @@ namespace App.Sms
             public OrganizationProperty(string name, string company,
                 string title)
             {
-                Record.Name6 = name;
-                Record.Company2 = company;
-                Record.Title3 = title;
+                Record.Name = name;
+                Record.Company = company;
+                Record.Title = title;
             }
 
             public OrganizationProperty(OrganizationItem item)
@@ -64,50 +64,50 @@ namespace App.Sms
 
             public string Name
             {
-                get { return Record.Name6; }
-                set { Record.Name6 = value; }
+                get { return Record.Name; }
+                set { Record.Name = value; }
             }
 
             public string Department
             {
-                get { return Record.Department2; }
-                set { Record.Department2 = value; }
+                get { return Record.Department; }
+                set { Record.Department = value; }
             }
 
             public string Company
             {
-                get { return Record.Company2; }
-                set { Record.Company2 = value; }
+                get { return Record.Company; }
+                set { Record.Company = value; }
             }
 
             public string Job
             {
-                get { return Record.Job2; }
-                set { Record.Job2 = value; }
+                get { return Record.Job; }
+                set { Record.Job = value; }
             }
 
             public string Title
             {
-                get { return Record.Title3; }
-                set { Record.Title3 = value; }
+                get { return Record.Title; }
+                set { Record.Title = value; }
             }
 
             public string Symbol
             {
-                get { return Record.Symbol2; }
-                set { Record.Symbol2 = value; }
+                get { return Record.Symbol; }
+                set { Record.Symbol = value; }
             }
 
             public string CompanyPronunciation
             {
-                get { return Record.CompanyPronunciation2; }
-                set { Record.CompanyPronunciation2 = value; }
+                get { return Record.CompanyPronunciation; }
+                set { Record.CompanyPronunciation = value; }
             }
 
             public string OfficeLocation
             {
-                get { return Record.OfficeLocation2; }
-                set { Record.OfficeLocation2 = value; }
+                get { return Record.OfficeLocation; }
+                set { Record.OfficeLocation = value; }
             }
 
             #endregion
@@ -117,14 +117,14 @@ namespace App.Sms
             public class OrganizationRecord : DataRecord
             {
                 public Int32 RecordId;
-                public string Name6;
-                public string Company2;
-                public string Department2;
-                public string Job2;
-                public string Title3;
-                public string Symbol2;
-                public string CompanyPronunciation2;
-                public string OfficeLocation2;
+                public string Name;
+                public string Company;
+                public string Department;
+                public string Job;
+                public string Title;
+                public string Symbol;
+                public string CompanyPronunciation;
+                public string OfficeLocation;
 
                 public OrganizationRecord()
                 {
@@ -140,14 +140,14 @@ namespace App.Sms
                 public void LoadFrom(OrganizationItem item)
                 {
                     RecordId = item.id;
-                    Name6 = item.name;
-                    Company2 = item.company;
-                    Department2 = item.department;
-                    Job2 = item.jobdescription;
-                    Title3 = item.title;
-                    Symbol2 = item.symbol;
-                    CompanyPronunciation2 = item.phoneticname;
-                    OfficeLocation2 = item.officelocation;
+                    Name = item.name;
+                    Company = item.company;
+                    Department = item.department;
+                    Job = item.jobdescription;
+                    Title = item.title;
+                    Symbol = item.symbol;
+                    CompanyPronunciation = item.phoneticname;
+                    OfficeLocation = item.officelocation;
                 }
 
                 /// <summary>
@@ -166,14 +166,14 @@ namespace App.Sms
                             {
                                 node.state = DataUpdateState.Add;
                             }
-                            node.name = Name6;
-                            node.company = Company2;
-                            node.department = Department2;
-                            node.jobdescription = Job2;
-                            node.title = Title3;
-                            node.symbol = Symbol2;
-                            node.phoneticname = CompanyPronunciation2;
-                            node.officelocation = OfficeLocation2;
+                            node.name = Name;
+                            node.company = Company;
+                            node.department = Department;
+                            node.jobdescription = Job;
+                            node.title = Title;
+                            node.symbol = Symbol;
+                            node.phoneticname = CompanyPronunciation;
+                            node.officelocation = OfficeLocation;
                             break;
                         case DataItemState.Deleted:
                             node.state = DataUpdateState.Remove;

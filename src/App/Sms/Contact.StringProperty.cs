@@ -24,7 +24,7 @@ namespace App.Sms
 
             public StringProperty(string value)
             {
-                Record.Value5 = value;
+                Record.Value = value;
             }
 
             public StringProperty(NamelessItem item)
@@ -59,8 +59,8 @@ namespace App.Sms
 
             public string Value
             {
-                get { return Record.Value5; }
-                set { Record.Value5 = value; }
+                get { return Record.Value; }
+                set { Record.Value = value; }
             }
 
             #endregion
@@ -70,7 +70,7 @@ namespace App.Sms
             public class StringRecord : DataRecord
             {
                 public Int32 RecordId;
-                public string Value5;
+                public string Value;
 
                 public StringRecord()
                 {
@@ -82,7 +82,7 @@ namespace App.Sms
                 public void LoadFrom(NamelessItem item)
                 {
                     RecordId = item.id;
-                    Value5 = item.value;
+                    Value = item.value;
                 }
 
                 /// <summary>
@@ -98,10 +98,10 @@ namespace App.Sms
                     {
                         case DataItemState.Added:
                             node.state = DataUpdateState.Add;
-                            node.value = Value5;
+                            node.value = Value;
                             break;
                         case DataItemState.Modified:
-                            node.value = Value5;
+                            node.value = Value;
                             break;
                         case DataItemState.Deleted:
                             node.state = DataUpdateState.Remove;

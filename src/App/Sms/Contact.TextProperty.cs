@@ -34,13 +34,13 @@ namespace App.Sms
             public TextProperty(NamelessItem item)
             {
                 Record.RecordId = item.id;
-                Record.Value4 = item.value;
+                Record.Value = item.value;
             }
 
             public TextProperty(string name, string value)
             {
-                Record.Name7 = name;
-                Record.Value4 = value;
+                Record.Name = name;
+                Record.Value = value;
             }
 
             #endregion
@@ -70,20 +70,20 @@ namespace App.Sms
 
             public string Name
             {
-                get { return Record.Name7; }
-                set { Record.Name7 = value; }
+                get { return Record.Name; }
+                set { Record.Name = value; }
             }
 
             public string Value
             {
-                get { return Record.Value4; }
-                set { Record.Value4 = value; }
+                get { return Record.Value; }
+                set { Record.Value = value; }
             }
 
             public int Primary
             {
-                get { return Record.Primary3; }
-                set { Record.Primary3 = value; }
+                get { return Record.Primary; }
+                set { Record.Primary = value; }
             }
 
             #endregion
@@ -93,9 +93,9 @@ namespace App.Sms
             public class TextRecord : DataRecord
             {
                 public Int32 RecordId;
-                public string Name7;
-                public string Value4;
-                public Int32 Primary3;
+                public string Name;
+                public string Value;
+                public Int32 Primary;
 
                 public TextRecord()
                 {
@@ -107,9 +107,9 @@ namespace App.Sms
                 public void LoadFrom(TextItem item)
                 {
                     RecordId = item.id;
-                    Name7 = item.name;
-                    Value4 = item.value;
-                    Primary3 = item.primary;
+                    Name = item.name;
+                    Value = item.value;
+                    Primary = item.primary;
                 }
 
                 /// <summary>
@@ -128,9 +128,9 @@ namespace App.Sms
                             {
                                 node.state = DataUpdateState.Add;
                             }
-                            node.name = Name7;
-                            node.value = Value4;
-                            node.primary = Primary3;
+                            node.name = Name;
+                            node.value = Value;
+                            node.primary = Primary;
                             break;
                         case DataItemState.Deleted:
                             node.state = DataUpdateState.Remove;
@@ -157,7 +157,7 @@ namespace App.Sms
                             {
                                 node.state = DataUpdateState.Add;
                             }
-                            node.value = Value4;
+                            node.value = Value;
                             break;
                         case DataItemState.Deleted:
                             node.state = DataUpdateState.Remove;

@@ -386,7 +386,7 @@ namespace App.Sms
                                 {
                                     node.icon = null;
                                 }
-                                Record.Picture2 = node.icon;
+                                Record.Picture = node.icon;
                             }
                             RemapIds(node.groups, groups);
                             RemapIds(node.numbers, phoneNumbers);
@@ -654,14 +654,14 @@ namespace App.Sms
 
         public string AccountName
         {
-            get { return Record.AccountName3; }
-            set { Record.AccountName3 = value; }
+            get { return Record.AccountName; }
+            set { Record.AccountName = value; }
         }
 
         public string AccountType
         {
-            get { return Record.AccountType3; }
-            set { Record.AccountType3 = value; }
+            get { return Record.AccountType; }
+            set { Record.AccountType = value; }
         }
 
         public int NameId
@@ -696,38 +696,38 @@ namespace App.Sms
 
         public string FormalName
         {
-            get { return Record.FormalName2; }
-            set { Record.FormalName2 = value; }
+            get { return Record.FormalName; }
+            set { Record.FormalName = value; }
         }
 
         public string Picture
         {
-            get { return Record.Picture2; }
-            set { Record.Picture2 = value; }
+            get { return Record.Picture; }
+            set { Record.Picture = value; }
         }
 
         public byte[] PictureData
         {
-            get { return Record.PictureData2; }
-            set { Record.PictureData2 = value; }
+            get { return Record.PictureData; }
+            set { Record.PictureData = value; }
         }
 
         public string RingTone
         {
-            get { return Record.RingTone2; }
-            set { Record.RingTone2 = value; }
+            get { return Record.RingTone; }
+            set { Record.RingTone = value; }
         }
 
         public DateTime CreateTime
         {
-            get { return Record.CreateTime2; }
-            set { Record.CreateTime2 = value; }
+            get { return Record.CreateTime; }
+            set { Record.CreateTime = value; }
         }
 
         public DateTime ModifiedTime
         {
-            get { return Record.ModifiedTime4; }
-            set { Record.ModifiedTime4 = value; }
+            get { return Record.ModifiedTime; }
+            set { Record.ModifiedTime = value; }
         }
 
         public string Prefix
@@ -744,20 +744,20 @@ namespace App.Sms
 
         public string GivenPronunciation
         {
-            get { return Record.GivenPronunciation2; }
-            set { Record.GivenPronunciation2 = value; }
+            get { return Record.GivenPronunciation; }
+            set { Record.GivenPronunciation = value; }
         }
 
         public string FamilyPronunciation
         {
-            get { return Record.FamilyPronunciation2; }
-            set { Record.FamilyPronunciation2 = value; }
+            get { return Record.FamilyPronunciation; }
+            set { Record.FamilyPronunciation = value; }
         }
 
         public string MiddlePronunciation
         {
-            get { return Record.MiddlePronunciation2; }
-            set { Record.MiddlePronunciation2 = value; }
+            get { return Record.MiddlePronunciation; }
+            set { Record.MiddlePronunciation = value; }
         }
 
         public bool Favorited
@@ -836,20 +836,20 @@ namespace App.Sms
             public Int32 NameId;
             public Int32 ContactId;
             public Int32 Version;
-            public String AccountName3;
-            public String AccountType3;
-            public String FullName2;
+            public String AccountName;
+            public String AccountType;
+            public String FullName;
             public ContactName NameParts;
             public Boolean IsDirty;
-            public String FormalName2;
-            public String Picture2;
-            public Byte[] PictureData2;
-            public String RingTone2;
-            public DateTime CreateTime2;
-            public DateTime ModifiedTime4;
-            public String GivenPronunciation2;
-            public String FamilyPronunciation2;
-            public String MiddlePronunciation2;
+            public String FormalName;
+            public String Picture;
+            public Byte[] PictureData;
+            public String RingTone;
+            public DateTime CreateTime;
+            public DateTime ModifiedTime;
+            public String GivenPronunciation;
+            public String FamilyPronunciation;
+            public String MiddlePronunciation;
             public Boolean IsFavorited;
 
             public ContactRecord()
@@ -867,30 +867,30 @@ namespace App.Sms
                 SourceId = item.sourceid;
                 NameId = item.nameid;
                 ContactId = item.contactid;
-                AccountName3 = item.accountname;
-                AccountType3 = item.accounttype;
+                AccountName = item.accountname;
+                AccountType = item.accounttype;
                 Version = item.version;
                 // The node's name is stored both as the full name in the name parts and in
-                // FullName2.
+                // FullName.
                 NameParts.FullInternal = item.name;
                 NameParts.First = item.givenname;
                 NameParts.Middle = item.middlename;
                 NameParts.Last = item.familyname;
-                FullName2 = item.name;
+                FullName = item.name;
                 NameParts.Prefix = item.prefix;
                 NameParts.Suffix = item.suffix;
-                GivenPronunciation2 = item.phoneticgiven;
-                MiddlePronunciation2 = item.phoneticmiddle;
-                FamilyPronunciation2 = item.phoneticfamily;
-                RingTone2 = item.ringtone;
-                Picture2 = item.icon;
+                GivenPronunciation = item.phoneticgiven;
+                MiddlePronunciation = item.phoneticmiddle;
+                FamilyPronunciation = item.phoneticfamily;
+                RingTone = item.ringtone;
+                Picture = item.icon;
                 // Picture bytes that are not valid Base64 are traced and dropped, leaving
-                // PictureData2 null, so loading still succeeds.
+                // PictureData null, so loading still succeeds.
                 if (item.icondata != null)
                 {
                     try
                     {
-                        PictureData2 = Convert.FromBase64String(item.icondata);
+                        PictureData = Convert.FromBase64String(item.icondata);
                     }
                     catch (Exception ex)
                     {
@@ -923,29 +923,29 @@ namespace App.Sms
                         node.sourceid = SourceId;
                         node.nameid = NameId;
                         node.contactid = ContactId;
-                        node.accountname = AccountName3;
-                        node.accounttype = AccountType3;
+                        node.accountname = AccountName;
+                        node.accounttype = AccountType;
                         node.version = Version;
-                        // node.name is set twice. FullName2 is assigned later and overwrites the
+                        // node.name is set twice. FullName is assigned later and overwrites the
                         // value from the name parts.
                         node.name = NameParts.FullInternal;
                         node.givenname = NameParts.First;
                         node.middlename = NameParts.Middle;
                         node.familyname = NameParts.Last;
-                        node.name = FullName2;
+                        node.name = FullName;
                         node.prefix = NameParts.Prefix;
                         node.suffix = NameParts.Suffix;
-                        node.phoneticgiven = GivenPronunciation2;
-                        node.phoneticmiddle = MiddlePronunciation2;
-                        node.phoneticfamily = FamilyPronunciation2;
-                        node.ringtone = RingTone2;
-                        node.icon = Picture2;
-                        if (PictureData2 != null)
+                        node.phoneticgiven = GivenPronunciation;
+                        node.phoneticmiddle = MiddlePronunciation;
+                        node.phoneticfamily = FamilyPronunciation;
+                        node.ringtone = RingTone;
+                        node.icon = Picture;
+                        if (PictureData != null)
                         {
                             try
                             {
                                 node.icondata = Convert.ToBase64String(
-                                    PictureData2);
+                                    PictureData);
                             }
                             catch (Exception ex)
                             {

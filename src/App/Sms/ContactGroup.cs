@@ -25,7 +25,7 @@ namespace App.Sms {
 		
 		internal ContactGroup(ContactManager2 manager, string name) : this(manager)
 		{
-			Record.Name2 = name;
+			Record.Name = name;
 		}
 		
 		internal ContactGroup(ContactManager2 manager, ContactGroupNode node) : this(manager)
@@ -64,36 +64,36 @@ namespace App.Sms {
 		#region Ported from DataItem
 		public int Id
 		{
-			get { return Record.Id3; }
-			set { Record.Id3 = value; }
+			get { return Record.Id; }
+			set { Record.Id = value; }
 		}
 		
 
 		public string Name
 		{
-			get { return Record.Name2; }
-			set { Record.Name2 = value; }
+			get { return Record.Name; }
+			set { Record.Name = value; }
 		}
 		
 
 		public string Note
 		{
-			get { return Record.Note2; }
-			set { Record.Note2 = value; }
+			get { return Record.Note; }
+			set { Record.Note = value; }
 		}
 		
 		
 		public string AccountName
 		{
-			get { return Record.AccountName2; }
-			set { Record.AccountName2 = value; }
+			get { return Record.AccountName; }
+			set { Record.AccountName = value; }
 		}
 		
 
 		public string AccountType
 		{
-			get { return Record.AccountType2; }
-			set { Record.AccountType2 = value; }
+			get { return Record.AccountType; }
+			set { Record.AccountType = value; }
 		}
 		
         public int MemberCount
@@ -191,12 +191,12 @@ namespace App.Sms {
 
 		public class ContactGroupRecord : DataRecord
 		{
-			public int Id3;
+			public int Id;
 			public string SystemId;
-			public string Name2;
-			public string Note2;
-			public string AccountName2;
-			public string AccountType2;
+			public string Name;
+			public string Note;
+			public string AccountName;
+			public string AccountType;
 			public string SourceId;
 			public int Version;
 			public bool Dirty;
@@ -206,17 +206,17 @@ namespace App.Sms {
 				// Seeded from a new Guid so records made in quick succession do not get the same
 				// starting id.
 				var random = new Random(Guid.NewGuid().GetHashCode());
-				Id3 = random.Next();
+				Id = random.Next();
 			}
 
 			public void CopyFrom(ContactGroupNode node)
 			{
-				Id3 = node.id;
+				Id = node.id;
 				SystemId = node.systemid;
-				Name2 = node.name;
-				Note2 = node.note;
-				AccountName2 = node.accountname;
-				AccountType2 = node.accounttype;
+				Name = node.name;
+				Note = node.note;
+				AccountName = node.accountname;
+				AccountType = node.accounttype;
 				SourceId = node.sourceid;
 				Version = node.version;
 				// The node carries dirty as an integer; any nonzero value counts as true.
@@ -226,14 +226,14 @@ namespace App.Sms {
 			public ContactGroupNode ToPacketNode(DataItemState state)
 			{
 				var node = new ContactGroupNode();
-				node.id = Id3;
+				node.id = Id;
 				if (state == DataItemState.Added || state == DataItemState.Modified)
 				{
 					node.systemid = SystemId;
-					node.name = Name2;
-					node.note = Note2;
-					node.accountname = AccountName2;
-					node.accounttype = AccountType2;
+					node.name = Name;
+					node.note = Note;
+					node.accountname = AccountName;
+					node.accounttype = AccountType;
 					node.sourceid = SourceId;
 					node.version = Version;
 					node.dirty = Dirty ? 1 : 0;

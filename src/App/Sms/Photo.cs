@@ -49,14 +49,14 @@ namespace App.Sms
             }
             if (!String.IsNullOrEmpty(node.path))
             {
-                Record.Path5 = node.path;
-                // The leading dot is trimmed, so "a/b.jpg" gives "jpg"; FileName5 is not refreshed
+                Record.Path = node.path;
+                // The leading dot is trimmed, so "a/b.jpg" gives "jpg"; FileName is not refreshed
                 // here and keeps its previous value.
-                Record.Extension5 = System.IO.Path.GetExtension(node.path).TrimStart('.');
+                Record.Extension = System.IO.Path.GetExtension(node.path).TrimStart('.');
             }
-            Record.Size5 = node.size;
-            Record.AddedTime5 = DataConverter.FromUnixMilliseconds(node.addtime);
-            Record.ModifiedTime5 = DataConverter.FromUnixMilliseconds(node.lastmodified);
+            Record.Size = node.size;
+            Record.AddedTime = DataConverter.FromUnixMilliseconds(node.addtime);
+            Record.ModifiedTime = DataConverter.FromUnixMilliseconds(node.lastmodified);
         }
 
 
@@ -143,7 +143,7 @@ namespace App.Sms
 
         /// <summary>
         /// After a successful rename, the local path is rebuilt from the new name and the old
-        /// extension. For example, Path5 "/dcim/a.jpg" with Name "b" becomes "/dcim/b.jpg". The
+        /// extension. For example, Path "/dcim/a.jpg" with Name "b" becomes "/dcim/b.jpg". The
         /// path is changed inside an edit and then accepted, so the item is not marked modified
         /// again.
         /// </summary>
@@ -151,12 +151,12 @@ namespace App.Sms
         {
             if (e.State == IQResponseType.response)
             {
-                string ext = System.IO.Path.GetExtension(Record.Path5);
-                string newpath = DataConverter.CombinePaths(DataConverter.GetParentPath(Record.Path5), System.IO.Path.ChangeExtension(Record.Name, ext));
-                if (newpath != Record.Path5)
+                string ext = System.IO.Path.GetExtension(Record.Path);
+                string newpath = DataConverter.CombinePaths(DataConverter.GetParentPath(Record.Path), System.IO.Path.ChangeExtension(Record.Name, ext));
+                if (newpath != Record.Path)
                 {
                     BeginEdit();
-                    Record.Path5 = newpath;
+                    Record.Path = newpath;
                     EndEdit();
                     AcceptChanges();
                 }
@@ -171,7 +171,7 @@ namespace App.Sms
         /// </summary>
         public IAsyncTask Put(IStreamSource source, SyncCompletedHandler completed, object userState)
         {
-            Record.Size5 = ((IFileInfoLength)source).Length;
+            Record.Size = ((IFileInfoLength)source).Length;
             attributes |= MediaAttributes.NotExist;
             return folder.Manager.Device.FileManager.PutFile(Path, source, (SyncCompletedHandler)Delegate.Combine(new SyncCompletedHandler(OnPutCompleted), completed), userState);
         }
@@ -272,7 +272,7 @@ namespace App.Sms
         /// </summary>
         public string Extension
         {
-            get { return Record.Extension5; }
+            get { return Record.Extension; }
         }
 
         /// <summary>
@@ -280,7 +280,7 @@ namespace App.Sms
         /// </summary>
         public string FileName
         {
-            get { return Record.FileName5; }
+            get { return Record.FileName; }
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace App.Sms
         /// </summary>
         public string Path
         {
-            get { return Record.Path5; }
+            get { return Record.Path; }
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace App.Sms
         /// </summary>
         public long Size
         {
-            get { return Record.Size5; }
+            get { return Record.Size; }
         }
 
 
@@ -305,7 +305,7 @@ namespace App.Sms
         /// </summary>
         public DateTime AddedTime
         {
-            get { return Record.AddedTime5; }
+            get { return Record.AddedTime; }
         }
 
         /// <summary>
@@ -313,14 +313,14 @@ namespace App.Sms
         /// </summary>
         public DateTime ModifiedTime
         {
-            get { return Record.ModifiedTime5; }
-            set { Record.ModifiedTime5 = value; }
+            get { return Record.ModifiedTime; }
+            set { Record.ModifiedTime = value; }
         }
 
         public DateTime CreateTime
         {
-            get { return Record.AddedTime5; }
-            set { Record.AddedTime5 = value; }
+            get { return Record.AddedTime; }
+            set { Record.AddedTime = value; }
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace App.Sms
         /// </summary>
         public PhotoOrientation Orientation
         {
-            get { return Record.Orientation2; }
+            get { return Record.Orientation; }
         }
 
         /// <summary>
@@ -336,7 +336,7 @@ namespace App.Sms
         /// </summary>
         public StoreMedium StoreMedium
         {
-            get { return Record.StoreMedium2; }
+            get { return Record.StoreMedium; }
         }
 
 
@@ -345,7 +345,7 @@ namespace App.Sms
         /// </summary>
         public MediaType MediaType
         {
-            get { return Record.MediaType3; }
+            get { return Record.MediaType; }
         }
 
         /// <summary>
@@ -353,7 +353,7 @@ namespace App.Sms
         /// </summary>
         public string MimeType
         {
-            get { return Record.MimeType4; }
+            get { return Record.MimeType; }
         }
 
         /// <summary>
@@ -391,41 +391,41 @@ namespace App.Sms
 
         public double Latitude
         {
-            get { return Record.Latitude2; }
-            set { Record.Latitude2 = value; }
+            get { return Record.Latitude; }
+            set { Record.Latitude = value; }
         }
 
         public double Longitude
         {
-            get { return Record.Longitude2; }
-            set { Record.Longitude2 = value; }
+            get { return Record.Longitude; }
+            set { Record.Longitude = value; }
         }
 
         public Size Resolution
         {
-            get { return Record.Resolution3; }
+            get { return Record.Resolution; }
         }
 
         public class PhotoRecord : DataRecord
         {
             public int Id;
             public string Name;
-            public string Extension5;
-            public string FileName5;
-            public string Path5;
+            public string Extension;
+            public string FileName;
+            public string Path;
 
-            public long Size5;
-            public DateTime AddedTime5;
-            public DateTime ModifiedTime5;
-            public PhotoOrientation Orientation2;
-            public string MimeType4;
+            public long Size;
+            public DateTime AddedTime;
+            public DateTime ModifiedTime;
+            public PhotoOrientation Orientation;
+            public string MimeType;
 
-            public double Longitude2;
-            public double Latitude2;
+            public double Longitude;
+            public double Latitude;
 
-            public Size Resolution3;
-            public StoreMedium StoreMedium2 = StoreMedium.Memory;
-            public MediaType MediaType3 = MediaType.Photo;
+            public Size Resolution;
+            public StoreMedium StoreMedium = StoreMedium.Memory;
+            public MediaType MediaType = MediaType.Photo;
 
             public PhotoRecord()
             {
@@ -436,12 +436,12 @@ namespace App.Sms
             {
                 this.Id = id;
                 this.Name = name;
-                this.Path5 = filePath;
-                this.MediaType3 = mediaType;
-                this.FileName5 = System.IO.Path.GetFileName(filePath);
-                this.Extension5 = System.IO.Path.GetExtension(filePath).TrimStart('.');
-                this.AddedTime5 = addedTime;
-                this.ModifiedTime5 = modifiedTime;
+                this.Path = filePath;
+                this.MediaType = mediaType;
+                this.FileName = System.IO.Path.GetFileName(filePath);
+                this.Extension = System.IO.Path.GetExtension(filePath).TrimStart('.');
+                this.AddedTime = addedTime;
+                this.ModifiedTime = modifiedTime;
             }
 
             public void LoadFromImageNode(ImageNode node)
@@ -452,14 +452,14 @@ namespace App.Sms
                 {
                     this.Id = node.id;
                     this.Name = node.name;
-                    this.Path5 = node.path;
-                    this.FileName5 = System.IO.Path.GetFileName(node.path);
-                    this.Extension5 = System.IO.Path.GetExtension(node.path).TrimStart('.');
-                    this.Size5 = node.size;
-                    this.Orientation2 = (PhotoOrientation)node.orientation;
-                    this.AddedTime5 = DataConverter.FromUnixTimestamp(node.addtime);
-                    this.ModifiedTime5 = DataConverter.FromUnixTimestamp(node.lastmodified);
-                    this.MimeType4 = node.mimetype;
+                    this.Path = node.path;
+                    this.FileName = System.IO.Path.GetFileName(node.path);
+                    this.Extension = System.IO.Path.GetExtension(node.path).TrimStart('.');
+                    this.Size = node.size;
+                    this.Orientation = (PhotoOrientation)node.orientation;
+                    this.AddedTime = DataConverter.FromUnixTimestamp(node.addtime);
+                    this.ModifiedTime = DataConverter.FromUnixTimestamp(node.lastmodified);
+                    this.MimeType = node.mimetype;
                 }
                 catch (Exception e)
                 {
@@ -478,12 +478,12 @@ namespace App.Sms
                 // Default is the only state that sends path, size and times.
                 if (state == DataItemState.Added)
                 {
-                    node.path = this.Path5;
-                    node.size = this.Size5;
-                    node.orientation = (ImageOrientation)this.Orientation2;
-                    node.addtime = DataConverter.ToUnixMilliseconds(this.AddedTime5);
-                    node.lastmodified = DataConverter.ToUnixMilliseconds(this.ModifiedTime5);
-                    node.mimetype = this.MimeType4;
+                    node.path = this.Path;
+                    node.size = this.Size;
+                    node.orientation = (ImageOrientation)this.Orientation;
+                    node.addtime = DataConverter.ToUnixMilliseconds(this.AddedTime);
+                    node.lastmodified = DataConverter.ToUnixMilliseconds(this.ModifiedTime);
+                    node.mimetype = this.MimeType;
                 }
                 if (state != DataItemState.Deleted)
                 {

@@ -31,8 +31,8 @@ namespace App.Sms
             : this(thread)
         {
             SmsRecord record = Record;
-            record.Number2 = number;
-            record.Body2 = body;
+            record.Number = number;
+            record.Body = body;
             record.SmsKind = type;
         }
 
@@ -211,7 +211,7 @@ namespace App.Sms
                     thread = Thread.Context.ThreadList.FindById(threadid);
                     if (thread == null)
                     {
-                        thread = Thread.Context.ThreadList.CreateThread(threadid, Record.Number2, sms.sms.contactid, sms.sms.name, Record.Body2, Record.Timestamp);
+                        thread = Thread.Context.ThreadList.CreateThread(threadid, Record.Number, sms.sms.contactid, sms.sms.name, Record.Body, Record.Timestamp);
                     }
                     // The message is removed from the old thread before it joins the new one. The
                     // FindById check keeps it from being listed twice.
@@ -348,20 +348,20 @@ namespace App.Sms
 
         public string Number
         {
-            get { return Record.Number2; }
-            set { Record.Number2 = value; }
+            get { return Record.Number; }
+            set { Record.Number = value; }
         }
 
         public string Subject
         {
-            get { return Record.Subject2; }
-            set { Record.Subject2 = value; }
+            get { return Record.Subject; }
+            set { Record.Subject = value; }
         }
 
         public string Body
         {
-            get { return Record.Body2; }
-            set { Record.Body2 = value; }
+            get { return Record.Body; }
+            set { Record.Body = value; }
         }
 
         public SmsType SmsType
@@ -442,9 +442,9 @@ namespace App.Sms
         {
             #region DataBaseMapping
             public int RecordId;
-            public string Subject2;
-            public string Body2;
-            public string Number2;
+            public string Subject;
+            public string Body;
+            public string Number;
             public SmsType SmsKind;
             public DateTime Timestamp;
             public SmsSendState StateCode;
@@ -461,10 +461,10 @@ namespace App.Sms
             public void LoadFromNode(SmsResponse.SmsNode node, SmsMessage item)
             {
                 RecordId = node.id;
-                Body2 = node.content;
+                Body = node.content;
                 // When a pdu is present, its subject wins over the plain subject field.
-                Subject2 = node.pdu == null ? node.subject : node.pdu.sub;
-                Number2 = node.number;
+                Subject = node.pdu == null ? node.subject : node.pdu.sub;
+                Number = node.number;
                 SmsKind = node.smstype;
                 // Plain messages carry time in milliseconds. The MMS branch below re-reads the
                 // same value as seconds.
@@ -526,11 +526,11 @@ namespace App.Sms
                         return node;
                 }
 
-                node.subject = Subject2;
+                node.subject = Subject;
                 // An empty body is replaced by a fixed string, so content is never sent null or
                 // empty.
-                node.content = string.IsNullOrEmpty(Body2) ? EmbeddedStrings.DecodeString(1648) : Body2;
-                node.number = Number2;
+                node.content = string.IsNullOrEmpty(Body) ? EmbeddedStrings.DecodeString(1648) : Body;
+                node.number = Number;
                 node.smstype = SmsType.Unknown;
                 node.time = DataConverter.ToUnixMilliseconds(Timestamp);
                 node.type = (PacketSmsSendState)StateCode;
@@ -539,13 +539,13 @@ namespace App.Sms
                 node.read = IsRead ? 1 : 0;
 
                 // An empty subject is sent as null, and only a real subject forces MMS.
-                node.subject = string.IsNullOrEmpty(Subject2) ? null : Subject2;
-                if (!string.IsNullOrEmpty(Subject2)
+                node.subject = string.IsNullOrEmpty(Subject) ? null : Subject;
+                if (!string.IsNullOrEmpty(Subject)
                     || item.mAttachments != null && item.mAttachments.Count > 0)
                 {
                     node.smstype = SmsType.MMS;
                     node.pdu = new SmsResponse.pdu();
-                    node.pdu.sub = Subject2;
+                    node.pdu.sub = Subject;
                     // MMS time goes out in seconds and plain SMS time in milliseconds, mirroring
                     // LoadFromNode.
                     node.time = DataConverter.ToUnixSeconds(Timestamp);
@@ -572,7 +572,7 @@ namespace App.Sms
                         part.ct = EmbeddedStrings.DecodeString(8000);
                         part.cl = EmbeddedStrings.DecodeString(7979);
                         part.cid = EmbeddedStrings.DecodeString(8021);
-                        part.text = Body2;
+                        part.text = Body;
                         parts.Add(part);
                     }
 

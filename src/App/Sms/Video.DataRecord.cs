@@ -17,24 +17,24 @@ namespace App.Sms
             public int Id;
             public string Name;
 
-            public string FileName4;
-            public string Extension4;
-            public string Path4;
-            public long Size4;
+            public string FileName;
+            public string Extension;
+            public string Path;
+            public long Size;
 
-            public DateTime AddedTime4;
-            public DateTime ModifiedTime3;
+            public DateTime AddedTime;
+            public DateTime ModifiedTime;
 
             //param
-            public double Duration2;
-            public Size Resolution2;
+            public double Duration;
+            public Size Resolution;
 
             public StoreMedium Storage;
             public MediaType Kind = MediaType.Video;
 
-            public MediaCategoryType Category2 = MediaCategoryType.Movie;
+            public MediaCategoryType Category = MediaCategoryType.Movie;
 
-            public string MimeType3;
+            public string MimeType;
 
             public VideoRecord() { }
             /// <summary>
@@ -47,11 +47,11 @@ namespace App.Sms
 				{
 					this.Id = node.id;
 					this.Name = node.name;
-					this.Path4 = node.path;
-					this.FileName4 = System.IO.Path.GetFileName(node.path);
-					this.Extension4 = System.IO.Path.GetExtension(node.path).TrimStart('.');
+					this.Path = node.path;
+					this.FileName = System.IO.Path.GetFileName(node.path);
+					this.Extension = System.IO.Path.GetExtension(node.path).TrimStart('.');
 
-					this.Size4 = node.size;     
+					this.Size = node.size;     
 
 					if (node.folder != null)
 					{
@@ -59,21 +59,21 @@ namespace App.Sms
 						// Normal.
 						if (node.folder.id == 3)
 						{
-							this.Category2 = MediaCategoryType.CameraVideo;
+							this.Category = MediaCategoryType.CameraVideo;
 						}
 					}
 
                     // Node duration is in milliseconds; it is stored as seconds.
-                    this.Duration2 = (double)node.duration / 1000.0;
-				    this.Resolution2 = DataConverter.ParseSize(node.resolution);
+                    this.Duration = (double)node.duration / 1000.0;
+				    this.Resolution = DataConverter.ParseSize(node.resolution);
 
                     // Every record built from a node is marked Removable, whatever the node says.
                     this.Storage = StoreMedium.SDCard;
 
-					this.AddedTime4 = DataConverter.FromUnixTimestamp(node.addtime);
-					this.ModifiedTime3 = DataConverter.FromUnixTimestamp(node.lastmodified);
+					this.AddedTime = DataConverter.FromUnixTimestamp(node.addtime);
+					this.ModifiedTime = DataConverter.FromUnixTimestamp(node.lastmodified);
 
-                    this.MimeType3 = node.mimetype;
+                    this.MimeType = node.mimetype;
 				}
 				catch (Exception ex)
 				{
@@ -87,16 +87,16 @@ namespace App.Sms
                 value.id = Id;
 				if (state == DataItemState.Added)
 				{
-                    value.path = this.Path4;
-					value.size = this.Size4;
+                    value.path = this.Path;
+					value.size = this.Size;
 
                     // Seconds are turned back into whole milliseconds, dropping fractions: 1.2345
                     // seconds sends 1234.
-                    value.duration = (long)(this.Duration2 * 1000.0);
-					value.resolution = DataConverter.FormatSize(this.Resolution2);
+                    value.duration = (long)(this.Duration * 1000.0);
+					value.resolution = DataConverter.FormatSize(this.Resolution);
 
-					value.addtime = DataConverter.ToUnixMilliseconds(this.AddedTime4);
-					value.lastmodified = DataConverter.ToUnixMilliseconds(this.ModifiedTime3);
+					value.addtime = DataConverter.ToUnixMilliseconds(this.AddedTime);
+					value.lastmodified = DataConverter.ToUnixMilliseconds(this.ModifiedTime);
 				}
 
                 if (state == DataItemState.Added || state == DataItemState.Modified)

@@ -35,12 +35,12 @@ namespace App.Sms
 
             this.Record.Name = title;
 
-            this.Record.Path4 = path;
-            this.Record.FileName4 = System.IO.Path.GetFileName(path);
-            this.Record.Extension4 = System.IO.Path.GetExtension(path).TrimStart('.');
+            this.Record.Path = path;
+            this.Record.FileName = System.IO.Path.GetFileName(path);
+            this.Record.Extension = System.IO.Path.GetExtension(path).TrimStart('.');
 
-            this.Record.AddedTime4 = addedTime;
-            this.Record.ModifiedTime3 = modifiedTime;
+            this.Record.AddedTime = addedTime;
+            this.Record.ModifiedTime = modifiedTime;
 
             this.mAttributes = MediaAttributes.CanDecode;
         }
@@ -61,18 +61,18 @@ namespace App.Sms
 
             if (string.IsNullOrEmpty(info.path) == false)
             {
-                this.Record.Path4 = info.path;
+                this.Record.Path = info.path;
 
-                this.Record.FileName4 = System.IO.Path.GetFileName(info.path);
-                this.Record.Extension4 = System.IO.Path.GetExtension(info.path).TrimStart('.');
+                this.Record.FileName = System.IO.Path.GetFileName(info.path);
+                this.Record.Extension = System.IO.Path.GetExtension(info.path).TrimStart('.');
             }
 
-            this.Record.Size4 = info.size;
-            this.Record.Duration2 = (double)info.duration / 1000.0;
-            this.Record.Resolution2 = DataConverter.ParseSize(info.resolution);
+            this.Record.Size = info.size;
+            this.Record.Duration = (double)info.duration / 1000.0;
+            this.Record.Resolution = DataConverter.ParseSize(info.resolution);
 
-            this.Record.AddedTime4 = DataConverter.FromUnixTimestamp(info.addtime);
-            this.Record.ModifiedTime3 = DataConverter.FromUnixTimestamp(info.lastmodified);
+            this.Record.AddedTime = DataConverter.FromUnixTimestamp(info.addtime);
+            this.Record.ModifiedTime = DataConverter.FromUnixTimestamp(info.lastmodified);
         }
 
         /// <summary>
@@ -186,15 +186,15 @@ namespace App.Sms
         {
 			if (e.State == IQResponseType.response)
 			{
-				string ext = System.IO.Path.GetExtension(this.Record.Path4);
+				string ext = System.IO.Path.GetExtension(this.Record.Path);
 
-                string newPath = DataConverter.CombinePaths(DataConverter.GetParentPath(this.Record.Path4), System.IO.Path.ChangeExtension(this.Record.Name, ext));
-				if (newPath != this.Record.Path4)
+                string newPath = DataConverter.CombinePaths(DataConverter.GetParentPath(this.Record.Path), System.IO.Path.ChangeExtension(this.Record.Name, ext));
+				if (newPath != this.Record.Path)
 				{
                     // The path change goes through BeginEdit and EndEdit and is then accepted, so
                     // it is not left as a pending edit.
                     this.BeginEdit();
-					this.Record.Path4 = newPath;
+					this.Record.Path = newPath;
                     this.EndEdit();
 
 					this.AcceptChanges();
@@ -210,7 +210,7 @@ namespace App.Sms
 		{
 			mAttributes |= MediaAttributes.CanGetThumbnail;		
 
-            this.Record.Size4 = source.Length;
+            this.Record.Size = source.Length;
 
 			SyncCompletedHandler fileCompleted = completed;
 			fileCompleted = new SyncCompletedHandler(OnPutFileCompleted) + fileCompleted;
@@ -298,49 +298,49 @@ namespace App.Sms
 
         public string FileName
         {
-            get { return this.Record.FileName4; }
+            get { return this.Record.FileName; }
         }
 
         public string Extension
         {
-            get { return this.Record.Extension4; }
+            get { return this.Record.Extension; }
         }
 
         public string Path
         {
-            get { return this.Record.Path4; }
+            get { return this.Record.Path; }
         }
 
         public long Size
         {
-            get { return this.Record.Size4; }
+            get { return this.Record.Size; }
         }
 
         public DateTime AddedTime
         {
-            get { return this.Record.AddedTime4; }
+            get { return this.Record.AddedTime; }
         }
 
         public DateTime ModifiedTime
         {
-            get { return this.Record.ModifiedTime3; }
-            set { this.Record.ModifiedTime3 = value; }
+            get { return this.Record.ModifiedTime; }
+            set { this.Record.ModifiedTime = value; }
         }
 
         public DateTime CreateTime
         {
-            get { return this.Record.AddedTime4; }
-            set { this.Record.AddedTime4 = value; }
+            get { return this.Record.AddedTime; }
+            set { this.Record.AddedTime = value; }
         }
 
         public double Duration
         {
-            get { return this.Record.Duration2; }
+            get { return this.Record.Duration; }
         }
 
         public System.Drawing.Size Resolution
         {
-            get { return this.Record.Resolution2; }
+            get { return this.Record.Resolution; }
         }
 
         public StoreMedium StoreMedium
@@ -360,12 +360,12 @@ namespace App.Sms
 
         public MediaCategoryType Category
         {
-            get { return this.Record.Category2; }
+            get { return this.Record.Category; }
         }
 
         public string MimeType
         {
-            get { return this.Record.MimeType3; }
+            get { return this.Record.MimeType; }
         }
 
         /// <summary>

@@ -40,11 +40,11 @@ namespace App.Sms
             {
                 string rootPath = parent.Device.StorageInfos.MemoryPath;
 
-                Record.Path2 = ZALRELIN.Common.PathUtils.UnixCombine(rootPath, path);
+                Record.Path = ZALRELIN.Common.PathUtils.UnixCombine(rootPath, path);
             }
             else
             {
-                Record.Path2 = path;
+                Record.Path = path;
             }
 
             Record.Name = System.IO.Path.GetFileName(path);
@@ -230,14 +230,14 @@ namespace App.Sms
                     Record.Name = value;
                     // Renaming rebuilds the path under the same parent. For example, "/a/b"
                     // renamed to "c" becomes "/a/c".
-                    Record.Path2 = DataConverter.GetParentPath(Record.Path2) + "/" + value;
+                    Record.Path = DataConverter.GetParentPath(Record.Path) + "/" + value;
                 }
             }
         }
 
         public string Path
         {
-            get { return Record.Path2; }
+            get { return Record.Path; }
         }
 
         public MediaFolderCategory Category
@@ -278,7 +278,7 @@ namespace App.Sms
         {
             public int Id;
             public string Name;
-            public string Path2;
+            public string Path;
 
             public VideoFolderRecord()
             {                
@@ -290,7 +290,7 @@ namespace App.Sms
                 // the caller passed in.
                 Id = node.id;
                 Name = node.name;                
-                Path2 = path;
+                Path = path;
             }
         }
     }
