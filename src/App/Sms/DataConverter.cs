@@ -7,8 +7,8 @@ using ZALRELIN.Common;
 namespace App.Sms
 {
     /// <summary>
-    /// Converts the agent's values: times since 1970 (the same conversions as 020's App.Media.TimeConverter,
-    /// which is not in the build yet: 0 stands for no time both ways, milliseconds read as local time, seconds
+    /// Converts the agent's values: times since 1970 (the same conversions as App.Media.TimeConverter:
+    /// 0 stands for no time both ways, milliseconds read as local time, seconds
     /// as UTC), paths on the phone ('/' between their parts), resolutions ("1280x720") and calendar durations
     /// (RFC 2445, as "P3600S").
     /// </summary>
