@@ -309,7 +309,7 @@ namespace App.Contacts
                 // same value never matches.
                 if (c.ItemId.Equals(id))
                 {
-                    return c as PlaylistItem2;
+                    return c;
                 }
             }
 

@@ -442,7 +442,7 @@ namespace App.DeviceLink
             // Inside the loop, each 30 second timeout without an arrival calls EnsureAppleService
             // again, this time allowing the offline fix. Despite its name, _isTimeout is true when
             // the device did arrive.
-            while (task.IsCancelled == false && (_isTimeout = task.WaitTaskDone(arriveWait, (int)timeout)) == false)
+            while (task.IsCancelled == false && (_isTimeout = task.WaitTaskDone(arriveWait, timeout)) == false)
             {
                 // check post status that false means post driver will complete noty
                 bool checkPostDriver = !task.IsCancelled
@@ -1020,7 +1020,7 @@ namespace App.DeviceLink
 
         public ZALRELIN.Device.USBDeviceBaseInfo UsbDeviceInfo
         {
-            get { return (ZALRELIN.Device.USBDeviceBaseInfo)DeviceInfo; }
+            get { return DeviceInfo; }
         }
         #endregion
     }

@@ -229,8 +229,8 @@ namespace App.Sms
 		public StatItem(StatisticsResponse.StatNode node)
 		{
 			_count = node.length;
-			// The node size is cast to long so a large size in bytes does not overflow.
-			_size = (long)node.size;
+			// The node size is already a long, so a large size in bytes does not overflow.
+			_size = node.size;
 			_sdsize = node.sdPathSize;
 			_sdextsize = node.sdextPathSize;
 			_dirtied = false;
