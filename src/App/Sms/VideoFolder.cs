@@ -17,7 +17,7 @@ namespace App.Sms
         /// </summary>
         internal const MediaAttributes HiddenAttribute = (MediaAttributes)8;
         internal const MediaAttributes DefaultAttributes = (MediaAttributes)135;
-        internal const MediaFolderCategory DefaultCategory = (MediaFolderCategory)0;
+        internal const MediaFolderCategory DefaultCategory = MediaFolderCategory.None;
         const MediaAttributes ReservedAttributes = (MediaAttributes)132;
         const MediaFolderCategory ReservedCategory = (MediaFolderCategory)2;
         const int ReservedFolderId = 3;
