@@ -160,12 +160,12 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         public const byte KB = 1;
         public const byte LB = 2;
         public const byte MB = 3;
-        public const short ac = 0;
-        public const short ad = 120;
-        public const short ae = 160;
-        public const short af = 240;
-        public const short ag = 320;
-        public const short ah = -1;
+        public const short DensityDefault = 0;
+        public const short DensityLow = 120;
+        public const short DensityMedium = 160;
+        public const short DensityHigh = 240;
+        public const short DensityXHigh = 320;
+        public const short DensityAny = -1;
         public const byte NB = 0;
         public const byte OB = 1;
         public const byte PB = 2;
@@ -299,22 +299,22 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
             // -1 gives "-anydpi" and 0 adds nothing. Values other than the four named ones are
             // printed raw, so 480 gives "-480dpi".
             short density = this.density;
-            if (density != ah)
+            if (density != DensityAny)
             {
                 switch (density)
                 {
-                    case ac:
+                    case DensityDefault:
                         break;
-                    case ad:
+                    case DensityLow:
                         builder.Append("-ldpi");
                         break;
-                    case ae:
+                    case DensityMedium:
                         builder.Append("-mdpi");
                         break;
-                    case af:
+                    case DensityHigh:
                         builder.Append("-hdpi");
                         break;
-                    case ag:
+                    case DensityXHigh:
                         builder.Append("-xhdpi");
                         break;
                     default:
@@ -425,7 +425,7 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
             {
                 return GC;
             }
-            if ((screenLayout & 63) != PC || density != ac)
+            if ((screenLayout & 63) != PC || density != DensityDefault)
             {
                 return FC;
             }
