@@ -9,10 +9,10 @@ namespace ZALRELIN.Device.Android.Common.Apk.res
         public AndrolibException()
         {
         }
-        public AndrolibException(string I) : base(I)
+        public AndrolibException(string message) : base(message)
         {
         }
-        public AndrolibException(string I, Exception Z) : base(I, Z)
+        public AndrolibException(string message, Exception innerException) : base(message, innerException)
         {
         }
     }

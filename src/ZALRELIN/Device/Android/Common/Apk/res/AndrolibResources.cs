@@ -14,12 +14,12 @@ namespace ZALRELIN.Device.Android.Common.Apk.res
         /// Any failure, including "no target package", is rethrown as AndrolibException
         /// "initialize error" with the cause kept.
         /// </summary>
-        public ResTable GetResTable(System.IO.Stream I)
+        public ResTable GetResTable(System.IO.Stream input)
         {
             ResTable table = new ResTable();
             try
             {
-                ResPackage package = this.LoadMainPackage(I, table);
+                ResPackage package = this.LoadMainPackage(input, table);
             }
             catch (Exception ex)
             {
@@ -32,9 +32,9 @@ namespace ZALRELIN.Device.Android.Common.Apk.res
         /// "android"; for example [android, com.example] gives com.example. Any other count throws
         /// AndrolibException.
         /// </summary>
-        public ResPackage LoadMainPackage(System.IO.Stream I, ResTable Z)
+        public ResPackage LoadMainPackage(System.IO.Stream input, ResTable table)
         {
-            ResPackage[] packages = ReadPackages(I, Z, keepBroken);
+            ResPackage[] packages = ReadPackages(input, table, keepBroken);
             ResPackage target = null;
             switch (packages.Length)
             {
@@ -52,7 +52,7 @@ namespace ZALRELIN.Device.Android.Common.Apk.res
             {
                 throw new AndrolibException("cannot find target package in resources.arsc. Change another taskflow");
             }
-            Z.addPackage(target, true);
+            table.addPackage(target, true);
             return target;
         }
         private ResPackage[] ReadPackages(System.IO.Stream input, ResTable table, bool keepBroken)

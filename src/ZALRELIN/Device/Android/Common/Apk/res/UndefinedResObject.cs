@@ -6,10 +6,10 @@ namespace ZALRELIN.Device.Android.Common.Apk.res
     /// </summary>
     public class UndefinedResObject : AndrolibException
     {
-        public UndefinedResObject(string I, Exception Z) : base(I, Z)
+        public UndefinedResObject(string message, Exception innerException) : base(message, innerException)
         {
         }
-        public UndefinedResObject(string I) : base(I)
+        public UndefinedResObject(string message) : base(message)
         {
         }
         public UndefinedResObject()

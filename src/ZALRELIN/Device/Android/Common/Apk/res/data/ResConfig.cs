@@ -7,9 +7,9 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
     public class ResConfig
     {
         private ResConfigFlags config;
-        public ResConfig(ResConfigFlags I)
+        public ResConfig(ResConfigFlags flags)
         {
-            config = I;
+            config = flags;
         }
         public ResConfigFlags getFlags()
         {

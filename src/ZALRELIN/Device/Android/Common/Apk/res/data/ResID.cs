@@ -7,15 +7,15 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         /// Splits a packed id using the arithmetic shift, which binds tighter than &amp;. Example:
         /// 0x7F020001 gives 127, 2, 1. Ids with the top bit set give a negative first part.
         /// </summary>
-        public ResID(int I) : this(I >> 24, I >> 16 & 0xFF, I & 0xFFFF, I)
+        public ResID(int id) : this(id >> 24, id >> 16 & 0xFF, id & 0xFFFF, id)
         {
         }
-        public ResID(int I, int Z, int AB, int BB)
+        public ResID(int package, int type, int entry, int id)
         {
-            this.package = I;
-            this.type = Z;
-            this.entry = AB;
-            this.id = BB;
+            this.package = package;
+            this.type = type;
+            this.entry = entry;
+            this.id = id;
         }
         public override string ToString()
         {

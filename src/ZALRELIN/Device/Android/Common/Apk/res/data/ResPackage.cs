@@ -14,22 +14,22 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         private int id;
         private string name;
         private ResValueFactory specs;
-        public ResPackage(ResTable I, int Z, string AB)
+        public ResPackage(ResTable resTable, int packageId, string packageName)
         {
-            table = I;
-            id = Z;
-            name = AB;
+            table = resTable;
+            id = packageId;
+            name = packageName;
         }
-        public bool hasResSpec(ResID I)
+        public bool hasResSpec(ResID resId)
         {
-            return entries.ContainsKey(I);
+            return entries.ContainsKey(resId);
         }
-        public ResResSpec getResSpec(ResID I)
+        public ResResSpec getResSpec(ResID resId)
         {
             ResResSpec entry;
-            if (entries.ContainsKey(I))
+            if (entries.ContainsKey(resId))
             {
-                entry = entries[I];
+                entry = entries[resId];
             }
             else
             {
@@ -41,26 +41,26 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         /// Returns one ResConfig per key. ResConfigFlags has no value equality, so only the same
         /// ResConfigFlags instance finds an existing ResConfig.
         /// </summary>
-        public ResConfig getOrCreateConfig(ResConfigFlags I)
+        public ResConfig getOrCreateConfig(ResConfigFlags flags)
         {
             ResConfig config;
-            if (configs.ContainsKey(I))
+            if (configs.ContainsKey(flags))
             {
-                config = configs[I];
+                config = configs[flags];
             }
             else
             {
-                config = new ResConfig(I);
-                configs.Add(I, config);
+                config = new ResConfig(flags);
+                configs.Add(flags, config);
             }
             return config;
         }
-        public ResType getType(string I)
+        public ResType getType(string typeName)
         {
-            ResType type = types[I];
+            ResType type = types[typeName];
             if (type == null)
             {
-                throw new UndefinedResObject("No such type: " + I);
+                throw new UndefinedResObject("No such type: " + typeName);
             }
             return type;
         }
@@ -82,29 +82,29 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         /// <summary>
         /// An entry whose full id is already present makes Add throw, and that is reported as AndrolibException.
         /// </summary>
-        public void addResSpec(ResResSpec I)
+        public void addResSpec(ResResSpec spec)
         {
             try
             {
-                entries.Add(I.getId(), I);
+                entries.Add(spec.getId(), spec);
             }
             catch (Exception)
             {
-                throw new AndrolibException("duplicate entry: " + I);
+                throw new AndrolibException("duplicate entry: " + spec);
             }
         }
         /// <summary>
         /// A second type with the same name is reported as AndrolibException.
         /// </summary>
-        public void addType(ResType I)
+        public void addType(ResType type)
         {
             try
             {
-                types.Add(I.Name, I);
+                types.Add(type.Name, type);
             }
             catch (Exception)
             {
-                throw new AndrolibException("duplicate type: " + I);
+                throw new AndrolibException("duplicate type: " + type);
             }
         }
         /// <summary>

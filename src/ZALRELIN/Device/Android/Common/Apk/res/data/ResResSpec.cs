@@ -12,12 +12,12 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         private string name;
         private ResPackage package;
         private ResType type;
-        public ResResSpec(ResID I, string Z, ResPackage AB, ResType BB)
+        public ResResSpec(ResID resId, string specName, ResPackage resPackage, ResType resType)
         {
-            id = I;
-            name = Z;
-            package = AB;
-            type = BB;
+            id = resId;
+            name = specName;
+            package = resPackage;
+            type = resType;
         }
         public Dictionary<ResConfigFlags, ResResource>.ValueCollection listResources()
         {
@@ -30,20 +30,20 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         /// <summary>
         /// Leaves out the package prefix when the given package is this entry's own.
         /// </summary>
-        public string getFullName(ResPackage I, bool Z)
+        public string getFullName(ResPackage relativeTo, bool excludeType)
         {
-            return this.getFullName(getPackage().Equals(I), Z);
+            return this.getFullName(getPackage().Equals(relativeTo), excludeType);
         }
         /// <summary>
         /// The first flag drops the package and the second drops the type. Example: com.example,
         /// drawable, icon with (false,false) gives "com.example:drawable/icon", and (true,true)
         /// gives "icon".
         /// </summary>
-        public string getFullName(bool I, bool Z)
+        public string getFullName(bool excludePackage, bool excludeType)
         {
             return string.Concat(
-                (!I ? (getPackage().Name + ":") : string.Empty),
-                (!Z ? (getType().Name + "/") : string.Empty),
+                (!excludePackage ? (getPackage().Name + ":") : string.Empty),
+                (!excludeType ? (getType().Name + "/") : string.Empty),
                 name);
         }
         public ResID getId()
@@ -65,25 +65,25 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         {
             return type;
         }
-        public void addResource(ResResource I)
+        public void addResource(ResResource resource)
         {
-            this.addResource(I, false);
+            this.addResource(resource, false);
         }
         /// <summary>
         /// With the second argument true, a duplicate config keeps the first value silently;
         /// otherwise it throws AndrolibException. Since keys compare by reference, only the same ResConfigFlags instance
         /// counts as a duplicate.
         /// </summary>
-        public void addResource(ResResource I, bool Z)
+        public void addResource(ResResource resource, bool ignoreDuplicates)
         {
-            ResConfigFlags config = I.getConfig().getFlags();
+            ResConfigFlags config = resource.getConfig().getFlags();
             try
             {
-                values.Add(config, I);
+                values.Add(config, resource);
             }
             catch (Exception)
             {
-                if (!Z)
+                if (!ignoreDuplicates)
                 {
                     throw new AndrolibException(string.Format("{0}: duplicate config for {1}", this, config));
                 }

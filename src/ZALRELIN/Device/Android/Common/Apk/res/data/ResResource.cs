@@ -9,11 +9,11 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         private ResConfig config;
         private ResResSpec entry;
         private ResValue value;
-        public ResResource(ResConfig I, ResResSpec Z, ResValue AB)
+        public ResResource(ResConfig resConfig, ResResSpec resSpec, ResValue resValue)
         {
-            config = I;
-            entry = Z;
-            value = AB;
+            config = resConfig;
+            entry = resSpec;
+            value = resValue;
         }
         public ResConfig getConfig()
         {
