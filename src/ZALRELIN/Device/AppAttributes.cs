@@ -33,7 +33,7 @@ namespace ZALRELIN.Device
         /// </summary>
         IsBoot = 1 << 5,
 
-        // The Android device (010) uses these.
+        // The Android device (App.Sms) uses these.
         CanUninstall = 1 << 6,
     }
 }

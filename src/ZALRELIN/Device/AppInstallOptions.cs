@@ -29,7 +29,7 @@ namespace ZALRELIN.Device
         /// </summary>
         ForceOverwrite =3,
 
-        // The Android device (010) uses these.
+        // The Android device (App.Sms) uses these.
         System = 4,
         Daemon = 8,
     }

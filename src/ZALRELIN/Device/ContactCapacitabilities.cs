@@ -44,7 +44,7 @@ namespace ZALRELIN.Device
 
         All = Groups | CustomLabels | MultiOrganizations | MultiNickNames | MultiNotes | MultiDates | IMLabels | IMProviders,
 
-        // The Android device (010) uses these.
+        // The Android device (App.Sms) uses these.
         MultiAccount = 1 << 8,
         CanReadNote = 1 << 9,
         CanReadPhoto = 1 << 10,

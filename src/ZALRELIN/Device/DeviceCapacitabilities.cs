@@ -133,7 +133,7 @@ namespace ZALRELIN.Device
         StorageInfos = 1 << 29,
         SyncAfterConvert = 1 << 30,
 
-        // The Android device (010) uses these.
+        // The Android device (App.Sms) uses these.
         HwCapability = 1 << 31,
     }
 }

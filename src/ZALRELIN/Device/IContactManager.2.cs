@@ -33,7 +33,7 @@ namespace ZALRELIN.Device
 
         All = 0xFFFF,
 
-        // The Android device (010) uses these.
+        // The Android device (App.Sms) uses these.
         Title = 0x200000,
         IdentificationName = 0x400000,
     }

@@ -56,7 +56,7 @@ namespace ZALRELIN.Device
         Commit,
         Rollback,
 
-        // The Android device (010) uses these.
+        // The Android device (App.Sms) uses these.
         Order,
         /// <summary>The list was emptied or reset.</summary>
         Clear,

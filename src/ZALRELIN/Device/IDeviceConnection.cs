@@ -298,7 +298,7 @@ namespace ZALRELIN.Device
         AndroidUsbForward,
         Plugin,
         MobileDriver,
-        /// <summary>The program's own backup archive, written to or read from (011).</summary>
+        /// <summary>The program's own backup archive, written to or read from (MobileSync).</summary>
         Backup,
         /// <summary>MainController's name for the backup archive as a destination.</summary>
         AndroidDebugMode = Backup,

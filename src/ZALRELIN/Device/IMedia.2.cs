@@ -26,7 +26,7 @@ namespace ZALRELIN.Device
         IsDeleteting = 1 << 5,
         IsMovingPlace = 1 << 6,
 
-        // The backup archive's folders and playlists (011) carry these.
+        // The backup archive's folders and playlists (MobileSync) carry these.
         Folder = 1 << 8,
         Local = 1 << 9,
         AMS = 1 << 10,
@@ -37,19 +37,19 @@ namespace ZALRELIN.Device
         ModifiedLocal = 1 << 15,
         ModifiedInternal = 1 << 16,
 
-        // The BB10 backup's folders and items (012) carry these.
+        // The BB10 backup's folders and items (DeviceSync) carry these.
         Move = 1 << 17,
         CreateNewFolder = 1 << 18,
         Dirty = 1 << 19,
         NoExtendedInfo = 1 << 20,
 
-        // The Windows Phone's photo folders (033) carry these.
+        // The Windows Phone's photo folders (ContactSync) carry these.
         Modified = 1 << 21,
         ReadOnly = 1 << 22,
         Computed = 1 << 23,
         Image = 1 << 24,
 
-        // The Android device (010) uses these.
+        // The Android device (App.Sms) uses these.
         Busy = 1L << 25,
         Thumbnail = 1L << 26,
         CanDecode = 1L << 27,
@@ -66,7 +66,7 @@ namespace ZALRELIN.Device
         RingTone = 1L << 38,
         Podcast = 1L << 39,
         Others = 1L << 40,
-        // The iPod's media items and folders (020) carry these.
+        // The iPod's media items and folders (App.Media) carry these.
         Hidden = 1L << 41,
         CanRead = 1L << 42,
         /// <summary>The item's thumbnail was changed and is not saved yet.</summary>

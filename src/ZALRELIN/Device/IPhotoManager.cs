@@ -19,7 +19,7 @@ namespace ZALRELIN.Device
         Create = 0x80,
         EditName = 0x100,
 
-        // The backup archive's managers (011) report these.
+        // The backup archive's managers (MobileSync) report these.
         Read = 0x200,
         Save = 0x400,
         SaveAs = 0x800,
@@ -44,7 +44,7 @@ namespace ZALRELIN.Device
         ToOtherDevice = 0x10000000,
         SaveToFile = 0x20000000,
 
-        // The BB10 backup's managers (012) report these.
+        // The BB10 backup's managers (DeviceSync) report these.
         List = 0x40000000L,
         Move = 0x80000000L,
         SupportFile = 0x100000000L,
@@ -55,7 +55,7 @@ namespace ZALRELIN.Device
         SupportLocalPath = 0x2000000000L,
         All = 0x3FFFFFFFFFL,
 
-        // The Android device (010) uses these.
+        // The Android device (App.Sms) uses these.
         Sync = 0x4000000000L,
         PrepareSave = 0x8000000000L,
         Transfer = 0x10000000000L,
@@ -67,7 +67,7 @@ namespace ZALRELIN.Device
         Video = 0x400000000000L,
         Photo = 0x800000000000L,
         Enable = 0x1000000000000L,
-        // The iPod's media managers (020) report these.
+        // The iPod's media managers (App.Media) report these.
         Category = 1L << 49,
         Include_MusicArtist = 1L << 50,
         Include_MusicAlbum = 1L << 51,
@@ -112,7 +112,7 @@ namespace ZALRELIN.Device
         Screenshot = 12,
         Screenshots = Screenshot,
 
-        // The Android device (010) uses these.
+        // The Android device (App.Sms) uses these.
         OtherPhoto = 13,
     }
 
@@ -120,7 +120,7 @@ namespace ZALRELIN.Device
 	{
 		Camera,
 		AllPhotos,
-		// A photo or a video of the Windows Phone's camera folders (033).
+		// A photo or a video of the Windows Phone's camera folders (ContactSync).
 		Photo,
 		Video,
 	};

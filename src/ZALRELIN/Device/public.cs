@@ -37,7 +37,7 @@ namespace ZALRELIN.Device
         /// </summary>
         AllAudio = 2945,
 
-        // The Android device (010) uses these.
+        // The Android device (App.Sms) uses these.
         App = 65536,
         /// <summary>Media of no other category.</summary>
         Other = 131072,

@@ -3,7 +3,7 @@ namespace ZALRELIN.Device.BlackBerry
     /// <summary>
     /// The results of a BB10 backup decrypt, handed to its task's ErrorCode. SUCCESS is 0; a
     /// refused sign-in's own codes (1 network, 3 account or password) are handed on unchanged, so
-    /// no member takes them, and the two that 013's BBDecryptErrorCode compares keep its numbers.
+    /// no member takes them, and the two that BBDecryptErrorCode compares keep its numbers.
     /// </summary>
     public enum BatchProcessResult
     {

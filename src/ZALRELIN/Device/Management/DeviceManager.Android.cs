@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.Management
         static readonly HashSet<string> networkSerials = new HashSet<string>();
 
         /// <summary>
-        /// An Android phone: 010's AndroidDevice over adb through 009's USB connection.
+        /// An Android phone: an AndroidDevice over adb through AdbConnections' AdbUsbConnection.
         /// </summary>
         static partial void CreateAndroidDevice(USBDeviceBaseInfo info, ref IMobileDevice device)
         {
@@ -19,7 +19,7 @@ namespace ZALRELIN.Device.Management
         }
 
         /// <summary>
-        /// The phones adb lists over the network (009's AdbWirelessConnections): a new one is an AndroidDevice
+        /// The phones adb lists over the network (AdbConnections.AdbWirelessConnections): a new one is an AndroidDevice
         /// over its connection, arrived under its serial for Devices to insert; one that adb no longer lists leaves.
         /// </summary>
         static partial void ListNetworkDevices(Dictionary<string, IMobileDevice> arrived)

@@ -5,7 +5,7 @@ namespace ZALRELIN.Device.Management
     public static partial class DeviceManager
     {
         /// <summary>
-        /// An iPhone, iPad or iPod: 020's device over 018's connection through Apple's mobile-device framework.
+        /// An iPhone, iPad or iPod: App.Media's MobileDevice over App.DeviceLink's AppleMobileConnection through Apple's mobile-device framework.
         /// </summary>
         static partial void CreateIOSDevice(USBDeviceBaseInfo info, ref IMobileDevice device)
         {

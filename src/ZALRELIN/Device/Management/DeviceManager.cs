@@ -13,11 +13,11 @@ namespace ZALRELIN.Device.Management
     public delegate void USBDeviceEventHandler(IUSBDeviceBaseInfo deviceInfo);
 
     /// <summary>
-    /// The phones this computer reaches. It listens to USB arrival (015's DeviceNotifier, on the Mac) and
+    /// The phones this computer reaches. It listens to USB arrival (DeviceSupport.DeviceNotifier, on the Mac) and
     /// makes each phone's device object through the connection of its platform (DeviceManager.Android.cs,
     /// DeviceManager.IOS.cs); the phones adb reaches over the network, which no arrival announces, are
     /// listed again whenever the phones are asked for. A phone that no connection serves (a classic
-    /// BlackBerry; a Windows Phone, whose device 033 makes from a OneDrive token alone) is listed in
+    /// BlackBerry; a Windows Phone, whose device ContactSync makes from a OneDrive token alone) is listed in
     /// ConnectionHub.UnsupportDevices.
     /// </summary>
     public static partial class DeviceManager

@@ -1006,7 +1006,7 @@ namespace ZALRELIN.Device.MtpPlatform
 
         /// <summary>
         /// Creates the playlist object_mtp names (in its parent folder) on the device with the tracks,
-        /// given by their object ids; newId is the new playlist's object id. (033's MtpPlayList.)
+        /// given by their object ids; newId is the new playlist's object id. (MtpPlayList.)
         /// </summary>
         public static bool CreatePlaylist(MtpObject object_mtp, List<string> tracks, out string newId)
         {
