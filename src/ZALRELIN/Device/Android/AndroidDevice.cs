@@ -142,7 +142,7 @@ namespace ZALRELIN.Device.Android
 		/// </summary>
 		~AndroidDevice()
 		{
-			this.Dispose2(false);
+			this.Dispose(false);
 		}
 
 		/// <summary>
@@ -150,7 +150,7 @@ namespace ZALRELIN.Device.Android
 		/// </summary>
 		public void Dispose()
 		{
-			Dispose2(true);
+			Dispose(true);
 			GC.SuppressFinalize(this);
 		}
 
@@ -158,7 +158,7 @@ namespace ZALRELIN.Device.Android
 		/// Release managed objects and manager natively.
 		/// </summary>
 		/// <param name="disposing">True if you need to dispose any managed resource.</param>
-		protected void Dispose2(bool disposing)
+		protected void Dispose(bool disposing)
 		{
 			// Managers are reset only on an explicit Dispose; the finalizer path does nothing,
 			// because the managers are managed objects that may already have been finalized.

@@ -48,16 +48,16 @@ namespace ZALRELIN.Device.Backup.Archive
 
         ~ArchiveInfo()
         {
-            Dispose2(false);
+            Dispose(false);
         }
 
         public void Dispose()
         {
-            Dispose2(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 
-        protected virtual void Dispose2(bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
