@@ -148,7 +148,7 @@ namespace ZALRELIN.Common
             else
             {
                 // Deferred mode hands over the live dictionary, not a copy.
-                DataCollectUtil.DataCollectorHelper.WAFCollectData(action as string, _infoDic);
+                DataCollectUtil.DataCollectorHelper.WAFCollectData(action, _infoDic);
             }
         }
 

@@ -40,7 +40,7 @@ namespace ZALRELIN.Device {
       // the line.
       get {
         RaiseExceptionIfNecessary();
-        return (string)result;
+        return result;
       }
     }
   }

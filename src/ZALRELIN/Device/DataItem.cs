@@ -60,7 +60,7 @@ namespace ZALRELIN.Device
 			// Added items are edited in place, since no original exists to compare against.
 			if (this.proposedValues == null)
 				if (this.ItemState != DataItemState.Added)
-					this.proposedValues = (T)CloneItem(this.currentValues);
+					this.proposedValues = CloneItem(this.currentValues);
 		}
 
 		public void EndEdit()
@@ -69,7 +69,7 @@ namespace ZALRELIN.Device
 				if (this.currentValues != null && this.proposedValues != null)
 				{
 					this.ownerList.NotifyItemChanging(this, DataItemAction.Change);
-					this.currentValues = (T)this.proposedValues;
+					this.currentValues = this.proposedValues;
 					this.proposedValues = default(T);
 					this.ownerList.NotifyItemChanged(this, DataItemAction.Change);
 				}
@@ -241,7 +241,7 @@ namespace ZALRELIN.Device
 
 				// A clone gives current a new reference, which is what makes the state read as
 				// Modified.
-				this.currentValues = (T)this.CloneItem(this.originalValues);
+				this.currentValues = this.CloneItem(this.originalValues);
 
 				this.ownerList.NotifyItemChanged(this, DataItemAction.Change);
 				this.OnItemChanged(DataItemAction.Change);

@@ -443,7 +443,7 @@ namespace ZALRELIN.Device.Android
                 this.id = myMusic.id;
                 this.name = myMusic.name;
                 // The device gives milliseconds, so 215000 becomes 215.0 seconds.
-                this.duration = (double)myMusic.duration / 1000;
+                this.duration = myMusic.duration / 1000;
                 this.fileSize = myMusic.filesize;
                 this.addedTime = DataConverter.FromUnixTimestamp(myMusic.addtime);
                 this.modifiedTime = DataConverter.FromUnixTimestamp(myMusic.lastmodified);
@@ -483,7 +483,7 @@ namespace ZALRELIN.Device.Android
             internal void Apply(MediaScanResponse.MediaNode myMusic)
             {
                 this.id = myMusic.id;
-                this.duration = (double)myMusic.duration / 1000;
+                this.duration = myMusic.duration / 1000;
                 this.fileSize = myMusic.size;
                 this.addedTime = DataConverter.FromUnixTimestamp(myMusic.addtime);
                 this.modifiedTime = DataConverter.FromUnixTimestamp(myMusic.lastmodified);

@@ -183,7 +183,7 @@ namespace ZALRELIN.Device.Backup.Archive
             var index = zipFile.FindEntry(entryName, true);
             if (index >= 0)
             {
-                return new ZipEntryStream(zipFile.GetInputStream(index), zipFile[(int)index].Size);
+                return new ZipEntryStream(zipFile.GetInputStream(index), zipFile[index].Size);
             }
             throw new MobileFileNotFoundException(this.FullName);
         }
