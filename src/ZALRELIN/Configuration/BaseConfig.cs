@@ -847,8 +847,7 @@ namespace ZALRELIN.Configuration
             {
                 get 
                 {
-                    string dir = Path.Combine(myAppDataPath, "Converter");
-                    return dir;
+                    return Path.Combine(myAppDataPath, "Converter");
                 }
             }
 

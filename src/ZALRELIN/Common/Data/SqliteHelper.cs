@@ -576,8 +576,7 @@ public sealed class SqliteHelper : IDisposable
 			PrepareCommand(sQLiteCommand, cmdText, p);
 			// CloseConnection closes the shared connection when the reader is closed; the next
 			// call reopens it in PrepareCommand.
-			var result = sQLiteCommand.ExecuteReader(CommandBehavior.CloseConnection);
-			return result;
+			return sQLiteCommand.ExecuteReader(CommandBehavior.CloseConnection);
 		}
 	}
 

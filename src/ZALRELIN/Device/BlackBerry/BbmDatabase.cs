@@ -824,8 +824,7 @@ namespace ZALRELIN.Device.BlackBerry
         public List<BBGRecord> GetRecods()
         {
             // At most 1000 records are read, for inspection.
-            List<BBGRecord> records = m_dbHelper2.ExecuteDataList<BBGRecord>(Sql_allrecord);
-            return records;
+            return m_dbHelper2.ExecuteDataList<BBGRecord>(Sql_allrecord);
         }
 
 

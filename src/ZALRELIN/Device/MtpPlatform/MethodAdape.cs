@@ -562,8 +562,7 @@ namespace ZALRELIN.Device.MtpPlatform
         /// <returns></returns>
         public static List<MtpObject> GetMtpObjectChidrens(MtpObject mtp_object)
         {
-            List<MtpObject> object_list = new List<MtpObject>();
-            return object_list;
+            return new List<MtpObject>();
         }
 
 
@@ -846,8 +845,7 @@ namespace ZALRELIN.Device.MtpPlatform
         /// <returns></returns>
         public static bool DelMtpFolder(MtpObject object_mtp)
         {
-            bool succ = false;
-            return succ;
+            return false;
         }
 
 
@@ -988,8 +986,7 @@ namespace ZALRELIN.Device.MtpPlatform
         /// <returns></returns>
         public static bool DelMtpFile(MtpObject object_mtp)
         {
-            bool succ = false;
-            return succ;
+            return false;
         }
 
         /// <summary>

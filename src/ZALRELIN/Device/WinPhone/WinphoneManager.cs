@@ -37,8 +37,7 @@ namespace ZALRELIN.Device.WinPhone
 			{
 				text = webClient.DownloadString(new Uri(address));
 				JObject jobject = JObject.Parse(text);
-				string result = (string)jobject[StringResources.GetString(4973)];
-				return result;
+				return (string)jobject[StringResources.GetString(4973)];
 			}
 			catch
 			{

@@ -475,8 +475,7 @@ namespace ZALRELIN.Device.iTunesBackup
             }        
             // The playlists are copied into an array, so later changes to PlayList are not seen by
             // this MusicDevice.
-            MusicDevice musicDes = new MusicDevice(_myMusicDevice, BackupDiretoryManager.PlayList.ToArray());
-            return musicDes;
+            return new MusicDevice(_myMusicDevice, BackupDiretoryManager.PlayList.ToArray());
         }
 
         /// <summary>

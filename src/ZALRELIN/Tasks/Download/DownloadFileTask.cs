@@ -810,8 +810,7 @@ namespace ZALRELIN.Tasks.Download
         /// <returns>请求的响应。</returns>
         protected virtual WebResponse GetResponse(WebRequest request)
         {
-            WebResponse response = request.GetResponse();
-            return response;
+            return request.GetResponse();
         }
 
         private string GetFileName(Uri uri, string fileName)

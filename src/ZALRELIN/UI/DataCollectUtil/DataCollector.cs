@@ -83,13 +83,11 @@ namespace ZALRELIN.UI.DataCollectUtil
         /// <returns></returns>
         public static DataCollector Generator(string dataName)
         {
-            DataCollector dc = new DataCollector(dataName);
-            return dc;
+            return new DataCollector(dataName);
         }
         public static DataCollector Generator(Enum dataName)
         {
-            DataCollector dc = new DataCollector(dataName);
-            return dc;
+            return new DataCollector(dataName);
         }
 
         #region Bulider

@@ -154,16 +154,14 @@ namespace ZALRELIN.Device.Backup.Archive
         {
             // The name is joined to the prefix without a separator, so fileName must be relative
             // and have no leading '/'. The file does not need to exist.
-            var file = new ArchiveFileInfo(archive, this.entryPrefix + fileName);
-            return file;
+            return new ArchiveFileInfo(archive, this.entryPrefix + fileName);
         }
 
         public ArchiveDirectoryInfo GetDirectoryInfo(string directoryName)
         {
             // Adds the trailing '/' that the string constructor expects, which keeps depth and
             // prefix matching consistent.
-            var dir = new ArchiveDirectoryInfo(archive, this.entryPrefix + directoryName + "/");
-            return dir;
+            return new ArchiveDirectoryInfo(archive, this.entryPrefix + directoryName + "/");
         }
 
         public virtual void Delete()
@@ -204,8 +202,7 @@ namespace ZALRELIN.Device.Backup.Archive
                 if (parentPath == null)
                     return null;
                 parentPath = parentPath.Replace(Path.DirectorySeparatorChar, '/');
-                var parent = new ArchiveDirectoryInfo(archive, parentPath.Length == 0 ? parentPath : parentPath + "/");
-                return parent;
+                return new ArchiveDirectoryInfo(archive, parentPath.Length == 0 ? parentPath : parentPath + "/");
             }
         }
 
@@ -340,8 +337,7 @@ namespace ZALRELIN.Device.Backup.Archive
             {
                 // The result uses the platform separator, so the directory built from it may not
                 // match zip entry names that use '/'.
-                var dirParth = Path.GetDirectoryName(FullName);
-                return dirParth;
+                return Path.GetDirectoryName(FullName);
             }
         }
 
