@@ -13,7 +13,7 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         private ResTable table;
         private int id;
         private string name;
-        private ResValueFactory specs;
+        private ResValueFactory valueFactory;
         public ResPackage(ResTable resTable, int packageId, string packageName)
         {
             table = resTable;
@@ -112,11 +112,11 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         /// </summary>
         public ResValueFactory getValueFactory()
         {
-            if (specs == null)
+            if (valueFactory == null)
             {
-                specs = new ResValueFactory(this);
+                valueFactory = new ResValueFactory(this);
             }
-            return specs;
+            return valueFactory;
         }
     }
 }
