@@ -66,8 +66,8 @@ public sealed class SqliteHelper : IDisposable
 				// IsEncryptedDB also reports whether the file exists. An encrypted or missing file
 				// clears the password, so a password is applied to the connection string only for
 				// an existing file whose header does not match the plain format.
-				var flag = IsEncryptedDB(src, out _exists);
-				if (!flag || !_exists)
+				var isEncrypted = IsEncryptedDB(src, out _exists);
+				if (!isEncrypted || !_exists)
 				{
 					password = string.Empty;
 				}
@@ -82,7 +82,7 @@ public sealed class SqliteHelper : IDisposable
 				// The file exists as a plain database but a password was supplied, so the file is
 				// opened without the key and the password is set on it; later opens then find it
 				// encrypted.
-				if (_exists && !flag && !string.IsNullOrEmpty(password))
+				if (_exists && !isEncrypted && !string.IsNullOrEmpty(password))
 				{
 					_connection.Close();
 					_connection = OpenAndChangePassword(src, password, pooling);
@@ -495,7 +495,7 @@ public sealed class SqliteHelper : IDisposable
 	{
 		lock (this)
 		{
-			var num = 0;
+			var rowCount = 0;
 			if (_connection.State != ConnectionState.Open)
 			{
 				_connection.Open();
@@ -510,7 +510,7 @@ public sealed class SqliteHelper : IDisposable
 					using var sQLiteCommand = new SQLiteCommand();
 					sQLiteCommand.Transaction = sQLiteTransaction;
 					PrepareCommand(sQLiteCommand, cmdText, p);
-					num += sQLiteCommand.ExecuteNonQuery();
+					rowCount += sQLiteCommand.ExecuteNonQuery();
 				}
 				sQLiteTransaction.Commit();
 			}
@@ -518,13 +518,13 @@ public sealed class SqliteHelper : IDisposable
 			{
 				Loger.Write(ex);
 				sQLiteTransaction.Rollback();
-				num = -1;
+				rowCount = -1;
 			}
 			finally
 			{
 				sQLiteTransaction.Dispose();
 			}
-			return num;
+			return rowCount;
 		}
 	}
 
