@@ -48,18 +48,18 @@ namespace App.Media {
 
         ~MobileDevice()
         {
-            Dispose2(false);
+            Dispose(false);
         }
 
         #endregion
           public void Dispose()
           {
-              Dispose2(true);
+              Dispose(true);
 
               GC.SuppressFinalize(this);
           }
 
-        protected virtual void Dispose2(bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
           // Managed members are released only on an explicit Dispose. The finalizer path touches
           // none of them, since they may already be finalized. The file, statistics and storage
