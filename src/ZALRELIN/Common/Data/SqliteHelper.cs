@@ -63,7 +63,7 @@ public sealed class SqliteHelper : IDisposable
 		{
 			try
 			{
-				// IsEncryptedDB also reports whether the file exists. An encrypted or missing file
+				// IsEncryptedDB also reports whether the file exists. A plain or missing file
 				// clears the password, so a password is applied to the connection string only for
 				// an existing file whose header does not match the plain format.
 				var isEncrypted = IsEncryptedDB(src, out _exists);
