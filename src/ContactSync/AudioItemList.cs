@@ -61,18 +61,18 @@ namespace ContactSync
         /// </summary>
         private string GetUniqueFileName(string path)
         {
-            int num = 1;
+            int index = 1;
             string directoryName = Path.GetDirectoryName(path);
             string extension = Path.GetExtension(path);
             string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path);
-            string text = fileNameWithoutExtension + extension;
+            string fileName = fileNameWithoutExtension + extension;
             // Checks only tracks already in this list, not other files on the device.
-            while (this.PathExists(directoryName + "\\" + text))
+            while (this.PathExists(directoryName + "\\" + fileName))
             {
-                text = string.Format("{0}({1}){2}", fileNameWithoutExtension, num, extension);
-                num++;
+                fileName = string.Format("{0}({1}){2}", fileNameWithoutExtension, index, extension);
+                index++;
             }
-            return text;
+            return fileName;
         }
 
         /// <summary>

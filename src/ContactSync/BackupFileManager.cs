@@ -584,14 +584,14 @@ internal class BackupFileManager : IFileManager
         }
 
         /// <summary>
-        /// The copy keeps every listed field except Number, which is set to the single recipient s.
+        /// The copy keeps every listed field except Number, which is set to number, the single recipient.
         /// </summary>
-        private MsgItemRecord CloneItem(MsgItemRecord ir, string s)
+        private MsgItemRecord CloneItem(MsgItemRecord ir, string number)
         {
             MsgItemRecord mir = new MsgItemRecord
             {
                 Time = ir.Time,
-                Number = s,
+                Number = number,
                 SendState = ir.SendState,
                 Content = ir.Content,
                 ContactId = ir.ContactId,

@@ -22,7 +22,7 @@ namespace ContactSync
             this.device = device;
         }
 
-        protected override bool ExecuteLoad(AsyncTask t, object aToken)
+        protected override bool ExecuteLoad(AsyncTask task, object userState)
         {
             // The list is cleared before the token check, so a missing token or a failed load
             // leaves it empty rather than stale.
@@ -58,7 +58,7 @@ namespace ContactSync
         }
 
 
-        protected override bool ExecuteSync(AsyncTask t, object aToken)
+        protected override bool ExecuteSync(AsyncTask task, object userState)
         {
             return true;
         }

@@ -19,12 +19,12 @@ namespace ContactSync
             this.device = device;
         }
 
-        public ContactGroup(ContactManager device, ContactGroupRecord o)
+        public ContactGroup(ContactManager device, ContactGroupRecord record)
             : this(device)
         {
             // Record stays unset when the device-only constructor is used, so the record-backed
             // properties depend on it being assigned later.
-            Record = o;
+            Record = record;
         }
 
         #region IContactGroup 成员

@@ -17,7 +17,7 @@ namespace ContactSync
             this.device = device;
         }
 
-        protected override bool ExecuteLoad(AsyncTask t, object aToken)
+        protected override bool ExecuteLoad(AsyncTask task, object userState)
         {
             // The result is iterated without a null check, so a null array throws here; any
             // exception leaves the method to the caller.
@@ -35,7 +35,7 @@ namespace ContactSync
         }
 
 
-        protected override bool ExecuteSync(AsyncTask t, object aToken)
+        protected override bool ExecuteSync(AsyncTask task, object userState)
         {
             return true;
         }

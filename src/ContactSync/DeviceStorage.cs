@@ -96,7 +96,7 @@ namespace ContactSync
 		/// </summary>
 		private bool LoadStorage(ZALRELIN.Device.AsyncTask task, object state)
 		{
-			bool flag = false;
+			bool loaded = false;
 			if (device.Storage.StorageMtpObject != null)
 			{
 				long available = (long)device.Storage.AvaiableSpace;
@@ -104,9 +104,9 @@ namespace ContactSync
 				// Without this the manager treats the storage as read-only.
 				card.CanWrite = true;
 				card.Update(ZALRELIN.Device.StoreMedium.Memory, total, available, StringResources.GetString(3915));
-				flag = true;
+				loaded = true;
 			}
-			if (flag)
+			if (loaded)
 			{
 				syncState = ZALRELIN.Device.SyncState.Completed;
 			}
@@ -116,7 +116,7 @@ namespace ContactSync
 			}
 			// Bumped on success and on failure, so callers see that a load ran either way.
 			syncVersion++;
-			return flag;
+			return loaded;
 		}
 
 		public ZALRELIN.Device.IAsyncTask Load(ZALRELIN.Device.SyncCompletedHandler completed, object userState)

@@ -204,7 +204,7 @@ namespace ContactSync
         /// </summary>
         protected bool ExecuteSync(AsyncTask task, object state)
         {
-            bool flag = false;
+            bool loaded = false;
             object lockObject = this.syncLock;
             lock (lockObject)
             {
@@ -216,7 +216,7 @@ namespace ContactSync
                 if (this.mtpDevice.Storage.StorageMtpObject != null)
                 {
                     Trace.WriteLine(string.Format("this.MtpDevice.Storage.StorageMtpObject != null", new object[0]));
-                    flag = true;
+                    loaded = true;
                     List<MtpObject> allChidrens = this.mtpDevice.Storage.GetAllChidrens();
                     using (List<MtpObject>.Enumerator enumerator = allChidrens.GetEnumerator())
                     {
@@ -241,7 +241,7 @@ namespace ContactSync
                     asyncTask = null;
                     Trace.WriteLine(string.Format("this.playlists.Load(null, null);", new object[0]));
                 }
-                if (flag)
+                if (loaded)
                 {
                     this.syncState = ZALRELIN.Device.SyncState.Ready;
                 }
@@ -253,7 +253,7 @@ namespace ContactSync
                 // rebuilt; e.g. two loads move it from 0 to 2.
                 this.syncVersion++;
             }
-            return flag;
+            return loaded;
         }
 
         /// <summary>

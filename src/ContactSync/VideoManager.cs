@@ -25,17 +25,17 @@ namespace ContactSync
 		/// </summary>
 		private bool IsVideoFile(string fileName)
 		{
-			bool flag = false;
+			bool isVideo = false;
 			string extension = Path.GetExtension(fileName);
 			foreach (string supportedExtension in supportedExtensions)
 			{
 				if (string.Compare(extension, StringResources.GetString(2726) + supportedExtension, true) == 0)
 				{
-					flag = true;
+					isVideo = true;
 					break;
 				}
 			}
-			return flag;
+			return isVideo;
 		}
 
 		public virtual ZALRELIN.Device.IVideoFolderList Folders
@@ -191,7 +191,7 @@ namespace ContactSync
 		/// </summary>
 		protected bool SyncVideos(ZALRELIN.Device.AsyncTask task, object state)
 		{
-			bool flag = false;
+			bool loaded = false;
 			lock (syncLock)
 			{
 				folders.ListClear();
@@ -207,7 +207,7 @@ namespace ContactSync
 					rootFolder.AcceptChanges();
 					Trace.WriteLine(string.Format(StringResources.GetString(4008)));
 					// Success is decided once the root exists, even if no video file is found.
-					flag = true;
+					loaded = true;
 					List<MtpObject> allChidrens = device.Storage.GetAllChidrens();
 					foreach (MtpObject mtpObject in allChidrens)
 					{
@@ -228,7 +228,7 @@ namespace ContactSync
 					}
 					Trace.WriteLine(string.Format(StringResources.GetString(4111)));
 				}
-				if (flag)
+				if (loaded)
 				{
 					syncState = ZALRELIN.Device.SyncState.Completed;
 				}
@@ -239,7 +239,7 @@ namespace ContactSync
 				// Bumped on both success and failure.
 				syncVersion++;
 			}
-			return flag;
+			return loaded;
 		}
 
 		/// <summary>

@@ -112,42 +112,42 @@ namespace DeviceSync
                         try
                         {
                             ContactsImportTask.SubKind subKind = ParseSubKind(row);
-                            var text = BBS10Util.SafeGetStr(row, "Detail");
+                            var detail = BBS10Util.SafeGetStr(row, "Detail");
                             var version = BBS10Util.SafeGetStr(row, "Version");
                             switch (subKind)
                             {
                                 case ContactsImportTask.SubKind.surname:
                                     {
-                                        contact.FamilyName = text;
+                                        contact.FamilyName = detail;
                                         break;
                                     }
                                 case ContactsImportTask.SubKind.given:
                                     {
-                                        contact.GivenName = text;
+                                        contact.GivenName = detail;
                                         break;
                                     }
                                 case ContactsImportTask.SubKind.middle:
                                     {
-                                        contact.MiddleName = text;
+                                        contact.MiddleName = detail;
                                         break;
                                     }
                                 case ContactsImportTask.SubKind.prefix:
                                     {
-                                        contact.Prefix = text;
+                                        contact.Prefix = detail;
                                         break;
                                     }
                                 case ContactsImportTask.SubKind.suffix:
                                     {
-                                        contact.Suffix = text;
+                                        contact.Suffix = detail;
                                         break;
                                     }
                                 case ContactsImportTask.SubKind.nickname:
                                     {
                                         // Empty nicknames are skipped so that no blank entries are
                                         // added to NickNames.
-                                        if (!string.IsNullOrEmpty(text))
+                                        if (!string.IsNullOrEmpty(detail))
                                         {
-                                            IContactStringProperty nickName = contact.NickNames.Add(text);
+                                            IContactStringProperty nickName = contact.NickNames.Add(detail);
                                         }
                                         break;
                                     }

@@ -111,9 +111,9 @@ namespace DeviceSync
         {
             get
             {
-                int num = this.syncVersion;
-                this.syncVersion = num + 1;
-                return num;
+                int version = this.syncVersion;
+                this.syncVersion = version + 1;
+                return version;
             }
         }
     }

@@ -53,12 +53,12 @@ namespace DeviceSync
         {
             get
             {
-                int num = 0;
-                foreach (VideoFolder storeMedium in this.Folders)
+                int count = 0;
+                foreach (VideoFolder folder in this.Folders)
                 {
-                    num += storeMedium.Files.Count;
+                    count += folder.Files.Count;
                 }
-                return num;
+                return count;
             }
         }
 
@@ -122,7 +122,7 @@ namespace DeviceSync
         /// </summary>
         protected override bool ExecuteLoad(AsyncTask task, object userState)
         {
-            bool flag = false;
+            bool loaded = false;
             if (this.device.IsConnected)
             {
                 // The folder list is emptied before fetching, so a scan that throws partway leaves
@@ -132,8 +132,8 @@ namespace DeviceSync
                 if (videos.Length > 0)
                 {
                     VideoFolder folder = null;
-                    int num = 0;
-                    foreach (string str in videos)
+                    int id = 0;
+                    foreach (string videoPath in videos)
                     {
                         // Only one folder is ever created, named from the first video's directory;
                         // all later videos go into it whatever their own directory.
@@ -141,14 +141,14 @@ namespace DeviceSync
                         {
                             // The folder is created from the first path even if that file's
                             // extension is unsupported.
-                            folder = (VideoFolder) this.folders.Add(Path.GetDirectoryName(str), MediaFolderCategory.None);
+                            folder = (VideoFolder) this.folders.Add(Path.GetDirectoryName(videoPath), MediaFolderCategory.None);
                         }
-                        if (this.supportedExtensions.Contains(Path.GetExtension(str).ToLower()))
+                        if (this.supportedExtensions.Contains(Path.GetExtension(videoPath).ToLower()))
                         {
                             // Numbering counts only supported files, so ids run 1, 2, 3 without
                             // gaps for skipped files.
-                            num++;
-                            VideoItem item = new VideoItem(folder, num, str);
+                            id++;
+                            VideoItem item = new VideoItem(folder, id, videoPath);
                             folder.Files.Add(item);
                         }
                     }
@@ -156,9 +156,9 @@ namespace DeviceSync
                     // came back.
                     folder.Files.AcceptChanges();
                 }
-                flag = true;
+                loaded = true;
             }
-            return flag;
+            return loaded;
         }
     }
 }

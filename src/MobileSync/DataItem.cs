@@ -102,15 +102,15 @@ namespace MobileSync
             byte[] thumbnail = ((MediaFile)base.Record).Thumbnail;
             // An item with no stored thumbnail writes nothing and reports failure, so no empty
             // file is created in the storage.
-            bool flag = thumbnail != null && thumbnail.Length > 0;
-            if (flag)
+            bool hasThumbnail = thumbnail != null && thumbnail.Length > 0;
+            if (hasThumbnail)
             {
                 using (Stream c = storage.Create(FileOptions.SequentialScan))
                 {
                     c.Write(thumbnail, 0, thumbnail.Length);
                 }
             }
-            return flag;
+            return hasThumbnail;
         }
 
 		public IAsyncTask ImportThumbnailAsync(IStreamSource source, SyncCompletedHandler callback, object userState)
@@ -126,19 +126,19 @@ namespace MobileSync
             // The cast truncates lengths above int.MaxValue; a zero or negative length imports
             // nothing and reports failure.
             int length = (int)source.Length;
-            bool flag = length > 0;
-            if (flag)
+            bool imported = length > 0;
+            if (imported)
             {
                 using (Stream c = source.OpenRead(FileOptions.SequentialScan))
                 {
                     ((MediaFile)base.Record).Thumbnail = new byte[length];
-                    int num = c.Read(((MediaFile)base.Record).Thumbnail, 0, length);
+                    int bytesRead = c.Read(((MediaFile)base.Record).Thumbnail, 0, length);
                     // A single Read may return fewer bytes than requested, in which case the
                     // import reports failure even though the thumbnail array was already replaced.
-                    flag = (num == length);
+                    imported = (bytesRead == length);
                 }
             }
-            return flag;
+            return imported;
         }
 		#endregion
 

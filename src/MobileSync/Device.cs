@@ -33,10 +33,10 @@ namespace MobileSync
 		{
 			if (!string.IsNullOrEmpty(path))
 			{
-				int num = path.LastIndexOf('/');
-				if (num > 0)
+				int lastSlash = path.LastIndexOf('/');
+				if (lastSlash > 0)
 				{
-					return path.Substring(0, num);
+					return path.Substring(0, lastSlash);
 				}
 				return string.Empty;
 			}
@@ -152,12 +152,12 @@ namespace MobileSync
 		{
 			get
 			{
-				int num = 0;
+				int count = 0;
 				foreach (ZALRELIN.Device.IVideoFolder item in (IEnumerable<ZALRELIN.Device.IVideoFolder>)folders)
 				{
-					num += ((ICollection)item.Items).Count;
+					count += ((ICollection)item.Items).Count;
 				}
-				return num;
+				return count;
 			}
 		}
 
@@ -213,14 +213,14 @@ namespace MobileSync
 				item.ItemList.AcceptChanges();
 				record.Items = item.ItemList.GetRecords<Video2>();
 			}
-			bool flag = device.FileManagerInternal.SaveObject(StringTable.GetString(1450), list);
+			bool saved = device.FileManagerInternal.SaveObject(StringTable.GetString(1450), list);
 			// The folder list is marked unchanged only after a successful save, so a failed save
 			// keeps its edits pending.
-			if (flag)
+			if (saved)
 			{
 				folders.AcceptChanges();
 			}
-			return flag;
+			return saved;
 		}
 
 		/// <summary>

@@ -36,8 +36,8 @@ namespace MobileSync
         {
             // State and version are updated on the worker before the result is returned, so
             // callers see the new state once the task completes.
-            bool flag = this.ExecuteSync(task, userState);
-            if (flag)
+            bool success = this.ExecuteSync(task, userState);
+            if (success)
             {
                 this.currentState = ZALRELIN.Device.SyncState.Synced;
             }
@@ -48,7 +48,7 @@ namespace MobileSync
             // The version goes up after every run, failed or not, so observers can tell that a new
             // load has finished.
             this.versionCount++;
-            return flag;
+            return success;
         }
 
 		public IAsyncTask Load(SyncCompletedHandler callback, object userState)

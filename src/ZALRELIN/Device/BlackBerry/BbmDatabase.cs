@@ -354,12 +354,12 @@ namespace ZALRELIN.Device.BlackBerry
             return null;
         }
 
-        private BB10SmsAttachRecord GetAttachRecord(AttachmentRow att, DateTime d)
+        private BB10SmsAttachRecord GetAttachRecord(AttachmentRow att, DateTime time)
         {
             try
             {
                 BB10SmsAttachRecord record = new BB10SmsAttachRecord();
-                record.AddedTime = record.ModifiedTime = d;
+                record.AddedTime = record.ModifiedTime = time;
                 record.Thumbnail = null;
                 // When no display name is stored, the file name is taken from the stored path
                 // instead.

@@ -482,21 +482,21 @@ namespace ZALRELIN.Device.BlackBerry
             return path;
         }
 
-        private FileInfo Search(string p, string title, string ext)
+        private FileInfo Search(string path, string title, string ext)
         {
-            p = p.Replace('\\', '/');
-            if (!p.Contains(@"/mms"))
+            path = path.Replace('\\', '/');
+            if (!path.Contains(@"/mms"))
             {
                 return null;
 
             }
             // GetRootPath climbs parent folders until one ends with "/mms"; the check above makes
             // sure such a segment exists.
-            string pp = GetRootPath(p);
+            string rootPath = GetRootPath(path);
             FileInfo find = null;
-            if (Directory.Exists(pp))
+            if (Directory.Exists(rootPath))
             {
-                DirectoryInfo di = new DirectoryInfo(pp);
+                DirectoryInfo di = new DirectoryInfo(rootPath);
                 FileInfo[] allFiles = di.GetFiles(@"*.*", SearchOption.AllDirectories);
                 // A first pass matches file names as they are; only if nothing matches is a second
                 // pass made that re-decodes names to catch titles stored in a different encoding.
@@ -510,9 +510,9 @@ namespace ZALRELIN.Device.BlackBerry
             return find;
         }
 
-        private string GetRootPath(string p)
+        private string GetRootPath(string path)
         {//mms文件           
-            string dn = Path.GetDirectoryName(p);
+            string dn = Path.GetDirectoryName(path);
             if (dn == null)
             {
                 return null;
@@ -522,12 +522,12 @@ namespace ZALRELIN.Device.BlackBerry
             // search covers the folder just below mms.
             if (dn.ToLower().EndsWith(@"/mms"))
             {
-                return p;
+                return path;
             }
             return GetRootPath(dn);
         }
 
-        private FileInfo Search(FileInfo[] finfo, string title, string ext, bool localtion)
+        private FileInfo Search(FileInfo[] finfo, string title, string ext, bool redecodeName)
         {
             FileInfo fi = null;
             try
@@ -544,7 +544,7 @@ namespace ZALRELIN.Device.BlackBerry
                         }
                     }
                     string nameinfo = f.Name;
-                    if (localtion)
+                    if (redecodeName)
                     {
                         Byte[] h = System.Text.Encoding.Default.GetBytes(nameinfo);
                         nameinfo = System.Text.Encoding.UTF8.GetString(h);

@@ -32,11 +32,11 @@ namespace ZALRELIN.Device.WinPhone
 			// and secret.
 			string address = WinphoneManager.AUTH_TOKEN_URI + authCode;
 			WebClient webClient = new WebClient();
-			string text;
+			string response;
 			try
 			{
-				text = webClient.DownloadString(new Uri(address));
-				JObject jobject = JObject.Parse(text);
+				response = webClient.DownloadString(new Uri(address));
+				JObject jobject = JObject.Parse(response);
 				return (string)jobject[StringResources.GetString(4973)];
 			}
 			catch
