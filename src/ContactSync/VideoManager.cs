@@ -201,8 +201,8 @@ namespace ContactSync
 				if (device.Storage.StorageMtpObject != null)
 				{
 					VideoFolder rootFolder;
-					// The root folder is added first with the General category; folders found
-					// later are added as System.
+					// The root folder is added first; it and every folder found later get the
+					// category None.
 					rootFolder = (VideoFolder)folders.Add(MtpDevice.Storage.StorageMtpObject.FullPath + StringResources.GetString(3993), ZALRELIN.Device.MediaFolderCategory.None);
 					rootFolder.AcceptChanges();
 					Trace.WriteLine(string.Format(StringResources.GetString(4008)));
