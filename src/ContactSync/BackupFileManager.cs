@@ -741,7 +741,7 @@ internal class BackupFileManager : IFileManager
         {
             FileSource source = new FileSource(deviceFile);
             AsyncTask task = IStreamSourceHelper.CopyToAsync(source, storage, completed, userState);
-            bool started = task.Start();
+            task.Start();
             return task;
         }
 
@@ -752,7 +752,7 @@ internal class BackupFileManager : IFileManager
         public IAsyncTask PutFile(string deviceFile, IStreamSource source, SyncCompletedHandler completed, object userState)
         {
             AsyncTask task = IStreamSourceHelper.CopyToAsync(source, new FileStorage(deviceFile), completed, userState);
-            bool started = task.Start();
+            task.Start();
             return task;
         }
 

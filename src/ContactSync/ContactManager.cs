@@ -84,8 +84,7 @@ namespace ContactSync
             WebClient httpRequester = new WebClient();
             // This is a blocking call. It runs under the caller's lock and throws WebException on
             // HTTP or network failure.
-            byte[] contacts = httpRequester.DownloadData(new Uri(urlcontacts));
-            return contacts;
+            return httpRequester.DownloadData(new Uri(urlcontacts));
         }
 
         private ContactRecord[] JsonContacts(string json)

@@ -242,7 +242,7 @@ namespace ContactSync
         {
             AsyncTask tsk = new AsyncTask(WriteToDevice, stream, completed, userState);
 
-            bool bstart = tsk.Start();
+            tsk.Start();
             return tsk;
         }
 
@@ -295,9 +295,7 @@ namespace ContactSync
         /// </summary>
         public IAsyncTask GetThumbnail(IStreamStorage storage, Size resolution, SyncCompletedHandler completed, object userState)
         {
-            AsyncTask tsk = new AsyncTask(ReadThumbnail, storage, completed, userState);
-
-            return tsk;
+            return new AsyncTask(ReadThumbnail, storage, completed, userState);
         }
 
         public IAsyncTask SetThumbnail(IStreamSource source, SyncCompletedHandler completed, object userState)

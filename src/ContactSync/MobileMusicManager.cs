@@ -205,8 +205,7 @@ namespace ContactSync
         protected bool ExecuteSync(AsyncTask task, object state)
         {
             bool loaded = false;
-            object lockObject = this.syncLock;
-            lock (lockObject)
+            lock (this.syncLock)
             {
                 // Both lists are emptied before the storage check, so a device without storage
                 // ends up with no tracks and no playlists.
@@ -263,7 +262,7 @@ namespace ContactSync
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
             AsyncTask asyncTask = new AsyncTask(new AsyncTaskWorkCallback(this.ExecuteSync), null, callback, userState);
-            bool flag = asyncTask.Start();
+            asyncTask.Start();
             return asyncTask;
         }
 

@@ -150,13 +150,13 @@ this.AcceptChanges();
 
 public IAsyncTask Save(SyncItemCompletedHandler callback, object userState) {
 SyncItemAsyncTask task = new SyncItemAsyncTask(new AsyncTaskWorkCallback(this.DeleteMtpFile), null, new SyncCompletedHandler(this.OnSaveCompleted), userState, callback, this);
-bool started = task.Start();
+task.Start();
 return task;
 }
 
 public IAsyncTask Put(IStreamSource source, SyncCompletedHandler completed, object userState) {
 AsyncTask task = new AsyncTask(new AsyncTaskWorkCallback(this.OnPutWork), source, completed, userState);
-bool started = task.Start();
+task.Start();
 return task;
 }
 

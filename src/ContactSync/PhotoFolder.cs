@@ -215,7 +215,7 @@ namespace ContactSync
         public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
         {
             SyncItemAsyncTask asyncTask = new SyncItemAsyncTask(this.ExecuteSave, null, this.SyncItemAsyncTask_Completed, userState, callback, this);
-            bool start = asyncTask.Start();
+            asyncTask.Start();
             return asyncTask;
         }
 

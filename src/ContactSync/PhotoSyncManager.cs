@@ -213,7 +213,7 @@ namespace ContactSync
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
             AsyncTask loadPhotoThread = new AsyncTask(LoadFromDevice, null, callback, userState);
-            bool ret = loadPhotoThread.Start();
+            loadPhotoThread.Start();
             return loadPhotoThread;
         }
 

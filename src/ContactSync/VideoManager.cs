@@ -248,7 +248,7 @@ namespace ContactSync
 		public ZALRELIN.Device.IAsyncTask Load(ZALRELIN.Device.SyncCompletedHandler callback, object userState)
 		{
 			ZALRELIN.Device.AsyncTask task = new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(SyncVideos), null, callback, userState);
-			bool started = task.Start();
+			task.Start();
 			return task;
 		}
 

@@ -42,7 +42,7 @@ namespace DeviceSync
 		{
 			AsyncTask task = new AsyncTask(callback, userState);
 
-			bool ret = task.Start();
+			task.Start();
 
 			return task;
         }

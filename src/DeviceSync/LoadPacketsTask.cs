@@ -119,8 +119,7 @@ namespace DeviceSync
                 }
             }
 
-            string str = sb.ToString();
-            return str.Trim();
+            return sb.ToString().Trim();
         }
 
         public void ScanBackupLocations()

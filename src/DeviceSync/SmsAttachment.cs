@@ -98,9 +98,7 @@ namespace DeviceSync
 
             if (File.Exists(this.Path))
             {
-                IAsyncTask task = new FileMediaHelper(this.Record.Path).GetThumbnail(storage, resolution, completed, userState);
-
-                return task;
+                return new FileMediaHelper(this.Record.Path).GetThumbnail(storage, resolution, completed, userState);
             }
 
             return null;

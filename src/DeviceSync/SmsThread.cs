@@ -39,7 +39,7 @@ namespace DeviceSync
         {
             AsyncTask task = new AsyncTask(completed, userState);
 
-            bool ret = task.Start();
+            task.Start();
 
             return task;
         }

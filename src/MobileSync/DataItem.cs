@@ -94,7 +94,7 @@ namespace MobileSync
 				string.Empty, SaveThumbnail,
 				storage, size,
 				callback, userState);
-			bool start = task.Start();
+			task.Start();
             return task;
 		}
         private bool SaveThumbnail(AsyncTask task, IStreamStorage storage, Size size)
@@ -118,7 +118,7 @@ namespace MobileSync
 			AsyncTask task = AsyncTask.NewTask<IStreamSource>(
 				string.Empty, ImportThumbnail,
 				source, callback, userState);
-			bool start = task.Start();
+			task.Start();
             return task;
 		}
         private bool ImportThumbnail(AsyncTask task, IStreamSource source)
@@ -519,7 +519,7 @@ namespace MobileSync
 					}
 				},
 				userState, callback, this);
-			bool start = task.Start();
+			task.Start();
 			return task;
 		}
 

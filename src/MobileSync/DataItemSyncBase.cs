@@ -41,7 +41,7 @@ namespace MobileSync {
             // starts.
             syncState = ZALRELIN.Device.SyncState.Running;
             ZALRELIN.Device.AsyncTask task = CreateLoadTask(callback, userState);
-            bool success = task.Start();
+            task.Start();
             return task;
         }
 

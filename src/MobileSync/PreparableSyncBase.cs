@@ -28,7 +28,7 @@ namespace MobileSync {
 
         public ZALRELIN.Device.IAsyncTask Save(ZALRELIN.Device.SyncCompletedHandler allCompleted, ZALRELIN.Device.SyncItemCompletedHandler itemCompleted, object userState) {
             ZALRELIN.Device.AsyncTask task = CreateSaveTask(allCompleted, itemCompleted, userState);
-            bool success = task.Start();
+            task.Start();
             return task;
         }
 

@@ -20,7 +20,7 @@ namespace MobileSync {
             // The task is returned even if Start reports failure; callers see the outcome through
             // the task and its completion handlers.
             ZALRELIN.Device.AsyncTask task = CreateSaveTask(allCompleted, itemCompleted, userState);
-            bool success = task.Start();
+            task.Start();
             return task;
         }
 

@@ -52,7 +52,7 @@ namespace MobileSync {
             // Load sees it.
             syncState = ZALRELIN.Device.SyncState.Running;
             ZALRELIN.Device.AsyncTask task = CreateLoadTask(callback, userState);
-            bool success = task.Start();
+            task.Start();
             return task;
         }
 
