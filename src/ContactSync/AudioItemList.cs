@@ -45,7 +45,7 @@ namespace ContactSync
             {
                 while (enumerator.MoveNext())
                 {
-                    MtpAudioItem audioItem = (MtpAudioItem)((object)enumerator.Current);
+                    MtpAudioItem audioItem = (MtpAudioItem)enumerator.Current;
                     if (audioItem.Path == path)
                     {
                         return true;
@@ -112,7 +112,7 @@ namespace ContactSync
             {
                 while (enumerator.MoveNext())
                 {
-                    MtpAudioItem audioItem = (MtpAudioItem)((object)enumerator.Current);
+                    MtpAudioItem audioItem = (MtpAudioItem)enumerator.Current;
                     if (audioItem.Path == path)
                     {
                         return audioItem;
@@ -131,7 +131,7 @@ namespace ContactSync
             {
                 while (enumerator.MoveNext())
                 {
-                    MtpAudioItem audioItem = (MtpAudioItem)((object)enumerator.Current);
+                    MtpAudioItem audioItem = (MtpAudioItem)enumerator.Current;
                     if (audioItem.ObjectId == (string)id)
                     {
                         return audioItem;

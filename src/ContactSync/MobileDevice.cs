@@ -546,7 +546,7 @@ namespace ContactSync
             get
             {
                 if (mtpObject != null)
-                    return (long)mtpObject.FileSize;
+                    return mtpObject.FileSize;
                 return 0;
             }
         }
