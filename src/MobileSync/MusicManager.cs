@@ -180,7 +180,7 @@ namespace MobileSync {
             get {
                 // The encoding parameters are rebuilt from the device's screen size every time
                 // this property is read.
-                return ZALRELIN.Conversion.EPEncodeParams.Build(mobile.DeviceInfo.ScreenSize, MediaType.Video, (App.Embedded.PlatformKind)63);
+                return ZALRELIN.Conversion.EPEncodeParams.Build(mobile.DeviceInfo.ScreenSize, MediaType.Video, App.Embedded.PlatformKind.MainPlatforms);
             }
         }
 
