@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 namespace MobileSync {
-	using I = ZALRELIN.Device;
-
 	/// <summary>
 	/// Exposes a backup archive through the device file manager interface. Every archive read or
 	/// write is serialized on the archive's SyncRoot, so background copies and direct calls never
@@ -131,11 +129,11 @@ namespace MobileSync {
 			return true;
 		}
 
-		public I.IAsyncTask PutFile(string deviceFile, I.IStreamSource source,
-									I.SyncCompletedHandler completed, object userState) {
+		public ZALRELIN.Device.IAsyncTask PutFile(string deviceFile, ZALRELIN.Device.IStreamSource source,
+									ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
 			// StringTable entry 1066 is the task's display text. The work runs later on the
 			// scheduler, not on the caller's thread.
-			I.AsyncTask task = I.AsyncTask.NewTask<string, I.IStreamSource>(StringTable.GetString(1066), PutFileWork, deviceFile, source, completed, userState);
+			ZALRELIN.Device.AsyncTask task = ZALRELIN.Device.AsyncTask.NewTask<string, ZALRELIN.Device.IStreamSource>(StringTable.GetString(1066), PutFileWork, deviceFile, source, completed, userState);
 			bool ret = scheduler.Start(task);
 			System.Diagnostics.Debug.Assert(ret);
 			return task;
@@ -145,7 +143,7 @@ namespace MobileSync {
 		/// The lock is held for the whole copy, so a large upload blocks every other archive access
 		/// until it finishes or is cancelled.
 		/// </summary>
-		private bool PutFileWork(I.AsyncTask task, string deviceFile, I.IStreamSource localFileSource) {
+		private bool PutFileWork(ZALRELIN.Device.AsyncTask task, string deviceFile, ZALRELIN.Device.IStreamSource localFileSource) {
 			// 防止读写文件冲突
 			lock (archiveInfo.SyncRoot) {
 				using (System.IO.Stream stmSrc = localFileSource.OpenRead(System.IO.FileOptions.SequentialScan)) {
@@ -161,7 +159,7 @@ namespace MobileSync {
 		/// reports only when the percent rises. Cancelling stops the loop, yet the method still
 		/// flushes and returns true.
 		/// </summary>
-		private bool PutFileWork(I.AsyncTask task, System.IO.Stream src, System.IO.Stream dest, int bufferSize) {
+		private bool PutFileWork(ZALRELIN.Device.AsyncTask task, System.IO.Stream src, System.IO.Stream dest, int bufferSize) {
 			long total = src.Length;
 			// The buffer is capped at a quarter of the file, but never below 8 KB. For example, a
 			// 100 KB file with a 64 KB buffer gets 25 KB reads, about four progress steps.
@@ -190,7 +188,7 @@ namespace MobileSync {
 		public ZALRELIN.Device.IAsyncTask GetFile(string deviceFile, ZALRELIN.Device.IStreamStorage storage,
 											ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
 			// StringTable entry 1081 is the display text for the download task.
-			I.AsyncTask task = I.AsyncTask.NewTask<string, I.IStreamStorage>(StringTable.GetString(1081), GetFileWork, deviceFile, storage, completed, userState);
+			ZALRELIN.Device.AsyncTask task = ZALRELIN.Device.AsyncTask.NewTask<string, ZALRELIN.Device.IStreamStorage>(StringTable.GetString(1081), GetFileWork, deviceFile, storage, completed, userState);
 			bool ret = scheduler.Start(task);
 			System.Diagnostics.Debug.Assert(ret);
 			return task;
@@ -199,7 +197,7 @@ namespace MobileSync {
 		/// <summary>
 		/// Reuses the upload copy loop, with a 128 KB buffer for downloads.
 		/// </summary>
-		private bool GetFileWork(I.AsyncTask task, string deviceFile, I.IStreamStorage storage) {
+		private bool GetFileWork(ZALRELIN.Device.AsyncTask task, string deviceFile, ZALRELIN.Device.IStreamStorage storage) {
 			// 防止读写文件冲突
 			lock (archiveInfo.SyncRoot) {
 				using (System.IO.Stream stmSrc = archiveInfo.OpenRead(deviceFile)) {
@@ -210,8 +208,8 @@ namespace MobileSync {
 			}
 		}
 
-		public I.IAsyncTask GetFileToLocal(string deviceFile, string localFile,
-									I.SyncCompletedHandler completed, object userState) {
+		public ZALRELIN.Device.IAsyncTask GetFileToLocal(string deviceFile, string localFile,
+									ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
 			return GetFile(deviceFile, new ZALRELIN.Device.FileStorage(localFile), completed, userState);
 		}
 
@@ -219,13 +217,13 @@ namespace MobileSync {
 		/// The lock covers only opening the stream. Later reads or writes on the returned stream
 		/// happen outside it. Reads are wrapped by FullBufferedStream using the caller's options.
 		/// </summary>
-		public System.IO.Stream Open(string deviceFile, I.FileStreamAccess mode, System.IO.FileOptions options) {
+		public System.IO.Stream Open(string deviceFile, ZALRELIN.Device.FileStreamAccess mode, System.IO.FileOptions options) {
 
 			// 防止读写文件冲突
 			lock (archiveInfo.SyncRoot) {
 
-				I.Backup.Archive.ArchiveFileInfo fi = archiveInfo.GetFileInfo(deviceFile);
-				if (mode == I.FileStreamAccess.Write) {
+				ZALRELIN.Device.Backup.Archive.ArchiveFileInfo fi = archiveInfo.GetFileInfo(deviceFile);
+				if (mode == ZALRELIN.Device.FileStreamAccess.Write) {
 					return fi.Create();
 				} else {
 
@@ -255,8 +253,8 @@ namespace MobileSync {
 		}
 
 
-		public I.IAsyncTask MoveFile(string srcFileName, string destFileName,
-									bool copy, I.SyncCompletedHandler completed, object userState) {
+		public ZALRELIN.Device.IAsyncTask MoveFile(string srcFileName, string destFileName,
+									bool copy, ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
 			throw new System.NotSupportedException();
 		}
 
@@ -296,7 +294,7 @@ namespace MobileSync {
 			return info.Exists;
 		}
 
-		public I.IDeviceFileInfo GetFileInfo(string path) {
+		public ZALRELIN.Device.IDeviceFileInfo GetFileInfo(string path) {
 			return new ArchiveFileEntry(archiveInfo.GetFileInfo(path));
 		}
 
@@ -304,7 +302,7 @@ namespace MobileSync {
 			throw new System.NotSupportedException();
 		}
 
-		public I.IDeviceFileInfo[] GetFiles(string path) {
+		public ZALRELIN.Device.IDeviceFileInfo[] GetFiles(string path) {
 			List<ArchiveFileEntry> results = new List<ArchiveFileEntry>();
 			foreach (ZALRELIN.Device.Backup.Archive.ArchiveFileInfo fileInfo in
 				 archiveInfo.GetFiles(path, System.IO.SearchOption.TopDirectoryOnly)) {
@@ -313,7 +311,7 @@ namespace MobileSync {
 			return results.ToArray();
 		}
 
-		public I.IDeviceFileInfo[] GetDirectories(string path) {
+		public ZALRELIN.Device.IDeviceFileInfo[] GetDirectories(string path) {
 			List<ArchiveDirectoryEntry> results = new List<ArchiveDirectoryEntry>();
 			foreach (ZALRELIN.Device.Backup.Archive.ArchiveDirectoryInfo directoryInfo in
 				 archiveInfo.GetDirectories(path, System.IO.SearchOption.TopDirectoryOnly)) {
@@ -325,7 +323,7 @@ namespace MobileSync {
 		/// <summary>
 		/// Directories come first, then files, both from the top level only.
 		/// </summary>
-		public I.IDeviceFileInfo[] GetFileAndDirectories(string path) {
+		public ZALRELIN.Device.IDeviceFileInfo[] GetFileAndDirectories(string path) {
 			List<ZALRELIN.Device.IDeviceFileInfo> results = new List<ZALRELIN.Device.IDeviceFileInfo>();
 			foreach (ZALRELIN.Device.Backup.Archive.ArchiveDirectoryInfo directoryInfo in
 				 archiveInfo.GetDirectories(path, System.IO.SearchOption.TopDirectoryOnly)) {
@@ -342,18 +340,18 @@ namespace MobileSync {
 			throw new System.NotSupportedException();
 		}
 
-		public I.IAsyncTask GetThumbnail(I.IStreamStorage Storage, string path, System.Drawing.Size resolution,
-										I.SyncCompletedHandler completed, object userState) {
+		public ZALRELIN.Device.IAsyncTask GetThumbnail(ZALRELIN.Device.IStreamStorage Storage, string path, System.Drawing.Size resolution,
+										ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
 			throw new System.NotSupportedException();
 		}
 
-		public I.IAsyncTask Search(string path, string key,
-									I.SyncCompletedHandler callback,
-									I.SyncPageReadHandler pageCompleted, object userState) {
+		public ZALRELIN.Device.IAsyncTask Search(string path, string key,
+									ZALRELIN.Device.SyncCompletedHandler callback,
+									ZALRELIN.Device.SyncPageReadHandler pageCompleted, object userState) {
 			throw new System.NotSupportedException();
 		}
 
-		public I.IDevicePath Path {
+		public ZALRELIN.Device.IDevicePath Path {
 			get {
 				return devicePath;
 			}
@@ -379,7 +377,7 @@ namespace MobileSync {
 		/// <summary>
 		/// ZALRELIN.Device.IDeviceFileInfo implement
 		/// </summary>
-		internal class ArchiveFileEntry : I.IDeviceFileInfo {
+		internal class ArchiveFileEntry : ZALRELIN.Device.IDeviceFileInfo {
 			private ZALRELIN.Device.Backup.Archive.ArchiveFileInfo fileInfo;
 
 			public ArchiveFileEntry(ZALRELIN.Device.Backup.Archive.ArchiveFileInfo fileInfo) {
@@ -445,7 +443,7 @@ namespace MobileSync {
 		/// <summary>
 		/// ZALRELIN.Device.IDeviceFileInfo implement
 		/// </summary>
-		internal class ArchiveDirectoryEntry : I.IDeviceFileInfo {
+		internal class ArchiveDirectoryEntry : ZALRELIN.Device.IDeviceFileInfo {
 			private ZALRELIN.Device.Backup.Archive.ArchiveDirectoryInfo fileInfo;
 
 			public ArchiveDirectoryEntry(ZALRELIN.Device.Backup.Archive.ArchiveDirectoryInfo fileInfo) {

@@ -1,16 +1,14 @@
 using System;
 
 namespace MobileSync {
-	using I = ZALRELIN.Device;
-
 	/// <summary>
 	/// Data record whose pending changes are accepted once a sync finishes successfully.
 	/// </summary>
-	internal abstract class SyncableDataItem<T> : I.DataItem<T> where T : class, ICloneable, new() {
+	internal abstract class SyncableDataItem<T> : ZALRELIN.Device.DataItem<T> where T : class, ICloneable, new() {
 
-		public ZALRELIN.Device.IAsyncTask BeginSync(I.SyncItemCompletedHandler completed, object userState) {
-			I.SyncItemAsyncTask task = new I.SyncItemAsyncTask(new I.AsyncTaskWorkCallback(SyncItemWork), null,
-				new I.SyncCompletedHandler(OnSyncCompleted),
+		public ZALRELIN.Device.IAsyncTask BeginSync(ZALRELIN.Device.SyncItemCompletedHandler completed, object userState) {
+			ZALRELIN.Device.SyncItemAsyncTask task = new ZALRELIN.Device.SyncItemAsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(SyncItemWork), null,
+				new ZALRELIN.Device.SyncCompletedHandler(OnSyncCompleted),
 				userState, completed, this);
 			bool ret = task.Start();
 			System.Diagnostics.Debug.Assert(ret);
@@ -21,9 +19,9 @@ namespace MobileSync {
 		/// A Deleted item is accepted already during the work step. OnSyncCompleted accepts every
 		/// item again on Success.
 		/// </summary>
-		protected virtual bool SyncItemWork(I.AsyncTask task, object userState) {
-			I.DataItemState dataState = ItemState;
-			if (dataState == I.DataItemState.Deleted) {
+		protected virtual bool SyncItemWork(ZALRELIN.Device.AsyncTask task, object userState) {
+			ZALRELIN.Device.DataItemState dataState = ItemState;
+			if (dataState == ZALRELIN.Device.DataItemState.Deleted) {
 				AcceptChanges();
 			}
 			return true;
@@ -32,8 +30,8 @@ namespace MobileSync {
 		/// <summary>
 		/// Any result other than Success leaves the changes pending, so the next sync retries them.
 		/// </summary>
-		private void OnSyncCompleted(object sender, I.SyncCompletedEventArgs e) {
-			if (e.Result == I.SyncResult.Success) {
+		private void OnSyncCompleted(object sender, ZALRELIN.Device.SyncCompletedEventArgs e) {
+			if (e.Result == ZALRELIN.Device.SyncResult.Success) {
 				AcceptChanges();
 			}
 		}
