@@ -34,8 +34,8 @@ namespace ZALRELIN.Device.BlackBerry
 
         #region File decryption task information 
 
-        private int errorFileNumber4;
-        private int errorFileNumber5;
+        private int extractErrorCount;
+        private int decryptErrorCount;
 
         private int decryptTaskNumber;
         #endregion
@@ -95,8 +95,8 @@ namespace ZALRELIN.Device.BlackBerry
             // The flags and counters are reset on every call, so one instance can be reused for
             // several decryptions.
             m_bNeedCancel = false;
-            errorFileNumber4 = 0;
-            errorFileNumber5 = 0;
+            extractErrorCount = 0;
+            decryptErrorCount = 0;
             if (!File.Exists(bb10File.FilePath))
             {
                 Trace.WriteLine("F:DoDecryptCore   File not Exist " + bb10File.FilePath);
@@ -183,21 +183,21 @@ namespace ZALRELIN.Device.BlackBerry
                     return (int)BatchProcessResult.CANCELED;
                 }
 
-                // Each of the three workers adds at most one to errorFileNumber4 or
-                // errorFileNumber5, so the sum is at most three. Three key failures mean
+                // Each of the three workers adds at most one to extractErrorCount or
+                // decryptErrorCount, so the sum is at most three. Three key failures mean
                 // SECRET_ERROR, three extraction failures mean MEDIASECRET_ERROR, and any
                 // three-way mix returns -1.
-                if (errorFileNumber4 == blackBerry102FileCount)
+                if (extractErrorCount == blackBerry102FileCount)
                 {
                     Trace.WriteLine("I:DoDecryptCore: Decrypted File fail.file [04]");
                     return (int)BatchProcessResult.SECRET_ERROR;
                 }
-                else if (errorFileNumber5 == blackBerry102FileCount)
+                else if (decryptErrorCount == blackBerry102FileCount)
                 {
                     Trace.WriteLine("I:DoDecryptCore: Decrypted File fail.file [05]");
                     return (int)BatchProcessResult.MEDIASECRET_ERROR;
                 }
-                else if ((errorFileNumber4 + errorFileNumber5) == blackBerry102FileCount)
+                else if ((extractErrorCount + decryptErrorCount) == blackBerry102FileCount)
                 {
                     Trace.WriteLine("E:DoDecryptCore: Decrypted File fail");
                     return -1;
@@ -257,13 +257,13 @@ namespace ZALRELIN.Device.BlackBerry
                         string outDir = Path.Combine(destDir, ResourceStrings.GetResourceString(25579));
                         if (ExtractTarInARThread(rootDir, outDir) != 0)
                         {
-                            this.errorFileNumber4++;
+                            this.extractErrorCount++;
                         }
                     }
                     else
                     {
                         Trace.WriteLine(ResourceStrings.GetResourceString(25582));
-                        this.errorFileNumber5++;
+                        this.decryptErrorCount++;
                     }
                     
                     // Every path through the worker reaches this decrement. Without it the wait
@@ -299,13 +299,13 @@ namespace ZALRELIN.Device.BlackBerry
                             string outDir = Path.Combine(destDir, ResourceStrings.GetResourceString(25841));
                             if (ExtractTarInARThread(rootDir, outDir) != 0)
                             {
-                                this.errorFileNumber4++;
+                                this.extractErrorCount++;
                             }
                         }
                         else
                         {
                             Trace.WriteLine("E:DoDecryptCore: DecryptFSFromThread is fail.");
-                            this.errorFileNumber5++;
+                            this.decryptErrorCount++;
                         }
                     }
 
@@ -338,13 +338,13 @@ namespace ZALRELIN.Device.BlackBerry
                         string outDir = Path.Combine(destDir, ResourceStrings.GetResourceString(26129));
                         if (ExtractTarInARThread(rootDir, outDir) != 0)
                         {
-                            this.errorFileNumber4++;
+                            this.extractErrorCount++;
                         }
                     }
                     else
                     {
                         Trace.WriteLine(ResourceStrings.GetResourceString(26132));
-                        this.errorFileNumber5++;
+                        this.decryptErrorCount++;
                     }
 
                     int taskNumber = Interlocked.Decrement(ref this.decryptTaskNumber);
