@@ -184,8 +184,8 @@ namespace ZALRELIN.Device.BlackBerry
                 }
 
                 // Each of the three workers adds at most one to extractErrorCount or
-                // decryptErrorCount, so the sum is at most three. Three key failures mean
-                // SECRET_ERROR, three extraction failures mean MEDIASECRET_ERROR, and any
+                // decryptErrorCount, so the sum is at most three. Three extraction failures mean
+                // SECRET_ERROR, three decryption failures mean MEDIASECRET_ERROR, and any
                 // three-way mix returns -1.
                 if (extractErrorCount == blackBerry102FileCount)
                 {
