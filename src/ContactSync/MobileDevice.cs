@@ -126,23 +126,23 @@ namespace ContactSync
         {
             //Properties:
             public long Handle;//"ID"
-            public string Title5;//"Title"
-            public string FileName4;//"FileName"
-            public string Extension4;//"Extension"
-            public string Path3;//"Path"
-            public double Duration3;//"Duration"
-            public long Size3;//"Size"
-            public DateTime AddedTime3;//"AddedTime"
-            public DateTime ModifiedTime3;//"ModifiedTime"
-            public string Album3;//"Album"
-            public string Artist3;//"Artist"
-            public string Genre3;//"Genre"
-            public int Year3;//"Year"
-            public Size Resolution2 = new Size();//"Resolution"
-            public string MimeType4 = string.Empty;
-            public StoreMedium StoreMedium3 = StoreMedium.Unknown;
-            public MediaType MediaType3 = MediaType.Image;
-            public MediaCategoryType Category4 = MediaCategoryType.Movie;
+            public string Title;//"Title"
+            public string FileName;//"FileName"
+            public string Extension;//"Extension"
+            public string Path;//"Path"
+            public double Duration;//"Duration"
+            public long Size;//"Size"
+            public DateTime AddedTime;//"AddedTime"
+            public DateTime ModifiedTime;//"ModifiedTime"
+            public string Album;//"Album"
+            public string Artist;//"Artist"
+            public string Genre;//"Genre"
+            public int Year;//"Year"
+            public Size Resolution = new Size();//"Resolution"
+            public string MimeType = string.Empty;
+            public StoreMedium StoreMedium = StoreMedium.Unknown;
+            public MediaType MediaType = MediaType.Image;
+            public MediaCategoryType Category = MediaCategoryType.Movie;
             public VideoRecord()
             {
             }
@@ -150,14 +150,14 @@ namespace ContactSync
             public VideoRecord(string path, long handle)
             {
                 this.Handle = handle;
-                Title5 = System.IO.Path.GetFileNameWithoutExtension(path);
-                this.Path3 = path;
-                FileName4 = System.IO.Path.GetFileName(path);
-                Extension4 = System.IO.Path.GetExtension(path).TrimStart(new char[] {'.'});
+                Title = System.IO.Path.GetFileNameWithoutExtension(path);
+                this.Path = path;
+                FileName = System.IO.Path.GetFileName(path);
+                Extension = System.IO.Path.GetExtension(path).TrimStart(new char[] {'.'});
                 FileInfo fi = new FileInfo(path);
-                Size3 = fi.Length;
-                AddedTime3 = fi.CreationTime;
-                ModifiedTime3 = fi.LastWriteTime;
+                Size = fi.Length;
+                AddedTime = fi.CreationTime;
+                ModifiedTime = fi.LastWriteTime;
             }
         }
         #endregion
@@ -181,10 +181,10 @@ namespace ContactSync
             Record = new VideoRecord();
             if (file != null)
             {
-                Record.FileName4 = mtpObject.Name;
-                Record.Title5 = System.IO.Path.GetFileNameWithoutExtension(mtpObject.Name);
-                Record.Path3 = mtpObject.FullPath;
-                Record.Extension4 = System.IO.Path.GetExtension(Record.FileName4).Replace('.', ' ').TrimStart();
+                Record.FileName = mtpObject.Name;
+                Record.Title = System.IO.Path.GetFileNameWithoutExtension(mtpObject.Name);
+                Record.Path = mtpObject.FullPath;
+                Record.Extension = System.IO.Path.GetExtension(Record.FileName).Replace('.', ' ').TrimStart();
 
             }
         }
@@ -366,7 +366,7 @@ namespace ContactSync
             
             if (folder.Manager.MtpDevice.Storage != null)
             {
-                if (Record.FileName4.Length > 0)
+                if (Record.FileName.Length > 0)
                 {
                     MtpObject parentItem = folder.Manager.MtpDevice.Storage.GetMtpObjByPath(folder.Path);
                     // Creates the target folder on the device when it is missing, so the upload
@@ -380,7 +380,7 @@ namespace ContactSync
                     {
                         // Replaces any earlier device object. After this, FileName, Path, Size and
                         // ObjectId are read from the new object.
-                        mtpObject = new MtpObject(parentItem.MTPDevice, parentItem, Record.FileName4, null, false);
+                        mtpObject = new MtpObject(parentItem.MTPDevice, parentItem, Record.FileName, null, false);
                         retStatus = mtpObject.writeMtpFile(task, sourceStream); 
                     }
                 }
@@ -432,29 +432,29 @@ namespace ContactSync
 
         public string MimeType
         {
-            get { return Record.MimeType4; }
+            get { return Record.MimeType; }
         }
 
         public string Artist
         {
-            get { return Record.Artist3; }
-            set { Record.Artist3 = value; }
+            get { return Record.Artist; }
+            set { Record.Artist = value; }
         }
         public string Album
         {
-            get { return Record.Album3; }
-            set { Record.Album3 = value; }
+            get { return Record.Album; }
+            set { Record.Album = value; }
         }  
         public string Genre
         {
-            get { return Record.Genre3; }
-            set { Record.Genre3 = value; }
+            get { return Record.Genre; }
+            set { Record.Genre = value; }
         }
 
         public int Year
         {
-            get { return Record.Year3; }
-            set { Record.Year3 = value; }
+            get { return Record.Year; }
+            set { Record.Year = value; }
         }
 
         #endregion
@@ -472,11 +472,11 @@ namespace ContactSync
                 if (mtpObject != null)
                     return System.IO.Path.GetFileNameWithoutExtension(mtpObject.Name);
                 else
-                    return Record.Title5;
+                    return Record.Title;
             }
             set
             {
-                Record.Title5 = value;
+                Record.Title = value;
             }
         }
 
@@ -496,15 +496,15 @@ namespace ContactSync
                 if (mtpObject != null)
                     return mtpObject.Name;
                 else
-                    return Record.FileName4;
+                    return Record.FileName;
             }
             set
             {
-                Record.FileName4 = value;
+                Record.FileName = value;
                 // Drops the leading dot. For example, "a.mp4" gives "mp4", and a name without an
                 // extension gives an empty string.
-                Record.Extension4 = System.IO.Path.GetExtension(Record.FileName4).Replace('.', ' ').TrimStart();
-                Record.Title5 = System.IO.Path.GetFileNameWithoutExtension(Record.FileName4);
+                Record.Extension = System.IO.Path.GetExtension(Record.FileName).Replace('.', ' ').TrimStart();
+                Record.Title = System.IO.Path.GetFileNameWithoutExtension(Record.FileName);
             }
         }
 
@@ -515,11 +515,11 @@ namespace ContactSync
                 if (mtpObject != null)
                     return mtpObject.FullPath;
                 else
-                    return Record.Path3;
+                    return Record.Path;
             }
             set
             {
-                Record.Path3 = value;
+                Record.Path = value;
             }
         }
 
@@ -557,24 +557,24 @@ namespace ContactSync
 
         public DateTime AddedTime
         {
-            get { return Record.AddedTime3; }
+            get { return Record.AddedTime; }
         }
 
         public DateTime ModifiedTime
         {
-            get { return Record.ModifiedTime3; }
-            set { Record.ModifiedTime3 = value; }
+            get { return Record.ModifiedTime; }
+            set { Record.ModifiedTime = value; }
         }
 
         public DateTime CreateTime
         {
-            get { return Record.AddedTime3; }
-            set { Record.AddedTime3 = value; }
+            get { return Record.AddedTime; }
+            set { Record.AddedTime = value; }
         }
 
         public StoreMedium StoreMedium
         {
-            get { return Record.StoreMedium3; }
+            get { return Record.StoreMedium; }
         }
 
         #endregion
@@ -582,7 +582,7 @@ namespace ContactSync
         #region IPlayableMedia 成员
         public MediaType MediaType
         {
-            get { return Record.MediaType3; }
+            get { return Record.MediaType; }
         }
         public MediaAttributes Attributes
         {
@@ -620,7 +620,7 @@ namespace ContactSync
 
         public MediaCategoryType Category
         {
-            get { return Record.Category4; }
+            get { return Record.Category; }
         }
 
         #endregion

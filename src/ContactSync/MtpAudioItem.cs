@@ -16,22 +16,22 @@ private MtpObject mtpObject;
 public class TrackRecord:
 DataRecord
 {
-public string MimeType2 = string.Empty;
-public string Title2;
-public string FileName2;
-public string Extension2;
+public string MimeType = string.Empty;
+public string Title;
+public string FileName;
+public string Extension;
 public string FullPath;
-public double Duration2;
+public double Duration;
 public long ByteSize;
 public System.DateTime AddedDate;
 public System.DateTime ModifiedDate;
-public  StoreMedium StoreMedium2 = StoreMedium.Memory;
-public  MediaType MediaType2 = MediaType.Audio;
-public  MediaCategoryType Category2 = MediaCategoryType.Music;
-public string Album2;
-public string Artist2;
-public string Genre2;
-public int Year2;
+public  StoreMedium StoreMedium = StoreMedium.Memory;
+public  MediaType MediaType = MediaType.Audio;
+public  MediaCategoryType Category = MediaCategoryType.Music;
+public string Album;
+public string Artist;
+public string Genre;
+public int Year;
 public long Number;
 public  TrackRecord() {
 }
@@ -41,10 +41,10 @@ public  TrackRecord() {
 /// </summary>
 public  TrackRecord(string fullPath, long number) {
 this.Number = number;
-this.Title2 = System.IO.Path.GetFileNameWithoutExtension(fullPath);
+this.Title = System.IO.Path.GetFileNameWithoutExtension(fullPath);
 this.FullPath = fullPath;
-this.FileName2 = System.IO.Path.GetFileName(fullPath);
-this.Extension2 = System.IO.Path.GetExtension(fullPath).TrimStart(new char[]{ '.' });
+this.FileName = System.IO.Path.GetFileName(fullPath);
+this.Extension = System.IO.Path.GetExtension(fullPath).TrimStart(new char[]{ '.' });
 }
 
 }
@@ -54,7 +54,7 @@ this.Record = new MtpAudioItem.TrackRecord(fullPath,(long)number);
 }
 
 /// <summary>
-/// A null mtpObject leaves FileName2 and FullPath null, so Put later reads FileName2.Length on a
+/// A null mtpObject leaves FileName and FullPath null, so Put later reads FileName.Length on a
 /// null string.
 /// </summary>
 public  MtpAudioItem(AudioItemList itemList, MtpObject mtpObject) {
@@ -62,7 +62,7 @@ this.itemList = itemList;
 this.mtpObject = mtpObject;
 this.Record = new MtpAudioItem.TrackRecord();
 if (null != mtpObject) {
-this.Record.FileName2 = mtpObject.Name;
+this.Record.FileName = mtpObject.Name;
 this.Record.FullPath = mtpObject.FullPath;
 }
 }
@@ -105,20 +105,20 @@ return result;
 }
 
 /// <summary>
-/// Writes the source stream as a new file named FileName2 into the folder found under the storage
+/// Writes the source stream as a new file named FileName into the folder found under the storage
 /// root. Returns false when there is no phone storage or the file name is empty.
 /// </summary>
 private bool OnPutWork(AsyncTask task, object state) {
 bool result = false;
 IStreamSource source = (IStreamSource)state;
 if (null != this.itemList.Owner.MtpDevice.Storage) {
-if (this.Record.FileName2.Length > 0) {
+if (this.Record.FileName.Length > 0) {
 MtpObject folder = this.itemList.Owner.MtpDevice.Storage.GetMtpObjByPath(this.itemList.Owner.MtpDevice.Storage.StorageMtpObject.FullPath + StringResources.GetString(3062));
 using (System.IO.Stream input = source.OpenRead(System.IO.FileOptions.None))
 {
 // Replaces the item's mtpObject, so after a write Title, Path, Size and ObjectId describe the new
 // phone file.
-this.mtpObject = new MtpObject(folder.MTPDevice, folder, this.Record.FileName2, null, false);
+this.mtpObject = new MtpObject(folder.MTPDevice, folder, this.Record.FileName, null, false);
 result = this.mtpObject.writeMtpFile(task, input);
 }
 }
@@ -197,7 +197,7 @@ return milliseconds / 1000;
 
 public string MimeType {
 get {
-return this.Record.MimeType2;
+return this.Record.MimeType;
 }
 }
 
@@ -209,7 +209,7 @@ get {
 return null;
 }
 set {
-this.Record.Artist2 = value;
+this.Record.Artist = value;
 }
 }
 
@@ -218,7 +218,7 @@ get {
 return null;
 }
 set {
-this.Record.Album2 = value;
+this.Record.Album = value;
 }
 }
 
@@ -227,16 +227,16 @@ get {
 return null;
 }
 set {
-this.Record.Genre2 = value;
+this.Record.Genre = value;
 }
 }
 
 public int Year {
 get {
-return this.Record.Year2;
+return this.Record.Year;
 }
 set {
-this.Record.Year2 = value;
+this.Record.Year = value;
 }
 }
 
@@ -245,10 +245,10 @@ get {
 if (null != this.mtpObject) {
 return System.IO.Path.GetFileNameWithoutExtension(this.mtpObject.Name);
 }
-return this.Record.Title2;
+return this.Record.Title;
 }
 set {
-this.Record.Title2 = value;
+this.Record.Title = value;
 }
 }
 
@@ -257,10 +257,10 @@ get {
 if (null != this.mtpObject) {
 return this.mtpObject.Name;
 }
-return this.Record.FileName2;
+return this.Record.FileName;
 }
 set {
-this.Record.FileName2 = value;
+this.Record.FileName = value;
 }
 }
 
@@ -283,7 +283,7 @@ if (null != this.mtpObject && !string.IsNullOrEmpty(this.mtpObject.Name)) {
 // "mp3".
 return System.IO.Path.GetExtension(this.mtpObject.Name).Replace('.',' ').TrimStart(new char[0]);
 }
-return this.Record.Extension2;
+return this.Record.Extension;
 }
 }
 
@@ -325,13 +325,13 @@ this.Record.AddedDate = value;
 
 public StoreMedium StoreMedium {
 get {
-return this.Record.StoreMedium2;
+return this.Record.StoreMedium;
 }
 }
 
 public MediaType MediaType {
 get {
-return this.Record.MediaType2;
+return this.Record.MediaType;
 }
 }
 
@@ -343,7 +343,7 @@ return this.attributes;
 
 public MediaCategoryType Category {
 get {
-return this.Record.Category2;
+return this.Record.Category;
 }
 }
 

@@ -14,8 +14,8 @@ namespace ContactSync
         public class PhotoFolderRecord : DataRecord
         {
             public int Key;
-            public string Title3;
-            public MediaFolderCategory Category3;
+            public string Title;
+            public MediaFolderCategory Category;
 
             public PhotoFolderRecord()
             {
@@ -24,8 +24,8 @@ namespace ContactSync
             public void Initialize(int key, string title, MediaFolderCategory category)
             {
                 this.Key = key;
-                this.Title3 = title;
-                this.Category3 = category;
+                this.Title = title;
+                this.Category = category;
             }
         }
 

@@ -15,18 +15,18 @@ namespace ContactSync {
         public class PhotoRecord : DataRecord
         {
             public int Sequence;
-            public string Title4;
-            public string FileName3;
-            public string Extension3;
-            public string Path2;
-            public long Size2;
-            public DateTime AddedTime2;
+            public string Title;
+            public string FileName;
+            public string Extension;
+            public string Path;
+            public long Size;
+            public DateTime AddedTime;
             public PhotoType PhotoKind;
-            public DateTime ModifiedTime2 = DateTime.MinValue;
-            public PhotoOrientation Orientation2 = PhotoOrientation.Left;
+            public DateTime ModifiedTime = DateTime.MinValue;
+            public PhotoOrientation Orientation = PhotoOrientation.Left;
             public StoreMedium Medium = StoreMedium.Memory;
             public MediaType MediaKind = MediaType.Image;
-            public string MimeType3 = String.Empty;
+            public string MimeType = String.Empty;
         }
 
         private PhotoFolder m_ParentFolder;
@@ -41,9 +41,9 @@ namespace ContactSync {
             m_ParentFolder = parentFolder;
             Record = new PhotoRecord();
             if (mtpObject != null) {
-                Record.FileName3 = mtpObject.Name;
-                Record.Title4 = System.IO.Path.GetFileNameWithoutExtension(mtpObject.Name);
-                Record.Path2 = mtpObject.FullPath;
+                Record.FileName = mtpObject.Name;
+                Record.Title = System.IO.Path.GetFileNameWithoutExtension(mtpObject.Name);
+                Record.Path = mtpObject.FullPath;
                 Record.PhotoKind = m_PhotoKind;
                 // Media kind follows the photo kind: only PhotoType.Video maps to MediaType.Video,
                 // and every other kind counts as a picture.
@@ -99,26 +99,26 @@ namespace ContactSync {
         public string Title {
             get {
                 if (m_MtpObject == null)
-                    return Record.Title4;
+                    return Record.Title;
                 return System.IO.Path.GetFileNameWithoutExtension(m_MtpObject.Name);
             }
             set {
-                Record.Title4 = value;
+                Record.Title = value;
             }
         }
 
         public string FileName {
             get {
                 if (m_MtpObject == null)
-                    return Record.FileName3;
+                    return Record.FileName;
                 return m_MtpObject.Name;
             }
             set {
-                Record.FileName3 = value;
+                Record.FileName = value;
                 // The extension is stored without its dot: "IMG_1.jpg" gives "jpg". Replacing the
                 // dot with a space and trimming the start removes only the leading dot.
-                Record.Extension3 = System.IO.Path.GetExtension(Record.FileName3).Replace('.', ' ').TrimStart();
-                Record.Title4 = System.IO.Path.GetFileNameWithoutExtension(Record.FileName3);
+                Record.Extension = System.IO.Path.GetExtension(Record.FileName).Replace('.', ' ').TrimStart();
+                Record.Title = System.IO.Path.GetFileNameWithoutExtension(Record.FileName);
             }
         }
 
@@ -126,23 +126,23 @@ namespace ContactSync {
             get {
                 if (m_MtpObject != null && !String.IsNullOrEmpty(m_MtpObject.Name))
                     return System.IO.Path.GetExtension(m_MtpObject.Name).Replace('.', ' ').TrimStart();
-                return Record.Extension3;
+                return Record.Extension;
             }
         }
 
         public string Path {
             get {
                 if (m_MtpObject == null)
-                    return Record.Path2;
+                    return Record.Path;
                 return m_MtpObject.FullPath;
             }
             set {
-                Record.Path2 = value;
+                Record.Path = value;
             }
         }
 
         /// <summary>
-        /// Without a device object the size is 0, even if Record.Size2 has a value.
+        /// Without a device object the size is 0, even if Record.Size has a value.
         /// </summary>
         public long Size {
             get {
@@ -154,25 +154,25 @@ namespace ContactSync {
 
         public DateTime AddedTime {
             get {
-                return Record.AddedTime2;
+                return Record.AddedTime;
             }
         }
 
         public DateTime ModifiedTime {
             get {
-                return Record.ModifiedTime2;
+                return Record.ModifiedTime;
             }
             set {
-                Record.ModifiedTime2 = value;
+                Record.ModifiedTime = value;
             }
         }
 
         public DateTime CreateTime {
             get {
-                return Record.AddedTime2;
+                return Record.AddedTime;
             }
             set {
-                Record.AddedTime2 = value;
+                Record.AddedTime = value;
             }
         }
 
@@ -214,7 +214,7 @@ namespace ContactSync {
         }
 
         public string MimeType {
-            get { return Record.MimeType3; }
+            get { return Record.MimeType; }
         }
 
         public MediaAttributes Attributes {
@@ -259,16 +259,16 @@ namespace ContactSync {
         /// <summary>
         /// Runs on the task thread, with state being the IStreamSource passed to Put. The parent
         /// folder is created on the device if it is not found by path, and the new device object
-        /// takes Record.FileName3 as its name. Errors are traced and reported as a false result.
+        /// takes Record.FileName as its name. Errors are traced and reported as a false result.
         /// </summary>
         private bool ExecutePut(AsyncTask task, object state) {
             bool result = false;
 
             IStreamSource source = (IStreamSource)state;
             // Needs a connection and a non-empty file name; otherwise nothing is sent and the
-            // result is false. A null FileName3 throws here.
+            // result is false. A null FileName throws here.
             if (m_ParentFolder.Session.Device.Storage != null
-                    && Record.FileName3.Length > 0) {
+                    && Record.FileName.Length > 0) {
                 MtpObject folder = m_ParentFolder.Session.Device.Storage.GetMtpObjByPath(m_ParentFolder.Path);
                 if (folder == null) {
                     folder = m_ParentFolder.Session.Device.Storage.CreateMtpFolder(m_ParentFolder.Path);
@@ -283,14 +283,14 @@ namespace ContactSync {
                         // m_MtpObject is replaced before writing, so after a failed write the item
                         // still points at the new object.
                         m_MtpObject = new MtpObject(folder.MTPDevice, folder,
-                                                                Record.FileName3, null, false);
+                                                                Record.FileName, null, false);
                         result = m_MtpObject.writeMtpFile(task, stream);
                     }
                 }
                 catch (Exception e) {
                     String strException = e.ToString();
                     System.Diagnostics.Trace.WriteLine("transfer music failed. Error:" + strException +
-                             " => filename=" + Record.Title4);
+                             " => filename=" + Record.Title);
                 }
             }
 

@@ -22,7 +22,7 @@ namespace ContactSync
         public PlaylistEntry(string fileMtpId)
         {
             // The media ID is stored as given and not checked against the device.
-            this.Record.MediaId2 = fileMtpId;
+            this.Record.MediaId = fileMtpId;
             // EntryId is a random int from a GUID-seeded generator; it is not checked against the
             // other entries, so a clash is unlikely but possible.
             this.Record.EntryId = new Random(Guid.NewGuid().GetHashCode()).Next();
@@ -30,7 +30,7 @@ namespace ContactSync
 
         public object MediaId
         {
-            get { return this.Record.MediaId2; }
+            get { return this.Record.MediaId; }
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace ContactSync
         {
             public int EntryId;
             public int Position;
-            public string MediaId2;
+            public string MediaId;
         }
     }
 }

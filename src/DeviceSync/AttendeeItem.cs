@@ -14,16 +14,16 @@ namespace DeviceSync
         /// </summary>
         public AttendeeItem(string name, string email)
         {
-            Record.Id2 = new Random(Guid.NewGuid().GetHashCode()).Next();
-            Record.Name2 = name;
-            Record.Email2 = email;
+            Record.Id = new Random(Guid.NewGuid().GetHashCode()).Next();
+            Record.Name = name;
+            Record.Email = email;
         }
 
         public AttendeeItem(BB10EventAttendeeItem item)
         {
-            Record.Id2 = item.Id;
-            Record.Name2 = item.Name;
-            Record.Email2 = item.Email;
+            Record.Id = item.Id;
+            Record.Name = item.Name;
+            Record.Email = item.Email;
         }
 
         #region ICalendarAttendee Members
@@ -33,19 +33,19 @@ namespace DeviceSync
         /// </summary>
         public int Id
         {
-            get { return Record.Id2; }
+            get { return Record.Id; }
         }
 
         public string Name
         {
-            set { Record.Name2 = value; }
-            get { return Record.Name2; }
+            set { Record.Name = value; }
+            get { return Record.Name; }
         }
 
         public string Email
         {
-            set { Record.Email2 = value; }
-            get { return Record.Email2; }
+            set { Record.Email = value; }
+            get { return Record.Email; }
         }
         #endregion
 
@@ -55,9 +55,9 @@ namespace DeviceSync
         /// </summary>
         public class AttendeeRecord : DataRecord
         {
-            public int Id2;
-            public string Name2;
-            public string Email2;
+            public int Id;
+            public string Name;
+            public string Email;
         }
     }
 }

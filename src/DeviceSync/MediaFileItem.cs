@@ -18,24 +18,24 @@ namespace DeviceSync
 		{
 			public int LocalId;
 			public Guid RecordGuid;
-			public string Title2;
-			public string FileName2;
-			public string Extension2;
-			public string Path2;
-			public long Size2;
-			public DateTime AddedTime2;
-			public DateTime ModifiedTime2;
+			public string Title;
+			public string FileName;
+			public string Extension;
+			public string Path;
+			public long Size;
+			public DateTime AddedTime;
+			public DateTime ModifiedTime;
 			/// <summary>
 			/// Positive infinity marks a position that is not known, so 0,0 stays a real location.
 			/// </summary>
-			public double Longitude2 = double.PositiveInfinity;
-			public double Latitude2 = double.PositiveInfinity;
-			public double Duration2;
-			public System.Drawing.Size Resolution2;
-			public PhotoOrientation Orientation2;
+			public double Longitude = double.PositiveInfinity;
+			public double Latitude = double.PositiveInfinity;
+			public double Duration;
+			public System.Drawing.Size Resolution;
+			public PhotoOrientation Orientation;
 			public StoreMedium Medium = StoreMedium.Local;
 			public MediaType MediaKind = MediaType.Video;
-			public string MimeType2 = string.Empty;
+			public string MimeType = string.Empty;
 			/// <summary>
 			/// -1 until the item is placed in a list.
 			/// </summary>
@@ -43,7 +43,7 @@ namespace DeviceSync
 
 			/// <summary>
 			/// Splits the name into title, file name and extension; for "IMG 1.jpg" these are "IMG
-			/// 1", "IMG 1.jpg" and "jpg". The passed modified time is stored in ModifiedTime2.
+			/// 1", "IMG 1.jpg" and "jpg". The passed modified time is stored in ModifiedTime.
 			/// </summary>
 			public void Initialize(int id, Guid recordGuid, string fullName, MediaType mediaType, DateTime addedTime, DateTime modifiedTime)
 			{
@@ -54,19 +54,19 @@ namespace DeviceSync
 				// id, guid, kind and times are still set.
 				if (!string.IsNullOrEmpty(fullName))
 				{
-					Title2 = System.IO.Path.GetFileNameWithoutExtension(fullName);
-					FileName2 = System.IO.Path.GetFileName(fullName);
-					Extension2 = System.IO.Path.GetExtension(fullName).TrimStart('.');
+					Title = System.IO.Path.GetFileNameWithoutExtension(fullName);
+					FileName = System.IO.Path.GetFileName(fullName);
+					Extension = System.IO.Path.GetExtension(fullName).TrimStart('.');
 					// The path stays empty until it is assigned later.
-					Path2 = string.Empty;
+					Path = string.Empty;
 				}
 				LocalId = id;
 				RecordGuid = recordGuid;
 				MediaKind = mediaType;
-				AddedTime2 = addedTime;
-				ModifiedTime2 = modifiedTime;
-				Longitude2 = double.PositiveInfinity;
-				Latitude2 = double.PositiveInfinity;
+				AddedTime = addedTime;
+				ModifiedTime = modifiedTime;
+				Longitude = double.PositiveInfinity;
+				Latitude = double.PositiveInfinity;
 			}
 		}
 
@@ -103,11 +103,11 @@ namespace DeviceSync
 		internal void ApplyInfo(PhotoManager.PhotoRecord record)
 		{
 			Record.LocalId = record.Id;
-			Record.AddedTime2 = record.CreationTime;
+			Record.AddedTime = record.CreationTime;
 			// Assumes record.Path is not null, even though a later step allows an empty path.
-			Record.Extension2 = System.IO.Path.GetExtension(record.Path).TrimStart('.');
-			Record.Title2 = record.Name;
-			Record.FileName2 = System.IO.Path.GetFileName(record.Path);
+			Record.Extension = System.IO.Path.GetExtension(record.Path).TrimStart('.');
+			Record.Title = record.Name;
+			Record.FileName = System.IO.Path.GetFileName(record.Path);
 			// Items built from a PhotoRecord are always marked as stored on the device.
 			Record.Medium = StoreMedium.Memory;
 			switch (record.MediaType)
@@ -121,15 +121,15 @@ namespace DeviceSync
 			}
 			if (!string.IsNullOrEmpty(record.Path))
 			{
-				Record.Path2 = record.Path;
+				Record.Path = record.Path;
 			}
 			// Overrides whatever the switch above chose, so every media type is copied as it
 			// stands.
 			Record.MediaKind = record.MediaType;
-			Record.Size2 = record.Length;
+			Record.Size = record.Length;
 			// The MIME type comes only from the extension, so a missing extension gives whatever
 			// MimeTypes returns for an empty one.
-			Record.MimeType2 = MimeTypes.MimeTypeByExtension(Record.Extension2);
+			Record.MimeType = MimeTypes.MimeTypeByExtension(Record.Extension);
 		}
 
 		internal void ApplyRecord(MediaRecord record)
@@ -141,14 +141,14 @@ namespace DeviceSync
 		void CompleteInfo()
 		{
 			// A negative size means "not known yet"; a size of zero is kept as it is.
-			if (Record.Size2 < 0L)
+			if (Record.Size < 0L)
 			{
 				// FileInfo throws on an empty or invalid path, and Length throws if the file does
 				// not exist.
-				FileInfo fiFile = new FileInfo(Record.Path2);
+				FileInfo fiFile = new FileInfo(Record.Path);
 				if (fiFile != null)
 				{
-					Record.Size2 = fiFile.Length;
+					Record.Size = fiFile.Length;
 				}
 			}
 		}
@@ -258,33 +258,33 @@ namespace DeviceSync
 		#region IPhoto members
 		public string Title
 		{
-			get { return Record.Title2; }
-			set { Record.Title2 = value; }
+			get { return Record.Title; }
+			set { Record.Title = value; }
 		}
 		public string FileName
 		{
-			get { return Record.FileName2; }
+			get { return Record.FileName; }
 		}
 		public string Extension
 		{
-			get { return Record.Extension2; }
+			get { return Record.Extension; }
 		}
 		public string Path
 		{
-			get { return Record.Path2; }
-			set { Record.Path2 = value; }
+			get { return Record.Path; }
+			set { Record.Path = value; }
 		}
 
 		public long Size
 		{
-			get { return Record.Size2; }
-			set { Record.Size2 = value; }
+			get { return Record.Size; }
+			set { Record.Size = value; }
 		}
 
 		public DateTime AddedTime
 		{
-			get { return Record.AddedTime2; }
-			set { Record.AddedTime2 = value; }
+			get { return Record.AddedTime; }
+			set { Record.AddedTime = value; }
 		}
 
 		/// <summary>
@@ -292,26 +292,26 @@ namespace DeviceSync
 		/// </summary>
 		public DateTime CreateTime
 		{
-			get { return Record.AddedTime2; }
-			set { Record.AddedTime2 = value; }
+			get { return Record.AddedTime; }
+			set { Record.AddedTime = value; }
 		}
 
 		public DateTime ModifiedTime
 		{
-			get { return Record.ModifiedTime2; }
-			set { Record.ModifiedTime2 = value; }
+			get { return Record.ModifiedTime; }
+			set { Record.ModifiedTime = value; }
 		}
 
 		public double Latitude
 		{
-			get { return Record.Latitude2; }
-			set { Record.Latitude2 = value; }
+			get { return Record.Latitude; }
+			set { Record.Latitude = value; }
 		}
 
 		public double Longitude
 		{
-			get { return Record.Longitude2; }
-			set { Record.Longitude2 = value; }
+			get { return Record.Longitude; }
+			set { Record.Longitude = value; }
 		}
 
 		public int ItemIndex
@@ -321,7 +321,7 @@ namespace DeviceSync
 
 		public PhotoOrientation Orientation
 		{
-			get { return Record.Orientation2; }
+			get { return Record.Orientation; }
 		}
 
 		public Guid FolderGuid
@@ -355,7 +355,7 @@ namespace DeviceSync
 		{
 			get
 			{
-				return Record.MimeType2;
+				return Record.MimeType;
 			}
 		}
 
@@ -392,15 +392,15 @@ namespace DeviceSync
 
 		public System.Drawing.Size Resolution
 		{
-			get { return Record.Resolution2; }
-			set { Record.Resolution2 = value; }
+			get { return Record.Resolution; }
+			set { Record.Resolution = value; }
 		}
 		#endregion
 
 		#region IVideo members
 		public double Duration
 		{
-			get { return Record.Duration2; }
+			get { return Record.Duration; }
 		}
 		#endregion
 
