@@ -63,12 +63,12 @@ namespace ContactSync
         /// </summary>
         public IVideo Add(string fileName)
         {
-            string fileName2 = Path.GetFileName(fileName);
-            fileName2 = MtpDevice.ReplaceInvalidChars(fileName2, '_');
+            string cleanName = Path.GetFileName(fileName);
+            cleanName = MtpDevice.ReplaceInvalidChars(cleanName, '_');
             // The new item has no device object yet. Its content is uploaded later through Put,
             // which creates the object under the folder path.
             VideoItem newData = new VideoItem(folder, null, string.Empty);
-            newData.FileName = GetUniqueFileName(fileName2);
+            newData.FileName = GetUniqueFileName(cleanName);
             Add(newData);
             return newData;
         }

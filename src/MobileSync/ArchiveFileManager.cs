@@ -340,7 +340,7 @@ namespace MobileSync {
 			throw new System.NotSupportedException();
 		}
 
-		public ZALRELIN.Device.IAsyncTask GetThumbnail(ZALRELIN.Device.IStreamStorage Storage, string path, System.Drawing.Size resolution,
+		public ZALRELIN.Device.IAsyncTask GetThumbnail(ZALRELIN.Device.IStreamStorage storage, string path, System.Drawing.Size resolution,
 										ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
 			throw new System.NotSupportedException();
 		}

@@ -29,10 +29,10 @@ namespace ZALRELIN.Device.BlackBerry
                 // copied next to the file where they were found.
                 string dirName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(dirPath), "bb_bak");
                 List<FileInfo> allFileInfo = new List<FileInfo>();
-                DirectoryInfo directoryInfo2 = new DirectoryInfo(dirName);
-                if (directoryInfo2.Exists)
+                DirectoryInfo backupDirectory = new DirectoryInfo(dirName);
+                if (backupDirectory.Exists)
                 {
-                    allFileInfo.AddRange(directoryInfo2.GetFiles("*", SearchOption.AllDirectories));
+                    allFileInfo.AddRange(backupDirectory.GetFiles("*", SearchOption.AllDirectories));
                 }
 
                 matchName = PrivateFindFile(allFileInfo.ToArray(), string.Empty, fileName);
