@@ -93,11 +93,11 @@ namespace MobileSync
                         {
                             // In Restore the connection goes online only if the device info task
                             // succeeds; otherwise it goes back offline.
-                            bool ret2 = parentTask.OnStepChanging(StringResources.LABEL_3, TaskStep.Start_100);
+                            parentTask.OnStepChanging(StringResources.LABEL_3, TaskStep.Start_100);
                             bool ret = parentTask.ExecuteTask(_Provider.DeviceInfo.CreateLoadTask(null, null));
                             if (ret)
                             {
-                                 bool ret3 = parentTask.OnStepChanging(StringResources.LABEL_4, TaskStep.Finished_200);
+                                parentTask.OnStepChanging(StringResources.LABEL_4, TaskStep.Finished_200);
                                 Status = DeviceConnectionStatus.Online;
                             }
                             else

@@ -196,14 +196,14 @@ namespace ZALRELIN.Device.BlackBerry
                             {
                                 int newInterval = 0;
                                 // If parsing fails, the interval is left as 0.
-                                bool b = int.TryParse(dicRRule["INTERVAL"], out newInterval);
+                                int.TryParse(dicRRule["INTERVAL"], out newInterval);
                                 event_.Interval = newInterval;
                             }
 
                             if (dicRRule.ContainsKey("COUNT"))
                             {
                                 int newCount = 0;
-                                bool b = int.TryParse(dicRRule["COUNT"], out newCount);
+                                int.TryParse(dicRRule["COUNT"], out newCount);
                                 event_.RepeatCount = newCount;
                             }
 
