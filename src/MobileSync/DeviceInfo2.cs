@@ -97,7 +97,7 @@ namespace MobileSync {
 			return new AsyncTask( new AsyncTaskWorkCallback( LoadProc ), null, callback, userState );
 		}
 
-		bool LoadProc( AsyncTask sender, object argv ) {
+		bool LoadProc( AsyncTask task, object userState ) {
 			// A missing file is not an error; it leaves the state Unsupport and the load reports
 			// failure.
 			ArchiveFileInfo fileInfo = backup_.BackupArchive.GetFileInfo( FileName );
@@ -121,7 +121,7 @@ namespace MobileSync {
 			bool result = this.SyncState == SyncState.Completed;
 			// Loaded is raised on the worker thread, before the task completes, so handlers must
 			// marshal to the UI themselves.
-			OnLoaded( sender.GetCompletedEventArgs( result ) );
+			OnLoaded( task.GetCompletedEventArgs( result ) );
 			return result;
 		}
 		#endregion
@@ -133,7 +133,7 @@ namespace MobileSync {
 			return task;
 		}
 
-		bool SaveProc( AsyncTask sender, object argv ) {
+		bool SaveProc( AsyncTask task, object userState ) {
 			try {
 				// Any exception is logged and turned into false, so callers see a failed save,
 				// never an exception.

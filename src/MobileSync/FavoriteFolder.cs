@@ -70,7 +70,7 @@ namespace MobileSync {
 		#endregion
 
 		#region override method
-		protected override bool RunWork( AsyncTask sender, object argv ) {
+		protected override bool RunWork( AsyncTask task, object userState ) {
 			return true;
 		}
 
