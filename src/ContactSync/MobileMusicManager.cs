@@ -204,9 +204,8 @@ namespace ContactSync
         /// </summary>
         protected bool ExecuteSync(AsyncTask task, object state)
         {
-            bool flag = false;
-            object lockObject = this.syncLock;
-            lock (lockObject)
+            bool loaded = false;
+            lock (this.syncLock)
             {
                 // Both lists are emptied before the storage check, so a device without storage
                 // ends up with no tracks and no playlists.
@@ -216,7 +215,7 @@ namespace ContactSync
                 if (this.mtpDevice.Storage.StorageMtpObject != null)
                 {
                     Trace.WriteLine(string.Format("this.MtpDevice.Storage.StorageMtpObject != null", new object[0]));
-                    flag = true;
+                    loaded = true;
                     List<MtpObject> allChidrens = this.mtpDevice.Storage.GetAllChidrens();
                     using (List<MtpObject>.Enumerator enumerator = allChidrens.GetEnumerator())
                     {
@@ -241,7 +240,7 @@ namespace ContactSync
                     asyncTask = null;
                     Trace.WriteLine(string.Format("this.playlists.Load(null, null);", new object[0]));
                 }
-                if (flag)
+                if (loaded)
                 {
                     this.syncState = ZALRELIN.Device.SyncState.Ready;
                 }
@@ -253,7 +252,7 @@ namespace ContactSync
                 // rebuilt; e.g. two loads move it from 0 to 2.
                 this.syncVersion++;
             }
-            return flag;
+            return loaded;
         }
 
         /// <summary>
@@ -263,7 +262,7 @@ namespace ContactSync
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
             AsyncTask asyncTask = new AsyncTask(new AsyncTaskWorkCallback(this.ExecuteSync), null, callback, userState);
-            bool flag = asyncTask.Start();
+            asyncTask.Start();
             return asyncTask;
         }
 
