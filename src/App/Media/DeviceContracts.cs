@@ -89,7 +89,7 @@ namespace App.Media
         int LastPercent { get; }
     }
 
-    internal enum MediaKind2
+    internal enum FileMediaKind
     {
         /// <summary>
         /// Photo and Text are set explicitly, so 3 has no name.

@@ -617,7 +617,7 @@ namespace App.Media
                     pItemInfo.ReleasedDate = TimeConverter.FromAppleEpochLocal((long)pInfo.DBTrack.ReleaseData);
                 }
                 pItemInfo.Format = DeviceSyncHelper.ToMediaCategory((int)pInfo.DBTrack.MediaType);
-                pItemInfo.MediaType = (pInfo.DBTrack.MovieFileFlag == 1 ? MediaKind2.Video : MediaKind2.Audio);
+                pItemInfo.MediaType = (pInfo.DBTrack.MovieFileFlag == 1 ? FileMediaKind.Video : FileMediaKind.Audio);
                 pItemInfo.MediaKind = (int)pInfo.DBTrack.MediaType;
                 pItemInfo.SampleRate = (int)pInfo.DBTrack.sampleRate;
                 pItemInfo.Year = (int)pInfo.DBTrack.year;
@@ -1159,7 +1159,7 @@ namespace App.Media
         /// 480×240 frame at 3 seconds. The stream position is restored afterwards so the caller's
         /// reads are unaffected.
         /// </summary>
-        private System.Drawing.Bitmap ThumbnailToPic(TagLib.File af, string sPath, Stream inStream, MediaKind2 nMediaType)
+        private System.Drawing.Bitmap ThumbnailToPic(TagLib.File af, string sPath, Stream inStream, FileMediaKind nMediaType)
         {
             System.Drawing.Bitmap bit = null;
             if (null != af)
@@ -1193,7 +1193,7 @@ namespace App.Media
                 miFileInfo = Syromex.Multimedia.MediaInfo.RemoteMediaInfoHelper.CreateInstance();
                 if (null == bit)
                 {
-                    if (nMediaType == MediaKind2.Video)
+                    if (nMediaType == FileMediaKind.Video)
                     {
                         double posistion = (double)3;
                         pBitmapData = miFileInfo.GetThumbnail(sPath,
@@ -1330,22 +1330,22 @@ namespace App.Media
                 Item.TrackCount = (int)af.Tag.TrackCount;
                 Item.TrackNumber = (int)af.Tag.Track;
                 Item.Year = (int)af.Tag.Year;
-                Item.MediaType = MediaKind2.None;
+                Item.MediaType = FileMediaKind.None;
                 if ((af.Properties.MediaTypes & TagLib.MediaTypes.Video) == TagLib.MediaTypes.Video)
                 {
-                    Item.MediaType |= MediaKind2.Video;
+                    Item.MediaType |= FileMediaKind.Video;
                 }
                 if ((af.Properties.MediaTypes & TagLib.MediaTypes.Audio) == TagLib.MediaTypes.Audio)
                 {
-                    Item.MediaType |= MediaKind2.Audio;
+                    Item.MediaType |= FileMediaKind.Audio;
                 }
                 if ((af.Properties.MediaTypes & TagLib.MediaTypes.Photo) == TagLib.MediaTypes.Photo)
                 {
-                    Item.MediaType |= MediaKind2.Photo;
+                    Item.MediaType |= FileMediaKind.Photo;
                 }
                 if ((af.Properties.MediaTypes & TagLib.MediaTypes.Text) == TagLib.MediaTypes.Text)
                 {
-                    Item.MediaType |= MediaKind2.Text;
+                    Item.MediaType |= FileMediaKind.Text;
                 }
                 MetaTag appleTag = af.GetTag(TagLib.TagTypes.Apple);
                 if (appleTag == null)
@@ -1362,7 +1362,7 @@ namespace App.Media
 
             if (file != null)
             {
-                Item.MediaType = MediaKind2.Audio;
+                Item.MediaType = FileMediaKind.Audio;
                 if (file.Length > 0)
                 {
                     // file.Length is in seconds. For example, 200 gives 200000 ms, matching the
@@ -1381,7 +1381,7 @@ namespace App.Media
                 if (null != video)
                 {
                     Item.ArtworkSize2 = new System.Drawing.Size(video.Width, video.Height);
-                    Item.MediaType = MediaKind2.Video;
+                    Item.MediaType = FileMediaKind.Video;
                 }
             }
 

@@ -36,7 +36,7 @@ namespace App.Media
 				info.SortArtistName = info.Album;
 			}
 
-			info.MediaType = MediaKind2.Audio;
+			info.MediaType = FileMediaKind.Audio;
 
 			if (tagFile != null)
 			{
@@ -181,16 +181,16 @@ namespace App.Media
 				info.Year = (int)tagFile.Tag.Year;
                 // Tag-derived media type starts from None and is rebuilt from the tag's flags, so
                 // a file with neither flag ends up None here unless mediaInfo is present.
-                info.MediaType = MediaKind2.None;
+                info.MediaType = FileMediaKind.None;
                 
 				if ((tagFile.Properties.MediaTypes & MediaTypes.Video) == MediaTypes.Video)
 				{
-                    info.MediaType |= MediaKind2.Video;
+                    info.MediaType |= FileMediaKind.Video;
 				}
 
                 if ((tagFile.Properties.MediaTypes & MediaTypes.Audio) == MediaTypes.Audio)
 				{
-                    info.MediaType |= MediaKind2.Audio;
+                    info.MediaType |= FileMediaKind.Audio;
 				}
 
 				// The Apple tag is preferred; Id3v2 is tried only when no Apple tag is found.
@@ -212,7 +212,7 @@ namespace App.Media
 			{
 				// When stream info exists it overrides the tag-derived type: Audio by default,
 				// switched to Video only if the first program has a non-null first video stream.
-				info.MediaType = MediaKind2.Audio;
+				info.MediaType = FileMediaKind.Audio;
 				if (mediaInfo.Programs.Count > 0)
 				{
 					// Length is scaled by 1000 to the same milliseconds unit the tag branch stores
@@ -244,7 +244,7 @@ namespace App.Media
 									info.VideWidth = video.Width;
 									info.VideoHeight = video.Height;
 
-									info.MediaType = MediaKind2.Video;
+									info.MediaType = FileMediaKind.Video;
 								}
 							}
 						}
@@ -254,7 +254,7 @@ namespace App.Media
 
             // IsMovie needs the final type to be exactly Video; a combined Video|Audio value from
             // the tag branch does not count.
-            if (info.MediaType == MediaKind2.Video && format != AccessFlags.Modify)
+            if (info.MediaType == FileMediaKind.Video && format != AccessFlags.Modify)
             {
                 info.IsMovie = true;
             }
@@ -272,29 +272,29 @@ namespace App.Media
         /// <param name="format"></param>
         /// <param name="kind"></param>
         /// <returns></returns>
-        private TrackKind ResolveContentKind(AccessFlags format, MediaKind2 kind)
+        private TrackKind ResolveContentKind(AccessFlags format, FileMediaKind kind)
         {
             // Read, Delete and Modify accept only one media kind and fall through to the exception
             // after the switch for any other kind.
             switch (format)
             {
                 case AccessFlags.Read:
-                    if (kind == MediaKind2.Audio) return TrackKind.Audio;
+                    if (kind == FileMediaKind.Audio) return TrackKind.Audio;
                     break;
                 case AccessFlags.Execute:
-                    if (kind == MediaKind2.Video) return TrackKind.Ringtone;
+                    if (kind == FileMediaKind.Video) return TrackKind.Ringtone;
                     return TrackKind.Podcast;
                 case AccessFlags.Create:
-                    if (kind == MediaKind2.Video) return TrackKind.MusicVideo;
+                    if (kind == FileMediaKind.Video) return TrackKind.MusicVideo;
                     return TrackKind.Rental;
                 case AccessFlags.Delete:
-                    if (kind == MediaKind2.Audio) return TrackKind.Book;
+                    if (kind == FileMediaKind.Audio) return TrackKind.Book;
                     break;
                 case AccessFlags.Write:
                 case AccessFlags.Admin:
                     return TrackKind.Video;
                 case AccessFlags.Modify:
-                    if (kind == MediaKind2.Video) return TrackKind.Movie;
+                    if (kind == FileMediaKind.Video) return TrackKind.Movie;
                     break;
                 case AccessFlags.Share:
                     return TrackKind.TvShow;

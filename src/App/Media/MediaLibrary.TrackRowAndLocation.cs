@@ -187,7 +187,7 @@ namespace App.Media {
                 SqliteQueries.ExecuteUpdate(database, infoSql, false);
                 SqliteQueries.ExecuteUpdate(archiveDatabase, archiveSql, false);
                 List<SQLiteParameter> videoParameters;
-                if (item.MediaType == MediaKind2.Video) {
+                if (item.MediaType == FileMediaKind.Video) {
                     videoParameters = new List<SQLiteParameter>();
                     videoParameters.Add(new SQLiteParameter(StringTable.ReadString(19475), item.PersistentId));
                     // For the Share format the video row takes the artist and the sort album name;

@@ -229,7 +229,7 @@ namespace App.Media
                     // Anything else, including a Kind cast straight from media_kind, is treated as
                     // Audio.
                     mediaInfo.MediaType = (mediaInfo.Kind == TrackKind.Movie ||
-                        mediaInfo.Kind == TrackKind.TvShow || mediaInfo.IsMovie ? MediaKind2.Video : MediaKind2.Audio);
+                        mediaInfo.Kind == TrackKind.TvShow || mediaInfo.IsMovie ? FileMediaKind.Video : FileMediaKind.Audio);
                     // A NULL or 0 date means "unknown" and becomes DateTime.MinValue. Any other
                     // value is passed to TimeConverter.FromCoreDataSeconds.
                     long date_added = row["date_added"] is System.DBNull ? 0 : Convert.ToInt64(row["date_added"]);

@@ -538,7 +538,7 @@ namespace App.Media
         /// Prefers the first embedded tag picture; only for video with no usable tag picture does
         /// it ask the decoder for a frame. Returns null when neither yields an image.
         /// </summary>
-        private Bitmap ExtractThumbnail(TagLib.File meta_file, string target_file_name, Stream source_stream, MediaKind2 media_kind)
+        private Bitmap ExtractThumbnail(TagLib.File meta_file, string target_file_name, Stream source_stream, FileMediaKind media_kind)
         {
 
             Bitmap image = null;
@@ -579,7 +579,7 @@ namespace App.Media
                 imedia_info = RemoteMediaInfoHelper.CreateInstance();
 
                 // Not got thumbnail from Metadata
-                if (image == null && media_kind == MediaKind2.Video)
+                if (image == null && media_kind == FileMediaKind.Video)
                 {
                     double process_time = 0;
 

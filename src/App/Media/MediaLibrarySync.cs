@@ -355,15 +355,15 @@ namespace App.Media
             }
         }
 
-        public static MediaType ToMediaType(MediaKind2 kind)
+        public static MediaType ToMediaType(FileMediaKind kind)
         {
             switch (kind)
             {
-                case MediaKind2.Audio:
+                case FileMediaKind.Audio:
                     return ZALRELIN.Device.MediaType.Audio;
-                case MediaKind2.RingTone:
+                case FileMediaKind.RingTone:
                     return ZALRELIN.Device.MediaType.RingTone;
-                case MediaKind2.Video:
+                case FileMediaKind.Video:
                     return ZALRELIN.Device.MediaType.Video;
                 default:
                     return MediaType.Unknown;

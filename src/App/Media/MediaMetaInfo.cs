@@ -28,7 +28,7 @@ namespace App.Media
           /// an empty string until it is set.
           /// </summary>
           protected PropertyDictionary PropertyStore = new PropertyDictionary();
-          private MediaKind2 mediaType;
+          private FileMediaKind mediaType;
           private AccessFlags format;
           private DateTime dateAdded;
           private DateTime dateModified;
@@ -87,7 +87,7 @@ namespace App.Media
           /// </summary>
           public IMediaPropertyDictionary Properties { get { return PropertyStore;} }
 
-          public MediaKind2 MediaType
+          public FileMediaKind MediaType
           {
                get { return mediaType; }
                set { mediaType = value; }

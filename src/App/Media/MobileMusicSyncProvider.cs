@@ -402,7 +402,7 @@ namespace App.Media
 
                     foreach (MediaMetaInfo m in media)
                     {
-                        if (m.MediaType == MediaKind2.Audio)
+                        if (m.MediaType == FileMediaKind.Audio)
                         {
                             AudioFileItem file = new AudioFileItem(m);
                             m_device.muslst.ListAdd(file);
@@ -519,7 +519,7 @@ namespace App.Media
 
                     foreach (MediaMetaInfo m in migration.GetTracksByKind(AccessFlags.All))
                     {
-                        if (m.MediaType == MediaKind2.Audio)
+                        if (m.MediaType == FileMediaKind.Audio)
                         {
                             // Only the first audio track's removal is given this task. All later
                             // removals use SyncState2.Shared.

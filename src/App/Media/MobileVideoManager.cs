@@ -267,7 +267,7 @@ namespace App.Media
                     var folder = new VideoFolder(0, text, ZALRELIN.Device.MediaFolderCategory.Library, ZALRELIN.Device.MediaAttributes.ReadOnly);
                     foreach (MediaMetaInfo pid in videoPids)
                     {
-                        if (pid.MediaType == MediaKind2.Video)
+                        if (pid.MediaType == FileMediaKind.Video)
                         {
                             MediaItem item = new MediaItem(pid);
                             folder.ItemCollection.ListAdd(item);
@@ -368,7 +368,7 @@ namespace App.Media
                     media.Start();
                     foreach (var track in media.GetTracksByKind(AccessFlags.All))
                     {
-                        if (track.MediaType == MediaKind2.Video)
+                        if (track.MediaType == FileMediaKind.Video)
                         {
                             if (firstTrack == null)
                             {
