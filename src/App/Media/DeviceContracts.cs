@@ -40,7 +40,7 @@ namespace App.Media
     }
 
     [Flags]
-    internal enum AccessMode2 : uint
+    internal enum FileAccessRights : uint
     {
         /// <summary>
         /// Several names share a value: FileAddFile and FileWriteData are 2, FileAppendData,
