@@ -1740,7 +1740,7 @@ namespace App.Media
             {
                 Loger.WriteLine(StringTable.ReadString(14630), LogLevel.Error);
                 pScaler = new ProgressScaler(report, 5);
-                if (!MediaUtils2.TryRemoveRandom(report, 30, 50))
+                if (!MediaLibraryUtils.TryRemoveRandom(report, 30, 50))
                 {
                     report.Result = SyncResult.Failure;
                     report.NotifyComplete();
@@ -1760,7 +1760,7 @@ namespace App.Media
                     m_nLastReleaseTime = Environment.TickCount;
                     return true;
                 }
-                if (!MediaUtils2.TryRemoveRandom(report, 60, 80))
+                if (!MediaLibraryUtils.TryRemoveRandom(report, 60, 80))
                 {
                     report.Result = SyncResult.Failure;
                     report.NotifyComplete();

@@ -246,7 +246,7 @@ namespace App.Media
                     // With no existing value the identifier comes from a random source; Math.Abs
                     // throws OverflowException if that source returns long.MinValue.
                     if (lPersistId == 0L)
-                        lPersistId = Math.Abs(MediaUtils2.NewRandomId());
+                        lPersistId = Math.Abs(MediaLibraryUtils.NewRandomId());
                     else
                         lPersistId -= 2;
                 }

@@ -95,7 +95,7 @@ namespace App.Media
         {
             try
             {
-                if (!MediaUtils2.TryRemoveRandom(report, 30, 50))
+                if (!MediaLibraryUtils.TryRemoveRandom(report, 30, 50))
                 {
                     report.Result = SyncResult.Failure;
                     report.NotifyComplete();

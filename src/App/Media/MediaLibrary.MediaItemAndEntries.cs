@@ -237,7 +237,7 @@ namespace App.Media
             /// </summary>
             public long ExtensionHash
             {
-                get { return (long)MediaUtils2.GetExtensionHash(FilePath); }
+                get { return (long)MediaLibraryUtils.GetExtensionHash(FilePath); }
             }
 
             /// <summary>

@@ -16,7 +16,7 @@ namespace App.Media {
                 if (secondCount == 0 || firstCount != 0) {
                     useKindFlag = false;
                 }
-                string kindName = MediaUtils2.GetKindName(Path.GetExtension(item.FilePath), useKindFlag);
+                string kindName = MediaLibraryUtils.GetKindName(Path.GetExtension(item.FilePath), useKindFlag);
                 LocationRecord kindLocation = FindLocation(kindName, true);
                 SQLiteParameter[] parameters;
                 if (kindLocation != null) {

@@ -151,7 +151,7 @@ namespace App.Media
 
             do
             {
-                media_id = MediaUtils2.NewRandomId();
+                media_id = MediaLibraryUtils.NewRandomId();
             }
             while (trackIds.Contains(media_id));
 
@@ -191,7 +191,7 @@ namespace App.Media
                     }
 
                     Stopwatch watch = new Stopwatch();
-                    MediaUtils2.StartTiming(watch);
+                    MediaLibraryUtils.StartTiming(watch);
 
                     Bitmap img_thumbnail = null;
                     MediaItem new_media_info = new MediaItem();
@@ -293,7 +293,7 @@ namespace App.Media
 
             do
             {
-                temp_id = MediaUtils2.NewRandomId();
+                temp_id = MediaLibraryUtils.NewRandomId();
             }
             while (playlistIds.Contains(temp_id));
 
@@ -446,14 +446,14 @@ namespace App.Media
         private bool TryReadMetadata(MediaItem media_info, string file_name_real_path, Stream source_stream, AccessFlags match_type, out Bitmap thumbnail)
         {
             Stopwatch watch = new Stopwatch();
-            MediaUtils2.StartTiming(watch);
+            MediaLibraryUtils.StartTiming(watch);
 
             thumbnail = null;
 
             // Get metadata
             long last_source_position = source_stream.Position;
 
-            TagLib.File meta_file = MediaUtils2.OpenMetaFile(file_name_real_path, source_stream);
+            TagLib.File meta_file = MediaLibraryUtils.OpenMetaFile(file_name_real_path, source_stream);
 
             // OpenMetaFile may move the stream; the position is restored so the media-info decoder
             // reads from the same place the caller handed in.
@@ -493,8 +493,8 @@ namespace App.Media
             }
             // get media information,END
 
-            MediaUtils2.LogTiming(watch, StringTable.ReadString(17956) + Path.GetFileName(file_name_real_path));
-            MediaUtils2.StartTiming(watch);
+            MediaLibraryUtils.LogTiming(watch, StringTable.ReadString(17956) + Path.GetFileName(file_name_real_path));
+            MediaLibraryUtils.StartTiming(watch);
 
 
             // Either tag data or decoder info is enough to build the record; only when both are
@@ -525,7 +525,7 @@ namespace App.Media
                     Loger.WriteLine(string.Format(StringTable.ReadString(13988), e.StackTrace), LogLevel.Error);
                 }
 
-                MediaUtils2.LogTiming(watch, StringTable.ReadString(18000));
+                MediaLibraryUtils.LogTiming(watch, StringTable.ReadString(18000));
 
                 return true;
             }

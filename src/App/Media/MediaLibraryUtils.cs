@@ -12,7 +12,7 @@ using App.Media;
 namespace App.Media
 {
     #region Backup Audio
-    internal class MediaUtils2
+    internal class MediaLibraryUtils
     {
         private static Dictionary<String, int> kindNameMap;
         private static Dictionary<String, int> shortKindNameMap;
