@@ -382,9 +382,9 @@ namespace App.Media {
       // ReadWrite opens the existing device file rather than creating it through OpenWrite.
       using (Stream deviceStream = deviceAccess.OpenStream(deviceFile, FileOpenMode.Rdwr))
       {
-        var state = new SyncState2();
+        var state = new SyncCallback();
 
-        // 1048576 bytes is a 1 MiB buffer. Success is read from the SyncState2 after Copy returns.
+        // 1048576 bytes is a 1 MiB buffer. Success is read from the SyncCallback after Copy returns.
         var copier = new StreamCopier(source, deviceStream, state, null, 1048576);
         copier.Copy();
 

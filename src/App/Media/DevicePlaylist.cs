@@ -391,7 +391,7 @@ namespace App.Media
 
                 foreach (PlaylistItem2 sourceItem in (IEnumerable<IPlaylistItem>)_playlist.ItemList)
                 {
-                    database.SetPlaylistTimestamp(info.Id, sourceItem.MediaId, new SyncState2());
+                    database.SetPlaylistTimestamp(info.Id, sourceItem.MediaId, new SyncCallback());
                 }
 
                 _playlist.ReplaceRecord(info);

@@ -743,7 +743,7 @@ namespace App.Media
                         // Playlists flagged IsCompressed are left on the device. Every other
                         // playlist is deleted before the tracks are cleared.
                         if (item.IsCompressed) continue;
-                        bool deleted = media.DeletePlaylist(item.Id, SyncState2.Shared);
+                        bool deleted = media.DeletePlaylist(item.Id, SyncCallback.Shared);
                     }
                     bool succeed = media.ResetTracks(media.DetectDeviceKinds(), this);
                 }
@@ -791,7 +791,7 @@ namespace App.Media
                 long medSize = 0;
 
                 IMediaSource media = owner.Media;
-                bool succeed = ((IStatusControl)media).CheckAccess(new SyncState2());
+                bool succeed = ((IStatusControl)media).CheckAccess(new SyncCallback());
                 foreach (MediaCategory ci in owner.CategoryManager)
                 {
                     int itemNum;
@@ -799,7 +799,7 @@ namespace App.Media
                     // are added whatever the calls return.
                     succeed = media.TryGetTrackCount(out itemNum, ToInternalCategory(ci.CategoryType));
                     long count;
-                    media.TryGetSizeAndReport(out count, ToInternalCategory(ci.CategoryType), new SyncState2());
+                    media.TryGetSizeAndReport(out count, ToInternalCategory(ci.CategoryType), new SyncCallback());
 
                     medNum += itemNum;
                     medSize += count;

@@ -513,7 +513,7 @@ namespace App.Media
                         // deleted.
                         if (!pl.IsCompressed)
                         {
-                            migration.DeletePlaylist(pl.Id, SyncState2.Shared);
+                            migration.DeletePlaylist(pl.Id, SyncCallback.Shared);
                         }
                     }
 
@@ -522,7 +522,7 @@ namespace App.Media
                         if (m.MediaType == FileMediaKind.Audio)
                         {
                             // Only the first audio track's removal is given this task. All later
-                            // removals use SyncState2.Shared.
+                            // removals use SyncCallback.Shared.
                             if (firstTrack == null)
                             {
                                 firstTrack = m;
@@ -530,7 +530,7 @@ namespace App.Media
                             }
                             else
                             {
-                                migration.RemoveTrack(m.PersistentId, SyncState2.Shared);
+                                migration.RemoveTrack(m.PersistentId, SyncCallback.Shared);
                             }
                         }
                     }

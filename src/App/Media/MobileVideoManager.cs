@@ -374,14 +374,14 @@ namespace App.Media
                             {
                                 firstTrack = track;
                                 // Only the first movie removed is handed this task, and the rest
-                                // are removed with SyncState2.Shared. When no movie is found, no
+                                // are removed with SyncCallback.Shared. When no movie is found, no
                                 // removal call gets the task, so completion is fired below
                                 // instead.
                                 media.RemoveTrack(track.PersistentId, this);
                             }
                             else
                             {
-                                media.RemoveTrack(track.PersistentId, SyncState2.Shared);
+                                media.RemoveTrack(track.PersistentId, SyncCallback.Shared);
                             }
                         }
                     }

@@ -7,7 +7,7 @@ namespace App.Media
   /// <summary>
   /// Shared synchronisation state holding progress, result and error information.
   /// </summary>
-  internal class SyncState2 : ISyncCallback, IProgressReporter
+  internal class SyncCallback : ISyncCallback, IProgressReporter
   {
 
     #region fields
@@ -15,7 +15,7 @@ namespace App.Media
     /// <summary>
     /// Created eagerly by the static initializer and handed out through Shared.
     /// </summary>
-    static SyncState2 instance = new SyncState2();
+    static SyncCallback instance = new SyncCallback();
 
     string errorText;
     SyncResult syncResult;
@@ -35,7 +35,7 @@ namespace App.Media
     #endregion
 
     #region construction
-    public SyncState2()
+    public SyncCallback()
     {
     }
     #endregion
@@ -132,7 +132,7 @@ namespace App.Media
 
     #region singleton
 
-    public static SyncState2 Shared
+    public static SyncCallback Shared
     {
       get
       {
