@@ -7,9 +7,9 @@ namespace App.Sms
 
     internal class AppInstallTask2 : AsyncTask
     {
-        private DaemonManager2 manager;
+        private DaemonManager manager;
 
-        public AppInstallTask2(DaemonManager2 manager, SyncCompletedHandler completedHandler, object userState) : base(completedHandler, userState)
+        public AppInstallTask2(DaemonManager manager, SyncCompletedHandler completedHandler, object userState) : base(completedHandler, userState)
         {
             this.manager = manager;
         }

@@ -6,8 +6,8 @@ namespace App.Sms
         public const int RetryCount = 3;
         public const string ConnectorPackageName = "com.syromex.mobilego.connector";
         public const string AppPackageName = "com.syromex.mobilego";
-        public static readonly int ServicePort = DaemonManager2.settings.Port;
-        public static readonly string DataDirectory = DaemonManager2.settings.DaemonName;
-        public static readonly string CacheDirectory = DaemonManager2.settings.DaemonFileName;
+        public static readonly int ServicePort = DaemonManager.settings.Port;
+        public static readonly string DataDirectory = DaemonManager.settings.DaemonName;
+        public static readonly string CacheDirectory = DaemonManager.settings.DaemonFileName;
     }
 }

@@ -62,7 +62,7 @@ namespace App.Sms
         /// <summary>The "am start" arguments that start the agent.</summary>
         public string StartArguments;
 
-        /// <summary>The start arguments under the name DaemonManager2 starts the agent with.</summary>
+        /// <summary>The start arguments under the name DaemonManager starts the agent with.</summary>
         public string Version;
 
         /// <summary>The name "am force-stop" stops the agent by.</summary>

@@ -16,7 +16,7 @@ namespace App.Sms
         private string downloadFilePath;
         private static bool downloadSuccess;
 
-        public PackageUpdateTask2(DaemonManager2 manager) : this(manager.Settings, manager.PrimaryPackage, manager.FallbackPackage, manager.BundledPackage)
+        public PackageUpdateTask2(DaemonManager manager) : this(manager.Settings, manager.PrimaryPackage, manager.FallbackPackage, manager.BundledPackage)
         {
         }
 

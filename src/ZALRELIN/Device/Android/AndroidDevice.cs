@@ -19,7 +19,7 @@ namespace ZALRELIN.Device.Android
 		/// <summary>
 		/// Daemon manager object.
 		/// </summary>
-		private DaemonManager2 m_DeamonsMgr;
+		private DaemonManager m_DeamonsMgr;
 
 		/// <summary>
 		/// Device information object.
@@ -584,13 +584,13 @@ namespace ZALRELIN.Device.Android
 		/// <summary>
 		/// Gets the daemon manager object.
 		/// </summary>
-		public DaemonManager2 DaemonManager
+		public DaemonManager DaemonManager
 		{
 			get
 			{
 				if (m_DeamonsMgr == null)
 				{
-					m_DeamonsMgr = new DaemonManager2(this);
+					m_DeamonsMgr = new DaemonManager(this);
 				}
 
 				return m_DeamonsMgr;

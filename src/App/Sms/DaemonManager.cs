@@ -10,7 +10,7 @@ using Packets = ZALRELIN.Device.Android.Protocols.Packets;
 
 namespace App.Sms
 {
-    internal class DaemonManager2 : IDaemonManager, IMobileReadSync
+    internal class DaemonManager : IDaemonManager, IMobileReadSync
     {
         AndroidDevice device;
         int syncVersion;
@@ -27,7 +27,7 @@ namespace App.Sms
         /// Runs once per AppDomain, so every manager on every connected device shares the same
         /// settings and reference packages.
         /// </summary>
-        static DaemonManager2()
+        static DaemonManager()
         {
             settings = DaemonConfig.CreateDefault();
             primaryPackage = PackageInfo.FromFile(settings.LocalDaemonPath);
@@ -36,9 +36,9 @@ namespace App.Sms
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="DaemonManager2"/> class.
+        /// Initializes a new instance of the <see cref="DaemonManager"/> class.
         /// </summary>
-        public DaemonManager2(AndroidDevice device)
+        public DaemonManager(AndroidDevice device)
         {
             this.device = device;
             // Starts with an empty version that is filled in later by Load or by a successful
