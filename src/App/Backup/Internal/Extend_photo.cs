@@ -17,7 +17,7 @@ namespace App.Backup.Internal
         {
             mDevice = device;
             mPhotoFolders = new PhotoFolderList(this);
-            mFavoriteFolders = new FavoriteFolders2(this);
+            mFavoriteFolders = new FavoriteFolders(this);
         }
 
         static string[] SupportedFileExtensions = new string[] { EmbeddedStringTable.ReadLengthPrefixedString(129), "jpg", "jpeg", "gif", "png", "bmp", "tif", "tiff", "svg" };
@@ -39,8 +39,8 @@ namespace App.Backup.Internal
             get { return mFavoriteFolders; }
         }
 
-        FavoriteFolders2 mFavoriteFolders;
-        public FavoriteFolders2 Favorites
+        FavoriteFolders mFavoriteFolders;
+        public FavoriteFolders Favorites
         {
             get { return mFavoriteFolders; }
         }
@@ -200,10 +200,10 @@ namespace App.Backup.Internal
     }
     #region FAVORITE FOLDER LIST
 
-    internal class FavoriteFolders2 : DataItemList2<FavoriteFolder, IFavoriteFolder>, IFavoriteFolders, System.Collections.ICollection, System.Collections.IEnumerable, IMobileListSync, IMobileSync, IMobileReadSync, IMobileWriteSync
+    internal class FavoriteFolders : DataItemList2<FavoriteFolder, IFavoriteFolder>, IFavoriteFolders, System.Collections.ICollection, System.Collections.IEnumerable, IMobileListSync, IMobileSync, IMobileReadSync, IMobileWriteSync
     {
         internal PhotoManager photoManager;
-        public FavoriteFolders2(PhotoManager photo)
+        public FavoriteFolders(PhotoManager photo)
         {
             photoManager = photo;
         }

@@ -6,13 +6,13 @@ namespace App.Backup.Internal {
 
     internal class FavoriteFolder : DataItem<FavoriteFolder.FolderRecord>,
                                     IFavoriteFolder, IPhotoAlbum {
-        private FavoriteFolders2 owner;
+        private FavoriteFolders owner;
 
         private FavoriteItemCollection items;
         private MediaAttributes attributes;
 
         public FavoriteFolder(
-            FavoriteFolders2 owner, int defaultFolderNumber,
+            FavoriteFolders owner, int defaultFolderNumber,
             BlackBerry.IAlbumInfo albumInfo
         ) {
             // Fills the folder id and title from the device album and resets the attributes to
@@ -27,7 +27,7 @@ namespace App.Backup.Internal {
         }
 
         public FavoriteFolder(
-            FavoriteFolders2 owner, int defaultFolderNumber, string title
+            FavoriteFolders owner, int defaultFolderNumber, string title
         ) {
             // A folder created locally starts with the flags of mask 15. This includes bit 8,
             // which ClearPendingFlag removes later.
@@ -96,7 +96,7 @@ namespace App.Backup.Internal {
         public MediaAttributes Attributes {
             get { return attributes; }
         }
-        public FavoriteFolders2 Device {
+        public FavoriteFolders Device {
             get { return owner; }
         }
 
