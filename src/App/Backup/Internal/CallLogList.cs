@@ -8,7 +8,7 @@ namespace App.Backup.Internal
     /// <summary>
     /// 通话记录集合。
     /// </summary>
-    internal class CallLogList : DataItemList2<CallLogItem, ICallItem>, ICallItemList, IMobileListSync
+    internal class CallLogList : ReadOnlyDataItemList<CallLogItem, ICallItem>, ICallItemList, IMobileListSync
     {
         private const String FriendlyName = "Calllogs.list";
 

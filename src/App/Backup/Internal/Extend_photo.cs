@@ -200,7 +200,7 @@ namespace App.Backup.Internal
     }
     #region FAVORITE FOLDER LIST
 
-    internal class FavoriteFolders : DataItemList2<FavoriteFolder, IFavoriteFolder>, IFavoriteFolders, System.Collections.ICollection, System.Collections.IEnumerable, IMobileListSync, IMobileSync, IMobileReadSync, IMobileWriteSync
+    internal class FavoriteFolders : ReadOnlyDataItemList<FavoriteFolder, IFavoriteFolder>, IFavoriteFolders, System.Collections.ICollection, System.Collections.IEnumerable, IMobileListSync, IMobileSync, IMobileReadSync, IMobileWriteSync
     {
         internal PhotoManager photoManager;
         public FavoriteFolders(PhotoManager photo)

@@ -214,7 +214,7 @@ namespace App.Backup.Internal
     /// <summary>
     /// The messages of one backup thread.
     /// </summary>
-    internal class SmsItemList : DataItemList2<SmsItem, ISmsItem>, ISmsItemList
+    internal class SmsItemList : ReadOnlyDataItemList<SmsItem, ISmsItem>, ISmsItemList
     {
         private SmsThread thread;
 

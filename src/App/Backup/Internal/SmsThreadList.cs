@@ -6,7 +6,7 @@ namespace App.Backup.Internal {
 	/// <summary>
 	/// Thread list filled from the backup's stored thread records.
 	/// </summary>
-	internal class SmsThreadList: DataItemList2<SmsThread, ISmsThread>
+	internal class SmsThreadList: ReadOnlyDataItemList<SmsThread, ISmsThread>
 		, ISmsThreadList
 		, IMobileListSync {
 		private SmsManager _smsManager;
@@ -14,7 +14,7 @@ namespace App.Backup.Internal {
         internal SmsThreadList(SmsManager smsManager) { 
 			this._smsManager = smsManager;
 		}
-        #region DataItemList2<SmsThread,ISmsThread> Members
+        #region ReadOnlyDataItemList<SmsThread,ISmsThread> Members
         /// <summary>
         /// Rebuilds the list from the stored records, so loading twice never gives duplicates.
         /// </summary>

@@ -7,7 +7,7 @@ namespace App.Backup.Internal
     /// A read-only list of the backup device: Load runs ExecuteTask, which fills the list from the
     /// archive, on a task. A backup is not written, so Save is not supported.
     /// </summary>
-    internal abstract class DataItemList2<T, TI> : DataItemList<T, TI> where T : IDataItem, TI
+    internal abstract class ReadOnlyDataItemList<T, TI> : DataItemList<T, TI> where T : IDataItem, TI
     {
         private SyncState syncState;
 
