@@ -22,7 +22,7 @@ namespace App.Sms
         /// The address book that owns this contact; it supplies the device session for saves and
         /// the shared label and group lists.
         /// </summary>
-        private ContactManager2 addressBook;
+        private ContactManager addressBook;
         private GroupPropertyList groups;
         private NormalPropertyList emails;
         private NormalPropertyList phoneNumbers;
@@ -43,7 +43,7 @@ namespace App.Sms
         /// Creates an empty contact with one empty list per kind of detail, each wired so that an
         /// edit inside a list marks the whole contact modified.
         /// </summary>
-        internal Contact(ContactManager2 addressBook)
+        internal Contact(ContactManager addressBook)
         {
             this.addressBook = addressBook;
             groups = new GroupPropertyList(this);
@@ -65,7 +65,7 @@ namespace App.Sms
         /// AcceptChanges called, so loaded entries count as unchanged rather than as new additions
         /// waiting to be sent back. A null array on the node leaves that list empty.
         /// </summary>
-        internal Contact(ContactManager2 addressBook, ContactNode node) : this(addressBook)
+        internal Contact(ContactManager addressBook, ContactNode node) : this(addressBook)
         {
             Record.LoadFrom(addressBook, node);
             if (node.groups != null)
@@ -637,7 +637,7 @@ namespace App.Sms
         /// <summary>
         /// The address book that owns this contact.
         /// </summary>
-        public ContactManager2 AddressBook
+        public ContactManager AddressBook
         {
             get { return addressBook; }
         }
@@ -861,7 +861,7 @@ namespace App.Sms
                 RecordId = random.Next();
             }
 
-            internal void LoadFrom(ContactManager2 addressBook, ContactNode item)
+            internal void LoadFrom(ContactManager addressBook, ContactNode item)
             {
                 RecordId = item.id;
                 SourceId = item.sourceid;

@@ -14,21 +14,21 @@ namespace App.Sms {
 		/// Supplies the contact list for Members and the device session that Save starts its task
 		/// on.
 		/// </summary>
-		private ContactManager2 manager = null;
+		private ContactManager manager = null;
 		
         private int memberCount = 0;
 
-		internal ContactGroup(ContactManager2 manager)
+		internal ContactGroup(ContactManager manager)
 		{
 			this.manager = manager;
 		}
 		
-		internal ContactGroup(ContactManager2 manager, string name) : this(manager)
+		internal ContactGroup(ContactManager manager, string name) : this(manager)
 		{
 			Record.Name = name;
 		}
 		
-		internal ContactGroup(ContactManager2 manager, ContactGroupNode node) : this(manager)
+		internal ContactGroup(ContactManager manager, ContactGroupNode node) : this(manager)
 		{
 			Record.CopyFrom(node);
 		}

@@ -16,9 +16,9 @@ namespace App.Sms
         ZALRELIN.Device.IContactGroupList,
         ZALRELIN.Device.IMobileListSync
     {
-        ContactManager2 contactManager;
+        ContactManager contactManager;
 
-        internal ContactGroupList(ContactManager2 contactManager)
+        internal ContactGroupList(ContactManager contactManager)
         {
             this.contactManager = contactManager;
             this.device = contactManager.Device;

@@ -9,13 +9,13 @@ namespace App.Sms
 
     internal class ContactList : DataItemList<Contact, IContact>, IContactList
     {
-        private ContactManager2 m_Owner;
+        private ContactManager m_Owner;
         private AndroidDevice m_Device;      
 
         private SyncState m_SyncState;
         private static int s_idGen;
 
-        internal ContactList(ContactManager2 owner, AndroidDevice device)
+        internal ContactList(ContactManager owner, AndroidDevice device)
         {
             m_Owner = owner;
             m_Device = device;

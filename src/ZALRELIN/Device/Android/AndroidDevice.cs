@@ -49,7 +49,7 @@ namespace ZALRELIN.Device.Android
 		/// <summary>
 		/// Contact manager object.
 		/// </summary>
-		private ContactManager2 m_ContactMgr;
+		private ContactManager m_ContactMgr;
 
 		/// <summary>
 		/// SMS manager object.
@@ -787,13 +787,13 @@ namespace ZALRELIN.Device.Android
 		/// <summary>
 		/// Gets the contact manager object.
 		/// </summary>
-		public ContactManager2 ContactManager
+		public ContactManager ContactManager
 		{
 			get
 			{
 				if (m_ContactMgr == null)
 				{
-					m_ContactMgr = new ContactManager2(this);
+					m_ContactMgr = new ContactManager(this);
 				}
 				return m_ContactMgr;
 			}

@@ -5,7 +5,7 @@ namespace App.Sms
     using ZALRELIN.Device.Android;
     using ZALRELIN.Device.Android.Protocols.Packets;
 
-	internal class ContactManager2 : IContactManager
+	internal class ContactManager : IContactManager
 	{
         private AndroidDevice m_Device;
 
@@ -17,7 +17,7 @@ namespace App.Sms
         private IAsyncTask _sync_task_ref;
 
 
-        public ContactManager2(AndroidDevice device)
+        public ContactManager(AndroidDevice device)
         {
             m_Device = device;
             m_Accounts = new ContactAccountList(device);
