@@ -186,7 +186,7 @@ namespace App.Backup.Internal
                                     fi.CreationTime,
                                     ZALRELIN.Device.BlackBerry.PhotoType.Photo,
                                     fi.Length);
-                            Photo2 photo = new Photo2(pInfo, theFolder);
+                            Photo photo = new Photo(pInfo, theFolder);
                             theFolder.Photos.Add(photo);
                         }
                         theFolder.Photos.AcceptChanges();

@@ -193,7 +193,7 @@ namespace App.Backup.Internal
 }
 namespace App.Backup.Internal
 {
-	class PhotoList : ZALRELIN.Device.DataItemList<Photo2, ZALRELIN.Device.IPhoto>, ZALRELIN.Device.IPhotoList, System.Collections.ICollection, System.Collections.IEnumerable
+	class PhotoList : ZALRELIN.Device.DataItemList<Photo, ZALRELIN.Device.IPhoto>, ZALRELIN.Device.IPhotoList, System.Collections.ICollection, System.Collections.IEnumerable
 	{
 		private PhotoFolder folder;
 
@@ -213,7 +213,7 @@ namespace App.Backup.Internal
 			{
 				while (enumerator.MoveNext())
 				{
-					Photo2 photo = (Photo2)enumerator.Current;
+					Photo photo = (Photo)enumerator.Current;
 					if (photo.ItemId == (int)id)
 					{
 						return photo;

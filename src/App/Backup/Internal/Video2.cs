@@ -1,6 +1,6 @@
 namespace App.Backup.Internal
 {
-	class Video2 : Photo2, ZALRELIN.Device.IVideo, ZALRELIN.Device.IPlayableMedia, ZALRELIN.Device.IMedia, ZALRELIN.Device.IFileMedia, ZALRELIN.Device.IBaseMedia, ZALRELIN.Device.IDataItem, ZALRELIN.Device.IMobileItemSync, ZALRELIN.Device.IBaseMetaInfo, ZALRELIN.Device.IObjectIdKeyDataItem, ZALRELIN.Device.IVisualMedia
+	class Video2 : Photo, ZALRELIN.Device.IVideo, ZALRELIN.Device.IPlayableMedia, ZALRELIN.Device.IMedia, ZALRELIN.Device.IFileMedia, ZALRELIN.Device.IBaseMedia, ZALRELIN.Device.IDataItem, ZALRELIN.Device.IMobileItemSync, ZALRELIN.Device.IBaseMetaInfo, ZALRELIN.Device.IObjectIdKeyDataItem, ZALRELIN.Device.IVisualMedia
 	{
 		/// <summary>
 		/// The folder is null, so Get and FolderId need Folder set after construction.

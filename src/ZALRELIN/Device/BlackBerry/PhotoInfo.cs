@@ -1,7 +1,7 @@
 namespace ZALRELIN.Device.BlackBerry
 {
 	/// <summary>
-	/// Immutable snapshot of one device item that Photo2.LoadPhoto copies from. Path can be null or
+	/// Immutable snapshot of one device item that Photo.LoadPhoto copies from. Path can be null or
 	/// empty, and LoadPhoto then keeps its earlier path.
 	/// </summary>
 	public class PhotoInfo : IPhotoInfo

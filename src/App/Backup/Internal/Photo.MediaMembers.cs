@@ -1,10 +1,10 @@
 namespace App.Backup.Internal
 {
 	/// <summary>
-	/// The rest of Photo2: the media members that a photo read from a backup answers. The archive is
+	/// The rest of Photo: the media members that a photo read from a backup answers. The archive is
 	/// not written, so Put and thumbnails are not supported.
 	/// </summary>
-	partial class Photo2
+	partial class Photo
 	{
 		public System.DateTime CreateTime
 		{

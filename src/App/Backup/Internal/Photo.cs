@@ -1,6 +1,6 @@
 namespace App.Backup.Internal
 {
-	partial class Photo2 : ZALRELIN.Device.DataItem<Photo2.PhotoRecord>, ZALRELIN.Device.IPhoto, ZALRELIN.Device.IVisualMedia, ZALRELIN.Device.IMedia, ZALRELIN.Device.IFileMedia, ZALRELIN.Device.IBaseMedia, ZALRELIN.Device.IDataItem, ZALRELIN.Device.IMobileItemSync, ZALRELIN.Device.IObjectIdKeyDataItem
+	partial class Photo : ZALRELIN.Device.DataItem<Photo.PhotoRecord>, ZALRELIN.Device.IPhoto, ZALRELIN.Device.IVisualMedia, ZALRELIN.Device.IMedia, ZALRELIN.Device.IFileMedia, ZALRELIN.Device.IBaseMedia, ZALRELIN.Device.IDataItem, ZALRELIN.Device.IMobileItemSync, ZALRELIN.Device.IObjectIdKeyDataItem
 	{
 		private PhotoFolder folder;
 
@@ -39,10 +39,10 @@ namespace App.Backup.Internal
 		/// Builds a photo with no folder, so Storage returns null and Get would fail until Folder
 		/// is set.
 		/// </summary>
-		public Photo2(int id, string title, string path, System.DateTime createTime, ZALRELIN.Device.MediaType mediaType)
+		public Photo(int id, string title, string path, System.DateTime createTime, ZALRELIN.Device.MediaType mediaType)
 		{
-			Photo2 photo = this;
-			Photo2.PhotoRecord record = new Photo2.PhotoRecord();
+			Photo photo = this;
+			Photo.PhotoRecord record = new Photo.PhotoRecord();
 			record.Id = id;
 			record.Title = title;
 			record.FileName = System.IO.Path.GetFileName(path);
@@ -55,7 +55,7 @@ namespace App.Backup.Internal
 			photo.Record = record;
 		}
 
-		public Photo2(ZALRELIN.Device.BlackBerry.IPhotoInfo info, PhotoFolder folder)
+		public Photo(ZALRELIN.Device.BlackBerry.IPhotoInfo info, PhotoFolder folder)
 		{
 			LoadPhoto(info);
 			this.folder = folder;
