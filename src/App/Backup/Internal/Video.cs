@@ -1,11 +1,11 @@
 namespace App.Backup.Internal
 {
-	class Video2 : Photo, ZALRELIN.Device.IVideo, ZALRELIN.Device.IPlayableMedia, ZALRELIN.Device.IMedia, ZALRELIN.Device.IFileMedia, ZALRELIN.Device.IBaseMedia, ZALRELIN.Device.IDataItem, ZALRELIN.Device.IMobileItemSync, ZALRELIN.Device.IBaseMetaInfo, ZALRELIN.Device.IObjectIdKeyDataItem, ZALRELIN.Device.IVisualMedia
+	class Video : Photo, ZALRELIN.Device.IVideo, ZALRELIN.Device.IPlayableMedia, ZALRELIN.Device.IMedia, ZALRELIN.Device.IFileMedia, ZALRELIN.Device.IBaseMedia, ZALRELIN.Device.IDataItem, ZALRELIN.Device.IMobileItemSync, ZALRELIN.Device.IBaseMetaInfo, ZALRELIN.Device.IObjectIdKeyDataItem, ZALRELIN.Device.IVisualMedia
 	{
 		/// <summary>
 		/// The folder is null, so Get and FolderId need Folder set after construction.
 		/// </summary>
-		public Video2(ZALRELIN.Device.BlackBerry.IPhotoInfo info) : base(info, null)
+		public Video(ZALRELIN.Device.BlackBerry.IPhotoInfo info) : base(info, null)
 		{
 		}
 
