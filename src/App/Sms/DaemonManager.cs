@@ -254,11 +254,11 @@ namespace App.Sms
         /// <param name="completed">The completed.</param>
         /// <param name="userState">State of the user.</param>
         /// <returns></returns>
-        public AppInstallTask2 CreateUpdateCheckTask(SyncCompletedHandler completed, object userState)
+        public DaemonUpdateTask CreateUpdateCheckTask(SyncCompletedHandler completed, object userState)
         {
             // The task receives this manager, so it can read the settings and package info exposed
             // below.
-            return new AppInstallTask2(this, completed, userState);
+            return new DaemonUpdateTask(this, completed, userState);
         }
         
         public void InstallMgaIfNeeded()

@@ -5,11 +5,11 @@ namespace App.Sms
     using ZALRELIN.Device;
     using ZALRELIN.Device.Android;
 
-    internal class AppInstallTask2 : AsyncTask
+    internal class DaemonUpdateTask : AsyncTask
     {
         private DaemonManager manager;
 
-        public AppInstallTask2(DaemonManager manager, SyncCompletedHandler completedHandler, object userState) : base(completedHandler, userState)
+        public DaemonUpdateTask(DaemonManager manager, SyncCompletedHandler completedHandler, object userState) : base(completedHandler, userState)
         {
             this.manager = manager;
         }
