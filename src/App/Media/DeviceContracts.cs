@@ -40,7 +40,7 @@ namespace App.Media
     }
 
     [Flags]
-    internal enum AccessMode2 : uint
+    internal enum FileAccessRights : uint
     {
         /// <summary>
         /// Several names share a value: FileAddFile and FileWriteData are 2, FileAppendData,
@@ -89,7 +89,7 @@ namespace App.Media
         int LastPercent { get; }
     }
 
-    internal enum MediaKind2
+    internal enum FileMediaKind
     {
         /// <summary>
         /// Photo and Text are set explicitly, so 3 has no name.

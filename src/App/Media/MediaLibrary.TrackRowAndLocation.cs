@@ -16,7 +16,7 @@ namespace App.Media {
                 if (secondCount == 0 || firstCount != 0) {
                     useKindFlag = false;
                 }
-                string kindName = MediaUtils2.GetKindName(Path.GetExtension(item.FilePath), useKindFlag);
+                string kindName = MediaLibraryUtils.GetKindName(Path.GetExtension(item.FilePath), useKindFlag);
                 LocationRecord kindLocation = FindLocation(kindName, true);
                 SQLiteParameter[] parameters;
                 if (kindLocation != null) {
@@ -187,7 +187,7 @@ namespace App.Media {
                 SqliteQueries.ExecuteUpdate(database, infoSql, false);
                 SqliteQueries.ExecuteUpdate(archiveDatabase, archiveSql, false);
                 List<SQLiteParameter> videoParameters;
-                if (item.MediaType == MediaKind2.Video) {
+                if (item.MediaType == FileMediaKind.Video) {
                     videoParameters = new List<SQLiteParameter>();
                     videoParameters.Add(new SQLiteParameter(StringTable.ReadString(19475), item.PersistentId));
                     // For the Share format the video row takes the artist and the sort album name;

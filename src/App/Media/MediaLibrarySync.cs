@@ -355,15 +355,15 @@ namespace App.Media
             }
         }
 
-        public static MediaType ToMediaType(MediaKind2 kind)
+        public static MediaType ToMediaType(FileMediaKind kind)
         {
             switch (kind)
             {
-                case MediaKind2.Audio:
+                case FileMediaKind.Audio:
                     return ZALRELIN.Device.MediaType.Audio;
-                case MediaKind2.RingTone:
+                case FileMediaKind.RingTone:
                     return ZALRELIN.Device.MediaType.RingTone;
-                case MediaKind2.Video:
+                case FileMediaKind.Video:
                     return ZALRELIN.Device.MediaType.Video;
                 default:
                     return MediaType.Unknown;
@@ -743,7 +743,7 @@ namespace App.Media
                         // Playlists flagged IsCompressed are left on the device. Every other
                         // playlist is deleted before the tracks are cleared.
                         if (item.IsCompressed) continue;
-                        bool deleted = media.DeletePlaylist(item.Id, SyncState2.Shared);
+                        bool deleted = media.DeletePlaylist(item.Id, SyncCallback.Shared);
                     }
                     bool succeed = media.ResetTracks(media.DetectDeviceKinds(), this);
                 }
@@ -791,7 +791,7 @@ namespace App.Media
                 long medSize = 0;
 
                 IMediaSource media = owner.Media;
-                bool succeed = ((IStatusControl)media).CheckAccess(new SyncState2());
+                bool succeed = ((IStatusControl)media).CheckAccess(new SyncCallback());
                 foreach (MediaCategory ci in owner.CategoryManager)
                 {
                     int itemNum;
@@ -799,7 +799,7 @@ namespace App.Media
                     // are added whatever the calls return.
                     succeed = media.TryGetTrackCount(out itemNum, ToInternalCategory(ci.CategoryType));
                     long count;
-                    media.TryGetSizeAndReport(out count, ToInternalCategory(ci.CategoryType), new SyncState2());
+                    media.TryGetSizeAndReport(out count, ToInternalCategory(ci.CategoryType), new SyncCallback());
 
                     medNum += itemNum;
                     medSize += count;

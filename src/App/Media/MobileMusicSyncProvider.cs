@@ -402,7 +402,7 @@ namespace App.Media
 
                     foreach (MediaMetaInfo m in media)
                     {
-                        if (m.MediaType == MediaKind2.Audio)
+                        if (m.MediaType == FileMediaKind.Audio)
                         {
                             AudioFileItem file = new AudioFileItem(m);
                             m_device.muslst.ListAdd(file);
@@ -513,16 +513,16 @@ namespace App.Media
                         // deleted.
                         if (!pl.IsCompressed)
                         {
-                            migration.DeletePlaylist(pl.Id, SyncState2.Shared);
+                            migration.DeletePlaylist(pl.Id, SyncCallback.Shared);
                         }
                     }
 
                     foreach (MediaMetaInfo m in migration.GetTracksByKind(AccessFlags.All))
                     {
-                        if (m.MediaType == MediaKind2.Audio)
+                        if (m.MediaType == FileMediaKind.Audio)
                         {
                             // Only the first audio track's removal is given this task. All later
-                            // removals use SyncState2.Shared.
+                            // removals use SyncCallback.Shared.
                             if (firstTrack == null)
                             {
                                 firstTrack = m;
@@ -530,7 +530,7 @@ namespace App.Media
                             }
                             else
                             {
-                                migration.RemoveTrack(m.PersistentId, SyncState2.Shared);
+                                migration.RemoveTrack(m.PersistentId, SyncCallback.Shared);
                             }
                         }
                     }

@@ -267,7 +267,7 @@ namespace App.Media
                     var folder = new VideoFolder(0, text, ZALRELIN.Device.MediaFolderCategory.Library, ZALRELIN.Device.MediaAttributes.ReadOnly);
                     foreach (MediaMetaInfo pid in videoPids)
                     {
-                        if (pid.MediaType == MediaKind2.Video)
+                        if (pid.MediaType == FileMediaKind.Video)
                         {
                             MediaItem item = new MediaItem(pid);
                             folder.ItemCollection.ListAdd(item);
@@ -368,20 +368,20 @@ namespace App.Media
                     media.Start();
                     foreach (var track in media.GetTracksByKind(AccessFlags.All))
                     {
-                        if (track.MediaType == MediaKind2.Video)
+                        if (track.MediaType == FileMediaKind.Video)
                         {
                             if (firstTrack == null)
                             {
                                 firstTrack = track;
                                 // Only the first movie removed is handed this task, and the rest
-                                // are removed with SyncState2.Shared. When no movie is found, no
+                                // are removed with SyncCallback.Shared. When no movie is found, no
                                 // removal call gets the task, so completion is fired below
                                 // instead.
                                 media.RemoveTrack(track.PersistentId, this);
                             }
                             else
                             {
-                                media.RemoveTrack(track.PersistentId, SyncState2.Shared);
+                                media.RemoveTrack(track.PersistentId, SyncCallback.Shared);
                             }
                         }
                     }

@@ -19,7 +19,7 @@ namespace ZALRELIN.Device.Android
 		/// <summary>
 		/// Daemon manager object.
 		/// </summary>
-		private DaemonManager2 m_DeamonsMgr;
+		private DaemonManager m_DeamonsMgr;
 
 		/// <summary>
 		/// Device information object.
@@ -49,7 +49,7 @@ namespace ZALRELIN.Device.Android
 		/// <summary>
 		/// Contact manager object.
 		/// </summary>
-		private ContactManager2 m_ContactMgr;
+		private ContactManager m_ContactMgr;
 
 		/// <summary>
 		/// SMS manager object.
@@ -584,13 +584,13 @@ namespace ZALRELIN.Device.Android
 		/// <summary>
 		/// Gets the daemon manager object.
 		/// </summary>
-		public DaemonManager2 DaemonManager
+		public DaemonManager DaemonManager
 		{
 			get
 			{
 				if (m_DeamonsMgr == null)
 				{
-					m_DeamonsMgr = new DaemonManager2(this);
+					m_DeamonsMgr = new DaemonManager(this);
 				}
 
 				return m_DeamonsMgr;
@@ -787,13 +787,13 @@ namespace ZALRELIN.Device.Android
 		/// <summary>
 		/// Gets the contact manager object.
 		/// </summary>
-		public ContactManager2 ContactManager
+		public ContactManager ContactManager
 		{
 			get
 			{
 				if (m_ContactMgr == null)
 				{
-					m_ContactMgr = new ContactManager2(this);
+					m_ContactMgr = new ContactManager(this);
 				}
 				return m_ContactMgr;
 			}
