@@ -434,7 +434,7 @@ namespace App.Sms
         /// </summary>
         private bool PullDevicesInfo(IUSBDeviceConnection myConnection)
         {
-            bool flag = false;
+            bool isReady = false;
             bool isCancelled = this.OnStepChanging("Message_StepQueryDeviceInfo", TaskStep.Step100);
 
             //获取设备详细信息
@@ -465,14 +465,14 @@ namespace App.Sms
                     myDevice.SessionMgr.allowAgentSupported = myDevice.IsDaemonReady;
                     this.status = DeviceConnectionStatus.Ready;
                     isCancelled = this.OnStepChanging("Message_StepRefreshDevice", TaskStep.Step200);
-                    flag = true;
+                    isReady = true;
                     if (myConnection != null)
                     {
                         ZALRELIN.Device.Connection.ConnectionDataCollector.SetDaemonConnect(myConnection, 0, "DaemonManager.QueryDaemonPackageProtectSupportAsync结果：成功");
                     }
                 }
             }
-            return flag;
+            return isReady;
         }
     }
 

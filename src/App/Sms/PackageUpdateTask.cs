@@ -33,7 +33,7 @@ namespace App.Sms
 			// Blocks this worker for 5 seconds before any device query.
 			Sleep(5000);
 			Loger.WriteLine("更新需开启USB调试开关", LogLevel.Info);
-			bool flag = false;
+			bool isInstalled = false;
 			// An empty Brand falls back to Manufacturer. Brand must not be null, because Length is
 			// read on it.
 			if (device.DeviceInfo.Brand.Length == 0)
@@ -62,18 +62,18 @@ namespace App.Sms
 					// The first attempt installs over the existing helper as a forced system app.
 					// Only if that fails is the old package uninstalled and the install tried once
 					// more.
-					flag = InstallPackage(updateTask.LatestPackage.FilePath);
-					if (!flag)
+					isInstalled = InstallPackage(updateTask.LatestPackage.FilePath);
+					if (!isInstalled)
 					{
 						// Uninstalls by the connection's PSN and the daemon name from the same
 						// config used for the version check.
 						AppUninstallTask uninstallTask = new AppUninstallTask(device.Connection.DeviceInfo.PSN, config.DaemonName, AppUninstallOptions.None, null, null);
 						if (ExecuteTask(uninstallTask))
 						{
-							flag = InstallPackage(updateTask.LatestPackage.FilePath);
+							isInstalled = InstallPackage(updateTask.LatestPackage.FilePath);
 						}
 					}
-					logCollector.SetDataValue("InstallResult", (!flag) ? "卸载失败" : "更新成功");
+					logCollector.SetDataValue("InstallResult", (!isInstalled) ? "卸载失败" : "更新成功");
 					// Waits 3 seconds after the install step so the helper is in place before
 					// StartUp runs.
 					Sleep(3000);
@@ -87,7 +87,7 @@ namespace App.Sms
 			}
 			// Returns true only when an install ran and succeeded. When no update was needed, or
 			// the fetch failed, the result is false even if the helper started.
-			return flag;
+			return isInstalled;
 		}
 
 		private bool InstallPackage(string packagePath)

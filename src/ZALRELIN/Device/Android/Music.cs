@@ -247,19 +247,19 @@ namespace ZALRELIN.Device.Android
         {
             if (e.State == IQResponseType.response)
             {
-                string path1 = System.IO.Path.GetExtension(Record.path);
-                string path2 = DataConverter.CombinePaths(DataConverter.GetParentPath(Record.path),
-                    System.IO.Path.ChangeExtension(Record.name, path1)); // Path.ChangeExtension automatically add '.'
+                string extension = System.IO.Path.GetExtension(Record.path);
+                string newPath = DataConverter.CombinePaths(DataConverter.GetParentPath(Record.path),
+                    System.IO.Path.ChangeExtension(Record.name, extension)); // Path.ChangeExtension automatically add '.'
 
                 // The path is only rewritten when it actually differs, which avoids an edit cycle
                 // that changes nothing.
-                if (path2 != Record.path)
+                if (newPath != Record.path)
                 {
                     // The edit is wrapped in BeginEdit and EndEdit, then accepted, so the path
                     // change itself is not queued as another pending modification.
                     BeginEdit();
 
-                    Record.path = path2;
+                    Record.path = newPath;
 
                     EndEdit();
 
