@@ -81,7 +81,7 @@ namespace App.Sms
 				StartUpResult startUpResult = AdbHelper.StartUp(config.StartArguments, device.Connection.DeviceInfo.PSN, this);
 				// A zero StartUpResult counts as success. A cancelled start is reported separately
 				// from other failures.
-				logCollector.SetDataValue("StartUpResult", (startUpResult != 0) ? ((startUpResult == StartUpResult.cancelled) ? "推送服务启动超时" : "推送服务启动失败") : "推送服务启动成功");
+				logCollector.SetDataValue("StartUpResult", (startUpResult != StartUpResult.Success) ? ((startUpResult == StartUpResult.cancelled) ? "推送服务启动超时" : "推送服务启动失败") : "推送服务启动成功");
 				// Collected values are submitted once per run that got past the package fetch.
 				logCollector.SubmitCollectData("DailyFailedProcess", true);
 			}

@@ -19,7 +19,7 @@ namespace App.Sms
         internal const MediaAttributes DefaultAttributes = (MediaAttributes)135;
         internal const MediaFolderCategory DefaultCategory = MediaFolderCategory.None;
         const MediaAttributes ReservedAttributes = (MediaAttributes)132;
-        const MediaFolderCategory ReservedCategory = (MediaFolderCategory)2;
+        const MediaFolderCategory ReservedCategory = MediaFolderCategory.Camera;
         const int ReservedFolderId = 3;
 
         VideoManager parent;
