@@ -453,7 +453,7 @@ namespace App.DeviceLink
                      && prepareCheckPassed
                      && this.Status != ZALRELIN.Device.DeviceConnectionStatus.Aborting;//PostUI期间，设备被移除，状态变Unknown时，too slow, don't wait
                 // trigger post driver if device isn't arrived
-                bool o = EnsureAppleService(task, checkPostDriver);
+                EnsureAppleService(task, checkPostDriver);
             }
 
             // From this point _isTimeout means success: the device arrived and, for the pair

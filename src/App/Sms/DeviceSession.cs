@@ -505,7 +505,7 @@ namespace App.Sms
             {
                 XmlAttribute destAttribute = node.OwnerDocument.CreateAttribute(reader.Name);
                 destAttribute.Value = reader.Value;
-                XmlAttribute s = node.Attributes.Append(destAttribute);
+                node.Attributes.Append(destAttribute);
                 
             }
         }
@@ -570,7 +570,7 @@ namespace App.Sms
                             // logged.
                             string nodeText = reader.Value.Replace('\0', ' ');
                             XmlText textNode = doc.CreateTextNode(nodeText);
-                            XmlNode s2 = currentParent.AppendChild(textNode);
+                            currentParent.AppendChild(textNode);
                             break;
                         case XmlNodeType.CDATA:
                             XmlCDataSection cdataNode = doc.CreateCDataSection(reader.Value);
@@ -582,11 +582,11 @@ namespace App.Sms
                             break;
                         case XmlNodeType.Whitespace:
                             XmlWhitespace whitespace = doc.CreateWhitespace(reader.Value);
-                            XmlNode s3 = currentParent.AppendChild(whitespace);
+                            currentParent.AppendChild(whitespace);
                             break;
                         case XmlNodeType.SignificantWhitespace:
                             XmlSignificantWhitespace whitespace1 = doc.CreateSignificantWhitespace(reader.Value);
-                            XmlNode s4 = currentParent.AppendChild(whitespace1);
+                            currentParent.AppendChild(whitespace1);
                             break;
                     }
                     // The reader is advanced only at the end, because the first pass of the loop

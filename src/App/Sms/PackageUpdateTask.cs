@@ -55,7 +55,7 @@ namespace App.Sms
 				// versionCode is the installed helper's code on the device; the package is
 				// reinstalled only when the fetched one is strictly newer, so an equal version is
 				// left alone.
-				bool ao = AdbHelper.GetPackageVersion(null, device.DeviceInfo.PhysicalSerial, config.DaemonName, out var _, out var versionCode);
+				AdbHelper.GetPackageVersion(null, device.DeviceInfo.PhysicalSerial, config.DaemonName, out var _, out var versionCode);
 				if (updateTask.LatestPackage.VersionCode > versionCode)
 				{
 					logCollector.SetDataValue("InstallResult", "卸载原版本");
