@@ -317,9 +317,9 @@ namespace AdbConnections
         /// false at once rather than waiting.
         /// </summary>
         private static bool bIsInRunning = false;
-        public AdbDeviceDetectTask(AdbUsbConnection c)
+        public AdbDeviceDetectTask(AdbUsbConnection connection)
         {
-            this.connection = c;
+            this.connection = connection;
         }
 
         protected override bool OnWork(object workUserState)

@@ -13,9 +13,9 @@ namespace AdbConnections
     class WaitForInterfaceTask : AsyncTask
     {
         private AdbUsbConnection connection;
-        public WaitForInterfaceTask(AdbUsbConnection c)
+        public WaitForInterfaceTask(AdbUsbConnection connection)
         {
-            this.connection = c;
+            this.connection = connection;
         }
 
         protected override bool OnWork(object workUserState)

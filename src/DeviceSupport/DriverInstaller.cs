@@ -49,8 +49,8 @@ namespace DeviceSupport
         {
             // Only a non-admin user on Vista or later gets the alternate shell verb; an admin, or
             // an older system, launches the tool without it.
-            bool b = OSUtils.IsVistaOrUp && !OSUtils.IsAdminUser;
-            if (b)
+            bool needElevate = OSUtils.IsVistaOrUp && !OSUtils.IsAdminUser;
+            if (needElevate)
             {
                 startInfo.Verb = EncodedStrings.ReadPackedString(3062);
             }
@@ -71,9 +71,9 @@ namespace DeviceSupport
         {
             // The device id and action name are formatted into the argument string as they are;
             // nothing quotes or checks them here.
-            var b = new ProcessStartInfo(DriverInstallerPath);
-            b.Arguments = string.Format(EncodedStrings.ReadPackedString(3073), action.ToString(), deviceId);
-            return StartTask(b);
+            var startInfo = new ProcessStartInfo(DriverInstallerPath);
+            startInfo.Arguments = string.Format(EncodedStrings.ReadPackedString(3073), action.ToString(), deviceId);
+            return StartTask(startInfo);
         }
 
         /// <summary>
@@ -85,22 +85,22 @@ namespace DeviceSupport
         /// <param name="extraOption">是否添加附加选项。</param>
         public static IAsyncTask RunInstallerWithArgs(IntPtr hwnd, string instanceId, string[] arguments, bool extraOption)
         {
-            var b = new ProcessStartInfo(DriverInstallerPath);
-            b.ErrorDialogParentHandle = hwnd;
-            b.CreateNoWindow = true;
-            b.WindowStyle = ProcessWindowStyle.Hidden;
+            var startInfo = new ProcessStartInfo(DriverInstallerPath);
+            startInfo.ErrorDialogParentHandle = hwnd;
+            startInfo.CreateNoWindow = true;
+            startInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // Each argument is joined in the order given; an empty array adds nothing after the
             // instance id.
-            string c = string.Join(EncodedStrings.ReadPackedString(3112), arguments);
-            string d = EncodedStrings.ReadPackedString(3115);
+            string joinedArguments = string.Join(EncodedStrings.ReadPackedString(3112), arguments);
+            string prefix = EncodedStrings.ReadPackedString(3115);
             // The extra option is appended to the prefix, so it always comes before the window
             // handle on the command line.
             if (extraOption)
             {
-                d += EncodedStrings.ReadPackedString(3124);
+                prefix += EncodedStrings.ReadPackedString(3124);
             }
-            b.Arguments = d + hwnd.ToString() + EncodedStrings.ReadPackedString(3139) + instanceId + EncodedStrings.ReadPackedString(3144) + c;
-            return StartTask(b);
+            startInfo.Arguments = prefix + hwnd.ToString() + EncodedStrings.ReadPackedString(3139) + instanceId + EncodedStrings.ReadPackedString(3144) + joinedArguments;
+            return StartTask(startInfo);
         }
 
         /// <summary>
@@ -111,23 +111,23 @@ namespace DeviceSupport
         /// <param name="classGuid">设备类GUID。</param>
         public static IAsyncTask StartDeviceInstall(IntPtr hwnd, string instanceId, Guid classGuid)
         {
-            var b = new ProcessStartInfo(DriverInstallerPath);
-            b.ErrorDialogParentHandle = hwnd;
-            b.WindowStyle = ProcessWindowStyle.Hidden;
-            b.CreateNoWindow = true;
+            var startInfo = new ProcessStartInfo(DriverInstallerPath);
+            startInfo.ErrorDialogParentHandle = hwnd;
+            startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            startInfo.CreateNoWindow = true;
             // An empty class GUID selects the shorter format, which sends only the handle and
             // instance id.
             if (classGuid != Guid.Empty)
             {
                 // The invariant format keeps the handle and GUID free of culture-specific digits
                 // or separators.
-                b.Arguments = string.Format(NumberFormatInfo.InvariantInfo, EncodedStrings.ReadPackedString(3149), hwnd, instanceId, classGuid.ToString(EncodedStrings.ReadPackedString(3198)));
+                startInfo.Arguments = string.Format(NumberFormatInfo.InvariantInfo, EncodedStrings.ReadPackedString(3149), hwnd, instanceId, classGuid.ToString(EncodedStrings.ReadPackedString(3198)));
             }
             else
             {
-                b.Arguments = string.Format(NumberFormatInfo.InvariantInfo, EncodedStrings.ReadPackedString(3201), hwnd, instanceId);
+                startInfo.Arguments = string.Format(NumberFormatInfo.InvariantInfo, EncodedStrings.ReadPackedString(3201), hwnd, instanceId);
             }
-            return StartTask(b);
+            return StartTask(startInfo);
         }
 
         /// <summary>
@@ -138,14 +138,14 @@ namespace DeviceSupport
         /// <param name="argument">附加参数。</param>
         public static IAsyncTask LaunchDriverSetup(IntPtr hwnd, string path, string argument)
         {
-            var b = new ProcessStartInfo(DriverInstallerPath);
-            b.ErrorDialogParentHandle = hwnd;
-            b.WindowStyle = ProcessWindowStyle.Hidden;
-            b.CreateNoWindow = true;
+            var startInfo = new ProcessStartInfo(DriverInstallerPath);
+            startInfo.ErrorDialogParentHandle = hwnd;
+            startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            startInfo.CreateNoWindow = true;
             // The setup file's folder is passed as well, so the tool can find files next to it.
-            string c = Path.GetDirectoryName(path);
-            b.Arguments = string.Format(NumberFormatInfo.InvariantInfo, EncodedStrings.ReadPackedString(3242), path, argument, hwnd, c);
-            return StartTask(b);
+            string setupFolder = Path.GetDirectoryName(path);
+            startInfo.Arguments = string.Format(NumberFormatInfo.InvariantInfo, EncodedStrings.ReadPackedString(3242), path, argument, hwnd, setupFolder);
+            return StartTask(startInfo);
         }
 
         /// <summary>
@@ -156,14 +156,14 @@ namespace DeviceSupport
         /// <param name="arguments">参数。</param>
         public static IAsyncTask StartProcessInDirectory(IntPtr hwnd, string fileName, string arguments)
         {
-            var b = new ProcessStartInfo(fileName, arguments);
-            b.ErrorDialogParentHandle = hwnd;
+            var startInfo = new ProcessStartInfo(fileName, arguments);
+            startInfo.ErrorDialogParentHandle = hwnd;
             // The working directory is the program's own folder, so relative paths in its
             // arguments resolve against it.
-            b.WorkingDirectory = Path.GetDirectoryName(fileName);
-            b.WindowStyle = ProcessWindowStyle.Hidden;
-            b.CreateNoWindow = true;
-            return StartTask(b);
+            startInfo.WorkingDirectory = Path.GetDirectoryName(fileName);
+            startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            startInfo.CreateNoWindow = true;
+            return StartTask(startInfo);
         }
 
         /// <summary>
@@ -173,13 +173,13 @@ namespace DeviceSupport
         /// <param name="infPath">inf 路径。</param>
         public static IAsyncTask OpenFileWithShell(IntPtr hwnd, string infPath)
         {
-            var b = new ProcessStartInfo(DriverInstallerPath);
-            b.ErrorDialogParentHandle = hwnd;
-            b.UseShellExecute = true;
-            b.CreateNoWindow = true;
-            b.WindowStyle = ProcessWindowStyle.Hidden;
-            b.Arguments = string.Format(EncodedStrings.ReadPackedString(3293), infPath);
-            return StartTask(b);
+            var startInfo = new ProcessStartInfo(DriverInstallerPath);
+            startInfo.ErrorDialogParentHandle = hwnd;
+            startInfo.UseShellExecute = true;
+            startInfo.CreateNoWindow = true;
+            startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            startInfo.Arguments = string.Format(EncodedStrings.ReadPackedString(3293), infPath);
+            return StartTask(startInfo);
         }
 
         /// <summary>
@@ -189,9 +189,9 @@ namespace DeviceSupport
         /// <returns></returns>
         public static IAsyncTask StartWithArgument(string infFilename)
         {
-            var b = new ProcessStartInfo(DriverInstallerPath);
-            b.Arguments = string.Format(EncodedStrings.ReadPackedString(3318), infFilename);
-            return StartTask(b);
+            var startInfo = new ProcessStartInfo(DriverInstallerPath);
+            startInfo.Arguments = string.Format(EncodedStrings.ReadPackedString(3318), infFilename);
+            return StartTask(startInfo);
         }
 
         /// <summary>
@@ -314,9 +314,9 @@ namespace DeviceSupport
         /// <param name="action">动作。</param>
         private static IAsyncTask ControlServiceElevated(System.ServiceProcess.ServiceController ctrl, ServiceCommand action)
         {
-            var b = new ProcessStartInfo(DriverInstallerPath);
-            b.Arguments = string.Format(EncodedStrings.ReadPackedString(3380), ctrl.ServiceName, action);
-            return StartTask(b);
+            var startInfo = new ProcessStartInfo(DriverInstallerPath);
+            startInfo.Arguments = string.Format(EncodedStrings.ReadPackedString(3380), ctrl.ServiceName, action);
+            return StartTask(startInfo);
         }
 
         /// <summary>
@@ -328,26 +328,26 @@ namespace DeviceSupport
             // returned.
             if (OSUtils.IsVistaOrUp)
             {
-                var b = new ProcessStartInfo(DriverInstallerPath);
-                b.Arguments = EncodedStrings.ReadPackedString(3423);
-                return StartTask(b);
+                var startInfo = new ProcessStartInfo(DriverInstallerPath);
+                startInfo.Arguments = EncodedStrings.ReadPackedString(3423);
+                return StartTask(startInfo);
             }
             return new DummyAsyncTask(false);
         }
 
         public static IAsyncTask StartInstallerArgs(string deviceId)
         {
-            var b = new ProcessStartInfo(DriverInstallerPath);
+            var startInfo = new ProcessStartInfo(DriverInstallerPath);
             // A null or empty device id selects an argument string that names no device.
             if (!string.IsNullOrEmpty(deviceId))
             {
-                b.Arguments = string.Format(EncodedStrings.ReadPackedString(3438), deviceId);
+                startInfo.Arguments = string.Format(EncodedStrings.ReadPackedString(3438), deviceId);
             }
             else
             {
-                b.Arguments = EncodedStrings.ReadPackedString(3463);
+                startInfo.Arguments = EncodedStrings.ReadPackedString(3463);
             }
-            return StartTask(b);
+            return StartTask(startInfo);
         }
 
         /// <summary>

@@ -60,25 +60,25 @@ namespace MobileTrans
 		}
 		
 		[Export("ShowWindowSelector:")]
-		public void ShowWindowSelector(NSObject obj){
+		public void ShowWindowSelector(NSObject window){
 			if (DocWindow == null)
 				return;
-			NSWindow sheet = obj as NSWindow;
+			NSWindow sheet = window as NSWindow;
 			NSApplication.SharedApplication.BeginSheet (sheet, DocWindow);
 		}
 		
-		public int ShowModalWindowSelector(NSObject obj){
-			NSWindow selector = obj as NSWindow;
-			return NSApplication.SharedApplication.RunModalForWindow (selector);
+		public int ShowModalWindowSelector(NSObject window){
+			NSWindow modalWindow = window as NSWindow;
+			return NSApplication.SharedApplication.RunModalForWindow (modalWindow);
 		}
 		
 		int sheetRetCode;
 		[Export("ShowWindowSheetForrespond:")]
-		public int ShowWindowSheetForrespond(NSObject obj){
+		public int ShowWindowSheetForrespond(NSObject window){
 			if (DocWindow == null)
 				return 0;
 			sheetRetCode = 0;
-			NSWindow sheet = obj as NSWindow;
+			NSWindow sheet = window as NSWindow;
 			// sheetDidEnd:returnCode:contextInfo: is called on this object when the sheet closes;
 			// that callback stores the code and stops the modal loop below.
 			NSApplication.SharedApplication.BeginSheet (sheet, 

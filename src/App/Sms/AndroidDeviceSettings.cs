@@ -32,52 +32,51 @@ namespace App.Sms
         /// <summary>
         /// Traces the packet.
         /// </summary>
-        /// <param name="s">The s.</param>
+        /// <param name="packet">The packet text.</param>
         /// <param name="dir">The dir.</param>
-        public static void WritePacket(string s, PacketDirection dir)
+        public static void WritePacket(string packet, PacketDirection dir)
         {
             // AutoFlush is switched off so the prefix, packet text and newline go out as one
             // flush, and the caller's setting is put back afterwards.
             bool autoFlush = Trace.AutoFlush;
             Trace.AutoFlush = false;
             string part = string.Empty;
-            string str = s;
             switch (dir)
             {
                 case PacketDirection.Send:
                     Trace.Write("[+]:   ");
                     // With the default limit of 1024, a 3000-character packet is logged as its
                     // first 1024 characters; a packet of exactly 1024 is written whole.
-                    if (str.Length > CHAR_LIMIT && CHAR_LIMIT > 0)
+                    if (packet.Length > CHAR_LIMIT && CHAR_LIMIT > 0)
                     {
-                        part = s.Substring(0, CHAR_LIMIT);
+                        part = packet.Substring(0, CHAR_LIMIT);
                     }
                     else
                     {
-                        part = s;
+                        part = packet;
                     }
                     Trace.Write(part);
                     Trace.Write(Environment.NewLine);
                     break;
                 case PacketDirection.Recv:
                     Trace.Write("[<=]:  ");
-                    if (str.Length > CHAR_LIMIT && CHAR_LIMIT > 0)
+                    if (packet.Length > CHAR_LIMIT && CHAR_LIMIT > 0)
                     {
-                        part = s.Substring(0, CHAR_LIMIT);
+                        part = packet.Substring(0, CHAR_LIMIT);
                     }
                     else
                     {
-                        part = s;
+                        part = packet;
                     }
                     Trace.Write(part);
                     Trace.Write(Environment.NewLine);
                     break;
                 // Error and Info lines are never truncated, whatever the limit.
                 case PacketDirection.Error:
-                    Trace.WriteLine("[ERR]:   " + s);
+                    Trace.WriteLine("[ERR]:   " + packet);
                     break;
                 case PacketDirection.Info:
-                    Trace.WriteLine("[INF]:   " + s);
+                    Trace.WriteLine("[INF]:   " + packet);
                     break;
             }
             // Any direction other than the four cases writes nothing but still restores AutoFlush.
@@ -86,10 +85,10 @@ namespace App.Sms
         /// <summary>
         /// Traces the message.
         /// </summary>
-        /// <param name="s">The s.</param>
-        public static void WriteMessage(string s)
+        /// <param name="message">The message.</param>
+        public static void WriteMessage(string message)
         {
-            Trace.WriteLine(s);
+            Trace.WriteLine(message);
         }
     }
 
