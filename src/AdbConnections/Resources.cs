@@ -12,7 +12,7 @@ namespace AdbConnections
     }
 
     /// <summary>
-    /// Decodes the encoded resource that StringResources (the part's hidden string table) reads. That resource
+    /// Decodes the encoded resource that StringResources (AdbConnections' hidden string table) reads. That resource
     /// and its decoding are not part of this source, so nothing can be decoded.
     /// </summary>
     internal static class StreamDecoder

@@ -4,7 +4,7 @@ using System.IO;
 namespace Support
 {
     /// <summary>
-    /// Decodes the encoded resource that StringTable (the part's hidden string table) reads. That resource and
+    /// Decodes the encoded resource that StringTable (Support's hidden string table) reads. That resource and
     /// its decoding are not part of this source, so nothing can be decoded.
     /// </summary>
     internal static class StringTableDecoder

@@ -4,7 +4,7 @@ using System.IO;
 namespace App.Sms
 {
     /// <summary>
-    /// Expands the encoded resource that EmbeddedStrings (the part's hidden string table) reads. That resource
+    /// Expands the encoded resource that EmbeddedStrings (App.Sms's hidden string table) reads. That resource
     /// and its decoding are not part of this source, so nothing can be expanded.
     /// </summary>
     internal static class PayloadDecoder
