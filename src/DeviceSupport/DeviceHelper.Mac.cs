@@ -857,14 +857,14 @@ namespace DeviceSupport
                     Manufacturer = properties.TryGetString( EncodedStrings.ReadPackedString( 1291 ), string.Empty );
                     // Values are read as int and cast to byte, so only the low 8 bits are kept.
                     // For example, 0x1FF becomes 0xFF.
-                    InterfaceSubClass = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1328 ), ( int )0 );
-                    UsbClass = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1349 ), ( int )0 );
-                    Protocol = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1384 ), ( int )0 );
-                    DeviceClass = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1417 ), ( int )0 );
-                    DeviceSubClass = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1448 ), ( int )0 );
-                    InterfaceClass = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1485 ), ( int )0 );
-                    Speed = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1522 ), ( int )0 );
-                    LocationId = ( int )properties.TryGetValue( EncodedStrings.ReadPackedString( 1549 ), ( int )0 );
+                    InterfaceSubClass = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1328 ), 0 );
+                    UsbClass = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1349 ), 0 );
+                    Protocol = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1384 ), 0 );
+                    DeviceClass = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1417 ), 0 );
+                    DeviceSubClass = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1448 ), 0 );
+                    InterfaceClass = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1485 ), 0 );
+                    Speed = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1522 ), 0 );
+                    LocationId = properties.TryGetValue( EncodedStrings.ReadPackedString( 1549 ), 0 );
                 }
             }
 
@@ -970,22 +970,22 @@ namespace DeviceSupport
                 {
                     // ParentIndex is read from the same packed key (1549) that UsbDeviceProperties
                     // uses for LocationId.
-                    ParentIndex = ( int )properties.TryGetValue( EncodedStrings.ReadPackedString( 1549 ), ( int )0 );
+                    ParentIndex = properties.TryGetValue( EncodedStrings.ReadPackedString( 1549 ), 0 );
                     Model = properties.TryGetString( EncodedStrings.ReadPackedString( 1570 ) );
                     Serial = properties.TryGetString( EncodedStrings.ReadPackedString( 1601 ) );
                     Driver = properties.TryGetString( EncodedStrings.ReadPackedString( 1634 ) );
-                    InterfaceClassCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1669 ), ( int )0 );
-                    InterfaceSubClassCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1696 ), ( int )0 );
-                    InterfaceProtocolCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1713 ), ( int )0 );
-                    ProductId = ( int )properties.TryGetValue( EncodedStrings.ReadPackedString( 1740 ), ( int )0 );
-                    VendorId = ( int )properties.TryGetValue( EncodedStrings.ReadPackedString( 1759 ), ( int )0 );
-                    DeviceClassCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1776 ), ( int )0 );
-                    DeviceSubClassCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1801 ), ( int )0 );
-                    DeviceProtocolCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1832 ), ( int )0 );
+                    InterfaceClassCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1669 ), 0 );
+                    InterfaceSubClassCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1696 ), 0 );
+                    InterfaceProtocolCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1713 ), 0 );
+                    ProductId = properties.TryGetValue( EncodedStrings.ReadPackedString( 1740 ), 0 );
+                    VendorId = properties.TryGetValue( EncodedStrings.ReadPackedString( 1759 ), 0 );
+                    DeviceClassCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1776 ), 0 );
+                    DeviceSubClassCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1801 ), 0 );
+                    DeviceProtocolCode = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1832 ), 0 );
                     // Index defaults to -1. When it is still negative, FallbackIndex is used,
                     // which may itself be -1 when both keys are missing.
-                    Index = ( int )properties.TryGetValue( EncodedStrings.ReadPackedString( 1863 ), ( int )-1 );
-                    FallbackIndex = ( int )properties.TryGetValue( EncodedStrings.ReadPackedString( 1878 ), ( int )-1 );
+                    Index = properties.TryGetValue( EncodedStrings.ReadPackedString( 1863 ), -1 );
+                    FallbackIndex = properties.TryGetValue( EncodedStrings.ReadPackedString( 1878 ), -1 );
                     if( Index < 0 )
                         Index = FallbackIndex;
 
@@ -994,9 +994,9 @@ namespace DeviceSupport
                     LocationIdValue = properties.TryGetValue( EncodedStrings.ReadPackedString( 1926 ), 0 );
                     // Flags is declared as ushort but is filled through a byte cast, so only
                     // values from 0 to 255 can appear.
-                    Flags = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1945 ), ( int )0 );
-                    BusSpeed = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1958 ), ( int )0 );
-                    ConfigurationValue = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1989 ), ( int )0 );
+                    Flags = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1945 ), 0 );
+                    BusSpeed = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1958 ), 0 );
+                    ConfigurationValue = ( byte )properties.TryGetValue( EncodedStrings.ReadPackedString( 1989 ), 0 );
                     Properties = properties.TryGetValue( EncodedStrings.ReadPackedString( 2026 ), (NSDictionary)null );
                     HasChildren = properties.TryGetValue( EncodedStrings.ReadPackedString( 2057 ), false );
                     IsRemovable = properties.TryGetValue( EncodedStrings.ReadPackedString( 2090 ), false );

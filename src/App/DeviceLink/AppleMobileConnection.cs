@@ -361,7 +361,7 @@ namespace App.DeviceLink
             if (running)
             {
                 // if all service is okay, should stop previous service to unlock file after dirver install
-                prepareCheckPassed = ((int)this.ConnectPrepareCheck() & (int)15) == (int)15;
+                prepareCheckPassed = ((int)this.ConnectPrepareCheck() & 15) == 15;
                 if (!task.IsCancelled && prepareCheckPassed)
                 {
                     // The pair record is fixed only when the Apple service was started just now,
