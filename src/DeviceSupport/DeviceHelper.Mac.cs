@@ -424,7 +424,7 @@ namespace DeviceSupport
         /// Returns the entry's Index, which falls back to FallbackIndex when no Index property is
         /// present. Returns 0 for an unknown path.
         /// </summary>
-        public static int GetDeviceClassCode(string devicePath)
+        public static int GetDeviceIndex(string devicePath)
         {
             DeviceEntry infoRef = DeviceNotifier.FindDevice( devicePath );
             if( infoRef != null )
@@ -628,7 +628,7 @@ namespace DeviceSupport
             switch( kind )
             {
                 case PropertyKind.IndexText: {
-                    int index = GetDeviceClassCode( devicePath );
+                    int index = GetDeviceIndex( devicePath );
                     return index.ToString( CultureInfo.InvariantCulture );
                 }
                 case PropertyKind.SerialText: {
@@ -1075,7 +1075,7 @@ namespace DeviceSupport
 
             /// <summary>
             /// Sends one control request on the device's default pipe through the device
-            /// interface's request entry; the QueueRequest fields are, in order, the setup packet's
+            /// interface's request entry; the IOUSBDevRequest fields are, in order, the setup packet's
             /// request type, request, value, index and length, the data and the count done. The
             /// Windows control code has no use here.
             /// </summary>
@@ -1087,14 +1087,14 @@ namespace DeviceSupport
                 GCHandle pinned = data == null ? default( GCHandle ) : GCHandle.Alloc( data, GCHandleType.Pinned );
                 try
                 {
-                    IoKitNative.QueueRequest req = new IoKitNative.QueueRequest();
-                    req.Kind = requestType;
-                    req.Direction = request;
-                    req.Length = value;
-                    req.Status = index;
-                    req.Tag = ( ushort )count;
-                    req.Buffer = data == null ? IntPtr.Zero : Marshal.UnsafeAddrOfPinnedArrayElement( data, offset );
-                    return deviceInterface.AddRequest( deviceInterfacePointer, ref req ) == kern_return_t.SUCCESS;
+                    IoKitNative.IOUSBDevRequest req = new IoKitNative.IOUSBDevRequest();
+                    req.RequestType = requestType;
+                    req.Request = request;
+                    req.Value = value;
+                    req.Index = index;
+                    req.Length = ( ushort )count;
+                    req.Data = data == null ? IntPtr.Zero : Marshal.UnsafeAddrOfPinnedArrayElement( data, offset );
+                    return deviceInterface.DeviceRequest( deviceInterfacePointer, ref req ) == kern_return_t.SUCCESS;
                 }
                 finally
                 {

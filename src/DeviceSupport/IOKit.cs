@@ -232,8 +232,8 @@ namespace DeviceSupport {
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public class DeviceInterfaceVtbl : IUnknownVtbl {
             /// <summary>
-            /// These private slots only hold the table offsets so that Open, Close, Pause and
-            /// AddRequest land on the right entries; the count and order must match the native
+            /// These private slots only hold the table offsets so that Open, Close, ResetDevice and
+            /// DeviceRequest land on the right entries; the count and order must match the native
             /// interface table exactly, or calls go to the wrong function.
             /// </summary>
             private IntPtr _unusedSlot1;
@@ -257,14 +257,14 @@ namespace DeviceSupport {
             private IntPtr _unusedSlot17;
             private IntPtr _unusedSlot18;
             private IntPtr _unusedSlot19;
-            public SimpleCommandFn Pause;
-            public RequestCommandFn AddRequest;
+            public SimpleCommandFn ResetDevice;
+            public RequestCommandFn DeviceRequest;
             private IntPtr _unusedSlot20;
             private IntPtr _unusedSlot21;
 
             public delegate kern_return_t SimpleCommandFn(IntPtr thisPointer);
 
-            public delegate kern_return_t RequestCommandFn(IntPtr thisPointer, ref QueueRequest req);
+            public delegate kern_return_t RequestCommandFn(IntPtr thisPointer, ref IOUSBDevRequest req);
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -291,18 +291,18 @@ namespace DeviceSupport {
         public delegate void IoAsyncCallback(IntPtr refcon, kern_return_t result, IntPtr arg0);
 
         /// <summary>
-        /// Pack = 1 keeps the fields with no padding, so Buffer starts eight bytes in; changing a
+        /// Pack = 1 keeps the fields with no padding, so Data starts eight bytes in; changing a
         /// field width shifts every later field the native side reads.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        public struct QueueRequest {
-            public byte Kind;
-            public byte Direction;
+        public struct IOUSBDevRequest {
+            public byte RequestType;
+            public byte Request;
+            public ushort Value;
+            public ushort Index;
             public ushort Length;
-            public ushort Status;
-            public ushort Tag;
-            public IntPtr Buffer;
-            public uint Count;
+            public IntPtr Data;
+            public uint LengthDone;
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
