@@ -1030,14 +1030,14 @@ namespace DeviceSupport
                     int score;
                     IntPtr plugInInterface;
                     // The score output is required by the call but is not used afterwards.
-                    kern_return_t result = IoKitNative.IOCreatePlugInInterfaceForService( deviceEntry, ( (CFType)IoKitNative.PlugInTypeId ).Handle, ( (CFType)IoKitNative.InterfaceId ).Handle, out plugInInterface, out score );
+                    kern_return_t result = IoKitNative.IOCreatePlugInInterfaceForService( deviceEntry, IoKitNative.PlugInTypeId.Handle, IoKitNative.PlugInInterfaceId.Handle, out plugInInterface, out score );
                     if( result == kern_return_t.SUCCESS )
                     {
                         // The plug-in pointer points at a pointer to its function table. The table
                         // is read in two steps before QueryInterface can be called.
                         IoKitNative.NativePointerBox plugInBox = (IoKitNative.NativePointerBox)Marshal.PtrToStructure( plugInInterface, typeof( IoKitNative.NativePointerBox ) );
                         IoKitNative.PlugInVtbl plugInVtbl = (IoKitNative.PlugInVtbl)Marshal.PtrToStructure( plugInBox.Handle, typeof( IoKitNative.PlugInVtbl ) );
-                        CFUUIDBytes puuid = IoKitNative.FactoryId.GetBytes();
+                        CFUUIDBytes puuid = IoKitNative.DeviceInterfaceId.GetBytes();
                         int resultCode = plugInVtbl.QueryInterface( plugInInterface, puuid, out deviceInterfacePointer );
                         if( resultCode == 0 )
                         {

@@ -25,12 +25,13 @@ namespace DeviceSupport {
         private const string SystemLibraryPath = "/usr/lib/libSystem.dylib";
 
         /// <summary>
-        /// Set only in the static constructor and passed as the type and interface arguments when
-        /// creating plug-in interfaces.
+        /// Set only in the static constructor. The first two are passed as the type and interface
+        /// arguments when creating plug-in interfaces; the third is the USB device interface asked
+        /// of the plug-in through QueryInterface.
         /// </summary>
         public static readonly CFUUID PlugInTypeId;
-        public static readonly CFUUID InterfaceId;
-        public static readonly CFUUID FactoryId;
+        public static readonly CFUUID PlugInInterfaceId;
+        public static readonly CFUUID DeviceInterfaceId;
 
         #endregion Class Members
 
@@ -177,9 +178,9 @@ namespace DeviceSupport {
             // they are compared by value, so every byte must stay as written.
             PlugInTypeId = CFUUID.GetConstantUUID(0x9D, 0xC7, 0xB7, 0x80, 0x9E, 0xC0, 0x11, 0xD4,
                                                   0xA5, 0x4F, 0x00, 0x0A, 0x27, 0x05, 0x28, 0x61);
-            InterfaceId = CFUUID.GetConstantUUID(0xC2, 0x44, 0xE8, 0x58, 0x10, 0x9C, 0x11, 0xD4,
+            PlugInInterfaceId = CFUUID.GetConstantUUID(0xC2, 0x44, 0xE8, 0x58, 0x10, 0x9C, 0x11, 0xD4,
                                                  0x91, 0xD4, 0x00, 0x50, 0xE4, 0xC6, 0x42, 0x6F);
-            FactoryId = CFUUID.GetConstantUUID(0x5C, 0x81, 0x87, 0xD0, 0x9E, 0xF3, 0x11, 0xD4,
+            DeviceInterfaceId = CFUUID.GetConstantUUID(0x5C, 0x81, 0x87, 0xD0, 0x9E, 0xF3, 0x11, 0xD4,
                                                0x8B, 0x45, 0x00, 0x0A, 0x27, 0x05, 0x28, 0x61);
         }
 
