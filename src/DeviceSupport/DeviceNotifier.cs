@@ -145,10 +145,10 @@ namespace DeviceSupport
 
         public static SafeIoObjectHandle GetDeviceHandle(string path)
 		{
-            DeviceRegistry.DeviceEntry _iPhone = FindDevice(path);
+            DeviceRegistry.DeviceEntry entry = FindDevice(path);
 
-            if (_iPhone != null)
-                return (SafeIoObjectHandle)_iPhone.Handle;
+            if (entry != null)
+                return (SafeIoObjectHandle)entry.Handle;
 
             return null;
 		}
@@ -163,11 +163,11 @@ namespace DeviceSupport
                 cached = devicesByPath.TryGetValue(path, out device);
             if (!cached)
             {
-                SafeIoObjectHandle iPhone = DeviceRegistry.OpenDeviceHandle(path);
+                SafeIoObjectHandle handle = DeviceRegistry.OpenDeviceHandle(path);
 
-                if (iPhone != null)
+                if (handle != null)
                 {
-                    device = RegisterDevice(iPhone);
+                    device = RegisterDevice(handle);
                 }
             }
 
@@ -179,54 +179,54 @@ namespace DeviceSupport
             if (SafeHandleHelper.IsValid(handle))
             {
                 // Get the device's properties
-                NSDictionary iPhoneAttributes;
-                kern_return_t kernResult = IoKitNative.IORegistryEntryCreateCFProperties(handle, out iPhoneAttributes, NativeConstants.NullHandle, 0);
+                NSDictionary properties;
+                kern_return_t kernResult = IoKitNative.IORegistryEntryCreateCFProperties(handle, out properties, NativeConstants.NullHandle, 0);
                 
                 if (kernResult == kern_return_t.SUCCESS)
                 {
                     // Get the device's registry path
-                    StringBuilder iPhoneGUID = new StringBuilder(512);
-                    kernResult = IoKitNative.IORegistryEntryGetPath(handle, NativeConstants.ResolvedStringThree, iPhoneGUID);
+                    StringBuilder registryPath = new StringBuilder(512);
+                    kernResult = IoKitNative.IORegistryEntryGetPath(handle, NativeConstants.ResolvedStringThree, registryPath);
 
                     // Get the device's registry name
-                    StringBuilder iPhoneSerialNumber = new StringBuilder(256);                    
-                    kernResult = IoKitNative.IORegistryEntryGetName(handle, iPhoneSerialNumber);
-                    // Get device vendor
+                    StringBuilder registryName = new StringBuilder(256);                    
+                    kernResult = IoKitNative.IORegistryEntryGetName(handle, registryName);
+                    // Get the device's IOKit class name, which is kept as its Vendor
 
-                    StringBuilder iPhoneVendor = new StringBuilder(256);
-                    kernResult = IoKitNative.IOObjectGetClass(handle, iPhoneVendor);
+                    StringBuilder className = new StringBuilder(256);
+                    kernResult = IoKitNative.IOObjectGetClass(handle, className);
 
                     // Wraps the same native object in a second, owning handle, and Retain adds the
                     // reference that this handle will release, so the entry lives longer than the
                     // iterator's handle.
-                    SafeIoObjectHandle iPhone = new SafeIoObjectHandle(handle.DangerousGetHandle(), true);
+                    SafeIoObjectHandle ownedHandle = new SafeIoObjectHandle(handle.DangerousGetHandle(), true);
 
-                    iPhone.Retain();
+                    ownedHandle.Retain();
 
-                    DeviceRegistry.DeviceEntry _thiPhone = new DeviceRegistry.DeviceEntry(iPhone, iPhoneGUID.ToString(), iPhoneSerialNumber.ToString(), iPhoneAttributes);
+                    DeviceRegistry.DeviceEntry entry = new DeviceRegistry.DeviceEntry(ownedHandle, registryPath.ToString(), registryName.ToString(), properties);
 
-                    _thiPhone.Vendor = iPhoneVendor.ToString();
+                    entry.Vendor = className.ToString();
 
-                    IntPtr iPhoneInterfaceIterator;
+                    IntPtr childIterator;
                     // Get it's services
                     kernResult = IoKitNative.IORegistryEntryGetChildIterator(
-                        handle, NativeConstants.ResolvedStringThree, out iPhoneInterfaceIterator);
+                        handle, NativeConstants.ResolvedStringThree, out childIterator);
                     if (kernResult == kern_return_t.SUCCESS)
                     {
                         // Enumerate services
-                        foreach (SafeIoObjectHandle _iPhoneInterface in new IoObjectEnumerable(iPhoneInterfaceIterator, false))                            
+                        foreach (SafeIoObjectHandle child in new IoObjectEnumerable(childIterator, false))                            
                         {
                             // Get service properties
-                            kernResult = IoKitNative.IORegistryEntryCreateCFProperties(_iPhoneInterface, out NSDictionary iPhoneServiceProperties, NativeConstants.NullHandle, 0);
+                            kernResult = IoKitNative.IORegistryEntryCreateCFProperties(child, out NSDictionary childProperties, NativeConstants.NullHandle, 0);
                             if (kernResult == kern_return_t.SUCCESS)
                             {
                                 // Only children that conform to the given class go into Children;
                                 // other children are passed over without error.
-                                if (IoKitNative.IOObjectConformsTo(_iPhoneInterface, NativeConstants.ResolvedStringTwo))
+                                if (IoKitNative.IOObjectConformsTo(child, NativeConstants.ResolvedStringTwo))
                                 {
-                                    DeviceRegistry.UsbDeviceProperties _iPhoneService = new DeviceRegistry.UsbDeviceProperties(iPhoneServiceProperties);
+                                    DeviceRegistry.UsbDeviceProperties usbProperties = new DeviceRegistry.UsbDeviceProperties(childProperties);
 
-                                    _thiPhone.Children.Add(_iPhoneService);
+                                    entry.Children.Add(usbProperties);
                                 }
                             }
                         }
@@ -234,12 +234,12 @@ namespace DeviceSupport
                     // Registering the same path again replaces the cached entry; the handle map
                     // lets a removal, which brings only a handle, find the path again.
                     lock (syncRoot)
-                        devicesByPath[iPhoneGUID.ToString()] = _thiPhone;
+                        devicesByPath[registryPath.ToString()] = entry;
                     
                     lock (syncRoot)
-                        pathsByHandle[handle.DangerousGetHandle()] = _thiPhone.Path;
+                        pathsByHandle[handle.DangerousGetHandle()] = entry.Path;
 
-                    return _thiPhone;
+                    return entry;
                 }
             }
             
@@ -249,15 +249,15 @@ namespace DeviceSupport
 
         private static void DeviceAdded(IntPtr refCon, IntPtr iterator)
         {
-            foreach (SafeIoObjectHandle iPhone in new IoObjectEnumerable(iterator, false))
+            foreach (SafeIoObjectHandle handle in new IoObjectEnumerable(iterator, false))
             {
-                DeviceRegistry.DeviceEntry _iPhone = RegisterDevice(iPhone);
-                if (_iPhone != null)
+                DeviceRegistry.DeviceEntry entry = RegisterDevice(handle);
+                if (entry != null)
                 {
                     // Internal devices are cached but never reported as arrived.
-                    if (!_iPhone.IsInternal)
+                    if (!entry.IsInternal)
                     {
-                        OnDeviceArrived(_iPhone);
+                        OnDeviceArrived(entry);
                     }
                 }
             }
@@ -265,37 +265,37 @@ namespace DeviceSupport
 
         private static void DeviceRemoved(IntPtr refCon, IntPtr iterator)
 		{
-			foreach( SafeIoObjectHandle iPhone in new IoObjectEnumerable( iterator, false ) )
+			foreach( SafeIoObjectHandle handle in new IoObjectEnumerable( iterator, false ) )
             {
-                IntPtr cp = iPhone.DangerousGetHandle();
+                IntPtr nativeHandle = handle.DangerousGetHandle();
 
                 string path;
                 // Handles never registered are skipped, so a removal with no matching arrival
                 // raises no event.
                 bool known;
                 lock (syncRoot)
-                    known = pathsByHandle.TryGetValue(cp, out path);
+                    known = pathsByHandle.TryGetValue(nativeHandle, out path);
                 if (known)
                 {
-                    DeviceRegistry.DeviceEntry _iPhone = FindDevice(path);
-                    if (_iPhone != null)
+                    DeviceRegistry.DeviceEntry entry = FindDevice(path);
+                    if (entry != null)
                     {
                         // Listeners are told before the handle is closed, so they still see a live
                         // Handle during the callback.
-                        OnDeviceRemoved(_iPhone);
+                        OnDeviceRemoved(entry);
 
-                        SafeHandle deviceHandle = _iPhone.Handle;
+                        SafeHandle deviceHandle = entry.Handle;
                         if (deviceHandle != null)
                         {
                             deviceHandle.Close();
                             // The entry stays in devicesByPath with no handle, so a later
                             // FindDevice by the same path gets this stale entry back instead of
                             // opening the device again.
-                            _iPhone.Handle = null;
+                            entry.Handle = null;
                         }
                     }
                     lock (syncRoot)
-                        pathsByHandle.Remove(cp);
+                        pathsByHandle.Remove(nativeHandle);
                 }                
             }
 		}
@@ -314,10 +314,10 @@ namespace DeviceSupport
 		{
             // The event is copied to a local first, so a listener unsubscribing between the null
             // check and the call cannot cause a null invocation.
-            UsbArrivalHandler iPhoneNotification = DeviceChanged;
+            UsbArrivalHandler handler = DeviceChanged;
 
-            if( iPhoneNotification != null )
-                iPhoneNotification(device, connected);
+            if( handler != null )
+                handler(device, connected);
 
             if (arrivalHandler != null)
                 arrivalHandler(
