@@ -616,7 +616,7 @@ namespace App.Sms
             PageReadTask saveTask = this.CreateSaveTask(callback, userState);
             if (saveTask != null)
             {
-                saveTask.Start3(this.m_Manager.Session);
+                saveTask.Start(this.m_Manager.Session);
             }
             return saveTask;
         }

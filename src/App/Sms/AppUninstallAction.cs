@@ -39,7 +39,7 @@ namespace App.Sms
         /// The session is not used; the inner task runs on its own and this method only links its
         /// completion and progress back to this action.
         /// </summary>
-        public override IAsyncTask Start2(DeviceSession session, IQResponseEventHandler completedHandler)
+        public override IAsyncTask Start(DeviceSession session, IQResponseEventHandler completedHandler)
         {
             IQResultHandler = completedHandler;
             AppUninstallTask SyncApkMaker = new AppUninstallTask(mPackageName, mSaveToDirectory, mUninstallOptions,
@@ -55,7 +55,7 @@ namespace App.Sms
 
         protected override bool OnWork(object workUserState)
         {
-            // Blocks until the inner task is done; Start2 must have run first or there is no task
+            // Blocks until the inner task is done; Start(session, handler) must have run first or there is no task
             // to wait on.
             return WaitTaskDone(mSyncApkMaker);
         }

@@ -41,7 +41,7 @@ namespace App.Sms
             PageReadTask task = Sync(completed, userState);
             if (task != null)
             {
-                task.Start3(calendar.Session);
+                task.Start(calendar.Session);
             }
             return task;
         }

@@ -31,7 +31,7 @@ namespace App.Sms
             {
                 // Only started when there is something to send; a null result means nothing goes
                 // to the phone.
-                packet.Start3(_man.Session);                                
+                packet.Start(_man.Session);                                
             }
 
             return packet;

@@ -46,7 +46,7 @@ namespace App.Sms
             PageReadTask task = CreateSyncTask(completed, userState);
             if (task != null)
             {
-                task.Start3(callManager.Session);
+                task.Start(callManager.Session);
             }
             return task;
         }

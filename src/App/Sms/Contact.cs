@@ -245,7 +245,7 @@ namespace App.Sms
             PageReadTask task = CreateSaveTask(completed, userState);
             if (task != null)
             {
-                task.Start3(addressBook.Device.Session);
+                task.Start(addressBook.Device.Session);
             }
             return task;
         }

@@ -124,7 +124,7 @@ namespace App.Sms {
 			var task = SyncItem(completed, userState);
 			if (task != null)
 			{
-				task.Start3(manager.Device.Session);
+				task.Start(manager.Device.Session);
 			}
 			return task;
 		}

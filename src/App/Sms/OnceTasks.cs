@@ -126,16 +126,16 @@ namespace App.Sms
         }
 
 
-        public IAsyncTask Start3(DeviceSession adbConnection)
+        public IAsyncTask Start(DeviceSession adbConnection)
         {
-            return Start2(adbConnection, null);
+            return Start(adbConnection, null);
         }
 
         /// <summary>
         /// A non-null handler replaces OnPacketResponse entirely. Overrides such as accept or
-        /// reject on reply and completion raising then do not run. Start3 passes null to keep them.
+        /// reject on reply and completion raising then do not run. Start(session) passes null to keep them.
         /// </summary>
-        public virtual IAsyncTask Start2(DeviceSession adbConnection, IQResponseEventHandler handler)
+        public virtual IAsyncTask Start(DeviceSession adbConnection, IQResponseEventHandler handler)
         {
             // The state is set to Running before sending. While it stays Running, OnWork skips its
             // own send, so the packet is not sent twice.

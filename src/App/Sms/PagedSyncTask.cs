@@ -168,7 +168,7 @@ namespace App.Sms
                 this.taskIndex = taskIndex;
 
                 PageReadTask t1 = this.taskList[taskIndex];
-                this.runningTask = t1.Start2(m_connection, this.InnerCallback);
+                this.runningTask = t1.Start(m_connection, this.InnerCallback);
                 ((ISyncTaskEvents)this.runningTask).ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(runningTask_ProgressChanged);
 
                 if (taskIndex == 0)

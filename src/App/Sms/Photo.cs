@@ -69,7 +69,7 @@ namespace App.Sms
             PageReadTask task = StartSync(completed, userState);
             if (task != null)
             {
-                task.Start3(folder.Manager.Session);
+                task.Start(folder.Manager.Session);
             }
             return task;
         }

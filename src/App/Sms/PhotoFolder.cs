@@ -108,7 +108,7 @@ class PhotoFolder : ZALRELIN.Device.DataItem<PhotoFolder.FolderRecord>, ZALRELIN
  public ZALRELIN.Device.IAsyncTask Save(ZALRELIN.Device.SyncItemCompletedHandler completed, object userState) {
   PageReadTask query=this.CreateSaveTask(completed, userState);
   if (query!=null) {
-   var task=query.Start3(this.manager.Session);
+   var task=query.Start(this.manager.Session);
   }
   return query;
  }

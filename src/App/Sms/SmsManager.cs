@@ -573,7 +573,7 @@ namespace App.Sms
             }
             else
             {
-                var results = task.Start3(device.Session);
+                var results = task.Start(device.Session);
             }
         }
 

@@ -102,7 +102,7 @@ namespace App.Sms
             PageReadTask t = DispatchSave(completed, userState);
             if (t != null)
             {
-                task = t.Start3(this.mFolder.Manager.Session);
+                task = t.Start(this.mFolder.Manager.Session);
             }
             return t;
         }

@@ -112,9 +112,9 @@ namespace App.Sms
 
             if (task != null)
             {
-                // Start3 only runs when SaveItem produced a request. An already-settled change
+                // Start(session) only runs when SaveItem produced a request. An already-settled change
                 // returns null.
-                task.Start3(parent.Session);
+                task.Start(parent.Session);
             }
 
             return task;

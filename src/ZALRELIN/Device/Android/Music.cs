@@ -139,7 +139,7 @@ namespace ZALRELIN.Device.Android
 
             if (task != null)
             {
-                task.Start3(android.Session);
+                task.Start(android.Session);
             }
 
             return task;
