@@ -12,15 +12,15 @@ namespace App.Sms
     /// </summary>
     internal class AppUninstallAction : PageReadTask
     {
-        private AppItem mAndroidDevice;
+        private AppItem mAppItem;
         private string mPackageName;
         private string mSaveToDirectory;
         private AppUninstallOptions mUninstallOptions;
-        IAsyncTask mSyncApkMaker;
+        IAsyncTask mUninstallTask;
         IQResponseEventHandler IQResultHandler;
         SyncItemAction SyncItemAction;
         SyncItemCompletedHandler SyncItemCompletedHandler;
-        internal AppUninstallAction(AppItem device,
+        internal AppUninstallAction(AppItem appItem,
                                 string packageName,
                                 string saveToDirectory,
                                 AppUninstallOptions uninstallOptions,
@@ -30,7 +30,7 @@ namespace App.Sms
             mPackageName = packageName;
             mSaveToDirectory = saveToDirectory;
             mUninstallOptions = uninstallOptions;
-            mAndroidDevice = device;
+            mAppItem = appItem;
             SyncItemAction = SyncItemAction.Copy;
             SyncItemCompletedHandler = syncItemCompletedHandler;
 
@@ -42,22 +42,22 @@ namespace App.Sms
         public override IAsyncTask Start(DeviceSession session, IQResponseEventHandler completedHandler)
         {
             IQResultHandler = completedHandler;
-            AppUninstallTask SyncApkMaker = new AppUninstallTask(mPackageName, mSaveToDirectory, mUninstallOptions,
-                new SyncCompletedHandler(SyncApkCompleted), userState);
-            SyncApkMaker.Start();
+            AppUninstallTask uninstallTask = new AppUninstallTask(mPackageName, mSaveToDirectory, mUninstallOptions,
+                new SyncCompletedHandler(UninstallCompleted), userState);
+            uninstallTask.Start();
             // Progress is subscribed after Start, so progress raised during Start itself is not
             // seen by this action.
-            SyncApkMaker.ProgressChanged += new ProgressChangedEventHandler(HandleProgressChanged);
+            uninstallTask.ProgressChanged += new ProgressChangedEventHandler(HandleProgressChanged);
             // Kept so OnWork can wait on the task and Cancel can stop it.
-            mSyncApkMaker = SyncApkMaker;
-            return SyncApkMaker;
+            mUninstallTask = uninstallTask;
+            return uninstallTask;
         }
 
         protected override bool OnWork(object workUserState)
         {
             // Blocks until the inner task is done; Start(session, handler) must have run first or there is no task
             // to wait on.
-            return WaitTaskDone(mSyncApkMaker);
+            return WaitTaskDone(mUninstallTask);
         }
         /// <summary>
         /// Pending device changes are rejected on cancel; on success the completion handler accepts
@@ -65,26 +65,26 @@ namespace App.Sms
         /// </summary>
         public override void Cancel()
         {
-            if (mSyncApkMaker != null)
+            if (mUninstallTask != null)
             {
-                mSyncApkMaker.Cancel();
+                mUninstallTask.Cancel();
             }
             base.Cancel();
-            mAndroidDevice.RejectChanges();
+            mAppItem.RejectChanges();
         }
 
         /// <summary>
         /// Any result other than success, cancel or timeout is reported as an error, and changes
         /// are accepted only on success.
         /// </summary>
-        private void SyncApkCompleted(object sender, SyncCompletedEventArgs e)
+        private void UninstallCompleted(object sender, SyncCompletedEventArgs e)
         {
             IQResponseType response;
             switch (e.Result)
             {
                 case SyncResult.Success:
                     {
-                        mAndroidDevice.AcceptChanges();
+                        mAppItem.AcceptChanges();
                         response = IQResponseType.response;
                         break;
                     }
