@@ -137,7 +137,7 @@ namespace App.Sms
         /// </summary>
         public virtual IAsyncTask Start(DeviceSession adbConnection, IQResponseEventHandler handler)
         {
-            // The state is set to Running before sending. While it stays Running, OnWork skips its
+            // The state is set to Working before sending. While it is not Waiting, OnWork skips its
             // own send, so the packet is not sent twice.
             State = AsyncTaskState.Working;
             this.m_AdbConnection = adbConnection;
@@ -173,7 +173,7 @@ namespace App.Sms
 
             }
 
-            // With no connection, or a task not Pending, there is nothing to wait for and the work
+            // With no connection, or a task not Waiting, there is nothing to wait for and the work
             // counts as done.
             return true;
         }
