@@ -924,50 +924,50 @@ namespace App.Sms
             {
                 // Lock-free add: the combined delegate is stored only if the field has not changed
                 // since it was read, retrying otherwise.
-                EventHandler eventHandler = this.m_WiFiInstallCompleted;
-                EventHandler eventHandler2;
+                EventHandler current = this.m_WiFiInstallCompleted;
+                EventHandler snapshot;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_WiFiInstallCompleted, (EventHandler)Delegate.Combine(eventHandler2, value), eventHandler);
+                    snapshot = current;
+                    current = Interlocked.CompareExchange<EventHandler>(ref this.m_WiFiInstallCompleted, (EventHandler)Delegate.Combine(snapshot, value), current);
                 }
-                while (eventHandler != eventHandler2);
+                while (current != snapshot);
             }
             remove
             {
-                EventHandler eventHandler = this.m_WiFiInstallCompleted;
-                EventHandler eventHandler2;
+                EventHandler current = this.m_WiFiInstallCompleted;
+                EventHandler snapshot;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_WiFiInstallCompleted, (EventHandler)Delegate.Remove(eventHandler2, value), eventHandler);
+                    snapshot = current;
+                    current = Interlocked.CompareExchange<EventHandler>(ref this.m_WiFiInstallCompleted, (EventHandler)Delegate.Remove(snapshot, value), current);
                 }
-                while (eventHandler != eventHandler2);
+                while (current != snapshot);
             }
         }
         public event EventHandler WiFiUnInstallCompleted
         {
             add
             {
-                EventHandler eventHandler = this.m_WiFiUnInstallCompleted;
-                EventHandler eventHandler2;
+                EventHandler current = this.m_WiFiUnInstallCompleted;
+                EventHandler snapshot;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_WiFiUnInstallCompleted, (EventHandler)Delegate.Combine(eventHandler2, value), eventHandler);
+                    snapshot = current;
+                    current = Interlocked.CompareExchange<EventHandler>(ref this.m_WiFiUnInstallCompleted, (EventHandler)Delegate.Combine(snapshot, value), current);
                 }
-                while (eventHandler != eventHandler2);
+                while (current != snapshot);
             }
             remove
             {
-                EventHandler eventHandler = this.m_WiFiUnInstallCompleted;
-                EventHandler eventHandler2;
+                EventHandler current = this.m_WiFiUnInstallCompleted;
+                EventHandler snapshot;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_WiFiUnInstallCompleted, (EventHandler)Delegate.Remove(eventHandler2, value), eventHandler);
+                    snapshot = current;
+                    current = Interlocked.CompareExchange<EventHandler>(ref this.m_WiFiUnInstallCompleted, (EventHandler)Delegate.Remove(snapshot, value), current);
                 }
-                while (eventHandler != eventHandler2);
+                while (current != snapshot);
             }
         }
     }
