@@ -26,9 +26,9 @@ namespace App.Sms
         int m_primaryRemotePort;
         int m_primaryLocalPort;
 
-        static PacketLogHandler _logger_IQConnect;
-        static PacketLogHandler _logger_EstablishConnection1;
-        static PacketLogHandler _logger_EstablishConnection2;
+        static PacketLogHandler _sessionLogger;
+        static PacketLogHandler _primaryForwardLogger;
+        static PacketLogHandler _secondaryForwardLogger;
 
         internal bool retryOnFailure = true;
 
@@ -81,7 +81,7 @@ namespace App.Sms
 
             // The log handler is static and created once, so every instance subscribes the same
             // delegate.
-            m_device.PacketLog += _logger_IQConnect ?? (_logger_IQConnect = new PacketLogHandler(PacketTrace.WritePacket));
+            m_device.PacketLog += _sessionLogger ?? (_sessionLogger = new PacketLogHandler(PacketTrace.WritePacket));
 
             m_device.Connected += new EventHandler(device_DeviceSocketConnected);
             m_device.Disconnected += new EventHandler(device_DeviceSocketDisconnected);
@@ -251,7 +251,7 @@ namespace App.Sms
             get
             {
                 ForwardSession res = new ForwardSession();
-                res.PacketLog += _logger_EstablishConnection1 ?? (_logger_EstablishConnection1 = new PacketLogHandler(PacketTrace.WritePacket));
+                res.PacketLog += _primaryForwardLogger ?? (_primaryForwardLogger = new PacketLogHandler(PacketTrace.WritePacket));
                 res.PortReplaced += new ReplacePortHandler(device_PortReplaced);
 
                 // The primary channel sits two ports above the main service port on both sides,
@@ -272,7 +272,7 @@ namespace App.Sms
             get
             {
                 ForwardSession res = new ForwardSession();
-                res.PacketLog += _logger_EstablishConnection2 ?? (_logger_EstablishConnection2 = new PacketLogHandler(PacketTrace.WritePacket));
+                res.PacketLog += _secondaryForwardLogger ?? (_secondaryForwardLogger = new PacketLogHandler(PacketTrace.WritePacket));
                 res.PortReplaced += new ReplacePortHandler(device_PortReplaced);
 
                 // The secondary channel sits one port above the main service port, e.g. service
@@ -286,15 +286,15 @@ namespace App.Sms
             }
         }
 
-        bool EstablishConnection(DeviceSession device1, int localPort, int remotePort)
+        bool EstablishConnection(DeviceSession session, int localPort, int remotePort)
         {
             // Rebinding happens only when the requested device port differs from the one already
             // bound; otherwise the existing binding is reused.
             if (m_primaryRemotePort != remotePort)
             {
                 m_primaryRemotePort = 0;
-                IIQAsyncResult task = FileRequests.BindMms(device1, remotePort, retryOnFailure,
-                                                           new IQResponseEventHandler(CommandLogHandler));
+                IIQAsyncResult task = FileRequests.BindMms(session, remotePort, retryOnFailure,
+                                                           new IQResponseEventHandler(PrimaryBindPortHandler));
                 bool succeeded = ((IAsyncTask)task).WaitDone(30000);
 
                 if (succeeded)
@@ -324,7 +324,7 @@ namespace App.Sms
             return (m_primaryRemotePort != 0);
         }
 
-        private void CommandLogHandler(object sender, IQResponseEventArgs e)
+        private void PrimaryBindPortHandler(object sender, IQResponseEventArgs e)
         {
             if (e.State == IQResponseType.response)
             {
@@ -337,7 +337,7 @@ namespace App.Sms
             }
         }
 
-        bool EstablishConnectionContinuous(DeviceSession device1, int localPort, int remotePort)
+        bool EstablishConnectionContinuous(DeviceSession session, int localPort, int remotePort)
         {
             if (m_secondaryRemotePort != remotePort)
             {
@@ -345,13 +345,13 @@ namespace App.Sms
                 // so only one secondary binding is held at a time.
                 if (m_secondaryRemotePort != 0)
                 {
-                    CleanupViaConnection(device1);
+                    CleanupViaConnection(session);
                 }
                 m_secondaryRemotePort = 0;
 
                 IIQAsyncResult task;
-                task = FileRequests.BindPort(device1, remotePort, retryOnFailure,
-                                             new IQResponseEventHandler(BindPortHandler2));
+                task = FileRequests.BindPort(session, remotePort, retryOnFailure,
+                                             new IQResponseEventHandler(SecondaryBindPortHandler));
                 bool succeeded = ((IAsyncTask)task).WaitDone(30000);
 
                 if (succeeded)
@@ -374,7 +374,7 @@ namespace App.Sms
             return !(m_secondaryRemotePort == 0);
         }
 
-        void BindPortHandler2(object sender, IQResponseEventArgs e)
+        void SecondaryBindPortHandler(object sender, IQResponseEventArgs e)
         {
             if (e.State == IQResponseType.response)
             {
@@ -387,14 +387,14 @@ namespace App.Sms
             }
         }
 
-        bool CleanupViaConnection(DeviceSession device1)
+        bool CleanupViaConnection(DeviceSession session)
         {
             bool res = false;
             if (m_secondaryRemotePort != 0)
             {
-                if (device1.IsConnected)
+                if (session.IsConnected)
                 {
-                    IAsyncTask task = FileRequests.UnbindPort(device1, m_secondaryRemotePort, retryOnFailure,
+                    IAsyncTask task = FileRequests.UnbindPort(session, m_secondaryRemotePort, retryOnFailure,
                                                               null);
                     // A stalled unbind is cancelled after 20 seconds so cleanup does not block.
                     if (!task.WaitDone(20000))
