@@ -131,7 +131,7 @@ namespace AdbConnections
             // Detection runs first so that WaitReadyTask uses the ADB serial matched to this
             // device. A cancelled parent stops the wait before it starts.
             RunAdbDetect(task);
-            if (((IAsyncTask)task).IsCancelled)
+            if (task.IsCancelled)
                 return false;
 
             WaitReadyTask t3 = new WaitReadyTask(this, expectState);

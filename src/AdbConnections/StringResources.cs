@@ -187,7 +187,7 @@ namespace AdbConnections
 					// even if ExecuteTask throws.
 					subscribed = true;
 					this.statusTask.NewOutputLine += OnStatusLine;
-					result = execution.ExecuteTask((IAsyncTask)this.statusTask);
+					result = execution.ExecuteTask(this.statusTask);
 				}
 				finally
 				{

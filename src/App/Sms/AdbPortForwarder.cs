@@ -295,7 +295,7 @@ namespace App.Sms
                 m_primaryRemotePort = 0;
                 IIQAsyncResult task = FileRequests.BindMms(session, remotePort, retryOnFailure,
                                                            new IQResponseEventHandler(PrimaryBindPortHandler));
-                bool succeeded = ((IAsyncTask)task).WaitDone(30000);
+                bool succeeded = task.WaitDone(30000);
 
                 if (succeeded)
                 {
@@ -352,7 +352,7 @@ namespace App.Sms
                 IIQAsyncResult task;
                 task = FileRequests.BindPort(session, remotePort, retryOnFailure,
                                              new IQResponseEventHandler(SecondaryBindPortHandler));
-                bool succeeded = ((IAsyncTask)task).WaitDone(30000);
+                bool succeeded = task.WaitDone(30000);
 
                 if (succeeded)
                 {
