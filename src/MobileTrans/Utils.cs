@@ -29,8 +29,8 @@ namespace MobileTrans
 		public static string FormatNumbersRegion(long count, long region)
 		{
 			string result = string.Empty;
-			long num1 = count / region;
-			if (num1 == 0)
+			long bucket = count / region;
+			if (bucket == 0)
 			{
 				if (count == 0)
 				{
@@ -48,8 +48,8 @@ namespace MobileTrans
 			}
 			else
 			{
-				long i = num1 * region;
-				result = i.ToString() + "-" + ((num1 + 1) * region - 1).ToString();
+				long i = bucket * region;
+				result = i.ToString() + "-" + ((bucket + 1) * region - 1).ToString();
 			}
 			return result;
 		}

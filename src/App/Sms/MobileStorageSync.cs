@@ -349,30 +349,30 @@ namespace App.Sms
         {
             add
             {
-                EventHandler eh = this.mountedChanged;
-                EventHandler n;
+                EventHandler current = this.mountedChanged;
+                EventHandler snapshot;
                 do
                 {
-                    n = eh;
-                    eh = System.Threading.Interlocked.CompareExchange(
+                    snapshot = current;
+                    current = System.Threading.Interlocked.CompareExchange(
                         ref this.mountedChanged,
-                        (EventHandler)Delegate.Combine(n, value),
-                        eh);
-                } while (eh != n);
+                        (EventHandler)Delegate.Combine(snapshot, value),
+                        current);
+                } while (current != snapshot);
             }
 
             remove
             {
-                EventHandler eh = this.mountedChanged;
-                EventHandler n;
+                EventHandler current = this.mountedChanged;
+                EventHandler snapshot;
                 do
                 {
-                    n = eh;
-                    eh = System.Threading.Interlocked.CompareExchange(
+                    snapshot = current;
+                    current = System.Threading.Interlocked.CompareExchange(
                         ref this.mountedChanged,
-                        (EventHandler)Delegate.Remove(n, value),
-                        eh);
-                } while (eh != n);
+                        (EventHandler)Delegate.Remove(snapshot, value),
+                        current);
+                } while (current != snapshot);
             }
         }
 
