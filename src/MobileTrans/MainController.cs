@@ -463,9 +463,9 @@ namespace MobileTrans
 
       this.restoreControl.ActionWorkModeChange(workMode);
       
-      // A value of -1 means no mode is active, as set by ExitTranferPage. No devices are assigned
-      // then.
-      if ((int)workMode != -1)
+      // kTransMode_Select (-1) means no mode is active, as set by ExitTranferPage. No devices are
+      // assigned then.
+      if (workMode != TransMode.kTransMode_Select)
       {
         AutoHostDevices();
         // Erase mode loads no transfer statistics.
@@ -507,9 +507,9 @@ namespace MobileTrans
       DeviceManager.DeviceInserted -= OnDeviceInserted;
       DeviceManager.DeviceRemoved -= OnDeviceRemoved;
 
-      // -1 is the "no mode" marker. getOtherDevice returns null and mode-specific calls do nothing
-      // while it is set.
-      currentMode = (TransMode)(-1);
+      // kTransMode_Select (-1) is the "no mode" marker. getOtherDevice returns null and
+      // mode-specific calls do nothing while it is set.
+      currentMode = TransMode.kTransMode_Select;
       
       bClearDestinationMobile = false;
       this.transUI.ChangeDestinationClearState(false);
@@ -573,7 +573,7 @@ namespace MobileTrans
 
     public NSArray getOtherDevice()
     {
-      if ((int)currentMode != -1)
+      if (currentMode != TransMode.kTransMode_Select)
       {
         var devices = DeviceManager.Devices.ToArray();
 
