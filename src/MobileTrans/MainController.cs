@@ -1750,7 +1750,7 @@ namespace MobileTrans
             // This path hands the source device to erase mode. AutoHostDevices then assigns it
             // ahead of any other device.
             shouldEraseDevice = sourceDeviceControl.Device;
-            transUI.modeChanged(TransMode.kTransMode_Erase, (RestoreMode)(-1));
+            transUI.modeChanged(TransMode.kTransMode_Erase, RestoreMode.kRestoreMode_None);
           }
           else
           {

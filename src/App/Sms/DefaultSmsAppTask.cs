@@ -31,9 +31,9 @@ namespace App.Sms
         {
             bool done = true;
 
-            // Only Android version codes of 9 and above have the default app checked; older phones
+            // Only Android versions from KitKat (9) up have the default app checked; older phones
             // finish at once with done set to true.
-            if ((int)manager.Device.DeviceInfo.AndroidVersionCode >= 9)
+            if (manager.Device.DeviceInfo.AndroidVersionCode >= ZALRELIN.Device.Android.AndroidVersionCode.KitKat)
             {
                 done = false;
 

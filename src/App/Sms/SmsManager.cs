@@ -315,9 +315,9 @@ namespace App.Sms
             get
             {
                 // The default-app mechanism is used only when the device's Android version code is
-                // 9 or higher. Below that, the getter returns the fallback and the setter does
+                // KitKat (9) or later. Below that, the getter returns the fallback and the setter does
                 // nothing.
-                return (int)device.DeviceInfo.AndroidVersionCode >= 9;
+                return device.DeviceInfo.AndroidVersionCode >= AndroidVersionCode.KitKat;
             }
         }
 
