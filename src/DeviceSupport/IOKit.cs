@@ -25,12 +25,13 @@ namespace DeviceSupport {
         private const string SystemLibraryPath = "/usr/lib/libSystem.dylib";
 
         /// <summary>
-        /// Set only in the static constructor and passed as the type and interface arguments when
-        /// creating plug-in interfaces.
+        /// Set only in the static constructor. The first two are passed as the type and interface
+        /// arguments when creating plug-in interfaces; the third is the USB device interface asked
+        /// of the plug-in through QueryInterface.
         /// </summary>
         public static readonly CFUUID PlugInTypeId;
-        public static readonly CFUUID InterfaceId;
-        public static readonly CFUUID FactoryId;
+        public static readonly CFUUID PlugInInterfaceId;
+        public static readonly CFUUID DeviceInterfaceId;
 
         #endregion Class Members
 
@@ -177,9 +178,9 @@ namespace DeviceSupport {
             // they are compared by value, so every byte must stay as written.
             PlugInTypeId = CFUUID.GetConstantUUID(0x9D, 0xC7, 0xB7, 0x80, 0x9E, 0xC0, 0x11, 0xD4,
                                                   0xA5, 0x4F, 0x00, 0x0A, 0x27, 0x05, 0x28, 0x61);
-            InterfaceId = CFUUID.GetConstantUUID(0xC2, 0x44, 0xE8, 0x58, 0x10, 0x9C, 0x11, 0xD4,
+            PlugInInterfaceId = CFUUID.GetConstantUUID(0xC2, 0x44, 0xE8, 0x58, 0x10, 0x9C, 0x11, 0xD4,
                                                  0x91, 0xD4, 0x00, 0x50, 0xE4, 0xC6, 0x42, 0x6F);
-            FactoryId = CFUUID.GetConstantUUID(0x5C, 0x81, 0x87, 0xD0, 0x9E, 0xF3, 0x11, 0xD4,
+            DeviceInterfaceId = CFUUID.GetConstantUUID(0x5C, 0x81, 0x87, 0xD0, 0x9E, 0xF3, 0x11, 0xD4,
                                                0x8B, 0x45, 0x00, 0x0A, 0x27, 0x05, 0x28, 0x61);
         }
 
@@ -232,8 +233,8 @@ namespace DeviceSupport {
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public class DeviceInterfaceVtbl : IUnknownVtbl {
             /// <summary>
-            /// These private slots only hold the table offsets so that Open, Close, Pause and
-            /// AddRequest land on the right entries; the count and order must match the native
+            /// These private slots only hold the table offsets so that Open, Close, ResetDevice and
+            /// DeviceRequest land on the right entries; the count and order must match the native
             /// interface table exactly, or calls go to the wrong function.
             /// </summary>
             private IntPtr _unusedSlot1;
@@ -257,14 +258,14 @@ namespace DeviceSupport {
             private IntPtr _unusedSlot17;
             private IntPtr _unusedSlot18;
             private IntPtr _unusedSlot19;
-            public SimpleCommandFn Pause;
-            public RequestCommandFn AddRequest;
+            public SimpleCommandFn ResetDevice;
+            public RequestCommandFn DeviceRequest;
             private IntPtr _unusedSlot20;
             private IntPtr _unusedSlot21;
 
             public delegate kern_return_t SimpleCommandFn(IntPtr thisPointer);
 
-            public delegate kern_return_t RequestCommandFn(IntPtr thisPointer, ref QueueRequest req);
+            public delegate kern_return_t RequestCommandFn(IntPtr thisPointer, ref IOUSBDevRequest req);
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -291,18 +292,18 @@ namespace DeviceSupport {
         public delegate void IoAsyncCallback(IntPtr refcon, kern_return_t result, IntPtr arg0);
 
         /// <summary>
-        /// Pack = 1 keeps the fields with no padding, so Buffer starts eight bytes in; changing a
+        /// Pack = 1 keeps the fields with no padding, so Data starts eight bytes in; changing a
         /// field width shifts every later field the native side reads.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        public struct QueueRequest {
-            public byte Kind;
-            public byte Direction;
+        public struct IOUSBDevRequest {
+            public byte RequestType;
+            public byte Request;
+            public ushort Value;
+            public ushort Index;
             public ushort Length;
-            public ushort Status;
-            public ushort Tag;
-            public IntPtr Buffer;
-            public uint Count;
+            public IntPtr Data;
+            public uint LengthDone;
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]

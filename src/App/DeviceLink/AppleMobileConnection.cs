@@ -361,7 +361,7 @@ namespace App.DeviceLink
             if (running)
             {
                 // if all service is okay, should stop previous service to unlock file after dirver install
-                prepareCheckPassed = ((int)this.ConnectPrepareCheck() & (int)15) == (int)15;
+                prepareCheckPassed = ((int)this.ConnectPrepareCheck() & 15) == 15;
                 if (!task.IsCancelled && prepareCheckPassed)
                 {
                     // The pair record is fixed only when the Apple service was started just now,
@@ -453,7 +453,7 @@ namespace App.DeviceLink
                      && prepareCheckPassed
                      && this.Status != ZALRELIN.Device.DeviceConnectionStatus.Aborting;//PostUI期间，设备被移除，状态变Unknown时，too slow, don't wait
                 // trigger post driver if device isn't arrived
-                bool o = EnsureAppleService(task, checkPostDriver);
+                EnsureAppleService(task, checkPostDriver);
             }
 
             // From this point _isTimeout means success: the device arrived and, for the pair

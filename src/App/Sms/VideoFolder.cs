@@ -19,7 +19,7 @@ namespace App.Sms
         internal const MediaAttributes DefaultAttributes = (MediaAttributes)135;
         internal const MediaFolderCategory DefaultCategory = MediaFolderCategory.None;
         const MediaAttributes ReservedAttributes = (MediaAttributes)132;
-        const MediaFolderCategory ReservedCategory = (MediaFolderCategory)2;
+        const MediaFolderCategory ReservedCategory = MediaFolderCategory.Camera;
         const int ReservedFolderId = 3;
 
         VideoManager parent;
@@ -112,9 +112,9 @@ namespace App.Sms
 
             if (task != null)
             {
-                // Start3 only runs when SaveItem produced a request. An already-settled change
+                // Start(session) only runs when SaveItem produced a request. An already-settled change
                 // returns null.
-                task.Start3(parent.Session);
+                task.Start(parent.Session);
             }
 
             return task;
