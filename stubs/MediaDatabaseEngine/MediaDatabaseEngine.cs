@@ -1,4 +1,4 @@
-// Stand-in for the native iPod media-database engine behind 020 (App.Media): the COM library that
+// Stand-in for the native iPod media-database engine behind App.Media: the COM library that
 // reads, edits and signs the player's iTunesDB/iTunesCDB (IDeviceStorage) and its artwork database
 // (INativeDevice, IFileStore), with the managed faces DeviceSyncHelper and MetadataService and the
 // COM factory ServiceProvider. The engine is a native host this machine lacks, so it is not rebuilt:
@@ -145,7 +145,7 @@ namespace App.Media
         internal static bool ClearItemType(IDeviceStorage library, long id) { return false; }
         internal static bool AddToPlaylist(IDeviceStorage library, long playlistId, long trackId) { return false; }
         internal static bool RemoveFromPlaylist(IDeviceStorage library, long playlistId, long trackId) { return false; }
-        internal static bool UpdateNodeRecord(IDeviceStorage library, DeviceItem2 playlist) { return false; }
+        internal static bool UpdateNodeRecord(IDeviceStorage library, IPlaylistInfo playlist) { return false; }
         internal static bool WriteItemBasics(IDeviceStorage library, MediaMetaInfo track) { return false; }
         internal static bool WriteTrackTags(IDeviceStorage library, List<DeviceItem> playlists, MediaMetaInfo track, int syncVersion) { return false; }
         internal static bool WriteTrackRecord(IDeviceStorage library, MediaMetaInfo track, AccessFlags kind, int artworkIndex, int artworkPixels, int syncVersion) { return false; }
