@@ -19,14 +19,13 @@ namespace App.Contacts
 
         internal AsyncTask CreateTask(SyncCompletedHandler callback, object userState)
         {
-            AsyncTask iloadSaveTask = new AsyncTask(new AsyncTaskWorkCallback(LoadWork), null, callback, userState);
-            return iloadSaveTask;
+            return new AsyncTask(new AsyncTaskWorkCallback(LoadWork), null, callback, userState);
         }
 
         private bool LoadWork(AsyncTask task, object userState)
         {
-            bool flag = RunSync(task, userState);
-            if (flag)
+            bool succeeded = RunSync(task, userState);
+            if (succeeded)
             {
                 CurrentState = SyncState.Success;
             }
@@ -37,7 +36,7 @@ namespace App.Contacts
             // Raised after each load whatever the result, so a failed load also counts as a new
             // version.
             VersionCounter++;
-            return flag;
+            return succeeded;
         }
 
         protected abstract bool RunSync(AsyncTask task, object userState);
@@ -61,9 +60,9 @@ namespace App.Contacts
             // Loading is set only by Load; the synchronous path leaves the old state until the
             // work ends.
             CurrentState = SyncState.Loading;
-            AsyncTask load_save_task = CreateTask(callback, userState);
-            load_save_task.Start();
-            return load_save_task;
+            AsyncTask task = CreateTask(callback, userState);
+            task.Start();
+            return task;
         }
 
         public SyncState SyncState

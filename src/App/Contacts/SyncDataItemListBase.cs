@@ -15,8 +15,7 @@ namespace App.Contacts
 
         internal AsyncTask CreateTask(SyncCompletedHandler callback, object userState)
         {
-            AsyncTask iloadSaveTask = new AsyncTask(new AsyncTaskWorkCallback(LoadWork), null, callback, userState);
-            return iloadSaveTask;
+            return new AsyncTask(new AsyncTaskWorkCallback(LoadWork), null, callback, userState);
         }
 
         /// <summary>
@@ -51,9 +50,9 @@ namespace App.Contacts
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
             CurrentState = SyncState.Loading;
-            AsyncTask load_save_task = CreateTask(callback, userState);
-            load_save_task.Start();
-            return load_save_task;
+            AsyncTask task = CreateTask(callback, userState);
+            task.Start();
+            return task;
         }
 
         public SyncState SyncState

@@ -18,14 +18,13 @@ namespace App.Contacts
 
         internal AsyncTask CreateTask(SyncCompletedHandler callback, object userState)
         {
-            AsyncTask iloadSaveTask = new AsyncTask(new AsyncTaskWorkCallback(LoadWork), null, callback, userState);
-            return iloadSaveTask;
+            return new AsyncTask(new AsyncTaskWorkCallback(LoadWork), null, callback, userState);
         }
 
         private bool LoadWork(AsyncTask task, object userState)
         {
-            bool flag = RunSync(task, userState);
-            if (flag)
+            bool succeeded = RunSync(task, userState);
+            if (succeeded)
             {
                 CurrentState = SyncState.Success;
             }
@@ -36,7 +35,7 @@ namespace App.Contacts
             // The version rises after every load, failed or not, so a caller comparing versions
             // sees a failed reload as a change too.
             VersionCounter++;
-            return flag;
+            return succeeded;
         }
 
         protected abstract bool RunSync(AsyncTask task, object userState);
@@ -46,9 +45,9 @@ namespace App.Contacts
             // Set before the task starts so the state already reads Loading by the time the
             // returned task can report back.
             CurrentState = SyncState.Loading;
-            AsyncTask load_save_task = CreateTask(callback, userState);
-            load_save_task.Start();
-            return load_save_task;
+            AsyncTask task = CreateTask(callback, userState);
+            task.Start();
+            return task;
         }
 
         public SyncState SyncState

@@ -32,9 +32,9 @@ namespace App.Contacts
 
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            AsyncTask save_task = CreateSaveTask(allCompleted, itemCompleted, userState);
-            bool started = save_task.Start();
-            return save_task;
+            AsyncTask task = CreateSaveTask(allCompleted, itemCompleted, userState);
+            task.Start();
+            return task;
         }
 
         public IAsyncTask Save(SyncCompletedHandler callback, object userState)
@@ -44,8 +44,7 @@ namespace App.Contacts
 
         internal AsyncTask CreateSaveTask(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            AsyncTask iloadSaveTask = new AsyncTask(new AsyncTaskWorkCallback(SaveWork), itemCompleted, allCompleted, userState);
-            return iloadSaveTask;
+            return new AsyncTask(new AsyncTaskWorkCallback(SaveWork), itemCompleted, allCompleted, userState);
         }
 
         /// <summary>
@@ -59,8 +58,7 @@ namespace App.Contacts
 
         public IAsyncTask CreateValidateTask(SyncCompletedHandler callback, object userState)
         {
-            AsyncTask validateTask = new AsyncTask(new AsyncTaskWorkCallback(ValidateWork), null, callback, userState);
-            return validateTask;
+            return new AsyncTask(new AsyncTaskWorkCallback(ValidateWork), null, callback, userState);
         }
 
         /// <summary>
@@ -69,12 +67,12 @@ namespace App.Contacts
         /// </summary>
         private bool ValidateWork(AsyncTask task, object userState)
         {
-            bool flag = ValidateItem(task, userState);
-            if (flag)
+            bool valid = ValidateItem(task, userState);
+            if (valid)
             {
                 CurrentState = SyncState.Success;
             }
-            return flag;
+            return valid;
         }
 
         /// <summary>

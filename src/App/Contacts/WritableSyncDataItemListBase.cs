@@ -18,14 +18,14 @@ namespace App.Contacts
         {
             ListClear();
             CurrentState = SyncState.Uninit;
-            int inc = IncVersion();
+            IncVersion();
         }
 
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            AsyncTask save_task = CreateSaveTask(allCompleted, itemCompleted, userState);
-            bool started = save_task.Start();
-            return save_task;
+            AsyncTask task = CreateSaveTask(allCompleted, itemCompleted, userState);
+            task.Start();
+            return task;
         }
 
         public IAsyncTask Save(SyncCompletedHandler callback, object userState)
@@ -35,14 +35,13 @@ namespace App.Contacts
 
         internal AsyncTask CreateSaveTask(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            AsyncTask iloadSaveTask = new AsyncTask(new AsyncTaskWorkCallback(SaveWork), itemCompleted, allCompleted, userState);
-            return iloadSaveTask;
+            return new AsyncTask(new AsyncTaskWorkCallback(SaveWork), itemCompleted, allCompleted, userState);
         }
 
         private bool SaveWork(AsyncTask task, object userState)
         {
-            bool flag = SaveItem(task, userState);
-            SyncResult syncResult = (flag ? SyncResult.Success : (task.IsCancelled ? SyncResult.Cancelled : SyncResult.Failure));
+            bool saved = SaveItem(task, userState);
+            SyncResult syncResult = (saved ? SyncResult.Success : (task.IsCancelled ? SyncResult.Cancelled : SyncResult.Failure));
             // Per-item events depend on the task handing the per-item handler in as the work's
             // state; without one the loop is skipped.
             SyncItemCompletedHandler itemCompleted = userState as SyncItemCompletedHandler;
@@ -76,7 +75,7 @@ namespace App.Contacts
                     itemCompleted.Invoke(task, e);
                 }
             }
-            return flag;
+            return saved;
         }
 
         protected abstract bool SaveItem(AsyncTask task, object userState);

@@ -16,9 +16,9 @@ namespace App.Contacts
 
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            AsyncTask save_task = CreateSaveTask(allCompleted, itemCompleted, userState);
-            bool started = save_task.Start();
-            return save_task;
+            AsyncTask task = CreateSaveTask(allCompleted, itemCompleted, userState);
+            task.Start();
+            return task;
         }
 
         public IAsyncTask Save(SyncCompletedHandler callback, object userState)
@@ -28,16 +28,15 @@ namespace App.Contacts
 
         internal AsyncTask CreateSaveTask(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            AsyncTask iloadSaveTask = new AsyncTask(new AsyncTaskWorkCallback(SaveWork), itemCompleted, allCompleted, userState);
-            return iloadSaveTask;
+            return new AsyncTask(new AsyncTaskWorkCallback(SaveWork), itemCompleted, allCompleted, userState);
         }
 
         private bool SaveWork(AsyncTask task, object userState)
         {
-            bool flag = SaveItem(task, userState);
+            bool saved = SaveItem(task, userState);
             // A false result counts as Cancel only when the task was cancelled; any other false
             // result is Error.
-            SyncResult syncResult = (!flag) ? (task.IsCancelled ? SyncResult.Cancelled : SyncResult.Failure) : SyncResult.Success;
+            SyncResult syncResult = (!saved) ? (task.IsCancelled ? SyncResult.Cancelled : SyncResult.Failure) : SyncResult.Success;
             // The per-item handler arrives here only if the task hands it in as the work's state;
             // otherwise no per-item events are raised.
             SyncItemCompletedHandler itemCompleted = userState as SyncItemCompletedHandler;
@@ -51,7 +50,7 @@ namespace App.Contacts
                     itemCompleted.Invoke(task, e);
                 }
             }
-            return flag;
+            return saved;
         }
 
         protected abstract bool SaveItem(AsyncTask task, object userState);
