@@ -9,7 +9,7 @@ namespace App.Contacts
 	/// </summary>
 	internal class Calendar : BaseCalendar<BaseCalendarRecord>, ICalendar, IMobileAssignable, IMobileItemSync
 	{
-		private CalendarManager ca;
+		private CalendarManager manager;
 
 #region CONSTRUCTORS
 		/// <summary>
@@ -18,7 +18,7 @@ namespace App.Contacts
 		/// <param name="calendarManager"></param>
 		public Calendar(CalendarManager calendarManager)
 		{
-			ca = calendarManager;
+			manager = calendarManager;
 
 			Random rand = new Random(Guid.NewGuid().GetHashCode());
 			Record.id = rand.Next();

@@ -9,7 +9,7 @@ namespace App.Contacts
 	/// </summary>
 	internal class CalendarEvent : BaseCalendarEvent<BaseCalendarEventRecord>, ICalendarEvent, IAccount, IMobileItemSync
 	{
-		private CalendarManager ca;
+		private CalendarManager manager;
 		private CalendarReminderList reminders;
 		private CalendarAttendeeList attendees;
 
@@ -20,7 +20,7 @@ namespace App.Contacts
 		/// <param name="calendarManager"></param>
 		public CalendarEvent(CalendarManager calendarManager)
 		{
-			ca = calendarManager;
+			manager = calendarManager;
 
 			reminders = new CalendarReminderList();
 			attendees = new CalendarAttendeeList();

@@ -14,12 +14,12 @@ namespace App.Contacts
 		IMobileListSync
 	{
 		private SyncState syncState;
-		private CalendarManager ca;
+		private CalendarManager manager;
 
 #region CONSTRUCTORS
 		internal CalendarEventList(CalendarManager calendarManager)
 		{
-			ca = calendarManager;
+			manager = calendarManager;
 		}
 #endregion
 #region METHODS
@@ -63,7 +63,7 @@ namespace App.Contacts
 
 		public ICalendarEvent Add()
 		{
-			CalendarEvent e = new CalendarEvent(ca);
+			CalendarEvent e = new CalendarEvent(manager);
 			Add(e);
 
 			return e;

@@ -13,13 +13,13 @@ namespace App.Contacts
 		ICalendarList, ICollection<ICalendar>, IEnumerable<ICalendar>, 
 		IMobileListSync
 	{
-		private CalendarManager ca;
+		private CalendarManager manager;
 		private SyncState syncState;
 
 #region CONSTRUCTORS
 		internal CalendarList(CalendarManager calendarManager)
 		{
-			ca = calendarManager;
+			manager = calendarManager;
 		}
 #endregion
 #region METHODS
@@ -63,7 +63,7 @@ namespace App.Contacts
 
 		public ICalendar Add()
 		{
-			Calendar c = new Calendar(ca);
+			Calendar c = new Calendar(manager);
 			Add(c);
 
 			return c;

@@ -101,8 +101,8 @@ namespace App.Contacts
                 {
                     continue;
                 }
-                ICalendarEvent calendarevent = m_manager.Events.FindById(record.Id);
-                if (calendarevent != null)
+                ICalendarEvent existing = m_manager.Events.FindById(record.Id);
+                if (existing != null)
                 {
                     continue;
                 }
@@ -138,7 +138,7 @@ namespace App.Contacts
                     {
                         // The minutes value is negated before storing, so a stored -15 becomes a
                         // 15-minute reminder.
-                        ICalendarReminderItem item = calendarevent.Reminders.Add(-reminder.minutes);
+                        calendarevent.Reminders.Add(-reminder.minutes);
                     }
                 }
             }
