@@ -12,10 +12,10 @@ namespace App.Contacts
 		protected string name;
 		protected string type;
 		protected int sortOrder;
-		private int g_ContactAccountId;
-		private AccountKind g_Kind;
-		private bool g_CanAdd;
-		private string g_dataSource;
+		private int id;
+		private AccountKind kind;
+		private bool canAdd;
+		private string description;
 
 
 
@@ -26,27 +26,26 @@ namespace App.Contacts
 		{
 
 		}
-		public ContactAccount(int ContactAccountId, string strName, string strType, AccountKind Kind)
+		public ContactAccount(int id, string name, string type, AccountKind kind)
 		{
-			g_ContactAccountId = ContactAccountId;
-			name = strName;
-			type = strType;
-			g_Kind = Kind;
-			g_CanAdd = true;
+			this.id = id;
+			this.name = name;
+			this.type = type;
+			this.kind = kind;
+			canAdd = true;
 		}
 
 		public virtual object Clone()
 		{
 			// A shallow copy, so the copy shares the same string instances.
-			ContactAccount C =  (ContactAccount)this.MemberwiseClone();
-			return C;
+			return this.MemberwiseClone();
 		}
 		#region IContactAccount Members
 
 		public int Id
 		{
-			get { return g_ContactAccountId; }
-			set { g_ContactAccountId = value; }
+			get { return id; }
+			set { id = value; }
 		}
 
 		public string Name
@@ -64,8 +63,8 @@ namespace App.Contacts
 
 		public AccountKind Kind
 		{
-			get { return g_Kind; }
-			set { g_Kind = value; }
+			get { return kind; }
+			set { kind = value; }
 		}
 
 		/// <summary>
@@ -78,19 +77,19 @@ namespace App.Contacts
 
 		public bool CanAdd
 		{
-			get { return g_CanAdd; }
-			set { g_CanAdd = value; }
+			get { return canAdd; }
+			set { canAdd = value; }
 		}
 
         public string Description
         {
             get
             {
-                return g_dataSource;
+                return description;
             }
             set
             {
-                g_dataSource = value;
+                description = value;
             }
         }
         #endregion
