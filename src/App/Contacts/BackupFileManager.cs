@@ -75,7 +75,7 @@ namespace App.Contacts
             // Copies in 80 KB chunks (1024 * 80 = 81920 bytes); the result of Start is not
             // checked.
             AsyncTask result = IStreamSourceHelper.CopyToAsync(new FileSource(deviceFile), storage, 1024 * 80, completed, userState);
-            bool success = result.Start();
+            result.Start();
             return result;
         }
 

@@ -29,10 +29,8 @@ namespace App.Contacts
         /// </summary>
         public Playlist2 FindById(int id)
         {
-            Playlist2 item;
-            foreach (Playlist2 item_loopVariable in this)
+            foreach (Playlist2 item in this)
             {
-                item = item_loopVariable;
                 if (item.PlaylistId == id)
                 {
                     return item;
