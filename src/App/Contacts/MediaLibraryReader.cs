@@ -196,18 +196,18 @@ namespace App.Contacts
 
         public MediaItem.MediaRecord GetItemById(Guid itemGuid)
         {
-            object iD;
+            object id;
             // From major version 8 the identifier column holds upper-case text, so the Guid is
             // passed as an upper-case string; before that it is matched as a byte array.
             if (this.iosVersion.Major >= 8)
             {
-                iD = itemGuid.ToString().ToUpper();
+                id = itemGuid.ToString().ToUpper();
             }
             else
             {
-                iD = GuidHelper.GetBytes(itemGuid);
+                id = GuidHelper.GetBytes(itemGuid);
             }
-            List<AssetRow> list = this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(9957), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(11113), iD) });
+            List<AssetRow> list = this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(9957), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(11113), id) });
             // Only the first matching row is used; when nothing matches the result is null rather
             // than an exception.
             if ((list != null) && (list.Count > 0))
@@ -239,8 +239,7 @@ namespace App.Contacts
             switch (category)
             {
                 case MediaFolderCategory.Library:
-                    // 0x100 matches SavedAssetType.Photo.
-                    return this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(12260), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(13516), 0x100) });
+                    return this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(12260), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(13516), (int)SavedAssetType.Photo) });
 
                 case MediaFolderCategory.Favorite:
                     return this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(12260), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(13516), DbType.AnsiString) });
