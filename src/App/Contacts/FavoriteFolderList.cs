@@ -57,9 +57,9 @@ namespace App.Contacts
     /// A picture's place in a special album: it points at the picture (AssetGuid) that an album
     /// of PhotoManager holds.
     /// </summary>
-    internal class ContactSource : DataItem<ContactSource.Contact>, IFavoriteItem
+    internal class FavoriteItem : DataItem<FavoriteItem.ItemRecord>, IFavoriteItem
     {
-        public class Contact : DataRecord
+        public class ItemRecord : DataRecord
         {
             public Guid Number;
             public Guid AssetGuid;
@@ -70,7 +70,7 @@ namespace App.Contacts
         private IMedia media;
         private IMediaFolder folder;
 
-        public ContactSource(Contact record) : base(record)
+        public FavoriteItem(ItemRecord record) : base(record)
         {
         }
 
@@ -87,7 +87,7 @@ namespace App.Contacts
         }
     }
 
-    internal class FavoriteItemList : DataItemList<ContactSource, IFavoriteItem>, IFavoriteItems
+    internal class FavoriteItemList : DataItemList<FavoriteItem, IFavoriteItem>, IFavoriteItems
     {
         public IFavoriteItem Add(object folderId, object photoId)
         {
@@ -96,7 +96,7 @@ namespace App.Contacts
 
         public IFavoriteItem FindById(object id)
         {
-            foreach (ContactSource item in this)
+            foreach (FavoriteItem item in this)
             {
                 if (item.Id.Equals(id))
                     return item;
@@ -140,9 +140,9 @@ namespace App.Contacts
                 {
                     AlbumSource album = new AlbumSource(row);
                     ListAdd(album);
-                    foreach (ContactSource.Contact entry in db.GetAssetsInAlbum(album))
+                    foreach (FavoriteItem.ItemRecord entry in db.GetAssetsInAlbum(album))
                     {
-                        ContactSource item = new ContactSource(entry);
+                        FavoriteItem item = new FavoriteItem(entry);
                         MediaItem media = manager.FindItemByGuid(entry.AssetGuid);
                         if (media == null)
                             continue;

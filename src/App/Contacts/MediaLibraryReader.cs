@@ -182,14 +182,14 @@ namespace App.Contacts
             return list;
         }
 
-        public IList<ContactSource.Contact> GetAssetsInAlbum(AlbumSource album)
+        public IList<FavoriteItem.ItemRecord> GetAssetsInAlbum(AlbumSource album)
         {
-            var list = new List<ContactSource.Contact>();
+            var list = new List<FavoriteItem.ItemRecord>();
             foreach (AssetRow row in this.QueryAssets(album))
             {
-                ContactSource.Contact contact = new ContactSource.Contact();
-                row.CopyTo(contact);
-                list.Add(contact);
+                FavoriteItem.ItemRecord entry = new FavoriteItem.ItemRecord();
+                row.CopyTo(entry);
+                list.Add(entry);
             }
             return list;
         }
@@ -465,9 +465,9 @@ namespace App.Contacts
                 target.StorageLocation = StoreMedium.Memory;
             }
 
-            public void CopyTo(ContactSource.Contact target)
+            public void CopyTo(FavoriteItem.ItemRecord target)
             {
-                // Each contact gets a fresh random number on every call, so the same asset read
+                // Each entry gets a fresh random number on every call, so the same asset read
                 // twice yields different numbers; AssetGuid is the stable link to the asset.
                 target.Number = Guid.NewGuid();
                 target.AssetGuid = ToGuid(this.uid);

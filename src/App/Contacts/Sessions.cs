@@ -23,7 +23,7 @@ namespace App.Contacts
 
         IList<MediaItem.MediaRecord> GetAssetsInFolder(MediaFolder folder);
 
-        IList<ContactSource.Contact> GetAssetsInAlbum(AlbumSource album);
+        IList<FavoriteItem.ItemRecord> GetAssetsInAlbum(AlbumSource album);
 
         /// <summary>
         /// Looks up one media record by the item's Guid rather than by a numeric id.
