@@ -10,43 +10,43 @@ namespace App.Contacts
     /// </summary>
     class ContactGroup : DataItem<ContactGroupRecord>, IContactGroup
     {
-        private ContactProvider g_device;
-        private int g_memberCount; 
-        private int g_accounId;
+        private ContactProvider provider;
+        private int memberCount; 
+        private int accountId;
 
-        internal ContactGroup(ContactProvider device)
+        internal ContactGroup(ContactProvider provider)
         {
-            g_device = device;
+            this.provider = provider;
 
             // New groups take the provider's default account when one exists; otherwise account id
             // stays 0 and account name and type are left unset.
-            ContactAccount account = device.m_accounts.m_defaultAccount;
+            ContactAccount account = provider.m_accounts.m_defaultAccount;
 
             if (account != null)
             {
-                g_accounId = account.Id;
+                accountId = account.Id;
                 AccountName = account.Name;
                 AccountType = account.Type;
             }
         }
 
-        internal ContactGroup(ContactProvider device, string name)
-            : this(device)
+        internal ContactGroup(ContactProvider provider, string name)
+            : this(provider)
         {
             // Relies on the base class having created a record, since this constructor never
             // assigns one.
             base.Record.name = name;
         }
 
-        internal ContactGroup(ContactProvider device, ContactGroupRecord record)
+        internal ContactGroup(ContactProvider provider, ContactGroupRecord record)
         {
-            g_device = device;
+            this.provider = provider;
             Record = record;
-            ContactAccount account = device.m_accounts.m_defaultAccount;
+            ContactAccount account = provider.m_accounts.m_defaultAccount;
 
             if (account != null)
             {
-                g_accounId = account.Id;
+                accountId = account.Id;
                 AccountName = AccountName ?? account.Name;
                 AccountType = AccountType ?? account.Type;
             }    
@@ -56,10 +56,10 @@ namespace App.Contacts
         {
             // The copy starts from the default account, so account name and type are copied over
             // afterwards; note, member ids and account id are not copied.
-            ContactGroup group = new ContactGroup(g_device, Name);
+            ContactGroup group = new ContactGroup(provider, Name);
             group.Id = Id;
 
-            group.MemberCount = g_memberCount;
+            group.MemberCount = memberCount;
             group.AccountName = AccountName;
             group.AccountType = AccountType;
 
@@ -79,7 +79,7 @@ namespace App.Contacts
         #endregion
         public ContactProvider Provider
         {
-            get { return g_device; }
+            get { return provider; }
         }
         public string ExternalId { get {
             return Record.ExternalId;
@@ -100,20 +100,20 @@ namespace App.Contacts
         {
             get
             {
-                List<IContact> Value = new List<IContact>(); ;
+                List<IContact> members = new List<IContact>();
                 // A group with no member list yields an empty array rather than null.
                 if (MemberIds != null)
                 {
-                    foreach (string member_id in MemberIds)
+                    foreach (string memberId in MemberIds)
                     {  
                         
                         // Each member id must parse as an integer or this throws; a lookup that
                         // finds nothing is added as it is returned.
-                        Value.Add(g_device.m_db.getContactById(int.Parse(member_id)));
+                        members.Add(provider.m_db.getContactById(int.Parse(memberId)));
                     }
 
                 }
-                return Value.ToArray();
+                return members.ToArray();
             }
         }
 
@@ -164,15 +164,15 @@ namespace App.Contacts
         /// </summary>
         public int MemberCount
         {
-            get { return g_memberCount; }
-            set { g_memberCount = value; }
+            get { return memberCount; }
+            set { memberCount = value; }
         }
         #region IMobileItemSync Members
 
         public int AccountId
         {
-            get { return g_accounId; }
-            set { g_accounId = value; }
+            get { return accountId; }
+            set { accountId = value; }
         }
         #endregion
     }
