@@ -109,7 +109,7 @@ namespace App.Contacts
                         
                         // Each member id must parse as an integer or this throws; a lookup that
                         // finds nothing is added as it is returned.
-                        members.Add(provider.m_db.getContactById(int.Parse(memberId)));
+                        members.Add(provider.m_contacts.getContactById(int.Parse(memberId)));
                     }
 
                 }

@@ -11,7 +11,7 @@ namespace App.Contacts
     internal class ContactProvider : IContactManager
     {
         internal readonly BackupMobileDevice context;
-        internal readonly ContactList m_db;
+        internal readonly ContactList m_contacts;
         internal readonly ContactGroupList m_groups;
         internal readonly ContactAccountList m_accounts;
         private ContactPropertyLabelCollection labels;
@@ -20,7 +20,7 @@ namespace App.Contacts
         public ContactProvider(BackupMobileDevice device)
         {
             context = device;
-            m_db = new ContactList(this);
+            m_contacts = new ContactList(this);
             m_groups = new ContactGroupList(this);
             m_accounts = new ContactAccountList(this);
         }
@@ -38,10 +38,10 @@ namespace App.Contacts
             }
         }
 
-        public ContactList Contacts { get { return m_db; } }
+        public ContactList Contacts { get { return m_contacts; } }
         public ContactGroupList Groups { get { return m_groups; } }
         public ContactAccountList Accounts { get { return m_accounts; } }
-        IContactList IContactManager.Contacts { get { return m_db; } }
+        IContactList IContactManager.Contacts { get { return m_contacts; } }
         IContactGroupList IContactManager.Groups { get { return m_groups; } }
         IContactAccountList IContactManager.Accounts { get { return m_accounts; } }
         public IContactPropertyLabelList Labels { get { return phoneLabelRepository; } }
@@ -65,7 +65,7 @@ namespace App.Contacts
             return task;
         }
 
-        public int SyncVersion { get { return m_db.SyncVersion; } }
+        public int SyncVersion { get { return m_contacts.SyncVersion; } }
         public SyncState SyncState { get { return syncState; } }
         public MobileSyncSupports SyncSupports { get { return MobileSyncSupports.Read; } }
         public MobileSyncMethods SupportSyncMethods { get { return MobileSyncMethods.Load; } }
