@@ -83,10 +83,10 @@ namespace App.Contacts
             return ReadMessages(MessageQuery + " order by m.date");
         }
 
-        public IList<IOSSmsRecord> GetMessages(MessageFilter filter)
+        public IList<IOSSmsRecord> GetMessages(SmsThread thread)
         {
             List<IOSSmsRecord> messages = new List<IOSSmsRecord>();
-            foreach (int chat in filter.Record.Ids)
+            foreach (int chat in thread.Record.Ids)
                 messages.AddRange(GetMessages(chat));
             return messages;
         }

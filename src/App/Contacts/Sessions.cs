@@ -49,7 +49,7 @@ namespace App.Contacts
 
         IList<IOSSmsRecord> GetMessages();
 
-        IList<IOSSmsRecord> GetMessages(MessageFilter filter);
+        IList<IOSSmsRecord> GetMessages(SmsThread thread);
 
         /// <summary>
         /// The directory argument gives the location that attachments are resolved against.

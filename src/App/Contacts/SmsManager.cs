@@ -69,7 +69,7 @@ namespace App.Contacts
 				{
 					int count = 0;
 
-					foreach (MessageFilter thread in _threadList)
+					foreach (SmsThread thread in _threadList)
 					{
 						count += thread.Items.Count;
 					}

@@ -24,11 +24,11 @@ namespace App.Contacts
     /// <summary>
     /// A conversation and its messages; it selects its messages from the database.
     /// </summary>
-    internal class MessageFilter : ThreadRef, ISmsThread
+    internal class SmsThread : ThreadRef, ISmsThread
     {
         private readonly SmsItemList items;
 
-        public MessageFilter(SmsManager manager, IOSThreadRecord record) : base(record)
+        public SmsThread(SmsManager manager, IOSThreadRecord record) : base(record)
         {
             items = new SmsItemList(manager, this);
         }
@@ -64,7 +64,7 @@ namespace App.Contacts
     /// <summary>
     /// The conversations of the backup, each loaded with its messages.
     /// </summary>
-    internal class SmsThreadList : SyncDataItemListBase<MessageFilter, ISmsThread>, ISmsThreadList
+    internal class SmsThreadList : SyncDataItemListBase<SmsThread, ISmsThread>, ISmsThreadList
     {
         private readonly SmsManager manager;
 
@@ -83,7 +83,7 @@ namespace App.Contacts
             {
                 foreach (IOSThreadRecord record in session.GetThreads())
                 {
-                    MessageFilter thread = new MessageFilter(manager, record);
+                    SmsThread thread = new SmsThread(manager, record);
                     thread.ItemList.Fill(session.GetMessages(thread));
                     ListAdd(thread);
                 }
@@ -104,7 +104,7 @@ namespace App.Contacts
 
         public ISmsThread Find(int id)
         {
-            foreach (MessageFilter thread in this)
+            foreach (SmsThread thread in this)
             {
                 if (thread.Id == id)
                     return thread;
@@ -114,7 +114,7 @@ namespace App.Contacts
 
         public ISmsThread Find(string[] numbers)
         {
-            foreach (MessageFilter thread in this)
+            foreach (SmsThread thread in this)
             {
                 if (new HashSet<string>(thread.Numbers).SetEquals(numbers))
                     return thread;
@@ -144,13 +144,13 @@ namespace App.Contacts
     internal class SmsItemList : SyncDataItemListBase<SmsItem, ISmsItem>, ISmsItemList
     {
         private readonly SmsManager manager;
-        private readonly MessageFilter thread;
+        private readonly SmsThread thread;
 
         public SmsItemList(SmsManager manager) : this(manager, null)
         {
         }
 
-        public SmsItemList(SmsManager manager, MessageFilter thread)
+        public SmsItemList(SmsManager manager, SmsThread thread)
         {
             this.manager = manager;
             this.thread = thread;
