@@ -127,9 +127,9 @@ namespace App.Contacts
                     SerialNumber = Context.BackupInfo.MainFest.Lockdown.SerialNumber;
 
                     // Only the out value is kept as Model; the returned long form is discarded.
-                    string Model2;
-                    string Model3 = getModel(Context.BackupInfo.MainFest.Lockdown.ProductType, out Model2);
-                    Model = Model2;
+                    string model;
+                    getModel(Context.BackupInfo.MainFest.Lockdown.ProductType, out model);
+                    Model = model;
                 }
                 
                 // Set after the IsPartly block, so the manifest DisplayName read above never
@@ -188,8 +188,8 @@ namespace App.Contacts
                     {
                         // Parse failures are ignored and leave 0, which reaches the default or
                         // unmatched cases.
-                        Boolean result1 = int.TryParse(typeSecond[0], out typeSecondFirst);
-                        Boolean result2 = int.TryParse(typeSecond[1], out typeSecondLatter);
+                        int.TryParse(typeSecond[0], out typeSecondFirst);
+                        int.TryParse(typeSecond[1], out typeSecondLatter);
                         switch (typeFirst)
                         {
                             //iphone

@@ -1022,7 +1022,7 @@ namespace App.Contacts
             {
                 try
                 {
-                    bool flag = false;
+                    bool pictureFound = false;
                     string sql = string.Format(SqlStatements.SelectPictureFormat, contact.Id);
                     List<object> thumbnailDatas = SqliteQuery.ExecuteList(iTunesContactImageDBHelper, sql, StringDecoder.DecodeString(3466));
                     if (thumbnailDatas.Count > 0)
@@ -1031,16 +1031,16 @@ namespace App.Contacts
                         {
                             if (!(thumbnailDatas[i] is DBNull))
                             {
-                                flag = true;
+                                pictureFound = true;
                                 contact.PictureData = (byte[])thumbnailDatas[i];
                                 break;
                             }
                         }
                     }
-                    if (!flag)
+                    if (!pictureFound)
                     {
-                        string sql2 = string.Format(SqlStatements.SelectFallbackPictureFormat, contact.Id);
-                        List<object> hiThumbnailDatas = SqliteQuery.ExecuteList(iTunesContactImageDBHelper, sql2, StringDecoder.DecodeString(3466));
+                        string fallbackSql = string.Format(SqlStatements.SelectFallbackPictureFormat, contact.Id);
+                        List<object> hiThumbnailDatas = SqliteQuery.ExecuteList(iTunesContactImageDBHelper, fallbackSql, StringDecoder.DecodeString(3466));
                         if (hiThumbnailDatas.Count > 0)
                         {
                             for (int i = 0; i < hiThumbnailDatas.Count; i++)
