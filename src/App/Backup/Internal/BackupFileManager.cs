@@ -499,18 +499,18 @@ namespace App.Backup.Internal {
           case "CalllogRecord":
             while (offset < m_fileBuffer.Length - 1 && m_fileBuffer.Length - offset - 1 > 13) {
               int nPtrInc = 0;
-              bool handler = false;
+              bool handled = false;
 
               // Item Header: 2 byte        
-              int startlenCalllog = (int)BitConverter.ToInt16(m_fileBuffer, offset);
+              int typeIndex = (int)BitConverter.ToInt16(m_fileBuffer, offset);
 
               nPtrInc += 2;
 
               string CallPIM_GUID = Util.CALLLOG_PIM_ENTRY;
               string CallExch_GUID = Util.CALLLOG_EXCH_ENTRY;
-              if (startlenCalllog >= 0) {
+              if (typeIndex >= 0) {
                 if (types.IndexOf(CallPIM_GUID) >= 0 || types.IndexOf(CallExch_GUID) >= 0) {
-                  handler = true;
+                  handled = true;
                   
                   int lenCalllogItem = ReadItemLength(offset + nPtrInc);
                   if (lenCalllogItem < 0)
@@ -519,33 +519,33 @@ namespace App.Backup.Internal {
                   byte[] itembuf = new byte[nPtrInc + lenCalllogItem];
                   Buffer.BlockCopy(m_fileBuffer, offset, itembuf, 0, nPtrInc + lenCalllogItem);
                   nPtrInc += lenCalllogItem;
-                  if (types.IndexOf(CallPIM_GUID) == startlenCalllog) {
+                  if (types.IndexOf(CallPIM_GUID) == typeIndex) {
                     phoneType = CallPIM_GUID;
-                    CallLogParserBase<CalllogRecord> calllogRecord = new ClassicCallLogParser<CalllogRecord>(phoneType);
-                    calllogRecord.ReadRecord(itembuf, 0);
+                    CallLogParserBase<CalllogRecord> classicParser = new ClassicCallLogParser<CalllogRecord>(phoneType);
+                    classicParser.ReadRecord(itembuf, 0);
 
-                    if (calllogRecord.Record != null && !string.IsNullOrEmpty(calllogRecord.Record.Number))
-                      lstData.Add(calllogRecord.Record as T);
+                    if (classicParser.Record != null && !string.IsNullOrEmpty(classicParser.Record.Number))
+                      lstData.Add(classicParser.Record as T);
                   }
-                  else if (types.IndexOf(CallExch_GUID) == startlenCalllog) {
+                  else if (types.IndexOf(CallExch_GUID) == typeIndex) {
                     phoneType = CallExch_GUID;
-                    CallLogParserBase<CalllogRecord> CalllogExchRecord = new AlternateCallLogParser<CalllogRecord>(phoneType);
+                    CallLogParserBase<CalllogRecord> alternateParser = new AlternateCallLogParser<CalllogRecord>(phoneType);
                     try {
-                      int d = CalllogExchRecord.ReadRecord(itembuf, 0);
+                      alternateParser.ReadRecord(itembuf, 0);
                     }
                     catch {
 
                     }
 
-                    if (CalllogExchRecord.Record != null && !string.IsNullOrEmpty(CalllogExchRecord.Record.Number))
-                      lstData.Add(CalllogExchRecord.Record as T);
+                    if (alternateParser.Record != null && !string.IsNullOrEmpty(alternateParser.Record.Number))
+                      lstData.Add(alternateParser.Record as T);
                   }
                 }                
               }
 
 
-              if (!handler) {
-                if (startlenCalllog < 0) {
+              if (!handled) {
+                if (typeIndex < 0) {
                   nPtrInc = 6;
                 }
                 else {
@@ -565,16 +565,16 @@ namespace App.Backup.Internal {
               int nPtrInc = 0;
 
               // Item Header: 2 byte
-              bool handler = false;
+              bool handled = false;
 
-              int startlenContact = (int)BitConverter.ToInt16(m_fileBuffer, offset);
+              int typeIndex = (int)BitConverter.ToInt16(m_fileBuffer, offset);
 
               nPtrInc += 2;
 
               string Contact_GUID = Util.CONTACT_ITEM_INFO;
               int contactIndex = types.IndexOf(Contact_GUID);
-              if (contactIndex >= 0 && contactIndex == startlenContact) {
-                handler = true;
+              if (contactIndex >= 0 && contactIndex == typeIndex) {
+                handled = true;
                   
                 int lenContactItem = ReadItemLength(offset + nPtrInc);
                 if (lenContactItem < 0)
@@ -585,13 +585,13 @@ namespace App.Backup.Internal {
                 nPtrInc += lenContactItem;
 
                 phoneType = Contact_GUID;
-                CallLogParserBase<ContactData> contactRecord = new ContactCardParser<ContactData>(phoneType);
-                contactRecord.ReadRecord(itembufContact, 0);
+                CallLogParserBase<ContactData> contactParser = new ContactCardParser<ContactData>(phoneType);
+                contactParser.ReadRecord(itembufContact, 0);
 
-                if (contactRecord.Record != null) {
-                  List<ContactRecord.GroupPropertyRecord> record = new List<ContactRecord.GroupPropertyRecord>();
+                if (contactParser.Record != null) {
+                  List<ContactRecord.GroupPropertyRecord> groups = new List<ContactRecord.GroupPropertyRecord>();
                   int groupID = 0;
-                  foreach (ContactGroupRecord groupRecord in contactRecord.Record.ContactGroups) {
+                  foreach (ContactGroupRecord groupRecord in contactParser.Record.ContactGroups) {
                     bool exists = false;
                     foreach (ContactGroupRecord local in GroupRecordList) {
                       if (local.Name == groupRecord.Name) {
@@ -605,16 +605,16 @@ namespace App.Backup.Internal {
                       GroupRecordList.Add(groupRecord);
                       groupID = groupRecord.Id;
                     }
-                    record.Add(new ContactRecord.GroupPropertyRecord { GroupId = groupID });
+                    groups.Add(new ContactRecord.GroupPropertyRecord { GroupId = groupID });
                   }
-                  contactRecord.Record.Contact.Groups = record.ToArray();
+                  contactParser.Record.Contact.Groups = groups.ToArray();
 
-                  lstData.Add(contactRecord.Record.Contact as T);
+                  lstData.Add(contactParser.Record.Contact as T);
                 }
               }
 
-              if (!handler) {
-                if (startlenContact < 0) {
+              if (!handled) {
+                if (typeIndex < 0) {
                   nPtrInc = 6;
                 }
                 else {
@@ -660,16 +660,16 @@ namespace App.Backup.Internal {
               int nPtrInc = 0;
 
               // Item Header: 2 byte
-              bool handler = false;
+              bool handled = false;
 
-              int startlenMessage = (int)BitConverter.ToInt16(m_fileBuffer, offset);
+              int typeIndex = (int)BitConverter.ToInt16(m_fileBuffer, offset);
 
               nPtrInc += 2;
 
               string MsgPIM_GUID = Util.MESSAGE_PIM_ENTRY;
               int messageIndex = types.IndexOf(MsgPIM_GUID);
-              if (messageIndex >= 0 && messageIndex == startlenMessage) {
-                handler = true;
+              if (messageIndex >= 0 && messageIndex == typeIndex) {
+                handled = true;
 
                 int lenMessageItem = ReadItemLength(offset + nPtrInc);
                 if (lenMessageItem < 0)
@@ -680,17 +680,17 @@ namespace App.Backup.Internal {
                 nPtrInc += lenMessageItem;
 
                 phoneType = MsgPIM_GUID;
-                CallLogParserBase<MessageItemHolder> MsgPimRecord = new SmsMessageParser<MessageItemHolder>(phoneType);
+                CallLogParserBase<MessageItemHolder> messageParser = new SmsMessageParser<MessageItemHolder>(phoneType);
 
-                int d = MsgPimRecord.ReadRecord(itembufMessage, 0);
+                messageParser.ReadRecord(itembufMessage, 0);
 
-                if (MsgPimRecord.Record != null && !string.IsNullOrEmpty(MsgPimRecord.Record.Message.Content)) {
-                  messageItems.Add(MsgPimRecord.Record);
+                if (messageParser.Record != null && !string.IsNullOrEmpty(messageParser.Record.Message.Content)) {
+                  messageItems.Add(messageParser.Record);
                 }
               }
 
-              if (!handler) {
-                if (startlenMessage < 0) {
+              if (!handled) {
+                if (typeIndex < 0) {
                   nPtrInc = 6;
                 }
                 else {
@@ -911,7 +911,7 @@ namespace App.Backup.Internal {
 
     public IAsyncTask PutFile(string deviceFile, IStreamSource source, SyncCompletedHandler completed, object userState) {
       AsyncTask task = source.CopyToAsync(new FileStorage(deviceFile), completed, userState);
-      bool starred = task.Start();
+      task.Start();
       return task;
     }
 
