@@ -149,7 +149,7 @@ namespace App.Backup.Internal
 
             SyncState = SyncState.Synchronizing;
             FileAttachmentRecord[] allValue = Source.FileManager.ReadRecords<FileAttachmentRecord>();
-            Dictionary<string, List<FileAttachmentRecord>> boomFolderSet = new Dictionary<string, List<FileAttachmentRecord>>();
+            Dictionary<string, List<FileAttachmentRecord>> filesByFolder = new Dictionary<string, List<FileAttachmentRecord>>();
             if (allValue != null)
             {
                 foreach (FileAttachmentRecord bfi in allValue)
@@ -162,16 +162,16 @@ namespace App.Backup.Internal
                     if (PhotoFileExtensions.Contains(szExt.ToLowerInvariant()) == false)
                         continue;
 
-                    string szFileName = Path.GetDirectoryName(bfi.Path);
-                    if (boomFolderSet.ContainsKey(szFileName) == false)
-                        boomFolderSet.Add(szFileName, new List<FileAttachmentRecord>() { bfi });
+                    string folderPath = Path.GetDirectoryName(bfi.Path);
+                    if (filesByFolder.ContainsKey(folderPath) == false)
+                        filesByFolder.Add(folderPath, new List<FileAttachmentRecord>() { bfi });
                     else
-                        boomFolderSet[szFileName].Add(bfi);
+                        filesByFolder[folderPath].Add(bfi);
                 }
-                if (boomFolderSet.Count > 0)
+                if (filesByFolder.Count > 0)
                 {
                     int iTotal = 0;
-                    foreach (KeyValuePair<string, List<FileAttachmentRecord>> kvp in boomFolderSet)
+                    foreach (KeyValuePair<string, List<FileAttachmentRecord>> kvp in filesByFolder)
                     {
                         MediaFolderCategory category = MediaFolderCategory.None;
 

@@ -257,7 +257,7 @@ namespace App.Backup.Internal
 
                 int pos = 7;
                 int length;
-                long length1 = 0;
+                long contentSize = 0;
                 // A fresh record per call, so one file's fields never carry over to the next.
                 attachment = new FileAttachmentRecord();
 
@@ -307,19 +307,19 @@ namespace App.Backup.Internal
 
                                     using (FileStream aFile = new FileStream(imagePath, FileMode.Create, FileAccess.ReadWrite))
                                     {
-                                        byte[] outbuf = new byte[length1];
+                                        byte[] outbuf = new byte[contentSize];
                                         Array.Copy(bytes, index, outbuf, 0, outbuf.Length);
                                         aFile.Write(outbuf, 0, outbuf.Length);
                                         // Size becomes the byte count written, replacing any value
                                         // from a type-3 field.
-                                        attachment.Size = length1;
+                                        attachment.Size = contentSize;
                                         attachment.LocalPath = imagePath;
                                     }
                                 }
                             }
                             else
                             {
-                                length1 = System.BitConverter.ToInt64(bytes, index);
+                                contentSize = System.BitConverter.ToInt64(bytes, index);
                             }
                             break;
                     }
@@ -335,8 +335,8 @@ namespace App.Backup.Internal
                     }
                     else if (type == 7)
                     {
-                        pos += 3 + (int)length1;
-                        index += (int)length1 + (RecordLength - pos);
+                        pos += 3 + (int)contentSize;
+                        index += (int)contentSize + (RecordLength - pos);
                         pos = RecordLength;
                     }
                     else
