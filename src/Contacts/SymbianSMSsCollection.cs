@@ -39,7 +39,7 @@ namespace Contacts
                 // returned list.
                 this.items = result;
                 Trace.WriteLine("Symbian Get SMSs Begin...");
-                bool success = this.ReadFolders(startIndex, count);
+                this.ReadFolders(startIndex, count);
                 Trace.WriteLine("Symbian Get SMSs End.");
             }
             catch (Exception ex)
@@ -53,8 +53,7 @@ namespace Contacts
 
         public bool Update(ContactItem item)
         {
-            bool result = this.WriteItem(item);
-            return result;
+            return this.WriteItem(item);
         }
 
         /// <summary>
@@ -83,7 +82,7 @@ namespace Contacts
 
         protected override void ProcessEntry(ItemIdentifier entry, IntPtr itemPtr)
         {
-            int num;
+            int hr;
             NativeSlotTable info;
 
             // StructSize must be set before GetPimData so the native side knows the layout size it
@@ -91,23 +90,23 @@ namespace Contacts
             info = default(NativeSlotTable);
             info.StructSize = Marshal.SizeOf(info);
 
-            num = ComNative.GetPimData(itemPtr, ref entry, 0, 1, ref info);
-            if (num >= 0)
+            hr = ComNative.GetPimData(itemPtr, ref entry, 0, 1, ref info);
+            if (hr >= 0)
             {
                 ContactItem item = new ContactItem(this.contactManager, info, entry);
                 items.Add(item);
             }
             else
             {
-                Trace.TraceError("{0}调用失败：“{1}”", System.Reflection.MethodInfo.GetCurrentMethod(), num);
+                Trace.TraceError("{0}调用失败：“{1}”", System.Reflection.MethodInfo.GetCurrentMethod(), hr);
             }
 
             // The native data is freed whether or not the read succeeded, since GetPimData may
             // have allocated into info either way.
-            num = ComNative.FreePimData(handle, 1, ref info);
-            if (num < 0)
+            hr = ComNative.FreePimData(handle, 1, ref info);
+            if (hr < 0)
             {
-                Trace.TraceError("{0}调用失败：“{1}”", System.Reflection.MethodInfo.GetCurrentMethod(), num);
+                Trace.TraceError("{0}调用失败：“{1}”", System.Reflection.MethodInfo.GetCurrentMethod(), hr);
             }
         }
     }
@@ -140,17 +139,17 @@ namespace Contacts
         public void SetMessageBox(SmsType type)
         {
             // Types other than SMS and MMS open box 0.
-            int num = 0;
+            int box = 0;
             if (type == SmsType.SMS)
             {
-                num = 4;
+                box = 4;
             }
             else if (type == SmsType.MMS)
             {
-                num = 5;
+                box = 5;
             }
 
-            base.Open(num);
+            base.Open(box);
         }
 
         /// <summary>
@@ -255,14 +254,14 @@ namespace Contacts
                         uiData.Kind = 0;
                         uiData.Handle = IntPtr.Zero;
                     }
-                    int num = 0;
+                    int status = 0;
                     if (message.Read)
                     {
-                        num = 5;
+                        status = 5;
                     }
                     else
                     {
-                        num = 4;
+                        status = 4;
                     }
                     int num2 = 3;
                     // A known send state overrides the read flag in the same nibble, so a sent
@@ -270,19 +269,19 @@ namespace Contacts
                     switch (message.SendState)
                     {
                     case SmsSendState.Fail:
-                        num = 2;
+                        status = 2;
                         break;
                     case SmsSendState.Sent:
-                        num = 6;
+                        status = 6;
                         break;
                     case SmsSendState.Error:
-                        num = 7;
+                        status = 7;
                         break;
                     case SmsSendState.NoService:
-                        num = 12;
+                        status = 12;
                         break;
                     }
-                    BitFields.SetNibble2(ref uiData.Version, num);
+                    BitFields.SetNibble2(ref uiData.Version, status);
                     BitFields.SetNibble3(ref uiData.Version, num2);
                     // MinValue stands for no time set, so the record is stamped with the current
                     // time instead.
@@ -352,38 +351,37 @@ namespace Contacts
                         uiData.Handle = Marshal.AllocCoTaskMem(uiData.Kind);
                         Marshal.Copy(message.MMSData, 0, uiData.Handle, uiData.Kind);
                     }
-                    int num = 0;
+                    int status = 0;
                     if (message.Read)
                     {
-                        num = 5;
+                        status = 5;
                     }
                     else
                     {
-                        num = 4;
+                        status = 4;
                     }
                     switch (message.SendState)
                     {
                     case SmsSendState.Fail:
-                        num = 2;
+                        status = 2;
                         break;
                     case SmsSendState.Sent:
-                        num = 6;
+                        status = 6;
                         break;
                     case SmsSendState.Error:
-                        num = 7;
+                        status = 7;
                         break;
                     case SmsSendState.NoService:
-                        num = 12;
+                        status = 12;
                         break;
                     }
-                    BitFields.SetNibble2(ref uiData.Version, num);
+                    BitFields.SetNibble2(ref uiData.Version, status);
 
                     // The record is always stamped with the current time; message.Time is not used
                     // for this type.
                     NativeInterop.SetToNow(ref uiData.Flags);
 
-                    bool flag = this.AddItem(message, uiData);
-                    if (!flag)
+                    if (!this.AddItem(message, uiData))
                     {
                         return false;
                     }
@@ -418,10 +416,8 @@ namespace Contacts
                 this.ParseSms(entry, itemPtr);
                 break;
             case 5:
-                {
-                    bool flag = this.ParseMms(entry, itemPtr);
-                    break;
-                }
+                this.ParseMms(entry, itemPtr);
+                break;
             default:
                 break;
             }
@@ -435,8 +431,8 @@ namespace Contacts
             // The nested time field carries its own size, which must also be set before the native
             // read.
             info.Flags.Size = Marshal.SizeOf(info.Flags);
-            int num = ComNative.GetPimData(itemPtr, ref entry, 0, 1, ref info);
-            bool result = num >= 0;
+            int hr = ComNative.GetPimData(itemPtr, ref entry, 0, 1, ref info);
+            bool result = hr >= 0;
             if (result)
             {
                 SmsItem item = new SmsItem(info, entry);
@@ -444,10 +440,10 @@ namespace Contacts
             }
             // Freed on both success and failure, because the native call may have filled info
             // either way.
-            num = ComNative.FreePimData(handle, 1, ref info);
-            if (num < 0)
+            hr = ComNative.FreePimData(handle, 1, ref info);
+            if (hr < 0)
             {
-                Trace.TraceError("{0}调用失败：“{1}”", System.Reflection.MethodInfo.GetCurrentMethod(), num);
+                Trace.TraceError("{0}调用失败：“{1}”", System.Reflection.MethodInfo.GetCurrentMethod(), hr);
             }
             return result;
         }
@@ -457,17 +453,17 @@ namespace Contacts
             ObjectDescriptor info;
             info = default(ObjectDescriptor);
             info.Size = Marshal.SizeOf(info);
-            int num = ComNative.GetPimData(itemPtr, ref entry, 0, 1, ref info);
-            bool result = num >= 0;
+            int hr = ComNative.GetPimData(itemPtr, ref entry, 0, 1, ref info);
+            bool result = hr >= 0;
             if (result)
             {
                 SmsItem item = new SmsItem(info, entry);
                 messages.Add(item);
             }
-            num = ComNative.FreePimData(handle, 1, ref info);
-            if (num < 0)
+            hr = ComNative.FreePimData(handle, 1, ref info);
+            if (hr < 0)
             {
-                Trace.TraceError("{0}调用失败：“{1}”", System.Reflection.MethodInfo.GetCurrentMethod(), num);
+                Trace.TraceError("{0}调用失败：“{1}”", System.Reflection.MethodInfo.GetCurrentMethod(), hr);
             }
             return result;
         }
