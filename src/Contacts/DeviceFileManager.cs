@@ -27,7 +27,7 @@ namespace Contacts
                 m_Device = device;
                 // Attach failures are only traced, so the object is still constructed and later
                 // calls hit the device regardless.
-                int res = NativeFileApi.Initialize(NativeFileApi.Load(), IntPtr.Zero);
+                NativeFileApi.Initialize(NativeFileApi.Load(), IntPtr.Zero);
             }
             catch (Exception er)
             {
@@ -241,7 +241,7 @@ namespace Contacts
             }
             finally
             {
-                bool release = this.CloseHandle(connection);
+                this.CloseHandle(connection);
 
             }
 
@@ -268,7 +268,7 @@ namespace Contacts
             }
             finally
             {
-                bool release = this.CloseHandle(connection);
+                this.CloseHandle(connection);
 
             }
         }
@@ -290,13 +290,13 @@ namespace Contacts
                     // failure stops the walk and returns false, which leaves already deleted
                     // subfolders gone.
                     IDeviceFileInfo[] files = EnumerateDirectories(path, connection);
-                    for (int I = 0; I < files.Length; I++)
+                    for (int i = 0; i < files.Length; i++)
                     {
                         // Child paths are built by appending the name and "/", so path must
                         // already end with a separator for the child to be a directory path.
-                        bool t = DeleteDirectory(path + files[I].Name + "/", recursive);
-                        if (!t)
-                            return t;
+                        bool deleted = DeleteDirectory(path + files[i].Name + "/", recursive);
+                        if (!deleted)
+                            return deleted;
                     }
 
                     result = NativeFileApi.DeleteDir(
@@ -314,7 +314,7 @@ namespace Contacts
             }
             finally
             {
-                bool release = CloseHandle(connection);
+                CloseHandle(connection);
             }
         }
 
@@ -372,7 +372,7 @@ namespace Contacts
             }
             finally
             {
-                bool release = CloseHandle(connection);
+                CloseHandle(connection);
             }
         }
 
@@ -401,13 +401,13 @@ namespace Contacts
                     if (result >= 0)
                     {
                         DeviceFileInfo fileInfo = new DeviceFileInfo(info, path);
-                        int t = NativeFileApi.FreePtr(ptr);
+                        NativeFileApi.FreePtr(ptr);
                         Marshal.FreeCoTaskMem(ptr);
                         return fileInfo;
                     }
                     else
                     {
-                        int t = NativeFileApi.FreePtr(ptr);
+                        NativeFileApi.FreePtr(ptr);
                     }
                     Marshal.FreeCoTaskMem(ptr);
                 }
@@ -448,7 +448,7 @@ namespace Contacts
             }
             finally
             {
-                bool release = CloseHandle(connection);
+                CloseHandle(connection);
             }
 
             return files;
@@ -469,7 +469,7 @@ namespace Contacts
             }
             finally
             {
-                bool release = CloseHandle(connection);
+                CloseHandle(connection);
             }
             return files;
         }
@@ -639,7 +639,7 @@ namespace Contacts
                         list.Add(fileInfo);
                         // Each entry's native data is freed before the next GetNextDirFind reuses
                         // ptrInfo.
-                        int freed = NativeFileApi.FreeFindInfo(ptrInfo);
+                        NativeFileApi.FreeFindInfo(ptrInfo);
                     }
                 }
                 finally
@@ -723,7 +723,7 @@ namespace Contacts
             }
             finally
             {
-                var release = NativeFileApi.Release(connection);
+                NativeFileApi.Release(connection);
             }
         }
 
@@ -774,7 +774,7 @@ namespace Contacts
             {
                 if (this.connection != IntPtr.Zero)
                 {
-                    int res = NativeFileApi.Release(this.connection);
+                    NativeFileApi.Release(this.connection);
                     connection = IntPtr.Zero;
                 }
 

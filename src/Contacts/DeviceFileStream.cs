@@ -76,7 +76,7 @@ namespace Contacts
 
                     if (0 != result && FileStreamAccess.OpenExisting != access)
                     {
-                        int j = NativeFileApi.Release(fileHandle);
+                        NativeFileApi.Release(fileHandle);
                         fileHandle = (IntPtr.Zero);
                     }
 
@@ -92,12 +92,12 @@ namespace Contacts
                     // Only Create maps the file view at once; Open maps lazily on the first Read.
                     if (access == FileStreamAccess.Create)
                     {
-                        bool b = PrepareRead();
+                        PrepareRead();
                     }
                 }
                 else
                 {
-                    int ct = NativeFileApi.Release(fileHandle);
+                    NativeFileApi.Release(fileHandle);
                     fileHandle = IntPtr.Zero;
                 }
             }
@@ -118,13 +118,13 @@ namespace Contacts
 
             if (!(IntPtr.Zero == viewPtr))
             {
-                int i = NativeFileApi.UnmapView(viewPtr);
+                NativeFileApi.UnmapView(viewPtr);
                 viewPtr = IntPtr.Zero;
             }
 
             if (!(IntPtr.Zero == fileHandle))
             {
-                int j = NativeFileApi.Release(fileHandle);
+                NativeFileApi.Release(fileHandle);
                 fileHandle = (IntPtr.Zero);
             }
             base.Dispose(disposing);
@@ -132,7 +132,7 @@ namespace Contacts
 
         public override void Flush()
         {
-            bool b = CommitChanges();
+            CommitChanges();
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace Contacts
             {
                 if (writeBuffer == null)
                 {
-                    bool b = PrepareWrite();
+                    PrepareWrite();
                 }
                 writeBuffer.Position = position;
                 writeBuffer.Write(buffer, offset, count);
@@ -333,7 +333,7 @@ namespace Contacts
             }
             set
             {
-                long l = this.Seek(value, System.IO.SeekOrigin.Begin);
+                this.Seek(value, System.IO.SeekOrigin.Begin);
             }
         }
 

@@ -39,7 +39,7 @@ namespace Contacts
             syncState = SyncState.Loading;
             AsyncTask t = new AsyncTask(LoadWork, null,
                 completed, userState);
-            bool b=t.Start();
+            t.Start();
             return t;
         }
 

@@ -158,7 +158,7 @@ namespace Contacts
         // 
         public RapiSession()
         {
-            bool bInitialized = RapiSession.Initialize();
+            RapiSession.Initialize();
         }
 
         // 
@@ -206,20 +206,20 @@ namespace Contacts
                     // loaded, because those loads resolve the libraries through the process search
                     // path.
                     RapiSession.LoadInstallPath();
-                    int num3 = RapiNative.Load();
-                    int CoInitializeEx = RapiNative.Initialize(0x20, 0);
+                    RapiNative.Load();
+                    int result = RapiNative.Initialize(0x20, 0);
                     // Only the first layer has its result checked. The COM and file layers are
                     // marked initialized regardless of their return codes.
-                    RapiSession.rapiInitialized = 0 == CoInitializeEx;
-                    CoInitializeEx = NativeMethods.Initialize(10, System.IntPtr.Zero);
-                    int num = ComNative.Load();
-                    CoInitializeEx = ComNative.Initialize(0x20, 0);
+                    RapiSession.rapiInitialized = 0 == result;
+                    NativeMethods.Initialize(10, System.IntPtr.Zero);
+                    ComNative.Load();
+                    ComNative.Initialize(0x20, 0);
                     RapiSession.comInitialized = true;
                     NativeFileApi.Load();
-                    CoInitializeEx = NativeFileApi.Initialize(0x20, System.IntPtr.Zero);
+                    NativeFileApi.Initialize(0x20, System.IntPtr.Zero);
                     RapiSession.fileApiInitialized = true;
-                    num = RapiNative.CreateDeviceManager(ref RapiSession.sessionHandle);
-                    CoInitializeEx = RapiNative.SetCallback(RapiSession.sessionHandle, 0x10, RapiSession.notificationCallback);
+                    RapiNative.CreateDeviceManager(ref RapiSession.sessionHandle);
+                    RapiNative.SetCallback(RapiSession.sessionHandle, 0x10, RapiSession.notificationCallback);
                 }
                 catch (System.Exception exception)
                 {
@@ -247,13 +247,13 @@ namespace Contacts
                 }
                 if (RapiSession.sessionHandle != System.IntPtr.Zero)
                 {
-                    int num2 = RapiNative.ReleaseDeviceManager(RapiSession.sessionHandle);
+                    RapiNative.ReleaseDeviceManager(RapiSession.sessionHandle);
                     RapiSession.sessionHandle = System.IntPtr.Zero;
                 }
                 if (RapiSession.fileApiInitialized)
                 {
                     RapiSession.fileApiInitialized = false;
-                    int num4 = NativeFileApi.Uninitialize(System.IntPtr.Zero);
+                    NativeFileApi.Uninitialize(System.IntPtr.Zero);
                 }
                 if (RapiSession.comInitialized)
                 {
@@ -263,9 +263,9 @@ namespace Contacts
                 if (RapiSession.rapiInitialized)
                 {
                     RapiSession.rapiInitialized = false;
-                    int num3 = RapiNative.Uninitialize(0);
+                    RapiNative.Uninitialize(0);
                 }
-                int num5 = NativeMethods.Terminate(System.IntPtr.Zero);
+                NativeMethods.Terminate(System.IntPtr.Zero);
             }
             catch (System.Exception exception)
             {
@@ -458,7 +458,7 @@ namespace Contacts
                     // count used when the block was allocated.
                     if (ptr != System.IntPtr.Zero)
                     {
-                        int num4 = RapiNative.FreeDevices(pdwCount, ptr);
+                        RapiNative.FreeDevices(pdwCount, ptr);
                         System.Runtime.InteropServices.Marshal.FreeCoTaskMem(ptr);
                     }
                 }
@@ -556,7 +556,7 @@ namespace Contacts
                     {
                         if (ptr != System.IntPtr.Zero)
                         {
-                            int num4 = RapiNative.FreeDevices(pdwCount, ptr);
+                            RapiNative.FreeDevices(pdwCount, ptr);
                             System.Runtime.InteropServices.Marshal.FreeCoTaskMem(ptr);
                         }
                     }
@@ -630,11 +630,10 @@ namespace Contacts
             }
             // The result of the lookup is ignored. If it fails, name keeps the caller's value, and
             // the info query below runs with that value.
-            bool bool_partnerID = this.FindFileOnDevice(path, ref name);
+            this.FindFileOnDevice(path, ref name);
             
             NativeDriveInfo driveInfo = new NativeDriveInfo();
-            int num = RapiNative.GetDeviceInfo(RapiSession.sessionHandle, name, out driveInfo);
-            return (num >= 0);
+            return (RapiNative.GetDeviceInfo(RapiSession.sessionHandle, name, out driveInfo) >= 0);
         }
 
         /// <summary>

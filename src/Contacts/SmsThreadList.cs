@@ -40,7 +40,7 @@ namespace Contacts
             _state = SyncState.Busy;
 
             AsyncTask task = new AsyncTask(DoLoadThreadList, null, callback, userState);
-            bool result = task.Start();
+            task.Start();
 
             return task;
         }

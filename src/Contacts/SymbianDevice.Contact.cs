@@ -133,7 +133,7 @@ namespace Contacts
                 foreach (IContact i in this)
                     i.Delete();
                 ZALRELIN.Device.IAsyncTask t = Save(null, null);
-                bool b = t.WaitDone();
+                t.WaitDone();
                 t = null;
                 ListClear();
 

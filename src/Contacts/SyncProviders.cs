@@ -32,7 +32,7 @@ namespace Contacts
         {
             this.state = SyncState.Syncing;
             AsyncTask task = new AsyncTask(this.LoadSpaceInfo, null, callback, userState);
-            bool s = task.Start();
+            task.Start();
             return task;
         }
 
@@ -46,7 +46,7 @@ namespace Contacts
             IntPtr ptr = device.OpenHandle();
             try
             {
-                int connId = NativeFileApi.GetConnectionId(ptr);
+                NativeFileApi.GetConnectionId(ptr);
                 long total = 0, used = 0, available = 0;
                 // A negative result leaves this info with its last values, so a failed query does
                 // not clear figures from an earlier load.
