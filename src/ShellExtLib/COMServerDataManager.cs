@@ -21,7 +21,7 @@ namespace ShellExtLib
         public void RemoveRegistry(CoClassRegistrar entry)
         {
             // This removes the first occurrence only. The result is ignored.
-            bool r = _registrations.Remove(entry);
+            _registrations.Remove(entry);
         }
         public List<CoClassRegistrar> Registrations
         {

@@ -474,7 +474,7 @@ namespace ShellExtLib
 			// With AutoReset false the timer never fires again, so it is disposed here.
 			System.Timers.Timer t = (System.Timers.Timer)sender;
 			t.Dispose();
-			int count = ClassCount(false);
+			ClassCount(false);
 		}
 
 

@@ -30,7 +30,7 @@ namespace ShellExtLib
 		protected override void Dispose(bool disposing)
 		{
 			// Unlock the server
-			int rValue = ClassFactory.LockServer(false);
+			ClassFactory.LockServer(false);
 		}
 
 		#region Private Helper Functions

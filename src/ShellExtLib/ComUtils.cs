@@ -54,7 +54,7 @@ namespace ShellExtLib
                     {
                         if (Marshal.IsComObject(obj))
                         {
-                            int rCount = Marshal.FinalReleaseComObject(obj);
+                            Marshal.FinalReleaseComObject(obj);
                         }
                     }
                     catch { }

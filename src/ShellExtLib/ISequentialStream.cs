@@ -34,7 +34,7 @@ namespace ShellExtLib
                 }
                 if (_ReleaseCOM)
                 {
-                    int rCount = System.Runtime.InteropServices.Marshal.ReleaseComObject(_Stream);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(_Stream);
                     _Stream = null;
                 }
             }
@@ -90,7 +90,7 @@ namespace ShellExtLib
                 {
                     long lOldposition = Seek(0, SeekOrigin.Current);
                     ln = Seek(0, SeekOrigin.End);
-                    long lOldposition2 = Seek(lOldposition, SeekOrigin.Begin);
+                    Seek(lOldposition, SeekOrigin.Begin);
                 }
                 return ln;
             }

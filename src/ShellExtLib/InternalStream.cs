@@ -33,7 +33,7 @@ namespace ShellExtLib
                 }
                 if (_ReleaseCOM)
                 {
-                    int rCount = System.Runtime.InteropServices.Marshal.ReleaseComObject(_Stream);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(_Stream);
                     _Stream = null;
                 }
             }
@@ -91,7 +91,7 @@ namespace ShellExtLib
                 {
                     long lOldposition = _Stream.Seek(0, SeekOrigin.Current);
                     ln = _Stream.Seek(0, SeekOrigin.End);
-                    long lOldposition2 = _Stream.Seek(lOldposition, SeekOrigin.Begin);
+                    _Stream.Seek(lOldposition, SeekOrigin.Begin);
                 }
                 return ln;
             }
@@ -114,7 +114,7 @@ namespace ShellExtLib
             {
                 if (_Stream != null)
                 {
-                    long ln = _Stream.Seek(value, SeekOrigin.Begin);
+                    _Stream.Seek(value, SeekOrigin.Begin);
                 }
             }
         }

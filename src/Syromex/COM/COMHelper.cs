@@ -46,7 +46,7 @@ namespace Syromex.COM
                         {
                             // Drops the wrapper's reference count to zero at once rather than by
                             // one; the wrapper must not be used afterwards.
-                            int i = Marshal.FinalReleaseComObject(obj);
+                            Marshal.FinalReleaseComObject(obj);
                         }
                     }
                     catch { }

@@ -48,7 +48,7 @@ namespace Syromex.COM {
                 dirty = false;
             }
             if(ownsStream) {
-                int c = Marshal.ReleaseComObject(stream);
+                Marshal.ReleaseComObject(stream);
                 stream = null;
             }
         }
@@ -90,7 +90,7 @@ namespace Syromex.COM {
                 if(stream != null) {
                     long here = stream.Seek(0, SeekOrigin.Current);
                     l = stream.Seek(0, SeekOrigin.End);
-                    long x = stream.Seek(here, SeekOrigin.Begin);
+                    stream.Seek(here, SeekOrigin.Begin);
                 }
                 return l;
             }
@@ -157,7 +157,7 @@ namespace Syromex.COM {
                 this.dirty = false;
             }
             if(ownsStream) {
-                int c = Marshal.ReleaseComObject(stream);
+                Marshal.ReleaseComObject(stream);
                 this.stream = null;
             }
         }
@@ -195,7 +195,7 @@ namespace Syromex.COM {
                 if(this.stream != null) {
                     long here = Seek(0, SeekOrigin.Current);
                     l = Seek(0, SeekOrigin.End);
-                    long x = Seek(here, SeekOrigin.Begin);
+                    Seek(here, SeekOrigin.Begin);
                 }
                 return l;
             }
@@ -207,7 +207,7 @@ namespace Syromex.COM {
             }
             set {
                 if(this.stream != null) {
-                    long l = this.Seek(value, SeekOrigin.Begin);
+                    this.Seek(value, SeekOrigin.Begin);
                 }
             }
         }

@@ -21,7 +21,7 @@ namespace Syromex.COM
         {
             // Every constructed instance raises the live count; Dispose must lower it exactly once
             // or LastRelease fires early or never.
-            int count = ComServer.CountObject(true);
+            ComServer.CountObject(true);
         }
 
         protected override void Dispose(bool disposing)
@@ -582,9 +582,7 @@ namespace Syromex.COM
             timer = (System.Timers.Timer)sender;
             // One-shot timer disposes itself on its callback thread before decrementing.
             timer.Dispose();
-            int num;
-
-            num = CountFactory(false);
+            CountFactory(false);
         }
 
         private static void OnLastRelease(EventArgs eventArgs)
@@ -664,9 +662,7 @@ namespace Syromex.COM
 
         public void RemoveObjectFactory(ComObjectFactory factory)
         {
-            bool flag;
-
-            flag = factoryList.Remove(factory);
+            factoryList.Remove(factory);
         }
 
         public List<ComObjectFactory> FactoryList
@@ -738,7 +734,7 @@ namespace Syromex.COM
 
             // LockServer(true/false) shares the object counter, so an unmatched unlock may trigger
             // LastRelease.
-            int count = ComServer.CountObject(flock);
+            ComServer.CountObject(flock);
 
             return result;
         }

@@ -51,7 +51,7 @@ namespace Syromex.Multimedia
                 Marshal.ReleaseComObject(encoder);
             if (device != IntPtr.Zero)
             {
-                int refc = Marshal.Release(device);
+                Marshal.Release(device);
                 device = IntPtr.Zero;
             }
             if (converter != null)

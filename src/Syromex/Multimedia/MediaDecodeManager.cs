@@ -25,7 +25,7 @@ namespace Syromex.Multimedia
         { 
             if(DecMgr != IntPtr.Zero)
             {
-                int count = Marshal.Release(MediaDecodeManager.DecMgr);
+                Marshal.Release(MediaDecodeManager.DecMgr);
                 MediaDecodeManager.DecMgr = IntPtr.Zero;
             }
         }

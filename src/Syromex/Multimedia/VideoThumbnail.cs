@@ -178,7 +178,7 @@ namespace Syromex.Multimedia
                             break;
                         }
                     }
-                    int refCount = Marshal.ReleaseComObject(vs);
+                    Marshal.ReleaseComObject(vs);
                 }
 
                 if (bitmapLst.Count > 0)

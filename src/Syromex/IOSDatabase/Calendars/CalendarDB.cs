@@ -339,9 +339,9 @@ namespace Syromex.IOSDatabase.Calendars
                         long newCalendarEventId = SavedCalendarEvent(newCalendarId, e);
                         if (newCalendarEventId == 0) continue;
 
-                        bool ok = SavedRecurrence(newCalendarEventId, e);
+                        SavedRecurrence(newCalendarEventId, e);
 
-                        bool resolve = SavedReminder(newCalendarEventId, e);
+                        SavedReminder(newCalendarEventId, e);
 
                         // Must come after SavedCalendarEvent, because the occurrence rows
                         // reference the new event id and calendar id.

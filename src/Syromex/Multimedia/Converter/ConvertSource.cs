@@ -143,7 +143,7 @@ namespace Syromex.Multimedia.Converter
 
         private void InitDecoder()
         {
-            bool bSourceValid = InitMediaInfo();
+            InitMediaInfo();
 
             if(m_decoder == null)
             {

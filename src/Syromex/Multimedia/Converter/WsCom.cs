@@ -52,7 +52,7 @@ namespace Syromex.Multimedia.Converter
                 // initialised, so a client that connects and releases at once still triggers
                 // shutdown.
                 ComServer.LastRelease += new EventHandler(OnLastRelease);
-                bool b = RemoteMediaConverter.RegisterFactory(); // Register factory
+                RemoteMediaConverter.RegisterFactory(); // Register factory
                 ComServer.Initialize(); // Server Entry
                 AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
                 // Application.Run with no form keeps pumping messages until OnLastRelease calls
