@@ -175,8 +175,8 @@ namespace System
                 }
                 // The byte count is cast to int, so the buffer must be shorter than int.MaxValue
                 // bytes.
-                int num = (int)((long)(end - start));
-                return new string((sbyte*)start, 0, num, Encoding.UTF8);
+                int byteCount = (int)(end - start);
+                return new string((sbyte*)start, 0, byteCount, Encoding.UTF8);
             }
             return null;
         }
@@ -210,17 +210,15 @@ namespace System
         {
             // Two null arrays are not equal and return false, while null elements at the same
             // index do match. string.Equals compares ordinally.
-            bool flag = arr1 != null && arr2 != null && arr1.Length == arr2.Length;
-            if (flag)
+            bool equal = arr1 != null && arr2 != null && arr1.Length == arr2.Length;
+            if (equal)
             {
                 for (int i = 0; i < arr1.Length; ++i)
                 {
-                    string str1 = arr1[i];
-                    string str2 = arr2[i];
-                    flag &= string.Equals(str1, str2);
+                    equal &= string.Equals(arr1[i], arr2[i]);
                 }
             }
-            return flag;
+            return equal;
         }
 
         #region 字符串换行编码
@@ -266,16 +264,16 @@ namespace System
             if (str != null)
             {
                 StringBuilder stringBuilder = new StringBuilder(str.Length);
-                int num = 0;
+                int kept = 0;
                 // maxLength limits the characters kept, not the characters scanned, and a value of
                 // zero or less gives "". The count is in UTF-16 units, so a surrogate pair can be
                 // cut at the limit.
-                for (int i = 0; i < str.Length && num < maxLength; ++i)
+                for (int i = 0; i < str.Length && kept < maxLength; ++i)
                 {
                     if (!char.IsControl(str, i))
                     {
                         stringBuilder.Append(str, i, 1);
-                        num++;
+                        kept++;
                     }
                 }
                 return stringBuilder.ToString();
@@ -328,12 +326,12 @@ namespace System
             if(str!=null)
             foreach (char c in str)
             {
-                int num = (int)c;
+                int code = (int)c;
                 // This range is exactly the union of the ranges in ContainsJapanese,
                 // ContainsChinese and ContainsKorean (0x0800–0x9FBB and 0xAC00–0xD7FF), so keep
                 // the four methods in step. Single UTF-16 units are tested, so characters outside
                 // the BMP never match.
-                if ((num >= 2048 && num <= 40891) || (num >= 44032 && num <= 55295))
+                if ((code >= 2048 && code <= 40891) || (code >= 44032 && code <= 55295))
                     return true;
             }
             return false;
@@ -350,8 +348,8 @@ namespace System
             if (str != null)
             foreach (char c in str)
             {
-                int num = (int)c;
-                if (num >= 19968 && num <= 40891)
+                int code = (int)c;
+                if (code >= 19968 && code <= 40891)
                     return true;
             }
             return false;
@@ -368,10 +366,10 @@ namespace System
             if (str != null)
             foreach (char c in str)
             {
-                int num = (int)c;
+                int code = (int)c;
                 // Covers every unit from 0x0800 up to 0x4DFF, just below the ContainsChinese
                 // range.
-                if (num >= 2048 && num < 19968)
+                if (code >= 2048 && code < 19968)
                     return true;
             }
             return false;
@@ -388,8 +386,8 @@ namespace System
             if (str != null)
                 foreach (char c in str)
                 {
-                    int num = (int)c;
-                    if (num >= 44032 && num <= 55295)
+                    int code = (int)c;
+                    if (code >= 44032 && code <= 55295)
                         return true;
                 }
             return false;

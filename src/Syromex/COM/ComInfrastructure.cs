@@ -621,25 +621,25 @@ namespace Syromex.COM
             // and CompareExchange.
             add
             {
-                System.EventHandler comparand = onLastRelease;
-                EventHandler event3;
+                System.EventHandler current = onLastRelease;
+                EventHandler snapshot;
                 do
                 {
-                    event3 = comparand;
-                    comparand = Interlocked.CompareExchange<EventHandler>(ref onLastRelease, (EventHandler)Delegate.Combine(event3, value), comparand);
+                    snapshot = current;
+                    current = Interlocked.CompareExchange<EventHandler>(ref onLastRelease, (EventHandler)Delegate.Combine(snapshot, value), current);
                 }
-                while (comparand != event3);
+                while (current != snapshot);
             }
             remove
             {
-                System.EventHandler comparand = onLastRelease;
-                EventHandler event3;
+                System.EventHandler current = onLastRelease;
+                EventHandler snapshot;
                 do
                 {
-                    event3 = comparand;
-                    comparand = Interlocked.CompareExchange<EventHandler>(ref onLastRelease, (EventHandler)Delegate.Remove(event3, value), comparand);
+                    snapshot = current;
+                    current = Interlocked.CompareExchange<EventHandler>(ref onLastRelease, (EventHandler)Delegate.Remove(snapshot, value), current);
                 }
-                while (comparand != event3);
+                while (current != snapshot);
             }
         }
     }
