@@ -26,21 +26,21 @@ namespace Contacts
 			/// </summary>
 			public int RecordId;
 			public int Revision;
-			public string AccountName2;
-			public smobiledevice.ContactName Name5;
-			public string FormalName2;
-			public string Picture2;
-			public byte[] PictureData2;
-			public string RingTone2;
-			public DateTime CreateTime2;
-			public DateTime ModifiedTime3;
-			public string GivenPronunciation2;
-			public string FamilyPronunciation2;
-			public string MiddlePronunciation2;
-			public bool Favorited2;
-			public string AccountType2;
-			public int FolderId2;
-			public byte[] ItemUID2;
+			public string AccountName;
+			public smobiledevice.ContactName Name;
+			public string FormalName;
+			public string Picture;
+			public byte[] PictureData;
+			public string RingTone;
+			public DateTime CreateTime;
+			public DateTime ModifiedTime;
+			public string GivenPronunciation;
+			public string FamilyPronunciation;
+			public string MiddlePronunciation;
+			public bool Favorited;
+			public string AccountType;
+			public int FolderId;
+			public byte[] ItemUID;
 
 			/// <summary>
 			///  Create a new Contact Recorder
@@ -246,8 +246,8 @@ namespace Contacts
 			/// <param name="value"></param>
 			public ContactDateProperty(string name, DateTime value)
 			{
-				this.Record.Name3 = name;
-				this.Record.Value5 = value;
+				this.Record.Name = name;
+				this.Record.Value = value;
 			}
 
 			/// <summary>
@@ -261,7 +261,7 @@ namespace Contacts
 				this.Record.RecordId = entry.Left;
 				DateRecord record = this.Record;
 				int key = entry.Right;
-				record.Name3 = key.ToString();
+				record.Name = key.ToString();
 				// Build holds the year, Major the month and Minor the day. Patch, Revision and
 				// Flags carry the time of day, with the minute and second capped at 59.
 				DeviceVersion stamp = NativeInterop.ReadTimestamp(entry);
@@ -337,11 +337,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Value5;
+					return this.Record.Value;
 				}
 				set
 				{
-					this.Record.Value5 = value;
+					this.Record.Value = value;
 				}
 			}
 
@@ -367,11 +367,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Name3;
+					return this.Record.Name;
 				}
 				set
 				{
-					this.Record.Name3 = value;
+					this.Record.Name = value;
 				}
 			}
 			#endregion
@@ -391,9 +391,9 @@ namespace Contacts
 			public class DateRecord : smobiledevice.DataRecord
 			{
 				public int RecordId;
-				public string Name3;
-				public DateTime Value5;
-				public bool Primary3;
+				public string Name;
+				public DateTime Value;
+				public bool Primary;
 
 				/// <summary>
 				/// Constructor To Create a New DateRecord
@@ -470,7 +470,7 @@ namespace Contacts
 			/// <param name="name"></param>
 			public ContactAddressProperty(string name)
 			{
-				this.Record.Name4 = name;
+				this.Record.Name = name;
 			}
 
 			/// <summary>
@@ -530,11 +530,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Name4;
+					return this.Record.Name;
 				}
 				set
 				{
-					this.Record.Name4 = value;
+					this.Record.Name = value;
 				}
 			}
 			/// <summary>
@@ -544,11 +544,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Address2;
+					return this.Record.Address;
 				}
 				set
 				{
-					this.Record.Address2 = value;
+					this.Record.Address = value;
 				}
 			}
 			/// <summary>
@@ -558,11 +558,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Country2;
+					return this.Record.Country;
 				}
 				set
 				{
-					this.Record.Country2 = value;
+					this.Record.Country = value;
 				}
 			}
 			/// <summary>
@@ -572,11 +572,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Province2;
+					return this.Record.Province;
 				}
 				set
 				{
-					this.Record.Province2 = value;
+					this.Record.Province = value;
 				}
 			}
 			/// <summary>
@@ -586,11 +586,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.City2;
+					return this.Record.City;
 				}
 				set
 				{
-					this.Record.City2 = value;
+					this.Record.City = value;
 				}
 			}
 			/// <summary>
@@ -600,11 +600,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Street2;
+					return this.Record.Street;
 				}
 				set
 				{
-					this.Record.Street2 = value;
+					this.Record.Street = value;
 				}
 			}
 			/// <summary>
@@ -614,11 +614,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.PostalCode2;
+					return this.Record.PostalCode;
 				}
 				set
 				{
-					this.Record.PostalCode2 = value;
+					this.Record.PostalCode = value;
 				}
 			}
 			/// <summary>
@@ -628,11 +628,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.POBox2;
+					return this.Record.POBox;
 				}
 				set
 				{
-					this.Record.POBox2 = value;
+					this.Record.POBox = value;
 				}
 			}
 			/// <summary>
@@ -642,26 +642,26 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.ExtendedData2;
+					return this.Record.ExtendedData;
 				}
 				set
 				{
-					this.Record.ExtendedData2 = value;
+					this.Record.ExtendedData = value;
 				}
 			}
 
 			public class AddressRecord : smobiledevice.DataRecord
 			{
 				public int RecordId;
-				public string Name4;
-				public string Address2;
-				public string Country2;
-				public string Province2;
-				public string City2;
-				public string Street2;
-				public string PostalCode2;
-				public string POBox2;
-				public string ExtendedData2;
+				public string Name;
+				public string Address;
+				public string Country;
+				public string Province;
+				public string City;
+				public string Street;
+				public string PostalCode;
+				public string POBox;
+				public string ExtendedData;
 
 				public AddressRecord()
 				{
@@ -716,9 +716,9 @@ namespace Contacts
 			public ContactOrganizationProperty(string name, string company, string title)
 			{
 				// The third argument is the title. The reader passes the key-5 value here.
-				this.Record.Name7 = name;
-				this.Record.Company2 = company;
-				this.Record.Title5 = title;
+				this.Record.Name = name;
+				this.Record.Company = company;
+				this.Record.Title = title;
 			}
 
 			public virtual object Clone()
@@ -745,11 +745,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Name7;
+					return this.Record.Name;
 				}
 				set
 				{
-					this.Record.Name7 = value;
+					this.Record.Name = value;
 				}
 			}
 
@@ -757,11 +757,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Department2;
+					return this.Record.Department;
 				}
 				set
 				{
-					this.Record.Department2 = value;
+					this.Record.Department = value;
 				}
 			}
 
@@ -769,11 +769,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Company2;
+					return this.Record.Company;
 				}
 				set
 				{
-					this.Record.Company2 = value;
+					this.Record.Company = value;
 				}
 			}
 
@@ -781,11 +781,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Job2;
+					return this.Record.Job;
 				}
 				set
 				{
-					this.Record.Job2 = value;
+					this.Record.Job = value;
 				}
 			}
 
@@ -793,11 +793,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Title5;
+					return this.Record.Title;
 				}
 				set
 				{
-					this.Record.Title5 = value;
+					this.Record.Title = value;
 				}
 			}
 
@@ -805,11 +805,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Symbol2;
+					return this.Record.Symbol;
 				}
 				set
 				{
-					this.Record.Symbol2 = value;
+					this.Record.Symbol = value;
 				}
 			}
 
@@ -817,11 +817,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.CompanyPronunciation2;
+					return this.Record.CompanyPronunciation;
 				}
 				set
 				{
-					this.Record.CompanyPronunciation2 = value;
+					this.Record.CompanyPronunciation = value;
 				}
 			}
 
@@ -829,11 +829,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.OfficeLocation2;
+					return this.Record.OfficeLocation;
 				}
 				set
 				{
-					this.Record.OfficeLocation2 = value;
+					this.Record.OfficeLocation = value;
 				}
 			}
 
@@ -852,14 +852,14 @@ namespace Contacts
 			public class OrganizationRecord : smobiledevice.DataRecord
 			{
 				public int RecordId;
-				public string Name7;
-				public string Company2;
-				public string Department2;
-				public string Job2;
-				public string Title5;
-				public string Symbol2;
-				public string CompanyPronunciation2;
-				public string OfficeLocation2;
+				public string Name;
+				public string Company;
+				public string Department;
+				public string Job;
+				public string Title;
+				public string Symbol;
+				public string CompanyPronunciation;
+				public string OfficeLocation;
 
 				public OrganizationRecord()
 				{
@@ -931,8 +931,8 @@ namespace Contacts
 
 			public ContactNormalProperty(string name, string value)
 			{
-				this.Record.Name6 = name;
-				this.Record.Value7 = value;
+				this.Record.Name = name;
+				this.Record.Value = value;
 			}
 
 			/// <summary>
@@ -945,9 +945,9 @@ namespace Contacts
 				this.Record.RecordId = entry.Left;
 				NormalRecord record = this.Record;
 				int key = entry.Right;
-				record.Name6 = key.ToString();
+				record.Name = key.ToString();
 				// The string is read from the entry's data.
-				this.Record.Value7 = NativeInterop.GetString(entry);
+				this.Record.Value = NativeInterop.GetString(entry);
 			}
 
 			public virtual object Clone()
@@ -974,11 +974,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Name6;
+					return this.Record.Name;
 				}
 				set
 				{
-					this.Record.Name6 = value;
+					this.Record.Name = value;
 				}
 			}
 
@@ -986,11 +986,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Value7;
+					return this.Record.Value;
 				}
 				set
 				{
-					this.Record.Value7 = value;
+					this.Record.Value = value;
 				}
 			}
 
@@ -998,20 +998,20 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Primary4;
+					return this.Record.Primary;
 				}
 				set
 				{
-					this.Record.Primary4 = value;
+					this.Record.Primary = value;
 				}
 			}
 
 			public class NormalRecord : smobiledevice.DataRecord
 			{
 				public int RecordId;
-				public string Name6;
-				public string Value7;
-				public int Primary4;
+				public string Name;
+				public string Value;
+				public int Primary;
 
 				public NormalRecord()
 				{
@@ -1077,8 +1077,8 @@ namespace Contacts
 			/// <param name="value"></param>
 			public ContactIMProperty(string name, string value)
 			{
-				this.Record.Name2 = name;
-				this.Record.Value3 = value;
+				this.Record.Name = name;
+				this.Record.Value = value;
 			}
 
 			/// <summary>
@@ -1115,11 +1115,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Name2;
+					return this.Record.Name;
 				}
 				set
 				{
-					this.Record.Name2 = value;
+					this.Record.Name = value;
 				}
 			}
 			/// <summary>
@@ -1130,7 +1130,7 @@ namespace Contacts
 				// Reads the same field as Name.
 				get
 				{
-					return this.Record.Name2;
+					return this.Record.Name;
 				}
 				set
 				{
@@ -1143,11 +1143,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Value3;
+					return this.Record.Value;
 				}
 				set
 				{
-					this.Record.Value3 = value;
+					this.Record.Value = value;
 				}
 			}
 			/// <summary>
@@ -1157,11 +1157,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Primary2;
+					return this.Record.Primary;
 				}
 				set
 				{
-					this.Record.Primary2 = value;
+					this.Record.Primary = value;
 				}
 			}
 
@@ -1179,9 +1179,9 @@ namespace Contacts
 			public class IMRecord : smobiledevice.DataRecord
 			{
 				public int RecordId;
-				public string Name2;
-				public string Value3;
-				public int Primary2;
+				public string Name;
+				public string Value;
+				public int Primary;
 
 				public IMRecord()
 				{
@@ -1251,7 +1251,7 @@ namespace Contacts
 			public ContactGroupProperty(ContactItem store, int groupId)
 			{
 				// Stores the group's id, not this membership's own record id.
-				this.Record.GroupId2 = groupId;
+				this.Record.GroupId = groupId;
 				this.store = store;
 			}
 
@@ -1289,11 +1289,11 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.GroupId2;
+					return this.Record.GroupId;
 				}
 				set
 				{
-					this.Record.GroupId2 = value;
+					this.Record.GroupId = value;
 				}
 			}
 
@@ -1320,7 +1320,7 @@ namespace Contacts
 			public class GroupRecord : smobiledevice.DataRecord
 			{
 				public int RecordId;
-				public int GroupId2;
+				public int GroupId;
 
 				public GroupRecord()
 				{
@@ -1404,14 +1404,14 @@ namespace Contacts
 			/// <param name="value"></param>
 			public ContactStringProperty(string value)
 			{
-				this.Record.Value6 = value;
+				this.Record.Value = value;
 			}
 
 			public ContactStringProperty(NativeDimensions entry)
 			{
 				this.Record.RecordId = entry.Left;
 				// Notes and nicknames keep the entry id and the text only. The key is not stored.
-				this.Record.Value6 = NativeInterop.GetString(entry);
+				this.Record.Value = NativeInterop.GetString(entry);
 			}
 
 			/// <summary>
@@ -1447,18 +1447,18 @@ namespace Contacts
 			{
 				get
 				{
-					return this.Record.Value6;
+					return this.Record.Value;
 				}
 				set
 				{
-					this.Record.Value6 = value;
+					this.Record.Value = value;
 				}
 			}
 
 			public class StringRecord : smobiledevice.DataRecord
 			{
 				public int RecordId;
-				public string Value6;
+				public string Value;
 
 				/// <summary>
 				///  Create a new StringRecord

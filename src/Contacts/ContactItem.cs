@@ -29,8 +29,8 @@ namespace Contacts
 
 		public string AccountName
 		{
-			get { return this.Record.AccountName2; }
-			set { this.Record.AccountName2 = value; }
+			get { return this.Record.AccountName; }
+			set { this.Record.AccountName = value; }
 		}
 
 		public int Revision
@@ -40,43 +40,43 @@ namespace Contacts
 		}
 
 		/// <summary>
-		/// The name parts live in Record.Name5. The pronunciations and formal name are separate
+		/// The name parts live in Record.Name. The pronunciations and formal name are separate
 		/// record fields.
 		/// </summary>
 		public string GivenName
 		{
-			get { return this.Record.Name5.First; }
-			set { this.Record.Name5.First = value; }
+			get { return this.Record.Name.First; }
+			set { this.Record.Name.First = value; }
 		}
 
 		public string MiddleName
 		{
-			get { return this.Record.Name5.Middle; }
-			set { this.Record.Name5.Middle = value; }
+			get { return this.Record.Name.Middle; }
+			set { this.Record.Name.Middle = value; }
 		}
 
 		public string FamilyName
 		{
-			get { return this.Record.Name5.Last; }
-			set { this.Record.Name5.Last = value; }
+			get { return this.Record.Name.Last; }
+			set { this.Record.Name.Last = value; }
 		}
 
 		public string FullName
 		{
-			get { return this.Record.Name5.Full; }
-			set { this.Record.Name5.Full = value; }
+			get { return this.Record.Name.Full; }
+			set { this.Record.Name.Full = value; }
 		}
 
 		public string FormalName
 		{
-			get { return this.Record.FormalName2; }
-			set { this.Record.FormalName2 = value; }
+			get { return this.Record.FormalName; }
+			set { this.Record.FormalName = value; }
 		}
 
 		public string Picture
 		{
-			get { return this.Record.Picture2; }
-			set { this.Record.Picture2 = value; }
+			get { return this.Record.Picture; }
+			set { this.Record.Picture = value; }
 		}
 
 		/// <summary>
@@ -85,68 +85,68 @@ namespace Contacts
 		/// </summary>
 		public byte[] PictureData
 		{
-			get { return this.Record.PictureData2; }
-			set { this.Record.PictureData2 = value; }
+			get { return this.Record.PictureData; }
+			set { this.Record.PictureData = value; }
 		}
 
 		public string RingTone
 		{
-			get { return this.Record.RingTone2; }
-			set { this.Record.RingTone2 = value; }
+			get { return this.Record.RingTone; }
+			set { this.Record.RingTone = value; }
 		}
 
 		public DateTime CreateTime
 		{
-			get { return this.Record.CreateTime2; }
-			set { this.Record.CreateTime2 = value; }
+			get { return this.Record.CreateTime; }
+			set { this.Record.CreateTime = value; }
 		}
 
 		public DateTime ModifiedTime
 		{
-			get { return this.Record.ModifiedTime3; }
-			set { this.Record.ModifiedTime3 = value; }
+			get { return this.Record.ModifiedTime; }
+			set { this.Record.ModifiedTime = value; }
 		}
 
 		public string Prefix
 		{
-			get { return this.Record.Name5.Prefix; }
-			set { this.Record.Name5.Prefix = value; }
+			get { return this.Record.Name.Prefix; }
+			set { this.Record.Name.Prefix = value; }
 		}
 
 		public string Suffix
 		{
-			get { return this.Record.Name5.Suffix; }
-			set { this.Record.Name5.Suffix = value; }
+			get { return this.Record.Name.Suffix; }
+			set { this.Record.Name.Suffix = value; }
 		}
 
 		public string GivenPronunciation
 		{
-			get { return this.Record.GivenPronunciation2; }
-			set { this.Record.GivenPronunciation2 = value; }
+			get { return this.Record.GivenPronunciation; }
+			set { this.Record.GivenPronunciation = value; }
 		}
 
 		public string FamilyPronunciation
 		{
-			get { return this.Record.FamilyPronunciation2; }
-			set { this.Record.FamilyPronunciation2 = value; }
+			get { return this.Record.FamilyPronunciation; }
+			set { this.Record.FamilyPronunciation = value; }
 		}
 
 		public string MiddlePronunciation
 		{
-			get { return this.Record.MiddlePronunciation2; }
-			set { this.Record.MiddlePronunciation2 = value; }
+			get { return this.Record.MiddlePronunciation; }
+			set { this.Record.MiddlePronunciation = value; }
 		}
 
 		public bool Favorited
 		{
-			get { return this.Record.Favorited2; }
-			set { this.Record.Favorited2 = value; }
+			get { return this.Record.Favorited; }
+			set { this.Record.Favorited = value; }
 		}
 
 		public string AccountType
 		{
-			get { return this.Record.AccountType2; }
-			set { this.Record.AccountType2 = value; }
+			get { return this.Record.AccountType; }
+			set { this.Record.AccountType = value; }
 		}
 
 		public smobiledevice.IContactGroupPropertyList Groups
@@ -222,8 +222,8 @@ namespace Contacts
 		/// </summary>
 		public int FolderId
 		{
-			get { return this.Record.FolderId2; }
-			set { this.Record.FolderId2 = value; }
+			get { return this.Record.FolderId; }
+			set { this.Record.FolderId = value; }
 		}
 
 		/// <summary>
@@ -232,8 +232,8 @@ namespace Contacts
 		/// </summary>
 		public byte[] ItemUID
 		{
-			get { return this.Record.ItemUID2; }
-			set { this.Record.ItemUID2 = value; }
+			get { return this.Record.ItemUID; }
+			set { this.Record.ItemUID = value; }
 		}
 	}
 }

@@ -23,22 +23,22 @@ namespace Contacts
         }
 
         public IPhotoFolder Album { get { return _parent; } }
-        public string Title { get { return Record.Title6; } set { Record.Title6 = value; } }
-        public string FileName { get { return Record.FileName3; } }
-        public string Extension { get { return Record.Extension3; } }
+        public string Title { get { return Record.Title; } set { Record.Title = value; } }
+        public string FileName { get { return Record.FileName; } }
+        public string Extension { get { return Record.Extension; } }
         /// <summary>
         /// Metadata the listing cannot supply is reported as fixed values: empty MIME type, no
         /// attributes, empty resolution, top orientation.
         /// </summary>
         public string MimeType { get { return string.Empty; } }
-        public string Path { get { return Record.Path5; } }
-        public long Size { get { return Record.Size3; } }
-        public DateTime AddedTime { get { return Record.AddedTime3; } }
-        public DateTime ModifiedTime { get { return Record.ModifiedTime4; } set { Record.ModifiedTime4 = value; } }
-        public DateTime CreateTime { get { return Record.AddedTime3; } set { Record.AddedTime3 = value; } }
-        public StoreMedium StoreMedium { get { return Record.StoreMedium3; } }
+        public string Path { get { return Record.Path; } }
+        public long Size { get { return Record.Size; } }
+        public DateTime AddedTime { get { return Record.AddedTime; } }
+        public DateTime ModifiedTime { get { return Record.ModifiedTime; } set { Record.ModifiedTime = value; } }
+        public DateTime CreateTime { get { return Record.AddedTime; } set { Record.AddedTime = value; } }
+        public StoreMedium StoreMedium { get { return Record.StoreMedium; } }
         public MediaAttributes Attributes { get { return MediaAttributes.None; } }
-        public MediaType MediaType { get { return Record.MediaType3; } }
+        public MediaType MediaType { get { return Record.MediaType; } }
         public MediaCategoryType Category { get { return MediaCategoryType.Photo; } }
         public int PhotoId { get { return Record.Id; } set { Record.Id = value; } }
         /// <summary>
@@ -47,8 +47,8 @@ namespace Contacts
         /// </summary>
         object IObjectIdKeyDataItem.Id { get { return Record.Id; } }
 
-        public double Latitude { get { return Record.Latitude2; } set { Record.Latitude2 = value; } }
-        public double Longitude { get { return Record.Longitude2; } set { Record.Longitude2 = value; } }
+        public double Latitude { get { return Record.Latitude; } set { Record.Latitude = value; } }
+        public double Longitude { get { return Record.Longitude; } set { Record.Longitude = value; } }
         public Size Resolution { get { return System.Drawing.Size.Empty; } }
         public PhotoOrientation Orientation { get { return PhotoOrientation.Up; } }
 
@@ -86,17 +86,17 @@ namespace Contacts
         public class PhotoRecord : DataRecord
         {
             public int Id;
-            public string Title6;
-            public string FileName3;
-            public string Extension3;
-            public string Path5;
-            public long Size3;
-            public DateTime AddedTime3;
-            public DateTime ModifiedTime4;
-            public double Longitude2;
-            public double Latitude2;
-            public StoreMedium StoreMedium3 = StoreMedium.SDCard;
-            public MediaType MediaType3 = MediaType.Unknown;
+            public string Title;
+            public string FileName;
+            public string Extension;
+            public string Path;
+            public long Size;
+            public DateTime AddedTime;
+            public DateTime ModifiedTime;
+            public double Longitude;
+            public double Latitude;
+            public StoreMedium StoreMedium = StoreMedium.SDCard;
+            public MediaType MediaType = MediaType.Unknown;
 
             /// <summary>
             /// Title is the name without extension. Extension drops the leading dot, so "a.jpg"
@@ -105,23 +105,23 @@ namespace Contacts
             public void LoadFrom(IDeviceFileInfo fileInfo)
             {
                 this.Id = 0;
-                this.Title6 = System.IO.Path.GetFileNameWithoutExtension(fileInfo.Name);
-                this.FileName3 = fileInfo.Name;
-                this.Extension3 = System.IO.Path.GetExtension(fileInfo.Name).TrimStart('.');
-                this.Path5 = fileInfo.Path;
-                this.Size3 = fileInfo.Length;
+                this.Title = System.IO.Path.GetFileNameWithoutExtension(fileInfo.Name);
+                this.FileName = fileInfo.Name;
+                this.Extension = System.IO.Path.GetExtension(fileInfo.Name).TrimStart('.');
+                this.Path = fileInfo.Path;
+                this.Size = fileInfo.Length;
                 // The listing gives only a last-write time, so added and modified times are the
                 // same value.
-                this.AddedTime3 = fileInfo.LastWriteTime;
-                this.ModifiedTime4 = fileInfo.LastWriteTime;
+                this.AddedTime = fileInfo.LastWriteTime;
+                this.ModifiedTime = fileInfo.LastWriteTime;
                 // The match ignores case, so "E:" and "e:" are both classed as ExternalMemory.
                 if (fileInfo.Path.IndexOf("e:", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    this.StoreMedium3 = StoreMedium.SDCard;
+                    this.StoreMedium = StoreMedium.SDCard;
                 }
                 else
                 {
-                    this.StoreMedium3 = StoreMedium.Memory;
+                    this.StoreMedium = StoreMedium.Memory;
                 }
             }
         }

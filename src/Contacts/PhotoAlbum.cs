@@ -21,15 +21,15 @@ namespace Contacts
             // Taken and saved photo folders get fixed ids 3 and 4. Every other category gets 0.
             if (category == MediaFolderCategory.Camera)
             {
-                Record.Id4 = 3;
+                Record.Id = 3;
             }
             else if (category == MediaFolderCategory.Library)
             {
-                Record.Id4 = 4;
+                Record.Id = 4;
             }
             else
             {
-                Record.Id4 = 0;
+                Record.Id = 0;
             }
 
             _photos = new PhotoList(this);
@@ -54,16 +54,16 @@ namespace Contacts
         {
             get
             {
-                return Record.Title4;
+                return Record.Title;
             }
             set
             {
-                if (value != Record.Title4)
+                if (value != Record.Title)
                 {
-                    Record.Title4 = value;
+                    Record.Title = value;
                     // Renaming rebuilds the path under the same parent folder, e.g.
                     // "c:\Images\Old" renamed to "New" gives "c:\Images\New".
-                    Record.Path4 = System.IO.Path.GetDirectoryName(Record.Path4) + "\\" + value;
+                    Record.Path = System.IO.Path.GetDirectoryName(Record.Path) + "\\" + value;
                 }
             }
         }
@@ -71,11 +71,11 @@ namespace Contacts
         {
             get
             {
-                return Record.Path4;
+                return Record.Path;
             }
             set
             {
-                Record.Path4 = value;
+                Record.Path = value;
             }
         }
         public MediaFolderCategory Category { get { return _category; } }
@@ -84,7 +84,7 @@ namespace Contacts
         /// A value whose string does not parse as an int sets the id to 0, because TryParse writes
         /// its out argument even on failure. A null value throws.
         /// </summary>
-        public object Id { get { return Record.Id4; } set { if (Record != null) { int.TryParse(value.ToString(), out Record.Id4); } } }
+        public object Id { get { return Record.Id; } set { if (Record != null) { int.TryParse(value.ToString(), out Record.Id); } } }
         public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
         {
             return null;
@@ -95,15 +95,15 @@ namespace Contacts
         }
         public class PhotoAlbumRecord : DataRecord
         {
-            public int Id4;
-            public string Title4;
-            public string Path4;
+            public int Id;
+            public string Title;
+            public string Path;
 
             public void Populate(int id, string folderName, string folderPath)
             {
-                this.Id4 = id;
-                this.Title4 = folderName;
-                this.Path4 = folderPath;
+                this.Id = id;
+                this.Title = folderName;
+                this.Path = folderPath;
             }
         }
     }

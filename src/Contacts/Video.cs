@@ -22,22 +22,22 @@ namespace Contacts
         #region Record
         public class VideoRecord : DataRecord
         {
-            public int Id3;
-            public string Title3;
-            public string FileName2;
-            public string Extension2;
-            public string Path3;
-            public long Size2;
-            public double Duration2;
-            public DateTime AddedTime2;
-            public DateTime ModifiedTime2;
-            public StoreMedium StoreMedium2;
-            public MediaType MediaType2;
+            public int Id;
+            public string Title;
+            public string FileName;
+            public string Extension;
+            public string Path;
+            public long Size;
+            public double Duration;
+            public DateTime AddedTime;
+            public DateTime ModifiedTime;
+            public StoreMedium StoreMedium;
+            public MediaType MediaType;
 
             public VideoRecord()
             {
-                StoreMedium2 = StoreMedium.Memory;
-                MediaType2 = MediaType.Video;
+                StoreMedium = StoreMedium.Memory;
+                MediaType = MediaType.Video;
 
             }
 
@@ -47,23 +47,23 @@ namespace Contacts
             /// </summary>
             public void LoadFromFile(IDeviceFileInfo fileInfo)
             {
-                Id3 = 0;
-                Title3 = System.IO.Path.GetFileNameWithoutExtension(fileInfo.Name);
-                FileName2 = fileInfo.Name;
+                Id = 0;
+                Title = System.IO.Path.GetFileNameWithoutExtension(fileInfo.Name);
+                FileName = fileInfo.Name;
                 // The extension is stored without its leading dot. For example, "clip.3gp" gives
                 // "3gp", and a name with no extension gives an empty string.
-                Extension2 = System.IO.Path.GetExtension(fileInfo.Name).TrimStart('.');
-                Duration2 = 0;
-                Path3 = fileInfo.Path;
-                Size2 = fileInfo.Length;
-                AddedTime2 = fileInfo.LastWriteTime;
-                ModifiedTime2 = fileInfo.LastWriteTime;
+                Extension = System.IO.Path.GetExtension(fileInfo.Name).TrimStart('.');
+                Duration = 0;
+                Path = fileInfo.Path;
+                Size = fileInfo.Length;
+                AddedTime = fileInfo.LastWriteTime;
+                ModifiedTime = fileInfo.LastWriteTime;
                 // Any path containing "C:\" counts as phone memory, and every other path counts as
                 // the memory card.
                 if (fileInfo.Path.Contains("C:\\"))
-                    StoreMedium2 = StoreMedium.Memory;
+                    StoreMedium = StoreMedium.Memory;
                 else
-                    StoreMedium2 = StoreMedium.SDCard;
+                    StoreMedium = StoreMedium.SDCard;
             }
         }
         #endregion
@@ -120,11 +120,11 @@ namespace Contacts
         {
             get
             {
-                return Record.Title3;
+                return Record.Title;
             }
             set
             {
-                Record.Title3 = value;
+                Record.Title = value;
             }
         }
 
@@ -132,7 +132,7 @@ namespace Contacts
         {
             get
             {
-                return Record.FileName2;
+                return Record.FileName;
             }
         }
 
@@ -140,7 +140,7 @@ namespace Contacts
         {
             get
             {
-                return Record.Extension2;
+                return Record.Extension;
             }
         }
 
@@ -148,7 +148,7 @@ namespace Contacts
         {
             get
             {
-                return Record.Path3;
+                return Record.Path;
             }
         }
 
@@ -156,7 +156,7 @@ namespace Contacts
         {
             get
             {
-                return Record.Size2;
+                return Record.Size;
             }
         }
 
@@ -179,7 +179,7 @@ namespace Contacts
         {
             get
             {
-                return Record.AddedTime2;
+                return Record.AddedTime;
             }
         }
 
@@ -187,11 +187,11 @@ namespace Contacts
         {
             get
             {
-                return Record.ModifiedTime2;
+                return Record.ModifiedTime;
             }
             set
             {
-                Record.ModifiedTime2 = value;
+                Record.ModifiedTime = value;
             }
         }
 
@@ -199,11 +199,11 @@ namespace Contacts
         {
             get
             {
-                return Record.AddedTime2;
+                return Record.AddedTime;
             }
             set
             {
-                Record.AddedTime2 = value;
+                Record.AddedTime = value;
             }
         }
 
@@ -211,7 +211,7 @@ namespace Contacts
         {
             get
             {
-                return Record.StoreMedium2;
+                return Record.StoreMedium;
             }
         }
 
@@ -235,7 +235,7 @@ namespace Contacts
         {
             get
             {
-                return Record.MediaType2;
+                return Record.MediaType;
             }
         }
 
@@ -253,7 +253,7 @@ namespace Contacts
         {
             get
             {
-                return Record.Id3;
+                return Record.Id;
             }
         }
         #endregion
@@ -324,7 +324,7 @@ namespace Contacts
         {
             get
             {
-                return Record.Duration2;
+                return Record.Duration;
             }
         }
         #endregion

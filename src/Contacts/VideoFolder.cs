@@ -14,9 +14,9 @@ namespace Contacts
         #region Data Record
         public class FolderRecord : DataRecord
         {
-            public int Id2;
-            public string Title2;
-            public string Path2;
+            public int Id;
+            public string Title;
+            public string Path;
 
             public FolderRecord()
             {
@@ -24,9 +24,9 @@ namespace Contacts
 
             public void SetValues(int id, string title, string path)
             {
-                this.Id2 = id;
-                this.Title2 = title;
-                this.Path2 = path;
+                this.Id = id;
+                this.Title = title;
+                this.Path = path;
             }
         }
         #endregion
@@ -48,13 +48,13 @@ namespace Contacts
             switch (category)
             {
                 case MediaFolderCategory.Camera:
-                    Record.Id2 = 3;
+                    Record.Id = 3;
                     break;
                 case MediaFolderCategory.Library:
-                    Record.Id2 = 4;
+                    Record.Id = 4;
                     break;
                 default:
-                    Record.Id2 = 0;
+                    Record.Id = 0;
                     break;
             }
             _videos = new VideoList(this);
@@ -91,17 +91,17 @@ namespace Contacts
         {
             get
             {
-                return Record.Title2;
+                return Record.Title;
             }
             set
             {
                 // Renaming also rebuilds the path as the parent directory plus the new title, so
                 // the folder keeps its place but takes the new name. For example, "E:\Videos\Old"
                 // renamed to "New" becomes "E:\Videos\New".
-                if (value != Record.Title2)
+                if (value != Record.Title)
                 {
-                    Record.Title2 = value;
-                    Record.Path2 = System.IO.Path.GetDirectoryName(Record.Path2) + "\\" + value;
+                    Record.Title = value;
+                    Record.Path = System.IO.Path.GetDirectoryName(Record.Path) + "\\" + value;
                 }
             }
         }
@@ -110,11 +110,11 @@ namespace Contacts
         {
             get
             {
-                return Record.Path2;
+                return Record.Path;
             }
             set
             {
-                Record.Path2 = value;
+                Record.Path = value;
             }
         }
         #endregion
@@ -135,14 +135,14 @@ namespace Contacts
         {
             get
             {
-                return Record.Id2;
+                return Record.Id;
             }
             set
             {
                 // A value that does not parse as an integer sets the id to 0, because TryParse
                 // writes 0 on failure. A null value throws at ToString.
                 if (Record != null)
-                    int.TryParse(value.ToString(), out Record.Id2);
+                    int.TryParse(value.ToString(), out Record.Id);
             }
         }
         #endregion
