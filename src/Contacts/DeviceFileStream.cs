@@ -141,7 +141,7 @@ namespace Contacts
         /// </summary>
         private bool PrepareRead()
         {
-            bool r1 = false;
+            bool result = false;
 
             if (!prepared)
             {
@@ -150,17 +150,17 @@ namespace Contacts
                     // Set before MapView so a re-entrant call does not map twice, then replaced by
                     // the real outcome.
                     prepared = (true);
-                    int r = NativeFileApi.MapView(fileHandle, ref this.streamInfo, out viewPtr, 0, devicePath.Directory);
-                    prepared = (0 == r);
-                    r1 = prepared;
+                    int hr = NativeFileApi.MapView(fileHandle, ref this.streamInfo, out viewPtr, 0, devicePath.Directory);
+                    prepared = (0 == hr);
+                    result = prepared;
                 }
             }
             else
             {
-                r1 = prepared;
+                result = prepared;
             }
 
-            return r1;
+            return result;
         }
 
         /// <summary>
@@ -172,20 +172,20 @@ namespace Contacts
         {
             if (PrepareRead())
             {
-                int n = count;
+                int bytesRead = count;
                 long end = Math.Min(length, (long)this.streamInfo.Length);
                 if (position + count > end)
                 {
-                    n = (int)Math.Max(0, end - position);
+                    bytesRead = (int)Math.Max(0, end - position);
                 }
 
-                if (n > 0)
+                if (bytesRead > 0)
                 {
-                    Marshal.Copy(new IntPtr(viewPtr.ToInt64() + position), buffer, offset, n);
-                    position += n;
+                    Marshal.Copy(new IntPtr(viewPtr.ToInt64() + position), buffer, offset, bytesRead);
+                    position += bytesRead;
                 }
 
-                return n;
+                return bytesRead;
             }
             return -1;
         }
@@ -233,36 +233,36 @@ namespace Contacts
                 throw new InvalidOperationException("ReadOnlyStream");
             }
 
-            long l = position;
+            long newPosition = position;
 
             switch (origin)
             {
                 case SeekOrigin.Begin:
-                    l = offset;
+                    newPosition = offset;
                     break;
                 case SeekOrigin.Current:
-                    l += offset;
+                    newPosition += offset;
                     break;
                 case SeekOrigin.End:
-                    l = length + offset;
+                    newPosition = length + offset;
                     break;
             }
 
             // Negative targets clamp to 0. Past the end is allowed only on a writable stream,
             // where it extends a later write; a read-only stream clamps to length.
-            if (l < 0)
+            if (newPosition < 0)
             {
-                l = 0;
+                newPosition = 0;
             }
-            else if (l > length)
+            else if (newPosition > length)
             {
                 if (!CanWrite)
                 {
-                    l = length;
+                    newPosition = length;
                 }
             }
 
-            position = l;
+            position = newPosition;
             return position;
         }
 
@@ -282,9 +282,9 @@ namespace Contacts
             {
                 Marshal.Copy(data, 0, ptr, data.Length);
                 this.streamInfo.Length = (uint)data.Length;
-                int r = NativeFileApi.WriteView(fileHandle, ref this.streamInfo, ptr, 0, devicePath.Directory);
-                savePrepared = r != 0;
-                return r == 0;
+                int hr = NativeFileApi.WriteView(fileHandle, ref this.streamInfo, ptr, 0, devicePath.Directory);
+                savePrepared = hr != 0;
+                return hr == 0;
             }
             finally
             {

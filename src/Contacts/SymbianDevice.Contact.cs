@@ -50,15 +50,15 @@ namespace Contacts
         }
 
         #region IContactList Members
-        IContact IContactList.Find(int Id)
+        IContact IContactList.Find(int id)
         {
-            return FindById(Id);
+            return FindById(id);
         }
 
-        public ContactItem FindById(int Id)
+        public ContactItem FindById(int id)
         {
             foreach (ContactItem c in this)
-                if (c.Id == Id)
+                if (c.Id == id)
                     return c;
             return null;
         }
@@ -80,14 +80,12 @@ namespace Contacts
 
         internal AsyncTask CreateLoadTask(SyncCompletedHandler callback, object userState)
         {
-            AsyncTask t = new AsyncTask(RunLoad, null, callback, userState);
-            return t;
+            return new AsyncTask(RunLoad, null, callback, userState);
         }
 
         internal AsyncTask CreateFullSyncTask(SyncCompletedHandler callback, object userState)
         {
-            AsyncTask t = new AsyncTask(RunFullSync, null, callback, userState);
-            return t;
+            return new AsyncTask(RunFullSync, null, callback, userState);
         }
 
         private bool RunFullSync(AsyncTask task, object userState)
@@ -102,21 +100,21 @@ namespace Contacts
                 manager.BeginTransaction();
                 PimItemReader database = manager.Transaction;
                 database.Progress = new ProgressChangedHandler(task.OnProgress);
-                System.Collections.Generic.List<ContactItem> l = database.ReadItems(0, 50);
+                System.Collections.Generic.List<ContactItem> items = database.ReadItems(0, 50);
 
                 task.OnProgress(50);
 
                 int count = 0;
                 int percent = 50;
-                foreach (ContactItem c in l)
+                foreach (ContactItem c in items)
                 {
                     count++;
                     ListAdd(c);
                     c.AcceptChanges();
                     // Maps loading onto the upper half of the range after ReadItems has reported
                     // up to 50, e.g. 3 of 4 items gives 50 + 150 / 4 = 87. The loop body only runs
-                    // when l.Count is at least 1, so the division never sees zero.
-                    int p = 50 + count * 50 / l.Count;
+                    // when items.Count is at least 1, so the division never sees zero.
+                    int p = 50 + count * 50 / items.Count;
                     // Reports only when the integer percentage changes, so a large list raises at
                     // most 50 progress events here.
                     if (p != percent)
@@ -157,18 +155,18 @@ namespace Contacts
             {
                 PimItemReader database = manager.Transaction;
                 database.Progress = new ProgressChangedHandler(task.OnProgress);
-                System.Collections.Generic.List<ContactItem> l = database.ReadItems(0, 50);
+                System.Collections.Generic.List<ContactItem> items = database.ReadItems(0, 50);
 
                 task.OnProgress(50);
 
                 int count = 0;
                 int percent = 50;
-                foreach (ContactItem c in l)
+                foreach (ContactItem c in items)
                 {
                     count++;
                     ListAdd(c);
                     c.AcceptChanges();
-                    int p = 50 + count * 50 / l.Count;
+                    int p = 50 + count * 50 / items.Count;
                     if (p != percent)
                     {
                         task.OnProgress(p);
@@ -201,8 +199,7 @@ namespace Contacts
             // Only changed items get a sync task; with no changes the multi-task starts empty.
             foreach (ContactItem pim in GetChanges())
             {
-                AsyncTask t2 = pim.CreateSyncTask(itemCompleted, null);
-                t.Add(t2);
+                t.Add(pim.CreateSyncTask(itemCompleted, null));
             }
             t.Start();
 
