@@ -39,15 +39,15 @@ namespace Contacts
         }
         ~PimDatabase()
         {
-            this.Dispose3(false);
+            this.Dispose(false);
         }
 
         public void Dispose()
         {
-            this.Dispose3(true);
+            this.Dispose(true);
             GC.SuppressFinalize(this);
         }
-        protected virtual void Dispose3(bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             this.Close();
         }

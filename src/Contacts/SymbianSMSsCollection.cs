@@ -130,9 +130,9 @@ namespace Contacts
         /// <summary>
         /// Base disposal runs first, then the gathered messages are dropped.
         /// </summary>
-        protected override void Dispose3(bool disposing)
+        protected override void Dispose(bool disposing)
         {
-            base.Dispose3(disposing);
+            base.Dispose(disposing);
             this.messages.Clear();
         }
 
