@@ -12,7 +12,7 @@ namespace Syromex.Multimedia
         public AudioFilteBuilder()
         {
             object obj;
-            int hr = WSInterfaceFactory.CreateInstance(mmids.CLSID_CMAudioPFilterBuilder, null, 1,
+            int hr = WSInterfaceFactory.CreateInstance(mmids.CLSID_CMAudioPFilterBuilder, null, (int)CLSCTX.INPROC_SERVER,
                                                        mmids.IID_IAudioFilterBuilder, out obj);
             if (hr == 0)
             {

@@ -17,7 +17,7 @@ namespace Syromex.Multimedia
             // construction fails instead of returning a half-built object.
             int hr = Syromex.Multimedia.Interfaces.WSInterfaceFactory.CreateInstance(mmids.CLSID_CMPVideoFilterBuilder,
                                                             null,
-                                                            1,
+                                                            (int)CLSCTX.INPROC_SERVER,
                                                             mmids.IID_IVideoFilterBuilder,
                                                             out obj);
             if (hr == 0)
