@@ -35,7 +35,7 @@ namespace Syromex.Multimedia
         public MediaConverter()
         {
             int hr;
-            hr = WSInterfaceFactory.CreateInstance(mmids.CLSID_CMediaConverterEx, null, 1, mmids.IID_IMediaConverterEx, out device);
+            hr = WSInterfaceFactory.CreateInstance(mmids.CLSID_CMediaConverterEx, null, (int)CLSCTX.INPROC_SERVER, mmids.IID_IMediaConverterEx, out device);
             if (hr != 0)
                 throw new CreateInterfaceException("CreateMediaConverter failed.", hr);
             converter = (IMediaConverterEx)Marshal.GetObjectForIUnknown(device);
@@ -165,24 +165,24 @@ namespace Syromex.Multimedia
             bool disableVideo = param.VideoDisable;
             bool disableAudio = param.AudioDisable;
             mediaTotalLength = 0.0d;
-            IntPtr p;
+            IntPtr sourceUnknown;
             foreach (Source srcMedia in sources)
             {               
                 if (srcMedia.source == null)
                 {                   
-                    p = IntPtr.Zero;
+                    sourceUnknown = IntPtr.Zero;
                 }
                 else
                 {
-                    p = Marshal.GetIUnknownForObject(srcMedia.source);
+                    sourceUnknown = Marshal.GetIUnknownForObject(srcMedia.source);
                 }
                 IntPtr hSrc = decoder.AddSource(srcMedia.fileName, srcMedia.source, srcMedia.mode, srcMedia.sourceType);
                 IMediaInfo mInfo = decoder.GetMediaInfo(hSrc);
                 if (mInfo != null)
                 {
                     MediaFileInfo info = new MediaFileInfo(mInfo);
-                    DecParam videoParam = null, aduioParam = null;
-                    info.GetDecodeParam(ref videoParam, ref aduioParam);
+                    DecParam videoParam = null, audioParam = null;
+                    info.GetDecodeParam(ref videoParam, ref audioParam);
                     Marshal.FinalReleaseComObject(mInfo);
                     // Once any source lacks a video track, video stays disabled for every source
                     // after it and for the whole output; the same holds for audio.
@@ -196,11 +196,11 @@ namespace Syromex.Multimedia
                         videoStreamIndex = ++streamIndex;
                         decoder.SelectStream(hSrc, videoParam.Track, false, videoStreamIndex);
                     }
-                    if (aduioParam == null) disableAudio = true;
+                    if (audioParam == null) disableAudio = true;
                     if (!disableAudio)
                     {
                         audioStreamIndex = ++streamIndex;
-                        decoder.SelectStream(hSrc, aduioParam.Track, false, audioStreamIndex);
+                        decoder.SelectStream(hSrc, audioParam.Track, false, audioStreamIndex);
                     }
                     double len = info.Length;
                     if (len > 0.0)
@@ -211,9 +211,9 @@ namespace Syromex.Multimedia
                 // The extra reference taken by GetIUnknownForObject is released here after the
                 // source has been added. If it was the last reference, the managed wrapper is
                 // disposed too.
-                if (p != IntPtr.Zero)
+                if (sourceUnknown != IntPtr.Zero)
                 {
-                    int refc = Marshal.Release(p);
+                    int refc = Marshal.Release(sourceUnknown);
                     if (refc <= 0)
                         COMHelper.DisposeComObject(srcMedia.source);
                 }                                             
