@@ -139,47 +139,47 @@ namespace ShellExtLib
 		/// This deletes the whole CLSID tree, then recreates the key with only an empty default
 		/// value. A delete failure, such as a missing key, is ignored.
 		/// </summary>
-		public static void UnregisterClass(Guid g)
+		public static void UnregisterClass(Guid clsid)
 		{
 			// The "B" format wraps the GUID in braces: CLSID\{xxxxxxxx-...}.
-			string keystr1 = @"CLSID\" + g.ToString(@"B");
+			string keyPath = @"CLSID\" + clsid.ToString(@"B");
 			try
 			{
-				Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(keystr1);
+				Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(keyPath);
 			}
 			catch
 			{
 			}
-			RegistryKey key1 = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(keystr1);
+			RegistryKey key = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(keyPath);
 			try
 			{
-				key1.SetValue(@"", String.Empty);
+				key.SetValue(@"", String.Empty);
 			}
 			finally
 			{
-				key1?.Dispose();
+				key?.Dispose();
 			}
 		}
 
 		/// <summary>
 		/// The key is deleted first so values from an earlier registration do not survive.
 		/// </summary>
-		public static void RegisterClass(Guid g, string name, bool InProc, bool Internal)
+		public static void RegisterClass(Guid clsid, string name, bool InProc, bool Internal)
 		{
-			string keystr1 = @"CLSID\" + g.ToString(@"B");
+			string keyPath = @"CLSID\" + clsid.ToString(@"B");
 
 			try
 			{
-				Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(keystr1);
+				Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(keyPath);
 			}
 			catch
 			{
 			}
 
-			using (RegistryKey key1 = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(keystr1))
+			using (RegistryKey key = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(keyPath))
 			{
 				// Classdescription
-				key1.SetValue(String.Empty, name);
+				key.SetValue(String.Empty, name);
 				string cid = String.Empty;
 				if (Internal)
 				{
@@ -187,18 +187,18 @@ namespace ShellExtLib
 				}
 				// Only Internal classes get the fixed category id. Other classes store an empty
 				// string.
-				key1.SetValue("ComponentCategoryId", cid);
+				key.SetValue("ComponentCategoryId", cid);
 
 
 				// InprocHandler32 is written here as a value on the CLSID key, not as a subkey.
 				// DeleteValue with false does not throw when it is absent.
 				if (InProc)
 				{
-					key1.SetValue(@"InprocHandler32", String.Empty);
+					key.SetValue(@"InprocHandler32", String.Empty);
 				}
 				else
 				{
-					key1.DeleteValue(@"InprocHandler32", false);
+					key.DeleteValue(@"InprocHandler32", false);
 				}
 				// AppID is written as an int. It depends on the bitness of this process, not of
 				// the OS: an IntPtr of 4 bytes gives 2, otherwise 3.
@@ -210,32 +210,32 @@ namespace ShellExtLib
 					// 32 bit
 					LAA_as_interactive = 2;
 				}
-				key1.SetValue("AppID", LAA_as_interactive);
+				key.SetValue("AppID", LAA_as_interactive);
 
-                key1.SetValue("DisplayInGMPlayer", 1);
+                key.SetValue("DisplayInGMPlayer", 1);
             }
 		}
 
 		/// <summary>
 		/// This writes only the default value and ProgID, both set to name.
 		/// </summary>
-		public static void RegisterClass(Guid g, string name)
+		public static void RegisterClass(Guid clsid, string name)
 		{
-			string keystr1 = @"CLSID\" + g.ToString(@"B");
+			string keyPath = @"CLSID\" + clsid.ToString(@"B");
 
 			try
 			{
-				Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(keystr1);
+				Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(keyPath);
 			}
 			catch
 			{
 			}
 
-			using (RegistryKey key1 = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(keystr1))
+			using (RegistryKey key = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(keyPath))
 			{
 				// Classdescription
-				key1.SetValue(String.Empty, name);
-                key1.SetValue("ProgID", name);
+				key.SetValue(String.Empty, name);
+                key.SetValue("ProgID", name);
 			}
 		}
 
