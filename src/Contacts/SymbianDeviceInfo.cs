@@ -287,7 +287,7 @@ namespace Contacts
 				finally
 				{
 					//异步流程结束，输出结果
-					owner.ReportLoadResult(result, (object)base.AsyncState);
+					owner.ReportLoadResult(result, base.AsyncState);
 				}
 
 				// The result is reported through ReportLoadResult before this return value reaches
