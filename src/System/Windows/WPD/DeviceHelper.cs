@@ -54,56 +54,56 @@ namespace System.Windows.WPD
             }
             return null;
         }
-        public static void GetMediaFolder(WpdObject rootObject, string name, out WpdObject MediaObj)
+        public static void GetMediaFolder(WpdObject rootObject, string name, out WpdObject mediaFolder)
         {
-            MediaObj = null;
+            mediaFolder = null;
             if (rootObject == null)
             {
                 return;
             }
-            bool find = FindFolderObject(rootObject, name, out MediaObj);
+            bool find = FindFolderObject(rootObject, name, out mediaFolder);
             if (!find)
             {
                 string newFolderID = string.Empty;
                 if (s_CureDevObject != null)
                 {
                     // The new folder is created under the cached object, and its returned id is
-                    // then looked up by a full tree walk. If that lookup fails, MediaObj stays
+                    // then looked up by a full tree walk. If that lookup fails, mediaFolder stays
                     // null.
                     if (s_CureDevObject.CreateFolderOnDevice(name, out newFolderID))
                     {
-                        find = FindObject(rootObject, newFolderID, out MediaObj);
+                        find = FindObject(rootObject, newFolderID, out mediaFolder);
                     }
                     else
                     {
                         // When a folder cannot be created, callers get the root itself, so files
                         // land at the top of the device.
-                        MediaObj = rootObject;
+                        mediaFolder = rootObject;
                     }
                 }
                 else
                 {
-                    MediaObj = rootObject;
+                    mediaFolder = rootObject;
                 }
             }
         }
 
-        private static bool FindObject(WpdObject parent, string id, out WpdObject obj)
+        private static bool FindObject(WpdObject parent, string id, out WpdObject found)
         {
             bool result = false;
-            obj = null;
+            found = null;
             if (parent == null)
             {
                 return result;
             }
             if (parent.Id == id)
             {
-                obj = parent;
+                found = parent;
                 return true;
             }
             foreach (var item in parent.Childrens)
             {
-                result = FindObject(item, id, out obj);
+                result = FindObject(item, id, out found);
                 if (result)
                 {
                     break;
@@ -112,10 +112,10 @@ namespace System.Windows.WPD
             return result;
         }
 
-        private static bool FindFolderObject(WpdObject parent, string id, out WpdObject obj)
+        private static bool FindFolderObject(WpdObject parent, string name, out WpdObject found)
         {
             bool result = false;
-            obj = null;
+            found = null;
             // The first "DEVICE" or "STORAGE" node seen is cached in a static field and kept for
             // the whole process. Later calls, even for another device, create folders under that
             // first object.
@@ -126,20 +126,20 @@ namespace System.Windows.WPD
                     s_CureDevObject = parent;
                 }
             }
-            if (parent.Name == id)
+            if (parent.Name == name)
             {
                 // A name match counts only for an object whose parent is "DEVICE", so only
                 // top-level folders are returned; deeper objects with the same name are passed
                 // over.
                 if (parent.ParentId == "DEVICE")
                 {
-                    obj = parent;
+                    found = parent;
                     return true;
                 }
             }
             foreach (var item in parent.Childrens)
             {
-                result = FindFolderObject(item, id, out obj);
+                result = FindFolderObject(item, name, out found);
                 if (result)
                 {
                     break;
@@ -163,7 +163,7 @@ namespace System.Windows.WPD
             DeleteItemInTree(rootObject, files);
             foreach (var item in childList)
             {
-                bool result = item.Delete();
+                item.Delete();
             }
         }
         public static bool DeleteFile(WpdObject rootObject, string filePath)
@@ -184,8 +184,7 @@ namespace System.Windows.WPD
                     // so the first such node in walk order is deleted.
                     if (filePath.LastIndexOf(parent.FullPath) == filePath.IndexOf(parent.FullPath))
                     {
-                        result = parent.Delete();
-                        return result;
+                        return parent.Delete();
                     }
                 }
             }
@@ -209,7 +208,7 @@ namespace System.Windows.WPD
             DeleteFileInTree(rootObject, files);
             foreach (var item in childList)
             {
-                bool result = item.Delete();
+                item.Delete();
             }
         }
         private static void DeleteFileInTree(WpdObject parent, List<string> files)
@@ -229,8 +228,7 @@ namespace System.Windows.WPD
             // Only the first match in depth-first order is deleted, then the walk stops.
             if (parent.OriginalFileName == name)
             {
-                result = parent.Delete();
-                return result;
+                return parent.Delete();
             }
             foreach (var child in parent.Childrens)
             {
@@ -252,8 +250,7 @@ namespace System.Windows.WPD
                 || parent.OriginalFileName == title + System.IO.Path.GetExtension(parent.OriginalFileName)
                 || System.IO.Path.GetFileNameWithoutExtension(parent.OriginalFileName) == title)
             {
-                result = parent.Delete();
-                return result;
+                return parent.Delete();
             }
             foreach (var child in parent.Childrens)
             {
