@@ -41,7 +41,7 @@ namespace Contacts
         /// <summary>
         /// T must be serializable by DataContractSerializer. Any failure is passed to the caller.
         /// </summary>
-        public static byte[] Serialize<T>(T s)
+        public static byte[] Serialize<T>(T value)
         {
 
             try
@@ -50,7 +50,7 @@ namespace Contacts
                 try
                 {
                     DataContractSerializer serializer = new DataContractSerializer(typeof(T));
-                    serializer.WriteObject(mstream, s);
+                    serializer.WriteObject(mstream, value);
                     return mstream.ToArray();
                 }
                 finally
@@ -81,10 +81,7 @@ namespace Contacts
                 try
                 {
                     DataContractSerializer serializer = new DataContractSerializer(typeof(T));
-                    Object obj = serializer.ReadObject(mstream);
-                    T returndata;
-                    returndata = (T)obj;
-                    return returndata;
+                    return (T)serializer.ReadObject(mstream);
                 }
                 finally
                 {
