@@ -299,9 +299,9 @@ namespace Syromex.IOSDatabase.Calendars
         {
             try
             {
-                var a = CalendarEventSqlite.ExecuteNonQuery(this.mExecuteSqls, null);
+                var rows = CalendarEventSqlite.ExecuteNonQuery(this.mExecuteSqls, null);
                 this.CalendarEventSqlite.Close();
-                return a >= 0;
+                return rows >= 0;
             }
             catch
             {
@@ -390,9 +390,9 @@ namespace Syromex.IOSDatabase.Calendars
                     new SQLiteParameter("@uuid", Guid.NewGuid().ToString().ToUpper())
                 };
 
-                var a = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_CALEDAR_SQL, spList);
+                var rows = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_CALEDAR_SQL, spList);
 
-                if (a > 0)
+                if (rows > 0)
                 {
                     long calendarId = CalendarEventSqlite.GetLastInsertRowId();
                     return calendarId;
@@ -431,9 +431,9 @@ namespace Syromex.IOSDatabase.Calendars
                     new SQLiteParameter("@start_date", calendarEvent.StartTime.ToEpoch2001()) 
                 };
 
-                var a = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_CALENDARITEM_SQL, spList);
+                var rows = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_CALENDARITEM_SQL, spList);
 
-                if (a > 0)
+                if (rows > 0)
                 {
                     long calendarEventId = CalendarEventSqlite.GetLastInsertRowId();
                     return calendarEventId;
@@ -480,9 +480,9 @@ namespace Syromex.IOSDatabase.Calendars
                         spList[1].Value = calendarEvent.RepeatUntilTime.ToEpoch2001();
                     }
 
-                    var a = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_RECURRENCE_SQL, spList);
+                    var rows = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_RECURRENCE_SQL, spList);
 
-                    return a > 0 ? true : false;
+                    return rows > 0 ? true : false;
                 }
 
                 return true;
@@ -503,9 +503,9 @@ namespace Syromex.IOSDatabase.Calendars
                     new SQLiteParameter("@item_owner_id", calendarEventId), 
                 };
 
-                var a = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_LOCATION_SQL, spList);
+                var rows = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_LOCATION_SQL, spList);
 
-                if (a > 0)
+                if (rows > 0)
                 {
                     long CalendarEventLocationsId = CalendarEventSqlite.GetLastInsertRowId();
 
@@ -529,7 +529,7 @@ namespace Syromex.IOSDatabase.Calendars
         {
             try
             {
-                bool r = true;
+                bool allSaved = true;
 
                 if (calendarEvent.Reminders != null && calendarEvent.Reminders.Count > 0)
                 {
@@ -542,13 +542,13 @@ namespace Syromex.IOSDatabase.Calendars
                             new SQLiteParameter("@UUID", Guid.NewGuid().ToString().ToUpper()) 
                         };
 
-                        int n = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_ALARM_SQL, spList);
+                        int rows = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_ALARM_SQL, spList);
 
-                        r = r && n > 0;
+                        allSaved = allSaved && rows > 0;
                     }
                 }
 
-                return r;
+                return allSaved;
             }
             catch
             {
@@ -564,7 +564,7 @@ namespace Syromex.IOSDatabase.Calendars
         private bool SavedCalendarEventOccurrenceDate(long calendarId, long newCalendarEventId, ICalendarEvent calendarEvent)
         {
             int frequency;
-            bool r;
+            bool result;
             try
             {
                 frequency = CalendarCommon.GetCalendarEventRepeatTypeValue(calendarEvent.Repeat);
@@ -624,8 +624,8 @@ namespace Syromex.IOSDatabase.Calendars
                         spList[3].Value = tempStartTime.ToEpoch2001();
                         spList[4].Value = tempStartTime.ToEpoch2001();
                         spList[5].Value = tempEndTime.ToEpoch2001();
-                        int n = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_OCCURRENCE_SQL, spList);
-                        repeatTimelOk = repeatTimelOk && n > 0;
+                        int rows = CalendarEventSqlite.ExecuteNonQuery(C_SAVE_TO_OCCURRENCE_SQL, spList);
+                        repeatTimelOk = repeatTimelOk && rows > 0;
 
                         switch (calendarEvent.Repeat)
                         {
@@ -664,19 +664,19 @@ namespace Syromex.IOSDatabase.Calendars
                     }
                     while (repeatTimelOk && tempStartTime.Date <= tempUntilTime.Date);
 
-                    r = repeatTimelOk;
+                    result = repeatTimelOk;
                 }
                 else
                 {
-                    r = true;
+                    result = true;
                 }
             }
             catch
             {
-                r = false;
+                result = false;
             }
 
-            return r;
+            return result;
         }
 
         #endregion
