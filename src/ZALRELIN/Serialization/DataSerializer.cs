@@ -43,7 +43,7 @@ namespace ZALRELIN.Serialization
             System.Collections.Generic.List<T> items = new System.Collections.Generic.List<T>(this.table.Rows.Count);
             foreach (System.Data.DataRow row in this.table.Rows)
             {
-                T item = (T)constructor.Invoke(ArgumentsHolder.Value);
+                T item = (T)constructor.Invoke(null);
                 this.FillObject(row, (object)item);
                 items.Add(item);
             }
@@ -63,7 +63,7 @@ namespace ZALRELIN.Serialization
             {
                 object value = row[pair.Value];
                 // DBNull cells are skipped, so the member keeps whatever the constructor gave it.
-                if (value != null && DBNullAs.From(value) == null)
+                if (value != null && !(value is System.DBNull))
                 {
                     this.SetMemberValue(pair.Key, target, value);
                 }
@@ -72,10 +72,10 @@ namespace ZALRELIN.Serialization
                 // After all members are set, an object implementing IDeserializationCallback
                 // receives the source row as the sender argument, so it can read columns that are
                 // not mapped.
-                System.Runtime.Serialization.IDeserializationCallback callback = DeserializationCallbackAs.From(target);
+                System.Runtime.Serialization.IDeserializationCallback callback = target as System.Runtime.Serialization.IDeserializationCallback;
                 if (callback != null)
                 {
-                    callback.OnDeserialization((object)row);
+                    callback.OnDeserialization(row);
                 }
             }
         }
@@ -86,7 +86,7 @@ namespace ZALRELIN.Serialization
         /// </summary>
         private void SetMemberValue(System.Reflection.MemberInfo member, object target, object value)
         {
-            System.Reflection.FieldInfo field = FieldInfoAs.From(member);
+            System.Reflection.FieldInfo field = member as System.Reflection.FieldInfo;
 
             if (field != null)
             {
@@ -97,22 +97,22 @@ namespace ZALRELIN.Serialization
                 catch (System.Exception ex)
                 {
                     // 轉換時可能會出現型別不匹配的問題
-                    System.Diagnostics.Trace.WriteLine(StringConcat.Join(string.Format(KWD.I(996), (object)target.GetType().FullName, (object)member.Name), ex.Message));
+                    System.Diagnostics.Trace.WriteLine(string.Format(KWD.I(996), (object)target.GetType().FullName, (object)member.Name) + ex.Message);
                 }
             }
             else
             {
-                System.Reflection.PropertyInfo property = PropertyInfoAs.From(member);
+                System.Reflection.PropertyInfo property = member as System.Reflection.PropertyInfo;
                 if (property != null)
                 {
                     try
                     {
-                        property.SetValue(target, this.ConvertValue(member, property.PropertyType, target, value), ArgumentsHolder.Value);
+                        property.SetValue(target, this.ConvertValue(member, property.PropertyType, target, value), null);
                     }
                     catch (System.Exception ex)
                     {
                         // 轉換時可能會出現型別不匹配的問題
-                        System.Diagnostics.Trace.WriteLine(StringConcat.Join(string.Format(KWD.I(996), (object)target.GetType().FullName, (object)member.Name), ex.Message));
+                        System.Diagnostics.Trace.WriteLine(string.Format(KWD.I(996), (object)target.GetType().FullName, (object)member.Name) + ex.Message);
                     }
                 }
             }
@@ -127,18 +127,18 @@ namespace ZALRELIN.Serialization
 
             // A string read into a byte[] member is treated as Base64. Text that is not Base64
             // throws FormatException, which SetMemberValue catches and traces.
-            if (StringAs.From(value) != null && memberType.IsArray && memberType == typeof(byte[]))
+            if (value is string && memberType.IsArray && memberType == typeof(byte[]))
             {
-                return System.Convert.FromBase64String(StringCast.From(value));
+                return System.Convert.FromBase64String((string)value);
             }
 
             if (memberType.IsEnum)
             {
-                if (StringAs.From(value) != null)
+                if (value is string)
                 {
                     // Enum names are matched ignoring case. An unknown name throws and is traced,
                     // and the member keeps its prior value.
-                    value = System.Enum.Parse(memberType, StringCast.From(value), true);
+                    value = System.Enum.Parse(memberType, (string)value, true);
                 }
                 else
                 {
@@ -149,18 +149,18 @@ namespace ZALRELIN.Serialization
             }
             else if (!memberType.IsGenericType)
             {
-                if (ConvertibleAs.From(value) != null)
+                if (value is System.IConvertible)
                 {
                     // Converts between primitive types, e.g. Int64 42 becomes Int32 42 for an int
                     // field. A value out of range, such as 3000000000 into int, throws
                     // OverflowException and is traced.
                     value = System.Convert.ChangeType(value, memberType);
                 }
-                else if (memberType == typeof(string) && ByteArrayAs.From(value) != null)
+                else if (memberType == typeof(string) && value is byte[])
                 {
                     // The reverse of FillRow: UTF-8 bytes from a byte[] column become a string
                     // member.
-                    value = System.Text.Encoding.UTF8.GetString(ByteArrayCast.From(value));
+                    value = System.Text.Encoding.UTF8.GetString((byte[])value);
                 }
             }
 
@@ -238,7 +238,7 @@ namespace ZALRELIN.Serialization
 
             foreach (System.Collections.Generic.KeyValuePair<System.Reflection.MemberInfo, System.Data.DataColumn> pair in this.columns)
             {
-                System.Reflection.FieldInfo field = FieldInfoAs.From(pair.Key);
+                System.Reflection.FieldInfo field = pair.Key as System.Reflection.FieldInfo;
                 if (field != null)
                 {
                     // A string field stored in a byte[] column is written as UTF-8 bytes, the
@@ -246,10 +246,10 @@ namespace ZALRELIN.Serialization
                     // get no such conversion.
                     if (pair.Value.DataType == typeof(byte[]) && field.FieldType == typeof(string))
                     {
-                        string text = StringCast.From(field.GetValue(item));
+                        string text = (string)field.GetValue(item);
                         if (text != null)
                         {
-                            row[pair.Value] = (object)System.Text.Encoding.UTF8.GetBytes(text);
+                            row[pair.Value] = System.Text.Encoding.UTF8.GetBytes(text);
                         }
                     }
                     else
@@ -259,10 +259,10 @@ namespace ZALRELIN.Serialization
                 }
                 else
                 {
-                    System.Reflection.PropertyInfo property = PropertyInfoAs.From(pair.Key);
+                    System.Reflection.PropertyInfo property = pair.Key as System.Reflection.PropertyInfo;
                     if (property != null)
                     {
-                        row[pair.Value] = property.GetValue(item, ArgumentsHolder.Value);
+                        row[pair.Value] = property.GetValue(item, null);
                     }
                 }
             }
@@ -277,10 +277,10 @@ namespace ZALRELIN.Serialization
         /// </summary>
         private void MapExistingColumn(System.Data.DataTable table, System.Reflection.MemberInfo member)
         {
-            System.NonSerializedAttribute nonSerialized = NonSerializedCast.From(System.Attribute.GetCustomAttribute(member, typeof(System.NonSerializedAttribute), true));
+            System.NonSerializedAttribute nonSerialized = (System.NonSerializedAttribute)System.Attribute.GetCustomAttribute(member, typeof(System.NonSerializedAttribute), true);
             if (nonSerialized == null)
             {
-                System.Xml.Serialization.XmlAttributeAttribute attribute = XmlAttributeCast.From(System.Attribute.GetCustomAttribute(member, typeof(System.Xml.Serialization.XmlAttributeAttribute), true));
+                System.Xml.Serialization.XmlAttributeAttribute attribute = (System.Xml.Serialization.XmlAttributeAttribute)System.Attribute.GetCustomAttribute(member, typeof(System.Xml.Serialization.XmlAttributeAttribute), true);
                 string name;
                 if (attribute != null && !string.IsNullOrEmpty(attribute.AttributeName))
                 {
@@ -308,10 +308,10 @@ namespace ZALRELIN.Serialization
         /// </summary>
         private void MapOrAddColumn(System.Data.DataTable table, System.Reflection.MemberInfo member, System.Type columnType)
         {
-            System.NonSerializedAttribute nonSerialized = NonSerializedCast.From(System.Attribute.GetCustomAttribute(member, typeof(System.NonSerializedAttribute), true));
+            System.NonSerializedAttribute nonSerialized = (System.NonSerializedAttribute)System.Attribute.GetCustomAttribute(member, typeof(System.NonSerializedAttribute), true);
             if (nonSerialized == null)
             {
-                System.Xml.Serialization.XmlAttributeAttribute attribute = XmlAttributeCast.From(System.Attribute.GetCustomAttribute(member, typeof(System.Xml.Serialization.XmlAttributeAttribute), true));
+                System.Xml.Serialization.XmlAttributeAttribute attribute = (System.Xml.Serialization.XmlAttributeAttribute)System.Attribute.GetCustomAttribute(member, typeof(System.Xml.Serialization.XmlAttributeAttribute), true);
                 string name;
                 if (attribute != null && !string.IsNullOrEmpty(attribute.AttributeName))
                 {
@@ -336,7 +336,7 @@ namespace ZALRELIN.Serialization
             foreach (System.Reflection.FieldInfo field in members)
             {
 
-                this.MapExistingColumn(table, (System.Reflection.MemberInfo)field);
+                this.MapExistingColumn(table, field);
             }
         }
 
@@ -344,7 +344,7 @@ namespace ZALRELIN.Serialization
         {
             foreach (System.Reflection.PropertyInfo property in members)
             {
-                this.MapExistingColumn(table, (System.Reflection.MemberInfo)property);
+                this.MapExistingColumn(table, property);
             }
         }
 
@@ -353,7 +353,7 @@ namespace ZALRELIN.Serialization
             foreach (System.Reflection.FieldInfo field in members)
             {
 
-                this.MapOrAddColumn(table, (System.Reflection.MemberInfo)field, field.FieldType);
+                this.MapOrAddColumn(table, field, field.FieldType);
             }
         }
 
@@ -362,7 +362,7 @@ namespace ZALRELIN.Serialization
             foreach (System.Reflection.PropertyInfo property in members)
             {
 
-                this.MapOrAddColumn(table, (System.Reflection.MemberInfo)property, property.PropertyType);
+                this.MapOrAddColumn(table, property, property.PropertyType);
             }
         }
 
@@ -372,28 +372,10 @@ namespace ZALRELIN.Serialization
 
     }
 
-    /// <summary>
-    /// These thin helpers wrap casts and array operations. The As helpers return null on a type
-    /// mismatch, while the Cast helpers throw InvalidCastException. The Holder fields are static,
-    /// so they are shared across the whole process and are null until assigned.
-    /// </summary>
 }
 
 namespace A
 {
-    internal sealed class DBNullAs { internal static System.DBNull From(object value) { return value as System.DBNull; } }
-    internal sealed class NonSerializedCast { internal static System.NonSerializedAttribute From(object value) { return (System.NonSerializedAttribute)value; } }
-    internal sealed class ByteArrayAs { internal static byte[] From(object value) { return value as byte[]; } }
-    internal sealed class XmlAttributeCast { internal static System.Xml.Serialization.XmlAttributeAttribute From(object value) { return (System.Xml.Serialization.XmlAttributeAttribute)value; } }
-    internal sealed class ByteArrayCast { internal static byte[] From(object value) { return (byte[])value; } }
-    internal sealed class FieldInfoAs { internal static System.Reflection.FieldInfo From(object value) { return value as System.Reflection.FieldInfo; } }
-    internal sealed class StringCast { internal static string From(object value) { return (string)value; } }
-    internal sealed class PropertyInfoAs { internal static System.Reflection.PropertyInfo From(object value) { return value as System.Reflection.PropertyInfo; } }
-    internal sealed class ArgumentsHolder { internal static object[] Value; }
-    internal sealed class StringAs { internal static string From(object value) { return value as string; } }
-    internal sealed class ConvertibleAs { internal static System.IConvertible From(object value) { return value as System.IConvertible; } }
-    internal sealed class StringConcat { internal static string Join(string first, string second) { return first + second; } }
-    internal sealed class DeserializationCallbackAs { internal static System.Runtime.Serialization.IDeserializationCallback From(object value) { return value as System.Runtime.Serialization.IDeserializationCallback; } }
     /// <summary>
     /// The serializer's hidden string table; its encoded resource is not part of this source.
     /// </summary>
