@@ -264,7 +264,7 @@ public sealed class SqliteHelper : IDisposable
 			PrepareCommand(sQLiteCommand, cmdText, p);
 			var sQLiteDataAdapter = new SQLiteDataAdapter(sQLiteCommand);
 			var dataTable = new DataTable();
-			var num = sQLiteDataAdapter.Fill(dataTable);
+			sQLiteDataAdapter.Fill(dataTable);
 			return dataTable;
 		}
 	}
@@ -376,7 +376,7 @@ public sealed class SqliteHelper : IDisposable
 			value.Adapter = CreateAdapter(tableName);
 			value.Table = new DataTable();
 			// The first Fill gives the schema that the serializer and the command builder rely on.
-			var num = value.Adapter.Fill(value.Table);
+			value.Adapter.Fill(value.Table);
 			value.Serializer = new DataSerializer(type, value.Table);
 			_cache.Add(tableName, value);
 		}
@@ -543,7 +543,7 @@ public sealed class SqliteHelper : IDisposable
 					_connection.Open();
 				}
 				sQLiteDataAdapter = new SQLiteDataAdapter(sql, _connection);
-				var num = sQLiteDataAdapter.Fill(dataTable);
+				sQLiteDataAdapter.Fill(dataTable);
 			}
 		}
 		catch (Exception ex)
@@ -672,7 +672,7 @@ public sealed class SqliteHelper : IDisposable
 						// many entries as there are commands.
 						PrepareCommand(sQLiteCommand, cmdArray[i], ps[i]);
 					}
-					var num = sQLiteCommand.ExecuteNonQuery();
+					sQLiteCommand.ExecuteNonQuery();
 				}
 				sQLiteTransaction.Commit();
 				return true;

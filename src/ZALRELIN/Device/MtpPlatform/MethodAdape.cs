@@ -1323,13 +1323,13 @@ namespace ZALRELIN.Device.MtpPlatform
                         if (curProgess > currentProgress)
                         {
                             currentProgress = curProgess;
-                            ((BaseAsyncTask)_task).OnProgress(curProgess);
+                            _task.OnProgress(curProgess);
                         }
                     }
 
                     // Returning 1 from this callback tells the library to stop the transfer.
                     // Cancelling is checked on every progress call, including when total is 0.
-                    if (((BaseAsyncTask)_task).IsCancelled)
+                    if (_task.IsCancelled)
                     {
                         flag = 1;
                     }
