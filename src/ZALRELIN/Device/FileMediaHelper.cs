@@ -74,14 +74,14 @@ namespace ZALRELIN.Device
         /// <returns></returns>
         public IAsyncTask GetThumbnail(IStreamStorage storage, Size resolution, SyncCompletedHandler completed, object userState)
         {
-            AsyncTaskWorkCallback task = delegate(AsyncTask tsk, object state)
+            AsyncTaskWorkCallback work = delegate(AsyncTask tsk, object state)
             {
                 return OnGetThumbnail(tsk, storage, resolution);
             };
             // The work callback state is null. userState goes only to the completion handler.
-            AsyncTask task2 = new AsyncTask(task, null, completed, userState);
-            task2.Start();
-            return task2;
+            AsyncTask task = new AsyncTask(work, null, completed, userState);
+            task.Start();
+            return task;
         }
 
         private bool OnGetThumbnail(AsyncTask task, IStreamStorage storage, Size resolution)
@@ -92,9 +92,9 @@ namespace ZALRELIN.Device
             {
                 if (image != null)
                 {
-                    using (Stream stream2 = storage.Create(FileOptions.SequentialScan))
+                    using (Stream stream = storage.Create(FileOptions.SequentialScan))
                     {
-                        image.Save(stream2, System.Drawing.Imaging.ImageFormat.Png);
+                        image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
                     }
                     return true;
                 }
