@@ -158,10 +158,10 @@ namespace ZALRELIN.Common
         /// <returns></returns>
         public static string MimeTypeByExtension(string extension)
         {
-            string empty = string.Empty;
+            string mimeType = string.Empty;
             if (!string.IsNullOrEmpty(extension))
-                MimeTypes.extensionToMime.TryGetValue(extension.Trim().TrimStart('.').ToLower(), out empty);
-            return empty;
+                MimeTypes.extensionToMime.TryGetValue(extension.Trim().TrimStart('.').ToLower(), out mimeType);
+            return mimeType;
         }
 
         /// <summary>
@@ -171,12 +171,12 @@ namespace ZALRELIN.Common
         /// <returns></returns>
         public static string ExtensionByMimeType(string mime)
         {
-            string empty = string.Empty;
+            string extension = string.Empty;
             // Unlike the other lookups, this one is not normalized, so the match is
             // case-sensitive. A null mime makes the dictionary throw ArgumentNullException, and an
             // unknown type returns null.
-            MimeTypes.mimeToExtension.TryGetValue(mime, out empty);
-            return empty;
+            MimeTypes.mimeToExtension.TryGetValue(mime, out extension);
+            return extension;
         }
         
         #region GetTypeDescriptor
@@ -188,23 +188,23 @@ namespace ZALRELIN.Common
         /// <returns></returns>
         public static string GetDescriptorByMimeType(string mimeType)
         {
-            string empty = string.Empty;
+            string descriptor = string.Empty;
             if (!string.IsNullOrEmpty(mimeType))
             {
                 // Lower-cased so the lookup matches the lower-case descriptor keys. The same
                 // lower-cased string is then used for the reverse extension lookup.
                 mimeType = mimeType.ToLower();
-                if (!MimeTypes.typeDescriptors.TryGetValue(mimeType, out empty))
+                if (!MimeTypes.typeDescriptors.TryGetValue(mimeType, out descriptor))
                 {
                     // Reached only when no explicit descriptor exists; the extension is then
                     // formatted into the generic descriptor pattern. If neither lookup succeeds,
                     // the result is null, because the failed TryGetValue already cleared it.
                     string extension = ExtensionByMimeType(mimeType);
                     if (!string.IsNullOrEmpty(extension))
-                        empty = string.Format(HiddenStrings.GetString(3546), (object)extension);
+                        descriptor = string.Format(HiddenStrings.GetString(3546), extension);
                 }
             }
-            return empty;
+            return descriptor;
         }
 
         /// <summary>
@@ -214,18 +214,18 @@ namespace ZALRELIN.Common
         /// <returns></returns>
         public static string GetDescriptorByExtension(string extension)
         {
-            string empty = string.Empty;
+            string descriptor = string.Empty;
             if (!string.IsNullOrEmpty(extension))
             {
                 string normalized = extension.Trim().TrimStart('.').ToLower();
-                string str = MimeTypeByExtension(normalized);
+                string mimeType = MimeTypeByExtension(normalized);
                 // The descriptor table is consulted only when a MIME type was found. Any other
                 // case falls back to the generic pattern built from the normalized extension, so
                 // this method never returns null for non-empty input.
-                if (string.IsNullOrEmpty(str) || !MimeTypes.typeDescriptors.TryGetValue(str, out empty))
-                    empty = string.Format(HiddenStrings.GetString(3546), (object)normalized);
+                if (string.IsNullOrEmpty(mimeType) || !MimeTypes.typeDescriptors.TryGetValue(mimeType, out descriptor))
+                    descriptor = string.Format(HiddenStrings.GetString(3546), normalized);
             }
-            return empty;
+            return descriptor;
         }
         #endregion
 
