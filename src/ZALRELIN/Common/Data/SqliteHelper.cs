@@ -43,8 +43,8 @@ public sealed class SqliteHelper : IDisposable
 		{
 			try
 			{
-				var sQLiteConnectionStringBuilder = new SQLiteConnectionStringBuilder(_connection.ConnectionString);
-				return File.Exists(sQLiteConnectionStringBuilder.DataSource);
+				var connectionStringBuilder = new SQLiteConnectionStringBuilder(_connection.ConnectionString);
+				return File.Exists(connectionStringBuilder.DataSource);
 			}
 			catch
 			{
@@ -71,14 +71,14 @@ public sealed class SqliteHelper : IDisposable
 				{
 					password = string.Empty;
 				}
-				var sQLiteConnectionStringBuilder = new SQLiteConnectionStringBuilder();
-				sQLiteConnectionStringBuilder.DataSource = src;
+				var connectionStringBuilder = new SQLiteConnectionStringBuilder();
+				connectionStringBuilder.DataSource = src;
 				if (!string.IsNullOrEmpty(password))
 				{
-					sQLiteConnectionStringBuilder.Password = password;
+					connectionStringBuilder.Password = password;
 				}
-				sQLiteConnectionStringBuilder.Pooling = pooling;
-				_connection = new SQLiteConnection(sQLiteConnectionStringBuilder.ToString());
+				connectionStringBuilder.Pooling = pooling;
+				_connection = new SQLiteConnection(connectionStringBuilder.ToString());
 				// The file exists as a plain database but a password was supplied, so the file is
 				// opened without the key and the password is set on it; later opens then find it
 				// encrypted.
@@ -134,14 +134,14 @@ public sealed class SqliteHelper : IDisposable
 	public SqliteHelper(string src, SQLiteDateFormats dateTimeFormat, DateTimeKind dateTimeKind, SQLiteJournalModeEnum journalMode)
 	{
 		_exists = true;
-		var sQLiteConnectionStringBuilder = new SQLiteConnectionStringBuilder();
-		sQLiteConnectionStringBuilder.DataSource = src;
-		sQLiteConnectionStringBuilder.Pooling = false;
-		sQLiteConnectionStringBuilder.FailIfMissing = true;
-		sQLiteConnectionStringBuilder.DateTimeFormat = dateTimeFormat;
-		sQLiteConnectionStringBuilder.DateTimeKind = dateTimeKind;
-		sQLiteConnectionStringBuilder.JournalMode = journalMode;
-		_connection = new SQLiteConnection(sQLiteConnectionStringBuilder.ToString());
+		var connectionStringBuilder = new SQLiteConnectionStringBuilder();
+		connectionStringBuilder.DataSource = src;
+		connectionStringBuilder.Pooling = false;
+		connectionStringBuilder.FailIfMissing = true;
+		connectionStringBuilder.DateTimeFormat = dateTimeFormat;
+		connectionStringBuilder.DateTimeKind = dateTimeKind;
+		connectionStringBuilder.JournalMode = journalMode;
+		_connection = new SQLiteConnection(connectionStringBuilder.ToString());
 	}
 
 	~SqliteHelper()
@@ -172,17 +172,16 @@ public sealed class SqliteHelper : IDisposable
 			{
 				foreach (KeyValuePair<string, CacheEntry> item in _cache)
 				{
-					KeyValuePair<string, CacheEntry> keyValuePair = item;
-					keyValuePair.Value.Release();
+					item.Value.Release();
 				}
 				// Setting the cache to null makes any save after Dispose fail in GetCacheEntry.
 				_cache = null;
 			}
-			SQLiteConnection sQLiteConnection = _connection;
-			if (sQLiteConnection != null)
+			SQLiteConnection connection = _connection;
+			if (connection != null)
 			{
-				sQLiteConnection.Close();
-				sQLiteConnection.Dispose();
+				connection.Close();
+				connection.Dispose();
 				_connection = null;
 			}
 		}
@@ -216,19 +215,19 @@ public sealed class SqliteHelper : IDisposable
 
 	private static SQLiteConnection OpenAndChangePassword(string src, string password, bool pooling)
 	{
-		var sQLiteConnectionStringBuilder = new SQLiteConnectionStringBuilder();
-		sQLiteConnectionStringBuilder.DataSource = src;
+		var connectionStringBuilder = new SQLiteConnectionStringBuilder();
+		connectionStringBuilder.DataSource = src;
 		if (!string.IsNullOrEmpty(password))
 		{
-			sQLiteConnectionStringBuilder.Password = password;
+			connectionStringBuilder.Password = password;
 		}
-		sQLiteConnectionStringBuilder.Pooling = pooling;
-		var sQLiteConnection = new SQLiteConnection(sQLiteConnectionStringBuilder.ToString());
-		sQLiteConnection.Open();
+		connectionStringBuilder.Pooling = pooling;
+		var connection = new SQLiteConnection(connectionStringBuilder.ToString());
+		connection.Open();
 		// The password is set on an already open connection, so the file is rewritten under the
 		// new key. An empty password leaves the file unencrypted.
-		sQLiteConnection.ChangePassword(password);
-		return sQLiteConnection;
+		connection.ChangePassword(password);
+		return connection;
 	}
 
 	private void PrepareCommand(SQLiteCommand command, string cmdText, params SQLiteParameter[] parameters)
@@ -260,11 +259,11 @@ public sealed class SqliteHelper : IDisposable
 		// Locking on this instance keeps calls from overlapping on the shared connection.
 		lock (this)
 		{
-			using var sQLiteCommand = new SQLiteCommand();
-			PrepareCommand(sQLiteCommand, cmdText, p);
-			var sQLiteDataAdapter = new SQLiteDataAdapter(sQLiteCommand);
+			using var command = new SQLiteCommand();
+			PrepareCommand(command, cmdText, p);
+			var adapter = new SQLiteDataAdapter(command);
 			var dataTable = new DataTable();
-			sQLiteDataAdapter.Fill(dataTable);
+			adapter.Fill(dataTable);
 			return dataTable;
 		}
 	}
@@ -334,25 +333,25 @@ public sealed class SqliteHelper : IDisposable
 		{
 			text = $"SELECT * FROM \"{tableOrQuery.Replace("\"", "\"\"")}\"";
 		}
-		var sQLiteCommand = new SQLiteCommand(text, _connection);
-		var sQLiteDataAdapter = new SQLiteDataAdapter(sQLiteCommand);
-		var sQLiteCommandBuilder = new SQLiteCommandBuilder(sQLiteDataAdapter);
-		sQLiteCommandBuilder.ConflictOption = ConflictOption.OverwriteChanges;
-		sQLiteCommandBuilder.SetAllValues = false;
+		var command = new SQLiteCommand(text, _connection);
+		var adapter = new SQLiteDataAdapter(command);
+		var commandBuilder = new SQLiteCommandBuilder(adapter);
+		commandBuilder.ConflictOption = ConflictOption.OverwriteChanges;
+		commandBuilder.SetAllValues = false;
 		// The insert command is built outside the try, so a failure here escapes to the caller.
 		// Delete and update need key information and may fail; the adapter is then returned with
 		// inserts only.
-		sQLiteDataAdapter.InsertCommand = sQLiteCommandBuilder.GetInsertCommand(true);
+		adapter.InsertCommand = commandBuilder.GetInsertCommand(true);
 		try
 		{
-			sQLiteDataAdapter.DeleteCommand = sQLiteCommandBuilder.GetDeleteCommand(true);
-			sQLiteDataAdapter.UpdateCommand = sQLiteCommandBuilder.GetUpdateCommand(true);
+			adapter.DeleteCommand = commandBuilder.GetDeleteCommand(true);
+			adapter.UpdateCommand = commandBuilder.GetUpdateCommand(true);
 		}
 		catch (Exception ex)
 		{
 			Loger.WriteLine("Not Support Primary Key of Insert/Delete/Update：", ex);
 		}
-		return sQLiteDataAdapter;
+		return adapter;
 	}
 
 	private SQLiteDataAdapter GetAdapter(string tableName, Type type)
@@ -385,14 +384,14 @@ public sealed class SqliteHelper : IDisposable
 
 	public int UpdateDataTable(string tableName, DataTable table)
 	{
-		var sQLiteDataAdapter = GetAdapter(tableName, null);
+		var adapter = GetAdapter(tableName, null);
 		if (_connection.State != ConnectionState.Open)
 		{
 			_connection.Open();
 		}
 		try
 		{
-			return sQLiteDataAdapter.Update(table);
+			return adapter.Update(table);
 		}
 		catch (Exception ex)
 		{
@@ -403,14 +402,14 @@ public sealed class SqliteHelper : IDisposable
 
 	public int UpdateDataTable(string tableName, DataRow[] rows)
 	{
-		var sQLiteDataAdapter = GetAdapter(tableName, null);
+		var adapter = GetAdapter(tableName, null);
 		if (_connection.State != ConnectionState.Open)
 		{
 			_connection.Open();
 		}
 		try
 		{
-			return sQLiteDataAdapter.Update(rows);
+			return adapter.Update(rows);
 		}
 		catch (Exception ex)
 		{
@@ -485,9 +484,9 @@ public sealed class SqliteHelper : IDisposable
 	{
 		lock (this)
 		{
-			using var sQLiteCommand = new SQLiteCommand();
-			PrepareCommand(sQLiteCommand, cmdText, p);
-			return sQLiteCommand.ExecuteNonQuery();
+			using var command = new SQLiteCommand();
+			PrepareCommand(command, cmdText, p);
+			return command.ExecuteNonQuery();
 		}
 	}
 
@@ -502,27 +501,27 @@ public sealed class SqliteHelper : IDisposable
 			}
 			// All commands share one parameter array and one transaction. Any failure rolls back
 			// every command and returns -1 instead of a row count.
-			using var sQLiteTransaction = _connection.BeginTransaction();
+			using var transaction = _connection.BeginTransaction();
 			try
 			{
 				foreach (string cmdText in cmdTexts)
 				{
-					using var sQLiteCommand = new SQLiteCommand();
-					sQLiteCommand.Transaction = sQLiteTransaction;
-					PrepareCommand(sQLiteCommand, cmdText, p);
-					rowCount += sQLiteCommand.ExecuteNonQuery();
+					using var command = new SQLiteCommand();
+					command.Transaction = transaction;
+					PrepareCommand(command, cmdText, p);
+					rowCount += command.ExecuteNonQuery();
 				}
-				sQLiteTransaction.Commit();
+				transaction.Commit();
 			}
 			catch (Exception ex)
 			{
 				Loger.Write(ex);
-				sQLiteTransaction.Rollback();
+				transaction.Rollback();
 				rowCount = -1;
 			}
 			finally
 			{
-				sQLiteTransaction.Dispose();
+				transaction.Dispose();
 			}
 			return rowCount;
 		}
@@ -530,7 +529,7 @@ public sealed class SqliteHelper : IDisposable
 
 	public DataTable ExecuteQuery(string sql)
 	{
-		SQLiteDataAdapter sQLiteDataAdapter = null;
+		SQLiteDataAdapter adapter = null;
 		var dataTable = new DataTable();
 		try
 		{
@@ -542,8 +541,8 @@ public sealed class SqliteHelper : IDisposable
 				{
 					_connection.Open();
 				}
-				sQLiteDataAdapter = new SQLiteDataAdapter(sql, _connection);
-				sQLiteDataAdapter.Fill(dataTable);
+				adapter = new SQLiteDataAdapter(sql, _connection);
+				adapter.Fill(dataTable);
 			}
 		}
 		catch (Exception ex)
@@ -552,7 +551,7 @@ public sealed class SqliteHelper : IDisposable
 		}
 		finally
 		{
-			sQLiteDataAdapter?.Dispose();
+			adapter?.Dispose();
 		}
 		return dataTable;
 	}
@@ -572,11 +571,11 @@ public sealed class SqliteHelper : IDisposable
 	{
 		lock (this)
 		{
-			using var sQLiteCommand = new SQLiteCommand();
-			PrepareCommand(sQLiteCommand, cmdText, p);
+			using var command = new SQLiteCommand();
+			PrepareCommand(command, cmdText, p);
 			// CloseConnection closes the shared connection when the reader is closed; the next
 			// call reopens it in PrepareCommand.
-			return sQLiteCommand.ExecuteReader(CommandBehavior.CloseConnection);
+			return command.ExecuteReader(CommandBehavior.CloseConnection);
 		}
 	}
 
@@ -584,9 +583,9 @@ public sealed class SqliteHelper : IDisposable
 	{
 		lock (this)
 		{
-			using var sQLiteCommand = new SQLiteCommand();
-			PrepareCommand(sQLiteCommand, cmdText, p);
-			var obj = sQLiteCommand.ExecuteScalar();
+			using var command = new SQLiteCommand();
+			PrepareCommand(command, cmdText, p);
+			var obj = command.ExecuteScalar();
 			// DBNull is turned into null here, so the DBNull checks in the typed scalar helpers
 			// never match. A null result converts to 0 or to an empty string.
 			if (obj is DBNull)
@@ -651,40 +650,40 @@ public sealed class SqliteHelper : IDisposable
 		}
 		lock (this)
 		{
-			using var sQLiteCommand = _connection.CreateCommand();
+			using var command = _connection.CreateCommand();
 			if (_connection.State != ConnectionState.Open)
 			{
 				_connection.Open();
 			}
-			var sQLiteTransaction = _connection.BeginTransaction();
-			sQLiteCommand.Transaction = sQLiteTransaction;
+			var transaction = _connection.BeginTransaction();
+			command.Transaction = transaction;
 			try
 			{
 				for (var i = 0; i < cmdArray.Length; i++)
 				{
 					if (ps == null)
 					{
-						PrepareCommand(sQLiteCommand, cmdArray[i], null);
+						PrepareCommand(command, cmdArray[i], null);
 					}
 					else
 					{
 						// ps is indexed in step with cmdArray, so a non-null ps needs at least as
 						// many entries as there are commands.
-						PrepareCommand(sQLiteCommand, cmdArray[i], ps[i]);
+						PrepareCommand(command, cmdArray[i], ps[i]);
 					}
-					sQLiteCommand.ExecuteNonQuery();
+					command.ExecuteNonQuery();
 				}
-				sQLiteTransaction.Commit();
+				transaction.Commit();
 				return true;
 			}
 			catch
 			{
-				sQLiteTransaction.Rollback();
+				transaction.Rollback();
 				return false;
 			}
 			finally
 			{
-				sQLiteTransaction.Dispose();
+				transaction.Dispose();
 			}
 		}
 	}
@@ -701,35 +700,35 @@ public sealed class SqliteHelper : IDisposable
 		}
 		lock (this)
 		{
-			using var sQLiteCommand = _connection.CreateCommand();
+			using var command = _connection.CreateCommand();
 			if (_connection.State != ConnectionState.Open)
 			{
 				_connection.Open();
 			}
-			var sQLiteTransaction = _connection.BeginTransaction();
-			sQLiteCommand.Transaction = sQLiteTransaction;
+			var transaction = _connection.BeginTransaction();
+			command.Transaction = transaction;
 			try
 			{
 				for (var i = 0; i < cmdArray.Length; i++)
 				{
 					if (ps == null)
 					{
-						PrepareCommand(sQLiteCommand, cmdArray[i], null);
+						PrepareCommand(command, cmdArray[i], null);
 					}
 					else
 					{
-						PrepareCommand(sQLiteCommand, cmdArray[i], ps[i]);
+						PrepareCommand(command, cmdArray[i], ps[i]);
 					}
-					sQLiteCommand.ExecuteNonQuery();
+					command.ExecuteNonQuery();
 				}
 			}
 			catch
 			{
-				sQLiteTransaction.Rollback();
-				sQLiteTransaction.Dispose();
+				transaction.Rollback();
+				transaction.Dispose();
 				throw;
 			}
-			return sQLiteTransaction;
+			return transaction;
 		}
 	}
 }
