@@ -621,18 +621,18 @@ namespace ZALRELIN.Configuration
             {
                 get
                 {
-                    string str;  
+                    string fileName;  
                     if (OSUtils.IsWindows)
                     {
-                        str = "DriverInstaller.exe";
+                        fileName = "DriverInstaller.exe";
                     }
                     else
                     {
                         //mac快捷安装的程序
-                        str = "DriverInstaller";
+                        fileName = "DriverInstaller";
                     }
 
-                    return Path.Combine(AppPath, str);
+                    return Path.Combine(AppPath, fileName);
                 }
             }
 
@@ -640,17 +640,17 @@ namespace ZALRELIN.Configuration
             {
                 get
                 {
-                    string str;
+                    string relativePath;
                     if (OSUtils.IsWindows)
                     {
-                        str = "Syromex Apple Mobile Device Service32.exe";
+                        relativePath = "Syromex Apple Mobile Device Service32.exe";
                     }
                     else
                     {
-                        str = "Contents/Mac/AppleMobileDeviceServiced";
+                        relativePath = "Contents/Mac/AppleMobileDeviceServiced";
                     }
 
-                    return PathUtils.Combine(AppPath, "GeniusInstall", str);
+                    return PathUtils.Combine(AppPath, "GeniusInstall", relativePath);
                 }
             }
             public string UserIgnoreListDbPath
@@ -775,12 +775,12 @@ namespace ZALRELIN.Configuration
             {
                 get 
                 {
-                    string str = ReadValue(QualityKey, "Normal");
+                    string quality = ReadValue(QualityKey, "Normal");
                     try
                     {
                         // Enum.Parse is case-sensitive here. Any stored text that is not an exact
                         // member name falls back to Normal instead of throwing.
-                        return (VideoQuality)Enum.Parse(typeof(VideoQuality), str);
+                        return (VideoQuality)Enum.Parse(typeof(VideoQuality), quality);
                     }
                     catch
                     {
@@ -794,12 +794,12 @@ namespace ZALRELIN.Configuration
             {
                 get 
                 {
-                    string str = ReadValue(ResolutionKey, "Auto");
+                    string resolution = ReadValue(ResolutionKey, "Auto");
                     try
                     {
                         // Unparsable stored text falls back to Auto, the same value used when the
                         // key is missing.
-                        return (VideoResolution)Enum.Parse(typeof(VideoResolution), str);
+                        return (VideoResolution)Enum.Parse(typeof(VideoResolution), resolution);
                     }
                     catch
                     {
@@ -1453,31 +1453,31 @@ namespace ZALRELIN.Configuration
                 {
                     // The key is the enum name plus "s". Example: Photo is stored under "Photos".
                     // A blank or whitespace value falls back to the system folder for that type.
-                    string str = ReadValue(string.Format("{0}s", mediaType.ToString()), string.Empty);
-                    if (StringUtils.IsNullOrWhiteSpace(str))
+                    string folder = ReadValue(string.Format("{0}s", mediaType.ToString()), string.Empty);
+                    if (StringUtils.IsNullOrWhiteSpace(folder))
                     {
 
                         switch (mediaType)
                         {
                             case MediaType.Photo:
-                                str = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+                                folder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
                                 break;
                             case MediaType.Music:
-                                str = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
+                                folder = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
                                 break;
                             case MediaType.Video:
                             case MediaType.OnQueueVideo:
                                 // OnQueueVideo shares the video folder. On macOS that is ~/Movies,
                                 // because MyVideos may not resolve there.
-                                str = MyVideoFolder;
+                                folder = MyVideoFolder;
                                 break;
                             default:
-                                str = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                                folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                                 break;
                         }
 
                     }
-                    return str;
+                    return folder;
                 }
                 set { WriteValue(string.Format("{0}s", mediaType.ToString()), value); }
             }

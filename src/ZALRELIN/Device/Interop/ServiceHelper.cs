@@ -57,12 +57,12 @@ namespace ZALRELIN.Device.Interop
             try
             {
                 //need to query the registry
-                using (var services = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(string.Format(DeviceSupport.EncodedStrings.ReadPackedString(3566), serviceName)))
+                using (var serviceKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(string.Format(DeviceSupport.EncodedStrings.ReadPackedString(3566), serviceName)))
                 {
                     // A missing key or value gives Unknown instead of an exception.
-                    if (services != null)
+                    if (serviceKey != null)
                     {
-                        var serviceStart = services.GetValue(DeviceSupport.EncodedStrings.ReadPackedString(3641));
+                        var serviceStart = serviceKey.GetValue(DeviceSupport.EncodedStrings.ReadPackedString(3641));
                         if (serviceStart != null)
                         {
                             // The cast only works when the stored value is a boxed integer; any
