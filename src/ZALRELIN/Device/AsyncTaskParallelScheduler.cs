@@ -232,7 +232,7 @@ namespace ZALRELIN.Device {
                     throw new ArgumentOutOfRangeException(@"_Invalid parallel count.");
                 }
                 if( value != this._maxParallelTaskCount ) {
-                    var dummy = Interlocked.Exchange( ref this._maxParallelTaskCount, value );
+                    Interlocked.Exchange( ref this._maxParallelTaskCount, value );
 
                     // Raising the limit starts waiting tasks at once; lowering it lets running
                     // tasks finish and stops new ones from starting until the working count drops

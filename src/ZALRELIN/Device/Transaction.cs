@@ -304,7 +304,7 @@ namespace ZALRELIN.Device
                     }
                     if (preInfo.waitTask != null)
                     {
-                        bool retCommitTask = preInfo.waitTask.Run(task);
+                        preInfo.waitTask.Run(task);
                         preInfo.waitTask.Dispose();
                         preInfo.waitTask = null;
                     }

@@ -453,7 +453,7 @@ namespace ZALRELIN.Serialization
 							{
 								XmlElement item = (XmlElement)childNode;
 								object o = DeserializeArrayItem(item, itemType);
-								object res = addMethod.Invoke(obj, new object[] { o });
+								addMethod.Invoke(obj, new object[] { o });
 							}
 						}
 					}

@@ -277,7 +277,7 @@ namespace ZALRELIN.Device.MtpPlatform
                     // is opened again.
                     LIBMTP_mtpdevice_struct mtpDevice = currentUnSeletedDevice[deviceId];
                     LibMtpApi.LIBMTP_Release_Device(ref mtpDevice);
-                    bool succ = currentUnSeletedDevice.Remove(deviceId);
+                    currentUnSeletedDevice.Remove(deviceId);
                     System.Threading.Thread.Sleep(2000);
                 }
                 IntPtr rawDevice = InnerGetDevice(deviceId, tryCount, true);
@@ -309,7 +309,7 @@ namespace ZALRELIN.Device.MtpPlatform
             Loger.WriteLine(string.Format("移除device：{0}中的设备实例", deviceId), LogLevel.Info);
             // This only drops the cached entry, without releasing the library handle. The next
             // GetDevice for this id opens the device again.
-            bool isSucc = currentDevice.Remove(deviceId);
+            currentDevice.Remove(deviceId);
         }
 
         /// <summary>
@@ -889,7 +889,7 @@ namespace ZALRELIN.Device.MtpPlatform
             p.StartInfo.UseShellExecute = false;
 
             //启动进程，进行转换
-            bool bRet = p.Start();
+            p.Start();
             //读取错误流
             string str = p.StandardError.ReadToEnd();
             //输出日志

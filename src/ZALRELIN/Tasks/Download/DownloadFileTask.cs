@@ -76,7 +76,7 @@ namespace ZALRELIN.Tasks.Download
             this.userState = userState;
             this.startTime = DateTime.Now;
 
-            string httpName = GetFileName(new Uri(sourceUrl), fileName);
+            GetFileName(new Uri(sourceUrl), fileName);
             this.userAgent = Texts.DefaultBrowserUTE;
             this.elapsedTime = TimeSpan.Zero;
         }

@@ -268,7 +268,7 @@ namespace ZALRELIN.UI.DataCollectUtil
                             {
                                 // Each unit is submitted on a separate pool thread, so units may
                                 // arrive out of commit order. The result is ignored.
-                                bool rc = DataCollectorHelper.SubmitDataCollector(dc._dataName, dc._wunit);
+                                DataCollectorHelper.SubmitDataCollector(dc._dataName, dc._wunit);
                             });
                         }
                     }
