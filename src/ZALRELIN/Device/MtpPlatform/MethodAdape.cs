@@ -157,7 +157,7 @@ namespace ZALRELIN.Device.MtpPlatform
             int productId = int.Parse(idMsg[1]);
             int devnum = int.Parse(idMsg[2]);
             LIBMTP_raw_device_struct rawDevice = new LIBMTP_raw_device_struct();
-            bool isExit = false;
+            bool found = false;
             IntPtr ptr = IntPtr.Zero;
             #region 这里增加枚举到的次数最少是5次，防止驱动没有装好，或者还没有枚举到设备
             
@@ -183,12 +183,12 @@ namespace ZALRELIN.Device.MtpPlatform
                         && temRawDevice.devnum == devnum)
                     {
                         rawDevice = temRawDevice;
-                        isExit = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (isExit)
+                if (found)
                 {
                     break;
                 }
@@ -200,7 +200,7 @@ namespace ZALRELIN.Device.MtpPlatform
                 }
             }
             #endregion
-            if (isExit)
+            if (found)
             {
                 //连接mtp设备
                 int tryOpenDeviceCount = tryCount;
@@ -891,15 +891,15 @@ namespace ZALRELIN.Device.MtpPlatform
             //启动进程，进行转换
             p.Start();
             //读取错误流
-            string str = p.StandardError.ReadToEnd();
+            string errorOutput = p.StandardError.ReadToEnd();
             //输出日志
-            Console.WriteLine("返回:" + str ?? "");
+            Console.WriteLine("返回:" + errorOutput ?? "");
 
             //ffmpg进程执行完毕前，一直等待
             p.WaitForExit();
             p.Close();
 
-            return str;
+            return errorOutput;
         }
         /// <summary>
         /// 把设备上的文件读到临时文件中，返回该文件的流，流关闭后临时文件自动删除
@@ -1309,7 +1309,7 @@ namespace ZALRELIN.Device.MtpPlatform
             /// <param name="user_data"></param>
             private int LibProgress(Int64 transferred, Int64 total, IntPtr user_data)
             {
-                int flag = 0;
+                int cancel = 0;
                 // With no task attached, progress is never reported and the transfer cannot be
                 // cancelled.
                 if (null != _task)
@@ -1331,10 +1331,10 @@ namespace ZALRELIN.Device.MtpPlatform
                     // Cancelling is checked on every progress call, including when total is 0.
                     if (_task.IsCancelled)
                     {
-                        flag = 1;
+                        cancel = 1;
                     }
                 }
-                return flag;
+                return cancel;
 
             }
 
