@@ -106,26 +106,26 @@ namespace ZALRELIN.Device
 
         /// <summary>
         /// Skips null or empty parts. A single space is added only when neither side of the join is
-        /// whitespace. When noSpaceForFastEast is set, the space is also dropped if either
+        /// whitespace. When noSpaceForFarEast is set, the space is also dropped if either
         /// neighbour is CJK.
         /// </summary>
-        private static void ConcatName(StringBuilder sb, string str, bool noSpaceForFastEast, bool prevIsCJK, bool currIsCJK)
+        private static void ConcatName(StringBuilder sb, string part, bool noSpaceForFarEast, bool prevIsCJK, bool currIsCJK)
         {
-            if (!String.IsNullOrEmpty(str))
+            if (!String.IsNullOrEmpty(part))
             {
                 if (sb.Length > 0)
                 {
-                    if ((!Char.IsWhiteSpace(sb[sb.Length - 1]) && !Char.IsWhiteSpace(str[0])) &&
-                        (!noSpaceForFastEast || (!currIsCJK && !prevIsCJK)))
+                    if ((!Char.IsWhiteSpace(sb[sb.Length - 1]) && !Char.IsWhiteSpace(part[0])) &&
+                        (!noSpaceForFarEast || (!currIsCJK && !prevIsCJK)))
                     {
                         sb.Append(' ');
                     }
                 }
-                sb.Append(str);
+                sb.Append(part);
             }
         }
 
-        public static string GetFullName(string firstName, string middleName, string lastName, string prefix, string suffix, bool noSpaceForFastEast, NameOrder order)
+        public static string GetFullName(string firstName, string middleName, string lastName, string prefix, string suffix, bool noSpaceForFarEast, NameOrder order)
         {
             bool isCJKLast = StringUtils.ContainsCJK(lastName);
             bool isCJKFirst = StringUtils.ContainsCJK(firstName);
@@ -142,10 +142,10 @@ namespace ZALRELIN.Device
                 ConcatName(sb, prefix, false, false, isCJKPrefix);
                 // The previous-CJK flag is the flag of the part listed before, even if that part
                 // was empty and not appended.
-                ConcatName(sb, lastName, noSpaceForFastEast, isCJKPrefix, isCJKLast);
-                ConcatName(sb, firstName, noSpaceForFastEast, isCJKLast, isCJKFirst);
-                ConcatName(sb, middleName, noSpaceForFastEast, isCJKFirst, isCJKMiddle);
-                ConcatName(sb, suffix, noSpaceForFastEast, isCJKMiddle, isCJKSuffix);
+                ConcatName(sb, lastName, noSpaceForFarEast, isCJKPrefix, isCJKLast);
+                ConcatName(sb, firstName, noSpaceForFarEast, isCJKLast, isCJKFirst);
+                ConcatName(sb, middleName, noSpaceForFarEast, isCJKFirst, isCJKMiddle);
+                ConcatName(sb, suffix, noSpaceForFarEast, isCJKMiddle, isCJKSuffix);
             }
             else
             {
@@ -163,20 +163,20 @@ namespace ZALRELIN.Device
         /// A non-empty fullName is returned unchanged. The parts are used only when it is null or
         /// empty, with no prefix or suffix.
         /// </summary>
-        public static string GetFullName(string fullName, string firstName, string middleName, string lastName, bool noSpaceForFastEast, NameOrder order)
+        public static string GetFullName(string fullName, string firstName, string middleName, string lastName, bool noSpaceForFarEast, NameOrder order)
         {
             if (String.IsNullOrEmpty(fullName))
             {
-                return GetFullName(firstName, middleName, lastName, String.Empty, String.Empty, noSpaceForFastEast, order);
+                return GetFullName(firstName, middleName, lastName, String.Empty, String.Empty, noSpaceForFarEast, order);
             }
 
             return fullName;
         }
-        public static string GetFullName(string fullName, string firstName, string middleName, string lastName, string prefix, string suffix, bool noSpaceForFastEast, NameOrder order)
+        public static string GetFullName(string fullName, string firstName, string middleName, string lastName, string prefix, string suffix, bool noSpaceForFarEast, NameOrder order)
         {
             if (String.IsNullOrEmpty(fullName))
             {
-                return GetFullName(firstName, middleName, lastName, prefix, suffix, noSpaceForFastEast, order);
+                return GetFullName(firstName, middleName, lastName, prefix, suffix, noSpaceForFarEast, order);
             }
             return fullName;
         }

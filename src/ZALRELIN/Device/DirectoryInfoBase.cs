@@ -159,10 +159,10 @@ namespace ZALRELIN.Device
         public IDirectoryInfo[] GetDirs()
         {
             // Only the immediate children are listed. This throws if the directory does not exist.
-            DirectoryInfo[] array = info.GetDirectories();
-            IDirectoryInfo[] dirs = new IDirectoryInfo[array.Length];
-            for (int i = 0; i < array.Length; i++)
-                dirs[i] = new DirectoryInfoBase(array[i]);
+            DirectoryInfo[] directoryInfos = info.GetDirectories();
+            IDirectoryInfo[] dirs = new IDirectoryInfo[directoryInfos.Length];
+            for (int i = 0; i < directoryInfos.Length; i++)
+                dirs[i] = new DirectoryInfoBase(directoryInfos[i]);
             return dirs;
         }
         /// <summary>
@@ -171,10 +171,10 @@ namespace ZALRELIN.Device
         /// <returns></returns>
         public IFileInfo[] GetFiles()
         {
-            FileInfo[] array = info.GetFiles();
-            IFileInfo[] files = new IFileInfo[array.Length];
-            for (int i = 0; i < array.Length; i++)
-                files[i] = new FileInfoBase(array[i]);
+            FileInfo[] fileInfos = info.GetFiles();
+            IFileInfo[] files = new IFileInfo[fileInfos.Length];
+            for (int i = 0; i < fileInfos.Length; i++)
+                files[i] = new FileInfoBase(fileInfos[i]);
             return files;
         }
     }
