@@ -220,7 +220,7 @@ namespace ZALRELIN.Common
 					if (i >= 0) 
 					{
 						int k = j - i;
-						int t = StoreAndSetBufferedPages(i, k);
+						StoreAndSetBufferedPages(i, k);
 					}
 					i = -1;
 				}
@@ -231,7 +231,7 @@ namespace ZALRELIN.Common
 			// Handles a run that reaches end without hitting a buffered page.
 			if (i >= 0)
 			{
-				int t = StoreAndSetBufferedPages(i, end - i + 1);
+				StoreAndSetBufferedPages(i, end - i + 1);
 			}
 		}
 
@@ -306,11 +306,11 @@ namespace ZALRELIN.Common
 
                 // Writes go to the source first and then to the cache at the same offset, so later
                 // reads from the cache see the new bytes.
-                var sourcePos = m_sourceStream.Seek(m_position, SeekOrigin.Begin);
+                m_sourceStream.Seek(m_position, SeekOrigin.Begin);
                 m_sourceStream.Write(bytes, 0, count);
 
                 m_mappingStream.Seek(m_position, SeekOrigin.Begin);
-                var cachedPos = m_mappingStream.Write(buf, count);
+                m_mappingStream.Write(buf, count);
                 m_position += writeLen;
             }
             return writeLen;
@@ -324,7 +324,7 @@ namespace ZALRELIN.Common
 		    lock (m_lock)
             {
                 CheckBuffered(count);
-                var index = m_mappingStream.Seek(m_position, SeekOrigin.Begin);
+                m_mappingStream.Seek(m_position, SeekOrigin.Begin);
                 int bufferCount = m_mappingStream.Read(buffer, offset, count);
                 if (bufferCount > 0) m_position += bufferCount;
                 return bufferCount;
@@ -340,7 +340,7 @@ namespace ZALRELIN.Common
             var cachedOffset = m_position;
 
             // Write the data down...
-            var sourcePos = m_sourceStream.Seek(cachedOffset, SeekOrigin.Begin);
+            m_sourceStream.Seek(cachedOffset, SeekOrigin.Begin);
 			m_sourceStream.Write (buffer, offset, count);
 
             var newEnd = cachedOffset + count;
@@ -354,7 +354,7 @@ namespace ZALRELIN.Common
                 }
             }
 
-            var cachedPos = m_mappingStream.Seek(cachedOffset, SeekOrigin.Begin);
+            m_mappingStream.Seek(cachedOffset, SeekOrigin.Begin);
 			m_mappingStream.Write (buffer, offset, count);
 
             m_position += count;

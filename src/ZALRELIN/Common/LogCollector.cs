@@ -140,7 +140,7 @@ namespace ZALRELIN.Common
 
                 foreach (KeyValuePair<string, string> item in _infoDic)
                 {
-                    CollectDataBase sinedcdb = cdb.Append(item.Key.ToString(), item.Value.ToString());
+                    cdb.Append(item.Key.ToString(), item.Value.ToString());
                 }
 
                 DataCollectUtil.DataCollectorHelper.SubmitDataCollector(action, cdb);

@@ -101,7 +101,7 @@ namespace ZALRELIN.Common
             string destDir = Path.GetDirectoryName(ZipedFileName);
             if (!string.IsNullOrEmpty(destDir) && !Directory.Exists(destDir))
             {
-                DirectoryInfo di = Directory.CreateDirectory(destDir);
+                Directory.CreateDirectory(destDir);
             }
 
             Crc32 crc = new Crc32();
@@ -207,12 +207,12 @@ namespace ZALRELIN.Common
         {
             // Extracts next to the archive, with no password and no progress; the success flag is
             // dropped.
-            bool result = UnZipFile(SourceZipFile, Path.GetDirectoryName(Path.GetFullPath(SourceZipFile)), null, null);
+            UnZipFile(SourceZipFile, Path.GetDirectoryName(Path.GetFullPath(SourceZipFile)), null, null);
         }
 
         public static void UnZipFile(string SourceZipFile, System.ComponentModel.ProgressChangedEventHandler progressEvent)
         {
-            bool result = UnZipFile(SourceZipFile, Path.GetDirectoryName(Path.GetFullPath(SourceZipFile)), null, progressEvent);
+            UnZipFile(SourceZipFile, Path.GetDirectoryName(Path.GetFullPath(SourceZipFile)), null, progressEvent);
         }
 
         public static void UnZipInnerFile(string SourceZipFile, string innerFileName, string UnZipPath)

@@ -237,12 +237,12 @@ namespace ZALRELIN.Device {
       Thread thread = readOutputThread;
       if (thread != null) {
         readOutputThread = null;
-        bool exited = thread.Join(1000);
+        thread.Join(1000);
       }
       thread = readErrorThread;
       if (thread != null) {
         readErrorThread = null;
-        bool exited = thread.Join(1000);
+        thread.Join(1000);
       }
     }
 

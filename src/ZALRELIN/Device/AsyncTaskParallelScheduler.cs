@@ -185,7 +185,7 @@ namespace ZALRELIN.Device {
                         // callback raised during StartByScheduler finds it in the list and
                         // balances the count.
                         this._workingTasks.Add( task );
-                        var nulltask = Interlocked.Increment( ref this._workingTaskCount );
+                        Interlocked.Increment( ref this._workingTaskCount );
 
                         if( task.StartByScheduler( this, synchronous ) ) {
                             if( synchronous ) {
@@ -211,7 +211,7 @@ namespace ZALRELIN.Device {
                 if( this._workingTasks != null ) {
                     this._workingTasks.Remove( subtask );
                 }
-                var nulltask = Interlocked.Decrement( ref this._workingTaskCount );
+                Interlocked.Decrement( ref this._workingTaskCount );
             }
 
             // Called outside the lock so the freed slot is filled by the next waiting task.

@@ -110,7 +110,7 @@ namespace ZALRELIN.Device
 				// yet. Reset then only clears the state.
 				if (CompletionEvent != null)
 				{
-					bool v = CompletionEvent.Reset();
+					CompletionEvent.Reset();
 				}
 			}
 		}
@@ -163,7 +163,7 @@ namespace ZALRELIN.Device
 				// difference is taken in int arithmetic.
 				while (!IsCancelled && !this.IsCompleted && Environment.TickCount - tickBeforte < millisecondsTimeout)
 				{
-					bool b = WaitOne(200);
+					WaitOne(200);
 				}
 			}
 		}
@@ -220,7 +220,7 @@ namespace ZALRELIN.Device
 			}
 			if (wait != null)
 			{
-				bool b = wait.WaitOne(milliseconds, false);
+				wait.WaitOne(milliseconds, false);
 			}
 			return this.IsSuccessCompleted;
 		}
@@ -523,7 +523,7 @@ namespace ZALRELIN.Device
 			{
 				if (CompletionEvent != null)
 				{
-					bool v = CompletionEvent.Set();
+					CompletionEvent.Set();
 				}
 			}
 		}
@@ -607,7 +607,7 @@ namespace ZALRELIN.Device
 				lock (LockObject)
 				{
 					this.Completed -= value;
-					bool v = completeHandlers.Remove(value);
+					completeHandlers.Remove(value);
 				}
 			}
 		}

@@ -18,7 +18,7 @@ namespace ZALRELIN.Device
 
 		internal override void ListRemove(IDataItem item)
 		{
-			bool res = list.Remove((T)item);
+			list.Remove((T)item);
 		}
 
 		public void ListSort(Comparison<T> comparison)
@@ -129,7 +129,7 @@ namespace ZALRELIN.Device
 
 		public void ListRemove(T item)
 		{
-			bool res = list.Remove(item);
+			list.Remove(item);
 		}
 
 		public void ListRemoveAt(int index)

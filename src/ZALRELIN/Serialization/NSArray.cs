@@ -81,7 +81,7 @@ namespace ZALRELIN.Serialization
         {
             foreach (object obj in this)
             {
-                XmlElement child = NSPropertyList.ObjectToNode(Node, obj);
+                NSPropertyList.ObjectToNode(Node, obj);
             }
         }
 

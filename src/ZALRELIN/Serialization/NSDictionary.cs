@@ -190,10 +190,10 @@ namespace ZALRELIN.Serialization
                 keyItem.InnerText = item.Key;
                 // The key element must be appended before its value, because readers pair each
                 // "key" with the element right after it.
-                XmlNode temp = Node.AppendChild(keyItem);
+                Node.AppendChild(keyItem);
 
                 //Value
-                XmlElement valueItem = NSPropertyList.ObjectToNode(Node, item.Value);
+                NSPropertyList.ObjectToNode(Node, item.Value);
             }
         }
         public void SaveToXml(XmlDocument doc)

@@ -327,16 +327,16 @@ namespace ZALRELIN.Serialization {
           "-//Apple Computer//DTD PLIST 1.0//EN",
           "http://www.apple.com/DTDs/PropertyList-1.0.dtd",
           null);
-      XmlNode docTypeNode = doc.AppendChild(doctype);
+      doc.AppendChild(doctype);
 
       // root node
       XmlElement rootNode = doc.CreateElement("p" + "l" + "i" + "s" + "t");
       // The root plist element carries version 1.0 next to the Apple DOCTYPE.
       rootNode.SetAttribute("v" + "e" + "r" + "s" + "i" + "o" + "n", "1.0");
-      XmlNode child = doc.AppendChild(rootNode);
+      doc.AppendChild(rootNode);
 
       // A null root object is written as a single nil element.
-      XmlElement new1 = NSPropertyList.ObjectToNode(rootNode, this._contentObject);
+      NSPropertyList.ObjectToNode(rootNode, this._contentObject);
     }
 
     /// <summary>
@@ -670,13 +670,13 @@ namespace ZALRELIN.Serialization {
           // The container element is appended before its children are written, so they nest under
           // it. The return skips the shared scalar tail below.
           node = parentNode.OwnerDocument.CreateElement(nodeName);
-          XmlNode n = parentNode.AppendChild(node);
+          parentNode.AppendChild(node);
           ((NSArray)value).SaveToXml(node);
           return node;
         case NSDataType.Dict:
           nodeName = ("d" + "i" + "c" + "t");
           node = parentNode.OwnerDocument.CreateElement(nodeName);
-          XmlNode m1 = parentNode.AppendChild(node);
+          parentNode.AppendChild(node);
           ((NSDictionary)value).SaveToXml(node);
           return node;
         default:
@@ -690,7 +690,7 @@ namespace ZALRELIN.Serialization {
       if (!string.IsNullOrEmpty(nodeName))
       {
         node = parentNode.OwnerDocument.CreateElement(nodeName);
-        XmlNode n = parentNode.AppendChild(node);
+        parentNode.AppendChild(node);
         if (nodeData != null)
         {
           if (!string.IsNullOrEmpty(nodeData))

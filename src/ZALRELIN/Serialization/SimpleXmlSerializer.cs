@@ -514,7 +514,7 @@ namespace ZALRELIN.Serialization
 			else
 			{
 				XmlElement encloseElement = Node.OwnerDocument.CreateElement(name);
-				XmlNode n = Node.AppendChild(encloseElement);
+				Node.AppendChild(encloseElement);
 				SerializeArrayMember(encloseElement, memberInfo, memberType, value);
 			}
 		}
@@ -568,7 +568,7 @@ namespace ZALRELIN.Serialization
 			foreach (object item in value)
 			{
 				XmlElement encloseElement = Node.OwnerDocument.CreateElement(itemName);
-				XmlNode n = Node.AppendChild(encloseElement);
+				Node.AppendChild(encloseElement);
 				SerializeArrayMember(encloseElement, memberInfo, valueType, item);
 			}
 		}
@@ -612,7 +612,7 @@ namespace ZALRELIN.Serialization
 				}
 
 				XmlElement element = Node.OwnerDocument.CreateElement(elemName);
-				XmlNode n = Node.AppendChild(element);
+				Node.AppendChild(element);
 				if (itemType.IsPrimitive || item is string)
 				{
 					element.InnerText = item.ToString();
@@ -996,7 +996,7 @@ namespace ZALRELIN.Serialization
 			else
 			{
 				XmlElement encloseElement = Node.OwnerDocument.CreateElement(name);
-				XmlNode n = Node.AppendChild(encloseElement);
+				Node.AppendChild(encloseElement);
 				SerializeArrayMember(encloseElement, memberInfo, memberType, newValue, oldValue);
 			}
 		}

@@ -185,7 +185,7 @@ namespace ZALRELIN.Serialization
                 {
                     // SetNamedItem replaces any attribute already present on toElem with the same
                     // name.
-                    XmlNode no = toElem.Attributes.SetNamedItem(doc.ImportNode(fromElem.Attributes[i], true));
+                    toElem.Attributes.SetNamedItem(doc.ImportNode(fromElem.Attributes[i], true));
                 }
             }
         }

@@ -442,7 +442,7 @@ public sealed class SqliteHelper : IDisposable
 		var entry = GetCacheEntry(tableName, type);
 		// Serialize works on entry.Table, and the whole cached table is what gets saved, not the
 		// returned value.
-		var table = entry.Serializer.Serialize(originalData, currentData, itemState);
+		entry.Serializer.Serialize(originalData, currentData, itemState);
 		if (_connection.State != ConnectionState.Open)
 		{
 			_connection.Open();
