@@ -156,12 +156,12 @@ namespace ZALRELIN.Device
 			}
 			else
 			{
-				int tickBeforte = Environment.TickCount;
+				int tickBefore = Environment.TickCount;
 				// Above 500 ms the wait is cut into 200 ms slices, so a cancel or completion that
 				// does not signal the handle still ends the loop within about 200 ms. Subtracting
 				// two TickCount values stays right across the wrap of the counter, since the
 				// difference is taken in int arithmetic.
-				while (!IsCancelled && !this.IsCompleted && Environment.TickCount - tickBeforte < millisecondsTimeout)
+				while (!IsCancelled && !this.IsCompleted && Environment.TickCount - tickBefore < millisecondsTimeout)
 				{
 					WaitOne(200);
 				}

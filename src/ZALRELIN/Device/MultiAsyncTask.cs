@@ -70,7 +70,7 @@ namespace ZALRELIN.Device
 				try
 				{
 					var task = m_queTask.Dequeue();
-					task.AsyncProgressChanged += OnTaskeProgress;
+					task.AsyncProgressChanged += OnTaskProgress;
 					
 					var sub = task as AsyncTask;
 					if ( sub != null )
@@ -123,7 +123,7 @@ namespace ZALRELIN.Device
 			return IsSuccess;
 		}
 
-		void OnTaskeProgress( object sender, IProgressChangedEventArgs e )
+		void OnTaskProgress( object sender, IProgressChangedEventArgs e )
 		{
 			int pct = System.Math.Min( 100, e.ProgressPercentage );
 			// Combined percent counts finished tasks as whole shares plus the current one's share;

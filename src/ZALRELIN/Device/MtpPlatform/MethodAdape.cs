@@ -1319,11 +1319,11 @@ namespace ZALRELIN.Device.MtpPlatform
                         // Progress is a whole percentage from 0 to 100. For example, 3,000,000 of
                         // 12,000,000 bytes gives 25. Only values above the last one reported are
                         // passed on, so repeats and drops are not raised again.
-                        int curProgess = (int)(transferred * 100 / total);
-                        if (curProgess > currentProgress)
+                        int percent = (int)(transferred * 100 / total);
+                        if (percent > currentProgress)
                         {
-                            currentProgress = curProgess;
-                            _task.OnProgress(curProgess);
+                            currentProgress = percent;
+                            _task.OnProgress(percent);
                         }
                     }
 
