@@ -110,7 +110,7 @@ namespace ZALRELIN.Device
 				// yet. Reset then only clears the state.
 				if (CompletionEvent != null)
 				{
-					bool v = CompletionEvent.Reset();
+					CompletionEvent.Reset();
 				}
 			}
 		}
@@ -156,14 +156,14 @@ namespace ZALRELIN.Device
 			}
 			else
 			{
-				int tickBeforte = Environment.TickCount;
+				int tickBefore = Environment.TickCount;
 				// Above 500 ms the wait is cut into 200 ms slices, so a cancel or completion that
 				// does not signal the handle still ends the loop within about 200 ms. Subtracting
 				// two TickCount values stays right across the wrap of the counter, since the
 				// difference is taken in int arithmetic.
-				while (!IsCancelled && !this.IsCompleted && Environment.TickCount - tickBeforte < millisecondsTimeout)
+				while (!IsCancelled && !this.IsCompleted && Environment.TickCount - tickBefore < millisecondsTimeout)
 				{
-					bool b = WaitOne(200);
+					WaitOne(200);
 				}
 			}
 		}
@@ -220,7 +220,7 @@ namespace ZALRELIN.Device
 			}
 			if (wait != null)
 			{
-				bool b = wait.WaitOne(milliseconds, false);
+				wait.WaitOne(milliseconds, false);
 			}
 			return this.IsSuccessCompleted;
 		}
@@ -523,7 +523,7 @@ namespace ZALRELIN.Device
 			{
 				if (CompletionEvent != null)
 				{
-					bool v = CompletionEvent.Set();
+					CompletionEvent.Set();
 				}
 			}
 		}
@@ -607,7 +607,7 @@ namespace ZALRELIN.Device
 				lock (LockObject)
 				{
 					this.Completed -= value;
-					bool v = completeHandlers.Remove(value);
+					completeHandlers.Remove(value);
 				}
 			}
 		}
