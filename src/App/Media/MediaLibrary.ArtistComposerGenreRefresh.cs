@@ -14,12 +14,10 @@ namespace App.Media
 			{
 				string commandText = string.Format(MediaLibrary.SqlQueries.JoinedText177, id);
 				List<Dictionary<string, object>> list = SqliteQueries.QueryRecords(this.database, commandText, this.columnNames);
-				bool flag = list != null && list.Count == 1;
 				MediaLibrary.AlbumRecord result;
-				if (flag)
+				if (list != null && list.Count == 1)
 				{
-					MediaLibrary.AlbumRecord album = this.ReadArtist(list[0]);
-					result = album;
+					result = this.ReadArtist(list[0]);
 				}
 				else
 				{
@@ -45,8 +43,7 @@ namespace App.Media
 					new SQLiteParameter(StringTable.ReadString(19475), rowId)
 				};
 				List<Dictionary<string, object>> list = SqliteQueries.QueryRecords(this.database, MediaLibrary.SqlQueries.Text180, parameters, columns);
-				bool flag = list != null && list.Count == 1;
-				if (flag)
+				if (list != null && list.Count == 1)
 				{
 					artistId = Convert.ToInt32(list[0][StringTable.ReadString(20371)]);
 					artistCount = Convert.ToInt32(list[0][StringTable.ReadString(20390)]);
@@ -62,12 +59,10 @@ namespace App.Media
 			{
 				string commandText = string.Format((this.schemaVersion == 1) ? MediaLibrary.SqlQueries.JoinedText179 : MediaLibrary.SqlQueries.JoinedText178, trackId);
 				List<Dictionary<string, object>> list = SqliteQueries.QueryRecords(this.database, commandText, (this.schemaVersion != 1) ? this.allColumns : this.currentColumns);
-				bool flag = list != null && list.Count == 1;
 				MediaLibrary.TrackRecord result;
-				if (flag)
+				if (list != null && list.Count == 1)
 				{
-					MediaLibrary.TrackRecord track = this.ReadArtist2(list[0]);
-					result = track;
+					result = this.ReadArtist2(list[0]);
 				}
 				else
 				{
@@ -94,8 +89,7 @@ namespace App.Media
 					StringTable.ReadString(20405)
 				};
 				List<Dictionary<string, object>> list = SqliteQueries.QueryRecords(this.database, MediaLibrary.SqlQueries.Text181, parameters, columns);
-				bool flag = list != null && list.Count == 1;
-				if (flag)
+				if (list != null && list.Count == 1)
 				{
 					artistId = Convert.ToInt32(list[0][StringTable.ReadString(20371)]);
 					artistCount = Convert.ToInt32(list[0][StringTable.ReadString(20390)]);
@@ -118,19 +112,17 @@ namespace App.Media
 			{
 				MediaLibrary.ArtistRecord newArtist = this.FindArtist(item.TrackArtistId);
 				MediaLibrary.ArtistRecord otherArtist;
-				bool flag = item.Format == AccessFlags.Share;
-				if (flag)
+				if (item.Format == AccessFlags.Share)
 				{
 					int usedId = 0;
 					int usedCount = 0;
 					int association = 0;
-					int num = 0;
-					this.LoadTrackOrder(ref usedId, ref usedCount, ref association, ref num, item.TrackArtistId);
+					int trackArtistUsage = 0;
+					this.LoadTrackOrder(ref usedId, ref usedCount, ref association, ref trackArtistUsage, item.TrackArtistId);
 					// The fourth value read for the track artist is zero. The artist is hidden,
 					// its row is removed, and every artist returned by FindArtists(true, ...) has
 					// its Id lowered by one to close the gap.
-					bool flag2 = num == 0;
-					if (flag2)
+					if (trackArtistUsage == 0)
 					{
 						this.SetArtistVisibility(item.TrackArtistId, false);
 						List<MediaLibrary.ArtistRecord> list = this.FindArtists(true, item.TrackArtistId);
@@ -151,8 +143,7 @@ namespace App.Media
 					// When the item's artist order equals the album item count plus 100, the order
 					// is treated as past the end. The lookup then uses uint.MaxValue instead.
 					// Example: 5 items gives an order of 105.
-					bool flag3 = itemCount + 100 == item.TrackArtistOrder;
-					if (flag3)
+					if (itemCount + 100 == item.TrackArtistOrder)
 					{
 						otherArtist = this.FindArtistByOrder(uint.MaxValue);
 					}
@@ -166,29 +157,25 @@ namespace App.Media
 					otherArtist = newArtist;
 				}
 				// A null target, such as an order below 100, leaves the artist records untouched.
-				bool flag4 = otherArtist == null;
-				if (!flag4)
+				if (otherArtist != null)
 				{
 					int usedId2 = 0;
 					int usedCount2 = 0;
 					int association2 = 0;
-					int num2 = 0;
-					this.LoadTrackOrder(ref usedId2, ref usedCount2, ref association2, ref num2, otherArtist.Id);
-					bool flag5 = item.Format == AccessFlags.Share;
-					if (flag5)
+					int usage = 0;
+					this.LoadTrackOrder(ref usedId2, ref usedCount2, ref association2, ref usage, otherArtist.Id);
+					if (item.Format == AccessFlags.Share)
 					{
 						// For Share items the usage value comes from a scalar count keyed by the
 						// item's artist order. The value loaded by LoadTrackOrder is not used
 						// here.
-						num2 = SqliteQueries.ExecuteScalarInt(this.database, string.Format(MediaLibrary.SqlQueries.Text197, item.TrackArtistOrder), string.Empty, true);
+						usage = SqliteQueries.ExecuteScalarInt(this.database, string.Format(MediaLibrary.SqlQueries.Text197, item.TrackArtistOrder), string.Empty, true);
 					}
-					bool flag6 = num2 == 0;
-					if (flag6)
+					if (usage == 0)
 					{
 						// A Popularity of uint.MaxValue is never shifted. Such an artist is only
 						// hidden, and all visibility is refreshed, with no rows removed.
-						bool flag7 = otherArtist.Popularity == uint.MaxValue;
-						if (flag7)
+						if (otherArtist.Popularity == uint.MaxValue)
 						{
 							this.SetArtistVisibility(otherArtist.Id, true);
 						}
@@ -204,12 +191,10 @@ namespace App.Media
 								// 1 and their Popularity by 100, so an artist at Id 7 with
 								// Popularity 800 becomes 6 with 700. The uint.MaxValue entries
 								// keep their Popularity.
-								bool flag8 = artist2.Id > otherArtist.Id;
-								if (flag8)
+								if (artist2.Id > otherArtist.Id)
 								{
 									artist2.Id -= 1;
-									bool flag9 = artist2.Popularity != uint.MaxValue;
-									if (flag9)
+									if (artist2.Popularity != uint.MaxValue)
 									{
 										artist2.Popularity -= 100L;
 									}
@@ -251,8 +236,7 @@ namespace App.Media
 					StringTable.ReadString(20470)
 				};
 				List<Dictionary<string, object>> list = SqliteQueries.QueryRecords(this.database, MediaLibrary.SqlQueries.Text196, parameters, columns);
-				bool flag = list != null && list.Count == 1;
-				if (flag)
+				if (list != null && list.Count == 1)
 				{
 					artistId = Convert.ToInt32(list[0][StringTable.ReadString(20371)]);
 					artistCount = Convert.ToInt32(list[0][StringTable.ReadString(20390)]);
@@ -269,12 +253,10 @@ namespace App.Media
 			{
 				string commandText = string.Format(MediaLibrary.SqlQueries.JoinedText194, id);
 				List<Dictionary<string, object>> list = SqliteQueries.QueryRecords(this.database, commandText, this.columns);
-				bool flag = list != null && list.Count == 1;
 				MediaLibrary.ArtistRecord result;
-				if (flag)
+				if (list != null && list.Count == 1)
 				{
-					MediaLibrary.ArtistRecord artist = this.ReadItemRow(list[0]);
-					result = artist;
+					result = this.ReadItemRow(list[0]);
 				}
 				else
 				{
@@ -286,9 +268,8 @@ namespace App.Media
 			private MediaLibrary.ArtistRecord FindArtistByOrder(long order)
 			{
 				// Orders below 100 never match a record, so the database is not queried.
-				bool flag = order < 100L;
 				MediaLibrary.ArtistRecord result;
-				if (flag)
+				if (order < 100L)
 				{
 					result = null;
 				}
@@ -296,11 +277,9 @@ namespace App.Media
 				{
 					string commandText = string.Format(MediaLibrary.SqlQueries.JoinedText195, order);
 					List<Dictionary<string, object>> list = SqliteQueries.QueryRecords(this.database, commandText, this.columns);
-					bool flag2 = list != null && list.Count == 1;
-					if (flag2)
+					if (list != null && list.Count == 1)
 					{
-						MediaLibrary.ArtistRecord artist = this.ReadItemRow(list[0]);
-						result = artist;
+						result = this.ReadItemRow(list[0]);
 					}
 					else
 					{
@@ -318,19 +297,7 @@ namespace App.Media
 			{
 				string format = MediaLibrary.SqlQueries.Text198;
 				object[] array = new object[4];
-				object[] array2 = array;
-				int num = 0;
-				bool flag = artistId > 0;
-				int num2;
-				if (flag)
-				{
-					num2 = 1;
-				}
-				else
-				{
-					num2 = 0;
-				}
-				array2[num] = num2;
+				array[0] = ((artistId > 0) ? 1 : 0);
 				array[1] = ((artistCount > 0) ? 1 : 0);
 				array[2] = association;
 				array[3] = id;
@@ -346,8 +313,7 @@ namespace App.Media
 			{
 				string commandText = string.Format(MediaLibrary.SqlQueries.Text199, id);
 				SqliteQueries.ExecuteUpdate(this.database, commandText, false);
-				bool flag = refreshAll;
-				if (flag)
+				if (refreshAll)
 				{
 					SqliteQueries.ExecuteUpdate(this.database, MediaLibrary.SqlQueries.Text200, true);
 				}
@@ -361,18 +327,16 @@ namespace App.Media
 			private void SyncComposer(MediaLibrary.MediaItem item)
 			{
 				MediaLibrary.ComposerEntry newComposer = this.FindComposer(item.ComposerId);
-				int num = 0;
-				int num2 = 0;
-				this.LoadComposerCounts(ref num, ref num2, newComposer.Id);
-				bool flag = num2 == 0;
-				if (flag)
+				int usedId = 0;
+				int usedOrder = 0;
+				this.LoadComposerCounts(ref usedId, ref usedOrder, newComposer.Id);
+				if (usedOrder == 0)
 				{
 					string commandText = string.Format(MediaLibrary.SqlQueries.Text203, newComposer.Id);
 					SqliteQueries.ExecuteUpdate(this.database, commandText, false);
 					// A composer whose NameOrder is uint.MaxValue has its row updated but keeps
 					// its place. The other composers are not shifted.
-					bool flag2 = newComposer.NameOrder != uint.MaxValue;
-					if (flag2)
+					if (newComposer.NameOrder != uint.MaxValue)
 					{
 						List<MediaLibrary.ComposerEntry> list = this.LoadComposers();
 						SqliteQueries.ExecuteUpdate(this.database, string.Format(MediaLibrary.SqlQueries.JoinedText125, newComposer.Id), true);
@@ -382,12 +346,10 @@ namespace App.Media
 							// Composers above the removed Id move down by one, and their NameOrder
 							// drops by 100 unless it is uint.MaxValue. Only shifted composers are
 							// saved.
-							bool flag3 = composer.Id > newComposer.Id;
-							if (flag3)
+							if (composer.Id > newComposer.Id)
 							{
 								composer.Id -= 1;
-								bool flag4 = composer.NameOrder != uint.MaxValue;
-								if (flag4)
+								if (composer.NameOrder != uint.MaxValue)
 								{
 									composer.NameOrder -= 100L;
 								}
@@ -404,10 +366,9 @@ namespace App.Media
 				{
 					// The flag is rewritten only for a locked composer whose first count is zero.
 					// This means PostComposerUpdate always receives 0 here.
-					bool flag5 = newComposer.IsLocked && num == 0;
-					if (flag5)
+					if (newComposer.IsLocked && usedId == 0)
 					{
-						this.PostComposerUpdate(num, item.ComposerId);
+						this.PostComposerUpdate(usedId, item.ComposerId);
 					}
 				}
 			}
@@ -416,12 +377,10 @@ namespace App.Media
 			{
 				string commandText = string.Format(MediaLibrary.SqlQueries.JoinedText204, id);
 				List<Dictionary<string, object>> list = SqliteQueries.QueryRecords(this.database, commandText, this.callTableColumns);
-				bool flag = list != null && list.Count == 1;
 				MediaLibrary.ComposerEntry result;
-				if (flag)
+				if (list != null && list.Count == 1)
 				{
-					MediaLibrary.ComposerEntry composer = this.ReadComposer(list[0]);
-					result = composer;
+					result = this.ReadComposer(list[0]);
 				}
 				else
 				{
@@ -446,8 +405,7 @@ namespace App.Media
 					StringTable.ReadString(20405)
 				};
 				List<Dictionary<string, object>> list = SqliteQueries.QueryRecords(this.database, MediaLibrary.SqlQueries.Text201, parameters, columns);
-				bool flag = list != null && list.Count == 1;
-				if (flag)
+				if (list != null && list.Count == 1)
 				{
 					usedId = Convert.ToInt32(list[0][StringTable.ReadString(20371)]);
 					usedOrder = Convert.ToInt32(list[0][StringTable.ReadString(20405)]);
@@ -476,15 +434,13 @@ namespace App.Media
 				int num3 = 0;
 				int num4 = 0;
 				this.LoadTrackStats(ref num, ref num2, ref num3, ref num4, item.GenreId, true);
-				bool flag = num4 == 0;
-				if (flag)
+				if (num4 == 0)
 				{
 					string commandText = string.Format(MediaLibrary.SqlQueries.Text209, item.GenreId);
 					SqliteQueries.ExecuteUpdate(this.database, commandText, false);
 					// Genres with GenreOrder2 of uint.MaxValue are hidden without shifting the
 					// sort positions of the others.
-					bool flag2 = genre.GenreOrder2 != uint.MaxValue;
-					if (flag2)
+					if (genre.GenreOrder2 != uint.MaxValue)
 					{
 						this.ShiftGenreOrders(genre);
 					}
