@@ -53,7 +53,7 @@ namespace App.Media
             /// Returns null unless the query yields exactly one row. A missing id and a duplicate
             /// id are treated the same way.
             /// </summary>
-            GenreRecord LoadArtistById(int CId)
+            GenreRecord LoadGenre(int CId)
             {
                 string QueryString = string.Format(SqlQueries.JoinedText205, CId);
                 List<Dictionary<string, object>> pool = SqliteQueries.QueryRecords(database, QueryString, accountColumns);

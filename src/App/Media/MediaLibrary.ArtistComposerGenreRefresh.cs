@@ -62,7 +62,7 @@ namespace App.Media
 				MediaLibrary.TrackRecord result;
 				if (list != null && list.Count == 1)
 				{
-					result = this.ReadArtist2(list[0]);
+					result = this.ReadTrack(list[0]);
 				}
 				else
 				{
@@ -428,7 +428,7 @@ namespace App.Media
 			/// </summary>
 			private void SyncGenre(MediaLibrary.MediaItem item)
 			{
-				MediaLibrary.GenreRecord genre = this.LoadArtistById(item.GenreId);
+				MediaLibrary.GenreRecord genre = this.LoadGenre(item.GenreId);
 				int num = 0;
 				int num2 = 0;
 				int num3 = 0;
