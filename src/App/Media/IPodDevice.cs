@@ -145,11 +145,11 @@ namespace App.Media
                         // was, while OSVersion still takes the raw text.
                         if (domain.TryGetValue(StringTable.ReadString(3851), out ret))
                         {
-                            var ti = ret.ToString();
-                            owner.OSVersion = ti;
+                            var osVersion = ret.ToString();
+                            owner.OSVersion = osVersion;
                             try
                             {
-                                owner.OSVersionCode = new Version(ti);
+                                owner.OSVersionCode = new Version(osVersion);
                             }
                             catch { };
                         }
@@ -166,18 +166,18 @@ namespace App.Media
                             owner.ModelVariant = productName;
                         }
 
-                        object obj;
-                        if (domain.TryGetValue(StringTable.ReadString(3192), out obj))
+                        object enabled;
+                        if (domain.TryGetValue(StringTable.ReadString(3192), out enabled))
                         {
-                            owner.IsEnabled = (bool)obj;
+                            owner.IsEnabled = (bool)enabled;
                         }
                         owner.OSPlatform = App.Embedded.PlatformKind.iOS;
                         // The icon path always starts from the icon given at construction, not
                         // from the last computed one, so repeated loads do not stack colour
                         // suffixes onto the name.
-                        var c3 = owner.defaultIcon;
-                        c3 = IPodDevice.BuildIconPath(productName, c3, owner.IconFileName, owner.IconColor);
-                        owner.baseInfo.LargeIcon = c3;
+                        var iconPath = owner.defaultIcon;
+                        iconPath = IPodDevice.BuildIconPath(productName, iconPath, owner.IconFileName, owner.IconColor);
+                        owner.baseInfo.LargeIcon = iconPath;
                         CopyValue(domain, owner.myDict, StringTable.ReadString(3880));
                         CopyValue(domain, owner.myDict, StringTable.ReadString(3227));
                         CopyValue(domain, owner.myDict, StringTable.ReadString(3273));
@@ -321,115 +321,115 @@ namespace App.Media
                     char ch = productType[i];
                     if (char.IsNumber(ch))
                     {
-                        string s1 = productType.Substring(0, i);
-                        string s2 = string.Empty;
-                        var strArr = productType.Substring(i).Split(new char[] { ',' });
-                        var n1 = 0;
-                        var n2 = 0;
-                        var f = StringTable.ReadString(4787);
-                        // With fewer than two comma parts both numbers stay 0, s2 stays empty and
+                        string family = productType.Substring(0, i);
+                        string suffix = string.Empty;
+                        var parts = productType.Substring(i).Split(new char[] { ',' });
+                        var major = 0;
+                        var minor = 0;
+                        var format = StringTable.ReadString(4787);
+                        // With fewer than two comma parts both numbers stay 0, suffix stays empty and
                         // only the prefix and format are used. A part that does not parse also
                         // counts as 0, which picks the default or no case.
-                        if (strArr.Length >= 2)
+                        if (parts.Length >= 2)
                         {
-                            int.TryParse(strArr[0], out n1);
-                            var b2 = int.TryParse(strArr[1], out n2);
+                            int.TryParse(parts[0], out major);
+                            int.TryParse(parts[1], out minor);
 
-                            if (s1 == StringTable.ReadString(3117))
+                            if (family == StringTable.ReadString(3117))
                             {
-                                switch (n1)
+                                switch (major)
                                 {
-                                    case 1: switch (n2)
+                                    case 1: switch (minor)
                                         {
-                                            case 1: s2 = StringTable.ReadString(4802); break;
-                                            case 2: s2 = StringTable.ReadString(4807); break;
+                                            case 1: suffix = StringTable.ReadString(4802); break;
+                                            case 2: suffix = StringTable.ReadString(4807); break;
                                         }
                                         break;
-                                    case 2: s2 = StringTable.ReadString(4812);
+                                    case 2: suffix = StringTable.ReadString(4812);
                                         break;
-                                    case 3: switch (n2)
+                                    case 3: switch (minor)
                                         {
                                             // Case 1 falls through to default, so every minor
                                             // number not listed gets the same suffix.
                                             case 1:
-                                            default: s2 = StringTable.ReadString(4819); break;
-                                            case 2: s2 = StringTable.ReadString(4822); break;
-                                            case 3: s2 = StringTable.ReadString(4841); break;
+                                            default: suffix = StringTable.ReadString(4819); break;
+                                            case 2: suffix = StringTable.ReadString(4822); break;
+                                            case 3: suffix = StringTable.ReadString(4841); break;
                                         }
                                         // In this major branch productName is set for every minor,
                                         // so the returned model and productName can differ.
                                         productName = StringTable.ReadString(4819);
                                         break;
-                                    case 4: s2 = StringTable.ReadString(4854);
+                                    case 4: suffix = StringTable.ReadString(4854);
                                         break;
-                                    case 5: switch (n2)
+                                    case 5: switch (minor)
                                         {
                                             case 2:
-                                            default: s2 = StringTable.ReadString(4859); break;
-                                            case 3: s2 = StringTable.ReadString(4862); productName = StringTable.ReadString(4879); break;
-                                            case 4: s2 = StringTable.ReadString(4879); break;
+                                            default: suffix = StringTable.ReadString(4859); break;
+                                            case 3: suffix = StringTable.ReadString(4862); productName = StringTable.ReadString(4879); break;
+                                            case 4: suffix = StringTable.ReadString(4879); break;
                                         }
                                         break;
-                                    case 6: switch (n2)
+                                    case 6: switch (minor)
                                         {
-                                            case 1: s2 = StringTable.ReadString(4889); productName = StringTable.ReadString(4884); break;
+                                            case 1: suffix = StringTable.ReadString(4889); productName = StringTable.ReadString(4884); break;
                                             case 2:
-                                            default: s2 = StringTable.ReadString(4884); break;
+                                            default: suffix = StringTable.ReadString(4884); break;
                                         }
                                         break;
-                                    default: s2 = string.Format(StringTable.ReadString(4906), n1); break;
+                                    default: suffix = string.Format(StringTable.ReadString(4906), major); break;
                                 }
                             }
-                            else if (s1 == StringTable.ReadString(3108))
+                            else if (family == StringTable.ReadString(3108))
                             {
-                                s2 = string.Format(StringTable.ReadString(4913), n1);
+                                suffix = string.Format(StringTable.ReadString(4913), major);
                             }
-                            else if (s1 == StringTable.ReadString(3130))
+                            else if (family == StringTable.ReadString(3130))
                             {
-                                switch (n1)
+                                switch (major)
                                 {
-                                    case 1: s2 = string.Empty; break;
-                                    case 2: switch (n2)
+                                    case 1: suffix = string.Empty; break;
+                                    case 2: switch (minor)
                                         {
-                                            case 1: s2 = StringTable.ReadString(4934); productName = StringTable.ReadString(4951); break;
-                                            case 2: s2 = StringTable.ReadString(4954); productName = StringTable.ReadString(4951); break;
-                                            case 3: s2 = StringTable.ReadString(4969); productName = StringTable.ReadString(4951); break;
-                                            case 5: s2 = StringTable.ReadString(4986); break;
+                                            case 1: suffix = StringTable.ReadString(4934); productName = StringTable.ReadString(4951); break;
+                                            case 2: suffix = StringTable.ReadString(4954); productName = StringTable.ReadString(4951); break;
+                                            case 3: suffix = StringTable.ReadString(4969); productName = StringTable.ReadString(4951); break;
+                                            case 5: suffix = StringTable.ReadString(4986); break;
                                         }
                                         break;
-                                    case 3: if (n2 == 4) { s2 = StringTable.ReadString(4819); }
-                                        else { f = StringTable.ReadString(4995); s2 = StringTable.ReadString(5010); }
+                                    case 3: if (minor == 4) { suffix = StringTable.ReadString(4819); }
+                                        else { format = StringTable.ReadString(4995); suffix = StringTable.ReadString(5010); }
                                         break;
-                                    case 4: switch (n2)
+                                    case 4: switch (minor)
                                         {
                                             case 1:
-                                            default: f = StringTable.ReadString(4787); s2 = StringTable.ReadString(5017);
+                                            default: format = StringTable.ReadString(4787); suffix = StringTable.ReadString(5017);
                                                 break;
-                                            case 4: f = StringTable.ReadString(4787); s2 = StringTable.ReadString(5024);
+                                            case 4: format = StringTable.ReadString(4787); suffix = StringTable.ReadString(5024);
                                                 productName = StringTable.ReadString(5024);
                                                 break;
-                                            case 8: f = StringTable.ReadString(4787); s2 = StringTable.ReadString(5035);
+                                            case 8: format = StringTable.ReadString(4787); suffix = StringTable.ReadString(5035);
                                                 productName = StringTable.ReadString(5035);
                                                 break;
                                         }
                                         break;
-                                    case 5: f = StringTable.ReadString(4787); s2 = StringTable.ReadString(5048); productName = StringTable.ReadString(5048);
+                                    case 5: format = StringTable.ReadString(4787); suffix = StringTable.ReadString(5048); productName = StringTable.ReadString(5048);
                                         break;
-                                    default: s2 = string.Format(StringTable.ReadString(4906), n1); break;
+                                    default: suffix = string.Format(StringTable.ReadString(4906), major); break;
                                 }
                             }
                         }
                         if (string.IsNullOrEmpty(productName))
                         {
-                            productName = string.Format(f, s1, s2);
+                            productName = string.Format(format, family, suffix);
                         }
                         else
                         {
-                            productName = string.Format(f, s1, productName);
+                            productName = string.Format(format, family, productName);
                         }
-                        // The returned model always uses s2, while productName prefers the
+                        // The returned model always uses suffix, while productName prefers the
                         // specific label, so the two may differ.
-                        return string.Format(f, s1, s2);
+                        return string.Format(format, family, suffix);
                     }
                 }
                 return productType;
@@ -442,12 +442,12 @@ namespace App.Media
         {
             // Look for the first underscore-separated part starting with the prefix (case ignored)
             // and read the rest as hex. On failure TryParse leaves deviceId at 0.
-            string[] strArr = text.Split(new char[] { '_' });
-            foreach (string str2 in strArr)
+            string[] parts = text.Split(new char[] { '_' });
+            foreach (string part in parts)
             {
-                if (str2.StartsWith(StringTable.ReadString(3072), StringComparison.InvariantCultureIgnoreCase))
+                if (part.StartsWith(StringTable.ReadString(3072), StringComparison.InvariantCultureIgnoreCase))
                 {
-                    var ret = ulong.TryParse(str2.Substring(StringTable.ReadString(3072).Length), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out deviceId);
+                    ulong.TryParse(part.Substring(StringTable.ReadString(3072).Length), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out deviceId);
                     break;
                 }
             }
@@ -536,7 +536,7 @@ namespace App.Media
                 return new Size(240, 320);
             }
             Size size = Size.Empty;
-            var c = descriptor.FormatVersion;
+            var formatVersion = descriptor.FormatVersion;
             var ct = descriptor.MinorVersion;
             Size size1 = new Size(320, 480);
             Size size2 = new Size(640, 960);
@@ -548,7 +548,7 @@ namespace App.Media
             {
                 // The size is picked by FormatVersion alone. Unlisted values get the default size,
                 // and a family not matched here gives Size.Empty.
-                switch (c)
+                switch (formatVersion)
                 {
                     case 1:
                     case 2: size = size1; break;
@@ -561,7 +561,7 @@ namespace App.Media
             }
             else if (model == StringTable.ReadString(3130))
             {
-                switch (c)
+                switch (formatVersion)
                 {
                     case 1:
                     case 2:
@@ -606,33 +606,33 @@ namespace App.Media
         {
             if (!string.IsNullOrEmpty(iconPath) && !string.IsNullOrEmpty(iconFileName))
             {
-                string s1 = Path.GetFileName(iconPath);
-                // p is the directory part including its trailing separator, so the format string
+                string name = Path.GetFileName(iconPath);
+                // directory keeps its trailing separator, so the format string
                 // can join it with the name directly.
-                string p = iconPath.Substring(0, iconPath.Length - s1.Length);
+                string directory = iconPath.Substring(0, iconPath.Length - name.Length);
                 if (!string.IsNullOrEmpty(productName))
                 {
-                    s1 = productName.Replace(StringTable.ReadString(1371), string.Empty);
+                    name = productName.Replace(StringTable.ReadString(1371), string.Empty);
                 }
-                if (s1.Contains(StringTable.ReadString(3139)))
+                if (name.Contains(StringTable.ReadString(3139)))
                 {
                     // Only the first '#' is removed.
-                    s1 = s1.Remove(s1.IndexOf('#'), 1);
-                    iconPath = Path.Combine(p, s1);
+                    name = name.Remove(name.IndexOf('#'), 1);
+                    iconPath = Path.Combine(directory, name);
                 }
-                var path = Path.GetExtension(iconPath);
+                var extension = Path.GetExtension(iconPath);
                 // ColorTranslator gives "#rrggbb" for colours without a name. With the '#' trimmed
                 // and lower-cased, red-ish 0xFF8000 becomes "ff8000"; a named colour yields its
                 // name instead.
-                string s3 = ColorTranslator.ToHtml(color).TrimStart(new char[] { '#' }).ToLower();
-                if (!string.IsNullOrEmpty(s3))
+                string colorName = ColorTranslator.ToHtml(color).TrimStart(new char[] { '#' }).ToLower();
+                if (!string.IsNullOrEmpty(colorName))
                 {
-                    // Skip the rebuild only when the path already ends in this colour and
+                    // Skip the rebuild only when the extension already ends in this colour and
                     // extension and no productName was given, so a second pass does not add the
                     // colour again.
-                    if (!iconPath.EndsWith(s3 + path) || !string.IsNullOrEmpty(productName))
+                    if (!iconPath.EndsWith(colorName + extension) || !string.IsNullOrEmpty(productName))
                     {
-                        iconPath = string.Format(StringTable.ReadString(3142), p, Path.GetFileNameWithoutExtension(s1), s3, path);
+                        iconPath = string.Format(StringTable.ReadString(3142), directory, Path.GetFileNameWithoutExtension(name), colorName, extension);
                     }
                 }
             }
