@@ -118,16 +118,16 @@ namespace App.Media {
       List<IDeviceFileInfo> deviceFileInfoList = new List<IDeviceFileInfo>();
       // GetFileInfo returns null when TryGetFile fails, so the returned array can hold null
       // entries.
-      foreach (String str in deviceAccess.ListFiles(path))
-        deviceFileInfoList.Add(GetFileInfo(str));
+      foreach (String file in deviceAccess.ListFiles(path))
+        deviceFileInfoList.Add(GetFileInfo(file));
       return deviceFileInfoList.ToArray();
     }
 
     public IDeviceFileInfo[] GetDirectories(String path)
     {
       List<IDeviceFileInfo> deviceFileInfoList = new List<IDeviceFileInfo>();
-      foreach (String str in deviceAccess.ListDirectories(path))
-        deviceFileInfoList.Add(GetFileInfo(str));
+      foreach (String directory in deviceAccess.ListDirectories(path))
+        deviceFileInfoList.Add(GetFileInfo(directory));
       return deviceFileInfoList.ToArray();
     }
 
@@ -214,14 +214,14 @@ namespace App.Media {
     internal static IAsyncTask StartDownloadTask(IFileAccess deviceAccess, String deviceFile, IStreamStorage storage, SyncCompletedHandler completed, Object userState)
     {
       var task = new DeviceFileManager.FileDownloadTask(deviceAccess, deviceFile, storage, completed, userState);
-      Boolean flag = task.Start();
+      task.Start();
       return task;
     }
 
     internal static IAsyncTask StartUploadTask(IFileAccess deviceAccess, String deviceFile, IStreamSource source, SyncCompletedHandler completed, Object userState)
     {
       var task = new DeviceFileManager.FileUploadTask(deviceAccess, deviceFile, source, completed, userState);
-      Boolean flag = task.Start();
+      task.Start();
       return task;
     }
 
@@ -301,11 +301,11 @@ namespace App.Media {
 
         // The source is opened before the device stream. The two are disposed in reverse order:
         // the device stream first, then the source.
-        using (Stream stream1 = source.OpenRead(FileOptions.SequentialScan))
+        using (Stream sourceStream = source.OpenRead(FileOptions.SequentialScan))
         {
-          using (Stream stream2 = deviceAccess.OpenWrite(deviceFile))
+          using (Stream deviceStream = deviceAccess.OpenWrite(deviceFile))
           {
-            return ExecuteTask(StreamHelper.CopyToAsync(stream1, stream2));
+            return ExecuteTask(StreamHelper.CopyToAsync(sourceStream, deviceStream));
           }
         }
       }

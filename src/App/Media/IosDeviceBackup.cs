@@ -44,29 +44,29 @@ namespace App.Media
         /// Nothing is read here. Drive and description details are loaded by EnsureBackupReady or
         /// on demand by the getters that call RefreshDeviceXml.
         /// </summary>
-        public IosDeviceBackup(IUSBDeviceBaseInfo d)
+        public IosDeviceBackup(IUSBDeviceBaseInfo device)
         {
-            m_Device = d;
+            m_Device = device;
         }
 
-        private void LoadiPodDetails(IUSBDeviceBaseInfo d)
+        private void LoadiPodDetails(IUSBDeviceBaseInfo device)
         {
             try
             {
-                _model = d.Model;
-                Log(string.Format(StringTable.ReadString(5296), d.Model), LogLevel.Info);
-                _DriveLetters = GetDriveLetters(d.PSN);
+                _model = device.Model;
+                Log(string.Format(StringTable.ReadString(5296), device.Model), LogLevel.Info);
+                _DriveLetters = GetDriveLetters(device.PSN);
                 Log(string.Format(StringTable.ReadString(5444), _DriveLetters), LogLevel.Info);
                 // When no removable drive's description matches the serial, the first drive
                 // mounted on the device node is used instead.
                 if (string.IsNullOrEmpty(_DriveLetters))
                 {
-                    DriveInfo[] strs = d.DeviceNode.MountDrives;
-                    if (strs.Length > 0)
+                    DriveInfo[] drives = device.DeviceNode.MountDrives;
+                    if (drives.Length > 0)
                     {
-                        _DriveLetters = strs[0].Name;
+                        _DriveLetters = drives[0].Name;
                     }
-                    Log(string.Format(StringTable.ReadString(5586), strs.Length, _DriveLetters), LogLevel.Info);
+                    Log(string.Format(StringTable.ReadString(5586), drives.Length, _DriveLetters), LogLevel.Info);
                 }
                 // Without a drive there is nothing to measure, so the capacity fields keep their
                 // earlier values, which are zero on a new instance.
@@ -380,12 +380,12 @@ namespace App.Media
                 XmlValueSplite(dString, StringTable.ReadString(9142), StringTable.ReadString(9181), out devicetypecode);
                 if (devicetypecode.Length >= 2)
                 {
-                    string s = XmlValue(devicetypecode[1], StringTable.ReadString(9198), StringTable.ReadString(9217));
-                    if (!string.IsNullOrEmpty(s))
+                    string validity = XmlValue(devicetypecode[1], StringTable.ReadString(9198), StringTable.ReadString(9217));
+                    if (!string.IsNullOrEmpty(validity))
                     {
                         // A non-numeric value throws here and skips every later field, including
                         // the unique id, host id and cache key.
-                        int iValidity = Convert.ToInt32(s);
+                        int iValidity = Convert.ToInt32(validity);
                         if (iValidity == 0)
                         {
                             _isEncrypted = false;

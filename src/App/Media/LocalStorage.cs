@@ -229,8 +229,8 @@ namespace App.Media
                 if (Directory.Exists(newPath))
                 {
                     List<string> pathList = new List<string>();
-                    DirectoryInfo d = new DirectoryInfo(newPath);
-                    foreach (FileInfo fileinfo in d.GetFiles("*", SearchOption.TopDirectoryOnly))
+                    DirectoryInfo directory = new DirectoryInfo(newPath);
+                    foreach (FileInfo fileinfo in directory.GetFiles("*", SearchOption.TopDirectoryOnly))
                     {
                         pathList.Add(fileinfo.FullName);
                     }
@@ -266,8 +266,8 @@ namespace App.Media
                 List<string> pathList = new List<string>();
                 if (Directory.Exists(newPath))
                 {
-                    DirectoryInfo d = new DirectoryInfo(newPath);
-                    foreach (DirectoryInfo dirinfo in d.GetDirectories("*", SearchOption.TopDirectoryOnly))
+                    DirectoryInfo directory = new DirectoryInfo(newPath);
+                    foreach (DirectoryInfo dirinfo in directory.GetDirectories("*", SearchOption.TopDirectoryOnly))
                     {
                         pathList.Add(dirinfo.FullName);
                     }
@@ -306,20 +306,20 @@ namespace App.Media
                 List<string> pathList = new List<string>();
                 if (Directory.Exists(newPath))
                 {
-                    DirectoryInfo d = new DirectoryInfo(newPath);
+                    DirectoryInfo directory = new DirectoryInfo(newPath);
                     // EntryKind is tested as flags: Directory2 lists folders, File2 lists files,
                     // and both together list folders first, then files. Neither flag gives an
                     // empty array.
                     if ((astruct & EntryKind.Directory2) == EntryKind.Directory2)
                     {
-                        foreach (DirectoryInfo dirinfo in d.GetDirectories("*", SearchOption.TopDirectoryOnly))
+                        foreach (DirectoryInfo dirinfo in directory.GetDirectories("*", SearchOption.TopDirectoryOnly))
                         {
                             pathList.Add(dirinfo.FullName);
                         }
                     }
                     if ((astruct & EntryKind.File2) == EntryKind.File2)
                     {
-                        foreach (FileInfo fileinfo in d.GetFiles("*", SearchOption.TopDirectoryOnly))
+                        foreach (FileInfo fileinfo in directory.GetFiles("*", SearchOption.TopDirectoryOnly))
                         {
                             pathList.Add(fileinfo.FullName);
                         }
@@ -527,8 +527,8 @@ namespace App.Media
         private void GetDeviceFolder(string InFolderPath, out string outPath)
         {
             outPath = InFolderPath;
-            char c = Path.DirectorySeparatorChar;
-            if (c != '/')
+            char separator = Path.DirectorySeparatorChar;
+            if (separator != '/')
             {
                 if (!string.IsNullOrEmpty(InFolderPath))
                 {
@@ -538,7 +538,7 @@ namespace App.Media
                     {
                         InFolderPath = InFolderPath.Substring(1, InFolderPath.Length - 1);
                     }
-                    outPath = InFolderPath.Replace('/', c);
+                    outPath = InFolderPath.Replace('/', separator);
                 }
             }
         }

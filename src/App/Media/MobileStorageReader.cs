@@ -173,35 +173,35 @@ namespace App.Media
             // delegate in between.
             add
             {
-                EventHandler eventHandler = mountedChanged;
-                EventHandler eventHandler2;
+                EventHandler current = mountedChanged;
+                EventHandler snapshot;
 
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = System.Threading.Interlocked
+                    snapshot = current;
+                    current = System.Threading.Interlocked
                         .CompareExchange<EventHandler>(
                             ref mountedChanged, (EventHandler)System.Delegate
-                            .Combine(eventHandler2, value),
-                            eventHandler);
+                            .Combine(snapshot, value),
+                            current);
                 }
-                while (eventHandler != eventHandler2);
+                while (current != snapshot);
             }
             remove
             {
-                EventHandler eventHandler = mountedChanged;
-                EventHandler eventHandler2;
+                EventHandler current = mountedChanged;
+                EventHandler snapshot;
 
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = System.Threading.Interlocked
+                    snapshot = current;
+                    current = System.Threading.Interlocked
                         .CompareExchange<EventHandler>(
                             ref mountedChanged, (EventHandler)System.Delegate
-                            .Remove(eventHandler2, value),
-                            eventHandler);
+                            .Remove(snapshot, value),
+                            current);
                 }
-                while (eventHandler != eventHandler2);
+                while (current != snapshot);
             }
         }
 
@@ -240,10 +240,10 @@ namespace App.Media
         /// </summary>
         protected virtual void OnMountedChanged(EventArgs e)
         {
-            EventHandler eventHandler = mountedChanged;
-            if (eventHandler != null)
+            EventHandler handler = mountedChanged;
+            if (handler != null)
             {
-                eventHandler((object)this, e);
+                handler(this, e);
             }
         }
 
