@@ -21,14 +21,14 @@ namespace App.Media
             public bool AddBatch(AccessFlags flags, IDeviceStorage storage, INativeDevice device, string[] columns, string folder, ISyncCallback callback)
             {
                 List<MediaItem> entities = LoadRecords(flags);
-                foreach (var v in entities)
+                foreach (var entity in entities)
                 {
-                    ImportMetadata(v, storage, device, columns, folder);
+                    ImportMetadata(entity, storage, device, columns, folder);
                 }
 
-                MediaLibrary.ArtistInfo i = new ArtistInfo(callback);
-                i.Tracks.AddRange(entities);
-                Artists.Add(i);
+                MediaLibrary.ArtistInfo batch = new ArtistInfo(callback);
+                batch.Tracks.AddRange(entities);
+                Artists.Add(batch);
                 return true;
             }
 
@@ -40,51 +40,51 @@ namespace App.Media
                 // database work was queued.
                 if (entity.Name != info.Name)
                 {
-                    var i = new System.Data.SQLite.SQLiteParameter[]{
+                    var oldNameParameters = new System.Data.SQLite.SQLiteParameter[]{
 					    new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19288), entity.Name)};
-                    var j = new System.Data.SQLite.SQLiteParameter[] { new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19288), info.Name) };
+                    var newNameParameters = new System.Data.SQLite.SQLiteParameter[] { new System.Data.SQLite.SQLiteParameter(StringTable.ReadString(19288), info.Name) };
 
-                    int k = SqliteQueries.ExecuteScalarInt(database, MediaLibrary.SqlQueries.Text225, i, StringTable.ReadString(19301), true);
-                    int l = SqliteQueries.ExecuteScalarInt(database, MediaLibrary.SqlQueries.Text225, j, StringTable.ReadString(19301), true);
+                    int oldNameCount = SqliteQueries.ExecuteScalarInt(database, MediaLibrary.SqlQueries.Text225, oldNameParameters, StringTable.ReadString(19301), true);
+                    int newNameCount = SqliteQueries.ExecuteScalarInt(database, MediaLibrary.SqlQueries.Text225, newNameParameters, StringTable.ReadString(19301), true);
 
-                    // l counts entries that already hold the new name and k counts entries that
-                    // hold the old name. When no entry holds the new name, the entry gets a fresh
-                    // position; otherwise it takes the position of the name already stored.
-                    if (l == 0)
+                    // newNameCount counts entries that already hold the new name and oldNameCount
+                    // counts entries that hold the old name. When no entry holds the new name, the
+                    // entry gets a fresh position; otherwise it takes the position of the name
+                    // already stored.
+                    if (newNameCount == 0)
                     {
                         string query = string.Format(StringTable.ReadString(19312), info.PersistentId);
-                        var m = SqliteQueries.QueryRecords(database, query, 
+                        var rows = SqliteQueries.QueryRecords(database, query, 
                             new string[] {StringTable.ReadString(13509), StringTable.ReadString(19411)});
                         var names = new List<MediaItem>();
-                        foreach (var d in m)
+                        foreach (var row in rows)
                         {
-                            var t = new MediaItem();
-                            t.SortName = d[StringTable.ReadString(19411)] is System.DBNull ? null : d[StringTable.ReadString(19411)].ToString();
-                            t.PersistentId = System.Convert.ToInt64(d[StringTable.ReadString(13509)]);
-                            names.Add(t);
+                            var item = new MediaItem();
+                            item.SortName = row[StringTable.ReadString(19411)] is System.DBNull ? null : row[StringTable.ReadString(19411)].ToString();
+                            item.PersistentId = System.Convert.ToInt64(row[StringTable.ReadString(13509)]);
+                            names.Add(item);
                         }
 
-                        var m1 = new MediaItem();
-                        m1.SortName = info.Name;
-                        m1.PersistentId = info.PersistentId;
-                        names.Add(m1);
+                        var renamedItem = new MediaItem();
+                        renamedItem.SortName = info.Name;
+                        renamedItem.PersistentId = info.PersistentId;
+                        names.Add(renamedItem);
 
                         int pos = 0;
-                        var l1 = names;
 
                         if (contactConverter == null)
                         {
                             contactConverter = new Converter<MediaItem, Candidate>(MediaToCandidate);
                         }
-                        var ll = l1.ConvertAll<Candidate>(contactConverter);
-                        ll.Sort(new ArtistOrderComparer());
+                        var candidates = names.ConvertAll<Candidate>(contactConverter);
+                        candidates.Sort(new ArtistOrderComparer());
 
                         // The list always contains the renamed entry, added above with
                         // info.PersistentId as its id, so the search is expected to find it; any
                         // other result means the conversion did not keep the id.
                         ReferenceIdFilter renamed = new ReferenceIdFilter();
                         renamed.key = info;
-                        int index = ll.FindIndex(renamed.Matches);
+                        int index = candidates.FindIndex(renamed.Matches);
 
                         if (index != -1)
                         {
@@ -103,11 +103,11 @@ namespace App.Media
                         if (pos != entity.TitleOrder)
                         {
                             string uriQuery = string.Empty;
-                            // When k is 1, only this entry held the old name, so its old position
-                            // frees up. The rows between the old and the new position are shifted
-                            // toward the gap, in one direction or the other, so the order stays
-                            // unbroken.
-                            if (k == 1)
+                            // When oldNameCount is 1, only this entry held the old name, so its old
+                            // position frees up. The rows between the old and the new position are
+                            // shifted toward the gap, in one direction or the other, so the order
+                            // stays unbroken.
+                            if (oldNameCount == 1)
                             {
                                 if (pos > entity.TitleOrder)
                                 {
@@ -153,10 +153,10 @@ namespace App.Media
 							new System.Data.SQLite.SQLiteParameter (StringTable.ReadString(19475), info.PersistentId)};
                         SqliteQueries.ExecuteUpdate(database, MediaLibrary.SqlQueries.Text227, query_i, true);
 
-                        // When k is 1, this entry was the last one holding the old name. Because
-                        // it now joins an existing name's position, the rows after its old
+                        // When oldNameCount is 1, this entry was the last one holding the old name.
+                        // Because it now joins an existing name's position, the rows after its old
                         // position are adjusted.
-                        if (k == 1)
+                        if (oldNameCount == 1)
                         {
                             string uriQuery_ = string.Format(MediaLibrary.SqlQueries.Text213, entity.TitleOrder);
                             SqliteQueries.ExecuteUpdate(database, uriQuery_, true);
@@ -277,15 +277,15 @@ namespace App.Media
                 List<DeviceItem> playlists = new List<DeviceItem>();
                 playlists.AddRange(LoadEntries(false));
                 var filePlaylists = ScanXmlFiles();
-                foreach (var m in filePlaylists)
+                foreach (var filePlaylist in filePlaylists)
                 {
-                    var slot = m;
-                    var d = playlists.Find(q =>
+                    var slot = filePlaylist;
+                    var existing = playlists.Find(q =>
                     {
                         return q.Id.Equals(slot.Id);
                     });
 
-                    if (d == null)
+                    if (existing == null)
                     {
                         playlists.Add(slot);
                     }
