@@ -35,9 +35,9 @@ namespace App.Media
 			/// </summary>
 			private void UpdatePhysicalOrder(MediaItem track)
 			{
-				long num = CountPages();
+				long pageCount = CountPages();
 				int physical_order = GetNextPhysicalOrder();
-				string query = string.Format(SqlQueries.Text117, track.PersistentId, num, physical_order);
+				string query = string.Format(SqlQueries.Text117, track.PersistentId, pageCount, physical_order);
 				SqliteQueries.ExecuteUpdate(database, query, false);
 				track.PhysicalOrder = physical_order;
 			}

@@ -36,11 +36,11 @@ namespace App.Media {
         /// the two apart.
         /// </summary>
         public static int ExecuteScalarInt(ZALRELIN.Common.Data.SqliteHelper helper, string sql, SQLiteParameter[] parameters, string column, bool allowEmpty) {
-            object obj = QueryScalar(helper, sql, parameters, column, allowEmpty);
-            if (obj != null) {
+            object value = QueryScalar(helper, sql, parameters, column, allowEmpty);
+            if (value != null) {
                 // Without parameters the value arrives as a string, so this parses text such as
                 // "42" rather than casting a number.
-                return Convert.ToInt32(obj);
+                return Convert.ToInt32(value);
             }
             return 0;
         }
@@ -50,9 +50,9 @@ namespace App.Media {
         }
 
         public static long ExecuteScalarLong(ZALRELIN.Common.Data.SqliteHelper helper, string sql, SQLiteParameter[] parameters, string column, bool allowEmpty) {
-            object obj = QueryScalar(helper, sql, parameters, column, allowEmpty);
-            if (obj != null) {
-                return Convert.ToInt64(obj);
+            object value = QueryScalar(helper, sql, parameters, column, allowEmpty);
+            if (value != null) {
+                return Convert.ToInt64(value);
             }
             return 0;
         }
