@@ -32,18 +32,18 @@ namespace Syromex.iTunes
             position = reader.BaseStream.Position;
             int read = 0x4;         // Size of signature
 
-            uint length2 = reader.ReadUInt32();            
+            uint recordLength = reader.ReadUInt32();            
             read += 4;
 
             long remaining = reader.BaseStream.Length - reader.BaseStream.Position;
             // The stored size includes the 8 signature and length bytes. It must be at least 8 and
             // must fit in the rest of the stream. For example, 0x20 leaves 24 body bytes.
-            if (length2 < read || (long)length2 - read > remaining)
+            if (recordLength < read || (long)recordLength - read > remaining)
                 throw new InvalidDataException(
-                    $"Node length [{length2}] at [0x{position:x6}] is out of range"
+                    $"Node length [{recordLength}] at [0x{position:x6}] is out of range"
                 );
 
-            data = reader.ReadBytes((int)(length2 - read));
+            data = reader.ReadBytes((int)(recordLength - read));
             read += data.Length;
 
             return true;

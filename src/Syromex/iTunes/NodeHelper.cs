@@ -90,23 +90,23 @@ namespace Syromex.iTunes
             {
                 if (mSignatureKinds == null)
                 {
-                    Dictionary<string, int> c = new Dictionary<string, int>(15);
-                    c.Add(Res.str_hohm, 0);
-                    c.Add(Res.str_hfmc, 0);
-                    c.Add(Res.str_hiph, 0);
-                    c.Add(Res.str_hipc, 0);
-                    c.Add(Res.str_hrcc, 0);
-                    c.Add(Res.str_hral, 0);
-                    c.Add(Res.str_hpop, 0);
-                    c.Add(Res.str_hdsv, 1);
-                    c.Add(Res.str_hlac, 1);
-                    c.Add(Res.str_hibk, 1);
-                    c.Add(Res.str_rhiph, 1);
-                    c.Add(Res.str_path, 1);
-                    c.Add(Res.str_hrgb, 1);
-                    c.Add(Res.str_htgb, 1);
-                    c.Add(Res.str_hpgb, 1);
-                    mSignatureKinds = c;
+                    Dictionary<string, int> signatureKinds = new Dictionary<string, int>(15);
+                    signatureKinds.Add(Res.str_hohm, 0);
+                    signatureKinds.Add(Res.str_hfmc, 0);
+                    signatureKinds.Add(Res.str_hiph, 0);
+                    signatureKinds.Add(Res.str_hipc, 0);
+                    signatureKinds.Add(Res.str_hrcc, 0);
+                    signatureKinds.Add(Res.str_hral, 0);
+                    signatureKinds.Add(Res.str_hpop, 0);
+                    signatureKinds.Add(Res.str_hdsv, 1);
+                    signatureKinds.Add(Res.str_hlac, 1);
+                    signatureKinds.Add(Res.str_hibk, 1);
+                    signatureKinds.Add(Res.str_rhiph, 1);
+                    signatureKinds.Add(Res.str_path, 1);
+                    signatureKinds.Add(Res.str_hrgb, 1);
+                    signatureKinds.Add(Res.str_htgb, 1);
+                    signatureKinds.Add(Res.str_hpgb, 1);
+                    mSignatureKinds = signatureKinds;
                 }
 
                 int k;
