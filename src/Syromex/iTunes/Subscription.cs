@@ -16,7 +16,7 @@ namespace Syromex.iTunes
 			this.m_Items = new NativeSubscriptionItems(endian);
 
 			m_StartDot = new DotContainer("sbsp", endian);
-			bool b = this.m_StartDot.Children.Add(new DotContainer("sbpl", endian));
+			this.m_StartDot.Children.Add(new DotContainer("sbpl", endian));
 		}
 
 		public Subscription(Byte [] buffer, Endian endian)
@@ -30,7 +30,7 @@ namespace Syromex.iTunes
 
 				try
 				{
-          bool b = this.Parse(reader, buffer.Length, endian);
+          this.Parse(reader, buffer.Length, endian);
 				}
 				finally
 				{

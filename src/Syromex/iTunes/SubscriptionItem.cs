@@ -23,10 +23,10 @@ namespace Syromex.iTunes
 			ContentDotContainer itkv = new ContentDotContainer("itkv", 1, 0, endian);
 
 			this.m_Container.Children.Add(itku);
-			bool b = this.m_Container.Children.Add(itkv);
+			this.m_Container.Children.Add(itkv);
 
 			ContentDotContainer ikhs = new ContentDotContainer("ikhs", 1, 0, endian);
-			bool b2 = itkv.Children.Add(ikhs);
+			itkv.Children.Add(ikhs);
 
 			Byte[] value = System.Text.Encoding.UTF8.GetBytes(feedUrl);
 			ContentDot url1 = new ContentDot("hptu", 1, 0, 0, value, endian);
@@ -50,13 +50,13 @@ namespace Syromex.iTunes
 			pad[3] = 1;
 			ContentDot pad1 = new ContentDot("daep", 1, 0, 0, pad, endian);
 
-			bool b3 = ikhs.Children.Add(url1);
-			bool b4 = ikhs.Children.Add(ipid);
+			ikhs.Children.Add(url1);
+			ikhs.Children.Add(ipid);
 
 			ikhs.Children.Add(itkc);
-			bool b5 = ikhs.Children.Add(itav);
-			bool b6 = ikhs.Children.Add(itck);
-			bool b7 = ikhs.Children.Add(itlm);
+			ikhs.Children.Add(itav);
+			ikhs.Children.Add(itck);
+			ikhs.Children.Add(itlm);
 			ikhs.Children.Add(itls);
 			ikhs.Children.Add(pad1);
 		}

@@ -535,8 +535,7 @@ namespace Syromex.iTunes
                 // bytes by Util.ToBytes. Both steps must stay paired with the setter so the
                 // characters round-trip.
                 int value = EndianAwareBinaryReader.ReadInt32(m_data.Header, 128, m_endian);
-                string str = Encoding.ASCII.GetString(Util.ToBytes(value));
-                return str;
+                return Encoding.ASCII.GetString(Util.ToBytes(value));
             }
             private set
             {
