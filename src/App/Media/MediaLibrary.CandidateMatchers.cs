@@ -36,7 +36,7 @@ namespace App.Media
                     // The "as" cast yields null for any Candidate that is not a MediaItem, so
                     // reading its id then throws NullReferenceException; callers must pass only
                     // MediaItem candidates. Matching compares the two tracks' ids (PersistentId).
-                    return ((object)item as MediaLibrary.MediaItem).PersistentId == key.PersistentId;
+                    return (item as MediaLibrary.MediaItem).PersistentId == key.PersistentId;
                 }
             }
 
@@ -72,7 +72,7 @@ namespace App.Media
                 {
                     // Passing a Candidate that is not an AlbumRecord makes the cast null and the
                     // Id read throw; the same holds for each typed filter below.
-                    return ((object)item as MediaLibrary.AlbumRecord).Id == expected.Id;
+                    return (item as MediaLibrary.AlbumRecord).Id == expected.Id;
                 }
             }
 
@@ -88,7 +88,7 @@ namespace App.Media
 
                 internal bool Matches(Candidate item)
                 {
-                    return ((object)item as MediaLibrary.TrackRecord).TrackId == expected.TrackId;
+                    return (item as MediaLibrary.TrackRecord).TrackId == expected.TrackId;
                 }
             }
 
@@ -104,7 +104,7 @@ namespace App.Media
 
                 internal bool Matches(Candidate item)
                 {
-                    return ((object)item as MediaLibrary.ArtistRecord).Id == expected.Id;
+                    return (item as MediaLibrary.ArtistRecord).Id == expected.Id;
                 }
             }
 
@@ -120,7 +120,7 @@ namespace App.Media
 
                 internal bool Matches(Candidate item)
                 {
-                    return ((object)item as MediaLibrary.GenreRecord).Id == expected.Id;
+                    return (item as MediaLibrary.GenreRecord).Id == expected.Id;
                 }
             }
 
@@ -134,7 +134,7 @@ namespace App.Media
 
                 internal bool Matches(Candidate item)
                 {
-                    return ((object)item as MediaLibrary.ComposerEntry).Id == expected.Id;
+                    return (item as MediaLibrary.ComposerEntry).Id == expected.Id;
                 }
             }
 
@@ -151,7 +151,7 @@ namespace App.Media
                     // Matches on SortName rather than an identifier, so two distinct items sharing
                     // a sort name both match; string == compares by value and treats two nulls as
                     // equal.
-                    return ((object)item as MediaLibrary.MediaItem).SortName == sortTarget.SortName;
+                    return (item as MediaLibrary.MediaItem).SortName == sortTarget.SortName;
                 }
             }
         }

@@ -313,7 +313,7 @@ namespace App.Media
         {
             private MobileMusicSyncProvider m_device;
             public CommitOperation(MobileMusicSyncProvider device, SyncCompletedHandler cycback)
-                : base((object)device, (object)null, cycback)
+                : base(device, null, cycback)
             {
                 this.m_device = device;
             }
@@ -329,7 +329,7 @@ namespace App.Media
         {
             private MobileMusicSyncProvider m_device;
             public CloseOperation(MobileMusicSyncProvider device, SyncCompletedHandler cycback)
-                : base((object)device, (object)null, cycback)
+                : base(device, null, cycback)
             {
                 this.m_device = device;
             }

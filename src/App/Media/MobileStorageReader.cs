@@ -21,7 +21,7 @@ namespace App.Media
         {
             private MobileStorageReader owner;
     
-            public LoadOperation(MobileStorageReader owner, SyncCompletedHandler callback, object userState): base((object)owner, userState, callback)
+            public LoadOperation(MobileStorageReader owner, SyncCompletedHandler callback, object userState): base(owner, userState, callback)
             {
                 if (owner == null)
                 {

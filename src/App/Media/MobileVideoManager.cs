@@ -229,7 +229,7 @@ namespace App.Media
             private MobileVideoManager owner;
 
             public LoadTask(MobileVideoManager owner, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
-                : base((object)owner, userState, completed)
+                : base(owner, userState, completed)
             {
                 this.owner = owner;
             }
@@ -343,7 +343,7 @@ namespace App.Media
             private MediaMetaInfo firstTrack;
 
             public ClearTask(MobileVideoManager owner, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
-                : base((object)owner, userState, completed)
+                : base(owner, userState, completed)
             {
                 // A null owner is rejected here because OnExecute and OnResultReady both
                 // dereference it.
