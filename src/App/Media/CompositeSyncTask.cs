@@ -27,13 +27,13 @@ namespace App.Media
 
     #region Constructors
 
-    public CompositeSyncTask(SyncCompletedHandler completedCompletedHandler, object stateObject)
-      : this(completedCompletedHandler, null, stateObject)
+    public CompositeSyncTask(SyncCompletedHandler completed, object stateObject)
+      : this(completed, null, stateObject)
     {
     }
 
-    public CompositeSyncTask(SyncCompletedHandler completedCompletedHandler, SyncCompletedHandler addOpCompleted, object stateObject)
-      : base(completedCompletedHandler, stateObject)
+    public CompositeSyncTask(SyncCompletedHandler completed, SyncCompletedHandler addOpCompleted, object stateObject)
+      : base(completed, stateObject)
     {
       this.addOpCompleted = addOpCompleted;
       copyOperations = new List<IDeviceOperation>();

@@ -312,8 +312,8 @@ namespace App.Media
         private class CommitOperation : SingleSyncTask
         {
             private MobileMusicSyncProvider m_device;
-            public CommitOperation(MobileMusicSyncProvider device, SyncCompletedHandler cycback)
-                : base(device, null, cycback)
+            public CommitOperation(MobileMusicSyncProvider device, SyncCompletedHandler completed)
+                : base(device, null, completed)
             {
                 this.m_device = device;
             }
@@ -328,8 +328,8 @@ namespace App.Media
         private class CloseOperation : SingleSyncTask
         {
             private MobileMusicSyncProvider m_device;
-            public CloseOperation(MobileMusicSyncProvider device, SyncCompletedHandler cycback)
-                : base(device, null, cycback)
+            public CloseOperation(MobileMusicSyncProvider device, SyncCompletedHandler completed)
+                : base(device, null, completed)
             {
                 this.m_device = device;
             }
@@ -344,8 +344,8 @@ namespace App.Media
         class LoadOperation : SingleSyncTask
         {
             private MobileMusicSyncProvider m_device;
-            public LoadOperation(MobileMusicSyncProvider device, SyncCompletedHandler cycback, object userState)
-                : base(device, userState, cycback)
+            public LoadOperation(MobileMusicSyncProvider device, SyncCompletedHandler completed, object userState)
+                : base(device, userState, completed)
             {
                 this.m_device = device;
             }
@@ -479,8 +479,8 @@ namespace App.Media
             private MobileDevice minfo;
             private MediaMetaInfo firstTrack;
 
-            public ClearOperation(MobileMusicSyncProvider player, SyncCompletedHandler cycback, object userState)
-                : base(player, userState, cycback)
+            public ClearOperation(MobileMusicSyncProvider player, SyncCompletedHandler completed, object userState)
+                : base(player, userState, completed)
             {
                 if (player == null)
                 {

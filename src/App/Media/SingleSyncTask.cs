@@ -21,8 +21,8 @@ namespace App.Media
     /// <summary>
     /// state is stored for derived classes; stateObject and the handler go to the base task.
     /// </summary>
-    public SingleSyncTask(object state, object stateObject, SyncCompletedHandler completedCompletedHandler)
-            : base(completedCompletedHandler, stateObject)
+    public SingleSyncTask(object state, object stateObject, SyncCompletedHandler completed)
+            : base(completed, stateObject)
     {
       this.state = state;
     }
