@@ -66,7 +66,7 @@ namespace App.Media
         /// </summary>
         public void Remove(IAudioCategory value)
         {
-            bool isOk = m_categorys.Remove((CategoryEntry)value);
+            m_categorys.Remove((CategoryEntry)value);
         }
 
         public void RemoveAt(int index)

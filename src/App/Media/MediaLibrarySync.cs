@@ -683,7 +683,7 @@ namespace App.Media
                 {
                     _dic.Add(lbl, lbl);
                     CategoryEntry entry = new CategoryEntry(0, lbl);
-                    int index = cache.Add(entry);
+                    cache.Add(entry);
                 }
             }
 

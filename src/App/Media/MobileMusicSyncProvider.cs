@@ -467,7 +467,7 @@ namespace App.Media
                         map.Add(category, category);
                         // Every entry is created with id 0L. Entries are told apart only by name.
                         CategoryEntry item = new CategoryEntry(0L, category);
-                        int k = categoryList.Add(item);
+                        categoryList.Add(item);
                     }
                 }
             }

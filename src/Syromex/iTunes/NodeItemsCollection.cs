@@ -33,7 +33,7 @@ namespace Syromex.iTunes {
 					NodeContainer childContainer = (NodeContainer)node;
 					if ( childContainer.Signature == elementSignature ) {
 						IItem newItem = NewItem(childContainer);
-						int itemIndex = list.Add( newItem );
+						list.Add( newItem );
 						ItemAdded(newItem);
 					}
 
@@ -66,7 +66,7 @@ namespace Syromex.iTunes {
 		protected void Add(IItem newItem) {
 			// The list is updated before the tree, because adding the child raises NodeAdded, and
 			// TreeChanged then reads list.Count.
-			int itemIndex = list.Add(newItem);
+			list.Add(newItem);
 			nodeContainer.Children.Add(newItem.Data);
 			ItemAdded(newItem);
 		}

@@ -25,7 +25,7 @@ namespace Syromex.iTunes {
 					NodeContainer childContainer = (NodeContainer)node;
 					if ( childContainer.Signature == propertySignature ) {
 						IItem newItem = NewItem(childContainer);
-						int itemIndex = list.Add( newItem );
+						list.Add( newItem );
 						ItemAdded(newItem);
 					}
 				}
@@ -50,14 +50,14 @@ namespace Syromex.iTunes {
 			// The list must be updated before the tree insert so that the NodeAdded handler sees
 			// the new count. The result of the tree call is not used.
 			list.Add(newItem);
-			bool success = nodeContainer.Children.Add(newItem.Data);
+			nodeContainer.Children.Add(newItem.Data);
 			ItemAdded(newItem);
 		}
 
 		protected bool Remove(IItem item) {
 			// Returns true even if the item was in neither the list nor the tree.
 			list.Remove(item);
-			bool success = nodeContainer.Children.Remove(item.Data);
+			nodeContainer.Children.Remove(item.Data);
 			ItemRemoved(item);
 			return true;
 		}

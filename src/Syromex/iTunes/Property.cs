@@ -61,7 +61,7 @@ namespace Syromex.iTunes
 			}
 
 			UnknownNode bNode = new UnknownNode(value);
-			bool result = this._data.Children.Add(bNode);
+			this._data.Children.Add(bNode);
 		}
 
 		/// <summary>
@@ -163,7 +163,7 @@ namespace Syromex.iTunes
 			}
 
 			UnknownNode newNode = new UnknownNode(data);
-			bool result = this._data.Children.Add(newNode);
+			this._data.Children.Add(newNode);
 		}
 
 		/// <summary>

@@ -151,7 +151,7 @@ namespace Syromex.iTunes
 
 			private void Add(SubscriptionItem value)
 			{
-				int index = this.myArrayList.Add(value);
+				this.myArrayList.Add(value);
 				this.OnItemAdded(value);
 			}
 
