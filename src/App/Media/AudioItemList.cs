@@ -44,7 +44,7 @@ namespace App.Media {
             long p;
             // The allocation result is ignored, so the id is set whatever TryCreateTrackId
             // returns.
-            bool r = owner.Media.TryCreateTrackId(out p, MediaLibrarySync.ToInternalCategory(category));
+            owner.Media.TryCreateTrackId(out p, MediaLibrarySync.ToInternalCategory(category));
             e.SetObjectId(p);
             // The object id is set before the item joins the list, so FindById can match it at
             // once.

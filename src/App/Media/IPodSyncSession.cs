@@ -678,7 +678,7 @@ namespace App.Media
                     {
                         using (FileStream fsBackup = new FileStream(m_sArtworkImageFileDir, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
                         {
-                            bool w = DeviceSyncHelper.CopyBlockToStream(m_pITunesDB, fsBackup);
+                            DeviceSyncHelper.CopyBlockToStream(m_pITunesDB, fsBackup);
                         }
                     }
                     else
@@ -713,7 +713,7 @@ namespace App.Media
                     nFileLen = finfo.Length;
                     buffer = new byte[nFileLen];
                     System.IO.FileStream fsRead = new System.IO.FileStream(m_sArtworkImageFileDir, System.IO.FileMode.Open);
-                    int res = fsRead.Read(buffer, 0, (int)nFileLen);
+                    fsRead.Read(buffer, 0, (int)nFileLen);
                     fsRead.Close();
                     sContentText = System.Text.Encoding.UTF8.GetString(buffer);
                 }
@@ -749,7 +749,7 @@ namespace App.Media
                         Loger.WriteLine(StringTable.ReadString(12978), LogLevel.Error);
                         long nFileLen = stream.Length;
                         byte[] buffer = new byte[nFileLen];
-                        int res = stream.Read(buffer, 0, buffer.Length);
+                        stream.Read(buffer, 0, buffer.Length);
                         Loger.WriteLine(StringTable.ReadString(13035) + nFileLen.ToString(), LogLevel.Error);
                         int nerror = pMediaDB.Write(buffer, nFileLen);
                         Loger.WriteLine(StringTable.ReadString(13122), LogLevel.Debug);
@@ -791,7 +791,7 @@ namespace App.Media
                     {
                         m_pBytesOfITunesDb = new byte[nFileLen];
                     }
-                    int res = stream.Read(m_pBytesOfITunesDb, 0, m_pBytesOfITunesDb.Length);
+                    stream.Read(m_pBytesOfITunesDb, 0, m_pBytesOfITunesDb.Length);
                     Loger.WriteLine(StringTable.ReadString(13366), LogLevel.Error);
                     // The buffer is handed over with its full length even if Read returned fewer
                     // bytes.
@@ -1105,8 +1105,7 @@ namespace App.Media
 
         private bool DeleteDeviceFile(string sPath)
         {
-            bool success = m_pFileSession.DeleteFile(sPath);
-            return success;
+            return m_pFileSession.DeleteFile(sPath);
         }
 
         /// <summary>
@@ -1791,7 +1790,7 @@ namespace App.Media
                             foreach (string sFolder in m_pExistedPhotoDirectory)
                             {
                                 string sPath = System.IO.Path.Combine(m_sArtworkDbRelatedDirBackup, sFolder);
-                                bool bDeleted = m_pFileSession.DeleteFile(sPath);
+                                m_pFileSession.DeleteFile(sPath);
                             }
                         }
                     }
@@ -1853,7 +1852,7 @@ namespace App.Media
                         {
                             // The object is released on failure but the field keeps the released
                             // reference. Later checks against null will still see it as set.
-                            int n = Marshal.ReleaseComObject(m_pApplePhone);
+                            Marshal.ReleaseComObject(m_pApplePhone);
                         }
                     }
                     if (m_pFileSession.DeleteDirectory(m_sIdFile))
@@ -1866,10 +1865,10 @@ namespace App.Media
                             if (fsBackup.Length > 4)
                             {
                                 byte[] pBytesOfArtworkDB = new byte[fsBackup.Length];
-                                int res = fsBackup.Read(pBytesOfArtworkDB, 0, (int)fsBackup.Length);
+                                fsBackup.Read(pBytesOfArtworkDB, 0, (int)fsBackup.Length);
                                 if (null != m_pApplePhone)
                                 {
-                                    int n = Marshal.ReleaseComObject(m_pApplePhone);
+                                    Marshal.ReleaseComObject(m_pApplePhone);
                                 }
                                 m_pApplePhone = ServiceProvider.CreateInstance(typeof(INativeDevice)) as INativeDevice;
                                 int nRe = m_pApplePhone.ReadBuffer(pBytesOfArtworkDB, pBytesOfArtworkDB.Length);
@@ -2095,7 +2094,7 @@ namespace App.Media
                                 {
                                     using (FileStream fsDump = new FileStream(m_sArtworkImageFileDir, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
                                     {
-                                        bool bDumped = DeviceSyncHelper.CopyBlockToStream(m_pITunesDB, fsDump);
+                                        DeviceSyncHelper.CopyBlockToStream(m_pITunesDB, fsDump);
                                     }
                                 }
                                 if (m_pFileSession.DeleteDirectory(m_sArtworkDbBackupPath))

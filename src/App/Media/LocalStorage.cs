@@ -159,7 +159,7 @@ namespace App.Media
                         // bytes.
                         byte[] bytes = new byte[expectedBytes];
                         stream.Seek(pos, SeekOrigin.Begin);
-                        int i = stream.Read(bytes, 0, (int)expectedBytes);
+                        stream.Read(bytes, 0, (int)expectedBytes);
                         // The MemoryStream wraps its own buffer, so it stays usable after the file
                         // stream is disposed.
                         return new MemoryStream(bytes);

@@ -743,9 +743,9 @@ namespace App.Media
                         // Playlists flagged IsCompressed are left on the device. Every other
                         // playlist is deleted before the tracks are cleared.
                         if (item.IsCompressed) continue;
-                        bool deleted = media.DeletePlaylist(item.Id, SyncCallback.Shared);
+                        media.DeletePlaylist(item.Id, SyncCallback.Shared);
                     }
-                    bool succeed = media.ResetTracks(media.DetectDeviceKinds(), this);
+                    media.ResetTracks(media.DetectDeviceKinds(), this);
                 }
                 finally
                 {

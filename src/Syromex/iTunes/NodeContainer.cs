@@ -65,7 +65,7 @@ namespace Syromex.iTunes
             writer.Write(NodeContainer.HEAD_LENGTH + m_chHeader.Length);
             writer.Write(Size);
             writer.Write(this.m_chHeader);
-            bool bChildResult = m_Children.Write(writer);
+            m_Children.Write(writer);
 
             return true;
         }

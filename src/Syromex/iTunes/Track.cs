@@ -154,7 +154,7 @@ namespace Syromex.iTunes
             using (MemoryStream ms = new MemoryStream(m_data.Header))
             {
                 ms.Position = srcOffset;
-                int readCount = ms.Read(buffer, offset, length);
+                ms.Read(buffer, offset, length);
             }
         }
 
@@ -945,9 +945,9 @@ namespace Syromex.iTunes
                                     {
                                         throw new InvalidDataException(string.Format("Invalid artwork data offset: {0}", offsetLength));
                                     }
-                                    long seek3 = reader.BaseStream.Seek(offsetLength - 12, SeekOrigin.Current);
+                                    reader.BaseStream.Seek(offsetLength - 12, SeekOrigin.Current);
                                     byte[] bytes = new byte[blockLength - offsetLength];
-                                    int readCount = reader.Read(bytes, 0, bytes.Length);
+                                    reader.Read(bytes, 0, bytes.Length);
                                     artworks.Add(bytes);
                                 }
                                 else

@@ -567,7 +567,7 @@ namespace Syromex.iTunes
 				// payload uses.
 				using (EndianAwareBinaryWriter binWriter = new EndianAwareBinaryWriter(stream, Endian.Big))
 				{
-					bool result = NodeHelper.Write(binWriter, nodeContainer);
+					NodeHelper.Write(binWriter, nodeContainer);
 				}
 			}
 		}
@@ -1274,7 +1274,7 @@ namespace Syromex.iTunes
 				using (FileStream fs = File.OpenRead(tempFileName))
 				{
 					retData = new byte[fs.Length];
-					int iReadLength = fs.Read(retData, 0, retData.Length);
+					fs.Read(retData, 0, retData.Length);
 				}
 			}
 			catch (Exception e)
