@@ -40,16 +40,16 @@ namespace App.Media {
             return Add(fileName, MediaCategoryType.Music);
         }
         public IAudio Add(string destFileName, MediaCategoryType category) {
-            AudioFileItem e = new AudioFileItem(destFileName, category);
-            long p;
+            AudioFileItem item = new AudioFileItem(destFileName, category);
+            long trackId;
             // The allocation result is ignored, so the id is set whatever TryCreateTrackId
             // returns.
-            owner.Media.TryCreateTrackId(out p, MediaLibrarySync.ToInternalCategory(category));
-            e.SetObjectId(p);
+            owner.Media.TryCreateTrackId(out trackId, MediaLibrarySync.ToInternalCategory(category));
+            item.SetObjectId(trackId);
             // The object id is set before the item joins the list, so FindById can match it at
             // once.
-            base.Add(e);
-            return e;
+            base.Add(item);
+            return item;
         }
         public IAudio FindByKeys(string firstKey, string secondKey) {
             return null;

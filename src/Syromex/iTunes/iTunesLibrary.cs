@@ -130,13 +130,13 @@ namespace Syromex.iTunes
 			// Only the first EncryptedDataLength bytes are encrypted, and a header value of 0
 			// means the whole payload is. For example, a header value of 1000 with a 5000-byte
 			// payload decrypts 1000 bytes, and a value of 0 decrypts all 5000.
-			int i = Math.Min(EncryptedDataLength, unknownNode.Data.Length);
-			if (i == 0)
+			int encryptedLength = Math.Min(EncryptedDataLength, unknownNode.Data.Length);
+			if (encryptedLength == 0)
 			{
-				i = unknownNode.Data.Length;
+				encryptedLength = unknownNode.Data.Length;
 			}
 
-			byte[] decryptFileData = Decrypt(unknownNode.Data, i);
+			byte[] decryptFileData = Decrypt(unknownNode.Data, encryptedLength);
 			fileData = Decompress(decryptFileData);
 			fileEndian = Endian.Big;
 			// A payload that starts with "hsdh" is read big-endian; anything else is read
@@ -552,13 +552,13 @@ namespace Syromex.iTunes
 
 				// The encrypted length is taken from the header again, with the same rule as when
 				// loading: 0 means the whole compressed block.
-				int i = Math.Min(EncryptedDataLength, compressFileData.Length);
-				if (i == 0)
+				int encryptedLength = Math.Min(EncryptedDataLength, compressFileData.Length);
+				if (encryptedLength == 0)
 				{
-					i = compressFileData.Length;
+					encryptedLength = compressFileData.Length;
 				}
 
-				byte[] encryptFileData = EnCrypt(compressFileData, i);
+				byte[] encryptFileData = EnCrypt(compressFileData, encryptedLength);
 
 				// save
 				(nodeContainer.Children[0] as UnknownNode).Data = encryptFileData;
