@@ -9,7 +9,7 @@ using System.Collections.Generic;
 namespace Syromex.iTunes
 {
     /// <summary>
-    /// The track issue class.
+    /// A track of the iTunes library.
     /// </summary>
     public class Track : IItem
     {
