@@ -282,7 +282,7 @@ namespace App.Media
                     album.SortName = string.IsNullOrEmpty(item.SortArtistName) ? item.Album : item.SortArtistName;
                     album.Year = item.Year;
                     album.IsCompilation = item.Compilation;
-                    List<TrackRecord> albums = GetAllArtists();
+                    List<TrackRecord> albums = GetAllAlbums();
                     albums.Add(album);
                     List<Candidate> sorted = albums.ConvertAll<Candidate>(ToAlbumRef);
                     sorted.Sort(new ArtistOrderComparer());
@@ -494,7 +494,7 @@ namespace App.Media
                 return rows.Count == 1 ? ReadArtist(rows[0]) : null;
             }
 
-            private static Candidate ToTrackRef(AlbumRecord artist) => artist;
+            private static Candidate ToAlbumArtistRef(AlbumRecord artist) => artist;
             private static Candidate ToArtistRef(ArtistRecord artist) => artist;
             private static Candidate ToAlbumRef(TrackRecord album) => album;
 

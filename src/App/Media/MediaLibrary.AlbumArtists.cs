@@ -310,7 +310,7 @@ namespace App.Media
                     Artist.IsCompilation = song.Format == AccessFlags.Modify;
                     List<AlbumRecord> pool = LoadArtistEntries();
                     pool.Add(Artist);
-                    List<Candidate> data = pool.ConvertAll(new Converter<AlbumRecord, Candidate>(ToTrackRef));
+                    List<Candidate> data = pool.ConvertAll(new Converter<AlbumRecord, Candidate>(ToAlbumArtistRef));
                     // The new artist is ranked among all stored artists, and its order is its
                     // 1-based position times 100. For example, sorted index 2 gives 300.
                     data.Sort(new ArtistOrderComparer());

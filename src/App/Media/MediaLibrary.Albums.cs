@@ -27,12 +27,12 @@ namespace App.Media
                 oParamSqls[3] = new SQLiteParameter(StringTable.ReadString(21121), (oBean.AlbumId2 == 0L) ? (object)string.Empty : oBean.AlbumId2);
                 oParamSqls[4] = new SQLiteParameter(StringTable.ReadString(21156), oBean.ArtistId);
                 oParamSqls[5] = new SQLiteParameter(StringTable.ReadString(21179), oBean.Bitrate);
-                // Empty strings are bound as null, and ReadTrack turns null back into an empty
+                // Empty strings are bound as null, and ReadAlbum turns null back into an empty
                 // string, so the two are not told apart once stored.
                 oParamSqls[6] = new SQLiteParameter(StringTable.ReadString(20205), (!string.IsNullOrEmpty(oBean.Title)) ? oBean.Title : null);
                 oParamSqls[7] = new SQLiteParameter(StringTable.ReadString(20819), oBean.Length);
                 oParamSqls[8] = new SQLiteParameter(StringTable.ReadString(21204), (!string.IsNullOrEmpty(oBean.FilePath)) ? oBean.FilePath : null);
-                // Boolean flags are stored as 0 or 1; ReadTrack reads only the value 1 as true.
+                // Boolean flags are stored as 0 or 1; ReadAlbum reads only the value 1 as true.
                 oParamSqls[9] = new SQLiteParameter(StringTable.ReadString(20863), (!oBean.IsFavorite) ? 0 : 1);
                 oParamSqls[10] = new SQLiteParameter(StringTable.ReadString(20886), (!oBean.IsHidden) ? 0 : 1);
                 oParamSqls[11] = new SQLiteParameter(StringTable.ReadString(20907), (!oBean.IsDeleted) ? 0 : 1);
@@ -99,7 +99,7 @@ namespace App.Media
                     // Only the first row is used when several rows match; null or an empty result
                     // gives null.
                     if (oLists.Count > 0)
-                        return ReadTrack(oLists[0]);
+                        return ReadAlbum(oLists[0]);
                 }
 
                 return null;
@@ -162,13 +162,13 @@ namespace App.Media
                     // A record is returned only when exactly one row comes back; no rows or
                     // several rows both give null.
                     if (oLists.Count == 1)
-                        return ReadTrack(oLists[0]);
+                        return ReadAlbum(oLists[0]);
                 }
 
                 return null;
             }
 
-            private List<TrackRecord> GetAllArtists()
+            private List<TrackRecord> GetAllAlbums()
             {
                 string strQuery = (schemaVersion == 1) ? SqlQueries.JoinedText071 : SqlQueries.JoinedText050;
                 List<Dictionary<string, object>> oLists = SqliteQueries.QueryRecords(database, strQuery, (schemaVersion == 1) ? currentColumns : allColumns);
@@ -179,7 +179,7 @@ namespace App.Media
                 {
                     foreach (Dictionary<string, object> oList in oLists)
                     {
-                        TrackRecord Bean = ReadTrack(oList);
+                        TrackRecord Bean = ReadAlbum(oList);
                         oBeans.Add(Bean);
                     }
                 }
@@ -192,7 +192,7 @@ namespace App.Media
             /// string or 0; columns read with Convert alone treat a null column as 0 for numbers
             /// and false for flags.
             /// </summary>
-            private TrackRecord ReadTrack(Dictionary<string, object> oDict)
+            private TrackRecord ReadAlbum(Dictionary<string, object> oDict)
             {
                 TrackRecord oBean = new TrackRecord();
 

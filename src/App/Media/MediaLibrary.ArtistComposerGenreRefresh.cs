@@ -62,7 +62,7 @@ namespace App.Media
 				MediaLibrary.TrackRecord result;
 				if (list != null && list.Count == 1)
 				{
-					result = this.ReadTrack(list[0]);
+					result = this.ReadAlbum(list[0]);
 				}
 				else
 				{
