@@ -55,9 +55,9 @@ namespace App.Media
 				}
 			}
 
-			private MediaLibrary.TrackRecord FindTrack(long trackId)
+			private MediaLibrary.TrackRecord FindAlbum(long albumId)
 			{
-				string commandText = string.Format((this.schemaVersion == 1) ? MediaLibrary.SqlQueries.JoinedText179 : MediaLibrary.SqlQueries.JoinedText178, trackId);
+				string commandText = string.Format((this.schemaVersion == 1) ? MediaLibrary.SqlQueries.JoinedText179 : MediaLibrary.SqlQueries.JoinedText178, albumId);
 				List<Dictionary<string, object>> list = SqliteQueries.QueryRecords(this.database, commandText, (this.schemaVersion != 1) ? this.allColumns : this.currentColumns);
 				MediaLibrary.TrackRecord result;
 				if (list != null && list.Count == 1)

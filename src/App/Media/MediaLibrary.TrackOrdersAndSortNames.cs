@@ -153,7 +153,7 @@ namespace App.Media
             private void SyncAlbumArtistSortNames(MediaItem item)
             {
                 AlbumRecord indiArtist = LoadAlbum(item.AlbumArtistId);
-                TrackRecord indiAlbum = FindTrack(item.AlbumId);
+                TrackRecord indiAlbum = FindAlbum(item.AlbumId);
 
                 // If either the album artist or the album cannot be loaded, nothing is updated.
                 if (indiArtist == null || indiAlbum == null)
