@@ -9,7 +9,7 @@ using System.Collections.Generic;
 namespace Syromex.iTunes
 {
     /// <summary>
-    /// The track issue class.
+    /// A track of the iTunes library.
     /// </summary>
     public class Track : IItem
     {
@@ -154,7 +154,7 @@ namespace Syromex.iTunes
             using (MemoryStream ms = new MemoryStream(m_data.Header))
             {
                 ms.Position = srcOffset;
-                int readCount = ms.Read(buffer, offset, length);
+                ms.Read(buffer, offset, length);
             }
         }
 
@@ -535,8 +535,7 @@ namespace Syromex.iTunes
                 // bytes by Util.ToBytes. Both steps must stay paired with the setter so the
                 // characters round-trip.
                 int value = EndianAwareBinaryReader.ReadInt32(m_data.Header, 128, m_endian);
-                string str = Encoding.ASCII.GetString(Util.ToBytes(value));
-                return str;
+                return Encoding.ASCII.GetString(Util.ToBytes(value));
             }
             private set
             {
@@ -946,9 +945,9 @@ namespace Syromex.iTunes
                                     {
                                         throw new InvalidDataException(string.Format("Invalid artwork data offset: {0}", offsetLength));
                                     }
-                                    long seek3 = reader.BaseStream.Seek(offsetLength - 12, SeekOrigin.Current);
+                                    reader.BaseStream.Seek(offsetLength - 12, SeekOrigin.Current);
                                     byte[] bytes = new byte[blockLength - offsetLength];
-                                    int readCount = reader.Read(bytes, 0, bytes.Length);
+                                    reader.Read(bytes, 0, bytes.Length);
                                     artworks.Add(bytes);
                                 }
                                 else
