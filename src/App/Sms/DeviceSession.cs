@@ -61,7 +61,7 @@ namespace App.Sms
         /// <summary>
         /// True once the device accepted the session's root, until the session stops.
         /// </summary>
-        private bool isSyncPending;
+        private bool isSynced;
 
         /// <summary>
         /// The counter of packet ids, restarted with each session.
@@ -75,7 +75,7 @@ namespace App.Sms
 
         public bool IsEstablished
         {
-            get { return this.isSyncPending; }
+            get { return this.isSynced; }
         }
 
         /// <summary>
@@ -160,13 +160,13 @@ namespace App.Sms
         {
             if (this.IsConnected)
             {
-                if (this.isSyncPending)
+                if (this.isSynced)
                     return true;
             }
 
             try
             {
-                this.isSyncPending = false;
+                this.isSynced = false;
 
                 this.taskQueue.Clear();
 
@@ -184,9 +184,9 @@ namespace App.Sms
             }
             catch
             {
-                return this.isSyncPending;
+                return this.isSynced;
             }
-            return this.isSyncPending;
+            return this.isSynced;
         }
 
         public void ResetSendRecv()
@@ -203,10 +203,10 @@ namespace App.Sms
         {
             if (this.IsConnected)
             {
-                bool wasSynced = this.isSyncPending;
+                bool wasSynced = this.isSynced;
                 if (wasSynced || unconditional)
                 {
-                    this.isSyncPending = false;
+                    this.isSynced = false;
 
                     this.sendQueue.Clear();
 
@@ -227,10 +227,10 @@ namespace App.Sms
         {
             if (this.IsConnected)
             {
-                if (!this.isSyncPending && this.evtSynced != null)
+                if (!this.isSynced && this.evtSynced != null)
                     this.evtSynced.WaitOne(timeout, false);
             }
-            return this.isSyncPending;
+            return this.isSynced;
         }
 
         protected override void OnCompleted(System.EventArgs e)
@@ -250,7 +250,7 @@ namespace App.Sms
         {
             if (this.IsConnected || this.isConnectStarted)
             {
-                this.isSyncPending = false;
+                this.isSynced = false;
 
                 this.sendQueue.Clear();
 
@@ -499,7 +499,7 @@ namespace App.Sms
                 channel.Post(node);
         }
 
-        private void ReadCompleteNode(XmlNode node, XmlTextReader reader)
+        private void CopyAttributes(XmlNode node, XmlTextReader reader)
         {
             while (reader.MoveToNextAttribute())
             {
@@ -536,7 +536,7 @@ namespace App.Sms
 
                             if (reader.AttributeCount > 0)
                             {
-                                ReadCompleteNode(node, reader);
+                                CopyAttributes(node, reader);
                             }
                             if (isEmptyNode)
                             {
@@ -585,8 +585,8 @@ namespace App.Sms
                             currentParent.AppendChild(whitespace);
                             break;
                         case XmlNodeType.SignificantWhitespace:
-                            XmlSignificantWhitespace whitespace1 = doc.CreateSignificantWhitespace(reader.Value);
-                            currentParent.AppendChild(whitespace1);
+                            XmlSignificantWhitespace significantWhitespace = doc.CreateSignificantWhitespace(reader.Value);
+                            currentParent.AppendChild(significantWhitespace);
                             break;
                     }
                     // The reader is advanced only at the end, because the first pass of the loop
@@ -671,7 +671,7 @@ namespace App.Sms
                             // The root has been accepted, so the session counts as synced. The
                             // send thread begins sending status packets, and WaitForSync callers
                             // are released through OnCompleted.
-                            this.isSyncPending = true;
+                            this.isSynced = true;
                             this.OnCompleted(EventArgs.Empty);
                         }
                         else
@@ -691,7 +691,7 @@ namespace App.Sms
 
                         // The root's end tag marks the end of the device's stream. Sync is cleared
                         // before Stop so the send thread sends no more status packets.
-                        this.isSyncPending = false;
+                        this.isSynced = false;
 
                         this.Stop();
 
@@ -763,7 +763,7 @@ namespace App.Sms
                         {
                             while (this.sendQueue.Count > 0)
                             {
-                                PacketTask obj = this.sendQueue.Dequeue();
+                                PacketTask task = this.sendQueue.Dequeue();
                                 try
                                 {
                                     // Before each packet is written, the loop waits up to 20 s for
@@ -773,7 +773,7 @@ namespace App.Sms
                                     // sending while it is unset.
                                     this.evtParsed.WaitOne(20000, false);
                                     this.evtParsed.Set();
-                                    obj.Send(this, writer);
+                                    task.Send(this, writer);
                                     writer.Flush();
                                     // Wakes WaitForSent callers, which then check IsSent on their
                                     // own task.
@@ -793,7 +793,7 @@ namespace App.Sms
                                 }
                             }
                         }
-                        else if (this.isSyncPending)
+                        else if (this.isSynced)
                         {
                             if (!this.SendStatus(writer))
                                 break;
@@ -1515,7 +1515,7 @@ namespace App.Sms
         {
             private bool isSent = false;
 
-            internal protected abstract void Send(DeviceSession ccs, StreamWriter writer);
+            internal protected abstract void Send(DeviceSession session, StreamWriter writer);
 
             protected PacketTask()
             {
@@ -1552,14 +1552,14 @@ namespace App.Sms
             /// The raw string is written with a line terminator, and the task is marked sent before
             /// logging.
             /// </summary>
-            protected internal override void Send(DeviceSession ccs, StreamWriter writer)
+            protected internal override void Send(DeviceSession session, StreamWriter writer)
             {
                 writer.WriteLine(query);
                 writer.Flush();
 
                 OnPacketSent();
 
-                ccs.LogPacket(query, PacketDirection.Send);
+                session.LogPacket(query, PacketDirection.Send);
             }
         }
         public class XmlPacketTask : PacketTask
@@ -1576,11 +1576,11 @@ namespace App.Sms
             /// root element and writes it without a line break. The task is marked sent only after
             /// the write succeeds.
             /// </summary>
-            protected internal override void Send(DeviceSession ccs, StreamWriter writer)
+            protected internal override void Send(DeviceSession session, StreamWriter writer)
             {
                 // Set the packet wide unique ID before sending.
                 if (string.IsNullOrEmpty(this.packet.Id))
-                    this.packet.Id = ccs.GetNextId();
+                    this.packet.Id = session.GetNextId();
 
                 // Send the packet
                 XmlDocument packetDoc = new XmlDocument();
@@ -1594,7 +1594,7 @@ namespace App.Sms
                 // Log the packet
                 if (BaseConfig.Instance.Logger.SessionLog)
                 {
-                    ccs.LogPacket(packetDocXml, PacketDirection.Send);
+                    session.LogPacket(packetDocXml, PacketDirection.Send);
                 }
                 else
                 {
@@ -1608,7 +1608,7 @@ namespace App.Sms
                         s.AppendFormat(EmbeddedStrings.DecodeString(7203), firstElem.Name, firstElem.GetAttribute(EmbeddedStrings.DecodeString(7234)));
                     }
                     s.AppendFormat(EmbeddedStrings.DecodeString(7062), eventName);
-                    ccs.LogPacket(s.ToString(), PacketDirection.Send);
+                    session.LogPacket(s.ToString(), PacketDirection.Send);
                 }
 
                 OnPacketSent();
@@ -1616,7 +1616,7 @@ namespace App.Sms
         }
         public class IQPacketTask : XmlPacketTask, IPacketResponseHandler, IIQAsyncResult
         {
-            internal DeviceSession com;
+            internal DeviceSession session;
             string id;
             IQResponseEventHandler handler;
             SyncPageReadHandler syncPageReadHandler;
@@ -1655,27 +1655,27 @@ namespace App.Sms
             }
 
             // 当消息已发送
-            protected internal override void Send(DeviceSession ccs, StreamWriter writer)
+            protected internal override void Send(DeviceSession session, StreamWriter writer)
             {
-                this.com = ccs;
+                this.session = session;
                 OnProgress(5);
                 // Set an unique ID to enable response reading.
                 if (string.IsNullOrEmpty(this.id))
                 {
-                    this.id = ccs.GetNextId();
+                    this.id = session.GetNextId();
                     packet.Id = this.id;
                 }
-                ccs.PostTask(this.id, this);
+                session.PostTask(this.id, this);
 
                 // Send the packet
-                base.Send(ccs, writer);
+                base.Send(session, writer);
 
                 OnProgress(10);
             }
 
             /// <summary>
             /// Cancelling an incomplete task removes it from the send queue and, if the table lock
-            /// is free, from the task table. It then reports a cancelled reply and completes. com
+            /// is free, from the task table. It then reports a cancelled reply and completes. session
             /// is null until the task has been sent, and then only the callbacks run.
             /// </summary>
             public override void Cancel()
@@ -1686,19 +1686,19 @@ namespace App.Sms
                     {
                         base.Cancel();
 
-                        DeviceSession ccs = this.com;
+                        DeviceSession session = this.session;
 
-                        if (ccs != null && this.id != null)
+                        if (session != null && this.id != null)
                         {
-                            ccs.CancelSend(this);
-                            ccs.TryUnregisterTask(this.id);
+                            session.CancelSend(this);
+                            session.TryUnregisterTask(this.id);
                         }
 
                         OnResponse(new IQResponseEventArgs(IQResponseType.cancelled, this.userState));
 
                         Complete();
 
-                        this.com = null;
+                        this.session = null;
                     }
                 }
             }
@@ -1756,14 +1756,14 @@ namespace App.Sms
             /// while attempting to receive a response to this task.
             /// </summary>
             /// <param name="sender"></param>
-            /// <param name="Node"></param>
-            public bool OnResponse(object sender, XmlElement Node)
+            /// <param name="node"></param>
+            public bool OnResponse(object sender, XmlElement node)
             {
                 try
                 {
-                    if (Node != null)
+                    if (node != null)
                     {
-                        rsp = new IQResponseEventArgs(Node, this.userState);
+                        rsp = new IQResponseEventArgs(node, this.userState);
                         IsSuccess = (rsp.State == IQResponseType.response);
 
                         if (!IsSuccess)
@@ -1840,7 +1840,7 @@ namespace App.Sms
 
         public class MsgPacketTask : XmlPacketTask, IPacketResponseHandler, IMsgAsyncResult
         {
-            internal DeviceSession com;
+            internal DeviceSession session;
             string id;
             MsgResponseEventHandler handler;
             MsgResponseEventArgs rsp;
@@ -1861,20 +1861,20 @@ namespace App.Sms
             }
 
             // 当消息发出时做的事
-            protected internal override void Send(DeviceSession ccs, StreamWriter writer)
+            protected internal override void Send(DeviceSession session, StreamWriter writer)
             {
-                this.com = ccs;
+                this.session = session;
                 OnProgress(25);
                 // Set an unique ID to enable response reading.
                 if (string.IsNullOrEmpty(this.id))
                 {
-                    this.id = ccs.GetNextId();
+                    this.id = session.GetNextId();
                     packet.Id = this.id;
                  }
-                ccs.PostTask(this.id, this);
+                session.PostTask(this.id, this);
 
                 // Send the packet
-                base.Send(ccs, writer);
+                base.Send(session, writer);
 
                 OnProgress(50);
             }
@@ -1889,19 +1889,19 @@ namespace App.Sms
                 {
                     base.Cancel();
 
-                    DeviceSession ccs = this.com;
+                    DeviceSession session = this.session;
 
-                    if (ccs != null && this.id != null)
+                    if (session != null && this.id != null)
                     {
-                        ccs.CancelSend(this);
-                        ccs.TryUnregisterTask(this.id);
+                        session.CancelSend(this);
+                        session.TryUnregisterTask(this.id);
                     }
 
                     OnResponse(new MsgResponseEventArgs(MsgResponseType.cancelled, this.userState));
 
                     Complete();
 
-                    this.com = null;
+                    this.session = null;
                 }
             }
 
@@ -1909,7 +1909,7 @@ namespace App.Sms
             {
                 MsgResponseEventHandler h = this.handler;
                 if (h != null)
-                    h(this.com, e);
+                    h(this.session, e);
             }
 
             /// <summary>
@@ -1917,15 +1917,15 @@ namespace App.Sms
             /// while attempting to receive a response to this task.
             /// </summary>
             /// <param name="sender"></param>
-            /// <param name="Node"></param>
-            public bool OnResponse(object sender, XmlElement Node)
+            /// <param name="node"></param>
+            public bool OnResponse(object sender, XmlElement node)
             {
                 try
                 {
                     OnProgress(75);
 
-                    if (Node != null)
-                        rsp = new MsgResponseEventArgs(Node, this.userState);
+                    if (node != null)
+                        rsp = new MsgResponseEventArgs(node, this.userState);
                     else
                         rsp = new MsgResponseEventArgs(MsgResponseType.error, this.userState);
 

@@ -209,7 +209,7 @@ namespace ZALRELIN.Device.Android.Protocols
 
 		bool IsCancelled { get; }
 
-		bool OnResponse(object sender, XmlElement Node);
+		bool OnResponse(object sender, XmlElement node);
 	}
 	public enum PacketDirection
 	{
