@@ -45,7 +45,7 @@ namespace App.Sms
             _statPlaylist = new StatItem();
 			_statBooks = new StatItem();
 
-			_device.Session.PacketDispatcher2.AddHandler(PacketFactory.GetPacketTag(IQResponsePacket.RESPONSE_STATISTICS),
+			_device.Session.PacketDispatcher.AddHandler(PacketFactory.GetPacketTag(IQResponsePacket.RESPONSE_STATISTICS),
 				new ReceivePacketHandler(Statistics_ResponseReceived));
         }
 

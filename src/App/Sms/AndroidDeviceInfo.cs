@@ -108,9 +108,9 @@ namespace App.Sms
         /// </summary>
         private void InitBroadCast()
         {
-            _Device.Session.PacketDispatcher2.AddHandler(BatteryAction.notify, new ReceivePacketHandler(BatteryNotify));
-            _Device.Session.PacketDispatcher2.AddHandler(ScreenAction.notify, new ReceivePacketHandler(ScreenNotify));
-            _Device.Session.PacketDispatcher2.AddHandler(NotifyAction.isrunning, new ReceivePacketHandler(IsNotifyRuning));
+            _Device.Session.PacketDispatcher.AddHandler(BatteryAction.notify, new ReceivePacketHandler(BatteryNotify));
+            _Device.Session.PacketDispatcher.AddHandler(ScreenAction.notify, new ReceivePacketHandler(ScreenNotify));
+            _Device.Session.PacketDispatcher.AddHandler(NotifyAction.isrunning, new ReceivePacketHandler(IsNotifyRuning));
         }
 
         /// <summary>

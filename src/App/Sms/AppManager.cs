@@ -25,9 +25,9 @@ namespace App.Sms
 
             // Handlers are registered once per instance and never removed here, so each new
             // AppManager for the same session adds another set.
-            _device.Session.PacketDispatcher2.AddHandler(AppPackageAddMsgHead.xmlns, OnReceivePackage_AppPackageAddMsgHead);
-            _device.Session.PacketDispatcher2.AddHandler(AppPackageRemoveMsgHead.xmlns, OnReceivePackage_AppPackageRemoveMsgHead);
-            _device.Session.PacketDispatcher2.AddHandler(AppMessageNotifyMsgHead.xmlns, OnReceivePackage_AppMessageNotifyMsgHead);
+            _device.Session.PacketDispatcher.AddHandler(AppPackageAddMsgHead.xmlns, OnReceivePackage_AppPackageAddMsgHead);
+            _device.Session.PacketDispatcher.AddHandler(AppPackageRemoveMsgHead.xmlns, OnReceivePackage_AppPackageRemoveMsgHead);
+            _device.Session.PacketDispatcher.AddHandler(AppMessageNotifyMsgHead.xmlns, OnReceivePackage_AppMessageNotifyMsgHead);
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace App.Sms
             // packet never finds it unset.
             callLog = new CallLogList(this);
             // Receive call in notification.
-            device.Session.PacketDispatcher2.AddHandler(EmbeddedStrings.DecodeString(1599), new ZALRELIN.Device.Android.Protocols.ReceivePacketHandler(OnCallInPacket));
+            device.Session.PacketDispatcher.AddHandler(EmbeddedStrings.DecodeString(1599), new ZALRELIN.Device.Android.Protocols.ReceivePacketHandler(OnCallInPacket));
         }
         
         internal void RefreshCallLog()

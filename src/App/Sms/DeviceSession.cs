@@ -1118,7 +1118,7 @@ namespace App.Sms
             set { this.statusInterval = value; }
         }
 
-        public PacketDispatcher PacketDispatcher2
+        public PacketDispatcher PacketDispatcher
         {
             get { return this.packetDispatcher; }
         }

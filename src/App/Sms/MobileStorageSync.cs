@@ -44,7 +44,7 @@ namespace App.Sms
             session = device.Session;
             // Registered once per instance and never removed here, so the instance stays reachable
             // from the session dispatcher while the session lives.
-            session.PacketDispatcher2.AddHandler(EmbeddedStrings.DecodeString(8749), new ReceivePacketHandler(MsgPacketReceived));
+            session.PacketDispatcher.AddHandler(EmbeddedStrings.DecodeString(8749), new ReceivePacketHandler(MsgPacketReceived));
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace App.Sms
                                                                                             DateTime.Now, true);
             // The receive handler is registered in the constructor, so the lists above must
             // already exist before any incoming sms is dispatched.
-            device.Session.PacketDispatcher2.AddHandler(EmbeddedStrings.DecodeString(7761), 
+            device.Session.PacketDispatcher.AddHandler(EmbeddedStrings.DecodeString(7761), 
                 this.OnSmsReceived);
         }
 

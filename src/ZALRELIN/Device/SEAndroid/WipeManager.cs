@@ -196,7 +196,7 @@ namespace ZALRELIN.Device.SEAndroid
                                 string handlerKey = StringTable.GetString(1);
                                 // Each message sets at most one flag, checked in order:
                                 // completion, then reboot, then error.
-                                _device.Session.PacketDispatcher2.AddHandler(handlerKey,
+                                _device.Session.PacketDispatcher.AddHandler(handlerKey,
                                     delegate(object sender, XmlElement xmlElement)
                                         {
                                             if (xmlElement.InnerText.Contains(StringTable.GetString(464)))
