@@ -170,9 +170,9 @@ namespace App.Sms
             if (body != null && body.item != null)
             {
                 string level = body.item.batterylevel;
-                // The wire value is shifted down by one before the cast, so a device status of 1
-                // maps to the first BatteryStatusType member; this runs even when the level below
-                // fails to parse.
+                // The wire value is shifted down by one before the cast, so a device status of 2
+                // gives BatteryStatus.Low (1); this runs even when the level below fails to
+                // parse.
                 BatteryStatus status = (BatteryStatus)(body.item.batterystatus - 1);
                 BatteryStatus = status;
 

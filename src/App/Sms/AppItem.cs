@@ -123,7 +123,7 @@ namespace App.Sms
                     {
                         this.AppAttributes |= AppAttributes.IsRunning;
                     }
-                    // The logic is inverted here: a zero iscanmove sets MoveNotAllowed.
+                    // The logic is inverted here: a zero iscanmove sets CanntMove.
                     if (node.iscanmove == 0)
                     {
                         this.AppAttributes |= AppAttributes.CanntMove;
@@ -216,7 +216,7 @@ namespace App.Sms
             this.m_Manager = manager;
             this.m_DeviceAppDataDirs = new AppdataDirectoryCollection(this);
             // Until installed, the display name and file name come from the local file name, and
-            // the item is marked Pending so deleting it sends nothing to the phone.
+            // the item is marked NewAdded so deleting it sends nothing to the phone.
             this.Record.AppName = System.IO.Path.GetFileNameWithoutExtension(localPath);
             this.Record.FileName = System.IO.Path.GetFileName(localPath);
             this.Record.Extension = System.IO.Path.GetExtension(localPath).TrimStart(new char[]
@@ -340,7 +340,7 @@ namespace App.Sms
         }
         private void OnAdbInstallCompleted(object sender, SyncCompletedEventArgs e)
         {
-            // Pending and Busy are cleared before the result is checked, so a failed install also
+            // NewAdded and Busy are cleared before the result is checked, so a failed install also
             // leaves the item idle.
             this.m_MediaAttributes &= ~MediaAttributes.NewAdded;
             this.m_MediaAttributes &= ~MediaAttributes.Busy;
@@ -794,8 +794,8 @@ namespace App.Sms
             {
                 return (this.AppAttributes & AppAttributes.IsBoot) == AppAttributes.IsBoot;
             }
-            // Clearing Boot rebuilds the flags from the System, CanUninstall, Running and
-            // MoveNotAllowed bits, which has the effect of dropping only Boot.
+            // Clearing Boot rebuilds the flags from the IsSystem, CanUninstall, IsRunning and
+            // CanntMove bits, which has the effect of dropping only IsBoot.
             internal set
             {
                 if (value)
@@ -857,8 +857,7 @@ namespace App.Sms
         {
             get
             {
-                // Host maps to Internal and RemovableMedia to External; any other value is
-                // Unknown.
+                // Memory maps to Memory and SD to SDCard; any other value is Unknown.
                 AppInstallMedia current = this.InstallMedia;
                 if (current != AppInstallMedia.Memory)
                 {

@@ -826,8 +826,7 @@ namespace App.Sms
         #region Nested types
 
         /// <summary>
-        /// The flat record of contact fields that is cloned and compared for change tracking. The
-        /// numeric suffixes in field names are kept as they stand.
+        /// The flat record of contact fields that is cloned and compared for change tracking.
         /// </summary>
         internal class ContactRecord : DataRecord
         {
