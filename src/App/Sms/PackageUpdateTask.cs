@@ -556,7 +556,7 @@ namespace ZALRELIN.Device.Android.Protocols.Packets
 	}
 
 	/// <summary>
-	/// Values are powers of two, matching the serialized strings 1, 2 and 4.
+	/// The values are 1, 2 and 3, but Alarm (3) serializes as "4".
 	/// </summary>
 	public enum RingTonetype
 	{

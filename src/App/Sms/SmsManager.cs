@@ -256,9 +256,8 @@ namespace App.Sms
         /// <param name="completed">Packet event when operation completed.</param>
         public ZALRELIN.Device.IAsyncTask PrepareSave(ZALRELIN.Device.PurposeOfPrepareSave purpose, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
         {
-            // For a backup nothing needs loading. For a sync, threads are loaded only if the last
-            // load did not succeed. Before an uninstall, every message is cleared. Any other
-            // purpose throws.
+            // For Add nothing needs loading. For Change, threads are loaded only if the last load
+            // did not succeed. For Clear, every message is cleared. Any other purpose throws.
             switch (purpose)
             {
                 case ZALRELIN.Device.PurposeOfPrepareSave.Add:
@@ -622,7 +621,7 @@ namespace App.Sms
                     var response = e.GetResponse<ZALRELIN.Device.Android.Protocols.Packets.InstallAppResponse>();
                     // The answer is written to the returned value, and to originalSmsApp unless it
                     // names this app itself. The
-                    // IsDefaultSmsApp setter and a ForRestore check later switch back to this
+                    // IsDefaultSmsApp setter and a RestoreSave CheckSave later switch back to this
                     // cached name.
                     appName = response.item.packagename;
                     if (!string.Equals(appName, ConnectorConfig.DataDirectory, StringComparison.InvariantCultureIgnoreCase))

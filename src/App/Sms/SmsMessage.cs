@@ -81,7 +81,7 @@ namespace App.Sms
 
                 case DataItemState.Deleted:
                     // A removed item with Id 0 never reached the phone. It is accepted locally,
-                    // and the callback reports Succeeded without sending a request.
+                    // and the callback reports Success without sending a request.
                     if (Id == 0)
                     {
                         AcceptChanges();
@@ -177,7 +177,7 @@ namespace App.Sms
         }
 
         /// <summary>
-        /// Any report of 25 percent or more sets Complete. Reports below 25 leave the state
+        /// Any report of 25 percent or more sets Sent. Reports below 25 leave the state
         /// unchanged.
         /// </summary>
         void task_ProgressChanged(object sender, ProgressChangedEventArgs e)
