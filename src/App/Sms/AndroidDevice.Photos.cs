@@ -294,11 +294,11 @@ namespace App.Sms
         /// Same upload as the base class, but the target is created as an MMS part tied to the
         /// given progress file id, with a longer wait value.
         /// </summary>
-        internal override MobileFileStream CreateTarget(long lenth)
+        internal override MobileFileStream CreateTarget(long length)
         {
             return MobileFileStream.InitMms(
                 Session, RemotePath, FileStreamMode.create, FileOptions.SequentialScan,
-                FileAction.mmspart, lenth, 100000, _progressFileID, null, null);
+                FileAction.mmspart, length, 100000, _progressFileID, null, null);
         }
     }
 
@@ -319,14 +319,14 @@ namespace App.Sms
             if (onWorkResult)
             {
                 // Wait media content is updated
-                onWorkResult = WaitTaskDone(MediaRequests.ScanMedia(ConnectionInfo, RemotePath, TransferFileTask_OnScanCompleted, null));
+                onWorkResult = WaitTaskDone(MediaRequests.ScanMedia(ConnectionInfo, RemotePath, OnScanCompleted, null));
                 IncStep();
             }
 
             return onWorkResult;
         }
 
-        void TransferFileTask_OnScanCompleted(object sender, IQResponseEventArgs e)
+        void OnScanCompleted(object sender, IQResponseEventArgs e)
         {
             switch (e.State)
             {
@@ -414,14 +414,14 @@ namespace App.Sms
                 // The install is requested only after the APK has been uploaded; failures in the
                 // install are reported through the callback via MarkFailed, while the return value
                 // still reflects the upload.
-                _iqTask = AppRequests.AddApp(ConnectionInfo, RemotePath, _location, InstallAppTask_OnInstallCompleted, null, null);
+                _iqTask = AppRequests.AddApp(ConnectionInfo, RemotePath, _location, OnInstallCompleted, null, null);
                 ExecuteTask(_iqTask);
             }
 
             return onWorkResult;
         }
 
-        void InstallAppTask_OnInstallCompleted(object sender, IQResponseEventArgs e)
+        void OnInstallCompleted(object sender, IQResponseEventArgs e)
         {
             switch (e.State)
             {

@@ -369,23 +369,23 @@ namespace App.Sms
                                         // RegionInfo throws for a neutral culture such as plain
                                         // "en"; the outer catch only traces it, so Language is set
                                         // by then but Country stays unchanged.
-                                        System.Globalization.RegionInfo r = new System.Globalization.RegionInfo(culture.LCID);
-                                        if (r != null)
+                                        System.Globalization.RegionInfo region = new System.Globalization.RegionInfo(culture.LCID);
+                                        if (region != null)
                                         {
-                                            this.Country = r.NativeName;
+                                            this.Country = region.NativeName;
                                         }
                                     }
                                     else
                                     {
                                         // With no culture found, a tag like "xx-YY" is split by
                                         // hand: Language becomes "xx" and Country becomes "YY".
-                                        string[] array = language.Split('-');
-                                        if (array.Length > 0)
+                                        string[] parts = language.Split('-');
+                                        if (parts.Length > 0)
                                         {
-                                            this.Language = array[0];
-                                            if (array.Length > 1)
+                                            this.Language = parts[0];
+                                            if (parts.Length > 1)
                                             {
-                                                this.Country = array[1];
+                                                this.Country = parts[1];
                                             }
                                         }
                                     }

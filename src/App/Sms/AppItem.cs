@@ -253,12 +253,12 @@ namespace App.Sms
             this.m_MediaAttributes |= MediaAttributes.Busy;
             this.m_MediaAttributes |= MediaAttributes.IsMovingPlace;
             IDaemonManager daemonManager = this.m_Manager.Device.DaemonManager;
-            bool hasWriteOperate = this.m_Manager.Device.DeviceInfo.HasRoot && daemonManager != null && daemonManager.HasRootPower;
+            bool hasRootAccess = this.m_Manager.Device.DeviceInfo.HasRoot && daemonManager != null && daemonManager.HasRootPower;
             IAsyncTask result;
             // The helper-service request is used when the connection has no ADB, when root is
             // available through the daemon, or for system apps; only a non-system app over ADB
             // without root goes through AndroidAppHelper.
-            if (!this.m_Manager.Device.Connection.IsSupportADB || hasWriteOperate || this.IsSystem)
+            if (!this.m_Manager.Device.Connection.IsSupportADB || hasRootAccess || this.IsSystem)
             {
                 this.m_WiFiInstallTask = new AsyncTask(new AsyncTaskWorkCallback(this.WaitForTask), null);
                 result = AppRequests.MoveAppToSdCard(this.m_Manager.Session, this.PackageName, new IQResponseEventHandler(this.OnMoveResponse), completed, userState);
@@ -383,12 +383,12 @@ namespace App.Sms
             this.m_Stream = null;
             this.CompleteInstallTask();
         }
-        private string GetInstallDirectory(bool isExternalPerference)
+        private string GetInstallDirectory(bool preferExternal)
         {
             string internalPath = this.m_Manager.Device.StorageInfos.MemoryPath;
             string externalPath = this.m_Manager.Device.StorageInfos.Card.RootPath;
             string result;
-            if (isExternalPerference)
+            if (preferExternal)
             {
                 // The card is chosen only when card storage is preferred and has strictly more
                 // free space than internal memory; a tie goes to internal storage.
@@ -576,11 +576,11 @@ namespace App.Sms
                 else
                 {
                     IDaemonManager daemonManager = this.m_Manager.Device.DaemonManager;
-                    bool hasWriteOperate = this.m_Manager.Device.DeviceInfo.HasRoot && daemonManager != null && daemonManager.HasRootPower;
+                    bool hasRootAccess = this.m_Manager.Device.DeviceInfo.HasRoot && daemonManager != null && daemonManager.HasRootPower;
                     // Same routing rule as MovePlace: no ADB, root through the daemon, or a system
                     // app sends a remove request to the helper service, and otherwise the app is
                     // uninstalled over ADB.
-                    if (!this.m_Manager.Device.Connection.IsSupportADB || hasWriteOperate || this.IsSystem)
+                    if (!this.m_Manager.Device.Connection.IsSupportADB || hasRootAccess || this.IsSystem)
                     {
                         IQPacket requestPacket = new IQPacket(IQPacketType.set, new AppInfoQuery(MediaAction.remove, this.PackageName));
                         return new SyncItemTask(requestPacket, new IQResponseEventHandler(this.OnDeleteResponse), callback, userState, this, SyncItemAction.Delete);

@@ -455,33 +455,33 @@ namespace App.Sms
                 }
             }
 
-            private string BuildRRuleString(DateTime untunT, int interval, DateTime starttime, EventRepeatType repeattype)
+            private string BuildRRuleString(DateTime untilTime, int interval, DateTime starttime, EventRepeatType repeattype)
             {
                 // The until part is left empty when the until date is DateTime.MinValue.
-                string untunt = untunT.Date != DateTime.MinValue ? string.Format(EmbeddedStrings.DecodeString(925), untunT.ToString(EmbeddedStrings.DecodeString(946))) : string.Empty;
-                string repeattime = string.Empty;
+                string untilPart = untilTime.Date != DateTime.MinValue ? string.Format(EmbeddedStrings.DecodeString(925), untilTime.ToString(EmbeddedStrings.DecodeString(946))) : string.Empty;
+                string dayPart = string.Empty;
                 switch (starttime.DayOfWeek)
                 {
                     case DayOfWeek.Monday:
-                        repeattime = EmbeddedStrings.DecodeString(979);
+                        dayPart = EmbeddedStrings.DecodeString(979);
                         break;
                     case DayOfWeek.Tuesday:
-                        repeattime = EmbeddedStrings.DecodeString(984);
+                        dayPart = EmbeddedStrings.DecodeString(984);
                         break;
                     case DayOfWeek.Wednesday:
-                        repeattime = EmbeddedStrings.DecodeString(989);
+                        dayPart = EmbeddedStrings.DecodeString(989);
                         break;
                     case DayOfWeek.Thursday:
-                        repeattime = EmbeddedStrings.DecodeString(994);
+                        dayPart = EmbeddedStrings.DecodeString(994);
                         break;
                     case DayOfWeek.Friday:
-                        repeattime = EmbeddedStrings.DecodeString(999);
+                        dayPart = EmbeddedStrings.DecodeString(999);
                         break;
                     case DayOfWeek.Saturday:
-                        repeattime = EmbeddedStrings.DecodeString(1004);
+                        dayPart = EmbeddedStrings.DecodeString(1004);
                         break;
                     case DayOfWeek.Sunday:
-                        repeattime = EmbeddedStrings.DecodeString(1009);
+                        dayPart = EmbeddedStrings.DecodeString(1009);
                         break;
                 }
                 string sep = EmbeddedStrings.DecodeString(1014);
@@ -496,25 +496,25 @@ namespace App.Sms
                     case EventRepeatType.once:
                         return null;
                     case EventRepeatType.everyDay:
-                        return EmbeddedStrings.DecodeString(1077) + sCount + sInterval + untunt + sep;
+                        return EmbeddedStrings.DecodeString(1077) + sCount + sInterval + untilPart + sep;
                     case EventRepeatType.everyWorkingDay:
-                        return EmbeddedStrings.DecodeString(1100) + sCount + untunt + sInterval + sep + EmbeddedStrings.DecodeString(1125);
+                        return EmbeddedStrings.DecodeString(1100) + sCount + untilPart + sInterval + sep + EmbeddedStrings.DecodeString(1125);
                     case EventRepeatType.everyWeek:
-                        return EmbeddedStrings.DecodeString(1100) + sCount + untunt + sInterval + sep + EmbeddedStrings.DecodeString(1168) + repeattime;
+                        return EmbeddedStrings.DecodeString(1100) + sCount + untilPart + sInterval + sep + EmbeddedStrings.DecodeString(1168) + dayPart;
                     case EventRepeatType.every2Week:
                         // every2Week writes its own fixed interval part instead of sInterval, so
                         // the Interval value does not affect it.
-                        return EmbeddedStrings.DecodeString(1100) + sCount + untunt + EmbeddedStrings.DecodeString(1183) + sep + EmbeddedStrings.DecodeString(1168) + repeattime;
+                        return EmbeddedStrings.DecodeString(1100) + sCount + untilPart + EmbeddedStrings.DecodeString(1183) + sep + EmbeddedStrings.DecodeString(1168) + dayPart;
                     case EventRepeatType.everyMonthWeek:
                         // Week-of-month index of the start day, counted in blocks of seven days
                         // from the 1st. Day 1 gives 0 + 1 = 1, day 8 gives 1 + 1 = 2, and day 14
                         // gives 2 + 0 = 2.
                         int week = (starttime.Day / 7) + ((starttime.Day % 7) > 0 ? 1 : 0);
-                        return EmbeddedStrings.DecodeString(1206) + sCount + untunt + sInterval + sep + EmbeddedStrings.DecodeString(1168) + week.ToString() + repeattime;
+                        return EmbeddedStrings.DecodeString(1206) + sCount + untilPart + sInterval + sep + EmbeddedStrings.DecodeString(1168) + week.ToString() + dayPart;
                     case EventRepeatType.everyMonth:
-                        return EmbeddedStrings.DecodeString(1206) + sCount + untunt + sInterval + sep + EmbeddedStrings.DecodeString(1233) + starttime.Day;
+                        return EmbeddedStrings.DecodeString(1206) + sCount + untilPart + sInterval + sep + EmbeddedStrings.DecodeString(1233) + starttime.Day;
                     case EventRepeatType.everyYear:
-                        return EmbeddedStrings.DecodeString(1258) + sCount + untunt + sInterval + sep + string.Format(EmbeddedStrings.DecodeString(1283), starttime.Day, starttime.Month);
+                        return EmbeddedStrings.DecodeString(1258) + sCount + untilPart + sInterval + sep + string.Format(EmbeddedStrings.DecodeString(1283), starttime.Day, starttime.Month);
                     default:
                         return null;
                 }
@@ -554,23 +554,23 @@ namespace App.Sms
                             }
                             else if (rule.StartsWith(untilprefix))
                             {
-                                string untiletm = rule.Substring(untilprefix.Length);
-                                if (untiletm.Contains(EmbeddedStrings.DecodeString(1407)) || untiletm.Contains(EmbeddedStrings.DecodeString(1410)))
+                                string untilText = rule.Substring(untilprefix.Length);
+                                if (untilText.Contains(EmbeddedStrings.DecodeString(1407)) || untilText.Contains(EmbeddedStrings.DecodeString(1410)))
                                 {
-                                    untiletm = untiletm.Replace(EmbeddedStrings.DecodeString(1407), string.Empty).Replace(EmbeddedStrings.DecodeString(1410), string.Empty);
+                                    untilText = untilText.Replace(EmbeddedStrings.DecodeString(1407), string.Empty).Replace(EmbeddedStrings.DecodeString(1410), string.Empty);
 
                                     // If TryParseExact fails, repeatuntiltime is left at its
                                     // default value. The ParseExact in the other branch throws
                                     // instead, which the per-part catch handles.
                                     DateTime.TryParseExact(
-                                        untiletm,
+                                        untilText,
                                         EmbeddedStrings.DecodeString(1413),
                                         CultureInfo.InvariantCulture,
                                         DateTimeStyles.AdjustToUniversal, out calnode.repeatuntiltime);
                                 }
                                 else
                                 {
-                                    calnode.repeatuntiltime = DateTime.ParseExact(untiletm,
+                                    calnode.repeatuntiltime = DateTime.ParseExact(untilText,
                                         EmbeddedStrings.DecodeString(1442),
                                         CultureInfo.InvariantCulture,
                                         DateTimeStyles.AdjustToUniversal);
@@ -593,9 +593,9 @@ namespace App.Sms
                                 }
                             }
                         }
-                        catch (Exception exp2)
+                        catch (Exception ruleError)
                         {
-                            Loger.WriteLine(EmbeddedStrings.DecodeString(1459) + exp2.Message, LogLevel.Error);
+                            Loger.WriteLine(EmbeddedStrings.DecodeString(1459) + ruleError.Message, LogLevel.Error);
                         }
                     }
 

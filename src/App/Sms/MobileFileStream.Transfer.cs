@@ -16,7 +16,7 @@ namespace App.Sms
         /// </summary>
         private long RequestRead(long count)
         {
-            return Request(StateKind.First, count);
+            return Request(StateKind.Read, count);
         }
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace App.Sms
         /// </summary>
         private bool RequestWrite(long count)
         {
-            return Request(StateKind.Second, count) >= 0;
+            return Request(StateKind.Write, count) >= 0;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace App.Sms
             {
                 try
                 {
-                    Send(new StateBlock(this.blockIndex++, StateKind.Third, 0, this.position));
+                    Send(new StateBlock(this.blockIndex++, StateKind.Close, 0, this.position));
                 }
                 catch (IOException)
                 {

@@ -98,8 +98,8 @@ namespace App.Sms
           }
           private static MobileFileStream OpenThumbnail(AdbPortForwarder forwarder, int id, string path, ThumbnailType thumbnailType, Size size)
           {
-            MediaThumbnailQuery MediaThumbnailQuery=new MediaThumbnailQuery(id, path, thumbnailType, size.Width, size.Height);
-            return MobileFileStream.OpenQuery(forwarder, MediaThumbnailQuery, 20000, false);
+            MediaThumbnailQuery query=new MediaThumbnailQuery(id, path, thumbnailType, size.Width, size.Height);
+            return MobileFileStream.OpenQuery(forwarder, query, 20000, false);
           }
           public static MobileFileStream OpenThumbnail(AdbPortForwarder forwarder, int id, string path, MediaType mediaType, Size size)
           {
@@ -382,64 +382,64 @@ IIQAsyncResult result=forwarder.Protocol.SendAsync(IQPacketType.get, query, new 
           {
             throw new InvalidOperationException("文件流不可寻找");
           }
-            long num=this.position;
+            long newPosition=this.position;
             switch ( origin)
             {
                     case SeekOrigin.Begin:
-                        num=offset;
+                        newPosition=offset;
                         break;
                     case SeekOrigin.Current:
-                        num=num+offset;
+                        newPosition=newPosition+offset;
                         break;
                     case SeekOrigin.End:
-                        num=this.length+offset;
+                        newPosition=this.length+offset;
                         break;
             }
-            if (num < 0L)
+            if (newPosition < 0L)
             {
-              num=0L;
+              newPosition=0L;
             }
-            else if (num > this.length && !this.CanWrite)
+            else if (newPosition > this.length && !this.CanWrite)
             {
-              num=this.length;
+              newPosition=this.length;
             }
-            this.position=num;
+            this.position=newPosition;
             return this.position;
         }
         private int ReadRandom(byte[] buffer, int offset, int count)
         {
             count = (int)Math.Min((long)count, this.length-this.position);
-            int num = (int) this.RequestRead(count);
+            int byteCount = (int) this.RequestRead(count);
 
-            if (num > 0)
+            if (byteCount > 0)
             {
-                if (num <= count)
+                if (byteCount <= count)
                 {
-                    num = ReadFromSession(buffer, offset, count, num);
+                    byteCount = ReadFromSession(buffer, offset, count, byteCount);
                 }
                 else
                 {
-                    throw new MobileIOException(string.Format("读取了一个{0}字节的块，结果有{1}个字节读。请减小块大小。", count, num));
+                    throw new MobileIOException(string.Format("读取了一个{0}字节的块，结果有{1}个字节读。请减小块大小。", count, byteCount));
                 }
             }
 
-            return num;
+            return byteCount;
         }
         private int ReadFromSession(byte[] buffer, int offset, int bufferCount, int toRead)
         {
             Stream stream = this.session.DataStream;
-            int num = 0;
-            while (num < toRead)
+            int total = 0;
+            while (total < toRead)
             {
-                int bytesRead = stream.Read(buffer, offset + num, toRead-num);
+                int bytesRead = stream.Read(buffer, offset + total, toRead-total);
                 if (bytesRead <= 0)
                 {
                     break;
                 }
-                num += bytesRead;
+                total += bytesRead;
             }
             this.position += toRead;
-            return num;
+            return total;
         }
         public override int Read(byte[] buf, int offset, int count)
         {
@@ -565,9 +565,9 @@ IIQAsyncResult result=forwarder.Protocol.SendAsync(IQPacketType.get, query, new 
         }
         public enum StateKind
         {
-            First=1,
-            Second,
-            Third,
+            Read=1,
+            Write,
+            Close,
             Fourth,
             Fifth,
             Sixth,

@@ -154,11 +154,11 @@ namespace App.Sms
 
                     // The all-messages list gets its own SmsMessage instance, so the same incoming
                     // sms exists once in its thread and once in the global list.
-                    SmsMessage global_smsItem = new SmsMessage(allSmsThread, body.sms);
-                    allSmsThread.Messages.Add(global_smsItem);
+                    SmsMessage globalSmsItem = new SmsMessage(allSmsThread, body.sms);
+                    allSmsThread.Messages.Add(globalSmsItem);
                     allSmsThread.MessageCount = allSmsThread.Messages.Count;
-                    allSmsThread.Snippet = global_smsItem.Body;
-                    allSmsThread.Time = global_smsItem.Time;
+                    allSmsThread.Snippet = globalSmsItem.Body;
+                    allSmsThread.Time = globalSmsItem.Time;
                     if (direction == ZALRELIN.Device.SmsDirection.Inbox)
                     {
                         allSmsThread.UnReadCount += 1;
@@ -355,17 +355,17 @@ namespace App.Sms
                 // The state object collects the device's answer. It starts from the cached
                 // original app, or from our own name when none is cached, so a timeout or failed
                 // request still returns a usable value.
-                var uet = new DefaultSmsAppState();
-                uet.owner = this;
-                uet.appName = this.originalSmsApp;
-                if (string.IsNullOrEmpty(uet.appName))
+                var state = new DefaultSmsAppState();
+                state.owner = this;
+                state.appName = this.originalSmsApp;
+                if (string.IsNullOrEmpty(state.appName))
                 {
-                    uet.appName = ConnectorConfig.DataDirectory;
+                    state.appName = ConnectorConfig.DataDirectory;
                 }
                 if (this.SupportDefaultSmsApp)
                 {
                     var results = this.Session.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.get, new ZALRELIN.Device.Android.Protocols.Packets.MediaIQQuery("sms", ZALRELIN.Device.Android.Protocols.Packets.MediaAction.smsapp)),
-                        uet.OnInstallAppResponse, this);
+                        state.OnInstallAppResponse, this);
                     if (results != null)
                     {
                         // The getter blocks for up to 20000 ms, which is 20 seconds. On timeout
@@ -376,7 +376,7 @@ namespace App.Sms
                         }
                     }
                 }
-                return uet.appName;
+                return state.appName;
             }
             set
             {
@@ -411,9 +411,9 @@ namespace App.Sms
                     return threadList.StatItem.Count;
                 }
                 int count = 0;
-                foreach (SmsThreadItem th in threadList)
+                foreach (SmsThreadItem thread in threadList)
                 {
-                    count += th.Messages.Count;
+                    count += thread.Messages.Count;
                 }
                 return count;
             }

@@ -171,8 +171,8 @@ namespace App.Sms
             // The state is set before sending so that progress and response handlers only ever
             // move it forward from Sending.
             SendState = SmsSendState.Sending;
-            IAsyncTask task = session.SendMessageAsync(packet, ChangeAccepted_Handler, userCompleted);
-            ((ISyncTaskEvents)task).ProgressChanged += new ProgressChangedEventHandler(task_ProgressChanged);
+            IAsyncTask task = session.SendMessageAsync(packet, OnSendResponse, userCompleted);
+            ((ISyncTaskEvents)task).ProgressChanged += new ProgressChangedEventHandler(OnSendProgressChanged);
             return task;
         }
 
@@ -180,7 +180,7 @@ namespace App.Sms
         /// Any report of 25 percent or more sets Sent. Reports below 25 leave the state
         /// unchanged.
         /// </summary>
-        void task_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        void OnSendProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             if (e.ProgressPercentage < 100)
             {
@@ -236,7 +236,7 @@ namespace App.Sms
             }
         }
 
-        void ChangeAccepted_Handler(object sender, MsgResponseEventArgs e)
+        void OnSendResponse(object sender, MsgResponseEventArgs e)
         {
             // Only a notify response carries the phone's copy of the message. Every other state is
             // treated as a failed send.
