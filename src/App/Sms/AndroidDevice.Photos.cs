@@ -27,7 +27,7 @@ namespace App.Sms
             base.OnItemCommited(e);
 
             // Each committed item raises the version kept by the manager's photo list.
-            int version = ((DataItemListInternal)_folder.Manager.FolderList).IncVersion();
+            ((DataItemListInternal)_folder.Manager.FolderList).IncVersion();
         }
 
         public IPhoto Add(string destFileName)

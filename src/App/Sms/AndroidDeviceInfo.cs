@@ -206,8 +206,7 @@ namespace App.Sms
 
                         if (device != null)
                         {
-                            var brand = DataConverter.CapitalizeFirst(device.brand);
-                            this.Brand = brand;
+                            this.Brand = DataConverter.CapitalizeFirst(device.brand);
                             string manufacturer = this.Manufacturer;
                             if (this.baseInfo == null || !this.baseInfo.ManufacturerDetected)
                             {

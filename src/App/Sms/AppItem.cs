@@ -334,8 +334,7 @@ namespace App.Sms
             {
                 // The refresh is waited on without a timeout, so this handler blocks until the
                 // info reply arrives.
-                IAsyncTask asyncTask = this.LoadAllInfo(null, null);
-                asyncTask.WaitDone();
+                this.LoadAllInfo(null, null).WaitDone();
             }
         }
         private void OnAdbInstallCompleted(object sender, SyncCompletedEventArgs e)
@@ -449,8 +448,7 @@ namespace App.Sms
             // before waiters are released and subscribers notified.
             this.AcceptChanges();
             this.DeleteStagedFile();
-            IAsyncTask task = this.LoadAllInfo(null, null);
-            task.WaitDone(10000);
+            this.LoadAllInfo(null, null).WaitDone(10000);
             this.CompleteInstallTask();
             EventHandler handler = this.m_WiFiInstallCompleted;
             if (handler != null)
@@ -528,8 +526,7 @@ namespace App.Sms
             {
                 return AppRequests.ClearAppData(this.m_Manager.Session, this.PackageName, new IQResponseEventHandler(this.OnClearAppdataResponse), completed, userState);
             }
-            DummyAsyncTask dummyAsyncTask = new DummyAsyncTask(true, completed, userState);
-            return dummyAsyncTask;
+            return new DummyAsyncTask(true, completed, userState);
         }
         private void OnClearAppdataResponse(object sender, IQResponseEventArgs e)
         {
@@ -877,8 +874,7 @@ namespace App.Sms
         {
             get
             {
-                bool mediaInstall = this.Record.IsExtStorage;
-                if (mediaInstall)
+                if (this.Record.IsExtStorage)
                 {
                     return AppInstallMedia.SD;
                 }

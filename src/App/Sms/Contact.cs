@@ -285,7 +285,7 @@ namespace App.Sms
             // A remove request carries only the node ToNode builds, which for a Deleted contact
             // holds little more than the id.
             var packet = new IQPacket(IQPacketType.set, new ContactQuery(MediaAction.remove, ToNode()));
-            return new DataItemSyncTask((IDataItem)this, packet, responseHandler, completed, userState);
+            return new DataItemSyncTask(this, packet, responseHandler, completed, userState);
         }
 
         private PageReadTask CreateSaveTask(MediaAction action, IQResponseEventHandler responseHandler, SyncItemCompletedHandler completed, object userState)
@@ -293,7 +293,7 @@ namespace App.Sms
             // Add and update requests carry the whole contact through ContactXmlQuery, which is
             // expected to call WriteXml.
             var packet = new IQPacket(IQPacketType.set, new ContactXmlQuery(action, this));
-            return new DataItemSyncTask((IDataItem)this, packet, responseHandler, completed, userState);
+            return new DataItemSyncTask(this, packet, responseHandler, completed, userState);
         }
 
         /// <summary>
@@ -456,16 +456,15 @@ namespace App.Sms
                 {
                     original.icon = null;
                 }
-                serializer.SerializeToNewChild(parent, typeof(ContactNode), (object)current, (object)original);
+                serializer.SerializeToNewChild(parent, typeof(ContactNode), current, original);
             }
             else if (ItemState == DataItemState.Deleted)
             {
-                ContactNode node = ToNode(Record);
-                serializer.SerializeToNewChild(parent, (object)node);
+                serializer.SerializeToNewChild(parent, ToNode(Record));
             }
             else
             {
-                serializer.SerializeToNewChild(parent, (object)ToNode());
+                serializer.SerializeToNewChild(parent, ToNode());
             }
         }
 

@@ -1585,7 +1585,7 @@ namespace App.Sms
                 // Send the packet
                 XmlDocument packetDoc = new XmlDocument();
                 packetDoc.XmlResolver = null;
-                XmlNode packetElem = packetDoc.AppendChild(packetDoc.CreateElement(packet.NodeName));
+                packetDoc.AppendChild(packetDoc.CreateElement(packet.NodeName));
                 packet.Save(packetDoc.DocumentElement);
                 string packetDocXml = packetDoc.OuterXml;
                 writer.Write(packetDocXml);

@@ -359,7 +359,7 @@ IIQAsyncResult result=forwarder.Protocol.SendAsync(IQPacketType.get, query, new 
             }
             set
             {
-              long _=this.Seek(value, SeekOrigin.Begin);
+              this.Seek(value, SeekOrigin.Begin);
             }
           }
           public override long Length
@@ -474,8 +474,7 @@ IIQAsyncResult result=forwarder.Protocol.SendAsync(IQPacketType.get, query, new 
         {
             if (session.IsConnected)
             {
-                var stream = session.DataStream;
-                stream.Flush();
+                session.DataStream.Flush();
             }
         }
         public void WriteAndFlush(byte[] buffer, int offset, int count)

@@ -384,7 +384,7 @@ namespace App.Sms
                 {
                     // The setter is fire-and-forget. No response handler is passed, so a refusal
                     // by the device is not reported here.
-                    var results = this.Session.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(
+                    this.Session.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(
                         ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.set, new ZALRELIN.Device.Android.Protocols.Packets.AppInfoQuery(ZALRELIN.Device.Android.Protocols.Packets.MediaAction.smsapp, value)),
                         (ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler)null, null);
                 }
@@ -572,7 +572,7 @@ namespace App.Sms
             }
             else
             {
-                var results = task.Start(device.Session);
+                task.Start(device.Session);
             }
         }
 
