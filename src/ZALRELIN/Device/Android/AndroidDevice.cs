@@ -59,12 +59,12 @@ namespace ZALRELIN.Device.Android
 		/// <summary>
 		/// File manager object.
 		/// </summary>
-		private AndroidFileManager m_AppMgr;
+		private AndroidFileManager m_FileMgr;
 
 		/// <summary>
 		/// Application manager object.
 		/// </summary>
-		private AppManager m_AdmMgr;
+		private AppManager m_AppMgr;
 
 		/// <summary>
 		/// Call manager object.
@@ -99,7 +99,7 @@ namespace ZALRELIN.Device.Android
 		/// <summary>
 		/// Media library manager.
 		/// </summary>
-		private MobileMediaLibrary m_LocMgr;
+		private MobileMediaLibrary m_MediaLibrary;
 
 		/// <summary>
 		/// Event -- entered restore mode.
@@ -300,9 +300,9 @@ namespace ZALRELIN.Device.Android
 			{
 				m_SmsMgr.Reset();
 			}
-			if (m_AdmMgr != null)
+			if (m_AppMgr != null)
 			{
-				m_AdmMgr.ClearAppList();
+				m_AppMgr.ClearAppList();
 			}
 			if (m_CallMgr != null)
 			{
@@ -466,19 +466,19 @@ namespace ZALRELIN.Device.Android
 			}
 			ScreenshotCapture task =
 				new ScreenshotCapture(m_DeviceInfo.PhysicalSerial);
-			Bitmap ret = null;
+			Bitmap screenshot = null;
 			// Any failure during capture is swallowed, so callers see null in the same way as when
 			// ADB is missing.
 			try
 			{
-				ret = task.Execute();
+				screenshot = task.Execute();
 			}
 			catch
 			{
 
 			}
 
-			if (ret != null)
+			if (screenshot != null)
 			{
 				// Model names are matched case-insensitively by substring, so any model string
 				// containing these fragments gets the same rotation.
@@ -487,32 +487,32 @@ namespace ZALRELIN.Device.Android
 				// once, so the width/height check below never applies to them.
 				if (deviceModel.Contains("a500"))
 				{
-					ret.RotateFlip(RotateFlipType.Rotate90FlipNone);
-					return ret;
+					screenshot.RotateFlip(RotateFlipType.Rotate90FlipNone);
+					return screenshot;
 				}
 				else if (deviceModel.Contains("v880") ||
 					deviceModel.Contains("p7500"))
 				{
-					ret.RotateFlip(RotateFlipType.Rotate180FlipNone);
+					screenshot.RotateFlip(RotateFlipType.Rotate180FlipNone);
 				}
 
 				// A capture at least as wide as it is tall is turned upright; a square image
 				// counts as wide. For example, an 800x480 capture comes out 480x800.
-				if (ret.Width >= ret.Height)
+				if (screenshot.Width >= screenshot.Height)
 				{
 					// Models containing "p1000" are turned the other way (270 degrees) from every
 					// other model.
 					if (deviceModel.Contains("p1000"))
 					{
-						ret.RotateFlip(RotateFlipType.Rotate270FlipNone);
+						screenshot.RotateFlip(RotateFlipType.Rotate270FlipNone);
 					}
 					else
 					{
-						ret.RotateFlip(RotateFlipType.Rotate90FlipNone);
+						screenshot.RotateFlip(RotateFlipType.Rotate90FlipNone);
 					}
 				}
 			}
-			return ret;
+			return screenshot;
 		}
 
 		/// <summary>
@@ -750,11 +750,11 @@ namespace ZALRELIN.Device.Android
 		{
 			get
 			{
-				if (m_AppMgr == null)
+				if (m_FileMgr == null)
 				{
-					m_AppMgr = new AndroidFileManager(this);
+					m_FileMgr = new AndroidFileManager(this);
 				}
-				return m_AppMgr;
+				return m_FileMgr;
 			}
 		}
 
@@ -776,11 +776,11 @@ namespace ZALRELIN.Device.Android
 		{
 			get
 			{
-				if (m_AdmMgr == null)
+				if (m_AppMgr == null)
 				{
-					m_AdmMgr = new App.Sms.AppManager(this);
+					m_AppMgr = new App.Sms.AppManager(this);
 				}
-				return m_AdmMgr;
+				return m_AppMgr;
 			}
 		}
 
@@ -877,12 +877,12 @@ namespace ZALRELIN.Device.Android
 		{
 			get
 			{
-				if (m_LocMgr == null)
+				if (m_MediaLibrary == null)
 				{
-					m_LocMgr = new MobileMediaLibrary(this);
+					m_MediaLibrary = new MobileMediaLibrary(this);
 				}
 
-				return m_LocMgr;
+				return m_MediaLibrary;
 			}
 		}
 
