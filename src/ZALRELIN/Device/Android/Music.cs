@@ -26,7 +26,7 @@ namespace ZALRELIN.Device.Android
         }
 
         /// <summary>
-        /// Builds a track that exists only locally and is not yet uploaded. It is marked Update so
+        /// Builds a track that exists only locally and is not yet uploaded. It is marked Modified so
         /// the next sync knows it carries local changes.
         /// </summary>
         internal Music(AndroidMusicSync android, int id, string name, string path, DateTime addedTime, DateTime modifiedTime)
@@ -43,7 +43,7 @@ namespace ZALRELIN.Device.Android
 
         /// <summary>
         /// Uploads the track's content to Path. The size is recorded before the transfer starts,
-        /// and Putting stays set until the completion callback runs.
+        /// and IsUploading stays set until the completion callback runs.
         /// </summary>
         public IAsyncTask Put(IStreamSource source, SyncCompletedHandler completed, object userState)
         {
@@ -122,7 +122,7 @@ namespace ZALRELIN.Device.Android
         }
 
         /// <summary>
-        /// Clears only Changed. Putting is left alone because an upload may still be running.
+        /// Clears only Modified. IsUploading is left alone because an upload may still be running.
         /// </summary>
         internal void ClearSyncFlag()
         {
@@ -157,7 +157,7 @@ namespace ZALRELIN.Device.Android
                 case DataItemState.Deleted:
 
                     // An id of 0 means the phone never knew this track, so the deletion is just
-                    // accepted locally and reported as Erased with no round trip.
+                    // accepted locally and reported as a successful Delete with no round trip.
                     if (Id != 0)
                     {
                         return BuildSaveTask(MediaAction.remove,
