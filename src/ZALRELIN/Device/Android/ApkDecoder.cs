@@ -203,36 +203,36 @@ namespace ZALRELIN.Device.Android
                 return false;
             using (Stream xmlStream = directory.GetFileInput(AndroidManifestXml))
             {
-                XmlStreamReader stream = new XmlStreamReader(xmlStream);
+                XmlStreamReader reader = new XmlStreamReader(xmlStream);
                 while (true)
                 {
-                    Int32 eventType = stream.Next();
+                    Int32 eventType = reader.Next();
                     if (eventType == XmlStreamReader.END_DOCUMENT)
                     {
                         break;
                     }
                     else if (eventType == XmlStreamReader.START_TAG)
                     {
-                        Int32 ns = stream.GetNamespace();
-                        String name = stream.GetName();
+                        Int32 ns = reader.GetNamespace();
+                        String name = reader.GetName();
                         if (TagManifest.Equals(name))
                         {
                             // The result is true once the manifest tag is seen, even if none of
                             // the three attributes are present.
                             result = true;
-                            Int32 attrCount = stream.GetAttributeCount();
+                            Int32 attrCount = reader.GetAttributeCount();
                             for (Int32 i = 0; i != attrCount; i++)
                             {
-                                String attrName = stream.GetAttributeName(i);
-                                String attrNamespace = stream.GetAttributeNamespace(i);
+                                String attrName = reader.GetAttributeName(i);
+                                String attrNamespace = reader.GetAttributeNamespace(i);
                                 // Attributes are matched in the form "prefix:name", or the name
                                 // alone when it has no prefix, so the version attributes match only
                                 // when their namespace is bound to the prefix "android".
-                                String prefix = stream.GetNamespacePrefix(attrNamespace);
+                                String prefix = reader.GetNamespacePrefix(attrNamespace);
                                 String nameWithPrefix = prefix.Length == 0 ? attrName : String.Format("{0}:{1}", prefix, attrName);
                                 if (AttributeVersionCode.Equals(nameWithPrefix, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    String value = stream.GetAttributeValue(i);
+                                    String value = reader.GetAttributeValue(i);
                                     Int32 versionCode;
                                     // A missing or non-numeric version code leaves 0.
                                     Int32.TryParse(value, out versionCode);
@@ -240,12 +240,12 @@ namespace ZALRELIN.Device.Android
                                 }
                                 else if (AttributeVersionName.Equals(nameWithPrefix, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    String value = stream.GetAttributeValue(i);
+                                    String value = reader.GetAttributeValue(i);
                                     VersionName = value;
                                 }
                                 else if (TagPackage.Equals(nameWithPrefix, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    String value = stream.GetAttributeValue(i);
+                                    String value = reader.GetAttributeValue(i);
                                     PackageName = value;
                                 }
                             }
@@ -493,9 +493,8 @@ namespace ZALRELIN.Device.Android
             // Locale does not override Equals, so keys compare by reference. One entry is added
             // per configuration even when two configurations share a language.
             this.AppNameList = new Dictionary<Locale, String>(resourceValues.Count);
-            foreach (ResResource value in resourceValues)
+            foreach (ResResource resResource in resourceValues)
             {
-                ResResource resResource = value;
                 ResConfig resConfig = resResource.getConfig();
                 ResStringValue stringValue = resResource.Value as ResStringValue;
                 // Values that are not strings are skipped.

@@ -161,7 +161,7 @@ namespace ZALRELIN.Device.Android
                     if (Id != 0)
                     {
                         return BuildSaveTask(MediaAction.remove,
-                           OnGetSaveResponseOfChangedAttributes,
+                           OnRemoveResponse,
                            completed, userState);
                     }
                     else
@@ -184,7 +184,7 @@ namespace ZALRELIN.Device.Android
                     if (Id != 0)
                     {
                         return BuildSaveTask(MediaAction.update,
-                            OnGetSaveResponseOfChangedAttributes2,
+                            OnUpdateResponse,
                             completed, userState);
                     }
 
@@ -203,16 +203,14 @@ namespace ZALRELIN.Device.Android
             IQPacket packet = new IQPacket(IQPacketType.set,
                 new AudioQuery(action, node));
 
-            DataItemSyncTask task = new DataItemSyncTask(this, packet, iqCompleted, completed, userState);
-
-            return task;
+            return new DataItemSyncTask(this, packet, iqCompleted, completed, userState);
         }
 
         /// <summary>
         /// Some error replies to a remove are rewritten as success and the change accepted, so a
         /// matching error text does not leave the item stuck as Deleted.
         /// </summary>
-        void OnGetSaveResponseOfChangedAttributes(object sender, IQResponseEventArgs e)
+        void OnRemoveResponse(object sender, IQResponseEventArgs e)
         {
             if (e.State == IQResponseType.@error)
             {
@@ -220,15 +218,15 @@ namespace ZALRELIN.Device.Android
 
                 if (!string.IsNullOrEmpty(errormsg))
                 {
-                    bool test_ret = false;
+                    bool isIgnoredError = false;
 
                     // The match needs both a case-insensitive prefix and an exact suffix on the
                     // error text.
-                    test_ret =
+                    isIgnoredError =
                         errormsg.StartsWith(EmbeddedStrings.DecodeString(5433), StringComparison.InvariantCultureIgnoreCase) &&
                         errormsg.EndsWith(EmbeddedStrings.DecodeString(5454));
 
-                    if (test_ret)
+                    if (isIgnoredError)
                     {
                         e.State = IQResponseType.response;
 
@@ -243,7 +241,7 @@ namespace ZALRELIN.Device.Android
         /// is rebuilt from the new title with the old extension. For example, "/sdcard/Music/a.mp3"
         /// with title "b" gives "/sdcard/Music/b.mp3".
         /// </summary>
-        void OnGetSaveResponseOfChangedAttributes2(object sender, IQResponseEventArgs e)
+        void OnUpdateResponse(object sender, IQResponseEventArgs e)
         {
             if (e.State == IQResponseType.response)
             {
@@ -438,32 +436,32 @@ namespace ZALRELIN.Device.Android
             /// Fills the record from a listing node. Missing album, artist or genre become an empty
             /// string, never null.
             /// </summary>
-            internal void Apply(AudioNode myMusic, FolderInfo album, FolderInfo artist, FolderInfo genre)
+            internal void Apply(AudioNode node, FolderInfo album, FolderInfo artist, FolderInfo genre)
             {
-                this.id = myMusic.id;
-                this.name = myMusic.name;
+                this.id = node.id;
+                this.name = node.name;
                 // The device gives milliseconds, so 215000 becomes 215.0 seconds.
-                this.duration = myMusic.duration / 1000;
-                this.fileSize = myMusic.filesize;
-                this.addedTime = DataConverter.FromUnixTimestamp(myMusic.addtime);
-                this.modifiedTime = DataConverter.FromUnixTimestamp(myMusic.lastmodified);
+                this.duration = node.duration / 1000;
+                this.fileSize = node.filesize;
+                this.addedTime = DataConverter.FromUnixTimestamp(node.addtime);
+                this.modifiedTime = DataConverter.FromUnixTimestamp(node.lastmodified);
                 this.album = album == null ? string.Empty : album.Title;
                 this.artist = artist == null ? string.Empty : artist.Title;
                 this.genre = genre == null ? string.Empty : genre.Title;
-                this.year = myMusic.year;
-                this.mimeType = myMusic.mimetype;
+                this.year = node.year;
+                this.mimeType = node.mimetype;
 
                 // Path parsing can throw on characters that are invalid in a path. A failure is
                 // logged and leaves the remaining path-derived fields as they were, so one bad
                 // entry does not abort the whole listing.
                 try
                 {
-                    this.path = myMusic.path;
+                    this.path = node.path;
                     this.filename = System.IO.Path.GetFileName(path);
 
                     // Falls back to the file name without its extension when the device sends no
                     // title.
-                    if (string.IsNullOrEmpty(myMusic.name))
+                    if (string.IsNullOrEmpty(node.name))
                     {
                         name = System.IO.Path.GetFileNameWithoutExtension(path);
                     }
@@ -480,32 +478,32 @@ namespace ZALRELIN.Device.Android
             /// Merges a media-scan result. An empty name or path in the scan never overwrites the
             /// current value.
             /// </summary>
-            internal void Apply(MediaScanResponse.MediaNode myMusic)
+            internal void Apply(MediaScanResponse.MediaNode node)
             {
-                this.id = myMusic.id;
-                this.duration = myMusic.duration / 1000;
-                this.fileSize = myMusic.size;
-                this.addedTime = DataConverter.FromUnixTimestamp(myMusic.addtime);
-                this.modifiedTime = DataConverter.FromUnixTimestamp(myMusic.lastmodified);
+                this.id = node.id;
+                this.duration = node.duration / 1000;
+                this.fileSize = node.size;
+                this.addedTime = DataConverter.FromUnixTimestamp(node.addtime);
+                this.modifiedTime = DataConverter.FromUnixTimestamp(node.lastmodified);
                 // A category name equal to the decoded marker is stored as empty, the same as a
                 // missing one.
-                this.album = myMusic.album == null ? string.Empty : (myMusic.album.name == EmbeddedStrings.DecodeString(5594) ? string.Empty : myMusic.album.name);
-                this.artist = myMusic.artist == null ? string.Empty : (myMusic.artist.name == EmbeddedStrings.DecodeString(5594) ? string.Empty : myMusic.artist.name);
-                this.genre = myMusic.genre == null ? string.Empty : (myMusic.genre.name == EmbeddedStrings.DecodeString(5594) ? string.Empty : myMusic.genre.name);
+                this.album = node.album == null ? string.Empty : (node.album.name == EmbeddedStrings.DecodeString(5594) ? string.Empty : node.album.name);
+                this.artist = node.artist == null ? string.Empty : (node.artist.name == EmbeddedStrings.DecodeString(5594) ? string.Empty : node.artist.name);
+                this.genre = node.genre == null ? string.Empty : (node.genre.name == EmbeddedStrings.DecodeString(5594) ? string.Empty : node.genre.name);
 
-                this.year = myMusic.year;
-                this.mimeType = myMusic.mediatype;
+                this.year = node.year;
+                this.mimeType = node.mediatype;
 
-                if (!string.IsNullOrEmpty(myMusic.name))
+                if (!string.IsNullOrEmpty(node.name))
                 {
-                    this.name = myMusic.name;
+                    this.name = node.name;
                 }
 
-                if (!string.IsNullOrEmpty(myMusic.path))
+                if (!string.IsNullOrEmpty(node.path))
                 {
                     try
                     {
-                        this.path = myMusic.path;
+                        this.path = node.path;
                         this.extension = System.IO.Path.GetExtension(path).TrimStart('.');
                     }
                     catch (Exception ex)
