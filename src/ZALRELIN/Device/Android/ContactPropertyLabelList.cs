@@ -19,37 +19,37 @@ namespace ZALRELIN.Device.Android
         {
             // The order of the Add calls below is part of the contract: id lookups return the
             // earliest match, and GetLabels collapses only adjacent duplicate names.
-            var cPA = Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
             Add(2, "Home", ML.GetText("connectiondatahome", "Home"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPH = Add(2, "Work", ML.GetText("connectiondatahome", "Work"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPM = Add(3, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPO = Add(4, "Other", ML.GetText("connectiondataotherphone", "Other"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPE = Add(5, "Emergency", ML.GetText("connectiondataemergency", "Emergency"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPFax = Add(6, "Fax Number", ML.GetText("connectiondatafax", "Fax Number"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPWF = Add(7, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPHF = Add(8, "Home Fax", ML.GetText("connectiondatahomefax", "Home Fax"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPPF = Add(9, "Other Fax", ML.GetText("connectiondataotherfax", "Other Fax"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPPa = Add(10, "Work Pager", ML.GetText("connectiondataworkpager", "Work Pager"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPC = Add(11, "Other Pager", ML.GetText("connectiondataotherpager", "Other Pager"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPP = Add(12, "Pager", ML.GetText("connectiondatapager", "Pager"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPMPN = Add(13, "Callback", ML.GetText("connectiondatacallbackphone", "Callback"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPT = Add(14, "Telex", ML.GetText("connectiondatatelex", "Telex"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPTTY = Add(15, "TTY/TDD", ML.GetText("connectiondatattytdd", "TTY/TDD"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPW = Add(16, "Work mobile", ML.GetText("connectiondataworkmobile", "Work mobile"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPWO = Add(17, "Other work phone", ML.GetText("connectiondataworkotherphone", "Other work phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPA1 = Add(18, "Assistant", ML.GetText("connectiondataassistantphone", "Assistant"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(2, "Work", ML.GetText("connectiondatahome", "Work"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(3, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(4, "Other", ML.GetText("connectiondataotherphone", "Other"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(5, "Emergency", ML.GetText("connectiondataemergency", "Emergency"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(6, "Fax Number", ML.GetText("connectiondatafax", "Fax Number"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(7, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(8, "Home Fax", ML.GetText("connectiondatahomefax", "Home Fax"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(9, "Other Fax", ML.GetText("connectiondataotherfax", "Other Fax"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(10, "Work Pager", ML.GetText("connectiondataworkpager", "Work Pager"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(11, "Other Pager", ML.GetText("connectiondataotherpager", "Other Pager"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(12, "Pager", ML.GetText("connectiondatapager", "Pager"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(13, "Callback", ML.GetText("connectiondatacallbackphone", "Callback"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(14, "Telex", ML.GetText("connectiondatatelex", "Telex"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(15, "TTY/TDD", ML.GetText("connectiondatattytdd", "TTY/TDD"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(16, "Work mobile", ML.GetText("connectiondataworkmobile", "Work mobile"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(17, "Other work phone", ML.GetText("connectiondataworkotherphone", "Other work phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(18, "Assistant", ML.GetText("connectiondataassistantphone", "Assistant"), PropertyLabelType.Number, PropertyLabelKind.Preset);
             Add(19, "Car phone", ML.GetText("connectiondatacarphone", "Car phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            var cPRPN = Add(20, "Radio phone", ML.GetText("connectiondataradiophone", "Radio phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(20, "Radio phone", ML.GetText("connectiondataradiophone", "Radio phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
 
-            var cEA = Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Email, PropertyLabelKind.Preset);
-            var cEW = Add(2, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Email, PropertyLabelKind.Preset);
+            Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Email, PropertyLabelKind.Preset);
+            Add(2, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Email, PropertyLabelKind.Preset);
             Add(3, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Email, PropertyLabelKind.Preset);
             Add(4, "Home", ML.GetText("connectiondatahome", "Home"), PropertyLabelType.Email, PropertyLabelKind.Preset);
 
             // Address has an entry for id 0 as well as id 1, so an address with id 0 resolves to
             // this label.
             Add(0, "Address", ML.GetText("connectiondataaddress", "Address"), PropertyLabelType.Address, PropertyLabelKind.Preset);
-            var cAA = Add(1, "Address", ML.GetText("connectiondataaddress", "Address"), PropertyLabelType.Address, PropertyLabelKind.Preset);
+            Add(1, "Address", ML.GetText("connectiondataaddress", "Address"), PropertyLabelType.Address, PropertyLabelKind.Preset);
             Add(2, "Work", ML.GetText("connectiondatawork", "Work"), PropertyLabelType.Address, PropertyLabelKind.Preset);
             Add(3, "Home", ML.GetText("connectiondatahome", "Home"), PropertyLabelType.Address, PropertyLabelKind.Preset);
             Add(4, "Other", ML.GetText("connectiondataother", "Other"), PropertyLabelType.Address, PropertyLabelKind.Preset);
@@ -58,7 +58,7 @@ namespace ZALRELIN.Device.Android
             Add(7, "Additional Home", ML.GetText("connectiondataahome", "Additional Home"), PropertyLabelType.Address, PropertyLabelKind.Preset);
             Add(8, "Additional Work", ML.GetText("connectiondataawork", "Additional Work"), PropertyLabelType.Address, PropertyLabelKind.Preset);
             
-            var cN = Add(1, "Name", ML.GetText("connectiondataname", "Name"), PropertyLabelType.Name, PropertyLabelKind.Preset);
+            Add(1, "Name", ML.GetText("connectiondataname", "Name"), PropertyLabelType.Name, PropertyLabelKind.Preset);
             Add(3, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Name, PropertyLabelKind.Preset);
             Add(2, "Work Fax", ML.GetText("connectiondataworkfax", "Work Fax"), PropertyLabelType.Name, PropertyLabelKind.Preset);
 
