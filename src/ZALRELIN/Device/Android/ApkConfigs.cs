@@ -95,11 +95,11 @@ namespace ZALRELIN.Device.Android
                         continue;
                     }
                     // If either string does not parse, only an exact text match is accepted.
-                    Version ConfigVersion, CurrentVersion;
+                    Version configVersion, currentVersion;
                     try
                     {
-                        ConfigVersion = new Version(config.Version);
-                        CurrentVersion = new Version(version);
+                        configVersion = new Version(config.Version);
+                        currentVersion = new Version(version);
                     }
                     catch (System.FormatException e)
                     {
@@ -124,15 +124,15 @@ namespace ZALRELIN.Device.Android
 
                     // Unset parts are -1 on both sides, so "2.1" equals "2.1" but not "2.1.0",
                     // whose build is 0.
-                    if (ConfigVersion.Major == CurrentVersion.Major &&
-                        ConfigVersion.Minor == CurrentVersion.Minor &&
-                        ConfigVersion.Build == CurrentVersion.Build &&
-                        ConfigVersion.Revision == CurrentVersion.Revision)
+                    if (configVersion.Major == currentVersion.Major &&
+                        configVersion.Minor == currentVersion.Minor &&
+                        configVersion.Build == currentVersion.Build &&
+                        configVersion.Revision == currentVersion.Revision)
                     {
                         result = config;
                         break;
                     }
-                    if (CompareVersion(ConfigVersion, CurrentVersion))
+                    if (CompareVersion(configVersion, currentVersion))
                     {
                         if (result == null)
                         {
@@ -144,7 +144,7 @@ namespace ZALRELIN.Device.Android
                             {
                                 // Replaces the current pick only if the new entry does not cover
                                 // that pick, so "2.1" beats "2" when both match.
-                                if (!CompareVersion(ConfigVersion, new Version(result.Version)))
+                                if (!CompareVersion(configVersion, new Version(result.Version)))
                                 {
                                     result = config;
                                 }
@@ -228,20 +228,19 @@ namespace ZALRELIN.Device.Android
                     return DownloadCondfigFile(BaseConfig.Instance.Backup.ApksInfoConfigPath);
                 }
 
-                String VersionString = _textVersion.Version;
-                String VersionUrl = BaseConfig.Instance.Backup.ApksInfoVersionURL;//最新版本号所在的Url
+                String versionUrl = BaseConfig.Instance.Backup.ApksInfoVersionURL;//最新版本号所在的Url
                 // Time limit passed to the HTTP request, 10000.
-                String ServerVersion = HttpHelper.Instance.Get(VersionUrl, 10000);
-                if (string.IsNullOrEmpty(ServerVersion) == false)
+                String serverVersionText = HttpHelper.Instance.Get(versionUrl, 10000);
+                if (string.IsNullOrEmpty(serverVersionText) == false)
                 {
                     // The server string must parse as a version, otherwise this throws to the
                     // caller of Load.
-                    Version serverVersion = new Version(ServerVersion);
+                    Version serverVersion = new Version(serverVersionText);
                     // The server number is compared to the version inside the local file, so
                     // "1.10" counts as newer than "1.9".
                     if (serverVersion > currentVersion)
                     {
-                        Trace.WriteLine(String.Format(EmbeddedStrings.DecodeString(732), ServerVersion));
+                        Trace.WriteLine(String.Format(EmbeddedStrings.DecodeString(732), serverVersionText));
                         return DownloadCondfigFile(BaseConfig.Instance.Backup.ApksInfoConfigPath);
                     }
                 }
@@ -258,36 +257,36 @@ namespace ZALRELIN.Device.Android
         /// The text is parsed as XML before it is saved, so a reply that is not well-formed XML
         /// never replaces the local file.
         /// </summary>
-        private bool DownloadCondfigFile(string AddrInfo)
+        private bool DownloadCondfigFile(string filePath)
         {
-            bool bResult = false;
-            string DirectoryPath = "";
-            DirectoryPath = BaseConfig.Instance.Backup.ApksInfoConfig;
+            bool result = false;
+            string directoryPath = "";
+            directoryPath = BaseConfig.Instance.Backup.ApksInfoConfig;
             // Makes sure the folder exists before the file is saved into it.
-            DirectoryInfo dinfo = Directory.CreateDirectory(DirectoryPath);
-            String Url = BaseConfig.Instance.Backup.ApksInfoURL;
+            Directory.CreateDirectory(directoryPath);
+            String url = BaseConfig.Instance.Backup.ApksInfoURL;
             try
             {
                 using (System.Net.WebClient wc = new System.Net.WebClient())
                 {
-                    String Info = wc.DownloadString(Url);
+                    String configXml = wc.DownloadString(url);
 
                     XmlDocument xmlDoc = new XmlDocument();
                     // External entities and DTD references in the downloaded text are not
                     // resolved.
                     xmlDoc.XmlResolver = null;
-                    xmlDoc.LoadXml(Info);
-                    xmlDoc.Save(AddrInfo);
-                    bResult = true;
+                    xmlDoc.LoadXml(configXml);
+                    xmlDoc.Save(filePath);
+                    result = true;
                 }
             }
 
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                bResult = false;
+                result = false;
             }
-            return bResult;
+            return result;
         }
 
         /// <summary>
