@@ -12,8 +12,8 @@ namespace App.Sms
     /// </summary>
     internal class AdbPortForwarder : IDisposable
     {
-        private IAndroidDeviceConnection m_dcon;
-        private DeviceSession m_device;
+        private IAndroidDeviceConnection m_connection;
+        private DeviceSession m_session;
         private int m_localPort;
         private int m_devicePort;
         private int m_secondaryLocalPort;
@@ -71,22 +71,22 @@ namespace App.Sms
         /// <summary>
         /// constructor
         /// </summary>
-        public AdbPortForwarder(IAndroidDeviceConnection dcon)
+        public AdbPortForwarder(IAndroidDeviceConnection connection)
         {
-            m_dcon = dcon;
+            m_connection = connection;
 
             m_devicePort = ConnectorConfig.ServicePort;
 
-            m_device = new DeviceSession();
+            m_session = new DeviceSession();
 
             // The log handler is static and created once, so every instance subscribes the same
             // delegate.
-            m_device.PacketLog += _sessionLogger ?? (_sessionLogger = new PacketLogHandler(PacketTrace.WritePacket));
+            m_session.PacketLog += _sessionLogger ?? (_sessionLogger = new PacketLogHandler(PacketTrace.WritePacket));
 
-            m_device.Connected += new EventHandler(device_DeviceSocketConnected);
-            m_device.Disconnected += new EventHandler(device_DeviceSocketDisconnected);
-            m_device.Error += new System.IO.ErrorEventHandler(device_DeviceSocketDataTerminatedAbnormally);
-            m_device.PortReplaced += new ReplacePortHandler(device_PortReplaced);
+            m_session.Connected += new EventHandler(OnSessionConnected);
+            m_session.Disconnected += new EventHandler(OnSessionDisconnected);
+            m_session.Error += new System.IO.ErrorEventHandler(OnSessionError);
+            m_session.PortReplaced += new ReplacePortHandler(OnPortReplaced);
 
             force_fail_notifier = new ChannelNotifier(this);
             _establishedEndPoints = new List<ForwardSession>();
@@ -116,28 +116,28 @@ namespace App.Sms
             {
                 ClearOpenForwards();
 
-                m_device.Dispose();
+                m_session.Dispose();
             }
 
             // Port forwards are removed on both the Dispose and finalizer paths; a zero port means
             // that forward was never made.
-            if (m_dcon.IsSupportADB)
+            if (m_connection.IsSupportADB)
             {
                 //unforward
                 try
                 {
                     if (m_localPort != 0)
                     {
-                        bool res = AdbHelper.UnForward(null, m_localPort, m_deviceId);
+                        AdbHelper.UnForward(null, m_localPort, m_deviceId);
                     }
                     if (m_secondaryLocalPort != 0)
                     {
-                        bool res = AdbHelper.UnForward(null, m_secondaryLocalPort, m_deviceId);
+                        AdbHelper.UnForward(null, m_secondaryLocalPort, m_deviceId);
                     }
 
                     if (m_primaryRemotePort != 0)
                     {
-                        bool res = AdbHelper.UnForward(null, m_primaryLocalPort, m_deviceId);
+                        AdbHelper.UnForward(null, m_primaryLocalPort, m_deviceId);
                     }
                 }
                 catch (ObjectDisposedException e)
@@ -164,7 +164,7 @@ namespace App.Sms
 
             // Skips forwarding and connecting when the session is already established and
             // connected, so repeated calls keep the same forward and return true.
-            if ((!Protocol.IsEstablished) || (!m_device.IsConnected))
+            if ((!Protocol.IsEstablished) || (!m_session.IsConnected))
             {
                 m_deviceId = host;
 
@@ -172,12 +172,12 @@ namespace App.Sms
                 // change it, and the chosen value is kept for later reuse and unforwarding.
                 if (m_localPort == 0) m_localPort = ConnectorConfig.ServicePort;
                 res = false;
-                if (m_dcon.Forward(task, ref m_localPort, m_devicePort))
+                if (m_connection.Forward(task, ref m_localPort, m_devicePort))
                 {
                     Protocol.SetEndPoint(address, m_localPort);
                     res = Protocol.ConnectMassTransfer(mode, 0);
 
-                    res = m_device.WaitForSync(20000);
+                    res = m_session.WaitForSync(20000);
                 }
             }
 
@@ -191,7 +191,7 @@ namespace App.Sms
 
         public void ResetProtocol()
         {
-            m_device.ResetSendRecv();
+            m_session.ResetSendRecv();
         }
 
         public void ClearOpenForwards()
@@ -207,7 +207,7 @@ namespace App.Sms
 
         public void RemoveForward(ForwardSession session)
         {
-            bool res = _establishedEndPoints.Remove(session);
+            _establishedEndPoints.Remove(session);
         }
 
         public bool ForwardDefault(IAsyncTaskExecution task, string address)
@@ -226,19 +226,19 @@ namespace App.Sms
 
             // An established session keeps polling after channels are cleared; otherwise it is
             // disconnected.
-            if (m_device.IsEstablished)
+            if (m_session.IsEstablished)
             {
-                m_device.BeginLongtimePolling();
+                m_session.BeginLongtimePolling();
             }
             else
             {
-                m_device.Stop();
+                m_session.Stop();
             }
         }
 
         public DeviceSession Protocol
         {
-            get { return m_device; }
+            get { return m_session; }
         }
 
         public int LocalPort
@@ -250,20 +250,20 @@ namespace App.Sms
         {
             get
             {
-                ForwardSession res = new ForwardSession();
-                res.PacketLog += _primaryForwardLogger ?? (_primaryForwardLogger = new PacketLogHandler(PacketTrace.WritePacket));
-                res.PortReplaced += new ReplacePortHandler(device_PortReplaced);
+                ForwardSession forward = new ForwardSession();
+                forward.PacketLog += _primaryForwardLogger ?? (_primaryForwardLogger = new PacketLogHandler(PacketTrace.WritePacket));
+                forward.PortReplaced += new ReplacePortHandler(OnPortReplaced);
 
                 // The primary channel sits two ports above the main service port on both sides,
                 // e.g. service 5000 gives device port 5002 and local port base+2.
                 int remotePort = m_devicePort + 2;
                 int localPort = m_localPort + 2;
-                bool established = EstablishConnection(m_device, localPort, remotePort);
+                EstablishConnection(m_session, localPort, remotePort);
                 // Uses the stored primary ports rather than the computed ones, so if binding
                 // failed the session gets zero ports.
-                res.SetSocketConnection((ProtocolAdapter)m_device, m_primaryLocalPort, m_primaryRemotePort);
-                _establishedEndPoints.Add(res);
-                return res;
+                forward.SetSocketConnection(m_session, m_primaryLocalPort, m_primaryRemotePort);
+                _establishedEndPoints.Add(forward);
+                return forward;
             }
         }
 
@@ -271,18 +271,18 @@ namespace App.Sms
         {
             get
             {
-                ForwardSession res = new ForwardSession();
-                res.PacketLog += _secondaryForwardLogger ?? (_secondaryForwardLogger = new PacketLogHandler(PacketTrace.WritePacket));
-                res.PortReplaced += new ReplacePortHandler(device_PortReplaced);
+                ForwardSession forward = new ForwardSession();
+                forward.PacketLog += _secondaryForwardLogger ?? (_secondaryForwardLogger = new PacketLogHandler(PacketTrace.WritePacket));
+                forward.PortReplaced += new ReplacePortHandler(OnPortReplaced);
 
                 // The secondary channel sits one port above the main service port, e.g. service
                 // 5000 gives device port 5001.
                 int remotePort = m_devicePort + 1;
                 int localPort = m_localPort + 1;
-                EstablishConnectionContinuous(m_device, localPort, remotePort);
-                res.SetSocketConnection((ProtocolAdapter)m_device, m_secondaryLocalPort, m_secondaryRemotePort);
-                _establishedEndPoints.Add(res);
-                return res;
+                EstablishConnectionContinuous(m_session, localPort, remotePort);
+                forward.SetSocketConnection(m_session, m_secondaryLocalPort, m_secondaryRemotePort);
+                _establishedEndPoints.Add(forward);
+                return forward;
             }
         }
 
@@ -306,7 +306,7 @@ namespace App.Sms
                         m_primaryRemotePort = remotePort;
                     }
 
-                    if (m_dcon.IsSupportADB)
+                    if (m_connection.IsSupportADB)
                     {
                         AdbHelper.Forward(null, ref localPort, m_primaryRemotePort, m_deviceId);
                         // AdbHelper.Forward may move the local port through the ref argument; the
@@ -328,8 +328,8 @@ namespace App.Sms
         {
             if (e.State == IQResponseType.response)
             {
-                BindPortResponse res = e.GetResponse<BindPortResponse>();
-                int port = res.port;
+                BindPortResponse response = e.GetResponse<BindPortResponse>();
+                int port = response.port;
                 if (port != 0)
                 {
                     m_primaryRemotePort = port;
@@ -360,9 +360,9 @@ namespace App.Sms
                     {
                         m_secondaryRemotePort = remotePort;
                     }
-                    if (m_dcon.IsSupportADB)
+                    if (m_connection.IsSupportADB)
                     {
-                        bool res = AdbHelper.Forward(null, ref localPort, m_secondaryRemotePort, m_deviceId);
+                        AdbHelper.Forward(null, ref localPort, m_secondaryRemotePort, m_deviceId);
                         m_secondaryLocalPort = localPort;
                     }
                     else
@@ -378,8 +378,8 @@ namespace App.Sms
         {
             if (e.State == IQResponseType.response)
             {
-                BindPortResponse res = e.GetResponse<BindPortResponse>();
-                int port = res.port;
+                BindPortResponse response = e.GetResponse<BindPortResponse>();
+                int port = response.port;
                 if (port != 0)
                 {
                     m_secondaryRemotePort = port;
@@ -402,9 +402,9 @@ namespace App.Sms
                         task.Cancel();
                     }
 
-                    if (m_dcon.IsSupportADB)
+                    if (m_connection.IsSupportADB)
                     {
-                        bool ret = AdbHelper.UnForward(null, m_secondaryLocalPort, m_deviceId);
+                        AdbHelper.UnForward(null, m_secondaryLocalPort, m_deviceId);
                     }
 
                     m_secondaryRemotePort = 0;
@@ -417,32 +417,32 @@ namespace App.Sms
             return res;
         }
 
-        private void device_DeviceSocketConnected(object sender, EventArgs e)
+        private void OnSessionConnected(object sender, EventArgs e)
         {
             PacketTrace.WriteMessage(EmbeddedStrings.DecodeString(7644));
         }
 
-        void device_DeviceSocketDisconnected(object sender, EventArgs e)
+        void OnSessionDisconnected(object sender, EventArgs e)
         {
             PacketTrace.WriteMessage(EmbeddedStrings.DecodeString(7697));
         }
 
-        void device_DeviceSocketDataTerminatedAbnormally(object sender, EventArgs e)
+        void OnSessionError(object sender, EventArgs e)
         {
-            bool res = CleanupViaConnection(m_device);
+            CleanupViaConnection(m_session);
         }
 
-        void device_PortReplaced(object sender, int port)
+        void OnPortReplaced(object sender, int port)
         {
-            if (m_dcon.IsSupportADB)
+            if (m_connection.IsSupportADB)
             {
-                bool ret = AdbHelper.Forward(null, port, m_deviceId);
+                AdbHelper.Forward(null, port, m_deviceId);
             }
         }
 
         public DeviceConnectionMode ConnectionMode
         {
-            get { return ((IDeviceConnection)m_dcon).Mode; }
+            get { return ((IDeviceConnection)m_connection).Mode; }
         }
     }
 }
