@@ -109,7 +109,7 @@ namespace App.Sms
                             {
                                 LogMessage("客户端发起Daemon报文通道连接已超时，投递刷新Daemon安装包请求", LogLevel.Debug);
                                 //执行刷新Daemon操作
-                                bool isCancelled = this.OnStepChanging("Message_StepPeparingDaemon", TaskStep.Step50);
+                                this.OnStepChanging("Message_StepPeparingDaemon", TaskStep.Step50);
                                 this.myDevice.DaemonManager.CheckUpdateDaemon(null, null);
                                 // Cleared right away so one failed round asks for only one package
                                 // refresh.
@@ -361,7 +361,7 @@ namespace App.Sms
         {
             this.LogMessage("开始端口转发...", LogLevel.Debug);
 
-            bool isCancelled = this.OnStepChanging("Message_StepPortForward", TaskStep.Step40);
+            this.OnStepChanging("Message_StepPortForward", TaskStep.Step40);
 
             bool isPortForwardSuccess = this.myDevice.DaemonManager.forwardPort(this);
             if (myConnection != null)

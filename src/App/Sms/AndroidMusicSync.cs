@@ -242,7 +242,7 @@ namespace App.Sms
                 {
                     cat = new FolderInfo(node.id, node.name);
                     indexes.Add(node.id, cat);
-                    int i = categoryList.Add(cat);
+                    categoryList.Add(cat);
                 }
             }
             return cat;

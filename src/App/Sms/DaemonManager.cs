@@ -114,7 +114,7 @@ namespace App.Sms
             AsyncTask exec = CreateUninstallTask(options, completed, userState);
             // The task is returned whether or not Start succeeded, so callers must check the
             // task's own result.
-            bool ret = exec.Start();
+            exec.Start();
             return exec;
         }
 
@@ -199,7 +199,7 @@ namespace App.Sms
                 {
                     if (e.ParentTask != null)
                     {
-                        bool res = e.ParentTask.OnStepChanging(EmbeddedStrings.DecodeString(2893), TaskStep.InstallDaemon);
+                        e.ParentTask.OnStepChanging(EmbeddedStrings.DecodeString(2893), TaskStep.InstallDaemon);
                     }
                 }
             };
@@ -276,7 +276,7 @@ namespace App.Sms
                         // No completion handler or user state is passed, so nothing here observes
                         // when this install finishes.
                         mgaInstallTask = new PackageUpdateTask(device, null, null);
-                        bool bRes = mgaInstallTask.Start();
+                        mgaInstallTask.Start();
                     }
                 }
             }

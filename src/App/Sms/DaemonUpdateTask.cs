@@ -24,7 +24,7 @@ namespace App.Sms
             AndroidDevice device = this.manager.Device;
             if (this.manager.SyncState != SyncState.Loaded)
             {
-                bool loaded = base.ExecuteTask(this.manager.Load(null, null));
+                base.ExecuteTask(this.manager.Load(null, null));
             }
             int currentVersionCode = this.manager.VersionCode;
             PackageUpdateTask2 updateTask = new PackageUpdateTask2(this.manager);

@@ -284,7 +284,7 @@ namespace App.Sms
                 string dir = device.FileManager.Path.Combine(info.RootPath, dirname);
                 if (device.FileManager.CreateDirectory(dir))
                 {
-                    bool ok = device.FileManager.DeleteDirectory(dir, true);
+                    device.FileManager.DeleteDirectory(dir, true);
                     return true;
                 }
                 else return false;

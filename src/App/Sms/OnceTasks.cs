@@ -256,7 +256,7 @@ namespace App.Sms
             {
                 lock (m_lockObject)
                 {
-                    bool ret = m_delegateCache.Remove(finishedHandler);
+                    m_delegateCache.Remove(finishedHandler);
                 }
             }
         }

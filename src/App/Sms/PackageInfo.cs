@@ -152,7 +152,7 @@ namespace App.Sms
         {
             get
             {
-                bool loaded = this.Load();
+                this.Load();
                 return this.fileExists;
             }
         }
@@ -169,7 +169,7 @@ namespace App.Sms
         {
             get
             {
-                bool loaded = this.Load();
+                this.Load();
                 return this.version;
             }
         }
@@ -177,7 +177,7 @@ namespace App.Sms
         public int CompareVersion(PackageInfo other)
         {
             this.Load();
-            bool otherLoaded = other.Load();
+            other.Load();
             if ((this.versionCode > 0) && (other.versionCode > 0))
             {
                 return this.versionCode.CompareTo(other.versionCode);
@@ -189,7 +189,7 @@ namespace App.Sms
         {
             get
             {
-                bool loaded = this.Load();
+                this.Load();
                 return this.version.ToString();
             }
         }
@@ -198,7 +198,7 @@ namespace App.Sms
         {
             get
             {
-                bool loaded = this.Load();
+                this.Load();
                 return this.versionCode;
             }
         }

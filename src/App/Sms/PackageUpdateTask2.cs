@@ -49,14 +49,14 @@ namespace App.Sms
             }
             this.downloadFilePath = this.localPackage.FilePath + EmbeddedStrings.DecodeString(10256);
             this.SyncCommonPackage();
-            bool applied = this.ApplyDownloadedPackage();
+            this.ApplyDownloadedPackage();
             return this.CheckForUpdate();
         }
 
         private void SyncCommonPackage()
         {
-            bool localLoaded = this.localPackage.Load();
-            bool commonLoaded = this.commonPackage.Load();
+            this.localPackage.Load();
+            this.commonPackage.Load();
             if (this.localPackage.FileExists)
             {
                 if (!this.commonPackage.FileExists || (this.localPackage.CompareVersion(this.commonPackage) > 0))

@@ -193,7 +193,7 @@ namespace App.Sms {
             if (task != null) {
                 this.delayHelper = null;
                 this.pendingTask = null;
-                IAsyncTask asyncTask = task.Start(this.device.Session);
+                task.Start(this.device.Session);
             }
         }
 
@@ -315,7 +315,7 @@ namespace App.Sms {
             if (task != null) {
                 // Null when there is nothing to send, for example an update of a playlist with Id
                 // 0.
-                var asyncTask = task.Start(device.Session);
+                task.Start(device.Session);
             }
 
             return task;
