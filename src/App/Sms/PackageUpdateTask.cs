@@ -219,7 +219,7 @@ namespace ZALRELIN.Device.Android.Protocols
 		Recv
 	}
 	public delegate void PacketLogHandler(string value, PacketDirection dir);
-	public delegate void ReceiveNodeHandler(object sender, XmlElement Node);
+	public delegate void ReceiveNodeHandler(object sender, XmlElement node);
 	public delegate void ReceivePacketHandler(object sender, XmlElement packet);
 	public delegate void ReplacePortHandler(object sender, int newPort);
 }
