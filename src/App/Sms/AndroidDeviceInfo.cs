@@ -108,9 +108,9 @@ namespace App.Sms
         /// </summary>
         private void InitBroadCast()
         {
-            _Device.Session.PacketDispatcher2.AddHandler(BatteryAction.notify, new ReceivePacketHandler(BatteryNotify));
-            _Device.Session.PacketDispatcher2.AddHandler(ScreenAction.notify, new ReceivePacketHandler(ScreenNotify));
-            _Device.Session.PacketDispatcher2.AddHandler(NotifyAction.isrunning, new ReceivePacketHandler(IsNotifyRuning));
+            _Device.Session.PacketDispatcher.AddHandler(BatteryAction.notify, new ReceivePacketHandler(BatteryNotify));
+            _Device.Session.PacketDispatcher.AddHandler(ScreenAction.notify, new ReceivePacketHandler(ScreenNotify));
+            _Device.Session.PacketDispatcher.AddHandler(NotifyAction.isrunning, new ReceivePacketHandler(IsNotifyRuning));
         }
 
         /// <summary>
@@ -170,9 +170,9 @@ namespace App.Sms
             if (body != null && body.item != null)
             {
                 string level = body.item.batterylevel;
-                // The wire value is shifted down by one before the cast, so a device status of 1
-                // maps to the first BatteryStatusType member; this runs even when the level below
-                // fails to parse.
+                // The wire value is shifted down by one before the cast, so a device status of 2
+                // gives BatteryStatus.Low (1); this runs even when the level below fails to
+                // parse.
                 BatteryStatus status = (BatteryStatus)(body.item.batterystatus - 1);
                 BatteryStatus = status;
 
@@ -206,8 +206,7 @@ namespace App.Sms
 
                         if (device != null)
                         {
-                            var brand = DataConverter.CapitalizeFirst(device.brand);
-                            this.Brand = brand;
+                            this.Brand = DataConverter.CapitalizeFirst(device.brand);
                             string manufacturer = this.Manufacturer;
                             if (this.baseInfo == null || !this.baseInfo.ManufacturerDetected)
                             {
@@ -369,23 +368,23 @@ namespace App.Sms
                                         // RegionInfo throws for a neutral culture such as plain
                                         // "en"; the outer catch only traces it, so Language is set
                                         // by then but Country stays unchanged.
-                                        System.Globalization.RegionInfo r = new System.Globalization.RegionInfo(culture.LCID);
-                                        if (r != null)
+                                        System.Globalization.RegionInfo region = new System.Globalization.RegionInfo(culture.LCID);
+                                        if (region != null)
                                         {
-                                            this.Country = r.NativeName;
+                                            this.Country = region.NativeName;
                                         }
                                     }
                                     else
                                     {
                                         // With no culture found, a tag like "xx-YY" is split by
                                         // hand: Language becomes "xx" and Country becomes "YY".
-                                        string[] array = language.Split('-');
-                                        if (array.Length > 0)
+                                        string[] parts = language.Split('-');
+                                        if (parts.Length > 0)
                                         {
-                                            this.Language = array[0];
-                                            if (array.Length > 1)
+                                            this.Language = parts[0];
+                                            if (parts.Length > 1)
                                             {
-                                                this.Country = array[1];
+                                                this.Country = parts[1];
                                             }
                                         }
                                     }

@@ -123,7 +123,7 @@ namespace App.Sms
                     {
                         this.AppAttributes |= AppAttributes.IsRunning;
                     }
-                    // The logic is inverted here: a zero iscanmove sets MoveNotAllowed.
+                    // The logic is inverted here: a zero iscanmove sets CanntMove.
                     if (node.iscanmove == 0)
                     {
                         this.AppAttributes |= AppAttributes.CanntMove;
@@ -216,7 +216,7 @@ namespace App.Sms
             this.m_Manager = manager;
             this.m_DeviceAppDataDirs = new AppdataDirectoryCollection(this);
             // Until installed, the display name and file name come from the local file name, and
-            // the item is marked Pending so deleting it sends nothing to the phone.
+            // the item is marked NewAdded so deleting it sends nothing to the phone.
             this.Record.AppName = System.IO.Path.GetFileNameWithoutExtension(localPath);
             this.Record.FileName = System.IO.Path.GetFileName(localPath);
             this.Record.Extension = System.IO.Path.GetExtension(localPath).TrimStart(new char[]
@@ -253,12 +253,12 @@ namespace App.Sms
             this.m_MediaAttributes |= MediaAttributes.Busy;
             this.m_MediaAttributes |= MediaAttributes.IsMovingPlace;
             IDaemonManager daemonManager = this.m_Manager.Device.DaemonManager;
-            bool hasWriteOperate = this.m_Manager.Device.DeviceInfo.HasRoot && daemonManager != null && daemonManager.HasRootPower;
+            bool hasRootAccess = this.m_Manager.Device.DeviceInfo.HasRoot && daemonManager != null && daemonManager.HasRootPower;
             IAsyncTask result;
             // The helper-service request is used when the connection has no ADB, when root is
             // available through the daemon, or for system apps; only a non-system app over ADB
             // without root goes through AndroidAppHelper.
-            if (!this.m_Manager.Device.Connection.IsSupportADB || hasWriteOperate || this.IsSystem)
+            if (!this.m_Manager.Device.Connection.IsSupportADB || hasRootAccess || this.IsSystem)
             {
                 this.m_WiFiInstallTask = new AsyncTask(new AsyncTaskWorkCallback(this.WaitForTask), null);
                 result = AppRequests.MoveAppToSdCard(this.m_Manager.Session, this.PackageName, new IQResponseEventHandler(this.OnMoveResponse), completed, userState);
@@ -334,13 +334,12 @@ namespace App.Sms
             {
                 // The refresh is waited on without a timeout, so this handler blocks until the
                 // info reply arrives.
-                IAsyncTask asyncTask = this.LoadAllInfo(null, null);
-                asyncTask.WaitDone();
+                this.LoadAllInfo(null, null).WaitDone();
             }
         }
         private void OnAdbInstallCompleted(object sender, SyncCompletedEventArgs e)
         {
-            // Pending and Busy are cleared before the result is checked, so a failed install also
+            // NewAdded and Busy are cleared before the result is checked, so a failed install also
             // leaves the item idle.
             this.m_MediaAttributes &= ~MediaAttributes.NewAdded;
             this.m_MediaAttributes &= ~MediaAttributes.Busy;
@@ -383,12 +382,12 @@ namespace App.Sms
             this.m_Stream = null;
             this.CompleteInstallTask();
         }
-        private string GetInstallDirectory(bool isExternalPerference)
+        private string GetInstallDirectory(bool preferExternal)
         {
             string internalPath = this.m_Manager.Device.StorageInfos.MemoryPath;
             string externalPath = this.m_Manager.Device.StorageInfos.Card.RootPath;
             string result;
-            if (isExternalPerference)
+            if (preferExternal)
             {
                 // The card is chosen only when card storage is preferred and has strictly more
                 // free space than internal memory; a tie goes to internal storage.
@@ -449,8 +448,7 @@ namespace App.Sms
             // before waiters are released and subscribers notified.
             this.AcceptChanges();
             this.DeleteStagedFile();
-            IAsyncTask task = this.LoadAllInfo(null, null);
-            task.WaitDone(10000);
+            this.LoadAllInfo(null, null).WaitDone(10000);
             this.CompleteInstallTask();
             EventHandler handler = this.m_WiFiInstallCompleted;
             if (handler != null)
@@ -528,8 +526,7 @@ namespace App.Sms
             {
                 return AppRequests.ClearAppData(this.m_Manager.Session, this.PackageName, new IQResponseEventHandler(this.OnClearAppdataResponse), completed, userState);
             }
-            DummyAsyncTask dummyAsyncTask = new DummyAsyncTask(true, completed, userState);
-            return dummyAsyncTask;
+            return new DummyAsyncTask(true, completed, userState);
         }
         private void OnClearAppdataResponse(object sender, IQResponseEventArgs e)
         {
@@ -576,11 +573,11 @@ namespace App.Sms
                 else
                 {
                     IDaemonManager daemonManager = this.m_Manager.Device.DaemonManager;
-                    bool hasWriteOperate = this.m_Manager.Device.DeviceInfo.HasRoot && daemonManager != null && daemonManager.HasRootPower;
+                    bool hasRootAccess = this.m_Manager.Device.DeviceInfo.HasRoot && daemonManager != null && daemonManager.HasRootPower;
                     // Same routing rule as MovePlace: no ADB, root through the daemon, or a system
                     // app sends a remove request to the helper service, and otherwise the app is
                     // uninstalled over ADB.
-                    if (!this.m_Manager.Device.Connection.IsSupportADB || hasWriteOperate || this.IsSystem)
+                    if (!this.m_Manager.Device.Connection.IsSupportADB || hasRootAccess || this.IsSystem)
                     {
                         IQPacket requestPacket = new IQPacket(IQPacketType.set, new AppInfoQuery(MediaAction.remove, this.PackageName));
                         return new SyncItemTask(requestPacket, new IQResponseEventHandler(this.OnDeleteResponse), callback, userState, this, SyncItemAction.Delete);
@@ -794,8 +791,8 @@ namespace App.Sms
             {
                 return (this.AppAttributes & AppAttributes.IsBoot) == AppAttributes.IsBoot;
             }
-            // Clearing Boot rebuilds the flags from the System, CanUninstall, Running and
-            // MoveNotAllowed bits, which has the effect of dropping only Boot.
+            // Clearing Boot rebuilds the flags from the IsSystem, CanUninstall, IsRunning and
+            // CanntMove bits, which has the effect of dropping only IsBoot.
             internal set
             {
                 if (value)
@@ -857,8 +854,7 @@ namespace App.Sms
         {
             get
             {
-                // Host maps to Internal and RemovableMedia to External; any other value is
-                // Unknown.
+                // Memory maps to Memory and SD to SDCard; any other value is Unknown.
                 AppInstallMedia current = this.InstallMedia;
                 if (current != AppInstallMedia.Memory)
                 {
@@ -878,8 +874,7 @@ namespace App.Sms
         {
             get
             {
-                bool mediaInstall = this.Record.IsExtStorage;
-                if (mediaInstall)
+                if (this.Record.IsExtStorage)
                 {
                     return AppInstallMedia.SD;
                 }

@@ -209,7 +209,7 @@ namespace ZALRELIN.Device.Android.Protocols
 
 		bool IsCancelled { get; }
 
-		bool OnResponse(object sender, XmlElement Node);
+		bool OnResponse(object sender, XmlElement node);
 	}
 	public enum PacketDirection
 	{
@@ -219,7 +219,7 @@ namespace ZALRELIN.Device.Android.Protocols
 		Recv
 	}
 	public delegate void PacketLogHandler(string value, PacketDirection dir);
-	public delegate void ReceiveNodeHandler(object sender, XmlElement Node);
+	public delegate void ReceiveNodeHandler(object sender, XmlElement node);
 	public delegate void ReceivePacketHandler(object sender, XmlElement packet);
 	public delegate void ReplacePortHandler(object sender, int newPort);
 }
@@ -556,7 +556,7 @@ namespace ZALRELIN.Device.Android.Protocols.Packets
 	}
 
 	/// <summary>
-	/// Values are powers of two, matching the serialized strings 1, 2 and 4.
+	/// The values are 1, 2 and 3, but Alarm (3) serializes as "4".
 	/// </summary>
 	public enum RingTonetype
 	{

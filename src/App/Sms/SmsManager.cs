@@ -57,7 +57,7 @@ namespace App.Sms
                                                                                             DateTime.Now, true);
             // The receive handler is registered in the constructor, so the lists above must
             // already exist before any incoming sms is dispatched.
-            device.Session.PacketDispatcher2.AddHandler(EmbeddedStrings.DecodeString(7761), 
+            device.Session.PacketDispatcher.AddHandler(EmbeddedStrings.DecodeString(7761), 
                 this.OnSmsReceived);
         }
 
@@ -154,11 +154,11 @@ namespace App.Sms
 
                     // The all-messages list gets its own SmsMessage instance, so the same incoming
                     // sms exists once in its thread and once in the global list.
-                    SmsMessage global_smsItem = new SmsMessage(allSmsThread, body.sms);
-                    allSmsThread.Messages.Add(global_smsItem);
+                    SmsMessage globalSmsItem = new SmsMessage(allSmsThread, body.sms);
+                    allSmsThread.Messages.Add(globalSmsItem);
                     allSmsThread.MessageCount = allSmsThread.Messages.Count;
-                    allSmsThread.Snippet = global_smsItem.Body;
-                    allSmsThread.Time = global_smsItem.Time;
+                    allSmsThread.Snippet = globalSmsItem.Body;
+                    allSmsThread.Time = globalSmsItem.Time;
                     if (direction == ZALRELIN.Device.SmsDirection.Inbox)
                     {
                         allSmsThread.UnReadCount += 1;
@@ -256,9 +256,8 @@ namespace App.Sms
         /// <param name="completed">Packet event when operation completed.</param>
         public ZALRELIN.Device.IAsyncTask PrepareSave(ZALRELIN.Device.PurposeOfPrepareSave purpose, ZALRELIN.Device.SyncCompletedHandler completed, object userState)
         {
-            // For a backup nothing needs loading. For a sync, threads are loaded only if the last
-            // load did not succeed. Before an uninstall, every message is cleared. Any other
-            // purpose throws.
+            // For Add nothing needs loading. For Change, threads are loaded only if the last load
+            // did not succeed. For Clear, every message is cleared. Any other purpose throws.
             switch (purpose)
             {
                 case ZALRELIN.Device.PurposeOfPrepareSave.Add:
@@ -356,17 +355,17 @@ namespace App.Sms
                 // The state object collects the device's answer. It starts from the cached
                 // original app, or from our own name when none is cached, so a timeout or failed
                 // request still returns a usable value.
-                var uet = new DefaultSmsAppState();
-                uet.owner = this;
-                uet.appName = this.originalSmsApp;
-                if (string.IsNullOrEmpty(uet.appName))
+                var state = new DefaultSmsAppState();
+                state.owner = this;
+                state.appName = this.originalSmsApp;
+                if (string.IsNullOrEmpty(state.appName))
                 {
-                    uet.appName = ConnectorConfig.DataDirectory;
+                    state.appName = ConnectorConfig.DataDirectory;
                 }
                 if (this.SupportDefaultSmsApp)
                 {
                     var results = this.Session.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.get, new ZALRELIN.Device.Android.Protocols.Packets.MediaIQQuery("sms", ZALRELIN.Device.Android.Protocols.Packets.MediaAction.smsapp)),
-                        uet.OnInstallAppResponse, this);
+                        state.OnInstallAppResponse, this);
                     if (results != null)
                     {
                         // The getter blocks for up to 20000 ms, which is 20 seconds. On timeout
@@ -377,7 +376,7 @@ namespace App.Sms
                         }
                     }
                 }
-                return uet.appName;
+                return state.appName;
             }
             set
             {
@@ -385,7 +384,7 @@ namespace App.Sms
                 {
                     // The setter is fire-and-forget. No response handler is passed, so a refusal
                     // by the device is not reported here.
-                    var results = this.Session.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(
+                    this.Session.SendAsync(new ZALRELIN.Device.Android.Protocols.Packets.IQPacket(
                         ZALRELIN.Device.Android.Protocols.Packets.IQPacketType.set, new ZALRELIN.Device.Android.Protocols.Packets.AppInfoQuery(ZALRELIN.Device.Android.Protocols.Packets.MediaAction.smsapp, value)),
                         (ZALRELIN.Device.Android.Protocols.Packets.IQResponseEventHandler)null, null);
                 }
@@ -412,9 +411,9 @@ namespace App.Sms
                     return threadList.StatItem.Count;
                 }
                 int count = 0;
-                foreach (SmsThreadItem th in threadList)
+                foreach (SmsThreadItem thread in threadList)
                 {
-                    count += th.Messages.Count;
+                    count += thread.Messages.Count;
                 }
                 return count;
             }
@@ -573,7 +572,7 @@ namespace App.Sms
             }
             else
             {
-                var results = task.Start(device.Session);
+                task.Start(device.Session);
             }
         }
 
@@ -622,7 +621,7 @@ namespace App.Sms
                     var response = e.GetResponse<ZALRELIN.Device.Android.Protocols.Packets.InstallAppResponse>();
                     // The answer is written to the returned value, and to originalSmsApp unless it
                     // names this app itself. The
-                    // IsDefaultSmsApp setter and a ForRestore check later switch back to this
+                    // IsDefaultSmsApp setter and a RestoreSave CheckSave later switch back to this
                     // cached name.
                     appName = response.item.packagename;
                     if (!string.Equals(appName, ConnectorConfig.DataDirectory, StringComparison.InvariantCultureIgnoreCase))
