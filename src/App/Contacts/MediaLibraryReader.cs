@@ -182,32 +182,32 @@ namespace App.Contacts
             return list;
         }
 
-        public IList<ContactSource.Contact> GetAssetsInAlbum(AlbumSource album)
+        public IList<FavoriteItem.ItemRecord> GetAssetsInAlbum(AlbumSource album)
         {
-            var list = new List<ContactSource.Contact>();
+            var list = new List<FavoriteItem.ItemRecord>();
             foreach (AssetRow row in this.QueryAssets(album))
             {
-                ContactSource.Contact contact = new ContactSource.Contact();
-                row.CopyTo(contact);
-                list.Add(contact);
+                FavoriteItem.ItemRecord entry = new FavoriteItem.ItemRecord();
+                row.CopyTo(entry);
+                list.Add(entry);
             }
             return list;
         }
 
         public MediaItem.MediaRecord GetItemById(Guid itemGuid)
         {
-            object iD;
+            object id;
             // From major version 8 the identifier column holds upper-case text, so the Guid is
             // passed as an upper-case string; before that it is matched as a byte array.
             if (this.iosVersion.Major >= 8)
             {
-                iD = itemGuid.ToString().ToUpper();
+                id = itemGuid.ToString().ToUpper();
             }
             else
             {
-                iD = GuidHelper.GetBytes(itemGuid);
+                id = GuidHelper.GetBytes(itemGuid);
             }
-            List<AssetRow> list = this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(9957), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(11113), iD) });
+            List<AssetRow> list = this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(9957), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(11113), id) });
             // Only the first matching row is used; when nothing matches the result is null rather
             // than an exception.
             if ((list != null) && (list.Count > 0))
@@ -239,8 +239,7 @@ namespace App.Contacts
             switch (category)
             {
                 case MediaFolderCategory.Library:
-                    // 0x100 matches SavedAssetType.Photo.
-                    return this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(12260), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(13516), 0x100) });
+                    return this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(12260), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(13516), (int)SavedAssetType.Photo) });
 
                 case MediaFolderCategory.Favorite:
                     return this.sqliteHelper.ExecuteDataList<AssetRow>(StringDecoder.DecodeString(12260), new SQLiteParameter[] { new SQLiteParameter(StringDecoder.DecodeString(13516), DbType.AnsiString) });
@@ -466,9 +465,9 @@ namespace App.Contacts
                 target.StorageLocation = StoreMedium.Memory;
             }
 
-            public void CopyTo(ContactSource.Contact target)
+            public void CopyTo(FavoriteItem.ItemRecord target)
             {
-                // Each contact gets a fresh random number on every call, so the same asset read
+                // Each entry gets a fresh random number on every call, so the same asset read
                 // twice yields different numbers; AssetGuid is the stable link to the asset.
                 target.Number = Guid.NewGuid();
                 target.AssetGuid = ToGuid(this.uid);

@@ -44,7 +44,7 @@ namespace App.Sms
             session = device.Session;
             // Registered once per instance and never removed here, so the instance stays reachable
             // from the session dispatcher while the session lives.
-            session.PacketDispatcher2.AddHandler(EmbeddedStrings.DecodeString(8749), new ReceivePacketHandler(MsgPacketReceived));
+            session.PacketDispatcher.AddHandler(EmbeddedStrings.DecodeString(8749), new ReceivePacketHandler(MsgPacketReceived));
         }
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace App.Sms
                 string dir = device.FileManager.Path.Combine(info.RootPath, dirname);
                 if (device.FileManager.CreateDirectory(dir))
                 {
-                    bool ok = device.FileManager.DeleteDirectory(dir, true);
+                    device.FileManager.DeleteDirectory(dir, true);
                     return true;
                 }
                 else return false;

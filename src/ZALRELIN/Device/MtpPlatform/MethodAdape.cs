@@ -157,7 +157,7 @@ namespace ZALRELIN.Device.MtpPlatform
             int productId = int.Parse(idMsg[1]);
             int devnum = int.Parse(idMsg[2]);
             LIBMTP_raw_device_struct rawDevice = new LIBMTP_raw_device_struct();
-            bool isExit = false;
+            bool found = false;
             IntPtr ptr = IntPtr.Zero;
             #region 这里增加枚举到的次数最少是5次，防止驱动没有装好，或者还没有枚举到设备
             
@@ -183,12 +183,12 @@ namespace ZALRELIN.Device.MtpPlatform
                         && temRawDevice.devnum == devnum)
                     {
                         rawDevice = temRawDevice;
-                        isExit = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (isExit)
+                if (found)
                 {
                     break;
                 }
@@ -200,7 +200,7 @@ namespace ZALRELIN.Device.MtpPlatform
                 }
             }
             #endregion
-            if (isExit)
+            if (found)
             {
                 //连接mtp设备
                 int tryOpenDeviceCount = tryCount;
@@ -277,7 +277,7 @@ namespace ZALRELIN.Device.MtpPlatform
                     // is opened again.
                     LIBMTP_mtpdevice_struct mtpDevice = currentUnSeletedDevice[deviceId];
                     LibMtpApi.LIBMTP_Release_Device(ref mtpDevice);
-                    bool succ = currentUnSeletedDevice.Remove(deviceId);
+                    currentUnSeletedDevice.Remove(deviceId);
                     System.Threading.Thread.Sleep(2000);
                 }
                 IntPtr rawDevice = InnerGetDevice(deviceId, tryCount, true);
@@ -309,7 +309,7 @@ namespace ZALRELIN.Device.MtpPlatform
             Loger.WriteLine(string.Format("移除device：{0}中的设备实例", deviceId), LogLevel.Info);
             // This only drops the cached entry, without releasing the library handle. The next
             // GetDevice for this id opens the device again.
-            bool isSucc = currentDevice.Remove(deviceId);
+            currentDevice.Remove(deviceId);
         }
 
         /// <summary>
@@ -889,17 +889,17 @@ namespace ZALRELIN.Device.MtpPlatform
             p.StartInfo.UseShellExecute = false;
 
             //启动进程，进行转换
-            bool bRet = p.Start();
+            p.Start();
             //读取错误流
-            string str = p.StandardError.ReadToEnd();
+            string errorOutput = p.StandardError.ReadToEnd();
             //输出日志
-            Console.WriteLine("返回:" + str ?? "");
+            Console.WriteLine("返回:" + errorOutput ?? "");
 
             //ffmpg进程执行完毕前，一直等待
             p.WaitForExit();
             p.Close();
 
-            return str;
+            return errorOutput;
         }
         /// <summary>
         /// 把设备上的文件读到临时文件中，返回该文件的流，流关闭后临时文件自动删除
@@ -1309,7 +1309,7 @@ namespace ZALRELIN.Device.MtpPlatform
             /// <param name="user_data"></param>
             private int LibProgress(Int64 transferred, Int64 total, IntPtr user_data)
             {
-                int flag = 0;
+                int cancel = 0;
                 // With no task attached, progress is never reported and the transfer cannot be
                 // cancelled.
                 if (null != _task)
@@ -1319,22 +1319,22 @@ namespace ZALRELIN.Device.MtpPlatform
                         // Progress is a whole percentage from 0 to 100. For example, 3,000,000 of
                         // 12,000,000 bytes gives 25. Only values above the last one reported are
                         // passed on, so repeats and drops are not raised again.
-                        int curProgess = (int)(transferred * 100 / total);
-                        if (curProgess > currentProgress)
+                        int percent = (int)(transferred * 100 / total);
+                        if (percent > currentProgress)
                         {
-                            currentProgress = curProgess;
-                            ((BaseAsyncTask)_task).OnProgress(curProgess);
+                            currentProgress = percent;
+                            _task.OnProgress(percent);
                         }
                     }
 
                     // Returning 1 from this callback tells the library to stop the transfer.
                     // Cancelling is checked on every progress call, including when total is 0.
-                    if (((BaseAsyncTask)_task).IsCancelled)
+                    if (_task.IsCancelled)
                     {
-                        flag = 1;
+                        cancel = 1;
                     }
                 }
-                return flag;
+                return cancel;
 
             }
 
