@@ -109,14 +109,14 @@ namespace App.Sms
     class AndroidTaskBase : AsyncTask
     {
         protected AndroidDevice device;
-        protected AdbPortForwarder session;
+        protected AdbPortForwarder forwarder;
 
         public AndroidTaskBase(AndroidDevice device, SyncCompletedHandler onCompleted,
             object handlerArgs)
             : base(onCompleted, handlerArgs)
         {
             this.device = device;
-            session = device.SessionMgr;
+            forwarder = device.SessionMgr;
         }
 
         public void MarkFailed()
@@ -129,14 +129,14 @@ namespace App.Sms
             get { return device; }
         }
 
-        public AdbPortForwarder Session
+        public AdbPortForwarder Forwarder
         {
-            get { return session; }
+            get { return forwarder; }
         }
 
-        public DeviceSession ConnectionInfo
+        public DeviceSession Session
         {
-            get { return session.Protocol; }
+            get { return forwarder.Protocol; }
         }
     }
 
@@ -161,13 +161,13 @@ namespace App.Sms
         internal virtual MobileFileStream CreateTarget(long length)
         {
             return MobileFileStream.OpenAt(
-                Session, _destFileName, FileStreamMode.create, FileOptions.SequentialScan,
+                Forwarder, _destFileName, FileStreamMode.create, FileOptions.SequentialScan,
                 length, 20000, null, null);
         }
 
         protected override bool OnWork(object args)
         {
-            DeviceSession sessionInfo = ConnectionInfo;
+            DeviceSession session = Session;
             IStorageSpaceInfo external = device.StorageInfos.ExternalCard;
 
             // Upload targets on the external card (Android 4.4 or later, card present with free
@@ -181,7 +181,7 @@ namespace App.Sms
                 && _destFileName.Contains(external.RootPath);
 
             // 1.Use ADB on Desktop OS
-            if (device.Connection.IsSupportADB && (inPhoneSdCard || (sessionInfo != null && !sessionInfo.AvoidAdb)))
+            if (device.Connection.IsSupportADB && (inPhoneSdCard || (session != null && !session.AvoidAdb)))
             {
                 // The ADB push decides the result on its own; the protocol path below is never
                 // tried as a fallback when this push fails.
@@ -195,7 +195,7 @@ namespace App.Sms
             StepCount = 1;
 
             // 2.Use MEI Communication API
-            if (!IsCancelled && sessionInfo != null)
+            if (!IsCancelled && session != null)
             {
                 try
                 {
@@ -297,7 +297,7 @@ namespace App.Sms
         internal override MobileFileStream CreateTarget(long length)
         {
             return MobileFileStream.InitMms(
-                Session, RemotePath, FileStreamMode.create, FileOptions.SequentialScan,
+                Forwarder, RemotePath, FileStreamMode.create, FileOptions.SequentialScan,
                 FileAction.mmspart, length, 100000, _progressFileID, null, null);
         }
     }
@@ -319,7 +319,7 @@ namespace App.Sms
             if (onWorkResult)
             {
                 // Wait media content is updated
-                onWorkResult = WaitTaskDone(MediaRequests.ScanMedia(ConnectionInfo, RemotePath, OnScanCompleted, null));
+                onWorkResult = WaitTaskDone(MediaRequests.ScanMedia(Session, RemotePath, OnScanCompleted, null));
                 IncStep();
             }
 
@@ -373,7 +373,7 @@ namespace App.Sms
             if (onWorkResult)
             {
                 // Wait media content is updated
-                onWorkResult = WaitTaskDone(FileRequests.RequestFileReceive(ConnectionInfo, RemotePath, null));
+                onWorkResult = WaitTaskDone(FileRequests.RequestFileReceive(Session, RemotePath, null));
                 IncStep();
             }
 
@@ -414,7 +414,7 @@ namespace App.Sms
                 // The install is requested only after the APK has been uploaded; failures in the
                 // install are reported through the callback via MarkFailed, while the return value
                 // still reflects the upload.
-                _iqTask = AppRequests.AddApp(ConnectionInfo, RemotePath, _location, OnInstallCompleted, null, null);
+                _iqTask = AppRequests.AddApp(Session, RemotePath, _location, OnInstallCompleted, null, null);
                 ExecuteTask(_iqTask);
             }
 
@@ -480,10 +480,10 @@ namespace App.Sms
 
         protected override bool OnWork(object args)
         {
-            DeviceSession sessionInfo = ConnectionInfo;
+            DeviceSession session = Session;
 
             // 1.Use ADB on Desktop OS
-            if (device.Connection.IsSupportADB && sessionInfo != null && !sessionInfo.AvoidAdb && !string.IsNullOrEmpty(remotePath))
+            if (device.Connection.IsSupportADB && session != null && !session.AvoidAdb && !string.IsNullOrEmpty(remotePath))
             {
                 return ExecuteTask(ADBFileHelper.PullFile(
                     device.Connection.DeviceInfo.PSN,
@@ -494,7 +494,7 @@ namespace App.Sms
             bool? onWorkResult = false;
 
             // 2.Use MEI Communication API
-            if (!IsCancelled && sessionInfo != null)
+            if (!IsCancelled && session != null)
             {
                 try
                 {
@@ -589,7 +589,7 @@ namespace App.Sms
         /// </summary>
         internal override MobileFileStream OpenRemoteStream()
         {
-            return MobileFileStream.OpenThumbnail(Session, _transferID,
+            return MobileFileStream.OpenThumbnail(Forwarder, _transferID,
                 RemotePath, _mediaType, _targetSize);
         }
     }
