@@ -211,12 +211,12 @@ namespace MobileTrans
       this.UpdateCopyStatus();
     }
 
-    public void ICloudLogin(NSString AppleID, NSString password)
+    public void ICloudLogin(NSString appleID, NSString password)
     {
       if (this.currentMode == TransMode.kTransMode_Restore)
       {
         // Null credentials are passed on as null, not as empty strings.
-        this.restoreControl.ICloudLogin(AppleID == null ? null : AppleID.ToString(), password == null ? null : password.ToString());
+        this.restoreControl.ICloudLogin(appleID == null ? null : appleID.ToString(), password == null ? null : password.ToString());
       }
     }
 
@@ -362,8 +362,8 @@ namespace MobileTrans
           // rebuilt so OneDrive content can appear.
           string token = WinphoneManager.getAcessToken((string)strToken);
 
-          var ms = this.sourceDeviceControl.Device as IOneDriveToken;
-          ms.Token = token;
+          var source = this.sourceDeviceControl.Device as IOneDriveToken;
+          source.Token = token;
           this.ResetStatisticsInfo(true);
           this.LoadStatisticsInfo(true);
           this.UpdateCopyStatus();
@@ -384,21 +384,21 @@ namespace MobileTrans
 
     public void RebootiOSdevice()
     {
-      IMobileDevice source = this.destDeviceControl.Device;
+      IMobileDevice device = this.destDeviceControl.Device;
 
       // Only phones that are connected normally over USB are rebooted. The destination goes first,
       // and each reboot is awaited.
-      if (source != null && source.Connection.Status == DeviceConnectionStatus.Connected &&
-         source.Connection.TipStatus == DeviceConnectionTipStatus.NormalUSBConnected)
+      if (device != null && device.Connection.Status == DeviceConnectionStatus.Connected &&
+         device.Connection.TipStatus == DeviceConnectionTipStatus.NormalUSBConnected)
       {
-        source.Connection.Shutdown(DeviceShutdownKind.Reboot, null, null).WaitDone();
+        device.Connection.Shutdown(DeviceShutdownKind.Reboot, null, null).WaitDone();
       }
-      source = this.sourceDeviceControl.Device;
+      device = this.sourceDeviceControl.Device;
 
-      if (source != null && source.Connection.Status == DeviceConnectionStatus.Connected &&
-         source.Connection.TipStatus == DeviceConnectionTipStatus.NormalUSBConnected)
+      if (device != null && device.Connection.Status == DeviceConnectionStatus.Connected &&
+         device.Connection.TipStatus == DeviceConnectionTipStatus.NormalUSBConnected)
       {
-        source.Connection.Shutdown(DeviceShutdownKind.Reboot, null, null).WaitDone();
+        device.Connection.Shutdown(DeviceShutdownKind.Reboot, null, null).WaitDone();
       }
     }
 
@@ -482,7 +482,7 @@ namespace MobileTrans
         blackberryNavShowed = false;
         // Called inline with null so the BlackBerry guide can appear for phones already connected
         // when one-click opens.
-        FindBlcakBerryDevice(null);
+        FindBlackBerryDevice(null);
       }
     }
 
@@ -536,14 +536,14 @@ namespace MobileTrans
               }
               this.sourceDeviceControl.Device = device;
               this.LoadStatisticsInfo(false);
-              this.SetControlOppsiteDevice(destDeviceControl.Device, sourceDeviceControl.Device);
+              this.SetControlOppositeDevice(destDeviceControl.Device, sourceDeviceControl.Device);
             }
             else if (this.currentMode == TransMode.kTransMode_Erase)
             {
               this.ResetStatisticsInfo(false);
               this.sourceDeviceControl.Device = device;
               this.LoadStatisticsInfo(false);
-              this.SetControlOppsiteDevice(destDeviceControl.Device, sourceDeviceControl.Device);
+              this.SetControlOppositeDevice(destDeviceControl.Device, sourceDeviceControl.Device);
             }
             else
             {
@@ -559,7 +559,7 @@ namespace MobileTrans
             {
               this.destDeviceControl.Device = device;
               this.LoadStatisticsInfo(false);
-              this.SetControlOppsiteDevice(device, sourceDeviceControl.Device);
+              this.SetControlOppositeDevice(device, sourceDeviceControl.Device);
             }
             else
             {
@@ -623,11 +623,11 @@ namespace MobileTrans
             }
           }
 
-          NSString[] temp = new NSString[] { new NSString("DisplayName"), new NSString("ID") };
+          NSString[] keys = new NSString[] { new NSString("DisplayName"), new NSString("ID") };
 
-          NSObject[] tempValue = new NSObject[] { new NSString(device.DeviceInfo.DisplayName), new NSString(device.Connection.DeviceInfo.Id) };
+          NSObject[] values = new NSObject[] { new NSString(device.DeviceInfo.DisplayName), new NSString(device.Connection.DeviceInfo.Id) };
 
-          outDeviceArray.Add(NSDictionary.FromObjectsAndKeys(tempValue, temp));
+          outDeviceArray.Add(NSDictionary.FromObjectsAndKeys(values, keys));
         }
         return outDeviceArray;
       }
@@ -655,7 +655,7 @@ namespace MobileTrans
       if (deviceInfo != null && deviceInfo.OSPlatform == PlatformKind.BlackBerry) 
       {
         // The check for BlackBerry devices runs off the notification thread.
-        ThreadPool.QueueUserWorkItem(FindBlcakBerryDevice);
+        ThreadPool.QueueUserWorkItem(FindBlackBerryDevice);
       }
     }
     
@@ -669,7 +669,7 @@ namespace MobileTrans
       }
     }
     
-    private void FindBlcakBerryDevice(object param) 
+    private void FindBlackBerryDevice(object param) 
     {
       // The guide shows at most once per one-click session, never during a copy.
       if (this.currentMode == TransMode.kTransMode_Phone && !isCopying &&
@@ -885,7 +885,7 @@ namespace MobileTrans
       }
     }
     
-    void SetControlOppsiteDevice(IMobileDevice sourceOppositeDevice, IMobileDevice destOppositeDevice)
+    void SetControlOppositeDevice(IMobileDevice sourceOppositeDevice, IMobileDevice destOppositeDevice)
     {
     }
 
@@ -908,7 +908,7 @@ namespace MobileTrans
 
       // More than two usable phones means at least one is left over. A leftover phone in one-click
       // mode is reported as a third device.
-      bool canRecommed = normalDevices.Length > 2;
+      bool hasLeftoverDevice = normalDevices.Length > 2;
 
       int dstDeviceCount = 0;
       deviceInsertCount = DeviceManager.Devices.Count;
@@ -953,7 +953,7 @@ namespace MobileTrans
             {
               sourceDeviceControl.Device = device;
             }
-            else if (canRecommed)
+            else if (hasLeftoverDevice)
             {
               Syromex.CBS.ProductClient.AutoCreatedIncreaseDataCollect("ThirdDevice", device.DeviceInfo.Manufacturer + "_" + device.DeviceInfo.Model);
             }
@@ -964,7 +964,7 @@ namespace MobileTrans
           if (sourceDeviceControl.CurrentPage == ConnectionPageType.Welcome && sourceDeviceControl.Device == null)
           {
             sourceDeviceControl.Device = device;
-            this.SetControlOppsiteDevice(destDeviceControl.Device, sourceDeviceControl.Device);
+            this.SetControlOppositeDevice(destDeviceControl.Device, sourceDeviceControl.Device);
             //make backup file device
             if (sourceDeviceControl.Device != null)
             {
@@ -980,7 +980,7 @@ namespace MobileTrans
           if (destDeviceControl.CurrentPage == ConnectionPageType.Welcome && destDeviceControl.Device == null)
           {
             destDeviceControl.Device = device;
-            this.SetControlOppsiteDevice(device, sourceDeviceControl.Device);
+            this.SetControlOppositeDevice(device, sourceDeviceControl.Device);
             break;
           }
         }
@@ -1000,7 +1000,7 @@ namespace MobileTrans
             if (sourceDeviceControl.CurrentPage == ConnectionPageType.Welcome && sourceDeviceControl.Device == null)
             {
               sourceDeviceControl.Device = device;
-              this.SetControlOppsiteDevice(destDeviceControl.Device, sourceDeviceControl.Device);
+              this.SetControlOppositeDevice(destDeviceControl.Device, sourceDeviceControl.Device);
               break;
             }
           }
@@ -1025,7 +1025,7 @@ namespace MobileTrans
       }
     }
 
-    void LoadMusicStaticsInfo(bool forceReload)
+    void LoadMusicStatisticsInfo(bool forceReload)
     {
       if (transStatistician != null)
       {
@@ -1096,7 +1096,7 @@ namespace MobileTrans
       {
         if (sourceDeviceControl.Device != null)
         {
-          this.SetControlOppsiteDevice(destDeviceControl.Device, sourceDeviceControl.Device);
+          this.SetControlOppositeDevice(destDeviceControl.Device, sourceDeviceControl.Device);
           this.transUI.ChangeStartCopyEnabled(true);
           // Capacity is reported asynchronously from GetStorageInfosCompletedHandler.
           sourceDeviceControl.Device.StorageInfos.Load(GetStorageInfosCompletedHandler, null);
@@ -1113,19 +1113,19 @@ namespace MobileTrans
         {
           if (sourceDeviceControl.Device != null)
           {
-            var spinfos = sourceDeviceControl.Device.StorageInfos;
+            var storageInfos = sourceDeviceControl.Device.StorageInfos;
             // Card.Total is the base capacity shown for the erase target.
-            long cap = spinfos.Card.Total;
+            long capacity = storageInfos.Card.Total;
             if (sourceDeviceControl.Device.DeviceInfo.OSPlatform == PlatformKind.Android)
             {
               // The external card is added to the total only for older Android versions. For
               // example, a 4.3 device adds it, while a 4.4 device reports the card total alone.
               if (sourceDeviceControl.Device.DeviceInfo.OSVersionCode.Major <= 4 && sourceDeviceControl.Device.DeviceInfo.OSVersionCode.Minor < 4)
               {
-                cap += spinfos.ExternalCard == null ? 0 : spinfos.ExternalCard.Total;
+                capacity += storageInfos.ExternalCard == null ? 0 : storageInfos.ExternalCard.Total;
               }
             }
-            this.transUI.ChangeMobileTotalCapacity(MobileIdentifier.kMobileIdentifier_Source, cap);
+            this.transUI.ChangeMobileTotalCapacity(MobileIdentifier.kMobileIdentifier_Source, capacity);
           }
         }
       }
@@ -1215,22 +1215,22 @@ namespace MobileTrans
       Console.WriteLine("ExchangeDevice...");
       // Swaps the roles of the two controllers. Source and destination handlers are moved with
       // them, so each event still reaches the handler for its new role.
-      var tmpControl = this.sourceDeviceControl;
-      var tmpDeviceControl = this.destDeviceControl;
+      var oldSourceControl = this.sourceDeviceControl;
+      var oldDestControl = this.destDeviceControl;
 
-      this.sourceDeviceControl = tmpDeviceControl;
-      this.destDeviceControl = tmpControl;
+      this.sourceDeviceControl = oldDestControl;
+      this.destDeviceControl = oldSourceControl;
       
-      tmpControl.DeviceChanged -= OnSourceDeviceChanged;
-      tmpControl.DeviceLoaded -= OnSourceDeviceLoaded;
-      tmpControl.DeviceDisConnected -= OnSourceDeviceDisConnected;
+      oldSourceControl.DeviceChanged -= OnSourceDeviceChanged;
+      oldSourceControl.DeviceLoaded -= OnSourceDeviceLoaded;
+      oldSourceControl.DeviceDisConnected -= OnSourceDeviceDisConnected;
       this.sourceDeviceControl.DeviceChanged += new EventHandler(OnSourceDeviceChanged);
       this.sourceDeviceControl.DeviceLoaded += new EventHandler(OnSourceDeviceLoaded);
       this.sourceDeviceControl.DeviceDisConnected += new EventHandler(OnSourceDeviceDisConnected);
 
-      tmpDeviceControl.DeviceChanged -= OnDestDeviceChanged;
-      tmpDeviceControl.DeviceLoaded -= OnDestDeviceLoaded;
-      tmpDeviceControl.DeviceDisConnected -= OnDestDeviceDisConnected;
+      oldDestControl.DeviceChanged -= OnDestDeviceChanged;
+      oldDestControl.DeviceLoaded -= OnDestDeviceLoaded;
+      oldDestControl.DeviceDisConnected -= OnDestDeviceDisConnected;
       this.destDeviceControl.DeviceChanged += new EventHandler(OnDestDeviceChanged);
       this.destDeviceControl.DeviceLoaded += new EventHandler(OnDestDeviceLoaded);
       this.destDeviceControl.DeviceDisConnected += new EventHandler(OnDestDeviceDisConnected);
@@ -1810,26 +1810,26 @@ namespace MobileTrans
       }
     }
     
-    void ShowRecommondWindow(RecommendType rcType)
+    void ShowRecommendWindow(RecommendType type)
     {
-      if (rcType == RecommendType.None)
+      if (type == RecommendType.None)
       {
         return;
       }
-      NSWindow recommend = null;
-      if (rcType == RecommendType.Android)
+      NSWindow window = null;
+      if (type == RecommendType.Android)
       {
-        recommend = transUI.AndroidRecommendationWindow;
+        window = transUI.AndroidRecommendationWindow;
       }
-      else if (rcType == RecommendType.iOS)
+      else if (type == RecommendType.iOS)
       {
-        recommend = transUI.iOSRecommendationWindow;
+        window = transUI.iOSRecommendationWindow;
       }
 
-      if (recommend != null)
+      if (window != null)
       {
         TransferUIUtil.SharedInstance().DocWindow = transUI.ConnectWindow;
-        TransferUIUtil.SharedInstance().ShowWindowSelector(recommend);
+        TransferUIUtil.SharedInstance().ShowWindowSelector(window);
       }
     }
     
@@ -1846,29 +1846,29 @@ namespace MobileTrans
         return;
       }
       
-      string tempValue = string.Empty;
+      string key = string.Empty;
       if (currentMode == TransMode.kTransMode_Backup)
       {
         if (currentBackupDir.Equals(lastBackupDir, StringComparison.InvariantCultureIgnoreCase))
         {
-          tempValue = "DefaultBackupPlace";
+          key = "DefaultBackupPlace";
         }
         else
         {
-          tempValue = "ChangeBackupPlace";
+          key = "ChangeBackupPlace";
         }
-        Syromex.CBS.ProductClient.CommIncreaseDataCollect("BackupPlace", tempValue);
+        Syromex.CBS.ProductClient.CommIncreaseDataCollect("BackupPlace", key);
       }
       
       if (currentMode == TransMode.kTransMode_Phone)
       {
-        tempValue = string.Empty;
+        key = string.Empty;
         bool hasSame = false;
-        foreach (BackupFileInfo perFile in BackupFileManager.GetFiles())
+        foreach (BackupFileInfo file in BackupFileManager.GetFiles())
         {
           // A backup file whose name contains the source's display name is treated as a backup
           // from the same phone.
-          if (!string.IsNullOrEmpty(sourceDeviceControl.Device.DeviceInfo.DisplayName) && perFile.Name.Contains(sourceDeviceControl.Device.DeviceInfo.DisplayName))
+          if (!string.IsNullOrEmpty(sourceDeviceControl.Device.DeviceInfo.DisplayName) && file.Name.Contains(sourceDeviceControl.Device.DeviceInfo.DisplayName))
           {
             hasSame = true;
             break;
@@ -1877,87 +1877,87 @@ namespace MobileTrans
 
         if (hasSame)
         {
-          tempValue = "SameSourcePhone";
+          key = "SameSourcePhone";
         }
         else
         {
           if (BackupFileManager.GetFiles().Length > 0)
           {
-            tempValue = "DifferentSourcePhone";
+            key = "DifferentSourcePhone";
           }
           else
           {
-            tempValue = "NoBackupOneClick";
+            key = "NoBackupOneClick";
           }
         }
-        if (!string.IsNullOrEmpty(tempValue))
+        if (!string.IsNullOrEmpty(key))
         {
-          Syromex.CBS.ProductClient.CommIncreaseDataCollect("BackupButOneClick", tempValue);
+          Syromex.CBS.ProductClient.CommIncreaseDataCollect("BackupButOneClick", key);
         } 
       }
     }
 
-    public void CollectiTunesRestoreTime(DateTime time, string target, string[] key)
+    public void CollectiTunesRestoreTime(DateTime time, string target, string[] keys)
     {
       // Exactly three keys are expected, one for each bucket. A shorter array records nothing.
-      if (key.Length < 3)
+      if (keys.Length < 3)
       {
         return;
       }
-      string tempValue = string.Empty;
-      // TimeSpan.Days counts whole days only. A gap of 20 hours gives 0 and selects key[0]. A gap
-      // of 50 hours gives 2 and selects key[1]. A gap of 72 hours or more selects key[2].
-      var dval = (DateTime.Now - time).Days;
-      if (dval < 1)
+      string key = string.Empty;
+      // TimeSpan.Days counts whole days only. A gap of 20 hours gives 0 and selects keys[0]. A gap
+      // of 50 hours gives 2 and selects keys[1]. A gap of 72 hours or more selects keys[2].
+      var days = (DateTime.Now - time).Days;
+      if (days < 1)
       {
-        tempValue = key[0];//"MusicRestoreFileSameDay";
+        key = keys[0];//"MusicRestoreFileSameDay";
       }
-      else if (dval >= 1 && dval < 3)
+      else if (days >= 1 && days < 3)
       {
-        tempValue = key[1];//"MusicRestoreFile3Day";
+        key = keys[1];//"MusicRestoreFile3Day";
       }
       else
       {
-        tempValue = key[2];//"MusicRestoreFileAfter3Day";
+        key = keys[2];//"MusicRestoreFileAfter3Day";
       }
-      if (!string.IsNullOrEmpty(tempValue))
+      if (!string.IsNullOrEmpty(key))
       {
-        Syromex.CBS.ProductClient.CommIncreaseDataCollect(target, tempValue);
+        Syromex.CBS.ProductClient.CommIncreaseDataCollect(target, key);
       }
     }
 
     private void CBSDataCollectBackupInfo(IMobileDevice device, bool isBackup)
     {
-      string tempValue = string.Empty;
-      string preKey = string.Empty;
+      string key = string.Empty;
+      string target = string.Empty;
       if (isBackup)
       {
-        preKey = "Backup_OS";
+        target = "Backup_OS";
         if (device.DeviceInfo.OSPlatform == PlatformKind.Android)
         {
-          tempValue = "Android_Backup";
+          key = "Android_Backup";
         }
         else if (device.DeviceInfo.OSPlatform == PlatformKind.iOS)
         {
-          tempValue = "iOS_Backup";
+          key = "iOS_Backup";
         }
       }
       else
       {
-        preKey = "Restore_OS";
+        target = "Restore_OS";
         if (device.DeviceInfo.OSPlatform == PlatformKind.Android)
         {
-          tempValue = "Android_Restore";
+          key = "Android_Restore";
         }
         else if (device.DeviceInfo.OSPlatform == PlatformKind.iOS)
         {
-          tempValue = "iOS_Restore";
+          key = "iOS_Restore";
         }
       }
       
-      if (!string.IsNullOrEmpty(preKey) && !string.IsNullOrEmpty(tempValue))
+      if (!string.IsNullOrEmpty(target) && !string.IsNullOrEmpty(key))
       {
-        Syromex.CBS.ProductClient.CommIncreaseDataCollect(preKey, tempValue);
+        Syromex.CBS.ProductClient.CommIncreaseDataCollect(target, key);
       }
     }
     
@@ -1967,15 +1967,15 @@ namespace MobileTrans
       IMobileDevice dst = this.destDeviceControl.Device;
       if (source != null && dst != null)
       {
-        string _source, _destination;
-        _source = source.DeviceInfo.OSPlatform.ToString();
-        _destination = dst.DeviceInfo.OSPlatform.ToString();
+        string sourceOS, destOS;
+        sourceOS = source.DeviceInfo.OSPlatform.ToString();
+        destOS = dst.DeviceInfo.OSPlatform.ToString();
         
-        Syromex.CBS.ProductClient.CommIncreaseDataCollect("TransOS", string.Format("\t\t\t\t{0}_{1}", _source, _destination));
+        Syromex.CBS.ProductClient.CommIncreaseDataCollect("TransOS", string.Format("\t\t\t\t{0}_{1}", sourceOS, destOS));
         
-        string sourceNameMan = source.DeviceInfo.DisplayName;
-        string dstNameMan = dst.DeviceInfo.DisplayName;
-        string strInfo = string.Format("\t\t\t\t{0}_{1}_{2}",sourceNameMan,dstNameMan,bClearDestinationMobile == false ? "UnClear" : "Clear");
+        string sourceName = source.DeviceInfo.DisplayName;
+        string destName = dst.DeviceInfo.DisplayName;
+        string strInfo = string.Format("\t\t\t\t{0}_{1}_{2}",sourceName,destName,bClearDestinationMobile == false ? "UnClear" : "Clear");
         Syromex.CBS.ProductClient.AutoCreatedIncreaseDataCollect("ClearPhone", strInfo);
         
         transStatistician.CBSDataCollectTransInfo(currentMode);
@@ -2162,10 +2162,10 @@ namespace MobileTrans
       LoadStatisticsInfo(true);
     }
     
-    private bool isUnknownIOSDevice(IMobileDevice iDevice)
+    private bool isUnknownIOSDevice(IMobileDevice device)
     {
-      IUSBDeviceBaseInfo deviceInfo = iDevice.Connection.DeviceInfo as IUSBDeviceBaseInfo;
-      if (iDevice.DeviceInfo.OSPlatform == PlatformKind.iOS && deviceInfo.ExpectInterfaceStatus == DeviceNodeStatus.Unknown)
+      IUSBDeviceBaseInfo usbInfo = device.Connection.DeviceInfo as IUSBDeviceBaseInfo;
+      if (device.DeviceInfo.OSPlatform == PlatformKind.iOS && usbInfo.ExpectInterfaceStatus == DeviceNodeStatus.Unknown)
       {
         return true;
       }
@@ -2201,19 +2201,19 @@ namespace MobileTrans
 
     public void SelectedPlaylistItemWillChange(RestoreControl ctl)
     {
-      var timelist = this.transStatistician.getTransferItemListByDevice(ctl.Device);
-      if (timelist != null)
+      var statistics = this.transStatistician.getTransferItemListByDevice(ctl.Device);
+      if (statistics != null)
       {
-        timelist.StMusic.ItemUpdateState = UpdateState.None;
+        statistics.StMusic.ItemUpdateState = UpdateState.None;
       }
     }
 
     public void SelectedPlaylistItemDidChange(RestoreControl ctl, int count, long size)
     {
-      var timelist = this.transStatistician.getTransferItemListByDevice(ctl.Device);
-      if (timelist != null)
+      var statistics = this.transStatistician.getTransferItemListByDevice(ctl.Device);
+      if (statistics != null)
       {
-        timelist.StMusic.TotalCount = count;
+        statistics.StMusic.TotalCount = count;
       }
       // Sizes are formatted with a base of 1000, not 1024.
       this.transUI.SetiTunesMusicSelectSize(TransferUtils.GetFileSizeStr(size, 1000L));
@@ -2221,10 +2221,10 @@ namespace MobileTrans
 
     public void MusicStateWillReset(RestoreControl ctl)
     {
-      var timelist = this.transStatistician.getTransferItemListByDevice(ctl.Device);
-      if (timelist != null)
+      var statistics = this.transStatistician.getTransferItemListByDevice(ctl.Device);
+      if (statistics != null)
       {
-        timelist.StMusic.ItemUpdateState = UpdateState.None;
+        statistics.StMusic.ItemUpdateState = UpdateState.None;
       }
     }
 
@@ -2286,7 +2286,7 @@ namespace MobileTrans
     public void ReloadMusicStatisticsInformation(RestoreControl ctl, bool forceReload)
     {
       this.transUI.SetContentState(TransferContent.kTransferContent_Music, TransferContentState.kTransferContentState_Loading);
-      this.LoadMusicStaticsInfo(forceReload);
+      this.LoadMusicStatisticsInfo(forceReload);
     }
 
     public void GetBlackBerryPasswordWithAccount(RestoreControl ctl, string account, string password)
