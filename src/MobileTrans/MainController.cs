@@ -910,7 +910,6 @@ namespace MobileTrans
       // mode is reported as a third device.
       bool hasLeftoverDevice = normalDevices.Length > 2;
 
-      int dstDeviceCount = 0;
       deviceInsertCount = DeviceManager.Devices.Count;
       foreach (var checkDevice in DeviceManager.Devices)
       {
@@ -934,7 +933,6 @@ namespace MobileTrans
           // Devices whose platform is Me never take a slot in one-click mode.
           if (device.DeviceInfo.OSPlatform != PlatformKind.Backup)
           {
-            dstDeviceCount++;
             if (destDeviceControl.CurrentPage == ConnectionPageType.Welcome)
             {
               // A Symbian phone is not placed in the destination while the source is empty, so it
@@ -1060,8 +1058,7 @@ namespace MobileTrans
                         (destDeviceControl.CurrentPage == ConnectionPageType.Info || destDeviceControl.CurrentPage == ConnectionPageType.winphone);
       if (copyEnabled)
       {
-        var haveCopy = transStatistician.HaveCopy;
-        copyEnabled &= haveCopy;
+        copyEnabled &= transStatistician.HaveCopy;
       }
 
       if (transUI != null)
@@ -1997,7 +1994,6 @@ namespace MobileTrans
           {
             return;
           }
-          string tempValue = string.Empty;
           switch (this.restoreControl.FileType)
           {
             case BackupFileType.BlackBerry:

@@ -111,7 +111,7 @@ namespace MobileTrans
                 return true;
             }
 
-			MobileSyncMethods supportSyncMethods = ((IMobileSync)destDevice.CalendarManager).SupportSyncMethods;
+			MobileSyncMethods supportSyncMethods = destDevice.CalendarManager.SupportSyncMethods;
 
 			bool supportTransaction = (supportSyncMethods & MobileSyncMethods.Transaction) == MobileSyncMethods.Transaction;
 			IMobileTransaction t = destDevice.CalendarManager as IMobileTransaction;
@@ -214,7 +214,6 @@ namespace MobileTrans
 								if (!transactionSuccess && task != null)
 								{
 									task.WaitDone();
-									task = null;
 								}
 							}
 							// Read after the save, since the destination may assign the id only
@@ -240,13 +239,12 @@ namespace MobileTrans
 							// the destination id.
 							ce.CalendarId = calendarId;
 
-							bool success2 = false;
 							if (supportSingleSave)
 							{
 								curTask = ce.Save(new SyncItemCompletedHandler(OnItemComplete));
 								if (!transactionSuccess && curTask != null)
 								{
-									success2 = curTask.WaitDone();
+									curTask.WaitDone();
 									curTask = null;
 								}
 							}

@@ -76,7 +76,6 @@ namespace MobileTrans
 				}
 
 				curTask = null;
-                task = null;
                 return true;
 			}
 			else

@@ -267,7 +267,7 @@ namespace MobileTrans
        	/// </summary>
        	protected void OnForceLoadStatInner(object sender, SyncCompletedEventArgs e)
         {
-            IMobileReadSync sourceManager = (IMobileReadSync)ItemManager;
+            IMobileReadSync sourceManager = ItemManager;
             if (sourceManager != null)
             {
                 IAsyncTask t = sourceManager.Load(OnLoadStatInner, sourceManager);
