@@ -114,8 +114,8 @@ namespace MobileTrans
 			MobileSyncMethods supportSyncMethods = destDevice.CalendarManager.SupportSyncMethods;
 
 			bool supportTransaction = (supportSyncMethods & MobileSyncMethods.Transaction) == MobileSyncMethods.Transaction;
-			IMobileTransaction t = destDevice.CalendarManager as IMobileTransaction;
-			supportTransaction = supportTransaction && t != null;
+			IMobileTransaction transaction = destDevice.CalendarManager as IMobileTransaction;
+			supportTransaction = supportTransaction && transaction != null;
 
 			bool supportSingleSave = (supportSyncMethods & MobileSyncMethods.ItemSave) == MobileSyncMethods.ItemSave;
 
@@ -126,13 +126,13 @@ namespace MobileTrans
 			bool transactionSuccess = false;
 			if (supportTransaction)
 			{
-				batchCount = t.BatchCount;
-				transactionSuccess = t.BeginTransaction();
+				batchCount = transaction.BatchCount;
+				transactionSuccess = transaction.BeginTransaction();
 			}
 
 			try
 			{
-				Dictionary<ICalendar, List<ICalendarEvent>> enents2CalendarMap = new Dictionary<ICalendar, List<ICalendarEvent>>();
+				Dictionary<ICalendar, List<ICalendarEvent>> eventsByCalendar = new Dictionary<ICalendar, List<ICalendarEvent>>();
 				// Calendars are keyed by title, so when the source has several calendars with the
 				// same title, only the first is kept and their events are merged into it.
 				Dictionary<string, ICalendar> titlesMap = new Dictionary<string, ICalendar>();
@@ -141,7 +141,7 @@ namespace MobileTrans
 					if (!titlesMap.ContainsKey(calendar.Title))
 					{
 						titlesMap.Add(calendar.Title, calendar);
-						enents2CalendarMap.Add(calendar, new List<ICalendarEvent>());
+						eventsByCalendar.Add(calendar, new List<ICalendarEvent>());
 					}
 				}
 				foreach (ICalendarEvent calendarEvent in sourceDevice.CalendarManager.Events)
@@ -167,7 +167,7 @@ namespace MobileTrans
 						// throws.
 						calendarTitle = sourceDevice.CalendarManager.Calendars.Find(calendarEvent.CalendarId).Title;
 					}
-					enents2CalendarMap[titlesMap[calendarTitle]].Add(calendarEvent);
+					eventsByCalendar[titlesMap[calendarTitle]].Add(calendarEvent);
 				}
 
 				if (success)
@@ -181,7 +181,7 @@ namespace MobileTrans
 						}
 					}
 
-					foreach (KeyValuePair<ICalendar, List<ICalendarEvent>> kvp in enents2CalendarMap)
+					foreach (KeyValuePair<ICalendar, List<ICalendarEvent>> kvp in eventsByCalendar)
 					{
 						int calendarId = 0;
 						ICalendar targetCalendar;
@@ -193,22 +193,22 @@ namespace MobileTrans
 						}
 						else if (kvp.Value.Count > 0)
 						{
-							ICalendar c = destDevice.CalendarManager.Calendars.Add();
-							IMobileAssignable ma = c as IMobileAssignable;
-							if (ma != null)
+							ICalendar newCalendar = destDevice.CalendarManager.Calendars.Add();
+							IMobileAssignable assignable = newCalendar as IMobileAssignable;
+							if (assignable != null)
 							{
-								ma.Assign(kvp.Key);
+								assignable.Assign(kvp.Key);
 							}
 							else
 							{
-								c.Title = kvp.Key.Title;
-								c.AccountName = kvp.Key.AccountName;
-								c.AccountType = kvp.Key.AccountType;
+								newCalendar.Title = kvp.Key.Title;
+								newCalendar.AccountName = kvp.Key.AccountName;
+								newCalendar.AccountType = kvp.Key.AccountType;
 							}
 
 							if (supportSingleSave)
 							{
-								IAsyncTask task = c.Save();
+								IAsyncTask task = newCalendar.Save();
 								// Inside a transaction the save is not waited on, because the
 								// commit completes it.
 								if (!transactionSuccess && task != null)
@@ -218,7 +218,7 @@ namespace MobileTrans
 							}
 							// Read after the save, since the destination may assign the id only
 							// once the calendar is stored.
-							calendarId = c.Id;
+							calendarId = newCalendar.Id;
 						}
 
 						foreach (ICalendarEvent calendarEvent in kvp.Value)
@@ -229,19 +229,19 @@ namespace MobileTrans
 								success = false;
 								return false;
 							}
-							ICalendarEvent ce = destDevice.CalendarManager.Events.Add();
-							IMobileAssignable ma = ce as IMobileAssignable;
-							if (ma != null)
+							ICalendarEvent newEvent = destDevice.CalendarManager.Events.Add();
+							IMobileAssignable assignable = newEvent as IMobileAssignable;
+							if (assignable != null)
 							{
-								ma.Assign(calendarEvent);
+								assignable.Assign(calendarEvent);
 							}
 							// Set after Assign, so the copied source calendar id cannot override
 							// the destination id.
-							ce.CalendarId = calendarId;
+							newEvent.CalendarId = calendarId;
 
 							if (supportSingleSave)
 							{
-								curTask = ce.Save(new SyncItemCompletedHandler(OnItemComplete));
+								curTask = newEvent.Save(new SyncItemCompletedHandler(OnItemComplete));
 								if (!transactionSuccess && curTask != null)
 								{
 									curTask.WaitDone();
@@ -257,11 +257,11 @@ namespace MobileTrans
 							// batchCount of zero or less means one commit at the end.
 							if (transactionSuccess && batchCount > 0 && commitBatchCount >= batchCount)
 							{
-								curTask = t.Commit();
+								curTask = transaction.Commit();
 								curTask.WaitDone();
 								curTask = null;
 								commitBatchCount = 0;
-								transactionSuccess = t.BeginTransaction();
+								transactionSuccess = transaction.BeginTransaction();
 							}
 						}
 					}
@@ -301,11 +301,11 @@ namespace MobileTrans
 				{
 					if (rootTask.IsCanceled)
 					{
-						t.Rollback();
+						transaction.Rollback();
 					}
 					else
 					{
-						curTask = t.Commit(new SyncCompletedHandler(OnCommitCallBackup));
+						curTask = transaction.Commit(new SyncCompletedHandler(OnCommitCompleted));
 						if (curTask != null)
 						{
 							if (curTask.WaitDone())
@@ -344,7 +344,7 @@ namespace MobileTrans
             base.OnSaveProgress(this, new System.ComponentModel.ProgressChangedEventArgs(CurrentIndex, this));
         }
 
-        private void OnCommitCallBackup(object sender, SyncCompletedEventArgs e)
+        private void OnCommitCompleted(object sender, SyncCompletedEventArgs e)
         {
             if (e.Result == SyncResult.Success)
             {

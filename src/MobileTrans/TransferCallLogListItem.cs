@@ -89,9 +89,9 @@ namespace MobileTrans
             // With per-item save, each entry is stored and waited on as it is added; otherwise
             // entries only build up locally until the list save below.
             bool supportItemSync = (destDevice.CallManager.CallLog.SupportSyncMethods & MobileSyncMethods.ItemSave) == MobileSyncMethods.ItemSave;
-            var pSCallManager = sourceDevice.CallManager;
+            var sourceCallManager = sourceDevice.CallManager;
 
-            foreach (ICallItem item in pSCallManager.CallLog)
+            foreach (ICallItem item in sourceCallManager.CallLog)
             {
                 if (rootTask.IsCanceled || !destDevice.Connection.IsOnline || !sourceDevice.Connection.IsOnline)
                 {

@@ -281,42 +281,42 @@ namespace MobileTrans
 
 		private void CloseUploadStream()
 		{
-			IDisposable disp = uploadSource as IDisposable;
-			if (disp != null)
+			IDisposable disposable = uploadSource as IDisposable;
+			if (disposable != null)
 			{
-				disp.Dispose();
+				disposable.Dispose();
 				uploadSource = null;
 			}
 		}
 
 		#region Conversion
 
-		public static ConversionTaskItem StartConvertFile(IFileMedia sourceMedia, string cacheFileName, IMediaCapacitability targetMediaCapacita)
+		public static ConversionTaskItem StartConvertFile(IFileMedia sourceMedia, string cacheFileName, IMediaCapacitability destMediaMgr)
 		{
-			var encodeParams = targetMediaCapacita.EncodeParams;
+			var encodeParams = destMediaMgr.EncodeParams;
 			IConvertSettings convertSettings = new ConvertSettings(encodeParams);
 
             convertSettings.OutputLocation = ZalrelinConfig.AppConfig.Converter.OutputDir;
 
-		    ConversionTaskItem ts;
+		    ConversionTaskItem conversion;
             // With no cache file, converts straight from the device stream under the media's own
             // file name.
             if (!string.IsNullOrEmpty(cacheFileName))
             {
-                ts = new ConversionTaskItem(cacheFileName, convertSettings);
+                conversion = new ConversionTaskItem(cacheFileName, convertSettings);
             }
             else
 		    {
-		        ts = new ConversionTaskItem(new DeviceStreamSource(sourceMedia, true), sourceMedia.FileName, convertSettings);
+		        conversion = new ConversionTaskItem(new DeviceStreamSource(sourceMedia, true), sourceMedia.FileName, convertSettings);
 		    }
 
-			ts.Start();
-			return ts;
+			conversion.Start();
+			return conversion;
 		}
 
-		public static ConversionTaskItem StartConvertFile(IFileMedia sourceMedia, IMediaCapacitability targetMediaCapacita)
+		public static ConversionTaskItem StartConvertFile(IFileMedia sourceMedia, IMediaCapacitability destMediaMgr)
 		{
-			return StartConvertFile(sourceMedia, String.Empty, targetMediaCapacita);
+			return StartConvertFile(sourceMedia, String.Empty, destMediaMgr);
 		}
 		#endregion
 	}

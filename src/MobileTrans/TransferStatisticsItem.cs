@@ -88,9 +88,9 @@ namespace MobileTrans
 		}
 		
 		public void CancelTask(){
-			IAsyncTask t = loadTask;
-			if (t != null) {
-				// t is checked, but loadTask is dereferenced again; another thread clearing
+			IAsyncTask task = loadTask;
+			if (task != null) {
+				// task is checked, but loadTask is dereferenced again; another thread clearing
 				// loadTask in between would throw here.
 				loadTask.Cancel ();
 				loadTask = null;
@@ -270,9 +270,9 @@ namespace MobileTrans
             IMobileReadSync sourceManager = ItemManager;
             if (sourceManager != null)
             {
-                IAsyncTask t = sourceManager.Load(OnLoadStatInner, sourceManager);
-                loadTask = t;
-                t.WaitDone();
+                IAsyncTask task = sourceManager.Load(OnLoadStatInner, sourceManager);
+                loadTask = task;
+                task.WaitDone();
                 loadTask = null;
             }
             else
@@ -304,13 +304,13 @@ namespace MobileTrans
                 if (sourceManager != null)
                 {
                     OnStatLoad(sourceManager);
-                    OnCheckMediaDBD(sourceManager, e);
+                    OnCheckMediaDB(sourceManager, e);
                 }
             }
         }
 
 
-		protected virtual void OnCheckMediaDBD(IMobileReadSync sourceManager, SyncCompletedEventArgs e)
+		protected virtual void OnCheckMediaDB(IMobileReadSync sourceManager, SyncCompletedEventArgs e)
 		{
  
 		}
@@ -342,7 +342,7 @@ namespace MobileTrans
             OnFinishedLoad();
         }
 
-        protected bool CheckMediaDBDrror(IMobileDevice destDevice, bool showErrorForm)
+        protected bool CheckMediaDBError(IMobileDevice destDevice, bool showErrorForm)
         {
             // The error is reported through dbErrored only once per item. The result is still true
             // on later calls.

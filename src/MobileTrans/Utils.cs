@@ -15,10 +15,10 @@ namespace MobileTrans
 		/// </summary>
 		public static bool CheckFileNameHasRisk (string fileName)
 		{
-			byte[] arrBytes = Encoding.Unicode.GetBytes (fileName);
-			byte[] arrTo = Encoding.Convert (Encoding.Unicode, Encoding.Default, arrBytes);
-			string folderName = Encoding.Default.GetString (arrTo);
-			return folderName.IndexOf ('?') >= 0;
+			byte[] unicodeBytes = Encoding.Unicode.GetBytes (fileName);
+			byte[] defaultBytes = Encoding.Convert (Encoding.Unicode, Encoding.Default, unicodeBytes);
+			string converted = Encoding.Default.GetString (defaultBytes);
+			return converted.IndexOf ('?') >= 0;
 		}
 		
 		/// <summary>
