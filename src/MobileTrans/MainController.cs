@@ -930,7 +930,7 @@ namespace MobileTrans
         if (currentMode == TransMode.kTransMode_Phone)
         {
 
-          // Devices whose platform is Me never take a slot in one-click mode.
+          // Backups (PlatformKind.Backup) never take a slot in one-click mode.
           if (device.DeviceInfo.OSPlatform != PlatformKind.Backup)
           {
             if (destDeviceControl.CurrentPage == ConnectionPageType.Welcome)
@@ -1329,7 +1329,7 @@ namespace MobileTrans
 
       MobileSystemType currentType = MobileSystemType.kMobileSystemType_Unknown;
 
-      // Platforms other than Apple and Android, and empty slots, report MobileSystemUNKOWN.
+      // Platforms other than Apple and Android, and empty slots, report kMobileSystemType_Unknown.
       if (nMobileID == MobileIdentifier.kMobileIdentifier_Target && destDeviceControl.Device != null && destDeviceControl.Device.DeviceInfo != null)
       {
         if (destDeviceControl.Device.DeviceInfo.OSPlatform == PlatformKind.iOS)
