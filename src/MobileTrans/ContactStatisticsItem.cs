@@ -7,7 +7,7 @@ namespace MobileTrans
 {
     public class ContactStatisticsItem : TransferStatisticsItem
     {
-        public ContactStatisticsItem(MobileTrans.UI.Transface ptransUI) : base(ptransUI)
+        public ContactStatisticsItem(MobileTrans.UI.Transface transUI) : base(transUI)
         {
             this.Title = "Contacts";  
         }

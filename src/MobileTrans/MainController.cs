@@ -33,7 +33,7 @@ namespace MobileTrans
   public class MainController : NSWindowDelegate, IRestoreDelegate
   {
     
-    private int deviceInsertCount;
+    private int connectedDeviceCount;
     
     private DeviceConnectController sourceConnectController;
     private DeviceConnectController destConnectController;    
@@ -63,7 +63,7 @@ namespace MobileTrans
 
     public MainController()
     {
-      deviceInsertCount = 0;
+      connectedDeviceCount = 0;
       Console.WriteLine("MainController initialize...");
       Initialize();
 
@@ -795,16 +795,16 @@ namespace MobileTrans
         }
         // The connected count excludes BlackBerry devices. In erase mode it also excludes Windows
         // Phones, because neither can be used there.
-        deviceInsertCount = DeviceManager.Devices.Count;
+        connectedDeviceCount = DeviceManager.Devices.Count;
         foreach (var checkDevice in DeviceManager.Devices)
         {
           if (checkDevice.DeviceInfo.OSPlatform == PlatformKind.BlackBerry)
           {
-            deviceInsertCount--;
+            connectedDeviceCount--;
             Console.WriteLine("insert blackberry device do not add count");
           }
         }
-        Console.WriteLine("after Inserted device count = {0}", deviceInsertCount);
+        Console.WriteLine("after Inserted device count = {0}", connectedDeviceCount);
         if (transUI != null)
         {
           if (currentMode == TransMode.kTransMode_Erase)
@@ -813,13 +813,13 @@ namespace MobileTrans
             {
               if (checkDevice.DeviceInfo.OSPlatform == PlatformKind.Windows)
               {
-                deviceInsertCount--;
+                connectedDeviceCount--;
                 Console.WriteLine("in eraseMode insert Windows device do not add count");
               }
             }
           }
-          transUI.ChangeMobieConnectCount(deviceInsertCount);
-          transUI.ChangeFlipEnabled(deviceInsertCount > 0);
+          transUI.ChangeMobieConnectCount(connectedDeviceCount);
+          transUI.ChangeFlipEnabled(connectedDeviceCount > 0);
         }
       }
       catch (Exception) 
@@ -863,7 +863,7 @@ namespace MobileTrans
         }
 
         // Unlike insertion, this count includes BlackBerry devices.
-        deviceInsertCount = DeviceManager.Devices.Count;
+        connectedDeviceCount = DeviceManager.Devices.Count;
 
         // Freed slots are refilled from the devices still connected.
         AutoHostDevices();
@@ -872,11 +872,11 @@ namespace MobileTrans
         {
           seController.deviceDisConnectWhenWipe();
         }
-        Console.WriteLine("after Remove device count = {0}", deviceInsertCount);
+        Console.WriteLine("after Remove device count = {0}", connectedDeviceCount);
         if (transUI != null)
         {
-          transUI.ChangeMobieConnectCount(deviceInsertCount);
-          transUI.ChangeFlipEnabled(deviceInsertCount > 0);
+          transUI.ChangeMobieConnectCount(connectedDeviceCount);
+          transUI.ChangeFlipEnabled(connectedDeviceCount > 0);
         }
       }
       catch (Exception) 
@@ -910,19 +910,19 @@ namespace MobileTrans
       // mode is reported as a third device.
       bool hasLeftoverDevice = normalDevices.Length > 2;
 
-      deviceInsertCount = DeviceManager.Devices.Count;
+      connectedDeviceCount = DeviceManager.Devices.Count;
       foreach (var checkDevice in DeviceManager.Devices)
       {
         if (checkDevice.DeviceInfo.OSPlatform == PlatformKind.BlackBerry)
         {
-          deviceInsertCount--;
+          connectedDeviceCount--;
           Console.WriteLine("insert blackberry device do not add count");
         }
       }
       if (transUI != null)
       {
-        transUI.ChangeMobieConnectCount(deviceInsertCount);
-        transUI.ChangeFlipEnabled(deviceInsertCount > 0);
+        transUI.ChangeMobieConnectCount(connectedDeviceCount);
+        transUI.ChangeFlipEnabled(connectedDeviceCount > 0);
       }
       foreach (var device in normalDevices)
       {

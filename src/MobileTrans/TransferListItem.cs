@@ -189,12 +189,12 @@ namespace MobileTrans
 			{
 				case TransferSteps.BackupWillEncrypt:
 					{
-						string strUserValue = rootTask.TransferUI.PassWordFromiOSBackupEncryWindow();
+						string password = rootTask.TransferUI.PassWordFromiOSBackupEncryWindow();
 						// An empty or dismissed password cancels both the step and the whole root
 						// task.
-						if (!string.IsNullOrEmpty(strUserValue))
+						if (!string.IsNullOrEmpty(password))
 						{
-							e.UserValue = strUserValue;
+							e.UserValue = password;
 						}
 						else
 						{

@@ -81,9 +81,9 @@ namespace MobileTrans
 
         protected MobileTrans.UI.Transface transUI = null;
 
-        public TransferStatisticsItem(MobileTrans.UI.Transface ptransUI)
+        public TransferStatisticsItem(MobileTrans.UI.Transface transUI)
 		{
-            transUI = ptransUI;
+            this.transUI = transUI;
 			Reset ();
 		}
 		

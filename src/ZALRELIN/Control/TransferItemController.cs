@@ -312,9 +312,9 @@ namespace ZALRELIN.Control
 		private readonly System.Func<IMobileDevice, IMobileReadSync> manager;
 		private readonly System.Func<IMobileDevice, int> count;
 
-		public ContentStatisticsItem(Transface ptransUI, string title, DeviceCapacitabilities capacity,
+		public ContentStatisticsItem(Transface transUI, string title, DeviceCapacitabilities capacity,
 			System.Func<IMobileDevice, IMobileReadSync> manager, System.Func<IMobileDevice, int> count)
-			: base(ptransUI)
+			: base(transUI)
 		{
 			Title = title;
 			this.capacity = capacity;

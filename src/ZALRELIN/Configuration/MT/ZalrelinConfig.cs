@@ -38,8 +38,8 @@ namespace ZALRELIN.Configuration.MT
             const string MaskShown = "MaskShown";
 
             DateTime currentStartTime = DateTime.Now;
-            public SystemSection(ZalrelinConfig config, int defalutProductId, string productShortName, string productFullName) 
-                : base(config, defalutProductId, productShortName, productFullName) 
+            public SystemSection(ZalrelinConfig config, int defaultProductId, string productShortName, string productFullName) 
+                : base(config, defaultProductId, productShortName, productFullName) 
             { 
             }
 
@@ -195,9 +195,9 @@ namespace ZALRELIN.Configuration.MT
         /// </summary>
         public static ZalrelinConfig AppConfig = null;
 
-        public ZalrelinConfig(string FileName, PlatformKind defaultPlatform,
+        public ZalrelinConfig(string fileName, PlatformKind defaultPlatform,
                 int productId, string productShortName, string productFullName)
-            : base(FileName, productId, productShortName, productFullName)
+            : base(fileName, productId, productShortName, productFullName)
         {
             if (AppConfig == null)
             {
@@ -211,7 +211,7 @@ namespace ZALRELIN.Configuration.MT
         /// <summary>
         /// Uses product id 818 and empty product names by default.
         /// </summary>
-        public ZalrelinConfig(string FileName) : this(FileName, PlatformKind.MainPlatforms, 818, string.Empty, string.Empty)
+        public ZalrelinConfig(string fileName) : this(fileName, PlatformKind.MainPlatforms, 818, string.Empty, string.Empty)
         {
 
         }
