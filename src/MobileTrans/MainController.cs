@@ -1259,13 +1259,13 @@ namespace MobileTrans
       {
         NSArray contents = GetSelectedContent();
         // When content is selected, the user must confirm a warning listing what will be erased. A
-        // sheet result of 1 means the user confirmed.
+        // sheet result of the default button (1) means the user confirmed.
         if (contents.Count > 0)
         {
           string devName = this.destDeviceControl.Device.DeviceInfo.DisplayName;
           var alert = this.transUI.ClearDataAlert(contents, devName);
           var res = alert.RunSheetModal(this.transUI.ConnectWindow);
-          if (res == 1)
+          if (res == (int)NSAlertButtonReturn.DefaultReturn)
           {
             hasClear = true;
           }
