@@ -58,23 +58,23 @@ namespace MobileTrans
         protected bool iOSMediaDBErrorShowed;
         protected int iOSMediaDBError;
 
-        private DeviceCapacitabilities deviceCapaci;
-        public DeviceCapacitabilities DeviceCapaci
+        private DeviceCapacitabilities capacitabilities;
+        public DeviceCapacitabilities Capacitabilities
         {
             get
             {
                 // None means "not yet known"; the value is read lazily from the device on first
                 // access after a Reset.
-                if (deviceCapaci == DeviceCapacitabilities.None &&
+                if (capacitabilities == DeviceCapacitabilities.None &&
                     device != null)
                 {
-                    deviceCapaci = device.Capacitabilities;
+                    capacitabilities = device.Capacitabilities;
                 }
-                return deviceCapaci;
+                return capacitabilities;
             }
             set
             {
-                deviceCapaci = value;
+                capacitabilities = value;
             }
         }
 
@@ -104,7 +104,7 @@ namespace MobileTrans
 			TotalCount = 0;
 			itemUpdateState = UpdateState.None;
             SaveChecked = true;
-            DeviceCapaci = DeviceCapacitabilities.None;
+            Capacitabilities = DeviceCapacitabilities.None;
 		}
 
         public virtual void ReacquireTotalCount()
@@ -157,7 +157,7 @@ namespace MobileTrans
             {
                 if (sourceManager != null &&
                     device != null &&
-                    (DeviceCapaci & ItemCapacity) == ItemCapacity &&
+                    (Capacitabilities & ItemCapacity) == ItemCapacity &&
                     (sourceManager.SyncSupports & MobileSyncSupports.Read) == MobileSyncSupports.Read)
                 {
                     ret = true;
