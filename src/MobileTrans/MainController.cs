@@ -636,18 +636,18 @@ namespace MobileTrans
     
     public void AddBlackBerryBackupSearchPath(NSString searchPath)
     {
-      restoreControl.btnAddFilePath_Click((string)searchPath);
+      restoreControl.AddBlackBerryBackupSearchPath((string)searchPath);
     }
 
     public void DeleteBackupFile(NSDictionary deleteFile)
     {
-      restoreControl.tsMenuDelete_Click(deleteFile);
+      restoreControl.DeleteBackupFile(deleteFile);
       this.UpdateCopyStatus();
     }
 
     public void ChangeiTunesMusicSelects(NSArray selects)
     {
-      restoreControl.PlayListItemCheckEvent(selects);
+      restoreControl.ChangeiTunesMusicSelects(selects);
     }
     
     private void OnUnsupportDeviceInserted(IUSBDeviceBaseInfo deviceInfo) 

@@ -247,7 +247,7 @@ namespace ZALRELIN.Control
         /// <summary>
         /// Deletes the backup the window names, letting it go first if it is the source.
         /// </summary>
-        public void tsMenuDelete_Click(NSDictionary deleteFile)
+        public void DeleteBackupFile(NSDictionary deleteFile)
         {
             IBackupFileInfo backup = Find(backups, deleteFile);
             if (backup == null)
@@ -271,7 +271,7 @@ namespace ZALRELIN.Control
         /// Adds where BlackBerry backups are: a folder becomes the configured BlackBerry backup
         /// folder and the backups are searched again; a backup file is added to the list.
         /// </summary>
-        public void btnAddFilePath_Click(string searchPath)
+        public void AddBlackBerryBackupSearchPath(string searchPath)
         {
             if (Directory.Exists(searchPath))
             {
@@ -395,7 +395,7 @@ namespace ZALRELIN.Control
         /// <summary>
         /// The playlists the window has checked (their ids): their songs are the ones restored.
         /// </summary>
-        public void PlayListItemCheckEvent(NSArray selects)
+        public void ChangeiTunesMusicSelects(NSArray selects)
         {
             MusicDevice music = musicDevice;
             if (music == null)
