@@ -48,8 +48,7 @@ namespace MobileTrans
 			}
 			else
 			{
-				long i = bucket * region;
-				result = i.ToString() + "-" + ((bucket + 1) * region - 1).ToString();
+				result = (bucket * region).ToString() + "-" + ((bucket + 1) * region - 1).ToString();
 			}
 			return result;
 		}
