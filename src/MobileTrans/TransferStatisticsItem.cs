@@ -58,39 +58,39 @@ namespace MobileTrans
         protected bool iOSMediaDBErrorShowed;
         protected int iOSMediaDBError;
 
-        private DeviceCapacitabilities deviceCapaci;
-        public DeviceCapacitabilities DeviceCapaci
+        private DeviceCapacitabilities capacitabilities;
+        public DeviceCapacitabilities Capacitabilities
         {
             get
             {
                 // None means "not yet known"; the value is read lazily from the device on first
                 // access after a Reset.
-                if (deviceCapaci == DeviceCapacitabilities.None &&
+                if (capacitabilities == DeviceCapacitabilities.None &&
                     device != null)
                 {
-                    deviceCapaci = device.Capacitabilities;
+                    capacitabilities = device.Capacitabilities;
                 }
-                return deviceCapaci;
+                return capacitabilities;
             }
             set
             {
-                deviceCapaci = value;
+                capacitabilities = value;
             }
         }
 
 
         protected MobileTrans.UI.Transface transUI = null;
 
-        public TransferStatisticsItem(MobileTrans.UI.Transface ptransUI)
+        public TransferStatisticsItem(MobileTrans.UI.Transface transUI)
 		{
-            transUI = ptransUI;
+            this.transUI = transUI;
 			Reset ();
 		}
 		
 		public void CancelTask(){
-			IAsyncTask t = loadTask;
-			if (t != null) {
-				// t is checked, but loadTask is dereferenced again; another thread clearing
+			IAsyncTask task = loadTask;
+			if (task != null) {
+				// task is checked, but loadTask is dereferenced again; another thread clearing
 				// loadTask in between would throw here.
 				loadTask.Cancel ();
 				loadTask = null;
@@ -104,7 +104,7 @@ namespace MobileTrans
 			TotalCount = 0;
 			itemUpdateState = UpdateState.None;
             SaveChecked = true;
-            DeviceCapaci = DeviceCapacitabilities.None;
+            Capacitabilities = DeviceCapacitabilities.None;
 		}
 
         public virtual void ReacquireTotalCount()
@@ -157,7 +157,7 @@ namespace MobileTrans
             {
                 if (sourceManager != null &&
                     device != null &&
-                    (DeviceCapaci & ItemCapacity) == ItemCapacity &&
+                    (Capacitabilities & ItemCapacity) == ItemCapacity &&
                     (sourceManager.SyncSupports & MobileSyncSupports.Read) == MobileSyncSupports.Read)
                 {
                     ret = true;
@@ -267,12 +267,12 @@ namespace MobileTrans
        	/// </summary>
        	protected void OnForceLoadStatInner(object sender, SyncCompletedEventArgs e)
         {
-            IMobileReadSync sourceManager = (IMobileReadSync)ItemManager;
+            IMobileReadSync sourceManager = ItemManager;
             if (sourceManager != null)
             {
-                IAsyncTask t = sourceManager.Load(OnLoadStatInner, sourceManager);
-                loadTask = t;
-                t.WaitDone();
+                IAsyncTask task = sourceManager.Load(OnLoadStatInner, sourceManager);
+                loadTask = task;
+                task.WaitDone();
                 loadTask = null;
             }
             else
@@ -304,13 +304,13 @@ namespace MobileTrans
                 if (sourceManager != null)
                 {
                     OnStatLoad(sourceManager);
-                    OnCheckMediaDBD(sourceManager, e);
+                    OnCheckMediaDB(sourceManager, e);
                 }
             }
         }
 
 
-		protected virtual void OnCheckMediaDBD(IMobileReadSync sourceManager, SyncCompletedEventArgs e)
+		protected virtual void OnCheckMediaDB(IMobileReadSync sourceManager, SyncCompletedEventArgs e)
 		{
  
 		}
@@ -342,7 +342,7 @@ namespace MobileTrans
             OnFinishedLoad();
         }
 
-        protected bool CheckMediaDBDrror(IMobileDevice destDevice, bool showErrorForm)
+        protected bool CheckMediaDBError(IMobileDevice destDevice, bool showErrorForm)
         {
             // The error is reported through dbErrored only once per item. The result is still true
             // on later calls.
