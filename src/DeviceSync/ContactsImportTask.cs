@@ -314,7 +314,7 @@ namespace DeviceSync
                 System.Data.DataRowCollection rows = ContactsImportTask.SqlQuery.QueryRows(helper, ContactsImportTask.SqlStatements.SelectOrganizations, parameters.ToArray());
                 if (rows != null)
                 {
-                    string organzation = string.Empty;
+                    string organizationName = string.Empty;
                     string department = string.Empty;
                     string title = string.Empty;
                     // If several rows share a subkind, the last one wins. All rows together
@@ -326,7 +326,7 @@ namespace DeviceSync
                         switch (subKind)
                         {
                             case ContactsImportTask.SubKind.org_name:
-                                organzation = detail;
+                                organizationName = detail;
                                 break;
                             case ContactsImportTask.SubKind.department:
                                 department = detail;
@@ -338,9 +338,9 @@ namespace DeviceSync
                     }
                     // An organization is added only if at least one of name, department or title
                     // is non-empty. It always gets the localized "Work" label.
-                    if (!(string.IsNullOrEmpty(organzation) && string.IsNullOrEmpty(department) && string.IsNullOrEmpty(title)))
+                    if (!(string.IsNullOrEmpty(organizationName) && string.IsNullOrEmpty(department) && string.IsNullOrEmpty(title)))
                     {
-                        var organization = new Contact.OrganizationProperty(DORLAVIO.Localization.ML.GetText("pim.label.work", "Work"), organzation, string.Empty);
+                        var organization = new Contact.OrganizationProperty(DORLAVIO.Localization.ML.GetText("pim.label.work", "Work"), organizationName, string.Empty);
                         organization.Title = title;
                         organization.Department = department;
                         contact.Organizations.Add(organization);
