@@ -305,22 +305,22 @@ namespace ContactSync {
         }
 
         /// <summary>
-        /// Copies the device file into the storage given to Get, using a buffer of twice filesize
+        /// Copies the device file into the storage given to Get, using a buffer of twice chunkSize
         /// (542720 bytes), until Read returns 0.
         /// </summary>
         private bool ExecuteGet(AsyncTask task, object state) {
             bool result = false;
             IStreamStorage storage = (IStreamStorage)state;
-            uint filesize = 271360; // 適合大小的檔案
+            uint chunkSize = 271360; // 適合大小的檔案
             // Transfer files over MTP
             Stream stream = Open(FileStreamAccess.Read, FileOptions.RandomAccess);
             if (stream != null) {
                 try {
                     using (var target = storage.Create(FileOptions.None)) {
-                        byte[] bytes = new byte[filesize * 2];
+                        byte[] bytes = new byte[chunkSize * 2];
                         int readDataLen;
                         do {
-                            readDataLen = stream.Read(bytes, 0, (int)filesize * 2);
+                            readDataLen = stream.Read(bytes, 0, (int)chunkSize * 2);
                             target.Write(bytes, 0, readDataLen);
                         } while (readDataLen > 0);
                         target.Close();

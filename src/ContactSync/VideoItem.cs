@@ -238,9 +238,9 @@ namespace ContactSync
         }
 
         //保存Media
-        public IAsyncTask Put(IStreamSource stream, SyncCompletedHandler completed, object userState)
+        public IAsyncTask Put(IStreamSource source, SyncCompletedHandler completed, object userState)
         {
-            AsyncTask tsk = new AsyncTask(WriteToDevice, stream, completed, userState);
+            AsyncTask tsk = new AsyncTask(WriteToDevice, source, completed, userState);
 
             tsk.Start();
             return tsk;
@@ -253,25 +253,25 @@ namespace ContactSync
         bool ReadThumbnail(AsyncTask task, object state)
         {
             bool retStatus = false;
-            IStreamStorage destStream = (IStreamStorage)state;
-            uint fileLength = 0;
-            Stream imgStream = null;
-            if (imgStream != null)
+            IStreamStorage storage = (IStreamStorage)state;
+            uint chunkSize = 0;
+            Stream input = null;
+            if (input != null)
             {
                 try
                 {
-                    using (Stream otherStreamSet = destStream.Create(FileOptions.None))
+                    using (Stream output = storage.Create(FileOptions.None))
                     {
-                        byte[] bufTemp = new byte[fileLength * 2];
-                        int numRead;
+                        byte[] buffer = new byte[chunkSize * 2];
+                        int read;
                         do
                         {
-                            numRead = imgStream.Read(bufTemp, 0, (int)fileLength * 2);
-                            otherStreamSet.Write(bufTemp, 0, numRead);
+                            read = input.Read(buffer, 0, (int)chunkSize * 2);
+                            output.Write(buffer, 0, read);
                         }
-                        while (numRead > 0);
-                        otherStreamSet.Close();
-                        imgStream.Dispose();
+                        while (read > 0);
+                        output.Close();
+                        input.Dispose();
                         retStatus = true;
                     }
 
@@ -279,9 +279,9 @@ namespace ContactSync
                 }
                 catch (Exception ex)
                 {
-                    imgStream.Dispose();
-                    string Error = ex.ToString();
-                    Trace.WriteLine("Read fail!!" + Error);
+                    input.Dispose();
+                    string message = ex.ToString();
+                    Trace.WriteLine("Read fail!!" + message);
                     throw ex;
                 }
             }
@@ -315,30 +315,30 @@ namespace ContactSync
         {
             bool retStatus = false;
 
-            IStreamStorage destStream = (IStreamStorage)state;
+            IStreamStorage storage = (IStreamStorage)state;
             // The copy buffer is twice this value in bytes. The loop runs until Read returns 0, so
             // files of any length are copied in chunks of at most that size.
-            uint fileLength = 271360;
+            uint chunkSize = 271360;
             // Open returns the device read stream. It needs a device object, so items created by
             // Add and not yet uploaded have none.
-            Stream imgStream = Open(FileStreamAccess.Read, FileOptions.RandomAccess);
+            Stream input = Open(FileStreamAccess.Read, FileOptions.RandomAccess);
 
             try
             {
-                using (Stream otherStreamSet = destStream.Create(FileOptions.None))
+                using (Stream output = storage.Create(FileOptions.None))
                 {
-                    byte[] bufTemp = new byte[fileLength * 2];
-                    int numRead;
+                    byte[] buffer = new byte[chunkSize * 2];
+                    int read;
                     do
                     {
-                        numRead = imgStream.Read(bufTemp, 0, (int)fileLength * 2);
-                        otherStreamSet.Write(bufTemp, 0, numRead);
+                        read = input.Read(buffer, 0, (int)chunkSize * 2);
+                        output.Write(buffer, 0, read);
                     }
-                    while (numRead > 0);
+                    while (read > 0);
                     // The source stream is disposed here on success and in the catch block on
                     // failure. Errors are traced and reported as false rather than thrown.
-                    otherStreamSet.Close();
-                    imgStream.Dispose();
+                    output.Close();
+                    input.Dispose();
                     retStatus = true;
                 }
 
@@ -346,10 +346,10 @@ namespace ContactSync
             }
             catch (Exception ex)
             {
-                if (imgStream != null)
-                    imgStream.Dispose();
-                string Error = ex.ToString();
-                Trace.WriteLine("Read fail!!" + Error);
+                if (input != null)
+                    input.Dispose();
+                string message = ex.ToString();
+                Trace.WriteLine("Read fail!!" + message);
             }
             return retStatus;
 
@@ -362,7 +362,7 @@ namespace ContactSync
         bool WriteToDevice(AsyncTask task, object state)
         {
             bool retStatus = false;
-            IStreamSource srcStream = (IStreamSource)state;
+            IStreamSource source = (IStreamSource)state;
             
             if (folder.Manager.MtpDevice.Storage != null)
             {
@@ -376,12 +376,12 @@ namespace ContactSync
                         parentItem = folder.Manager.MtpDevice.Storage.CreateMtpFolder(folder.Path);
                     }
                     
-                    using (Stream sourceStream = srcStream.OpenRead(FileOptions.None))
+                    using (Stream input = source.OpenRead(FileOptions.None))
                     {
                         // Replaces any earlier device object. After this, FileName, Path, Size and
                         // ObjectId are read from the new object.
                         mtpObject = new MtpObject(parentItem.MTPDevice, parentItem, Record.FileName, null, false);
-                        retStatus = mtpObject.writeMtpFile(task, sourceStream); 
+                        retStatus = mtpObject.writeMtpFile(task, input); 
                     }
                 }
 
