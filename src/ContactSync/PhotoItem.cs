@@ -177,7 +177,7 @@ namespace ContactSync {
         }
 
         /// <summary>
-        /// Orientation, location and resolution are fixed values here (Unknown, 0, 0 and 0x0) and
+        /// Orientation, location and resolution are fixed values here (Up, 0, 0 and 0x0) and
         /// are not read from the device.
         /// </summary>
         public PhotoOrientation Orientation {
