@@ -169,11 +169,10 @@ namespace ContactSync
                             PhotoFolder photoFolder = FolderList.FindByPath(file.Parent.FullPath);
                             if (photoFolder == null)
                             {
-                                MediaFolderCategory folderType = MediaFolderCategory.Library;
-                                photoFolder = (PhotoFolder)FolderList.Add(file.Parent.FullPath, folderType);
+                                photoFolder = (PhotoFolder)FolderList.Add(file.Parent.FullPath, MediaFolderCategory.Library);
                             }
 
-                            IPhoto mediaItem = photoFolder.Photos.AddFromMtpObject(file, PhotoType.Photo);
+                            photoFolder.Photos.AddFromMtpObject(file, PhotoType.Photo);
                             // Items read from the device are accepted so the loaded state is not
                             // seen as pending changes.
                             photoFolder.Photos.AcceptChanges();
@@ -379,11 +378,10 @@ namespace ContactSync
         {
             get
             {
-                MediaCapacitability mediaSupport = MediaCapacitability.Read
+                return MediaCapacitability.Read
                     | MediaCapacitability.Save
                     | MediaCapacitability.Create
                     | MediaCapacitability.Delete;
-                return mediaSupport;
             }
         }
         #endregion

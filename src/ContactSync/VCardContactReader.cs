@@ -482,7 +482,7 @@ namespace ContactSync
                     _dates.Add(_primaryDate);
 
                 // The secondary date is kept whenever it is later than DateTime.MinValue.
-                if (_secondaryDate.Value > new DateTime(0001, 01, 01))
+                if (_secondaryDate.Value > DateTime.MinValue)
                     _dates.Add(_secondaryDate);
 
                 _contactStore.Contact.Dates = _dates.ToArray();

@@ -147,7 +147,7 @@ namespace DeviceSync
                                         // added to NickNames.
                                         if (!string.IsNullOrEmpty(detail))
                                         {
-                                            IContactStringProperty nickName = contact.NickNames.Add(detail);
+                                            contact.NickNames.Add(detail);
                                         }
                                         break;
                                     }
@@ -207,7 +207,7 @@ namespace DeviceSync
                     label = rawLabel;
                 }
 
-                IContactPropertyLabel propertyLabel = syncManager.LabelList.CheckAdd(label, PropertyLabelType.Other);
+                syncManager.LabelList.CheckAdd(label, PropertyLabelType.Other);
                 return label;
             }
 
@@ -435,7 +435,7 @@ namespace DeviceSync
                                             contact.PictureData = new byte[stream.Length];
                                             // The file length is cast to int and read in a single
                                             // Read call.
-                                            int bytesRead = stream.Read(contact.PictureData, 0, (int)stream.Length);
+                                            stream.Read(contact.PictureData, 0, (int)stream.Length);
                                             stream.Close();
                                         }
                                     }
@@ -463,7 +463,7 @@ namespace DeviceSync
                         string noteText = BBS10Util.SafeGetStr(row, "NoteLines");
                         if (!string.IsNullOrEmpty(noteText))
                         {
-                            IContactStringProperty note = contact.Notes.Add(noteText);
+                            contact.Notes.Add(noteText);
                         }
                     }
                 }

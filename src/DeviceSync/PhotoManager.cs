@@ -377,7 +377,7 @@ namespace DeviceSync
                         PhotoRecord record = new PhotoRecord(index, Path.GetFileNameWithoutExtension(fileInfo.Name),file, fileInfo.CreationTime, MediaType.Image, fileInfo.Length);
                         MediaFileItem photoItem = new MediaFileItem(record, photoFolder);
 
-                        ((DataItemList<MediaFileItem, IPhoto>)photoFolder.ItemList).Add(photoItem);
+                        photoFolder.ItemList.Add(photoItem);
                     }
                 }
                 // AcceptChanges is called once after all adds, committing the whole batch so the
