@@ -216,8 +216,8 @@ namespace ContactSync
                 {
                     Trace.WriteLine(string.Format("this.MtpDevice.Storage.StorageMtpObject != null", new object[0]));
                     loaded = true;
-                    List<MtpObject> allChidrens = this.mtpDevice.Storage.GetAllChidrens();
-                    using (List<MtpObject>.Enumerator enumerator = allChidrens.GetEnumerator())
+                    List<MtpObject> allChildren = this.mtpDevice.Storage.GetAllChildren();
+                    using (List<MtpObject>.Enumerator enumerator = allChildren.GetEnumerator())
                     {
                         while (enumerator.MoveNext())
                         {

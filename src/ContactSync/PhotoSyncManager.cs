@@ -159,7 +159,7 @@ namespace ContactSync
 
 
                     // quey directory file by file
-                    List<ZALRELIN.Device.MtpPlatform.MtpObject> allfiles = this.device.Storage.GetAllChidrens();
+                    List<ZALRELIN.Device.MtpPlatform.MtpObject> allfiles = this.device.Storage.GetAllChildren();
                     foreach (ZALRELIN.Device.MtpPlatform.MtpObject file in allfiles)
                     {
                         if (IsPhotoFile(file.Name))

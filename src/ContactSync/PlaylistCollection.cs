@@ -100,7 +100,7 @@ base.Clear();
 this.syncState = SyncState.Syncing;
 // Without a storage root object the list stays empty, but it is still marked Synced.
 if (null != this.manager.MtpDevice.Storage.StorageMtpObject) {
-System.Collections.Generic.List<MtpObject> children = this.manager.MtpDevice.Storage.GetAllChidrens();
+System.Collections.Generic.List<MtpObject> children = this.manager.MtpDevice.Storage.GetAllChildren();
 foreach (MtpObject child in children) {
 if (child.FileType == MtpObject.MTP_File_Type.MTP_playlist) {
 System.Diagnostics.Trace.WriteLine(StringResources.GetString(3075) + child.Name + StringResources.GetString(3118) + child.FileType);

@@ -208,8 +208,8 @@ namespace ContactSync
 					Trace.WriteLine(string.Format(StringResources.GetString(4008)));
 					// Success is decided once the root exists, even if no video file is found.
 					loaded = true;
-					List<MtpObject> allChidrens = device.Storage.GetAllChidrens();
-					foreach (MtpObject mtpObject in allChidrens)
+					List<MtpObject> allChildren = device.Storage.GetAllChildren();
+					foreach (MtpObject mtpObject in allChildren)
 					{
 						if (IsVideoFile(mtpObject.Name))
 						{

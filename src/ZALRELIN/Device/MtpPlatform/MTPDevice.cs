@@ -210,19 +210,19 @@ namespace ZALRELIN.Device.MtpPlatform
         /// 获取设备下的所有MtpObject对象，列表为空时从设备读取
         /// </summary>
         /// <returns></returns>
-        public List<MtpObject> GetAllChidrens()
+        public List<MtpObject> GetAllChildren()
         {
             // Locks on this instance so loading and adding to the list cannot interleave across
             // threads.
             lock (this)
             {
                 // Only an empty list triggers a device read; once anything is cached, including
-                // items added through AddChidren, the device is not read again.
+                // items added through AddChild, the device is not read again.
                 if (_lstItems.Count <= 0)
                 {
                     // Replaces the list instance, so callers holding the old list see neither this
                     // load nor later additions.
-                    _lstItems = MethodAdape.GetAllMtpObjectChidrens(this);
+                    _lstItems = MethodAdape.GetAllMtpObjectChildren(this);
                 }
                 // Returns the live cached list, not a copy.
                 return _lstItems;
@@ -233,7 +233,7 @@ namespace ZALRELIN.Device.MtpPlatform
         /// 添加一个MtpObject对象到列表中
         /// </summary>
         /// <param name="newItem"></param>
-        public void AddChidren(MtpObject newItem)
+        public void AddChild(MtpObject newItem)
         {
             lock (this)
             {
@@ -249,7 +249,7 @@ namespace ZALRELIN.Device.MtpPlatform
             _platformDevice = null;
             _rootMtpObject = null;
             _storageMtpObject = null;
-            // Clearing makes the next GetAllChidrens read from the device again.
+            // Clearing makes the next GetAllChildren read from the device again.
             _lstItems.Clear();
         }
     }

@@ -474,7 +474,7 @@ namespace ZALRELIN.Device.MtpPlatform
         /// </summary>
         /// <param name="device"></param>
         /// <returns></returns>
-        public static List<MtpObject> GetAllMtpObjectChidrens(MtpDevice device)
+        public static List<MtpObject> GetAllMtpObjectChildren(MtpDevice device)
         {
             string deviceId = (string)device.Device;
             if (!string.IsNullOrEmpty(deviceId))
@@ -560,7 +560,7 @@ namespace ZALRELIN.Device.MtpPlatform
         /// </summary>
         /// <param name="mtp_object"></param>
         /// <returns></returns>
-        public static List<MtpObject> GetMtpObjectChidrens(MtpObject mtp_object)
+        public static List<MtpObject> GetMtpObjectChildren(MtpObject mtp_object)
         {
             return new List<MtpObject>();
         }
@@ -791,7 +791,7 @@ namespace ZALRELIN.Device.MtpPlatform
         /// <returns></returns>
         public static MtpObject GetMtpObjByPath(MtpDevice device, string fullPath)
         {
-            List<MtpObject> objList = device.GetAllChidrens();
+            List<MtpObject> objList = device.GetAllChildren();
             foreach (MtpObject obj in objList)
             {
                 // Paths must match exactly, including case and separators.
@@ -829,7 +829,7 @@ namespace ZALRELIN.Device.MtpPlatform
                     if (ret > 0)
                     {
                         MtpObject newObj = new MtpObject(rootObj.MTPDevice, rootObj, fullPath, ((int)ret).ToString(), true);
-                        device.AddChidren(newObj);
+                        device.AddChild(newObj);
                         return newObj;
                     }
                 }
@@ -1407,7 +1407,7 @@ namespace ZALRELIN.Device.MtpPlatform
                     // item_id is filled in by the library after a successful send and becomes the
                     // id returned to the caller. An empty string means failure.
                     ret = ((int)(fileData.item_id)).ToString();
-                    object_mtp.MTPDevice.AddChidren(object_mtp);//必须保存，不然刷新空间的测试会不过
+                    object_mtp.MTPDevice.AddChild(object_mtp);//必须保存，不然刷新空间的测试会不过
                 }
                 Marshal.FreeHGlobal(fileData.pfilename);
 
