@@ -99,34 +99,34 @@ internal class BackupFileManager : IFileManager
             string header = Encoding.UTF8.GetString(buffer, 0, 37);
             string version = Encoding.UTF8.GetString(buffer, 37, 1);
             byte ch = buffer[38];
-            // The record count is stored big-endian, while each field length read below is taken
+            // The field count is stored big-endian, while each field length read below is taken
             // in the machine's order as BitConverter returns it.
-            short n = System.Net.IPAddress.NetworkToHostOrder(
+            short fieldCount = System.Net.IPAddress.NetworkToHostOrder(
                 BitConverter.ToInt16(buffer, 39));
             string random = Encoding.UTF8.GetString(buffer, 41, 1);
             // Fixed layout so far: 37 bytes of header text, one version byte, byte 38, the
             // two-byte count at 39–40 and byte 41. Variable fields start at 42.
             offset = 42;
-            for (int i = 0; i < n; i++)
+            for (int i = 0; i < fieldCount; i++)
             {
                 if (offset + 2 > buffer.Length)
                 {
                     throw new InvalidDataException("Backup data file header is incomplete.");
                 }
-                // Each field is a two-byte length that counts a trailing byte; with con = 5 the
+                // Each field is a two-byte length that counts a trailing byte; with a length of 5 the
                 // text is 4 bytes and offset moves 5.
-                short con = BitConverter.ToInt16(buffer, offset);
+                short fieldLength = BitConverter.ToInt16(buffer, offset);
                 offset += 2;
                 // A length of zero or one running past the buffer would make GetString read out of
                 // range, so it is rejected here.
-                if (con < 1 || con > buffer.Length - offset)
+                if (fieldLength < 1 || fieldLength > buffer.Length - offset)
                 {
                     throw new InvalidDataException("Backup data file header is malformed.");
                 }
                 // Only the last field is kept; each pass overwrites headerText, and the readers
                 // receive that value.
-                headerText = Encoding.UTF8.GetString(buffer, offset, con - 1);
-                offset += con;
+                headerText = Encoding.UTF8.GetString(buffer, offset, fieldLength - 1);
+                offset += fieldLength;
             }
             sourceStream.Flush();
             sourceStream.Close();
@@ -165,7 +165,7 @@ internal class BackupFileManager : IFileManager
             string keys = string.Empty;
 
             string storagePath = string.Empty;
-            string transperfPath = string.Empty;
+            string transferPath = string.Empty;
             string deviceName = string.Empty;
 
             string photoIndex = string.Empty;
@@ -185,7 +185,7 @@ internal class BackupFileManager : IFileManager
                         break;
                     case "Pc":
                         storagePath = ele.Attributes["StoragePath"].Value;
-                        transperfPath = ele.Attributes["TransferPath"].Value;
+                        transferPath = ele.Attributes["TransferPath"].Value;
                         // Device name and photo info come from the first child of Pc; a later
                         // remark element overwrites them.
                         deviceName = ele.FirstChild.Attributes["Name"].Value;
@@ -285,14 +285,14 @@ internal class BackupFileManager : IFileManager
             lock (syncRoot)
             {
                 List<T> list = new List<T>();
-                var c = typeof(T).Name;
+                var typeName = typeof(T).Name;
                 Trace.WriteLine("GetAll<WindowsPhone.cd0f08f02ddf51a8d0963d8c918f821f>");
-                switch (c)
+                switch (typeName)
                 {
                     case "CalllogRecord":
                         {
-                            int con;
-                            ZipEntry entry = FindEntry("通话记录(已拨/已接/未接/拒听)", out con);
+                            int dataCount;
+                            ZipEntry entry = FindEntry("通话记录(已拨/已接/未接/拒听)", out dataCount);
                             if (entry != null)
                             {
                                 LoadData(zipFile.GetInputStream(entry));
@@ -304,14 +304,14 @@ internal class BackupFileManager : IFileManager
                                 {
                                     // A new reader is made for each record, so no parse state
                                     // carries over between records.
-                                    CallLogReader<CalllogRecord> init =
+                                    CallLogReader<CalllogRecord> reader =
                                         new CallLogReader<CalllogRecord>(headerText);
                                     int recordStart = offset;
                                     offset
-                                       = init.ParseRecord(buffer, offset);
-                                    if (!string.IsNullOrEmpty(init.Record.Number))
+                                       = reader.ParseRecord(buffer, offset);
+                                    if (!string.IsNullOrEmpty(reader.Record.Number))
                                     {
-                                        list.Add(init.Record as T);
+                                        list.Add(reader.Record as T);
                                     }
                                     // The reader must move offset forward; if it returns the same
                                     // or an earlier position, this break stops the loop from
@@ -322,14 +322,14 @@ internal class BackupFileManager : IFileManager
                                     }
                                 }
                             }
-                            entry = FindEntry("最近通话(已拨/已接/未接)", out con);
+                            entry = FindEntry("最近通话(已拨/已接/未接)", out dataCount);
                             if (entry != null)
                             {
                                 LoadData(zipFile.GetInputStream(entry));
                                 while (offset < buffer.Length - 1
                                    && buffer.Length - offset - 1 > 13)
                                 {
-                                    CallLogFallbackReader<CalllogRecord> init =
+                                    CallLogFallbackReader<CalllogRecord> reader =
                                         new CallLogFallbackReader<CalllogRecord>(headerText);
                                     int recordStart = offset;
                                     // A failure here leaves offset at recordStart, so the check
@@ -337,16 +337,16 @@ internal class BackupFileManager : IFileManager
                                     try
                                     {
                                         offset
-                                          = init.ParseRecord(buffer, offset);
+                                          = reader.ParseRecord(buffer, offset);
                                     }
                                     catch
                                     {
                                     }
                                     // Records without a number are dropped, even when the reader
                                     // filled in other fields before stopping.
-                                    if (!string.IsNullOrEmpty(init.Record.Number))
+                                    if (!string.IsNullOrEmpty(reader.Record.Number))
                                     {
-                                        list.Add(init.Record as T);
+                                        list.Add(reader.Record as T);
                                     }
                                     if (offset <= recordStart)
                                     {
@@ -360,15 +360,15 @@ internal class BackupFileManager : IFileManager
                         // This list is filled only while contacts are read, so asking for groups
                         // before ContactRecord yields whatever an earlier contact read gathered,
                         // or nothing.
-                        foreach (ContactGroupRecord cc in groups)
+                        foreach (ContactGroupRecord groupRecord in groups)
                         {
-                            list.Add(cc as T);
+                            list.Add(groupRecord as T);
                         }
                         break;
                     case "ContactRecord":
                         {
-                            int con;
-                            ZipEntry entry = FindEntry("联系人(包括所有联系人信息)", out con);
+                            int dataCount;
+                            ZipEntry entry = FindEntry("联系人(包括所有联系人信息)", out dataCount);
                             if (entry != null)
                             {
                                 LoadData(zipFile.GetInputStream(entry));
@@ -377,27 +377,27 @@ internal class BackupFileManager : IFileManager
                                 {
                                     // Contacts come back as ContactStore objects, which carry the
                                     // contact and the names of the groups it belongs to.
-                                    VCardContactReader<ContactStore> init =
+                                    VCardContactReader<ContactStore> reader =
                                         new VCardContactReader<ContactStore>(headerText);
                                     int recordStart = offset;
                                     offset
-                                       = init.ParseRecord(buffer, offset);
-                                    if (init.Record != null)
+                                       = reader.ParseRecord(buffer, offset);
+                                    if (reader.Record != null)
                                     {
-                                        List<ContactRecord.GroupPropertyRecord> gps = new List<ContactRecord.GroupPropertyRecord>();
-                                        int gid = 0;
+                                        List<ContactRecord.GroupPropertyRecord> groupRefs = new List<ContactRecord.GroupPropertyRecord>();
+                                        int groupId = 0;
                                         // Groups are matched by name across all contacts; the
                                         // first contact to name a group gives it the next id and
                                         // later contacts reuse that id.
-                                        foreach (var g in init.Record.ContactGroups)
+                                        foreach (var g in reader.Record.ContactGroups)
                                         {
                                             bool exists = false;
-                                            foreach (var z in groups)
+                                            foreach (var knownGroup in groups)
                                             {
-                                                if (z.Name == g.Name)
+                                                if (knownGroup.Name == g.Name)
                                                 {
                                                     exists = true;
-                                                    gid = z.Id;
+                                                    groupId = knownGroup.Id;
                                                     break;
                                                 }
                                             }
@@ -408,17 +408,17 @@ internal class BackupFileManager : IFileManager
                                                 // reuses the ids from the first.
                                                 g.Id = ++nextGroupId;
                                                 groups.Add(g);
-                                                gid = g.Id;
+                                                groupId = g.Id;
                                             }
-                                            gps.Add(new ContactRecord.GroupPropertyRecord
+                                            groupRefs.Add(new ContactRecord.GroupPropertyRecord
                                             {
-                                                GroupId = gid
+                                                GroupId = groupId
                                             });
                                         }
                                         // Group references replace whatever the reader filled in,
                                         // using ids from the shared group list.
-                                        init.Record.Contact.Groups = gps.ToArray();
-                                        list.Add(init.Record.Contact as T);
+                                        reader.Record.Contact.Groups = groupRefs.ToArray();
+                                        list.Add(reader.Record.Contact as T);
                                     }
                                     if (offset <= recordStart)
                                     {
@@ -429,37 +429,37 @@ internal class BackupFileManager : IFileManager
                             // The device's group list is replaced with every group gathered so
                             // far, in the order each was first seen.
                             device.ContactManager.Groups.Clear();
-                            foreach (var cc in groups)
+                            foreach (var groupRecord in groups)
                             {
-                                var cgr = new ContactGroup(device.ContactManager as ContactManager, cc);
-                                device.ContactManager.Groups.Add(cgr);
-                                cgr.AcceptChanges();
+                                var contactGroup = new ContactGroup(device.ContactManager as ContactManager, groupRecord);
+                                device.ContactManager.Groups.Add(contactGroup);
+                                contactGroup.AcceptChanges();
                             }
                         }
                         break;
                     case "MsgThreadRecord":
                         {
-                            int con;
-                            IList<MessageState> idv = new List<MessageState>();
-                            ZipEntry entry = FindEntry("短信(包括所有短信信息)", out con);
+                            int dataCount;
+                            IList<MessageState> messages = new List<MessageState>();
+                            ZipEntry entry = FindEntry("短信(包括所有短信信息)", out dataCount);
                             if (entry != null)
                             {
                                 LoadData(zipFile.GetInputStream(entry));
                                 while (offset < buffer.Length - 1
                                    && buffer.Length - offset - 1 > 13)
                                 {
-                                    SmsMessageParser<MessageState> init =
+                                    SmsMessageParser<MessageState> reader =
                                         new SmsMessageParser<MessageState>(headerText);
                                     int recordStart = offset;
                                     offset
-                                       = init.ParseRecord(buffer, offset);
-                                    if (init.Record != null)
+                                       = reader.ParseRecord(buffer, offset);
+                                    if (reader.Record != null)
                                     {
                                         // A message counts only when it has content; empty ones
                                         // never reach threading.
-                                        if (!string.IsNullOrEmpty(init.Record.MessageItem.Content))
+                                        if (!string.IsNullOrEmpty(reader.Record.MessageItem.Content))
                                         {
-                                            idv.Add(init.Record);
+                                            messages.Add(reader.Record);
                                         }
                                     }
                                     if (offset <= recordStart)
@@ -467,53 +467,53 @@ internal class BackupFileManager : IFileManager
                                         break;
                                     }
                                 }
-                                if (idv.Count > 0)
+                                if (messages.Count > 0)
                                 {
-                                    Dictionary<long, MsgThreadRecord> irs = new Dictionary<long, MsgThreadRecord>();
-                                    Dictionary<MsgThreadRecord, List<MsgItemRecord>> lmis = new Dictionary<MsgThreadRecord, List<MsgItemRecord>>();
+                                    Dictionary<long, MsgThreadRecord> threadsBySession = new Dictionary<long, MsgThreadRecord>();
+                                    Dictionary<MsgThreadRecord, List<MsgItemRecord>> threadItems = new Dictionary<MsgThreadRecord, List<MsgItemRecord>>();
                                     // Messages are grouped by SessionId; each new session makes
                                     // one thread, and later messages with the same SessionId are
                                     // appended to it.
-                                    foreach (var i in idv)
+                                    foreach (var message in messages)
                                     {
-                                        if (irs.ContainsKey(i.SessionId))
+                                        if (threadsBySession.ContainsKey(message.SessionId))
                                         {
-                                            lmis[irs[i.SessionId]].Add(i.MessageItem);
+                                            threadItems[threadsBySession[message.SessionId]].Add(message.MessageItem);
                                         }
                                         else
                                         {
-                                            MsgThreadRecord mtr = new MsgThreadRecord();
-                                            irs.Add(i.SessionId, mtr);
-                                            lmis.Add(mtr, new List<MsgItemRecord>
+                                            MsgThreadRecord thread = new MsgThreadRecord();
+                                            threadsBySession.Add(message.SessionId, thread);
+                                            threadItems.Add(thread, new List<MsgItemRecord>
                                             {
-                                                i.MessageItem
+                                                message.MessageItem
                                             });
                                         }
                                     }
-                                    int _index = 1;
+                                    int threadId = 1;
                                     try
                                     {
-                                        foreach (var ir in lmis)
+                                        foreach (var threadEntry in threadItems)
                                         {
-                                            List<string> nums = new List<string>();
-                                            List<MsgItemRecord> mirs = new List<MsgItemRecord>();
-                                            foreach (var mir in ir.Value)
+                                            List<string> numbers = new List<string>();
+                                            List<MsgItemRecord> items = new List<MsgItemRecord>();
+                                            foreach (var item in threadEntry.Value)
                                             {
-                                                if (!string.IsNullOrEmpty(mir.Number))
+                                                if (!string.IsNullOrEmpty(item.Number))
                                                 {
                                                     // A comma-separated number list yields one cloned
                                                     // item per number, so one message sent to "a,b"
                                                     // becomes two items while the thread's MessageCount
                                                     // stays at 1.
-                                                    foreach (string s in mir.Number.Split(','))
+                                                    foreach (string number in item.Number.Split(','))
                                                     {
                                                         // Numbers are listed once per thread, but an item is
                                                         // still cloned for every occurrence.
-                                                        if (!nums.Contains(s))
+                                                        if (!numbers.Contains(number))
                                                         {
-                                                            nums.Add(s);
+                                                            numbers.Add(number);
                                                         }
-                                                        mirs.Add(CloneItem(mir, s));
+                                                        items.Add(CloneItem(item, number));
                                                     }
                                                 }
                                                 else
@@ -521,24 +521,24 @@ internal class BackupFileManager : IFileManager
                                                     // A message without a number is filed under this
                                                     // placeholder, which is added to the thread's
                                                     // numbers once for each such message.
-                                                    string unknow = "unknow";
-                                                    nums.Add(unknow);
-                                                    mirs.Add(CloneItem(mir, unknow));
+                                                    string unknownNumber = "unknow";
+                                                    numbers.Add(unknownNumber);
+                                                    items.Add(CloneItem(item, unknownNumber));
                                                 }
                                             }
                                             // MessageCount counts original messages, not cloned
                                             // items, so it can be smaller than Items.Length.
-                                            ir.Key.MessageCount = ir.Value.Count;
-                                            ir.Key.Numbers = nums.ToArray();
+                                            threadEntry.Key.MessageCount = threadEntry.Value.Count;
+                                            threadEntry.Key.Numbers = numbers.ToArray();
                                             // Thread ids run from 1 in the order the threads are
                                             // enumerated, and they restart at 1 on every call.
-                                            ir.Key.Id = _index++;
-                                            ir.Key.Items = mirs.ToArray();
+                                            threadEntry.Key.Id = threadId++;
+                                            threadEntry.Key.Items = items.ToArray();
                                             // Restored threads are always marked fully read,
                                             // whatever the stored state.
-                                            ir.Key.AllRead = true;
-                                            ir.Key.UnReadCount = 0;
-                                            list.Add(ir.Key as T);
+                                            threadEntry.Key.AllRead = true;
+                                            threadEntry.Key.UnReadCount = 0;
+                                            list.Add(threadEntry.Key as T);
                                         }
                                     }
                                     catch (Exception ex)
@@ -551,22 +551,22 @@ internal class BackupFileManager : IFileManager
                         break;
                     case "AttachmentRecord":
                         {
-                            int con;
-                            ZipEntry entry = FindEntry("彩信(包括所有彩信信息)", out con);
+                            int dataCount;
+                            ZipEntry entry = FindEntry("彩信(包括所有彩信信息)", out dataCount);
                             if (entry != null)
                             {
                                 LoadData(zipFile.GetInputStream(entry));
                                 while (offset < buffer.Length - 1
                                    && buffer.Length - offset - 1 > 13)
                                 {
-                                    FileAttachmentParser<AttachmentRecord> init =
+                                    FileAttachmentParser<AttachmentRecord> reader =
                                         new FileAttachmentParser<AttachmentRecord>(headerText);
                                     int recordStart = offset;
                                     offset
-                                       = init.ParseRecord(buffer, offset);
+                                       = reader.ParseRecord(buffer, offset);
                                     // Unlike the other kinds, every parsed record is added without
                                     // a filter.
-                                    list.Add(init.Record as T);
+                                    list.Add(reader.Record as T);
                                     if (offset <= recordStart)
                                     {
                                         break;
@@ -586,19 +586,19 @@ internal class BackupFileManager : IFileManager
         /// <summary>
         /// The copy keeps every listed field except Number, which is set to number, the single recipient.
         /// </summary>
-        private MsgItemRecord CloneItem(MsgItemRecord ir, string number)
+        private MsgItemRecord CloneItem(MsgItemRecord item, string number)
         {
-            MsgItemRecord mir = new MsgItemRecord
+            MsgItemRecord copy = new MsgItemRecord
             {
-                Time = ir.Time,
+                Time = item.Time,
                 Number = number,
-                SendState = ir.SendState,
-                Content = ir.Content,
-                ContactId = ir.ContactId,
-                ThreadId = ir.ThreadId,
-                SmsType = ir.SmsType
+                SendState = item.SendState,
+                Content = item.Content,
+                ContactId = item.ContactId,
+                ThreadId = item.ThreadId,
+                SmsType = item.SmsType
             };
-            return mir;
+            return copy;
         }
 
         /// <summary>
