@@ -91,7 +91,7 @@ namespace ContactSync
             GC.SuppressFinalize(this);
         }
 
-        protected void Dispose(bool isExplicit)
+        protected void Dispose(bool disposing)
         {
         }
 
@@ -211,9 +211,9 @@ namespace ContactSync
         /// <returns></returns>
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            AsyncTask loadPhotoThread = new AsyncTask(LoadFromDevice, null, callback, userState);
-            loadPhotoThread.Start();
-            return loadPhotoThread;
+            AsyncTask loadTask = new AsyncTask(LoadFromDevice, null, callback, userState);
+            loadTask.Start();
+            return loadTask;
         }
 
         /// <summary>
@@ -338,11 +338,11 @@ namespace ContactSync
             {
                 int count = 0;
                 // Only counts the PicturesFolder; 0 when that folder is not found.
-                PhotoFolder allPhototoFolder = this.folderList.PicturesFolder;
+                PhotoFolder picturesFolder = this.folderList.PicturesFolder;
 
-                if (allPhototoFolder != null)
+                if (picturesFolder != null)
                 {
-                    count = allPhototoFolder.Photos.Count;
+                    count = picturesFolder.Photos.Count;
                 }
 
                 return count;
