@@ -41,17 +41,17 @@ namespace ContactSync
             m_nicknames = new StringPropertyList();
             m_notes = new StringPropertyList();
             m_dates = new DatePropertyList();
-            ((DataItemListInternal)m_groups).ItemChanged += ProperyList_ItemChanged;
-            ((DataItemListInternal)m_emails).ItemChanged += ProperyList_ItemChanged;
-            ((DataItemListInternal)m_phones).ItemChanged += ProperyList_ItemChanged;
-            ((DataItemListInternal)m_im).ItemChanged += ProperyList_ItemChanged;
-            ((DataItemListInternal)m_sips).ItemChanged += ProperyList_ItemChanged;
-            ((DataItemListInternal)m_addresses).ItemChanged += ProperyList_ItemChanged;
-            ((DataItemListInternal)m_organization).ItemChanged += ProperyList_ItemChanged;
-            ((DataItemListInternal)m_websites).ItemChanged += ProperyList_ItemChanged;
-            ((DataItemListInternal)m_nicknames).ItemChanged += ProperyList_ItemChanged;
-            ((DataItemListInternal)m_notes).ItemChanged += ProperyList_ItemChanged;
-            ((DataItemListInternal)m_dates).ItemChanged += ProperyList_ItemChanged;
+            m_groups.ItemChanged += ProperyList_ItemChanged;
+            m_emails.ItemChanged += ProperyList_ItemChanged;
+            m_phones.ItemChanged += ProperyList_ItemChanged;
+            m_im.ItemChanged += ProperyList_ItemChanged;
+            m_sips.ItemChanged += ProperyList_ItemChanged;
+            m_addresses.ItemChanged += ProperyList_ItemChanged;
+            m_organization.ItemChanged += ProperyList_ItemChanged;
+            m_websites.ItemChanged += ProperyList_ItemChanged;
+            m_nicknames.ItemChanged += ProperyList_ItemChanged;
+            m_notes.ItemChanged += ProperyList_ItemChanged;
+            m_dates.ItemChanged += ProperyList_ItemChanged;
         }
         /// <summary>
         /// Builds the item from a stored record. Record is assigned before the lists are filled,

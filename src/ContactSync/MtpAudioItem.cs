@@ -50,7 +50,7 @@ this.Extension = System.IO.Path.GetExtension(fullPath).TrimStart(new char[]{ '.'
 }
 public  MtpAudioItem(AudioItemList itemList, string fullPath, int number) {
 this.itemList = itemList;
-this.Record = new MtpAudioItem.TrackRecord(fullPath,(long)number);
+this.Record = new MtpAudioItem.TrackRecord(fullPath,number);
 }
 
 /// <summary>
@@ -92,7 +92,7 @@ input.Dispose();
 result = true;
 } finally {
 if (output != null) {
-((System.IDisposable)output).Dispose();
+output.Dispose();
 }
 }
 } catch (System.Exception ex) {
