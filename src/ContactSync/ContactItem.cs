@@ -23,7 +23,7 @@ namespace ContactSync
         private NormalPropertyList m_sips;
 
         /// <summary>
-        /// Every list is created and hooked to ProperyList_ItemChanged here, so a property list
+        /// Every list is created and hooked to OnPropertyListItemChanged here, so a property list
         /// added later must get the same subscription or edits to it will not mark the contact
         /// modified.
         /// </summary>
@@ -41,17 +41,17 @@ namespace ContactSync
             m_nicknames = new StringPropertyList();
             m_notes = new StringPropertyList();
             m_dates = new DatePropertyList();
-            m_groups.ItemChanged += ProperyList_ItemChanged;
-            m_emails.ItemChanged += ProperyList_ItemChanged;
-            m_phones.ItemChanged += ProperyList_ItemChanged;
-            m_im.ItemChanged += ProperyList_ItemChanged;
-            m_sips.ItemChanged += ProperyList_ItemChanged;
-            m_addresses.ItemChanged += ProperyList_ItemChanged;
-            m_organization.ItemChanged += ProperyList_ItemChanged;
-            m_websites.ItemChanged += ProperyList_ItemChanged;
-            m_nicknames.ItemChanged += ProperyList_ItemChanged;
-            m_notes.ItemChanged += ProperyList_ItemChanged;
-            m_dates.ItemChanged += ProperyList_ItemChanged;
+            m_groups.ItemChanged += OnPropertyListItemChanged;
+            m_emails.ItemChanged += OnPropertyListItemChanged;
+            m_phones.ItemChanged += OnPropertyListItemChanged;
+            m_im.ItemChanged += OnPropertyListItemChanged;
+            m_sips.ItemChanged += OnPropertyListItemChanged;
+            m_addresses.ItemChanged += OnPropertyListItemChanged;
+            m_organization.ItemChanged += OnPropertyListItemChanged;
+            m_websites.ItemChanged += OnPropertyListItemChanged;
+            m_nicknames.ItemChanged += OnPropertyListItemChanged;
+            m_notes.ItemChanged += OnPropertyListItemChanged;
+            m_dates.ItemChanged += OnPropertyListItemChanged;
         }
         /// <summary>
         /// Builds the item from a stored record. Record is assigned before the lists are filled,
@@ -186,7 +186,7 @@ namespace ContactSync
         /// Only Add and Change mark the contact; any other action, removal included, leaves
         /// ItemState unchanged.
         /// </summary>
-        private void ProperyList_ItemChanged(object sender, DataItemChangeEventArgs e)
+        private void OnPropertyListItemChanged(object sender, DataItemChangeEventArgs e)
         {
             switch (e.Action)
             {

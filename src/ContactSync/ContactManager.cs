@@ -100,16 +100,16 @@ namespace ContactSync
             for ( int i = 0; i < array.Count; i++ )
             {
                 ContactRecord record = new ContactRecord();
-                JObject co_json = (JObject)array[i];
-                record.FamilyName = (string)(co_json[Locale.GetLangResourceText(Res.res.sun)]);
-                record.GivenName = (string)(co_json[Locale.GetLangResourceText(Res.res.ming)]);
+                JObject contactJson = (JObject)array[i];
+                record.FamilyName = (string)(contactJson[Locale.GetLangResourceText(Res.res.sun)]);
+                record.GivenName = (string)(contactJson[Locale.GetLangResourceText(Res.res.ming)]);
                 // The full name is the given name followed by the family name with no separator.
                 // For example "Wei" + "Zhang" gives "WeiZhang". If one part is null, it is treated
                 // as empty.
                 record.FullName = record.GivenName + record.FamilyName;
                 // An explicit bool cast of a missing or null token throws, so every entry must
                 // carry this flag.
-                record.Favorited = (bool)(co_json[Locale.GetLangResourceText(Res.res.heart)]);
+                record.Favorited = (bool)(contactJson[Locale.GetLangResourceText(Res.res.heart)]);
 
                 int offset = 0;
                 // There are always three phone slots, in the order home, work, then the snofc
@@ -120,19 +120,19 @@ namespace ContactSync
                 record.PhoneNumbers[offset].Name = Locale.GetLangResourceText(Res.res.shome);
                 // Indexing a missing number object throws, but a missing label inside it only
                 // yields null.
-                record.PhoneNumbers[offset].Value = ((string)(co_json[Locale.GetLangResourceText(Res.res.number)][Locale.GetLangResourceText(Res.res.shome)]));
+                record.PhoneNumbers[offset].Value = ((string)(contactJson[Locale.GetLangResourceText(Res.res.number)][Locale.GetLangResourceText(Res.res.shome)]));
                 record.PhoneNumbers[offset].Primary = 0;
                 offset++;
 
                 record.PhoneNumbers[offset] = new ContactRecord.NormalPropertyRecord();
                 record.PhoneNumbers[offset].Name = Locale.GetLangResourceText(Res.res.swork);
-                record.PhoneNumbers[offset].Value = ((string)(co_json[Locale.GetLangResourceText(Res.res.number)][Locale.GetLangResourceText(Res.res.swork)]));
+                record.PhoneNumbers[offset].Value = ((string)(contactJson[Locale.GetLangResourceText(Res.res.number)][Locale.GetLangResourceText(Res.res.swork)]));
                 record.PhoneNumbers[offset].Primary = 0;
                 offset++;
 
                 record.PhoneNumbers[offset] = new ContactRecord.NormalPropertyRecord();
                 record.PhoneNumbers[offset].Name = Locale.GetLangResourceText(Res.res.snofc);
-                record.PhoneNumbers[offset].Value = ((string)(co_json[Locale.GetLangResourceText(Res.res.number)][Locale.GetLangResourceText(Res.res.snofc)]));
+                record.PhoneNumbers[offset].Value = ((string)(contactJson[Locale.GetLangResourceText(Res.res.number)][Locale.GetLangResourceText(Res.res.snofc)]));
                 record.PhoneNumbers[offset].Primary = 0;
                 offset++;
 
@@ -144,28 +144,28 @@ namespace ContactSync
                 record.Emails[offset] = new ContactRecord.NormalPropertyRecord();
                 record.Emails[offset].LabelName = "Email";
                 record.Emails[offset].Name = "Email";
-                record.Emails[offset].Value = ((string)(co_json[Locale.GetLangResourceText(Res.res.email)]["Email"]));
+                record.Emails[offset].Value = ((string)(contactJson[Locale.GetLangResourceText(Res.res.email)]["Email"]));
                 record.Emails[offset].Primary = 0;
                 offset++;
 
                 record.Emails[offset] = new ContactRecord.NormalPropertyRecord();
                 record.Emails[offset].LabelName = Locale.GetLangResourceText(Res.res.shome);
                 record.Emails[offset].Name = Locale.GetLangResourceText(Res.res.shome);
-                record.Emails[offset].Value = ((string)(co_json[Locale.GetLangResourceText(Res.res.email)][Locale.GetLangResourceText(Res.res.shome)]));
+                record.Emails[offset].Value = ((string)(contactJson[Locale.GetLangResourceText(Res.res.email)][Locale.GetLangResourceText(Res.res.shome)]));
                 record.Emails[offset].Primary = 0;
                 offset++;
 
                 record.Emails[offset] = new ContactRecord.NormalPropertyRecord();
                 record.Emails[offset].LabelName = Locale.GetLangResourceText(Res.res.swork);
                 record.Emails[offset].Name = Locale.GetLangResourceText(Res.res.swork);
-                record.Emails[offset].Value = ((string)(co_json[Locale.GetLangResourceText(Res.res.email)][Locale.GetLangResourceText(Res.res.swork)]));
+                record.Emails[offset].Value = ((string)(contactJson[Locale.GetLangResourceText(Res.res.email)][Locale.GetLangResourceText(Res.res.swork)]));
                 record.Emails[offset].Primary = 0;
                 offset++;
 
                 record.Emails[offset] = new ContactRecord.NormalPropertyRecord();
                 record.Emails[offset].LabelName = Locale.GetLangResourceText(Res.res.sothers);
                 record.Emails[offset].Name = Locale.GetLangResourceText(Res.res.sothers);
-                record.Emails[offset].Value = ((string)(co_json[Locale.GetLangResourceText(Res.res.email)][Locale.GetLangResourceText(Res.res.sothers)]));
+                record.Emails[offset].Value = ((string)(contactJson[Locale.GetLangResourceText(Res.res.email)][Locale.GetLangResourceText(Res.res.sothers)]));
                 record.Emails[offset].Primary = 0;
                 offset++;
 
@@ -177,22 +177,22 @@ namespace ContactSync
                 record.Addresses[offset].LabelName = Locale.GetLangResourceText(Res.res.shome);
                 record.Addresses[offset].Name = Locale.GetLangResourceText(Res.res.shome);
 
-                record.Addresses[offset].Country = ((string)(co_json[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.shome)][Locale.GetLangResourceText(Res.res.country)]));
-                record.Addresses[offset].Province = ((string)(co_json[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.shome)][Locale.GetLangResourceText(Res.res.province)]));
-                record.Addresses[offset].City = ((string)(co_json[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.shome)][Locale.GetLangResourceText(Res.res.city)]));
-                record.Addresses[offset].Street = ((string)(co_json[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.shome)][Locale.GetLangResourceText(Res.res.street)]));
-                record.Addresses[offset].PostalCode = ((string)(co_json[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.shome)][Locale.GetLangResourceText(Res.res.pcode)]));
+                record.Addresses[offset].Country = ((string)(contactJson[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.shome)][Locale.GetLangResourceText(Res.res.country)]));
+                record.Addresses[offset].Province = ((string)(contactJson[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.shome)][Locale.GetLangResourceText(Res.res.province)]));
+                record.Addresses[offset].City = ((string)(contactJson[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.shome)][Locale.GetLangResourceText(Res.res.city)]));
+                record.Addresses[offset].Street = ((string)(contactJson[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.shome)][Locale.GetLangResourceText(Res.res.street)]));
+                record.Addresses[offset].PostalCode = ((string)(contactJson[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.shome)][Locale.GetLangResourceText(Res.res.pcode)]));
                 offset++;
 
                 record.Addresses[offset] = new ContactRecord.AddressPropertyRecord();
                 record.Addresses[offset].LabelName = Locale.GetLangResourceText(Res.res.swork);
                 record.Addresses[offset].Name = Locale.GetLangResourceText(Res.res.swork);
 
-                record.Addresses[offset].Country = ((string)(co_json[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.swork)][Locale.GetLangResourceText(Res.res.country)]));
-                record.Addresses[offset].Province = ((string)(co_json[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.swork)][Locale.GetLangResourceText(Res.res.province)]));
-                record.Addresses[offset].City = ((string)(co_json[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.swork)][Locale.GetLangResourceText(Res.res.city)]));
-                record.Addresses[offset].Street = ((string)(co_json[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.swork)][Locale.GetLangResourceText(Res.res.street)]));
-                record.Addresses[offset].PostalCode = ((string)(co_json[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.swork)][Locale.GetLangResourceText(Res.res.pcode)]));
+                record.Addresses[offset].Country = ((string)(contactJson[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.swork)][Locale.GetLangResourceText(Res.res.country)]));
+                record.Addresses[offset].Province = ((string)(contactJson[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.swork)][Locale.GetLangResourceText(Res.res.province)]));
+                record.Addresses[offset].City = ((string)(contactJson[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.swork)][Locale.GetLangResourceText(Res.res.city)]));
+                record.Addresses[offset].Street = ((string)(contactJson[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.swork)][Locale.GetLangResourceText(Res.res.street)]));
+                record.Addresses[offset].PostalCode = ((string)(contactJson[Locale.GetLangResourceText(Res.res.addr)][Locale.GetLangResourceText(Res.res.swork)][Locale.GetLangResourceText(Res.res.pcode)]));
                 offset++;
 
                 contactlist.Add(record);

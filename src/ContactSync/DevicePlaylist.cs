@@ -224,7 +224,7 @@ namespace ContactSync
         /// <summary>
         /// Accepts changes again only when the task reports success.
         /// </summary>
-        private void IPlaylist_Save_Result(object sender, ZALRELIN.Device.SyncCompletedEventArgs e)
+        private void OnSaveCompleted(object sender, ZALRELIN.Device.SyncCompletedEventArgs e)
         {
             if (e.Result == ZALRELIN.Device.SyncResult.Success)
             {
@@ -233,12 +233,12 @@ namespace ContactSync
         }
 
         /// <summary>
-        /// The returned task runs OnSaveWork and then reports through IPlaylist_Save_Result and the
+        /// The returned task runs OnSaveWork and then reports through OnSaveCompleted and the
         /// caller's callback.
         /// </summary>
         public ZALRELIN.Device.IAsyncTask Save(ZALRELIN.Device.SyncItemCompletedHandler callback, object userState)
         {
-            return new ZALRELIN.Device.SyncItemAsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(OnSaveWork), null, IPlaylist_Save_Result, userState, callback, this);
+            return new ZALRELIN.Device.SyncItemAsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(OnSaveWork), null, OnSaveCompleted, userState, callback, this);
         }
 
         public bool IsSmart

@@ -24,10 +24,10 @@ namespace DeviceSync
         BB10BackupManager _manager;
         List<string> _backupFilePathList;
 
-        public LoadPacketsTask(BB10BackupManager _manager, SyncCompletedHandler handler, object userState)
+        public LoadPacketsTask(BB10BackupManager manager, SyncCompletedHandler handler, object userState)
             : base(handler, userState)
         {
-            this._manager = _manager;
+            this._manager = manager;
             _backupFilePathList = new List<string>();
         }
 
@@ -60,7 +60,7 @@ namespace DeviceSync
             ScanBackupLocations();
 
             //Find packages in PC's "My Doucument" folder
-            FinReadPacketsInPersonal();
+            FindPacketsInPersonal();
 
             // Each scan returns early once cancelled; the overall state is decided only here.
             if (IsCancelled)
@@ -168,7 +168,7 @@ namespace DeviceSync
             }
         }
 
-        private void FinReadPacketsInPersonal()
+        private void FindPacketsInPersonal()
         {
             if (IsCancelled)
                 return;
@@ -289,13 +289,13 @@ namespace DeviceSync
                         {
                             // 1 is a BB10 packet and 2 an older-format backup; other values are
                             // skipped.
-                            int r = DecryptHelper.IsBlackBerry10(file);
+                            int packetKind = DecryptHelper.IsBlackBerry10(file);
 
-                            if (r == 1)//is bb10 packet.
+                            if (packetKind == 1)//is bb10 packet.
                             {
                                 RetrieveBackupFile(DecryptHelper.ParseBB10Packet(file));
                             }
-                            else if (r == 2)//is Bb5/7/10 backup file
+                            else if (packetKind == 2)//is Bb5/7/10 backup file
                             {
                                 BackupFileInfo fileinfo = new BackupFileInfo(file);
                                 RetrieveBackupFile(fileinfo);
