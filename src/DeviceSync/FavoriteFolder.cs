@@ -30,7 +30,7 @@ namespace DeviceSync
             // folder counter.
             Record.sequenceNumber = owner.NextFolderId();
             // Starts from the default of 0 and ORs in the editable-folder flags; these include
-            // AddContent, so IsHidden reports true for every folder made with this constructor.
+            // CanAdd, so IsHidden reports true for every folder made with this constructor.
             attributes |= MediaAttributes.CreateNewFolder |MediaAttributes.CanAdd | MediaAttributes.CanRename | MediaAttributes.Move| MediaAttributes.CanRemove;
             Record.defaultFolderId = defaultFolderId;
             // A new Guid is created on each call, so two folders with the same name are still
@@ -198,7 +198,7 @@ namespace DeviceSync
         /// </summary>
         public bool IsHidden
         {
-            // The check is on the AddContent flag, not on Record.isHidden.
+            // The check is on the CanAdd flag, not on Record.isHidden.
             get { return (attributes & MediaAttributes.CanAdd) == MediaAttributes.CanAdd; }
         }
 
