@@ -22,7 +22,7 @@ namespace DeviceSync
         private List<string> supportedExtensions;
 
         /// <summary>
-        /// The extensions are held as given; ScanVideos compares them against lower-cased file
+        /// The extensions are held as given; ExecuteLoad compares them against lower-cased file
         /// extensions, including the dot that Path.GetExtension returns.
         /// </summary>
         public VideoManager(MobileDevice device)
