@@ -196,9 +196,9 @@ namespace ContactSync
         {
             public void SetItemId(int id, int newId)
             {
-                AddressProperty a = FindById(id);
-                if (a != null)
-                    a.Id = newId;
+                AddressProperty property = FindById(id);
+                if (property != null)
+                    property.Id = newId;
             }
         }
 
@@ -238,9 +238,9 @@ namespace ContactSync
 
             public void SetItemId(int id, int newId)
             {
-                OrganizationProperty a = FindById(id);
-                if (a != null)
-                    a.Id = newId;
+                OrganizationProperty property = FindById(id);
+                if (property != null)
+                    property.Id = newId;
             }
         }
 
@@ -262,9 +262,9 @@ namespace ContactSync
 
             public void SetItemId(int id, int newId)
             {
-                DateProperty temp = FindById(id);
-                if (temp != null)
-                    temp.Id = newId;
+                DateProperty property = FindById(id);
+                if (property != null)
+                    property.Id = newId;
             }
         }
     }
