@@ -226,7 +226,7 @@ namespace ContactSync
                             // all other objects are skipped.
                             if (this.IsSupportedFile(current.Name))
                             {
-                                IAudio item = this.musics.AddFromMtp(current);
+                                this.musics.AddFromMtp(current);
                             }
                         }
                     }

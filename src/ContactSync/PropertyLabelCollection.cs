@@ -35,15 +35,15 @@ namespace ContactSync
 			AddLabel(2, "Work", ML.GetText(1, "Work"), PropertyLabelType.Number);
 			AddLabel(2, "MobileWork", ML.GetText(1, "MobileWork"), PropertyLabelType.Number);
 
-			IContactPropertyLabel phoneMobileHome = AddLabel(3, "MobileHome",
+			AddLabel(3, "MobileHome",
 				ML.GetText(2, "MobileHome"), PropertyLabelType.Number);
-			IContactPropertyLabel phoneMobileSpouse = AddLabel(4, "MobileSpouse",
+			AddLabel(4, "MobileSpouse",
 				ML.GetText(3, "MobileSpouse"), PropertyLabelType.Number);
-			IContactPropertyLabel phoneMobileFriend = AddLabel(5, "MobileFriend",
+			AddLabel(5, "MobileFriend",
 				ML.GetText(4, "MobileFriend"), PropertyLabelType.Number);
-			IContactPropertyLabel phoneMobileOthers = AddLabel(6, "MobileOthers",
+			AddLabel(6, "MobileOthers",
 				ML.GetText(5, "MobileOthers"), PropertyLabelType.Number);
-			IContactPropertyLabel phoneMobileNormal = AddLabel(7, "MobileNormal",
+			AddLabel(7, "MobileNormal",
 				ML.GetText(6, "MobileNormal"), PropertyLabelType.Number);
 
 			#endregion
@@ -52,51 +52,51 @@ namespace ContactSync
 			AddLabel(9, "Email1", ML.GetText(8, "Email1"), PropertyLabelType.Number);
 			AddLabel(10, "InternetHome", ML.GetText(9, "InternetHome"), PropertyLabelType.Number);
 			AddLabel(11, "InternetWork", ML.GetText(10, "InternetWork"), PropertyLabelType.Number);
-			IContactPropertyLabel InternetMobile = AddLabel(12, "InternetMobile", ML.GetText(11, "InternetMobile"), PropertyLabelType.Number);
-			IContactPropertyLabel InternetSpouse = AddLabel(13, "InternetSpouse", ML.GetText(12, "InternetSpouse"), PropertyLabelType.Number);
-			IContactPropertyLabel InternetFriend = AddLabel(14, "InternetFriend", ML.GetText(13, "InternetFriend"), PropertyLabelType.Number);
-			IContactPropertyLabel InternetEntertainment = AddLabel(15, "InternetEntertainment", ML.GetText(14, "InternetEntertainment"), PropertyLabelType.Number);
-			IContactPropertyLabel InternetOthers = AddLabel(16, "InternetOthers", ML.GetText(15, "InternetOthers"), PropertyLabelType.Number);
-			IContactPropertyLabel InternetNormal = AddLabel(17, "InternetNormal", ML.GetText(16, "InternetNormal"), PropertyLabelType.Number);
+			AddLabel(12, "InternetMobile", ML.GetText(11, "InternetMobile"), PropertyLabelType.Number);
+			AddLabel(13, "InternetSpouse", ML.GetText(12, "InternetSpouse"), PropertyLabelType.Number);
+			AddLabel(14, "InternetFriend", ML.GetText(13, "InternetFriend"), PropertyLabelType.Number);
+			AddLabel(15, "InternetEntertainment", ML.GetText(14, "InternetEntertainment"), PropertyLabelType.Number);
+			AddLabel(16, "InternetOthers", ML.GetText(15, "InternetOthers"), PropertyLabelType.Number);
+			AddLabel(17, "InternetNormal", ML.GetText(16, "InternetNormal"), PropertyLabelType.Number);
 
-			IContactPropertyLabel addressLabel = AddLabel(18, "Address", ML.GetText(17, "Address"), PropertyLabelType.Number);
-			IContactPropertyLabel addressHome = AddLabel(19, "AddressHome", ML.GetText(18, "AddressHome"), PropertyLabelType.Number);
-			IContactPropertyLabel AddressWork = AddLabel(20, "AddressWork", ML.GetText(19, "AddressWork"), PropertyLabelType.Number);
-			IContactPropertyLabel workAddress = AddLabel(21, "WorkAddress", ML.GetText(2, "MobileHome"), PropertyLabelType.Number);
-			IContactPropertyLabel AddressHW = AddLabel(22, "AddressHomeWork", ML.GetText(1, "Work"), PropertyLabelType.Number);
+			AddLabel(18, "Address", ML.GetText(17, "Address"), PropertyLabelType.Number);
+			AddLabel(19, "AddressHome", ML.GetText(18, "AddressHome"), PropertyLabelType.Number);
+			AddLabel(20, "AddressWork", ML.GetText(19, "AddressWork"), PropertyLabelType.Number);
+			AddLabel(21, "WorkAddress", ML.GetText(2, "MobileHome"), PropertyLabelType.Number);
+			AddLabel(22, "AddressHomeWork", ML.GetText(1, "Work"), PropertyLabelType.Number);
 
 			// type Relate
 
-			IContactPropertyLabel relateMobile = AddLabel(
+			AddLabel(
 				1, "Mobile", ML.GetText(0, "Mobile"), PropertyLabelType.Relate);
 			AddLabel(2, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.Relate);
-			IContactPropertyLabel relateNormal = AddLabel(
+			AddLabel(
 				3, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.Relate);
 
 			AddLabel(4, "Work", ML.GetText(1, "Work"), PropertyLabelType.Relate);
 			AddLabel(5, "Contact", ML.GetText(6, "MobileNormal"), PropertyLabelType.Relate);
-			IContactPropertyLabel relateSpouse = AddLabel(6, "Spouse", ML.GetText(6, "MobileNormal"), PropertyLabelType.Relate);
-			IContactPropertyLabel relateHome = AddLabel(
+			AddLabel(6, "Spouse", ML.GetText(6, "MobileNormal"), PropertyLabelType.Relate);
+			AddLabel(
 				7, "WorkAddress", ML.GetText(2, "MobileHome"), PropertyLabelType.Relate);
 
 			AddLabel(
 				0, "UnparsedName", ML.GetText(25, "UnparsedName"), PropertyLabelType.Name);
-			IContactPropertyLabel nameHome = AddLabel(1, "NameHome", ML.GetText(26, "NameHome"), PropertyLabelType.Name);
-			IContactPropertyLabel nameSpouse = AddLabel(2, "NameSpouse", ML.GetText(27, "NameSpouse"), PropertyLabelType.Name);
-			IContactPropertyLabel namePhonetic = AddLabel(3, "NamePhonetic", ML.GetText(28, "NamePhonetic"), PropertyLabelType.Name);
-			IContactPropertyLabel nameProperties = AddLabel(4, "Propertys", ML.GetText(29, "Propertys"), PropertyLabelType.Name);
+			AddLabel(1, "NameHome", ML.GetText(26, "NameHome"), PropertyLabelType.Name);
+			AddLabel(2, "NameSpouse", ML.GetText(27, "NameSpouse"), PropertyLabelType.Name);
+			AddLabel(3, "NamePhonetic", ML.GetText(28, "NamePhonetic"), PropertyLabelType.Name);
+			AddLabel(4, "Propertys", ML.GetText(29, "Propertys"), PropertyLabelType.Name);
 			AddLabel(5, "NameWork", ML.GetText(30, "NameWork"), PropertyLabelType.Name);
-			IContactPropertyLabel nameWorkLabel = AddLabel(6, "WorkName", ML.GetText(31, "WorkName"), PropertyLabelType.Name);
-			IContactPropertyLabel nameMobile = AddLabel(7, "NameMobile", ML.GetText(32, "NameMobile"), PropertyLabelType.Name);
+			AddLabel(6, "WorkName", ML.GetText(31, "WorkName"), PropertyLabelType.Name);
+			AddLabel(7, "NameMobile", ML.GetText(32, "NameMobile"), PropertyLabelType.Name);
 			AddLabel(8, "MobileName", ML.GetText(33, "MobileName"), PropertyLabelType.Name);
 
 			#region Im label type
 
 			// Im label type
 
-			IContactPropertyLabel im_Livecall = AddLabel(1, "Livecall", ML.GetText(37, "Livecall"), PropertyLabelType.Im);
+			AddLabel(1, "Livecall", ML.GetText(37, "Livecall"), PropertyLabelType.Im);
 
-			IContactPropertyLabel im_Yahoo = AddLabel(3, "Yahoo", ML.GetText(38, "Yahoo"), PropertyLabelType.Im);
+			AddLabel(3, "Yahoo", ML.GetText(38, "Yahoo"), PropertyLabelType.Im);
 			AddLabel(2, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.Im);
 
 			#endregion
@@ -105,9 +105,9 @@ namespace ContactSync
 
 			// URL type
 
-			IContactPropertyLabel webSiteMobile = AddLabel(1, "Mobile", ML.GetText(0, "Mobile"), PropertyLabelType.WebSites);
-			IContactPropertyLabel webSiteHome = AddLabel(2, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.WebSites);
-			IContactPropertyLabel webSiteNormal = AddLabel(3, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.WebSites);
+			AddLabel(1, "Mobile", ML.GetText(0, "Mobile"), PropertyLabelType.WebSites);
+			AddLabel(2, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.WebSites);
+			AddLabel(3, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.WebSites);
 
 			#endregion
 
@@ -115,7 +115,7 @@ namespace ContactSync
 
 			// Group type
 
-			IContactPropertyLabel groupHome = AddLabel(1, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.Groups);
+			AddLabel(1, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.Groups);
 			AddLabel(2, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.Groups);
 
 			#endregion
@@ -123,7 +123,7 @@ namespace ContactSync
 			#region Address Type
 
 			AddLabel(1, "Mobile", ML.GetText(0, "Mobile"), PropertyLabelType.Address);
-			IContactPropertyLabel addressMobileHome = AddLabel(2, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.Address);
+			AddLabel(2, "MobileHome", ML.GetText(2, "MobileHome"), PropertyLabelType.Address);
 			AddLabel(3, "MobileNormal", ML.GetText(6, "MobileNormal"), PropertyLabelType.Address);
 
 			#endregion
@@ -166,11 +166,10 @@ namespace ContactSync
 		/// </summary>
 		internal IContactPropertyLabel AddLabel(int id, string labelName, string dispName, PropertyLabelType type)
 		{
-			var label = Add(
+			return Add(
 				id, labelName,
 				dispName, type,
 				PropertyLabelKind.Preset);
-			return label;
 		}
 
 		/// <summary>
@@ -237,7 +236,7 @@ namespace ContactSync
 			IContactPropertyLabel label;
 			foreach (var item in this)
 			{
-				label = (IContactPropertyLabel)item;
+				label = item;
 				// Unlike FindByName, every bit of the requested type must be set on the label.
 				if ((label.LabelType & type) == type)
 				{

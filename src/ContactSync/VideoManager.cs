@@ -103,7 +103,7 @@ namespace ContactSync
 				{
 					return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
 				}
-				return ((ZALRELIN.Device.IMobileReadSync)this).Load(completed, userState);
+				return Load(completed, userState);
 			}
 			case ZALRELIN.Device.PurposeOfPrepareSave.Clear:
 			{
@@ -218,10 +218,9 @@ namespace ContactSync
 							VideoFolder folder = (VideoFolder)folders.Find(mtpObject.Parent.FullPath);
 							if (folder == null)
 							{
-								ZALRELIN.Device.MediaFolderCategory category = ZALRELIN.Device.MediaFolderCategory.None;
-								folder = (VideoFolder)folders.Add(mtpObject.Parent.FullPath, category);
+								folder = (VideoFolder)folders.Add(mtpObject.Parent.FullPath, ZALRELIN.Device.MediaFolderCategory.None);
 							}
-							ZALRELIN.Device.IVideo video = folder.Videos.AddFromDevice(mtpObject);
+							folder.Videos.AddFromDevice(mtpObject);
 							folder.Videos.AcceptChanges();
 							folder.AcceptChanges();
 						}

@@ -133,7 +133,7 @@ namespace DeviceSync
             // missing.
             if (!OSUtils.IsWindows)
              {
-                 int ret = BBS10Util.GetBerryBackupPath(out berryPath);
+                 BBS10Util.GetBerryBackupPath(out berryPath);
              }
              else
              {
