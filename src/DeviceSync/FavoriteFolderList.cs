@@ -138,15 +138,15 @@ namespace DeviceSync
         /// <summary>
         /// Get the specified favorites folder.
         /// </summary>
-        /// <param name="index">association folder index</param>
+        /// <param name="objectId">association folder object id</param>
         /// <returns>association folder</returns>
-        public IFavoriteFolder FindFavoriteFolder(Guid index)
+        public IFavoriteFolder FindFavoriteFolder(Guid objectId)
         {
             // Linear search that returns the first folder with a matching ObjectId, or null when
             // none matches.
             foreach (FavoriteFolder folder in this)
             {
-                if (folder.ObjectId == index)
+                if (folder.ObjectId == objectId)
                 {
                     return folder;
                 }
