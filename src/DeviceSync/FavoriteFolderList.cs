@@ -100,7 +100,7 @@ namespace DeviceSync
         /// <returns>new association folder</returns>
         public IFavoriteFolder Add(object defaultFolderId, string name)
         {
-            // Folders created through this overload always get the NormalFile subclass.
+            // Folders created through this overload always get the User subclass.
             return this.Add(defaultFolderId, FavoriteSubClass.User, name);
         }
 
