@@ -20,11 +20,9 @@ namespace ContactSync
 
             public virtual void CopyFrom(PropertyBase<T> source)
             {
-                PropertyBase<T> target = this;
-                PropertyBase<T> other = source;
                 // The record is cloned so the copy and the source never share one record object;
                 // editing one leaves the other unchanged.
-                target.Record = (T)other.Record.Clone();
+                Record = (T)source.Record.Clone();
             }
 
             public virtual object Clone()

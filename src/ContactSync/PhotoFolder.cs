@@ -53,7 +53,7 @@ namespace ContactSync
             // The handler is attached once here, so every list change reaches
             // photoList_ItemChanged for this folder's lifetime.
             this.photoList = new PhotoCollection(this);
-            ((DataItemListInternal)this.photoList).ItemChanged += photoList_ItemChanged;
+            this.photoList.ItemChanged += photoList_ItemChanged;
 
             // Modified is forced on whatever attributes the caller passes.
             attributes |= MediaAttributes.Modified;
