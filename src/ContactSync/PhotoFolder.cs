@@ -30,7 +30,7 @@ namespace ContactSync
         }
 
         private PhotoCollection photoList;
-        private PhotoSyncManager device;
+        private PhotoSyncManager manager;
         private MediaAttributes attributes;
         private MediaFolderCategory category;
         private string path = string.Empty;
@@ -40,20 +40,20 @@ namespace ContactSync
         {
             get
             {
-                return device;
+                return manager;
             }
         }
 
-        internal PhotoFolder(PhotoSyncManager device, string path, MediaFolderCategory category, MediaAttributes attributes)
+        internal PhotoFolder(PhotoSyncManager manager, string path, MediaFolderCategory category, MediaAttributes attributes)
         {
-            this.device = device;
+            this.manager = manager;
             this.path = path;
             this.category = category;
 
             // The handler is attached once here, so every list change reaches
-            // photoList_ItemChanged for this folder's lifetime.
+            // OnPhotoListItemChanged for this folder's lifetime.
             this.photoList = new PhotoCollection(this);
-            this.photoList.ItemChanged += photoList_ItemChanged;
+            this.photoList.ItemChanged += OnPhotoListItemChanged;
 
             // Modified is forced on whatever attributes the caller passes.
             attributes |= MediaAttributes.Modified;
@@ -65,7 +65,7 @@ namespace ContactSync
 
         }
 
-        void photoList_ItemChanged(object sender, DataItemChangeEventArgs e)
+        void OnPhotoListItemChanged(object sender, DataItemChangeEventArgs e)
         {
             switch (e.Action)
             {
@@ -202,7 +202,7 @@ namespace ContactSync
             return true;
         }
 
-        private void SyncItemAsyncTask_Completed(object sender, SyncCompletedEventArgs e)
+        private void OnSaveCompleted(object sender, SyncCompletedEventArgs e)
         {
             // Changes are accepted only after a successful sync; on any other result the item
             // stays changed.
@@ -214,7 +214,7 @@ namespace ContactSync
 
         public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
         {
-            SyncItemAsyncTask asyncTask = new SyncItemAsyncTask(this.ExecuteSave, null, this.SyncItemAsyncTask_Completed, userState, callback, this);
+            SyncItemAsyncTask asyncTask = new SyncItemAsyncTask(this.ExecuteSave, null, this.OnSaveCompleted, userState, callback, this);
             asyncTask.Start();
             return asyncTask;
         }
