@@ -86,11 +86,11 @@ namespace ZALRELIN.Device.BlackBerry
         /// </summary>
         /// <param name="bb10File">The backup file.</param>
         /// <param name="serverPassword">The server password used to get the secret key</param>
-        /// <param name="plaintText">The secret key, used when no server password is given</param>
+        /// <param name="savedKey">The secret key, used when no server password is given</param>
         /// <param name="secretKey">Receives the secret key used for decryption</param>
         /// <param name="getSecretKeyFinish">Called when the secret key was got from the server</param>
         /// <returns>The result code.</returns>
-        private int DoDecryptCore(BB10BackupFileInfo bb10File, string serverPassword, string plaintText, ref string secretKey, EventHandler getSecretKeyFinish)
+        private int DoDecryptCore(BB10BackupFileInfo bb10File, string serverPassword, string savedKey, ref string secretKey, EventHandler getSecretKeyFinish)
         {
             // The flags and counters are reset on every call, so one instance can be reused for
             // several decryptions.
@@ -103,7 +103,7 @@ namespace ZALRELIN.Device.BlackBerry
                 return (int)BatchProcessResult.FAILED;
             }
             // At least one of the server password or the saved key is required.
-            if (string.IsNullOrEmpty(serverPassword) && string.IsNullOrEmpty(plaintText))
+            if (string.IsNullOrEmpty(serverPassword) && string.IsNullOrEmpty(savedKey))
             {
                 Trace.WriteLine("F:DoDecrypt  W:No password, please confirm"); 
                 return (int)BatchProcessResult.PASSWDNEEDED;
@@ -121,18 +121,18 @@ namespace ZALRELIN.Device.BlackBerry
                 return (int)BatchProcessResult.INSUFFICIENT_DISK_SPACE;
             }
 
-            string pwd = plaintText;
+            string pwd = savedKey;
 
             if (!string.IsNullOrEmpty(serverPassword))
             {
                 Trace.WriteLine("I:DoDecryptCore: Get Secret Key");
                 // On success pwd is replaced with the key from the server. Any nonzero code from
                 // the server lookup is returned to the caller unchanged.
-                int r = m_bb10LinkHelper.GetCloudKey(bb10File.BlackBerryId, serverPassword, bb10File.DevicePin, ref pwd);
-                if (r != 0)
+                int cloudKeyResult = m_bb10LinkHelper.GetCloudKey(bb10File.BlackBerryId, serverPassword, bb10File.DevicePin, ref pwd);
+                if (cloudKeyResult != 0)
                 {
-                    Trace.WriteLine("E:DoDecryptCore: Get Secret Key Failed, ret=" + r);
-                    return r;
+                    Trace.WriteLine("E:DoDecryptCore: Get Secret Key Failed, ret=" + cloudKeyResult);
+                    return cloudKeyResult;
                 }
 
                 if (getSecretKeyFinish != null)
@@ -150,8 +150,7 @@ namespace ZALRELIN.Device.BlackBerry
             }
 
             Trace.WriteLine("I:DoDecryptCore: Decryption connection program files");
-            // An empty filter is passed as the zip password, meaning the outer archive is opened
-            // without one.
+            // An empty zip password is passed, meaning the outer archive is opened without one.
             if (Decompress(bb10File.FilePath, destDir, string.Empty, ProgressChanged))
             {
                 if (m_bNeedCancel)
@@ -525,18 +524,18 @@ namespace ZALRELIN.Device.BlackBerry
         private string TransChineseCode(string value)
         {
             //according this,encode String[]
-            byte[] b = new byte[value.Length];
+            byte[] bytes = new byte[value.Length];
             for (int i = 0; i < value.Length; i++)
             {
-                b[i] = (byte)value[i];
+                bytes[i] = (byte)value[i];
             }
-            string sDesValue = Encoding.Default.GetString(b);
+            string decoded = Encoding.Default.GetString(bytes);
 
-            if (sDesValue.Equals(string.Empty))
+            if (decoded.Equals(string.Empty))
             {
-                sDesValue = value;
+                decoded = value;
             }
-            return sDesValue;
+            return decoded;
         }
 
         /// <summary>
@@ -635,7 +634,7 @@ namespace ZALRELIN.Device.BlackBerry
         /// <returns>1: blackberry 10.x, 2: BlackBerry others versions, 3: the file could not be read</returns>
         public static int IsBlackBerry10(string bbbFilePath)
         {
-            int isBBB = 1;
+            int kind = 1;
             try
             {
 
@@ -650,13 +649,13 @@ namespace ZALRELIN.Device.BlackBerry
                         // not as unreadable.
                         if (data.Length <= staticDataStartPosition + i)
                         {
-                            isBBB = 2;
+                            kind = 2;
                             break;
                         }
 
                         if (Convert.ToString(data[staticDataStartPosition + i], 16) != firstFileInfo[i].ToString())
                         {
-                            isBBB = 2;
+                            kind = 2;
                             break;
                         }
                     }
@@ -664,16 +663,16 @@ namespace ZALRELIN.Device.BlackBerry
                     file.Dispose();
                 }
 
-                return isBBB;
+                return kind;
             }
             catch (Exception ex)
             {
                 // Only an I/O or access failure gives 3.
-                isBBB = 3;
+                kind = 3;
                 Trace.WriteLine("E:DoDecryptCore: IsBlackBerry10.Result: " + ex.Message);
             }
 
-            return isBBB;
+            return kind;
         }
 
         /// <summary>
@@ -735,14 +734,14 @@ namespace ZALRELIN.Device.BlackBerry
         /// </summary>
         /// <param name="srcFilePath">File path.</param>
         /// <param name="destDir">Destination dir.</param>
-        /// <param name="filter">extract dir or file filter.</param>
+        /// <param name="password">the zip password.</param>
         /// <param name="progFunc">progress call back function.</param>
         /// <returns>True, if succeed; false otherwise.</returns>
-        private bool Decompress(string srcFilePath, string destDir, string filter, ProgressChangedEventHandler progFunc)
+        private bool Decompress(string srcFilePath, string destDir, string password, ProgressChangedEventHandler progFunc)
         {
             using (Stream stream = File.OpenRead(srcFilePath))
             {
-                bool result = Decompress(stream, destDir, filter, progFunc);
+                bool result = Decompress(stream, destDir, password, progFunc);
                 stream.Close();
                 return result;
             }
@@ -753,10 +752,10 @@ namespace ZALRELIN.Device.BlackBerry
         /// </summary>
         /// <param name="stream">File stream.</param>
         /// <param name="destDir">Destination dir.</param>
-        /// <param name="filter">extract dir or file filter.</param>
+        /// <param name="password">the zip password.</param>
         /// <param name="progFunc">progress call back function.</param>
         /// <returns>True, if succeed; false otherwise.</returns>
-        private bool Decompress(Stream stream, string destDir, string filter, ProgressChangedEventHandler progFunc)
+        private bool Decompress(Stream stream, string destDir, string password, ProgressChangedEventHandler progFunc)
         {
             if (null == stream || string.IsNullOrEmpty(destDir))
             {
@@ -765,7 +764,7 @@ namespace ZALRELIN.Device.BlackBerry
             bool result = false;
             using (ZipFile zipFile = new ZipFile(stream))
             {
-                zipFile.Password = filter;
+                zipFile.Password = password;
                 foreach (ZipEntry entry in zipFile)
                 {
                     // Only the last file entry sets result, so the return value reflects that
