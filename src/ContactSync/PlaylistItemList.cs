@@ -52,9 +52,9 @@ namespace ContactSync
             // Matches on EntryId, which is per entry, not on MediaId; the same media added twice
             // gives two different entries.
             PlaylistEntry item;
-            foreach (IPlaylistItem item1 in this)
+            foreach (IPlaylistItem listItem in this)
             {
-                item = (PlaylistEntry)item1;
+                item = (PlaylistEntry)listItem;
                 if (item.EntryId.Equals(id))
                     return item;
             }
