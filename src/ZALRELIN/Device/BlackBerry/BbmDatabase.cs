@@ -179,15 +179,15 @@ namespace ZALRELIN.Device.BlackBerry
                 tr.AccountId = "319096843"; //AccountId
                 string recipient = string.Empty;
 
-                ZALRELIN.Device.SmsContactName sn;
+                ZALRELIN.Device.SmsContactName contactName;
                 List<ContactRow> ls_parts = GetParticipants(tr.Id);
                 tr.NameArray = new SmsContactName[ls_parts.Count];
-                List<string> apnList = new List<string>();
+                List<string> numbers = new List<string>();
 
                 for (var i = 0; i < ls_parts.Count; i++)
                 {
                     ContactRow part = ls_parts[i];
-                    sn = new SmsContactName()
+                    contactName = new SmsContactName()
                     {
                         ContactId = part.userId,
                         ContactName = string.IsNullOrEmpty(part.nickName) ? part.name : part.nickName,
@@ -199,9 +199,9 @@ namespace ZALRELIN.Device.BlackBerry
                     {
                         tr.DisplayName += ", ";
                     }
-                    tr.DisplayName += sn.ContactName;
-                    apnList.Add(sn.Number);
-                    tr.NameArray[i] = sn;
+                    tr.DisplayName += contactName.ContactName;
+                    numbers.Add(contactName.Number);
+                    tr.NameArray[i] = contactName;
                     // When the owner's own user is among the participants, that pin becomes the
                     // draft's number. Otherwise the draft keeps an empty number.
                     if (m_AccountId == part.userId)
@@ -209,7 +209,7 @@ namespace ZALRELIN.Device.BlackBerry
                         recipient = part.pin;
                     }
                 }
-                tr.Numbers = apnList.ToArray();
+                tr.Numbers = numbers.ToArray();
                 List<MessageRow> ls_msgs = GetMessages10_3_1(tr.Id);
 
                 List<SmsRecord> ls_sms = new List<SmsRecord>();
@@ -317,10 +317,10 @@ namespace ZALRELIN.Device.BlackBerry
                         List<BB10SmsAttachRecord> attach = new List<BB10SmsAttachRecord>();
                         foreach (AttachmentRow rec in list)
                         {
-                            BB10SmsAttachRecord r = GetAttachRecord(rec, sms.Time);
-                            if (r != null)
+                            BB10SmsAttachRecord attachRecord = GetAttachRecord(rec, sms.Time);
+                            if (attachRecord != null)
                             {
-                                attach.Add(r);
+                                attach.Add(attachRecord);
                             }
 
                             // For the Unknow kind, an empty body is not filled from the attachment
@@ -522,7 +522,7 @@ namespace ZALRELIN.Device.BlackBerry
                 );
         }
 
-        private List<AttachmentRow> GetAttach(int threadId, int Userid, int attachId)
+        private List<AttachmentRow> GetAttach(int threadId, int userId, int attachId)
         {
             List<SQLiteParameter> parameters = new List<SQLiteParameter>();
             parameters.Add(new SQLiteParameter("id", attachId));
@@ -531,7 +531,7 @@ namespace ZALRELIN.Device.BlackBerry
             if (m_kind == VersionKind.Unknow)
             {
                 parameters.Add(new SQLiteParameter("threadId", threadId));
-                parameters.Add(new SQLiteParameter("userId", Userid));
+                parameters.Add(new SQLiteParameter("userId", userId));
                 return m_dbHelper.ExecuteDataList<AttachmentRow>(Sql_Attach, parameters.ToArray());
             }
             return m_dbHelper.ExecuteDataList<AttachmentRow>(Sql_Attach_id, parameters.ToArray());
@@ -664,14 +664,14 @@ namespace ZALRELIN.Device.BlackBerry
                 {
                     if (ls_parts.Contains(item.pin))
                     {
-                        ZALRELIN.Device.SmsContactName sn = new SmsContactName()
+                        ZALRELIN.Device.SmsContactName contactName = new SmsContactName()
                         {
                             Number = item.pin,
                             ContactId = item.userId,
                             ContactName = string.IsNullOrEmpty(item.nickName) ? item.name : item.nickName
                         };
-                        tr.NameArray[index] = sn;
-                        tr.Numbers[index] = sn.Number;
+                        tr.NameArray[index] = contactName;
+                        tr.Numbers[index] = contactName.Number;
                         index++;
                     }
                 }
@@ -708,38 +708,38 @@ namespace ZALRELIN.Device.BlackBerry
             }
             return ls_threads;
         }
-        private SmsRecord GetSmsRecord(GroupMessageRow br, List<ContactRow> contacts)
+        private SmsRecord GetSmsRecord(GroupMessageRow row, List<ContactRow> contacts)
         {
             // Records whose table id is 106 always pass this check. Others pass only when their
             // key ends in "/" plus the author pin.
-            if (!br.Key.EndsWith("/" + br.PinAuthor) && br.TableId != 106)
+            if (!row.Key.EndsWith("/" + row.PinAuthor) && row.TableId != 106)
             {
                 return null;
             }
             try
             {
                 SmsRecord sms = new SmsRecord();
-                sms.Id = br.MessageId;
+                sms.Id = row.MessageId;
                 sms.Locked = false;
                 sms.Read = true;
                 sms.Subject = string.Empty;
-                sms.ThreadId = br.GroupId;
-                sms.Number = br.PinAuthor;
-                sms.Time = ConvertTime(br.Time, true);
-                string msg = System.Text.Encoding.UTF8.GetString(br.Value);
+                sms.ThreadId = row.GroupId;
+                sms.Number = row.PinAuthor;
+                sms.Time = ConvertTime(row.Time, true);
+                string msg = System.Text.Encoding.UTF8.GetString(row.Value);
                 // A leading 0x04 byte is dropped before the value is decoded as UTF-8. An empty
                 // value decodes to an empty string.
-                if (br.Value.Length > 0 && br.Value[0] == 0x04)
+                if (row.Value.Length > 0 && row.Value[0] == 0x04)
                 {
-                    byte[] buff = new byte[br.Value.Length - 1];
-                    Array.Copy(br.Value, 1, buff, 0, buff.Length);
+                    byte[] buff = new byte[row.Value.Length - 1];
+                    Array.Copy(row.Value, 1, buff, 0, buff.Length);
                     msg = System.Text.Encoding.UTF8.GetString(buff);
                 }
                 sms.Content = msg;
-                if (br.TableId == 106)
+                if (row.TableId == 106)
                 {
                     //attachement
-                    string filepath = GetFilePath(br.GroupId, br.Key);
+                    string filepath = GetFilePath(row.GroupId, row.Key);
                     // A record from table 106 whose file cannot be found is dropped entirely, not
                     // kept as text.
                     if (string.IsNullOrEmpty(filepath))
