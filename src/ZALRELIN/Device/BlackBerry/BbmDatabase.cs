@@ -591,8 +591,8 @@ namespace ZALRELIN.Device.BlackBerry
                 return MediaType.Audio;
             };
             // The type strings are checked in order, so a content type holding both "image" and
-            // "video" maps to IMAGE. Known numeric codes are matched exactly and all others map to
-            // UNKNOW.
+            // "video" maps to Image. Known numeric codes are matched exactly and all others map to
+            // Unknown.
             switch (contentType)
             {
                 case "103":
