@@ -152,34 +152,34 @@ namespace ZALRELIN.Device.BlackBerry
                 tr.Id = t.threadId;
                 tr.Time = handleTime(t.timeStamp);
 
-                List<MessageRow> msgList = getMessageByThreadIdD(tr.Id);
+                List<MessageRow> msgList = getMessagesByThreadId(tr.Id);
                 tr.MessageCount = msgList.Count;
 
-                List<ContactRow> contactLlist = getContactsByThreadId(tr.Id);
+                List<ContactRow> contactList = getContactsByThreadId(tr.Id);
                 List<SmsContactName> contactNameList = new List<SmsContactName>();
                 
-                tr.Numbers = new string[contactLlist.Count];
-                for (int i = 0; i < contactLlist.Count; ++i)
+                tr.Numbers = new string[contactList.Count];
+                for (int i = 0; i < contactList.Count; ++i)
                 {
-                    ContactRow contactD = contactLlist[i];
-                    SmsContactName sc = new SmsContactName
+                    ContactRow contact = contactList[i];
+                    SmsContactName contactName = new SmsContactName
                     {
-                        ContactId = contactD.contactId,
-                        ContactName = contactD.name,
-                        Number = contactD.address,
+                        ContactId = contact.contactId,
+                        ContactName = contact.name,
+                        Number = contact.address,
                     };
-                    contactNameList.Add(sc);
+                    contactNameList.Add(contactName);
 
-                    tr.Numbers[i] = contactD.address;
+                    tr.Numbers[i] = contact.address;
                     // Names are joined with " , ", and no separator is added after the last
                     // participant.
-                    if (i == contactLlist.Count - 1)
+                    if (i == contactList.Count - 1)
                     {
-                        tr.DisplayName += contactD.name;
+                        tr.DisplayName += contact.name;
                     }
                     else
                     {
-                        tr.DisplayName = tr.DisplayName + contactD.name + " , ";
+                        tr.DisplayName = tr.DisplayName + contact.name + " , ";
                     }
                     
                 }
@@ -353,31 +353,31 @@ namespace ZALRELIN.Device.BlackBerry
                 sr.Type = attach.type;                
                 if (!string.IsNullOrEmpty(attach.path))
                 {
-                    string p = path2path(attach.path);
-                    if (!string.IsNullOrEmpty(p) && File.Exists(p))
+                    string localPath = path2path(attach.path);
+                    if (!string.IsNullOrEmpty(localPath) && File.Exists(localPath))
                     {
-                        string extName = Path.GetFileName(p);
+                        string storedFileName = Path.GetFileName(localPath);
                         // The stored file name can differ from the part name, for example a
                         // temporary name; when the part name has an extension, the file is copied
                         // into the attachment folder under that name, overwriting any earlier copy
                         // with the same name.
-                        if (extName != attach.name)
+                        if (storedFileName != attach.name)
                         {
                          
                             if (!string.IsNullOrEmpty(sr.Extension))
-                            {//attach.name .jpg  //extName .tmp
+                            {//attach.name .jpg  //storedFileName .tmp
                                 string newPath = pathInAttDir(Path.Combine(_attDir, attach.name));
-                                File.Copy(p, newPath, true);
+                                File.Copy(localPath, newPath, true);
                                 sr.Path = newPath;   
                             }
                             else  
                             {
-                                sr.Path = p;
+                                sr.Path = localPath;
                             }                                
                         }
                         else
                         {
-                            sr.Path = p;//新方式获取附件路径p[DataFiles/Comms/Messages/stream/mms/001/002]
+                            sr.Path = localPath;//新方式获取附件路径localPath[DataFiles/Comms/Messages/stream/mms/001/002]
                         }                            
                         FileInfo f = new FileInfo(sr.Path);
                         sr.Size = f.Length;
@@ -387,7 +387,7 @@ namespace ZALRELIN.Device.BlackBerry
                         Trace.WriteLine("File not found attach path is " + attach.path);
                         // When the mapped file is missing, a search under the enclosing mms folder
                         // is tried; Search returns null when the path has no "/mms" segment.
-                        FileInfo f = Search(p, sr.Title, sr.Extension);
+                        FileInfo f = Search(localPath, sr.Title, sr.Extension);
                         if (f != null)
                         {
                             sr.Path = f.FullName;//Search()[DataFiles/Comms/Messages/stream/mms/001/002]
@@ -616,12 +616,12 @@ namespace ZALRELIN.Device.BlackBerry
                 if (attachPath.StartsWith(@"/accounts/1000/db/./150/mms"))
                 {//从数据库里得到的附件的索引路径
                     string fileName = Path.GetFileName(attachPath);
-                    string newMssPath = attachPath.Replace(@"/accounts/1000/db/./150/", string.Empty);
+                    string mmsFolder = attachPath.Replace(@"/accounts/1000/db/./150/", string.Empty);
                     // IndexOf returns -1 when no "/" follows, and Substring then throws; the catch
                     // below logs it and returns an empty path.
-                    newMssPath = newMssPath.Substring(0, newMssPath.IndexOf("/"));
+                    mmsFolder = mmsFolder.Substring(0, mmsFolder.IndexOf("/"));
                     attFile = Path.Combine(_rootBackupDir, @"vDbRoot");
-                    attFile = Path.Combine(attFile, newMssPath);
+                    attFile = Path.Combine(attFile, mmsFolder);
                     if (!OSUtils.IsWindows)
                     {
                         attFile = attFile.Replace('\\', '/');
@@ -695,7 +695,7 @@ namespace ZALRELIN.Device.BlackBerry
         /// </summary>
         /// <param name="threadId"></param>
         /// <returns></returns>
-        private List<MessageRow> getMessageByThreadIdD(int threadId)
+        private List<MessageRow> getMessagesByThreadId(int threadId)
         {
             return _helper.ExecuteDataList<MessageRow>(MSGSQL, new SQLiteParameter("@thread_id", threadId));
         }
