@@ -258,7 +258,7 @@ namespace ZALRELIN.Device.BlackBerry
                                     event_.Repeat = CalendarEventRepeatType.EveryWeek;
                                     break;
                                 case "MONTHLY":
-                                    // Every MONTHLY rule maps to MonthlyByDay, whatever BYDAY or
+                                    // Every MONTHLY rule maps to EveryMonth, whatever BYDAY or
                                     // BYMONTHDAY parts the rule has.
                                     event_.Repeat = CalendarEventRepeatType.EveryMonth;
                                     break;
