@@ -76,7 +76,7 @@ namespace MobileTrans.Tests
             Assert.True(review.HasAlarm);
             Assert.Equal(15, review.ReminderArray.Single().Minutes);
             Assert.True(review.IsBusy);
-            Assert.Equal(CalendarEventVisibility.Private, review.Visiblility);
+            Assert.Equal(CalendarEventVisibility.Private, review.Visibility);
             Assert.Equal("Room 4", review.Place);
             Assert.Equal(new[] { "Ann", "Bob" }, review.AttendeeArray.Select(a => a.Name));
 

@@ -71,7 +71,7 @@ namespace DeviceSync
             Record.Status = item.Status;
             Record.SyncId = item.SyncId;
             Record.Title = item.Title;
-            Record.Visibility = item.Visiblility;
+            Record.Visibility = item.Visibility;
 
             // A parentId of -1 means there is no parent event; OriginID and OriginDate are only
             // set otherwise.

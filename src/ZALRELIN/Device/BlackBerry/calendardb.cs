@@ -97,14 +97,14 @@ namespace ZALRELIN.Device.BlackBerry
                     event_.Notes = string.Empty;
                     event_.Place = eventItem.location_description;
                     event_.Description = eventItem.body;
-                    event_.ReminderMinites = eventItem.reminder;
+                    event_.ReminderMinutes = eventItem.reminder;
                     // This value comes from the stored start and end times; the stored duration
                     // column is not used. For example, 09:00 to 10:30 gives 1h30m.
                     event_.Duration = new TimeSpan(eventItem.end_time.Subtract(eventItem.start_time).Ticks);
 
                     // A reminder of 0 still counts as an alarm. Only negative values, including
                     // the default of -1, mean no alarm.
-                    if (event_.ReminderMinites >= 0)
+                    if (event_.ReminderMinutes >= 0)
                     {
                         event_.HasAlarm = true;
 
@@ -112,7 +112,7 @@ namespace ZALRELIN.Device.BlackBerry
                         // Id is still its default here, because event_.Id is assigned further
                         // down. The reminder therefore does not carry the row id.
                         reminderItem.Id = event_.Id;
-                        reminderItem.Minutes = event_.ReminderMinites;
+                        reminderItem.Minutes = event_.ReminderMinutes;
                         event_.ReminderArray = new BB10ReminderItem[] { reminderItem };
                     }
                     else
@@ -299,11 +299,11 @@ namespace ZALRELIN.Device.BlackBerry
                     // is public.
                     if (eventItem.sensitivity == 2)
                     {
-                        event_.Visiblility = CalendarEventVisibility.Private;
+                        event_.Visibility = CalendarEventVisibility.Private;
                     }
                     else
                     {
-                        event_.Visiblility = CalendarEventVisibility.Public;
+                        event_.Visibility = CalendarEventVisibility.Public;
                     }
 
                     #region 获取事件的参与者信息
@@ -490,11 +490,11 @@ namespace ZALRELIN.Device.BlackBerry
 
         public CalendarEventStatus Status;
         public bool HasAlarm;
-        public CalendarEventVisibility Visiblility;
+        public CalendarEventVisibility Visibility;
         public TimeSpan Duration;
         public bool AllDay;
         public bool IsBusy;
-        public int ReminderMinites;
+        public int ReminderMinutes;
         public BB10ReminderItem[] ReminderArray;
         public BB10EventAttendeeItem[] AttendeeArray;
 
