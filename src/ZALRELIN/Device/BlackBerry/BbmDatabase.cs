@@ -570,7 +570,7 @@ namespace ZALRELIN.Device.BlackBerry
         {
             // TryParse sets m_AccountId to 0 when the scalar is empty or not a number, overwriting
             // the -1 default.
-            bool result = int.TryParse(this.m_dbHelper.ExecuteStringScalar("SELECT userId FROM mePin"), out m_AccountId);
+            int.TryParse(this.m_dbHelper.ExecuteStringScalar("SELECT userId FROM mePin"), out m_AccountId);
         }
         private MediaType GetMediaType(string contentType)
         {

@@ -267,7 +267,7 @@ namespace ZALRELIN.Device.BlackBerry
                     
                     // Every path through the worker reaches this decrement. Without it the wait
                     // loop would spin until a cancel arrives.
-                    int taskNumber = Interlocked.Decrement(ref this.decryptTaskNumber);
+                    Interlocked.Decrement(ref this.decryptTaskNumber);
                 });
         }
 
@@ -310,7 +310,7 @@ namespace ZALRELIN.Device.BlackBerry
 
                     // The decrement sits outside the cancel check, so a cancelled worker still
                     // releases the wait loop.
-                    int taskNumber = Interlocked.Decrement(ref this.decryptTaskNumber);
+                    Interlocked.Decrement(ref this.decryptTaskNumber);
                 });
         }
 
@@ -346,7 +346,7 @@ namespace ZALRELIN.Device.BlackBerry
                         this.decryptErrorCount++;
                     }
 
-                    int taskNumber = Interlocked.Decrement(ref this.decryptTaskNumber);
+                    Interlocked.Decrement(ref this.decryptTaskNumber);
                 });
         }
 
@@ -642,7 +642,7 @@ namespace ZALRELIN.Device.BlackBerry
                 {
                     // Reads at most 50 bytes, which is enough to cover the signature at offset 30.
                     byte[] data = new byte[file.Length > 50 ? 50 : file.Length];
-                    int result = file.Read(data, 0, data.Length); 
+                    file.Read(data, 0, data.Length);
                     for (int i = 0; i < firstFileInfo.Count; i++)
                     {
                         // A file too short to hold the signature is reported as another version,
@@ -708,7 +708,7 @@ namespace ZALRELIN.Device.BlackBerry
                     string blackberryId = string.Empty;
 
                     //parse manifest.xml to get property
-                    bool r = DecryptHelper.ParseManifestFile(manifestFilePath, ref backupPath, ref slVersion, ref blackberryId);
+                    DecryptHelper.ParseManifestFile(manifestFilePath, ref backupPath, ref slVersion, ref blackberryId);
 
                     // for 10.1 
                     if (slVersion.StartsWith("10.1"))

@@ -94,7 +94,7 @@ namespace ZALRELIN.Device.BlackBerry
             if (!Directory.Exists(_attDir))
             {
                 _attDir = Path.Combine(_DataFilesDir, "Attachment");
-                DirectoryInfo info = Directory.CreateDirectory(_attDir);
+                Directory.CreateDirectory(_attDir);
             }
         }
 
