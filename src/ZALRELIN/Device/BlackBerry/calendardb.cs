@@ -90,59 +90,59 @@ namespace ZALRELIN.Device.BlackBerry
 
                 foreach (var eventItem in eventList)
                 {
-                    BB10CalendarEventItem event_ = new BB10CalendarEventItem();
+                    BB10CalendarEventItem calendarEvent = new BB10CalendarEventItem();
 
-                    event_.AllDay = eventItem.all_day;
-                    event_.CalendarId = eventItem.folder_id;
-                    event_.Notes = string.Empty;
-                    event_.Place = eventItem.location_description;
-                    event_.Description = eventItem.body;
-                    event_.ReminderMinutes = eventItem.reminder;
+                    calendarEvent.AllDay = eventItem.all_day;
+                    calendarEvent.CalendarId = eventItem.folder_id;
+                    calendarEvent.Notes = string.Empty;
+                    calendarEvent.Place = eventItem.location_description;
+                    calendarEvent.Description = eventItem.body;
+                    calendarEvent.ReminderMinutes = eventItem.reminder;
                     // This value comes from the stored start and end times; the stored duration
                     // column is not used. For example, 09:00 to 10:30 gives 1h30m.
-                    event_.Duration = new TimeSpan(eventItem.end_time.Subtract(eventItem.start_time).Ticks);
+                    calendarEvent.Duration = new TimeSpan(eventItem.end_time.Subtract(eventItem.start_time).Ticks);
 
                     // A reminder of 0 still counts as an alarm. Only negative values, including
                     // the default of -1, mean no alarm.
-                    if (event_.ReminderMinutes >= 0)
+                    if (calendarEvent.ReminderMinutes >= 0)
                     {
-                        event_.HasAlarm = true;
+                        calendarEvent.HasAlarm = true;
 
                         BB10ReminderItem reminderItem = new BB10ReminderItem();
-                        // Id is still its default here, because event_.Id is assigned further
+                        // Id is still its default here, because calendarEvent.Id is assigned further
                         // down. The reminder therefore does not carry the row id.
-                        reminderItem.Id = event_.Id;
-                        reminderItem.Minutes = event_.ReminderMinutes;
-                        event_.ReminderArray = new BB10ReminderItem[] { reminderItem };
+                        reminderItem.Id = calendarEvent.Id;
+                        reminderItem.Minutes = calendarEvent.ReminderMinutes;
+                        calendarEvent.ReminderArray = new BB10ReminderItem[] { reminderItem };
                     }
                     else
                     {
-                        event_.HasAlarm = false;
+                        calendarEvent.HasAlarm = false;
                     }
 
-                    if (event_.AllDay)
+                    if (calendarEvent.AllDay)
                     {
                         // All-day times pass through ToLocalTime twice, and the kind is forced to
                         // Utc in between. This shifts the value by the local offset twice. With a
                         // UTC+8 host, for example, 00:00 becomes 16:00 the same day.
-                        event_.StartTime = DateTime.SpecifyKind(eventItem.start_time.ToLocalTime(), DateTimeKind.Utc).ToLocalTime();
-                        event_.EndTime = DateTime.SpecifyKind(eventItem.end_time.ToLocalTime(), DateTimeKind.Utc).ToLocalTime();
+                        calendarEvent.StartTime = DateTime.SpecifyKind(eventItem.start_time.ToLocalTime(), DateTimeKind.Utc).ToLocalTime();
+                        calendarEvent.EndTime = DateTime.SpecifyKind(eventItem.end_time.ToLocalTime(), DateTimeKind.Utc).ToLocalTime();
                     }
                     else
                     {
-                        event_.StartTime = eventItem.start_time.ToLocalTime();
-                        event_.EndTime = eventItem.end_time.ToLocalTime();
+                        calendarEvent.StartTime = eventItem.start_time.ToLocalTime();
+                        calendarEvent.EndTime = eventItem.end_time.ToLocalTime();
                     }
 
-                    event_.SyncId = eventItem.sync_id;
-                    event_.Title = eventItem.subject;
-                    event_.parentId = eventItem.parent_id;
+                    calendarEvent.SyncId = eventItem.sync_id;
+                    calendarEvent.Title = eventItem.subject;
+                    calendarEvent.parentId = eventItem.parent_id;
 
                     // A parent_id of -1 means a standalone event. Any other value marks an
                     // exception row, and its original start is kept for the parent series.
                     if (eventItem.parent_id != -1)
                     {
-                        event_.parentDateTime = DateTime.SpecifyKind(eventItem.original_start_time.ToLocalTime(), DateTimeKind.Utc).ToLocalTime();
+                        calendarEvent.parentDateTime = DateTime.SpecifyKind(eventItem.original_start_time.ToLocalTime(), DateTimeKind.Utc).ToLocalTime();
                     }
 
                     // busy status
@@ -151,26 +151,26 @@ namespace ZALRELIN.Device.BlackBerry
                     {
                         case 0:
                             {
-                                event_.IsBusy = false;
-                                event_.Status = CalendarEventStatus.Confirmed;
+                                calendarEvent.IsBusy = false;
+                                calendarEvent.Status = CalendarEventStatus.Confirmed;
                             }
                             break;
                         case 1:
                             {
-                                event_.IsBusy = false;
-                                event_.Status = CalendarEventStatus.Tentative;
+                                calendarEvent.IsBusy = false;
+                                calendarEvent.Status = CalendarEventStatus.Tentative;
                             }
                             break;
                         case 2:
                             {
-                                event_.IsBusy = true;
-                                event_.Status = CalendarEventStatus.Confirmed;
+                                calendarEvent.IsBusy = true;
+                                calendarEvent.Status = CalendarEventStatus.Confirmed;
                             }
                             break;
                         case 3:
                             {
-                                event_.IsBusy = true;
-                                event_.Status = CalendarEventStatus.Confirmed;
+                                calendarEvent.IsBusy = true;
+                                calendarEvent.Status = CalendarEventStatus.Confirmed;
                             }
                             break;
                     }
@@ -197,44 +197,44 @@ namespace ZALRELIN.Device.BlackBerry
                                 int newInterval = 0;
                                 // If parsing fails, the interval is left as 0.
                                 int.TryParse(dicRRule["INTERVAL"], out newInterval);
-                                event_.Interval = newInterval;
+                                calendarEvent.Interval = newInterval;
                             }
 
                             if (dicRRule.ContainsKey("COUNT"))
                             {
                                 int newCount = 0;
                                 int.TryParse(dicRRule["COUNT"], out newCount);
-                                event_.RepeatCount = newCount;
+                                calendarEvent.RepeatCount = newCount;
                             }
 
 
                             if (dicRRule.ContainsKey("UNTIL"))
                             {
-                                string untilS = dicRRule["UNTIL"];
+                                string until = dicRRule["UNTIL"];
 
-                                if (untilS.Contains("T"))
+                                if (until.Contains("T"))
                                 {
                                     // 20091110T235900Z
-                                    if (untilS.EndsWith("Z"))
+                                    if (until.EndsWith("Z"))
                                     {
                                         // UNTIL is only accepted in the exact form
                                         // yyyyMMddTHHmmssZ, which is 16 characters. Date-only or
                                         // local-time forms are ignored and may fall back to
                                         // rrule_end_date below.
-                                        if (untilS.IndexOf("T") == 8 && untilS.IndexOf("Z") == 15)
+                                        if (until.IndexOf("T") == 8 && until.IndexOf("Z") == 15)
                                         {
                                             // date="20091110" time="235900"
                                             try
                                             {
-                                                int year = int.Parse(untilS.Substring(0, 4));
-                                                int month = int.Parse(untilS.Substring(4, 2));
-                                                int day = int.Parse(untilS.Substring(6, 2));
+                                                int year = int.Parse(until.Substring(0, 4));
+                                                int month = int.Parse(until.Substring(4, 2));
+                                                int day = int.Parse(until.Substring(6, 2));
 
-                                                int hour = int.Parse(untilS.Substring(9, 2));
-                                                int minute = int.Parse(untilS.Substring(11, 2));
-                                                int second = int.Parse(untilS.Substring(13, 2));
+                                                int hour = int.Parse(until.Substring(9, 2));
+                                                int minute = int.Parse(until.Substring(11, 2));
+                                                int second = int.Parse(until.Substring(13, 2));
 
-                                                event_.RepeatEndTime = new DateTime(year, month, day, hour, minute, second, DateTimeKind.Utc);
+                                                calendarEvent.RepeatEndTime = new DateTime(year, month, day, hour, minute, second, DateTimeKind.Utc);
                                             }
                                             catch
                                             {
@@ -252,21 +252,21 @@ namespace ZALRELIN.Device.BlackBerry
                             switch (repeat)
                             {
                                 case "DAILY":
-                                    event_.Repeat = CalendarEventRepeatType.EveryDay;
+                                    calendarEvent.Repeat = CalendarEventRepeatType.EveryDay;
                                     break;
                                 case "WEEKLY":
-                                    event_.Repeat = CalendarEventRepeatType.EveryWeek;
+                                    calendarEvent.Repeat = CalendarEventRepeatType.EveryWeek;
                                     break;
                                 case "MONTHLY":
                                     // Every MONTHLY rule maps to EveryMonth, whatever BYDAY or
                                     // BYMONTHDAY parts the rule has.
-                                    event_.Repeat = CalendarEventRepeatType.EveryMonth;
+                                    calendarEvent.Repeat = CalendarEventRepeatType.EveryMonth;
                                     break;
                                 case "YEARLY":
-                                    event_.Repeat = CalendarEventRepeatType.EveryYear;
+                                    calendarEvent.Repeat = CalendarEventRepeatType.EveryYear;
                                     break;
                                 default:
-                                    event_.Repeat = CalendarEventRepeatType.None;
+                                    calendarEvent.Repeat = CalendarEventRepeatType.None;
                                     break;
                             }
                         }
@@ -274,41 +274,41 @@ namespace ZALRELIN.Device.BlackBerry
                     }
                     else
                     {
-                        event_.Repeat = CalendarEventRepeatType.None;
+                        calendarEvent.Repeat = CalendarEventRepeatType.None;
                     }
                     #endregion
 
                     // 发现有的重复任务只有结束时间无count
-                    if (event_.Repeat != CalendarEventRepeatType.None)
+                    if (calendarEvent.Repeat != CalendarEventRepeatType.None)
                     {
                         // The stored rrule_end_date only fills in when the rule itself gave no
                         // parsable UNTIL. An explicit UNTIL always wins.
                         if (eventItem.rrule_end_date != DateTime.MinValue)
                         {
-                            if (event_.RepeatEndTime == DateTime.MinValue)
+                            if (calendarEvent.RepeatEndTime == DateTime.MinValue)
                             {
-                                event_.RepeatEndTime = eventItem.rrule_end_date;
+                                calendarEvent.RepeatEndTime = eventItem.rrule_end_date;
                             }
                         }
                     }
 
                     // Id is set before the attendee query because that query is keyed on it.
-                    event_.Id = eventItem.id;
+                    calendarEvent.Id = eventItem.id;
 
                     // Only sensitivity 2 is treated as private. Every other value, including -1,
                     // is public.
                     if (eventItem.sensitivity == 2)
                     {
-                        event_.Visibility = CalendarEventVisibility.Private;
+                        calendarEvent.Visibility = CalendarEventVisibility.Private;
                     }
                     else
                     {
-                        event_.Visibility = CalendarEventVisibility.Public;
+                        calendarEvent.Visibility = CalendarEventVisibility.Public;
                     }
 
                     #region 获取事件的参与者信息
                     List<BB10EventAttendeeItem> attendees = new List<BB10EventAttendeeItem>();
-                    List<AttendeeRecord> attendeeList = this.GetAttendeeOfEvent(event_.Id);
+                    List<AttendeeRecord> attendeeList = this.GetAttendeeOfEvent(calendarEvent.Id);
 
                     foreach (var attendee in attendeeList)
                     {
@@ -318,14 +318,14 @@ namespace ZALRELIN.Device.BlackBerry
                         attendeeItem.Email = attendee.email;
                         attendees.Add(attendeeItem);
                     }
-                    event_.AttendeeArray = attendees.ToArray();
+                    calendarEvent.AttendeeArray = attendees.ToArray();
                     #endregion
 
                     // The raw row is kept so that callers can reach columns not copied above, such
                     // as guid, url and timezone.
-                    event_.EventDBItem = eventItem;
+                    calendarEvent.EventDBItem = eventItem;
 
-                    this.bb10CalendarEventList.Add(event_);
+                    this.bb10CalendarEventList.Add(calendarEvent);
                 }
             }
 
