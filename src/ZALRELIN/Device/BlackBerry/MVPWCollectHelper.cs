@@ -68,10 +68,10 @@ namespace ZALRELIN.Device.BlackBerry
             Trace.WriteLine("Read music from device");
             this.musicList = new List<string>();
             this.voiceMemoList = new List<string>();
-            var storagCard = Path.Combine(this.workPath, "storage_card");
-            if (Directory.Exists(storagCard))
+            var storageCard = Path.Combine(this.workPath, "storage_card");
+            if (Directory.Exists(storageCard))
             {
-                var dir = new DirectoryInfo(storagCard);
+                var dir = new DirectoryInfo(storageCard);
                 var fileInfos = dir.GetFiles("*.*", SearchOption.AllDirectories);
                 // Only music is taken from storage_card here; photos there are not collected.
                 CopyFileMedia(fileInfos, false, false, true);
@@ -79,7 +79,7 @@ namespace ZALRELIN.Device.BlackBerry
             }
             else
             {
-                Trace.WriteLine("Folder is not existed: " + storagCard);
+                Trace.WriteLine("Folder is not existed: " + storageCard);
             }
 
             if (addVoiceMemo)
@@ -98,7 +98,7 @@ namespace ZALRELIN.Device.BlackBerry
                         // been converted.
                         if (fileInfo.Extension.Length > 0 && this.audioFormat.Contains(fileInfo.Extension.ToLower()))
                         {
-                            CopyFileToForder(3, fileInfo, fileName);
+                            CopyFileToFolder(3, fileInfo, fileName);
                         }
                     }
 
@@ -146,16 +146,16 @@ namespace ZALRELIN.Device.BlackBerry
             this.videoList = new List<string>();
             CopyNoMediaPhotoFile(false, true);
             CopyNoMediaAIPFile(false, true, false);
-            var storagCard = Path.Combine(this.workPath, "storage_card");
-            if (Directory.Exists(storagCard))
+            var storageCard = Path.Combine(this.workPath, "storage_card");
+            if (Directory.Exists(storageCard))
             {
-                var dir = new DirectoryInfo(storagCard);
+                var dir = new DirectoryInfo(storageCard);
                 var fileInfos = dir.GetFiles("*.*", SearchOption.AllDirectories);
                 CopyFileMedia(fileInfos, false, true, false);
             }
             else
             {
-                Trace.WriteLine("Folder is not existed: " + storagCard);
+                Trace.WriteLine("Folder is not existed: " + storageCard);
             }
 
             Trace.WriteLine("Video count: " + this.videoList.Count);
@@ -254,36 +254,36 @@ namespace ZALRELIN.Device.BlackBerry
         /// the first category it matches in the order photo, video, audio. A file that matches
         /// photo is never collected as video or audio, even when photo collection is off.
         /// </summary>
-        private void CopyFileMedia(FileInfo[] fileInfoList, bool collectPhoto, bool collectVideo, bool collectMisic)
+        private void CopyFileMedia(FileInfo[] fileInfoList, bool collectPhoto, bool collectVideo, bool collectMusic)
         {
-            foreach (var imgFileInfo in fileInfoList)
+            foreach (var fileInfo in fileInfoList)
             {
-                var fileName = BlackBerry10Utils.ConvertFileName(imgFileInfo.Name);
-                string extendName = imgFileInfo.Extension.ToLower();
-                if (extendName.Length == 0)
+                var fileName = BlackBerry10Utils.ConvertFileName(fileInfo.Name);
+                string extension = fileInfo.Extension.ToLower();
+                if (extension.Length == 0)
                 {
                     continue;
                 }
 
-                if (this.photoFormat.Contains(extendName))
+                if (this.photoFormat.Contains(extension))
                 {
                     if (collectPhoto)
                     {
-                        CopyFileToForder(1, imgFileInfo, fileName);
+                        CopyFileToFolder(1, fileInfo, fileName);
                     }
                 }
-                else if (this.videoFormat.Contains(imgFileInfo.Extension.ToLower()))
+                else if (this.videoFormat.Contains(fileInfo.Extension.ToLower()))
                 {
                     if (collectVideo)
                     {
-                        CopyFileToForder(4, imgFileInfo, fileName);
+                        CopyFileToFolder(4, fileInfo, fileName);
                     }
                 }
-                else if (this.audioFormat.Contains(extendName))
+                else if (this.audioFormat.Contains(extension))
                 {
-                    if (collectMisic)
+                    if (collectMusic)
                     {
-                        CopyFileToForder(2, imgFileInfo, fileName);
+                        CopyFileToFolder(2, fileInfo, fileName);
                     }
                 }
             }
@@ -294,31 +294,31 @@ namespace ZALRELIN.Device.BlackBerry
         /// folder and list: 1 photo, 2 music, 3 voice memo (music folder, own list), 4 video. Any
         /// other code leaves list null.
         /// </summary>
-        private void CopyFileToForder(int type, FileInfo fileInfo, string fileName)
+        private void CopyFileToFolder(int type, FileInfo fileInfo, string fileName)
         {
             if (fileInfo.Length <= 1024)
             {
                 return;
             }
 
-            string distPath = string.Empty;
+            string destPath = string.Empty;
             List<string> list = null;
             switch (type)
             {
                 case 1:
-                    distPath = this.photoPath;
+                    destPath = this.photoPath;
                     list = this.photoList;
                     break;
                 case 2:
-                    distPath = this.musicPath;
+                    destPath = this.musicPath;
                     list = this.musicList;
                     break;
                 case 3:
-                    distPath = this.musicPath;
+                    destPath = this.musicPath;
                     list = this.voiceMemoList;
                     break;
                 case 4:
-                    distPath = this.videoPath;
+                    destPath = this.videoPath;
                     list = this.videoList;
                     break;
             }
@@ -334,7 +334,7 @@ namespace ZALRELIN.Device.BlackBerry
                 {
                     try
                     {
-                        var path = Path.Combine(distPath, fileName);
+                        var path = Path.Combine(destPath, fileName);
                         File.Copy(fileInfo.FullName, path, true);
                         // The same destination can be reached from several source folders, so
                         // duplicates are filtered before adding.
