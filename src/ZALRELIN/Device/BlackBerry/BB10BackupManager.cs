@@ -78,13 +78,13 @@ namespace ZALRELIN.Device.BlackBerry
 
             // 1 means a BB10 packet and 2 an older-format backup. Any other result adds nothing
             // and returns null.
-            int r = DecryptHelper.IsBlackBerry10(bbbFilePath);
+            int packetKind = DecryptHelper.IsBlackBerry10(bbbFilePath);
 
-            if (r == 1)//is bb10 packet.
+            if (packetKind == 1)//is bb10 packet.
             {
                 newPacket = DecryptHelper.ParseBB10Packet(bbbFilePath);
             }
-            else if ( r == 2)//is Bb5/7/10 backup file
+            else if ( packetKind == 2)//is Bb5/7/10 backup file
             {
                 newPacket = new BackupFileInfo(bbbFilePath);
             }

@@ -78,8 +78,8 @@ namespace ZALRELIN.Device.BlackBerry
             // Code page 28591 is ISO-8859-1, which maps each char 0-255 to the same byte, so this
             // recovers the raw UTF-8 bytes of a name that was read as Latin-1 and decodes them
             // again. Names with chars above 255 come back as '?' and no longer match.
-            byte[] unicodeBytes = Encoding.GetEncoding(28591).GetBytes(srcName);
-            return Encoding.UTF8.GetString(unicodeBytes);
+            byte[] rawBytes = Encoding.GetEncoding(28591).GetBytes(srcName);
+            return Encoding.UTF8.GetString(rawBytes);
         }
 
         public static string GetUnzipDirPath(string bbbFilePath, bool hideDir)
