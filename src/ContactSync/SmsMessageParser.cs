@@ -24,10 +24,10 @@ namespace ContactSync {
 
                 int tempOffset = position;
 
-                long ss = BitConverter.ToInt64(buffer, tempOffset + 16);
+                long sentMillis = BitConverter.ToInt64(buffer, tempOffset + 16);
                 DateTime sentTime = new DateTime(1970, 1, 1);
-                if (MaxTimestamp >= ss && ss > 0)
-                    sentTime = sentTime.AddMilliseconds(ss);
+                if (MaxTimestamp >= sentMillis && sentMillis > 0)
+                    sentTime = sentTime.AddMilliseconds(sentMillis);
                 smsRecord.MessageItem.Time = sentTime.ToLocalTime();
 
                 short size = 0;

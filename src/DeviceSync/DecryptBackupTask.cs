@@ -36,15 +36,15 @@ namespace DeviceSync
             string secretKey = string.Empty;
             // Zero means success. The key obtained from the password comes back in secretKey and
             // becomes Result. The code goes to ErrorCode either way.
-            int r = _decrypt.DoDecrypt(_fileInfo, _password, ref secretKey, _getSecretKeyFinish);
+            int resultCode = _decrypt.DoDecrypt(_fileInfo, _password, ref secretKey, _getSecretKeyFinish);
 
-            result = r == 0;
+            result = resultCode == 0;
 
             Trace.WriteLine("[BlackBerryDecyptManager::DoDecrypt] Successed.");
             Trace.Flush();
 
             Result = secretKey;
-            ErrorCode = r;
+            ErrorCode = resultCode;
             return result && base.OnWork(workUserState);
         }
 

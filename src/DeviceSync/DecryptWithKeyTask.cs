@@ -29,12 +29,12 @@ namespace DeviceSync
             _decrypt = new DecryptHelper();
 
             // Zero is success. ErrorCode is set only for a nonzero code.
-            int r = _decrypt.DoDecrypt(_fileInfo, _secretKey);
+            int resultCode = _decrypt.DoDecrypt(_fileInfo, _secretKey);
 
-            if (r == 0)
+            if (resultCode == 0)
                 result = true;
             else
-                ErrorCode = r;
+                ErrorCode = resultCode;
 
             Trace.WriteLine("[BlackBerryDecyptManager::DoDecrypt] Successed.");
             Trace.Flush();
