@@ -59,7 +59,7 @@ namespace ZALRELIN.Device.BlackBerry
 
             if (!Directory.Exists(videoPath))
             {
-                var createDirInfo = Directory.CreateDirectory(videoPath);
+                Directory.CreateDirectory(videoPath);
             }
         }
 
