@@ -216,8 +216,8 @@ namespace ContactSync
                 {
                     Trace.WriteLine(string.Format("this.MtpDevice.Storage.StorageMtpObject != null", new object[0]));
                     loaded = true;
-                    List<MtpObject> allChidrens = this.mtpDevice.Storage.GetAllChidrens();
-                    using (List<MtpObject>.Enumerator enumerator = allChidrens.GetEnumerator())
+                    List<MtpObject> allChildren = this.mtpDevice.Storage.GetAllChildren();
+                    using (List<MtpObject>.Enumerator enumerator = allChildren.GetEnumerator())
                     {
                         while (enumerator.MoveNext())
                         {
@@ -226,7 +226,7 @@ namespace ContactSync
                             // all other objects are skipped.
                             if (this.IsSupportedFile(current.Name))
                             {
-                                IAudio item = this.musics.AddFromMtp(current);
+                                this.musics.AddFromMtp(current);
                             }
                         }
                     }

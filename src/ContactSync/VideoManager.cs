@@ -103,7 +103,7 @@ namespace ContactSync
 				{
 					return new ZALRELIN.Device.DummyAsyncTask(true, completed, userState);
 				}
-				return ((ZALRELIN.Device.IMobileReadSync)this).Load(completed, userState);
+				return Load(completed, userState);
 			}
 			case ZALRELIN.Device.PurposeOfPrepareSave.Clear:
 			{
@@ -208,8 +208,8 @@ namespace ContactSync
 					Trace.WriteLine(string.Format(StringResources.GetString(4008)));
 					// Success is decided once the root exists, even if no video file is found.
 					loaded = true;
-					List<MtpObject> allChidrens = device.Storage.GetAllChidrens();
-					foreach (MtpObject mtpObject in allChidrens)
+					List<MtpObject> allChildren = device.Storage.GetAllChildren();
+					foreach (MtpObject mtpObject in allChildren)
 					{
 						if (IsVideoFile(mtpObject.Name))
 						{
@@ -218,10 +218,9 @@ namespace ContactSync
 							VideoFolder folder = (VideoFolder)folders.Find(mtpObject.Parent.FullPath);
 							if (folder == null)
 							{
-								ZALRELIN.Device.MediaFolderCategory category = ZALRELIN.Device.MediaFolderCategory.None;
-								folder = (VideoFolder)folders.Add(mtpObject.Parent.FullPath, category);
+								folder = (VideoFolder)folders.Add(mtpObject.Parent.FullPath, ZALRELIN.Device.MediaFolderCategory.None);
 							}
-							ZALRELIN.Device.IVideo video = folder.Videos.AddFromDevice(mtpObject);
+							folder.Videos.AddFromDevice(mtpObject);
 							folder.Videos.AcceptChanges();
 							folder.AcceptChanges();
 						}
