@@ -127,7 +127,7 @@ namespace App.DeviceLink
                 {
                     // The hex parse fills ecid directly and leaves it 0 on failure. When SRNM
                     // appears more than once, the last token wins.
-                    var parsed = ulong.TryParse(part.Substring("SRNM:".Length), System.Globalization.NumberStyles.HexNumber, global::System.Globalization.CultureInfo.InvariantCulture, out ecid);
+                    ulong.TryParse(part.Substring("SRNM:".Length), System.Globalization.NumberStyles.HexNumber, global::System.Globalization.CultureInfo.InvariantCulture, out ecid);
                 }
                 else if (part.StartsWith("SRTG:", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -310,7 +310,7 @@ namespace App.DeviceLink
         {
             // The base result is ignored; only the outcome of the Apple service decides the return
             // value.
-            bool result = base.DriverInitialize(parentTask, installSuccess);
+            base.DriverInitialize(parentTask, installSuccess);
 
             // Failure is tolerant
             return EnsureAppleService(parentTask, false);
@@ -369,7 +369,7 @@ namespace App.DeviceLink
                     // can reach the service files.
                     if ((startedNow && runningServiceType == AppleMobileServiceType.ServiceAMDS) || forceFixOffline)
                     {
-                        bool stopped = DeviceListener.Stop();
+                        DeviceListener.Stop();
                         if (task.ExecuteTask(GetFixOfflineTask(true), 0))
                         {
                             pairRecordFixed = true;
@@ -403,14 +403,14 @@ namespace App.DeviceLink
             }
 
             //wait sync installing task complete
-            bool driverInstalledResult = base.WaitDriverInstallDone(task);
+            base.WaitDriverInstallDone(task);
 
 
             // ensure LockdownDService is running
             if (task.IsCancelled) return false;
             // The service must be running before the arrive wait starts, since the listener is
             // what reports the arrival.
-            bool serviceRunning = EnsureAppleService(task, false);
+            EnsureAppleService(task, false);
             if (task.IsCancelled)
             {
                 return false;
@@ -551,7 +551,7 @@ namespace App.DeviceLink
             }
             finally
             {
-                bool ended = this.EndPreventEvents(true);
+                this.EndPreventEvents(true);
             }
 
             return result;
@@ -577,7 +577,7 @@ namespace App.DeviceLink
             else
             {
                 errorCode = device.Pair();
-                var disconnectResult = device.DisConnect();
+                device.DisConnect();
             }
             if (task.IsCancelled)
             {
@@ -645,7 +645,7 @@ namespace App.DeviceLink
                         {
                             // The existing record is removed so that the trust prompt can appear
                             // again on the next pair.
-                            var unpairResult = device.Unpair();
+                            device.Unpair();
                             result = false;
                             break;
                         }
@@ -966,7 +966,7 @@ namespace App.DeviceLink
             var currentDevice = device;
             if (currentDevice != null)
             {
-                var disconnectResult = currentDevice.DisConnect();
+                currentDevice.DisConnect();
             }
             return base.DoDisConnect(task, userState);
         }
@@ -979,9 +979,7 @@ namespace App.DeviceLink
 
         protected override bool DoEject(ZALRELIN.Device.IAsyncTaskExecution task, ZALRELIN.Device.EjectDeviceOptions options)
         {
-            bool result = base.DoEject(task, options);
-
-            return result;
+            return base.DoEject(task, options);
         }
 
 
