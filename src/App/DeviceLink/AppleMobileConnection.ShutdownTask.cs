@@ -53,11 +53,11 @@ namespace App.DeviceLink
                                             {
                                                 // ZH: 使用USB命令使iPhone从正常模式切换至恢复模式
                                                 // USB mode: make iPhone switch from normal mode to recovery mode
-                                                using (var t_WorkSession = device.NewSession)
+                                                using (var session = device.NewSession)
                                                 {
                                                     // The lockdown session sends EnterRecovery; only a
                                                     // Success reply counts as done.
-                                                    result = t_WorkSession.Client.EnterRecovery() == ZALRELIN.Device.IOS.Protocols.LockdownErrorCode.Success;
+                                                    result = session.Client.EnterRecovery() == ZALRELIN.Device.IOS.Protocols.LockdownErrorCode.Success;
                                                 }
 
                                                 return result;
@@ -65,10 +65,10 @@ namespace App.DeviceLink
                                         case ZALRELIN.Device.DeviceShutdownKind.PowerOff:
                                         case ZALRELIN.Device.DeviceShutdownKind.Reboot:
                                             {
-                                                var createService = new ZALRELIN.Device.IOS.Protocols.Service(device, "com.apple.mobile.diagnostics_relay");
+                                                var relayService = new ZALRELIN.Device.IOS.Protocols.Service(device, "com.apple.mobile.diagnostics_relay");
                                                 try
                                                 {
-                                                    if (createService.Start())
+                                                    if (relayService.Start())
                                                     {
                                                         var shutDownCommandPlist = new NSDictionary();
                                                         if (kind == ZALRELIN.Device.DeviceShutdownKind.PowerOff)
@@ -81,11 +81,11 @@ namespace App.DeviceLink
                                                         {
                                                             shutDownCommandPlist.Add("Request", "Restart");
                                                         }
-                                                        result = createService.SendPacket(shutDownCommandPlist, ZALRELIN.Serialization.NSPropertyListFormat.XML);
+                                                        result = relayService.SendPacket(shutDownCommandPlist, ZALRELIN.Serialization.NSPropertyListFormat.XML);
 
                                                         if (result)
                                                         {
-                                                            if (createService.ReceivePacket(out response))
+                                                            if (relayService.ReceivePacket(out response))
                                                             {
                                                                 // Success needs both a sent packet and a reply whose
                                                                 // "Status" field is "Success"; a packet that was
@@ -102,15 +102,15 @@ namespace App.DeviceLink
 
                                                             if (kind == ZALRELIN.Device.DeviceShutdownKind.PowerOff)
                                                             {
-                                                                int timout = 0;
+                                                                int polls = 0;
 
                                                                 // For power off, waits up to 120 polls of 500 ms,
                                                                 // about 60 s, for the device to leave. A timeout
                                                                 // does not change the result.
-                                                                while (!IsCancelled && device.IsArrived && timout < 120)
+                                                                while (!IsCancelled && device.IsArrived && polls < 120)
                                                                 {
                                                                     Sleep(500);
-                                                                    timout++;
+                                                                    polls++;
                                                                 }
                                                             }
                                                         }
@@ -120,9 +120,9 @@ namespace App.DeviceLink
                                                 {
                                                     // The service is disposed even when starting it or
                                                     // sending fails.
-                                                    if (createService != null)
+                                                    if (relayService != null)
                                                     {
-                                                        createService.Dispose();
+                                                        relayService.Dispose();
                                                     }
                                                 }
                                                 break;

@@ -416,7 +416,7 @@ namespace App.DeviceLink
                 return false;
             }
 
-            bool _isTimeout = false;
+            bool ready = false;
             switch (UsbDeviceInfo.WorkingMode)
             {
                 case ZALRELIN.Device.DeviceWorkingMode.Recovery:
@@ -440,9 +440,8 @@ namespace App.DeviceLink
             // must subscribe arrive event first to avoid device not arrived but receiving countdown.
             var arriveWait = DeviceListener.AddWait(device.UDID, null, null);
             // Inside the loop, each 30 second timeout without an arrival calls EnsureAppleService
-            // again, this time allowing the offline fix. Despite its name, _isTimeout is true when
-            // the device did arrive.
-            while (task.IsCancelled == false && (_isTimeout = task.WaitTaskDone(arriveWait, timeout)) == false)
+            // again, this time allowing the offline fix. ready is true when the device did arrive.
+            while (task.IsCancelled == false && (ready = task.WaitTaskDone(arriveWait, timeout)) == false)
             {
                 // check post status that false means post driver will complete noty
                 bool checkPostDriver = !task.IsCancelled
@@ -456,16 +455,16 @@ namespace App.DeviceLink
                 EnsureAppleService(task, checkPostDriver);
             }
 
-            // From this point _isTimeout means success: the device arrived and, for the pair
-            // states, pairing finished.
-            if (task.IsCancelled == false && _isTimeout)
+            // From this point ready means success: the device arrived and, for the pair states,
+            // pairing finished.
+            if (task.IsCancelled == false && ready)
             {
                 switch (expectState)
                 {
                     case ZALRELIN.Device.WaitReadyState.Connect:
                     case ZALRELIN.Device.WaitReadyState.Connect_AskingPair://pairing must show delay after connect
                         {
-                            _isTimeout = true;
+                            ready = true;
                             break;
                         }
                     case ZALRELIN.Device.WaitReadyState.Pair:
@@ -476,14 +475,14 @@ namespace App.DeviceLink
                             // pairing round.
                             pairRecordFixed = false;//double install
 
-                            _isTimeout = false;
+                            ready = false;
                             // Pairing is retried until it succeeds, the task stops, or the device
                             // leaves.
-                            while (!_isTimeout && task.CanContinue && device.IsArrived)
+                            while (!ready && task.CanContinue && device.IsArrived)
                             {
                                 bool paired;
-                                _isTimeout = TryPairDevice(task, expectState, out paired);
-                                if (_isTimeout)
+                                ready = TryPairDevice(task, expectState, out paired);
+                                if (ready)
                                 {
 
                                     this.Status = ZALRELIN.Device.DeviceConnectionStatus.Connecting;
@@ -495,19 +494,19 @@ namespace App.DeviceLink
                                         // A pair that succeeds only after a prompt goes through a
                                         // reconnect wait; for iOS 7 the device drops off and comes
                                         // back after the user trusts it.
-                                        _isTimeout = WaitDeviceReconnect(task, arriveWait, options);
+                                        ready = WaitDeviceReconnect(task, arriveWait, options);
                                     }
 
                                 }
                             }
 
-                            if (_isTimeout)
+                            if (ready)
                             {
                                 this.Status = ZALRELIN.Device.DeviceConnectionStatus.Connecting;
                                 task.OnStepChanging(EmbeddedStringPool.ReadPrefixedString(117), ZALRELIN.Device.TaskStep.Tip_Connecting);
                                 UpdateDeviceInfo(task);//refresh from device
                                 // IsReady always returns true, so the result here is success.
-                                _isTimeout = IsReady();
+                                ready = IsReady();
                             }
                             break;
                         }
@@ -518,7 +517,7 @@ namespace App.DeviceLink
             // created only after those returns.
             arriveWait.Dispose();
 
-            return _isTimeout;
+            return ready;
         }
 
         private bool WaitDeviceReconnect(ZALRELIN.Device.IAsyncTaskExecution task, ZALRELIN.Device.IAsyncTask arriveWait, ZALRELIN.Device.ConnectionOptions options)
