@@ -223,7 +223,7 @@ namespace DeviceSupport
             // A master port is taken for each call and released at the end, so no port is kept
             // between calls.
             IntPtr masterPort;
-            kern_return_t portResult = IoKitNative.IOMasterPort( 0, out masterPort );
+            IoKitNative.IOMasterPort( 0, out masterPort );
 
             SafeIoObjectHandle deviceEntry = IoKitNative.IORegistryEntryFromPath( masterPort, devicePath );
             bool isPresent = deviceEntry.IsValid();
@@ -235,7 +235,7 @@ namespace DeviceSupport
             }
 
             // Deallocates the master port whether or not the lookup found the path.
-            kern_return_t deallocResult = IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
+            IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
 
             return isPresent;
         }
@@ -285,9 +285,9 @@ namespace DeviceSupport
         internal static SafeIoObjectHandle OpenDeviceHandle(string devicePath)
         {
             IntPtr masterPort;
-            kern_return_t portResult = IoKitNative.IOMasterPort( 0, out masterPort );
+            IoKitNative.IOMasterPort( 0, out masterPort );
             SafeIoObjectHandle handle = IoKitNative.IORegistryEntryFromPath( masterPort, devicePath );
-            kern_return_t deallocResult = IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
+            IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
             return handle;
         }
 
@@ -297,7 +297,7 @@ namespace DeviceSupport
         public static string GetRegistryPath(SafeHandle handle)
         {
             StringBuilder pathBuilder = new StringBuilder( 512 );
-            kern_return_t pathResult = IoKitNative.IORegistryEntryGetPath( (SafeIoObjectHandle)handle, NativeConstants.ResolvedStringThree, pathBuilder );
+            IoKitNative.IORegistryEntryGetPath( (SafeIoObjectHandle)handle, NativeConstants.ResolvedStringThree, pathBuilder );
 
             return pathBuilder.ToString();
         }
@@ -309,7 +309,7 @@ namespace DeviceSupport
         public static string GetDeviceLocation(string devicePath)
         {
             IntPtr masterPort;
-            kern_return_t portResult = IoKitNative.IOMasterPort( 0, out masterPort );
+            IoKitNative.IOMasterPort( 0, out masterPort );
 
             string location = string.Empty;
             SafeIoObjectHandle deviceEntry = IoKitNative.IORegistryEntryFromPath( masterPort, devicePath );
@@ -328,7 +328,7 @@ namespace DeviceSupport
                 deviceEntry.SafeClose();
             }
 
-            var deallocResult = IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
+            IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
             return location;
         }
 
@@ -725,17 +725,17 @@ namespace DeviceSupport
             IntPtr iterator = IntPtr.Zero;
             IntPtr masterPort;
 
-            kern_return_t portResult = IoKitNative.IOMasterPort( 0, out masterPort );
+            IoKitNative.IOMasterPort( 0, out masterPort );
             SafeIoObjectHandle parentEntry = IoKitNative.IORegistryEntryFromPath( masterPort, path );
             if( parentEntry.IsValid() )
             {
                 string plane = alternatePlane != false ? NativeConstants.ResolvedStringThree : NativeConstants.ResolvedStringFour;
-                kern_return_t iteratorResult = IoKitNative.IORegistryEntryGetChildIterator( parentEntry, plane, out iterator );
+                IoKitNative.IORegistryEntryGetChildIterator( parentEntry, plane, out iterator );
             }
 
             // The master port is released before the enumerable is returned. The iterator obtained
             // from it is held by the enumerable.
-            kern_return_t  deallocResult = IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
+            IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
 
             // The second argument is passed as true to IoObjectEnumerable.
             return new IoObjectEnumerable( iterator, true );
@@ -748,12 +748,12 @@ namespace DeviceSupport
         {
             SafeIoIteratorHandle iteratorHandle;
             IntPtr masterPort;
-            kern_return_t portResult = IoKitNative.IOMasterPort( 0, out masterPort );
+            IoKitNative.IOMasterPort( 0, out masterPort );
             // The iterator is created eagerly here, when the method is called, not when the
             // enumerable is first iterated.
-            kern_return_t matchResult = IoKitNative.IOServiceGetMatchingServices( masterPort, IoKitNative.IOServiceMatching( NativeConstants.ResolvedStringOne ), out iteratorHandle );
+            IoKitNative.IOServiceGetMatchingServices( masterPort, IoKitNative.IOServiceMatching( NativeConstants.ResolvedStringOne ), out iteratorHandle );
 
-            kern_return_t deallocResult = IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
+            IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
             
             return new DeviceInfoEnumerable( iteratorHandle );
         }
@@ -765,11 +765,11 @@ namespace DeviceSupport
         {
             SafeIoIteratorHandle iteratorHandle;
             IntPtr masterPort;
-            kern_return_t portResult = IoKitNative.IOMasterPort( 0, out masterPort );
+            IoKitNative.IOMasterPort( 0, out masterPort );
             // Matches on ResolvedStringTwo. Only classGuid is passed on to the enumerable; the
             // other arguments are not read.
-            kern_return_t matchResult = IoKitNative.IOServiceGetMatchingServices( masterPort, IoKitNative.IOServiceMatching( NativeConstants.ResolvedStringTwo ), out iteratorHandle );
-            kern_return_t deallocResult = IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
+            IoKitNative.IOServiceGetMatchingServices( masterPort, IoKitNative.IOServiceMatching( NativeConstants.ResolvedStringTwo ), out iteratorHandle );
+            IoKitNative.MachPortDeallocate( IoKitNative.MachTaskSelf(), masterPort );
 
             return new DeviceInfoEnumerable( iteratorHandle, classGuid );
         }
@@ -1049,7 +1049,7 @@ namespace DeviceSupport
 
                         // The plug-in is released whether or not QueryInterface succeeded. The
                         // queried device interface holds its own reference.
-                        int releaseResult = plugInVtbl.Release( plugInInterface );
+                        plugInVtbl.Release( plugInInterface );
                     }
 
                     deviceEntry.SafeClose();

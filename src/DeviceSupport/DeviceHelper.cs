@@ -361,7 +361,7 @@ namespace DeviceSupport
 		/// </summary>
 		public void Retain()
 		{
-		var result = DeviceSupport.IoKitNative.IOObjectRetain(handle);
+		DeviceSupport.IoKitNative.IOObjectRetain(handle);
 		}
 		protected override bool ReleaseHandle()
 		{

@@ -374,7 +374,7 @@ namespace DeviceSupport
             }
             AsyncTask task = new AsyncTask(openDeviceCallback, wpdPath);
             // The task is started here and returned whatever Start reports.
-            bool started = task.Start(true);
+            task.Start(true);
             return task;
         }
 

@@ -369,9 +369,7 @@ namespace ZALRELIN.Device.Interop.Mac {
         {
             if (pNativeData != System.IntPtr.Zero) {
                 // Reads bytes up to the first zero byte, decoded with the system ANSI code page.
-                var stn = Marshal.PtrToStringAnsi(pNativeData);
-
-                return stn;
+                return Marshal.PtrToStringAnsi(pNativeData);
             }
             return null;
         }
