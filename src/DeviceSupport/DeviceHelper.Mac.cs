@@ -107,18 +107,18 @@ namespace DeviceSupport
         {
             // Looks the path up among the entries DeviceNotifier knows. Returns an empty string
             // when the path is not known there.
-            DeviceEntry infoRef = DeviceNotifier.FindDevice( devicePath );
-            if( infoRef != null )
-                return infoRef.ProductId.ToString( EncodedStrings.ReadPackedString( 1112 ), CultureInfo.InvariantCulture );
+            DeviceEntry entry = DeviceNotifier.FindDevice( devicePath );
+            if( entry != null )
+                return entry.ProductId.ToString( EncodedStrings.ReadPackedString( 1112 ), CultureInfo.InvariantCulture );
 
             return string.Empty;
         }
 
         public static string GetProductIdText(string devicePath)
         {
-            DeviceEntry infoRef = DeviceNotifier.FindDevice( devicePath );
-            if( infoRef != null )
-                return infoRef.VendorId.ToString( EncodedStrings.ReadPackedString( 1112 ), CultureInfo.InvariantCulture );
+            DeviceEntry entry = DeviceNotifier.FindDevice( devicePath );
+            if( entry != null )
+                return entry.VendorId.ToString( EncodedStrings.ReadPackedString( 1112 ), CultureInfo.InvariantCulture );
 
             return string.Empty;
         }
@@ -140,18 +140,18 @@ namespace DeviceSupport
 
         public static string GetLocationIdText(string devicePath)
         {
-            DeviceEntry infoRef = DeviceNotifier.FindDevice( devicePath );
-            if( infoRef != null )
-                return infoRef.LocationIdValue.ToString( EncodedStrings.ReadPackedString( 1112 ), CultureInfo.InvariantCulture );
+            DeviceEntry entry = DeviceNotifier.FindDevice( devicePath );
+            if( entry != null )
+                return entry.LocationIdValue.ToString( EncodedStrings.ReadPackedString( 1112 ), CultureInfo.InvariantCulture );
 
             return string.Empty;
         }
 
         public static string GetDeviceName(string devicePath)
         {
-            DeviceEntry infoRef = DeviceNotifier.FindDevice( devicePath );
-            if( infoRef != null )
-                return infoRef.Driver;
+            DeviceEntry entry = DeviceNotifier.FindDevice( devicePath );
+            if( entry != null )
+                return entry.Driver;
 
             return string.Empty;
         }
@@ -252,18 +252,18 @@ namespace DeviceSupport
 
             while( deviceEntry != null )
             {
-                DeviceEntry infoRef;
+                DeviceEntry entry;
                 // Registers the entry with DeviceNotifier as a side effect of the lookup. When it
                 // does not register, lastPath keeps its earlier value and the walk still goes on
                 // upward.
-                if( TryGetDeviceEntry( deviceEntry, out infoRef ) )
+                if( TryGetDeviceEntry( deviceEntry, out entry ) )
                 {
-                    if( infoRef.DeviceClassCode == 9 )
+                    if( entry.DeviceClassCode == 9 )
                     {
                         deviceEntry.Close();
                         return lastPath;
                     }
-                    lastPath = infoRef.Path;
+                    lastPath = entry.Path;
                 }
 
                 // The parent is taken before the current entry is closed, because the parent
@@ -426,9 +426,9 @@ namespace DeviceSupport
         /// </summary>
         public static int GetDeviceIndex(string devicePath)
         {
-            DeviceEntry infoRef = DeviceNotifier.FindDevice( devicePath );
-            if( infoRef != null )
-                return infoRef.Index;
+            DeviceEntry entry = DeviceNotifier.FindDevice( devicePath );
+            if( entry != null )
+                return entry.Index;
             return 0;
         }
 
@@ -439,17 +439,17 @@ namespace DeviceSupport
 
         public static string GetDeviceFriendlyName(string devicePath)
         {
-            DeviceEntry infoRef = DeviceNotifier.FindDevice( devicePath );
-            if( infoRef != null )
-                return infoRef.Name;
+            DeviceEntry entry = DeviceNotifier.FindDevice( devicePath );
+            if( entry != null )
+                return entry.Name;
             return string.Empty;
         }
 
         public static string GetDeviceDescription(string devicePath)
         {
-            DeviceEntry infoRef = DeviceNotifier.FindDevice( devicePath );
-            if( infoRef != null )
-                return infoRef.Name;
+            DeviceEntry entry = DeviceNotifier.FindDevice( devicePath );
+            if( entry != null )
+                return entry.Name;
             return string.Empty;
         }
 
@@ -460,9 +460,9 @@ namespace DeviceSupport
 
         public static string GetHardwareKey(string devicePath)
         {
-            DeviceEntry infoRef = DeviceNotifier.FindDevice( devicePath );
-            if( infoRef != null )
-                return infoRef.SerialNumberText;
+            DeviceEntry entry = DeviceNotifier.FindDevice( devicePath );
+            if( entry != null )
+                return entry.SerialNumberText;
             return string.Empty;
         }
 
@@ -488,9 +488,9 @@ namespace DeviceSupport
             {
                 // The class guid and the filter read from the packed string table are passed
                 // through, but the enumeration below matches on ResolvedStringOne alone.
-                foreach( DeviceInfo recordEntry in EnumerateDeviceInfos( Guid.Empty, EncodedStrings.ReadPackedString( 1249 ), true ) )
+                foreach( DeviceInfo info in EnumerateDeviceInfos( Guid.Empty, EncodedStrings.ReadPackedString( 1249 ), true ) )
                 {
-                    if( kern_return_t.SUCCESS == IoKitNative.IOServiceRequestProbe( (SafeIoObjectHandle)recordEntry.Handle, IoKitNative.SwitchState.Off ) )
+                    if( kern_return_t.SUCCESS == IoKitNative.IOServiceRequestProbe( (SafeIoObjectHandle)info.Handle, IoKitNative.SwitchState.Off ) )
                         isOpenable = true;
                 }
             }
@@ -541,12 +541,12 @@ namespace DeviceSupport
                         flags |= DeviceFlags.Internal;
                 }
 
-                DeviceEntry infoRef;
+                DeviceEntry entry;
                 // The Mounted bit comes from the cached DeviceNotifier entry, not from the live
                 // service state, so it is set only for paths that DeviceNotifier already knows.
-                if( TryGetDeviceEntry( devicePath, out infoRef ) )
+                if( TryGetDeviceEntry( devicePath, out entry ) )
                 {
-                    if( infoRef.IsInternal || !infoRef.IsRemovable )
+                    if( entry.IsInternal || !entry.IsRemovable )
                         flags |= DeviceFlags.Mounted;
                 }
 
@@ -667,17 +667,17 @@ namespace DeviceSupport
 
         public static bool TryFindDeviceByIndex(string devicePath, int index, out DeviceEntry entry)
         {
-            foreach( SafeHandle recordEntry in EnumerateDevices( devicePath ) )
+            foreach( SafeHandle childHandle in EnumerateDevices( devicePath ) )
             {
-                SafeIoObjectHandle deviceEntry = (SafeIoObjectHandle)recordEntry;
-                DeviceEntry infoRef;
-                if( TryGetDeviceEntry( deviceEntry, out infoRef ) )
+                SafeIoObjectHandle childEntry = (SafeIoObjectHandle)childHandle;
+                DeviceEntry candidate;
+                if( TryGetDeviceEntry( childEntry, out candidate ) )
                 {
                     // Negative indexes never match, so -1, the default when both index properties
                     // are missing, cannot select an entry.
-                    if( index >= 0 && infoRef.Index >= 0 && index == infoRef.Index )
+                    if( index >= 0 && candidate.Index >= 0 && index == candidate.Index )
                     {
-                        entry = infoRef;
+                        entry = candidate;
                         return true;
                     }
                 }
@@ -1037,14 +1037,14 @@ namespace DeviceSupport
                         // is read in two steps before QueryInterface can be called.
                         IoKitNative.NativePointerBox plugInBox = (IoKitNative.NativePointerBox)Marshal.PtrToStructure( plugInInterface, typeof( IoKitNative.NativePointerBox ) );
                         IoKitNative.PlugInVtbl plugInVtbl = (IoKitNative.PlugInVtbl)Marshal.PtrToStructure( plugInBox.Handle, typeof( IoKitNative.PlugInVtbl ) );
-                        CFUUIDBytes puuid = IoKitNative.DeviceInterfaceId.GetBytes();
-                        int resultCode = plugInVtbl.QueryInterface( plugInInterface, puuid, out deviceInterfacePointer );
+                        CFUUIDBytes interfaceId = IoKitNative.DeviceInterfaceId.GetBytes();
+                        int resultCode = plugInVtbl.QueryInterface( plugInInterface, interfaceId, out deviceInterfacePointer );
                         if( resultCode == 0 )
                         {
                             // The device interface has the same double indirection, so its
                             // function table is read through the boxed pointer.
-                            IoKitNative.NativeRefBox devicePtr = (IoKitNative.NativeRefBox)Marshal.PtrToStructure( deviceInterfacePointer, typeof( IoKitNative.NativeRefBox ) );
-                            deviceInterface = (IoKitNative.DeviceInterfaceVtbl)Marshal.PtrToStructure( devicePtr.Handle, typeof( IoKitNative.DeviceInterfaceVtbl ) );
+                            IoKitNative.NativeRefBox deviceBox = (IoKitNative.NativeRefBox)Marshal.PtrToStructure( deviceInterfacePointer, typeof( IoKitNative.NativeRefBox ) );
+                            deviceInterface = (IoKitNative.DeviceInterfaceVtbl)Marshal.PtrToStructure( deviceBox.Handle, typeof( IoKitNative.DeviceInterfaceVtbl ) );
                         }
 
                         // The plug-in is released whether or not QueryInterface succeeded. The
