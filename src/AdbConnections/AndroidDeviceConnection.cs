@@ -198,7 +198,7 @@ namespace AdbConnections
             // The retry task is queued on the single-task scheduler and also run through the
             // caller's task. The Add result is not used.
             AsyncTask retryAuthTask = AdbHelper.GetRetryAuthTask(this.UsbDeviceInfo.PSN);
-            bool r5 = this.seriaWorker.Add(retryAuthTask);
+            this.seriaWorker.Add(retryAuthTask);
             return task.ExecuteTask(retryAuthTask);
         }
 
@@ -273,7 +273,6 @@ namespace AdbConnections
         protected override bool DoStopTcpListen(IAsyncTaskExecution task)
         {
             string output = null;
-            string result = this.UsbDeviceInfo.PSN;
 
             // The disconnect is sent only if a network listen succeeded earlier. Its result is
             // ignored.

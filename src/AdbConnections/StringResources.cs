@@ -91,7 +91,7 @@ namespace AdbConnections
 							USBDeviceConnection usbConnection = connection as USBDeviceConnection;
 							if (usbConnection != null)
 							{
-								DeviceConnectPrepareStatus prepareStatus = ((DeviceConnection)usbConnection).ConnectPrepareCheck();
+								DeviceConnectPrepareStatus prepareStatus = usbConnection.ConnectPrepareCheck();
 								if ((prepareStatus & DeviceConnectPrepareStatus.Ready)
 									== DeviceConnectPrepareStatus.Ready)
 								{
