@@ -16,7 +16,7 @@ namespace AdbConnections
     internal class AdbUsbConnection : USBDeviceConnection, IAndroidDeviceConnection
     {
         private string m_RemoteAddress = null;
-        private readonly IAsyncTaskScheduler seriaWorker = new SingleAsyncTaskScheduler();
+        private readonly IAsyncTaskScheduler retryAuthScheduler = new SingleAsyncTaskScheduler();
 
         public AdbUsbConnection(USBDeviceBaseInfo deviceInfo)
             : base(deviceInfo)
@@ -40,29 +40,29 @@ namespace AdbConnections
         {
             DeviceConnectPrepareStatus flags = DeviceConnectPrepareStatus.NotReady;
 
-            IDeviceNodeInfo secondInterface = this.UsbDeviceInfo.FindExpectInterface();
+            IDeviceNodeInfo expectInterface = this.UsbDeviceInfo.FindExpectInterface();
 
-            if (secondInterface != null)
+            if (expectInterface != null)
             {
-                IDeviceNodeInfo mainInterface = this.UsbDeviceInfo.DeviceNode;
+                IDeviceNodeInfo deviceNode = this.UsbDeviceInfo.DeviceNode;
                 flags |= DeviceConnectPrepareStatus.ExpectDevice;
                 if (OSUtils.IsWindows)
                 {
                     // On Windows the interface is found again by class, and both nodes must report
                     // a usable driver state before Prepared is set. Other platforms skip this
                     // driver check.
-                    secondInterface = this.UsbDeviceInfo.FindExpectInterfaceByClass();
-                    if (mainInterface.Status == DeviceNodeStatus.OK && secondInterface != null)
+                    expectInterface = this.UsbDeviceInfo.FindExpectInterfaceByClass();
+                    if (deviceNode.Status == DeviceNodeStatus.OK && expectInterface != null)
                     {
                         // An expected interface bound to the LibUSB class never counts as
                         // Prepared.
-                        if (secondInterface.ClassGuid != DeviceClassGuids.LibUSBClassId)
+                        if (expectInterface.ClassGuid != DeviceClassGuids.LibUSBClassId)
                         {
                             // A DriverFailedLoad is still accepted when capability bit 0x2 is set
                             // and bit 0x400 is clear. For example, 0x002 passes, while 0x402 and
                             // 0x400 do not.
-                            if (secondInterface.Status == DeviceNodeStatus.OK
-                                || ((secondInterface.Status == DeviceNodeStatus.DriverFailedLoad) && ((int)secondInterface.Capacility & 0x402) == 0x2))
+                            if (expectInterface.Status == DeviceNodeStatus.OK
+                                || ((expectInterface.Status == DeviceNodeStatus.DriverFailedLoad) && ((int)expectInterface.Capacility & 0x402) == 0x2))
                             {
                                 flags |= DeviceConnectPrepareStatus.Prepared;
                             }
@@ -124,8 +124,8 @@ namespace AdbConnections
             }
             if (expectState == WaitReadyState.SystemIdle)
             {
-                WaitForInterfaceTask t2 = new WaitForInterfaceTask(this);
-                return task.ExecuteTask(t2, Resources.Label_WaitDeviceSystemIdle, TaskStep.EnsureConnection, 1d);
+                WaitForInterfaceTask idleWait = new WaitForInterfaceTask(this);
+                return task.ExecuteTask(idleWait, Resources.Label_WaitDeviceSystemIdle, TaskStep.EnsureConnection, 1d);
             }
 
             // Detection runs first so that WaitReadyTask uses the ADB serial matched to this
@@ -134,8 +134,8 @@ namespace AdbConnections
             if (task.IsCancelled)
                 return false;
 
-            WaitReadyTask t3 = new WaitReadyTask(this, expectState);
-            return task.ExecuteTask(t3);
+            WaitReadyTask readyWait = new WaitReadyTask(this, expectState);
+            return task.ExecuteTask(readyWait);
         }
 
         protected override bool DoDisConnect(IAsyncTaskExecution task, object userState)
@@ -198,7 +198,7 @@ namespace AdbConnections
             // The retry task is queued on the single-task scheduler and also run through the
             // caller's task. The Add result is not used.
             AsyncTask retryAuthTask = AdbHelper.GetRetryAuthTask(this.UsbDeviceInfo.PSN);
-            this.seriaWorker.Add(retryAuthTask);
+            this.retryAuthScheduler.Add(retryAuthTask);
             return task.ExecuteTask(retryAuthTask);
         }
 
@@ -281,11 +281,11 @@ namespace AdbConnections
 
             // Only the result of switching back to USB is returned. Listeners are notified
             // whatever that result is.
-            var r =
+            var switchedToUsb =
                 AdbHelper.Execute(task, "usb", this.UsbDeviceInfo.PSN, out output); // 重新监听USB端口
 
             OnTcpListenChanged(EventArgs.Empty);
-            return r;
+            return switchedToUsb;
         }
 
         protected override bool DoFixOffline(IAsyncTaskExecution task, bool blockEvents)
@@ -315,7 +315,7 @@ namespace AdbConnections
         /// A static flag shared by all instances. While one detection runs, other calls return
         /// false at once rather than waiting.
         /// </summary>
-        private static bool bIsInRunning = false;
+        private static bool isRunning = false;
         public AdbDeviceDetectTask(AdbUsbConnection connection)
         {
             this.connection = connection;
@@ -323,15 +323,15 @@ namespace AdbConnections
 
         protected override bool OnWork(object workUserState)
         {
-            string tmpOutput = default(string);
+            string serialNo = default(string);
 
             bool success = false;
 
             // SN补充动作只在ADB模式下进行，且不允许平行执行（这里采用通行的静态变量处理）
             USBDeviceBaseInfo deviceInfo = this.connection.UsbDeviceInfo;
-            if (this.connection.IsSupportADB && !AdbDeviceDetectTask.bIsInRunning)
+            if (this.connection.IsSupportADB && !AdbDeviceDetectTask.isRunning)
             {
-                AdbDeviceDetectTask.bIsInRunning = true;
+                AdbDeviceDetectTask.isRunning = true;
                 try
                 {
                     IDeviceNodeInfo node = deviceInfo.DeviceNode;
@@ -372,7 +372,7 @@ namespace AdbConnections
                     // 2. 没有找到，那么逐个获取设备Serial NO相比较
                     if (!found)
                     {
-                        bool bNoOfflineAdb = true;
+                        bool allOnline = true;
                         foreach (string target in devicesList)
                         {
                             if (string.IsNullOrEmpty(target))
@@ -381,9 +381,9 @@ namespace AdbConnections
                             // Second pass: each listed device's serial number is queried with a
                             // 10000 value and compared with OriginalPSN, not with the PSN that may
                             // already have been rewritten.
-                            if (AdbHelper.GetDeviceSerialNo(this, target, 10000, ref tmpOutput))
+                            if (AdbHelper.GetDeviceSerialNo(this, target, 10000, ref serialNo))
                             {
-                                if (string.Equals(tmpOutput, deviceInfo.OriginalPSN, StringComparison.OrdinalIgnoreCase))
+                                if (string.Equals(serialNo, deviceInfo.OriginalPSN, StringComparison.OrdinalIgnoreCase))
                                 {
                                     deviceInfo.PSN = target;
                                     success = true;
@@ -392,17 +392,17 @@ namespace AdbConnections
                             }
 
                             // The state checks stop once any device is found not Online.
-                            if (bNoOfflineAdb)
+                            if (allOnline)
                             {
                                 AndroidDeviceStatus adbStatus = AdbHelper.GetDeviceState(this, target);
                                 if (adbStatus != AndroidDeviceStatus.Online)
-                                    bNoOfflineAdb = false;
+                                    allOnline = false;
                             }
                         }
 
                         // When nothing matched, exactly one device is listed, and some device was
                         // not online, that single entry is assumed to be this device.
-                        if (!bNoOfflineAdb && devicesList.Length == 1)
+                        if (!allOnline && devicesList.Length == 1)
                         {
                             deviceInfo.PSN = devicesList[0];
                             success = true;
@@ -415,7 +415,7 @@ namespace AdbConnections
                 }
                 finally
                 {
-                    AdbDeviceDetectTask.bIsInRunning = false;
+                    AdbDeviceDetectTask.isRunning = false;
                 }
             }
 

@@ -37,10 +37,10 @@ namespace AdbConnections
         {
             var info = new DeviceBaseInfo(m_Id, m_Id, string.Empty, string.Empty, string.Empty, $"{m_Id}-WiFi", OSPlatform, string.Empty, string.Empty, false);
 
-            string[] sp = m_Id.Split(':');
-            if (sp.Length >= 2)
+            string[] parts = m_Id.Split(':');
+            if (parts.Length >= 2)
             {
-                info.Address = sp[0];
+                info.Address = parts[0];
             }
 
             return new AdbDeviceConnection(info);
