@@ -116,7 +116,7 @@ namespace ZALRELIN.Device.SEAndroid
                                     {
                                         AdbExecutor.ExecuteAdbCommand(this, applications[i].PackageName, _device.DeviceInfo.PhysicalSerial, out response);
                                         applications[i].Delete();
-                                        bool b = applications[i].Save(null, null).WaitDone();
+                                        applications[i].Save(null, null).WaitDone();
                                         OnProgress((i + 1) * 100 / applications.Count);
                                     }
                                     catch
@@ -178,7 +178,6 @@ namespace ZALRELIN.Device.SEAndroid
                             OnStepChanged(WipeStep.Exercise);
                             if (succeed)
                             {
-                                Boolean deviceOnline = false;
                                 int onlineCheckCount = 0;
                                 int percentCurrent = 1;
                                 float percentStep5 = 5.0f;
@@ -263,7 +262,7 @@ namespace ZALRELIN.Device.SEAndroid
                                         else
                                         {
                                             task = _device.StorageInfos.Load(null, null);
-                                            deviceOnline = task.WaitDone();
+                                            task.WaitDone();
                                             // Any state other than Clean resets the counter, so
                                             // only consecutive Clean results count toward the
                                             // limit.
@@ -312,13 +311,13 @@ namespace ZALRELIN.Device.SEAndroid
                                 OnStepChanged(WipeStep.Recover);
                                 // Results of the individual clears are not checked. Only the
                                 // factory reset below decides succeed.
-                                bool t = ((SmsManager)_device.SmsManager).ClearAll(null, null).WaitDone();
+                                ((SmsManager)_device.SmsManager).ClearAll(null, null).WaitDone();
                                 OnProgress(20);
-                                bool b = _device.ContactManager.ClearAll(null, null).WaitDone();
+                                _device.ContactManager.ClearAll(null, null).WaitDone();
                                 OnProgress(40);
-                                bool bb = ((CallManagerAdapter)_device.CallManager).ClearAll(null, null).WaitDone();
+                                ((CallManagerAdapter)_device.CallManager).ClearAll(null, null).WaitDone();
                                 OnProgress(60);
-                                bool bbb = ((AndroidCalendarSync)_device.CalendarManager).ClearAll(null, null).WaitDone();
+                                ((AndroidCalendarSync)_device.CalendarManager).ClearAll(null, null).WaitDone();
                                 OnProgress(80);
                                 #endregion
 
@@ -329,8 +328,8 @@ namespace ZALRELIN.Device.SEAndroid
                                     // The three commands run in order. A failure in one skips the
                                     // remaining ones, and the exception is only traced.
                                     AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(58), _device.DeviceInfo.PhysicalSerial, out strResult);
-                                    bool tt = AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(121), _device.DeviceInfo.PhysicalSerial, out strResult);
-                                    bool ttt = AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(182), _device.DeviceInfo.PhysicalSerial, out strResult);
+                                    AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(121), _device.DeviceInfo.PhysicalSerial, out strResult);
+                                    AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(182), _device.DeviceInfo.PhysicalSerial, out strResult);
                                 }
                                 catch (Exception e)
                                 {
