@@ -54,7 +54,7 @@ namespace ZALRELIN.Device.SEAndroid
             /// Set by Cancel and checked between steps and inside the storage polling loops. A step
             /// that is already waiting on WaitDone is not interrupted.
             /// </summary>
-            private bool _cancle;
+            private bool _cancelRequested;
             private WipeStep _lastStep;
             public WipeTask(AndroidDevice device, WipeCategory category,
                 SyncCompletedHandler callback, WipeStepChangedEventHandler stepChanged,
@@ -70,7 +70,7 @@ namespace ZALRELIN.Device.SEAndroid
             }
             public override void Cancel()
             {
-                _cancle = true;
+                _cancelRequested = true;
             }
             /// <summary>
             /// Runs the selected categories in a fixed order. Each one runs only while every
@@ -86,7 +86,7 @@ namespace ZALRELIN.Device.SEAndroid
                 {
                     if (succeed)
                     {
-                        if (!_cancle)
+                        if (!_cancelRequested)
                         {
                             OnStepChanged(WipeStep.Sms);
                             // The application list is reloaded first, so IsSystem and the count
@@ -135,18 +135,18 @@ namespace ZALRELIN.Device.SEAndroid
                 {
                     if (succeed)
                     {
-                        if (!_cancle)
+                        if (!_cancelRequested)
                         {
                             OnStepChanged(WipeStep.Music);
                             // This step also clears videos. 50 marks the point between the two
                             // clears.
-                            IAsyncTask tesk = ((AndroidMusicSync)_device.MusicManager).ClearAll(null, null);
-                            succeed = tesk.WaitDone();
+                            IAsyncTask musicTask = ((AndroidMusicSync)_device.MusicManager).ClearAll(null, null);
+                            succeed = musicTask.WaitDone();
                             if (succeed)
                             {
                                 OnProgress(50);
-                                IAsyncTask video_task = ((VideoManager)_device.VideoManager).ClearAll(null, null);
-                                succeed = video_task.WaitDone();
+                                IAsyncTask videoTask = ((VideoManager)_device.VideoManager).ClearAll(null, null);
+                                succeed = videoTask.WaitDone();
                             }
                         }
                         OnProgress(100);
@@ -158,7 +158,7 @@ namespace ZALRELIN.Device.SEAndroid
                 {
                     if (succeed)
                     {
-                        if (!_cancle)
+                        if (!_cancelRequested)
                         {
                             this.OnStepChanged(WipeStep.Image);
                             IAsyncTask task = ((PhotoSyncManager)_device.PhotoManager).ClearAll(null, null);
@@ -173,7 +173,7 @@ namespace ZALRELIN.Device.SEAndroid
                 {
                     if (succeed)
                     {
-                        if (!_cancle)
+                        if (!_cancelRequested)
                         {
                             OnStepChanged(WipeStep.Exercise);
                             if (succeed)
@@ -218,7 +218,7 @@ namespace ZALRELIN.Device.SEAndroid
                                 // and is held below 5, so it reports 1 to 4 and then jumps to 5.
                                 while (succeed && !completionReceived && _device.Connection.IsOnline && !errorReceived)
                                 {
-                                    if (_cancle)
+                                    if (_cancelRequested)
                                     {
                                         // On cancel the device is told through PostState.
                                         // cancelled also stops phase two from starting.
@@ -252,7 +252,7 @@ namespace ZALRELIN.Device.SEAndroid
                                 {
                                     try
                                     {
-                                        if (_cancle)
+                                        if (_cancelRequested)
                                         {
                                             asyncTask = _device.StorageInfos.LoadBackgroundAsync(null, null);
                                             succeed = asyncTask.WaitDone();
@@ -269,11 +269,11 @@ namespace ZALRELIN.Device.SEAndroid
                                             errorCount = (_device.StorageInfos.SyncState != SyncState.Clean) ? 0 : errorCount + 1;
                                             // Load's reply has already set the values read below.
                                             long total = (_device.StorageInfos.ExternalCard.Total + _device.StorageInfos.Card.Total + _device.StorageInfos.Memory.Total);
-                                            long havaleSpace = (_device.StorageInfos.ExternalCard.Available + _device.StorageInfos.Card.Available + _device.StorageInfos.Memory.Available);
+                                            long availableSpace = (_device.StorageInfos.ExternalCard.Available + _device.StorageInfos.Card.Available + _device.StorageInfos.Memory.Available);
                                             // Used space is mapped onto 5..100. Example: total 100
                                             // and available 40 give 60% used, and 60 * 0.95 = 57,
                                             // so 57 + 5 = 62 is reported.
-                                            int percent = (int)((Math.Ceiling((double)(((float)(total - havaleSpace) * 100f) / ((float)total))) * ((100 - percentStep5) / 100f)));
+                                            int percent = (int)((Math.Ceiling((double)(((float)(total - availableSpace) * 100f) / ((float)total))) * ((100 - percentStep5) / 100f)));
                                             OnProgress(percent + (int)percentStep5);
                                         }
                                     }
@@ -303,7 +303,7 @@ namespace ZALRELIN.Device.SEAndroid
                 {
                     if (succeed)
                     {
-                        if (!_cancle)
+                        if (!_cancelRequested)
                         {
                             try
                             {
@@ -324,12 +324,12 @@ namespace ZALRELIN.Device.SEAndroid
                                 #region 清空裸机备份
                                 try
                                 {
-                                    String strResult = String.Empty;
+                                    String output = String.Empty;
                                     // The three commands run in order. A failure in one skips the
                                     // remaining ones, and the exception is only traced.
-                                    AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(58), _device.DeviceInfo.PhysicalSerial, out strResult);
-                                    AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(121), _device.DeviceInfo.PhysicalSerial, out strResult);
-                                    AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(182), _device.DeviceInfo.PhysicalSerial, out strResult);
+                                    AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(58), _device.DeviceInfo.PhysicalSerial, out output);
+                                    AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(121), _device.DeviceInfo.PhysicalSerial, out output);
+                                    AdbExecutor.ExecuteAdbCommand(this, StringTable.GetString(182), _device.DeviceInfo.PhysicalSerial, out output);
                                 }
                                 catch (Exception e)
                                 {
@@ -342,8 +342,8 @@ namespace ZALRELIN.Device.SEAndroid
                                 #region 恢复出厂设置
                                 // If RestoreFactory is also selected, the block after this one
                                 // resets the device a second time.
-                                IAsyncTask aTask = _device.ResetFactory(null, null);
-                                succeed = aTask.WaitDone();
+                                IAsyncTask resetTask = _device.ResetFactory(null, null);
+                                succeed = resetTask.WaitDone();
                                 #endregion
                             }
                             catch (Exception e)
@@ -364,10 +364,10 @@ namespace ZALRELIN.Device.SEAndroid
                 {
                     if (succeed)
                     {
-                        // This block does not check _cancle, so the reset still runs after a
-                        // cancel as long as succeed is true.
-                        IAsyncTask aTask = _device.ResetFactory(null, null);
-                        succeed = aTask.WaitDone();
+                        // This block does not check _cancelRequested, so the reset still runs
+                        // after a cancel as long as succeed is true.
+                        IAsyncTask resetTask = _device.ResetFactory(null, null);
+                        succeed = resetTask.WaitDone();
                     }
                 }
                 #endregion
