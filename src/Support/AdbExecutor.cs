@@ -13,13 +13,12 @@ namespace Support
         /// </summary>
         public static bool ExecuteAdbCommand(ZALRELIN.Device.IAsyncTaskExecution execution, string command, string deviceKey, out string output)
         {
-            bool result = false;
             output = null;
             try
             {
                 string parameter = StringTable.GetString(317);
                 parameter += command;
-                result = AdbHelper.Execute(execution, parameter, deviceKey, out output);
+                AdbHelper.Execute(execution, parameter, deviceKey, out output);
             }
             catch
             {
