@@ -11,13 +11,13 @@ namespace Embedded
         {
             if (ResourceBytes == null)
             {
-                string ResourceName = "SU9TRGF0YWJhc2Uk";
-                byte[] bytes = System.Convert.FromBase64String(ResourceName);
-                ResourceName = System.Text.Encoding.UTF8.GetString(bytes, 0, bytes.Length);
-                System.IO.Stream ResourceStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(ResourceName);
+                string resourceName = "SU9TRGF0YWJhc2Uk";
+                byte[] nameBytes = System.Convert.FromBase64String(resourceName);
+                resourceName = System.Text.Encoding.UTF8.GetString(nameBytes, 0, nameBytes.Length);
+                System.IO.Stream stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
                 // The static constructor runs once per AppDomain, so the resource is read and
                 // decoded a single time for all callers.
-                ResourceBytes = EncryptedResourceReader.DecodeWithFallback(97L, ResourceStream);
+                ResourceBytes = EncryptedResourceReader.DecodeWithFallback(97L, stream);
             }
         }
         /// <summary>

@@ -16,11 +16,11 @@ namespace Support
         {
             if (StringTable.StringData == null)
             {
-                string s = "U0VBbmRyb2lkRGV2aWNlJA==";
-                byte[] resourceNameBytes = System.Convert.FromBase64String(s);
-                s = System.Text.Encoding.UTF8.GetString(resourceNameBytes, 0, resourceNameBytes.Length);
-                System.IO.Stream m = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(s);
-                StringTable.StringData = StringTableDecoder.Decode(97L, m);
+                string resourceName = "U0VBbmRyb2lkRGV2aWNlJA==";
+                byte[] resourceNameBytes = System.Convert.FromBase64String(resourceName);
+                resourceName = System.Text.Encoding.UTF8.GetString(resourceNameBytes, 0, resourceNameBytes.Length);
+                System.IO.Stream stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                StringTable.StringData = StringTableDecoder.Decode(97L, stream);
             }
         }
 
