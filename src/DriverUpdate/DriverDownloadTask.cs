@@ -61,8 +61,7 @@ namespace DriverUpdate
         {
             get
             {
-                string myAppDataPath = BaseConfig.MyAppDataPath;
-                string text = Path.Combine(myAppDataPath, StringTable.GetString(416));
+                string text = Path.Combine(BaseConfig.MyAppDataPath, StringTable.GetString(416));
                 text = Path.Combine(text, this.hardwareId.Replace('\\', '-'));
                 if (!Directory.Exists(text))
                 {
@@ -188,8 +187,7 @@ namespace DriverUpdate
 
         private bool ExportDriver(string sourcePath, string outputDirectory)
         {
-            string appPath = BaseConfig.AppPath;
-            ProcessStartInfo processStartInfo = new ProcessStartInfo(Path.Combine(appPath, StringTable.GetString(727)));
+            ProcessStartInfo processStartInfo = new ProcessStartInfo(Path.Combine(BaseConfig.AppPath, StringTable.GetString(727)));
             processStartInfo.ErrorDialogParentHandle = IntPtr.Zero;
             processStartInfo.CreateNoWindow = true;
             processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -201,7 +199,7 @@ namespace DriverUpdate
             processStartInfo.RedirectStandardError = true;
             bool result = false;
             AsyncProcessTask asyncProcessTask = new AsyncProcessTask(processStartInfo, null, null);
-            bool flag = base.ExecuteTask(asyncProcessTask);
+            base.ExecuteTask(asyncProcessTask);
             // Exit code 1 is the only success path. Codes 0 and 2 each set their own message, and
             // any other code copies the process task's error.
             int exitCode = asyncProcessTask.ExitCode;

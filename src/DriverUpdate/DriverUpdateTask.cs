@@ -55,8 +55,7 @@ namespace DriverUpdate
                     return false;
                 }
             }
-            Dictionary<string, string> dictionary = UsbIdentifierHelper.GetDrivers(this.hardwareId);
-            foreach (KeyValuePair<string, string> keyValuePair in dictionary)
+            foreach (KeyValuePair<string, string> keyValuePair in UsbIdentifierHelper.GetDrivers(this.hardwareId))
             {
                 // Entries whose key equals either of the two string-table values are skipped. The
                 // comparison ignores case.
@@ -65,7 +64,7 @@ namespace DriverUpdate
                     DriverDownloadTask downloadTask = new DriverDownloadTask(keyValuePair.Key, OSUtils.GetCloudDriverOSInfo(), keyValuePair.Value, this.clientParameter, this.extraParameter);
                     // The result is not checked, so the device is recorded as handled even if
                     // every download task fails.
-                    bool flag = base.ExecuteTask(downloadTask);
+                    base.ExecuteTask(downloadTask);
                 }
             }
             // Checked again under the lock because another task for the same device may have added
@@ -120,8 +119,7 @@ namespace DriverUpdate
         {
             get
             {
-                string myAppDataPath = BaseConfig.MyAppDataPath;
-                return Path.Combine(myAppDataPath, StringTable.GetString(93));
+                return Path.Combine(BaseConfig.MyAppDataPath, StringTable.GetString(93));
             }
         }
     }
