@@ -61,13 +61,13 @@ namespace DriverUpdate
         {
             get
             {
-                string text = Path.Combine(BaseConfig.MyAppDataPath, StringTable.GetString(416));
-                text = Path.Combine(text, this.hardwareId.Replace('\\', '-'));
-                if (!Directory.Exists(text))
+                string directory = Path.Combine(BaseConfig.MyAppDataPath, StringTable.GetString(416));
+                directory = Path.Combine(directory, this.hardwareId.Replace('\\', '-'));
+                if (!Directory.Exists(directory))
                 {
-                    Directory.CreateDirectory(text);
+                    Directory.CreateDirectory(directory);
                 }
-                return text;
+                return directory;
             }
         }
 
@@ -89,31 +89,31 @@ namespace DriverUpdate
 
         private bool UploadDriver()
         {
-            List<RequestParameter> list = new List<RequestParameter>();
-            list.Add(new RequestParameter(StringTable.GetString(136), this.hardwareId));
-            list.Add(new RequestParameter(StringTable.GetString(443), this.deviceClass));
-            list.Add(new RequestParameter(StringTable.GetString(450), this.deviceVendor));
+            List<RequestParameter> parameters = new List<RequestParameter>();
+            parameters.Add(new RequestParameter(StringTable.GetString(136), this.hardwareId));
+            parameters.Add(new RequestParameter(StringTable.GetString(443), this.deviceClass));
+            parameters.Add(new RequestParameter(StringTable.GetString(450), this.deviceVendor));
             // Vendor, product and revision are taken from the normalized id, the one with '#' in
             // place of '&'.
-            list.Add(new RequestParameter(StringTable.GetString(149), UsbIdentifierHelper.GetVendorId(this.hardwareId)));
-            list.Add(new RequestParameter(StringTable.GetString(156), UsbIdentifierHelper.GetProductId(this.hardwareId)));
-            list.Add(new RequestParameter(StringTable.GetString(163), UsbIdentifierHelper.GetRevision(this.hardwareId)));
-            list.Add(new RequestParameter(StringTable.GetString(168), this.osInfo.ToString()));
-            list.Add(new RequestParameter(StringTable.GetString(457), this.clientParameter));
-            list.Add(new RequestParameter(StringTable.GetString(472), this.driverHash));
-            list.Add(new RequestParameter(StringTable.GetString(493), this.extraParameter));
+            parameters.Add(new RequestParameter(StringTable.GetString(149), UsbIdentifierHelper.GetVendorId(this.hardwareId)));
+            parameters.Add(new RequestParameter(StringTable.GetString(156), UsbIdentifierHelper.GetProductId(this.hardwareId)));
+            parameters.Add(new RequestParameter(StringTable.GetString(163), UsbIdentifierHelper.GetRevision(this.hardwareId)));
+            parameters.Add(new RequestParameter(StringTable.GetString(168), this.osInfo.ToString()));
+            parameters.Add(new RequestParameter(StringTable.GetString(457), this.clientParameter));
+            parameters.Add(new RequestParameter(StringTable.GetString(472), this.driverHash));
+            parameters.Add(new RequestParameter(StringTable.GetString(493), this.extraParameter));
             string fileName = Path.GetFileName(this.zipFilePath);
-            list.Add(new RequestParameter(StringTable.GetString(512), fileName));
-            list.Add(new RequestFileParameter(StringTable.GetString(529), this.zipFilePath));
-            WasTimestampRequestTask wasTimestampRequestTask = new WasTimestampRequestTask(DriverDownloadTask.DownloadUrl, true, true, list.ToArray());
-            bool flag = base.ExecuteTask(wasTimestampRequestTask);
+            parameters.Add(new RequestParameter(StringTable.GetString(512), fileName));
+            parameters.Add(new RequestFileParameter(StringTable.GetString(529), this.zipFilePath));
+            WasTimestampRequestTask uploadRequest = new WasTimestampRequestTask(DriverDownloadTask.DownloadUrl, true, true, parameters.ToArray());
+            bool uploaded = base.ExecuteTask(uploadRequest);
             // The server's response text is kept in ErrorText only when the request failed.
-            if (!flag && wasTimestampRequestTask.ResultObject != null)
+            if (!uploaded && uploadRequest.ResultObject != null)
             {
-                base.ErrorText = wasTimestampRequestTask.ResultObject.ToString();
+                base.ErrorText = uploadRequest.ResultObject.ToString();
             }
             // Returns the request result, so a failed upload counts as failure for OnWork.
-            return flag;
+            return uploaded;
         }
 
         private bool CheckDriver()
@@ -128,13 +128,13 @@ namespace DriverUpdate
                 base.ErrorText = string.Format(StringTable.GetString(587), this.osInfo);
                 return false;
             }
-            WasTimestampRequestTask wasTimestampRequestTask = new WasTimestampRequestTask(DriverDownloadTask.CheckUrl, true, true, new RequestParameter[]
+            WasTimestampRequestTask checkRequest = new WasTimestampRequestTask(DriverDownloadTask.CheckUrl, true, true, new RequestParameter[]
             {
                 new RequestParameter(StringTable.GetString(136), this.hardwareId),
                 new RequestParameter(StringTable.GetString(168), this.osInfo.ToString())
             });
-            bool result = base.ExecuteTask(wasTimestampRequestTask);
-            JObject resultObject = wasTimestampRequestTask.ResultObject;
+            bool result = base.ExecuteTask(checkRequest);
+            JObject resultObject = checkRequest.ResultObject;
             if (!result || resultObject == null)
             {
                 return false;
@@ -171,10 +171,10 @@ namespace DriverUpdate
                         object hashValue = item.SelectToken(StringTable.GetString(698));
                         if (hashValue != null)
                         {
-                            string text = hashValue.ToString();
-                            if (!string.IsNullOrEmpty(text) && !this.knownHashes.ContainsKey(text))
+                            string hash = hashValue.ToString();
+                            if (!string.IsNullOrEmpty(hash) && !this.knownHashes.ContainsKey(hash))
                             {
-                                this.knownHashes.Add(text, null);
+                                this.knownHashes.Add(hash, null);
                             }
                         }
                     }
@@ -187,31 +187,31 @@ namespace DriverUpdate
 
         private bool ExportDriver(string sourcePath, string outputDirectory)
         {
-            ProcessStartInfo processStartInfo = new ProcessStartInfo(Path.Combine(BaseConfig.AppPath, StringTable.GetString(727)));
-            processStartInfo.ErrorDialogParentHandle = IntPtr.Zero;
-            processStartInfo.CreateNoWindow = true;
-            processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(BaseConfig.AppPath, StringTable.GetString(727)));
+            startInfo.ErrorDialogParentHandle = IntPtr.Zero;
+            startInfo.CreateNoWindow = true;
+            startInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // Formats the field driverSourcePath, not the sourcePath argument. The two are the
             // same only because OnWork passes the field in.
-            processStartInfo.Arguments = string.Format(StringTable.GetString(758), this.driverSourcePath, outputDirectory);
-            processStartInfo.UseShellExecute = false;
-            processStartInfo.RedirectStandardOutput = true;
-            processStartInfo.RedirectStandardError = true;
+            startInfo.Arguments = string.Format(StringTable.GetString(758), this.driverSourcePath, outputDirectory);
+            startInfo.UseShellExecute = false;
+            startInfo.RedirectStandardOutput = true;
+            startInfo.RedirectStandardError = true;
             bool result = false;
-            AsyncProcessTask asyncProcessTask = new AsyncProcessTask(processStartInfo, null, null);
-            base.ExecuteTask(asyncProcessTask);
+            AsyncProcessTask exportProcess = new AsyncProcessTask(startInfo, null, null);
+            base.ExecuteTask(exportProcess);
             // Exit code 1 is the only success path. Codes 0 and 2 each set their own message, and
             // any other code copies the process task's error.
-            int exitCode = asyncProcessTask.ExitCode;
+            int exitCode = exportProcess.ExitCode;
             if (exitCode != 0)
             {
                 if (exitCode != 1)
                 {
                     if (exitCode != 2)
                     {
-                        base.Error = asyncProcessTask.Error;
-                        base.ErrorCode = asyncProcessTask.ErrorCode;
-                        base.ErrorText = asyncProcessTask.ErrorText;
+                        base.Error = exportProcess.Error;
+                        base.ErrorCode = exportProcess.ErrorCode;
+                        base.ErrorText = exportProcess.ErrorText;
                         result = false;
                     }
                     else

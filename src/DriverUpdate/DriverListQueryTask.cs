@@ -37,18 +37,18 @@ namespace DriverUpdate
 
         protected override bool OnWork(object workUserState)
         {
-            List<RequestParameter> list = new List<RequestParameter>();
+            List<RequestParameter> parameters = new List<RequestParameter>();
             // '&' is sent as '#'. For example, "USB\VID_1234&PID_5678" becomes
             // "USB\VID_1234#PID_5678", the same form DriverDownloadTask sends.
-            string value = this.hardwareId.Replace('&', '#');
-            list.Add(new RequestParameter(StringTable.GetString(136), value));
-            list.Add(new RequestParameter(StringTable.GetString(149), this.vendorId));
-            list.Add(new RequestParameter(StringTable.GetString(156), this.productId));
-            list.Add(new RequestParameter(StringTable.GetString(163), this.revisionId));
-            list.Add(new RequestParameter(StringTable.GetString(168), this.osInfo));
-            WasTimestampRequestTask wasTimestampRequestTask = new WasTimestampRequestTask(DriverListQueryTask.QueryUrl, true, true, list.ToArray());
-            bool result = base.ExecuteTask(wasTimestampRequestTask);
-            JObject resultObject = wasTimestampRequestTask.ResultObject;
+            string normalizedId = this.hardwareId.Replace('&', '#');
+            parameters.Add(new RequestParameter(StringTable.GetString(136), normalizedId));
+            parameters.Add(new RequestParameter(StringTable.GetString(149), this.vendorId));
+            parameters.Add(new RequestParameter(StringTable.GetString(156), this.productId));
+            parameters.Add(new RequestParameter(StringTable.GetString(163), this.revisionId));
+            parameters.Add(new RequestParameter(StringTable.GetString(168), this.osInfo));
+            WasTimestampRequestTask request = new WasTimestampRequestTask(DriverListQueryTask.QueryUrl, true, true, parameters.ToArray());
+            bool result = base.ExecuteTask(request);
+            JObject resultObject = request.ResultObject;
             // A failed request and an empty response body are both reported as failure.
             if (!result || resultObject == null)
             {

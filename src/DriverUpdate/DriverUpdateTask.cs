@@ -55,13 +55,13 @@ namespace DriverUpdate
                     return false;
                 }
             }
-            foreach (KeyValuePair<string, string> keyValuePair in UsbIdentifierHelper.GetDrivers(this.hardwareId))
+            foreach (KeyValuePair<string, string> driver in UsbIdentifierHelper.GetDrivers(this.hardwareId))
             {
                 // Entries whose key equals either of the two string-table values are skipped. The
                 // comparison ignores case.
-                if (string.Compare(keyValuePair.Key, StringTable.GetString(1), true) != 0 && string.Compare(keyValuePair.Key, StringTable.GetString(28), true) != 0)
+                if (string.Compare(driver.Key, StringTable.GetString(1), true) != 0 && string.Compare(driver.Key, StringTable.GetString(28), true) != 0)
                 {
-                    DriverDownloadTask downloadTask = new DriverDownloadTask(keyValuePair.Key, OSUtils.GetCloudDriverOSInfo(), keyValuePair.Value, this.clientParameter, this.extraParameter);
+                    DriverDownloadTask downloadTask = new DriverDownloadTask(driver.Key, OSUtils.GetCloudDriverOSInfo(), driver.Value, this.clientParameter, this.extraParameter);
                     // The result is not checked, so the device is recorded as handled even if
                     // every download task fails.
                     base.ExecuteTask(downloadTask);
