@@ -19,8 +19,8 @@ namespace DriverUpdate
             AppDomain.CurrentDomain.ResourceResolve += new ResolveEventHandler(EmbeddedAssemblyLoader.OnResourceResolve);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(EmbeddedAssemblyLoader.OnAssemblyResolve);
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
-            string text = EmbeddedAssemblyLoader.GetResourcePrefix(executingAssembly);
-            EmbeddedAssemblyLoader.resourceAssembly = Assembly.Load(text);
+            string resourceName = EmbeddedAssemblyLoader.GetResourcePrefix(executingAssembly);
+            EmbeddedAssemblyLoader.resourceAssembly = Assembly.Load(resourceName);
         }
 
         public EmbeddedAssemblyLoader()
@@ -38,27 +38,27 @@ namespace DriverUpdate
         private static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
         {
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
-            string text = EmbeddedAssemblyLoader.GetResourcePrefix(executingAssembly);
+            string resourceName = EmbeddedAssemblyLoader.GetResourcePrefix(executingAssembly);
             // Only names that start with the prefix are handled. Returning null lets other
             // handlers or the default lookup try.
-            if (args.Name.StartsWith(text))
+            if (args.Name.StartsWith(resourceName))
             {
-                Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(text);
-                byte[] buffer = StreamHelper.Decode(97L, manifestResourceStream);
-                return Assembly.Load(buffer);
+                Stream stream = executingAssembly.GetManifestResourceStream(resourceName);
+                byte[] assemblyBytes = StreamHelper.Decode(97L, stream);
+                return Assembly.Load(assemblyBytes);
             }
             return null;
         }
 
         private static string GetResourcePrefix(Assembly assembly)
         {
-            string text = assembly.FullName;
-            int num = text.IndexOf(',');
-            if (num >= 0)
+            string name = assembly.FullName;
+            int comma = name.IndexOf(',');
+            if (comma >= 0)
             {
-                text = text.Substring(0, num);
+                name = name.Substring(0, comma);
             }
-            return text + "&";
+            return name + "&";
         }
 
         private static Assembly OnResourceResolve(object sender, ResolveEventArgs args)

@@ -18,8 +18,8 @@ namespace Embedded
 			AppDomain.CurrentDomain.ResourceResolve += OnResourceResolve;
 			AppDomain.CurrentDomain.AssemblyResolve += OnAssemblyResolve;
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();
-			string text = GetResourceName(executingAssembly);
-			embeddedAssembly = Assembly.Load(text);
+			string resourceName = GetResourceName(executingAssembly);
+			embeddedAssembly = Assembly.Load(resourceName);
 		}
 
 		public EmbeddedAssemblyLoader()
@@ -33,28 +33,28 @@ namespace Embedded
 		private static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
 		{
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();
-			string text = GetResourceName(executingAssembly);
+			string resourceName = GetResourceName(executingAssembly);
 			// Matches by prefix, so a requested name that carries version and culture details
 			// still matches.
-			if (args.Name.StartsWith(text))
+			if (args.Name.StartsWith(resourceName))
 			{
-				Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(text);
+				Stream stream = executingAssembly.GetManifestResourceStream(resourceName);
 				// The resource is stored compressed and must be expanded before it can be loaded.
-				byte[] array = ResourceDecompressor.Decompress(97L, manifestResourceStream);
-				return Assembly.Load(array);
+				byte[] assemblyBytes = ResourceDecompressor.Decompress(97L, stream);
+				return Assembly.Load(assemblyBytes);
 			}
 			return null;
 		}
 
 		private static string GetResourceName(Assembly assembly)
 		{
-			string text = assembly.FullName;
-			int num = text.IndexOf(',');
-			if (num >= 0)
+			string name = assembly.FullName;
+			int comma = name.IndexOf(',');
+			if (comma >= 0)
 			{
-				text = text.Substring(0, num);
+				name = name.Substring(0, comma);
 			}
-			return text + '&';
+			return name + '&';
 		}
 
 		private static Assembly OnResourceResolve(object sender, ResolveEventArgs args)
@@ -64,9 +64,9 @@ namespace Embedded
 			if (embeddedAssembly != null)
 			{
 				string[] manifestResourceNames = embeddedAssembly.GetManifestResourceNames();
-				foreach (string text in manifestResourceNames)
+				foreach (string resourceName in manifestResourceNames)
 				{
-					if (text == args.Name)
+					if (resourceName == args.Name)
 					{
 						return embeddedAssembly;
 					}

@@ -29,25 +29,25 @@ namespace MtpConnection
 		private static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
 		{
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();
-			string text = GetResourceName(executingAssembly);
+			string resourceName = GetResourceName(executingAssembly);
 			// This matches any requested name that begins with the resource name, and loads that
 			// assembly from the decoded embedded bytes.
-			if (args.Name.StartsWith(text))
+			if (args.Name.StartsWith(resourceName))
 			{
-				Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(text);
-				byte[] array = ResourceDecoder.ReadResource(97L, manifestResourceStream);
-				return Assembly.Load(array);
+				Stream stream = executingAssembly.GetManifestResourceStream(resourceName);
+				byte[] assemblyBytes = ResourceDecoder.ReadResource(97L, stream);
+				return Assembly.Load(assemblyBytes);
 			}
 			return null;
 		}
 
-    static string GetResourceName(Assembly asm)
+    static string GetResourceName(Assembly assembly)
     {
-      string fullName = asm.FullName;
-      int num = fullName.IndexOf(',');
-      if (num >= 0)
+      string fullName = assembly.FullName;
+      int comma = fullName.IndexOf(',');
+      if (comma >= 0)
       {
-        fullName = fullName.Substring(0, num);
+        fullName = fullName.Substring(0, comma);
       }
       // The name is the simple assembly name plus '&'. For example, "Foo, Version=..." gives
       // "Foo&".
