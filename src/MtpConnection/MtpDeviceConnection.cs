@@ -59,7 +59,7 @@ namespace MtpConnection
         {
           flag = false;
           this.Status = DeviceConnectionStatus.DeviceLocked;
-          bool rtn = task.OnStepChanging(StringResources.DecodeString(206), TaskStep.SonyErricsson_DeviceLocked);
+          task.OnStepChanging(StringResources.DecodeString(206), TaskStep.SonyErricsson_DeviceLocked);
           Trace.WriteLine(string.Format(StringResources.DecodeString(227)));
         }
         else
