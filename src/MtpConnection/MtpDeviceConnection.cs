@@ -30,7 +30,7 @@ namespace MtpConnection
 
     protected override bool DoWaitReady(IAsyncTaskExecution task, WaitReadyState expectState, ConnectionOptions options)
     {
-      bool flag = true;
+      bool ready = true;
       IDeviceNodeInfo nodeInfo = base.DeviceInfo.DeviceNode;
 
       // Poll every 10 ms while the node is not yet Built and pending install events finish within
@@ -48,31 +48,31 @@ namespace MtpConnection
       _device = MtpDeviceManager.GetMtpDeviceByID(nodeInfo.WpdId, 5);
       if (_device == null)
       {
-        flag = false;
+        ready = false;
         this.Status = DeviceConnectionStatus.DeviceRemoved;
         Trace.WriteLine(string.Format(StringResources.DecodeString(131)));
       }
       else
       {
-        // A locked screen makes flag false, which routes into the unlock wait below.
+        // A locked screen makes ready false, which routes into the unlock wait below.
         if (_device.IsLockScreen)
         {
-          flag = false;
+          ready = false;
           this.Status = DeviceConnectionStatus.DeviceLocked;
           task.OnStepChanging(StringResources.DecodeString(206), TaskStep.SonyErricsson_DeviceLocked);
           Trace.WriteLine(string.Format(StringResources.DecodeString(227)));
         }
         else
         {
-          // An unlocked device is closed at once, flag stays true, and the unlock wait is skipped.
+          // An unlocked device is closed at once, ready stays true, and the unlock wait is skipped.
           _device.CloseDevice();
           this.Status = DeviceConnectionStatus.Disconnected;
         }
-        if (!flag)
+        if (!ready)
         {
           // This only returns false if the task is cancelled while the device is still locked.
-          flag = DoWaitWPReady(task, expectState, -1);
-          if (flag)
+          ready = DoWaitWPReady(task, expectState, -1);
+          if (ready)
           {
             _device.CloseDevice();
             this.Status = DeviceConnectionStatus.Disconnected;
@@ -81,15 +81,15 @@ namespace MtpConnection
         // The handle is dropped on every path, so each DoWaitReady call opens the device afresh.
         _device = null;
       }
-      return flag;
+      return ready;
     }
     private bool DoWaitWPReady(IAsyncTaskExecution task, WaitReadyState state, int timeout)
     {
-      bool bContinue = false;
+      bool unlocked = false;
 
       // Poll every 250 ms and repeat the locked step each time until unlocked or cancelled. The
       // timeout argument is not read.
-      while (!bContinue && !task.IsCancelled)
+      while (!unlocked && !task.IsCancelled)
       {
         if (_device.IsLockScreen)
         {
@@ -98,10 +98,10 @@ namespace MtpConnection
         }
         else
         {
-          bContinue = true;
+          unlocked = true;
         }
       }
-      return bContinue;
+      return unlocked;
     }
   }
 }
