@@ -33,9 +33,9 @@ namespace MtpConnection
       bool ready = true;
       IDeviceNodeInfo nodeInfo = base.DeviceInfo.DeviceNode;
 
-      // Poll every 10 ms while the node is not yet Built and pending install events finish within
-      // 60000 ms each. If that wait returns false, the loop ends even though the node may still
-      // not be Built.
+      // Poll every 10 ms while the node's status is not yet OK and pending install events finish
+      // within 60000 ms each. If that wait returns false, the loop ends even though the node may
+      // still not be OK.
       while ((nodeInfo.Status != DeviceNodeStatus.OK) && WaitForPendingInstallEvents(task, 60000))
       {
         task.Sleep(10);
