@@ -32,7 +32,7 @@ namespace Embedded
             {
                 // The upper bound is exclusive, so all 26 letters can be picked.
                 int index = random.Next(0, Letters.Length);
-                var inserted = builder.Insert(i, (char)Letters.GetValue(index));
+                builder.Insert(i, (char)Letters.GetValue(index));
             }
             return builder.ToString();
         }
