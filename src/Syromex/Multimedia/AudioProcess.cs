@@ -90,7 +90,7 @@ namespace Syromex.Multimedia
 				object o = intf;
 				// intf is cleared before release, so AudioStream returns null afterwards.
 				intf = null;
-				int hr = Marshal.FinalReleaseComObject(o);
+				Marshal.FinalReleaseComObject(o);
 			}
 
 			base.Dispose (disposing);

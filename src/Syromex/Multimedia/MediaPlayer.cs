@@ -986,7 +986,7 @@ namespace Syromex.Multimedia
 				m_collection.RemoveAt(index);
 
 				//remove it from interop
-				int hr = m_pvMgr.Remove(index);
+				m_pvMgr.Remove(index);
 
 				//release the interop instance at last.
 				mpview.Dispose();

@@ -80,7 +80,7 @@ namespace Syromex.Multimedia
 				IVideoInput input = intf as IVideoInput;
 				if (input != null)
 				{
-					int hr = input.SetVideoInput(stream);
+					input.SetVideoInput(stream);
 					// The flag is set once input is handed over, whatever SetVideoInput returns.
 					inputInited = true;
 				}

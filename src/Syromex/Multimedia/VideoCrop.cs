@@ -160,7 +160,7 @@ namespace Syromex.Multimedia
 				// The Rectangle is converted to the native RECT layout before the call. The getter
 				// converts it back.
 				RECT rect = new RECT(value);
-				int hr = intf.SetCropRect(rect);
+				intf.SetCropRect(rect);
 			}
 			get
 			{

@@ -248,7 +248,7 @@ namespace Syromex.Multimedia
             IMediaStream vs = m_mediaDecoder.VideoStream;
             if (vs != null)
             {
-                double pd = vs.Seek(time, true);
+                vs.Seek(time, true);
                 IWSSample sample = (IWSSample)Marshal.GetTypedObjectForIUnknown(vs.GetSampleEx(), typeof(IWSSample));
                 IntPtr ptrMediaframe = sample.GetMediaFrame();
                 MEDIA_FRAME frame = (MEDIA_FRAME)Marshal.PtrToStructure(ptrMediaframe, typeof(MEDIA_FRAME));

@@ -169,7 +169,7 @@ namespace Syromex.Multimedia
                 }
                 else
                 {
-                    Exception e = Marshal.GetExceptionForHR(hr);
+                    Marshal.GetExceptionForHR(hr);
                 }
                 return data;
             }
