@@ -903,7 +903,7 @@ namespace Syromex.Multimedia
 					MediaPlayerView mpview = (MediaPlayerView) m_collection[i];
 
 					//remove it from interop
-					int hr = m_pvMgr.Remove(i);
+					m_pvMgr.Remove(i);
 					m_collection.RemoveAt(i);
 
 					//release the interop instance at last.
