@@ -126,44 +126,42 @@ namespace Syromex.Multimedia
 		/// </summary>
 		private int DoCallback(IntPtr content, int message, IntPtr senderPtr, IntPtr param)
 		{
-			MediaPlayer pe = this;
-
 			// The message kind arrives in senderPtr, not in message; param points to the payload.
-			PlayerMessage t = (PlayerMessage) senderPtr.ToInt32();
-			switch (t)
+			PlayerMessage messageKind = (PlayerMessage) senderPtr.ToInt32();
+			switch (messageKind)
 			{
 				case PlayerMessage.Progress:
 					//PlayTime
 					double dbPlayTime = (double) Marshal.PtrToStructure(param, typeof(double));
 					// Play length grows to the largest time reported, so the percentage never
 					// exceeds 100 when the stream runs longer than its reported length.
-					if (dbPlayTime > pe.m_dbPlayLength)
-						pe.m_dbPlayLength = dbPlayTime;
-					pe.m_dbCurTime = dbPlayTime;
+					if (dbPlayTime > m_dbPlayLength)
+						m_dbPlayLength = dbPlayTime;
+					m_dbCurTime = dbPlayTime;
 
 					//Calculate the progress percent
 					int nProgress = 0;
 					// With an unknown length (zero) progress stays 0 instead of dividing by zero.
-					if (pe.m_dbPlayLength > 0)
-						nProgress = (int)System.Math.Round(dbPlayTime*100/pe.m_dbPlayLength);
+					if (m_dbPlayLength > 0)
+						nProgress = (int)System.Math.Round(dbPlayTime*100/m_dbPlayLength);
 
 					// ProgressChanged fires only when the rounded percent changes, not on every
 					// tick.
-					if (nProgress != pe.m_nCurProc)
+					if (nProgress != m_nCurProc)
 					{
-						pe.m_nCurProc = nProgress;
-						//fire the ProcessChanged event
-						pe.OnProcessChanged(new ProgressChangedEventArgs(nProgress, null));
+						m_nCurProc = nProgress;
+						//fire the ProgressChanged event
+						OnProgressChanged(new ProgressChangedEventArgs(nProgress, null));
 					}
 					break;
 				case PlayerMessage.Finish:
 					// A final 100 is always reported, even if the last Progress message rounded
 					// lower.
-					pe.OnProcessChanged(new ProgressChangedEventArgs(100, null));
+					OnProgressChanged(new ProgressChangedEventArgs(100, null));
 					// Status moves to Stop before Completed fires, so handlers see the stopped
 					// state.
-					pe.Status = MediaPlayerStatus.Stop;
-					pe.OnCompleted(EventArgs.Empty);
+					Status = MediaPlayerStatus.Stop;
+					OnCompleted(EventArgs.Empty);
 					break;
 			}
 			return 0;
@@ -549,7 +547,7 @@ namespace Syromex.Multimedia
 		/// Raise the MediaPlayer.ProgressChanged event.
 		/// </summary>
 		/// <param name="e">An object of type ProgressChangedEventArgs that contains event data.</param>
-		protected virtual void OnProcessChanged(ProgressChangedEventArgs e)
+		protected virtual void OnProgressChanged(ProgressChangedEventArgs e)
 		{
 			ProgressChangedEventHandler handler = (ProgressChangedEventHandler) 
 				m_events[EVT_ProgressChanged];
