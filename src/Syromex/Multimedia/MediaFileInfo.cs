@@ -402,14 +402,13 @@ namespace Syromex.Multimedia
             Length = progamInfo.GetMediaLength();
             Bitrate = progamInfo.GetBitrate();
             IStreamInfos iStreamInfos;
-            int hr;
             // The HRESULTs are not checked. On failure the out value is passed on as returned, and
             // the stream collections treat null as empty.
-            hr = progamInfo.GetVideoStreamInfos(out iStreamInfos);
+            progamInfo.GetVideoStreamInfos(out iStreamInfos);
             VideoStreams = new MediaVideoInfos(iStreamInfos);
-            hr = progamInfo.GetAudioStreamInfos(out iStreamInfos);
+            progamInfo.GetAudioStreamInfos(out iStreamInfos);
             AudioStreams = new MediaAudioInfos(iStreamInfos);
-            hr = progamInfo.GetSubPicStreamInfos(out iStreamInfos);
+            progamInfo.GetSubPicStreamInfos(out iStreamInfos);
             SubPicStreams = new MediaSubPicInfos(iStreamInfos);
         }
         public MediaProgramInfo(IMediaProgramInfo progamInfo)

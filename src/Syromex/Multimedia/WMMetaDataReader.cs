@@ -110,7 +110,7 @@ namespace Syromex.Multimedia
                 m_bOpen = false;
                 // FinalReleaseComObject drops every reference the wrapper holds, however many
                 // times the object was handed to managed code.
-                int hr = Marshal.FinalReleaseComObject(m_pEditor);
+                Marshal.FinalReleaseComObject(m_pEditor);
                 m_pEditor = null;
             }
 
@@ -128,7 +128,7 @@ namespace Syromex.Multimedia
                     }
                 }
                 m_bOpen = false;
-                int hr = Marshal.FinalReleaseComObject(m_pReader);
+                Marshal.FinalReleaseComObject(m_pReader);
                 m_pReader = null;                
             }
         }
