@@ -72,8 +72,8 @@ namespace Syromex.Multimedia
                         // in cover instead.
                         attachPic = default(ImageData);
 
-                        string unuse;
-                        cover = mediaReader.GetBinaryFieldName(Ws.STR_WM_Picture, out unuse);
+                        string mimeType;
+                        cover = mediaReader.GetBinaryFieldName(Ws.STR_WM_Picture, out mimeType);
                     }
                 }
             }
@@ -396,29 +396,29 @@ namespace Syromex.Multimedia
     }
     public class MediaProgramInfo : IMediaProgramInfo
     {
-        public MediaProgramInfo(IProgramInfo progamInfo)
+        public MediaProgramInfo(IProgramInfo programInfo)
         {
-            ID = progamInfo.GetID();
-            Length = progamInfo.GetMediaLength();
-            Bitrate = progamInfo.GetBitrate();
+            ID = programInfo.GetID();
+            Length = programInfo.GetMediaLength();
+            Bitrate = programInfo.GetBitrate();
             IStreamInfos iStreamInfos;
             // The HRESULTs are not checked. On failure the out value is passed on as returned, and
             // the stream collections treat null as empty.
-            progamInfo.GetVideoStreamInfos(out iStreamInfos);
+            programInfo.GetVideoStreamInfos(out iStreamInfos);
             VideoStreams = new MediaVideoInfos(iStreamInfos);
-            progamInfo.GetAudioStreamInfos(out iStreamInfos);
+            programInfo.GetAudioStreamInfos(out iStreamInfos);
             AudioStreams = new MediaAudioInfos(iStreamInfos);
-            progamInfo.GetSubPicStreamInfos(out iStreamInfos);
+            programInfo.GetSubPicStreamInfos(out iStreamInfos);
             SubPicStreams = new MediaSubPicInfos(iStreamInfos);
         }
-        public MediaProgramInfo(IMediaProgramInfo progamInfo)
+        public MediaProgramInfo(IMediaProgramInfo programInfo)
         {
-            ID = progamInfo.ID;
-            Length = progamInfo.Length;
-            Bitrate = progamInfo.Bitrate;
-            VideoStreams = new MediaVideoInfos(progamInfo.VideoStreams);
-            AudioStreams = new MediaAudioInfos(progamInfo.AudioStreams);
-            SubPicStreams = new MediaSubPicInfos(progamInfo.SubPicStreams);
+            ID = programInfo.ID;
+            Length = programInfo.Length;
+            Bitrate = programInfo.Bitrate;
+            VideoStreams = new MediaVideoInfos(programInfo.VideoStreams);
+            AudioStreams = new MediaAudioInfos(programInfo.AudioStreams);
+            SubPicStreams = new MediaSubPicInfos(programInfo.SubPicStreams);
            
         }
 
@@ -467,10 +467,10 @@ namespace Syromex.Multimedia
                 {
                     continue;
                 }
-                IntPtr intPtr = info.GetVideoInfo();
+                IntPtr videoInfoPtr = info.GetVideoInfo();
                 // The native video info is copied into a managed struct right away; no reference
                 // to the native memory is kept.
-                CWSVideoInfo videoInfo = (CWSVideoInfo)Marshal.PtrToStructure(intPtr, typeof(CWSVideoInfo));
+                CWSVideoInfo videoInfo = (CWSVideoInfo)Marshal.PtrToStructure(videoInfoPtr, typeof(CWSVideoInfo));
                 this.m_list[i] = new MediaVideoInfo(info, videoInfo);
             }
         }
@@ -542,8 +542,8 @@ namespace Syromex.Multimedia
                 {
                     continue;
                 }
-                IntPtr intPtr = info.GetAudioInfo();
-                CWSAudioInfo audioInfo = (CWSAudioInfo)Marshal.PtrToStructure(intPtr, typeof(CWSAudioInfo));
+                IntPtr audioInfoPtr = info.GetAudioInfo();
+                CWSAudioInfo audioInfo = (CWSAudioInfo)Marshal.PtrToStructure(audioInfoPtr, typeof(CWSAudioInfo));
                 this.m_list[i] = new MediaAudioInfo(info, audioInfo);
             }
         }
