@@ -65,8 +65,8 @@ namespace Syromex.Multimedia
 					IAudioInput input = intf as IAudioInput;
 					if (input != null)
 					{
-						int hr = input.SetAudioInput(stream);
-						// The flag is set once input is handed over. The hr is not used.
+						input.SetAudioInput(stream);
+						// The flag is set once input is handed over. The HRESULT is not used.
 						inputInited = true;
 					}
 					if (stream != null)

@@ -59,7 +59,7 @@ namespace Syromex.Multimedia
 				// intf is cleared first, so stream requests return null after disposal. Item
 				// methods throw NullReferenceException.
 				intf = null;
-				int hr = Marshal.FinalReleaseComObject(o);
+				Marshal.FinalReleaseComObject(o);
 			}
 
 			base.Dispose (disposing);
@@ -85,8 +85,8 @@ namespace Syromex.Multimedia
 					IVideoInput input = intf as IVideoInput;
 					if (input != null)
 					{
-						int hr = input.SetVideoInput(stream);
-						// The flag is set once input is handed over. The hr is not examined.
+						input.SetVideoInput(stream);
+						// The flag is set once input is handed over. The HRESULT is not examined.
 						inputInited = true;
 					}
 					if (stream != null)

@@ -56,7 +56,7 @@ namespace Syromex.Multimedia
 				object o = intf;
 				// intf is cleared before the final release, so later stream requests return null.
 				intf = null;
-				int hr = Marshal.FinalReleaseComObject(o);
+				Marshal.FinalReleaseComObject(o);
 			}
 
 			base.Dispose (disposing);

@@ -83,8 +83,8 @@ namespace Syromex.Multimedia
 					IVideoInput input = intf as IVideoInput;
 					if (input != null)
 					{
-						int hr = input.SetVideoInput(stream);
-						// The flag is set once input is handed over. The hr is not checked.
+						input.SetVideoInput(stream);
+						// The flag is set once input is handed over. The HRESULT is not checked.
 						inputInited = true;
 					}
 					if (stream != null)

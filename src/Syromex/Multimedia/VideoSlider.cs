@@ -57,7 +57,7 @@ namespace Syromex.Multimedia
 				// intf is nulled first, so InitInput returns false and VideoStream returns null
 				// after disposal.
 				intf = null;
-				int hr = Marshal.FinalReleaseComObject(o);
+				Marshal.FinalReleaseComObject(o);
 			}
 
 			base.Dispose (disposing);
@@ -81,8 +81,8 @@ namespace Syromex.Multimedia
 				IVideoInput input = intf as IVideoInput;
 				if (input != null)
 				{
-					int hr = input.SetVideoInput(stream);
-					// The flag records that the input was handed over. The hr from SetVideoInput
+					input.SetVideoInput(stream);
+					// The flag records that the input was handed over. The HRESULT from SetVideoInput
 					// is not used.
 					inputInited = true;
 				}
