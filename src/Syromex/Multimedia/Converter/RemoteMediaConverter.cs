@@ -306,9 +306,7 @@ namespace Syromex.Multimedia.Converter
         {
             System.Reflection.MethodBase m = System.Reflection.MethodBase.GetCurrentMethod();
             Type t = m.DeclaringType;
-            bool ret = RegisterClassFactoryByType(t, System.Runtime.InteropServices.RegistrationConnectionType.SingleUse);
-            
-            return ret;
+            return RegisterClassFactoryByType(t, System.Runtime.InteropServices.RegistrationConnectionType.SingleUse);
             
         }
 
