@@ -27,17 +27,17 @@ namespace Syromex.Multimedia.Converter
             Dispose(ref mConvert);
             InitConverter();
             preview.PrepareFirstImage();
-            int r;
+            int hr;
             // A clip with zero length means the whole source is converted.
             if (ClipTime.Length > 0)
             {
-                r = mConvert.Start(ClipTime.Start, ClipTime.Length);
+                hr = mConvert.Start(ClipTime.Start, ClipTime.Length);
             }
             else
             {
-                r = mConvert.Start();
+                hr = mConvert.Start();
             }
-            return r;
+            return hr;
         }
         public int Start()
         {
@@ -93,7 +93,7 @@ namespace Syromex.Multimedia.Converter
         private Syromex.COM.IComFileStorage outputstorage;
         private MediaEncodeParams encodeparams;
         private EncodeClipTime clipTime;
-        private SplitParams spiltparams;
+        private SplitParams splitparams;
         private ConvertSourceList listsources;
         ProgressHandler progress;
         private Watermark watermark;
@@ -119,7 +119,7 @@ namespace Syromex.Multimedia.Converter
         }
         public ISplitParams SplitParams
         {
-            get { return spiltparams; }
+            get { return splitparams; }
         }
 
         public IConvertSourceList Sources
@@ -158,7 +158,7 @@ namespace Syromex.Multimedia.Converter
         class ProgressHandler
         {
             public IMediaConvertProgress progress;
-            public bool stoped=false;
+            public bool stopped=false;
             private ConverterPreview m_preview;
            
             public ProgressHandler(ConverterPreview m_preview)
@@ -214,11 +214,11 @@ namespace Syromex.Multimedia.Converter
                                 // Closing steps carry no percent of their own, so they repeat the
                                 // last one sent, and they mark the run as over.
                                 cancel = progress.OnProgress(e.Step, currentPercent,  totalStepCount);
-                                stoped = true;
+                                stopped = true;
                                 break;
                             case MediaEncodingStep.mesFinished:
                                 cancel = progress.OnProgress(e.Step, 100,  totalStepCount);
-                                stoped = true;
+                                stopped = true;
                                 break;
                         }
 
@@ -232,7 +232,7 @@ namespace Syromex.Multimedia.Converter
                     catch (System.Runtime.InteropServices.COMException)
                     {
                         e.Cancel = true;
-                        stoped = true;
+                        stopped = true;
                         progress = null;
                     }
                     finally
@@ -291,9 +291,9 @@ namespace Syromex.Multimedia.Converter
                 // This total must match the percent range ProgressHandler reports: 200 with two
                 // passes, 100 with one.
                 progress.totalStepCount = encodeparams.UseTwoPass?200:100;
-                if (spiltparams.Style != SplitStyle.ssNone)
+                if (splitparams.Style != SplitStyle.ssNone)
                 {
-                    mConvert.Split.SplitBy(spiltparams.Style, spiltparams.Limit);
+                    mConvert.Split.SplitBy(splitparams.Style, splitparams.Limit);
                 }
                 mConvert.ProgressChanged += new MediaEncodeProgressEventHandler(progress.encoder_ProgressChanged);
             }
@@ -304,9 +304,9 @@ namespace Syromex.Multimedia.Converter
         /// </summary>
         public static bool RegisterFactory()
         {
-            System.Reflection.MethodBase m = System.Reflection.MethodBase.GetCurrentMethod();
-            Type t = m.DeclaringType;
-            return RegisterClassFactoryByType(t, System.Runtime.InteropServices.RegistrationConnectionType.SingleUse);
+            System.Reflection.MethodBase method = System.Reflection.MethodBase.GetCurrentMethod();
+            Type converterType = method.DeclaringType;
+            return RegisterClassFactoryByType(converterType, System.Runtime.InteropServices.RegistrationConnectionType.SingleUse);
             
         }
 
@@ -314,7 +314,7 @@ namespace Syromex.Multimedia.Converter
         {
             encodeparams = new MediaEncodeParams(this);
             this.clipTime = new EncodeClipTime();
-            spiltparams = new SplitParams(this);
+            splitparams = new SplitParams(this);
             listsources = new ConvertSourceList(this);
             watermark = new Watermark();
             this.preview = new ConverterPreview();
