@@ -127,7 +127,7 @@ namespace App.DeviceLink
                 {
                     // The hex parse fills ecid directly and leaves it 0 on failure. When SRNM
                     // appears more than once, the last token wins.
-                    var parsed = ulong.TryParse(part.Substring("SRNM:".Length), System.Globalization.NumberStyles.HexNumber, global::System.Globalization.CultureInfo.InvariantCulture, out ecid);
+                    ulong.TryParse(part.Substring("SRNM:".Length), System.Globalization.NumberStyles.HexNumber, global::System.Globalization.CultureInfo.InvariantCulture, out ecid);
                 }
                 else if (part.StartsWith("SRTG:", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -310,7 +310,7 @@ namespace App.DeviceLink
         {
             // The base result is ignored; only the outcome of the Apple service decides the return
             // value.
-            bool result = base.DriverInitialize(parentTask, installSuccess);
+            base.DriverInitialize(parentTask, installSuccess);
 
             // Failure is tolerant
             return EnsureAppleService(parentTask, false);
@@ -369,7 +369,7 @@ namespace App.DeviceLink
                     // can reach the service files.
                     if ((startedNow && runningServiceType == AppleMobileServiceType.ServiceAMDS) || forceFixOffline)
                     {
-                        bool stopped = DeviceListener.Stop();
+                        DeviceListener.Stop();
                         if (task.ExecuteTask(GetFixOfflineTask(true), 0))
                         {
                             pairRecordFixed = true;
@@ -403,20 +403,20 @@ namespace App.DeviceLink
             }
 
             //wait sync installing task complete
-            bool driverInstalledResult = base.WaitDriverInstallDone(task);
+            base.WaitDriverInstallDone(task);
 
 
             // ensure LockdownDService is running
             if (task.IsCancelled) return false;
             // The service must be running before the arrive wait starts, since the listener is
             // what reports the arrival.
-            bool serviceRunning = EnsureAppleService(task, false);
+            EnsureAppleService(task, false);
             if (task.IsCancelled)
             {
                 return false;
             }
 
-            bool _isTimeout = false;
+            bool ready = false;
             switch (UsbDeviceInfo.WorkingMode)
             {
                 case ZALRELIN.Device.DeviceWorkingMode.Recovery:
@@ -440,9 +440,8 @@ namespace App.DeviceLink
             // must subscribe arrive event first to avoid device not arrived but receiving countdown.
             var arriveWait = DeviceListener.AddWait(device.UDID, null, null);
             // Inside the loop, each 30 second timeout without an arrival calls EnsureAppleService
-            // again, this time allowing the offline fix. Despite its name, _isTimeout is true when
-            // the device did arrive.
-            while (task.IsCancelled == false && (_isTimeout = task.WaitTaskDone(arriveWait, timeout)) == false)
+            // again, this time allowing the offline fix. ready is true when the device did arrive.
+            while (task.IsCancelled == false && (ready = task.WaitTaskDone(arriveWait, timeout)) == false)
             {
                 // check post status that false means post driver will complete noty
                 bool checkPostDriver = !task.IsCancelled
@@ -456,16 +455,16 @@ namespace App.DeviceLink
                 EnsureAppleService(task, checkPostDriver);
             }
 
-            // From this point _isTimeout means success: the device arrived and, for the pair
-            // states, pairing finished.
-            if (task.IsCancelled == false && _isTimeout)
+            // From this point ready means success: the device arrived and, for the pair states,
+            // pairing finished.
+            if (task.IsCancelled == false && ready)
             {
                 switch (expectState)
                 {
                     case ZALRELIN.Device.WaitReadyState.Connect:
                     case ZALRELIN.Device.WaitReadyState.Connect_AskingPair://pairing must show delay after connect
                         {
-                            _isTimeout = true;
+                            ready = true;
                             break;
                         }
                     case ZALRELIN.Device.WaitReadyState.Pair:
@@ -476,14 +475,14 @@ namespace App.DeviceLink
                             // pairing round.
                             pairRecordFixed = false;//double install
 
-                            _isTimeout = false;
+                            ready = false;
                             // Pairing is retried until it succeeds, the task stops, or the device
                             // leaves.
-                            while (!_isTimeout && task.CanContinue && device.IsArrived)
+                            while (!ready && task.CanContinue && device.IsArrived)
                             {
                                 bool paired;
-                                _isTimeout = TryPairDevice(task, expectState, out paired);
-                                if (_isTimeout)
+                                ready = TryPairDevice(task, expectState, out paired);
+                                if (ready)
                                 {
 
                                     this.Status = ZALRELIN.Device.DeviceConnectionStatus.Connecting;
@@ -495,19 +494,19 @@ namespace App.DeviceLink
                                         // A pair that succeeds only after a prompt goes through a
                                         // reconnect wait; for iOS 7 the device drops off and comes
                                         // back after the user trusts it.
-                                        _isTimeout = WaitDeviceReconnect(task, arriveWait, options);
+                                        ready = WaitDeviceReconnect(task, arriveWait, options);
                                     }
 
                                 }
                             }
 
-                            if (_isTimeout)
+                            if (ready)
                             {
                                 this.Status = ZALRELIN.Device.DeviceConnectionStatus.Connecting;
                                 task.OnStepChanging(EmbeddedStringPool.ReadPrefixedString(117), ZALRELIN.Device.TaskStep.Tip_Connecting);
                                 UpdateDeviceInfo(task);//refresh from device
                                 // IsReady always returns true, so the result here is success.
-                                _isTimeout = IsReady();
+                                ready = IsReady();
                             }
                             break;
                         }
@@ -518,7 +517,7 @@ namespace App.DeviceLink
             // created only after those returns.
             arriveWait.Dispose();
 
-            return _isTimeout;
+            return ready;
         }
 
         private bool WaitDeviceReconnect(ZALRELIN.Device.IAsyncTaskExecution task, ZALRELIN.Device.IAsyncTask arriveWait, ZALRELIN.Device.ConnectionOptions options)
@@ -551,7 +550,7 @@ namespace App.DeviceLink
             }
             finally
             {
-                bool ended = this.EndPreventEvents(true);
+                this.EndPreventEvents(true);
             }
 
             return result;
@@ -577,7 +576,7 @@ namespace App.DeviceLink
             else
             {
                 errorCode = device.Pair();
-                var disconnectResult = device.DisConnect();
+                device.DisConnect();
             }
             if (task.IsCancelled)
             {
@@ -645,7 +644,7 @@ namespace App.DeviceLink
                         {
                             // The existing record is removed so that the trust prompt can appear
                             // again on the next pair.
-                            var unpairResult = device.Unpair();
+                            device.Unpair();
                             result = false;
                             break;
                         }
@@ -966,7 +965,7 @@ namespace App.DeviceLink
             var currentDevice = device;
             if (currentDevice != null)
             {
-                var disconnectResult = currentDevice.DisConnect();
+                currentDevice.DisConnect();
             }
             return base.DoDisConnect(task, userState);
         }
@@ -979,9 +978,7 @@ namespace App.DeviceLink
 
         protected override bool DoEject(ZALRELIN.Device.IAsyncTaskExecution task, ZALRELIN.Device.EjectDeviceOptions options)
         {
-            bool result = base.DoEject(task, options);
-
-            return result;
+            return base.DoEject(task, options);
         }
 
 

@@ -56,7 +56,7 @@ namespace Syromex.Multimedia
 				object o = intf;
 				// intf is cleared before the final release, so later stream requests return null.
 				intf = null;
-				int hr = Marshal.FinalReleaseComObject(o);
+				Marshal.FinalReleaseComObject(o);
 			}
 
 			base.Dispose (disposing);
@@ -80,7 +80,7 @@ namespace Syromex.Multimedia
 				IVideoInput input = intf as IVideoInput;
 				if (input != null)
 				{
-					int hr = input.SetVideoInput(stream);
+					input.SetVideoInput(stream);
 					// The flag is set once input is handed over, whatever SetVideoInput returns.
 					inputInited = true;
 				}
