@@ -520,7 +520,7 @@ namespace MobileSync
         /// <returns></returns>
         protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask _async, object _params)
         {
-            // This override reads labels from the device into the list, while ExecuteSync2 writes
+            // This override reads labels from the device into the list, while ExecuteSave writes
             // them back. Nothing here clears the list first, so running it twice appends a second
             // copy of every label.
             LabelList obListText = (LabelList)m_obDevice.Device.FileManagerInternal.LoadObjectOfType(StringTable.GetString(838), typeof(LabelList));
@@ -548,7 +548,7 @@ namespace MobileSync
         /// <param name="_async"></param>
         /// <param name="_params"></param>
         /// <returns></returns>
-        protected override bool ExecuteSync2(ZALRELIN.Device.AsyncTask _async, object _params)
+        protected override bool ExecuteSave(ZALRELIN.Device.AsyncTask _async, object _params)
         {
 
             LabelList obLabelsText = new LabelList();
@@ -787,7 +787,7 @@ namespace MobileSync
         /// <returns></returns>
         protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask _async, object _params)
         {
-            // Accounts are read in this override and written in ExecuteSync2. Nothing here clears
+            // Accounts are read in this override and written in ExecuteSave. Nothing here clears
             // the list first, so repeated reads append duplicates.
             AccountList obListText = m_obDevice.Device.FileManagerInternal.LoadObject<AccountList>(StringTable.GetString(861));
             if (obListText != null)
@@ -811,7 +811,7 @@ namespace MobileSync
         /// <param name="_async"></param>
         /// <param name="_params"></param>
         /// <returns></returns>
-        protected override bool ExecuteSync2(ZALRELIN.Device.AsyncTask _async, object _params)
+        protected override bool ExecuteSave(ZALRELIN.Device.AsyncTask _async, object _params)
         {
             AccountList obListText = new AccountList();
             List<AccountInfo> obList = new List<AccountInfo>();

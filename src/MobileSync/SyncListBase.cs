@@ -7,7 +7,7 @@ namespace MobileSync {
         /// <summary>
         ///   Saves the index list.
         /// </summary>
-        protected abstract bool ExecuteSync2(ZALRELIN.Device.AsyncTask task, object userState);
+        protected abstract bool ExecuteSave(ZALRELIN.Device.AsyncTask task, object userState);
 
         protected SyncListBase() {
         }
@@ -38,7 +38,7 @@ namespace MobileSync {
         }
 
         private bool SaveWorker(ZALRELIN.Device.AsyncTask task, object userState) {
-            bool success = ExecuteSync2(task, userState);
+            bool success = ExecuteSave(task, userState);
             // Cancellation is checked only when the save failed, so a save that succeeds after a
             // cancel request still reports Success.
             ZALRELIN.Device.SyncResult result = (success ? ZALRELIN.Device.SyncResult.Success : (task.IsCancelled ? ZALRELIN.Device.SyncResult.Cancelled : ZALRELIN.Device.SyncResult.Failure));
