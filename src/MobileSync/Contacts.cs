@@ -31,11 +31,11 @@ namespace MobileSync
         /// <summary>
         /// Reads the contact list from a mobile device.
         /// </summary>
-        /// <param name="_async">AsyncTask instance or null</param>
-        /// <param name="_params">reserved</param>
+        /// <param name="task">AsyncTask instance or null</param>
+        /// <param name="userState">reserved</param>
         /// <returns>true</returns>
         /// <remarks>Cancellation is not supported!</remarks>
-        protected override bool ExecuteLoad(ZALRELIN.Device.AsyncTask _async, object _params)
+        protected override bool ExecuteLoad(ZALRELIN.Device.AsyncTask task, object userState)
         {
             // Clear before loading so a reload replaces the list instead of appending to it.
             ListClear();
@@ -67,11 +67,11 @@ namespace MobileSync
         /// <summary>
         /// Writes the contact list to a mobile device.
         /// </summary>
-        /// <param name="_async">AsyncTask instance or null</param>
-        /// <param name="_params">reserved</param>
+        /// <param name="task">AsyncTask instance or null</param>
+        /// <param name="userState">reserved</param>
         /// <returns>true if the list was written or false on error.</returns>
         /// <remarks>Cancellation is not supported!</remarks>
-        protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask _async, object _params)
+        protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask task, object userState)
         {
             ContactList obContactsText = new ContactList();
             obContactsText.Contacts = GetRecords<Contact>();
@@ -211,10 +211,10 @@ namespace MobileSync
         /// <summary>
         /// コンタクトのグループ情報をデバイスから読み込む
         /// </summary>
-        /// <param name="_async"></param>
-        /// <param name="_params"></param>
+        /// <param name="task"></param>
+        /// <param name="userState"></param>
         /// <returns></returns>
-        protected override bool ExecuteLoad(ZALRELIN.Device.AsyncTask _async, object _params)
+        protected override bool ExecuteLoad(ZALRELIN.Device.AsyncTask task, object userState)
         {
             ContactGroupList obGroupText = m_obDevice.Device.FileManagerInternal.LoadObject<ContactGroupList>(StringTable.GetString(815));
             if (obGroupText != null)
@@ -239,10 +239,10 @@ namespace MobileSync
         /// <summary>
         /// コンタクトのグループ情報をデバイスに書き込む
         /// </summary>
-        /// <param name="_async"></param>
-        /// <param name="_params"></param>
+        /// <param name="task"></param>
+        /// <param name="userState"></param>
         /// <returns></returns>
-        protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask _async, object _params)
+        protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask task, object userState)
         {
             ContactGroupList obGroupText = new ContactGroupList();
             obGroupText.Groups = GetRecords<ContactGroup2>();
@@ -483,10 +483,10 @@ namespace MobileSync
             }
         }
 
-        ZALRELIN.Device.IAsyncTask ZALRELIN.Device.IMobileItemSync.Save(ZALRELIN.Device.SyncItemCompletedHandler _handler, object _params)
+        ZALRELIN.Device.IAsyncTask ZALRELIN.Device.IMobileItemSync.Save(ZALRELIN.Device.SyncItemCompletedHandler completed, object userState)
         {
             // Saving a single group starts the item's own asynchronous sync.
-            return BeginSync(_handler, _params);
+            return BeginSync(completed, userState);
         }
 
         #endregion
@@ -515,10 +515,10 @@ namespace MobileSync
         /// <summary>
         /// コンタクト項目のラベル情報をデバイスから読み込む
         /// </summary>
-        /// <param name="_async"></param>
-        /// <param name="_params"></param>
+        /// <param name="task"></param>
+        /// <param name="userState"></param>
         /// <returns></returns>
-        protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask _async, object _params)
+        protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask task, object userState)
         {
             // This override reads labels from the device into the list, while ExecuteSave writes
             // them back. Nothing here clears the list first, so running it twice appends a second
@@ -545,10 +545,10 @@ namespace MobileSync
         /// <summary>
         /// コンタクト項目のラベル情報をデバイスに書き込む
         /// </summary>
-        /// <param name="_async"></param>
-        /// <param name="_params"></param>
+        /// <param name="task"></param>
+        /// <param name="userState"></param>
         /// <returns></returns>
-        protected override bool ExecuteSave(ZALRELIN.Device.AsyncTask _async, object _params)
+        protected override bool ExecuteSave(ZALRELIN.Device.AsyncTask task, object userState)
         {
 
             LabelList obLabelsText = new LabelList();
@@ -782,10 +782,10 @@ namespace MobileSync
         /// <summary>
         /// アカウント情報をデバイスから読み込む
         /// </summary>
-        /// <param name="_async"></param>
-        /// <param name="_params"></param>
+        /// <param name="task"></param>
+        /// <param name="userState"></param>
         /// <returns></returns>
-        protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask _async, object _params)
+        protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask task, object userState)
         {
             // Accounts are read in this override and written in ExecuteSave. Nothing here clears
             // the list first, so repeated reads append duplicates.
@@ -808,10 +808,10 @@ namespace MobileSync
         /// <summary>
         /// アカウント情報をデバイスに書き込む
         /// </summary>
-        /// <param name="_async"></param>
-        /// <param name="_params"></param>
+        /// <param name="task"></param>
+        /// <param name="userState"></param>
         /// <returns></returns>
-        protected override bool ExecuteSave(ZALRELIN.Device.AsyncTask _async, object _params)
+        protected override bool ExecuteSave(ZALRELIN.Device.AsyncTask task, object userState)
         {
             AccountList obListText = new AccountList();
             List<AccountInfo> obList = new List<AccountInfo>();
