@@ -186,19 +186,19 @@ namespace MobileSync
             // It writes into the base record object itself rather than a copy.
             get
             {
-                Contact record_ = base.Record;
-                record_.Groups = groups.GetRecords<Contact.ContactGroupMembership>();
-                record_.Emails = emails.GetRecords<Contact.ContactDetail>();
-                record_.PhoneNumbers = phoneNumbers.GetRecords<Contact.ContactDetail>();
-                record_.IMAddresses = imAddresses.GetRecords<Contact.ContactImAddress>();
-                record_.Sips = sips.GetRecords<Contact.ContactDetail>();
-                record_.Addresses = addresses.GetRecords<Contact.ContactAddress>();
-                record_.Organizations = organizations.GetRecords<Contact.ContactOrganization>();
-                record_.Websites = websites.GetRecords<Contact.ContactDetail>();
-                record_.NickNames = nickNames.GetRecords<Contact.ContactValue>();
-                record_.Notes = notes.GetRecords<Contact.ContactValue>();
-                record_.Dates = dates.GetRecords<Contact.ContactDate>();
-                return record_;
+                Contact record = base.Record;
+                record.Groups = groups.GetRecords<Contact.ContactGroupMembership>();
+                record.Emails = emails.GetRecords<Contact.ContactDetail>();
+                record.PhoneNumbers = phoneNumbers.GetRecords<Contact.ContactDetail>();
+                record.IMAddresses = imAddresses.GetRecords<Contact.ContactImAddress>();
+                record.Sips = sips.GetRecords<Contact.ContactDetail>();
+                record.Addresses = addresses.GetRecords<Contact.ContactAddress>();
+                record.Organizations = organizations.GetRecords<Contact.ContactOrganization>();
+                record.Websites = websites.GetRecords<Contact.ContactDetail>();
+                record.NickNames = nickNames.GetRecords<Contact.ContactValue>();
+                record.Notes = notes.GetRecords<Contact.ContactValue>();
+                record.Dates = dates.GetRecords<Contact.ContactDate>();
+                return record;
             }
         }
 
@@ -568,10 +568,7 @@ namespace MobileSync
             /// </summary>
             public virtual void CopyFrom(PropertyItemBase<TRecord> source)
             {
-                PropertyItemBase<TRecord> target = this;
-                TRecord record = source.Record;
-                TRecord sourceRecord = record;
-                target.Record = (TRecord)sourceRecord.Clone();
+                Record = (TRecord)source.Record.Clone();
             }
             /// <summary>
             /// The copy is created from the runtime type, so a subclass clone keeps its own type;
@@ -1097,8 +1094,7 @@ namespace MobileSync
             /// </summary>
             public TInterface AddNamed(string name)
             {
-                TItem item = Add();
-                TInterface property = (TInterface)item;
+                TInterface property = Add();
                 property.Name = name;
                 return property;
             }
