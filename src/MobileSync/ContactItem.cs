@@ -977,10 +977,6 @@ namespace MobileSync
                 this.Contact = contact;
             }
             /// <summary>
-            /// Items are created by reflection and then passed through Add, so overrides such as
-            /// GroupPropertyList.Add run and list change events fire.
-            /// </summary>
-            /// <summary>
             /// The first property with the id, or null when none has it.
             /// </summary>
             public TItem FindById(int id)
@@ -995,6 +991,10 @@ namespace MobileSync
                 return null;
             }
 
+            /// <summary>
+            /// Items are created by reflection and then passed through Add, so overrides such as
+            /// GroupPropertyList.Add run and list change events fire.
+            /// </summary>
             public virtual TItem Add()
             {
                 TItem item = Activator.CreateInstance<TItem>();
