@@ -114,10 +114,10 @@ namespace MobileSync
         /// </summary>
         protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask asyncTask, object state)
         {
-            CalendarList2 rt = new CalendarList2();
-            rt.Calendars = GetRecords<Calendar>();
+            CalendarList2 calendarList = new CalendarList2();
+            calendarList.Calendars = GetRecords<Calendar>();
 
-            bool ok = device.device.FileManagerInternal.SaveObject(StringTable.GetString(607), rt);
+            bool ok = device.device.FileManagerInternal.SaveObject(StringTable.GetString(607), calendarList);
 
             if (ok) AcceptChanges();
 
@@ -133,11 +133,11 @@ namespace MobileSync
             // 일단 비운다.
             ListClear();
 
-            CalendarList2 rt = device.device.FileManagerInternal.LoadObject<CalendarList2>(StringTable.GetString(607));
+            CalendarList2 calendarList = device.device.FileManagerInternal.LoadObject<CalendarList2>(StringTable.GetString(607));
 
-            if (rt != null)
+            if (calendarList != null)
             {
-                foreach (Calendar r in rt.Calendars)
+                foreach (Calendar r in calendarList.Calendars)
                 {
                     // Each loaded item is marked unchanged after it is added, so only later edits
                     // count as changes to save.
@@ -163,15 +163,15 @@ namespace MobileSync
         /// <returns></returns>
         public ZALRELIN.Device.ICalendar Add()
         {
-            CalendarItem rt = new CalendarItem(device);
+            CalendarItem calendar = new CalendarItem(device);
 
             // Ids start at 1 and only increase for the life of this list; loading raises the
             // counter past the ids read from storage, so a new item does not share one.
-            rt.Id = ++newId;
+            calendar.Id = ++newId;
 
-            Add(rt);
+            Add(calendar);
 
-            return rt;
+            return calendar;
         }
 
         /// <summary>
@@ -250,9 +250,9 @@ namespace MobileSync
                 }
 
             if (record.Attendees != null)
-                foreach (CalendarEvent.CalendarEventAttendee alarm in record.Attendees)
+                foreach (CalendarEvent.CalendarEventAttendee attendee in record.Attendees)
                 {
-                    attendees.Add(new AttendeeItem(alarm.Id, alarm.Name, alarm.Email));
+                    attendees.Add(new AttendeeItem(attendee.Id, attendee.Name, attendee.Email));
                 }
             // The times are converted to local time only when a stored record is loaded. Items
             // made by Add() or filled by Assign keep their times as given.
@@ -514,9 +514,9 @@ namespace MobileSync
 
                 if (item.Attendees != null)
                 {
-                    foreach (ZALRELIN.Device.ICalendarAttendeeItem alarm in item.Attendees)
+                    foreach (ZALRELIN.Device.ICalendarAttendeeItem attendee in item.Attendees)
                     {
-                        this.attendees.Add(new AttendeeItem(alarm.Id, alarm.Name, alarm.Email));
+                        this.attendees.Add(new AttendeeItem(attendee.Id, attendee.Name, attendee.Email));
                     }
                 }
 
@@ -576,11 +576,11 @@ namespace MobileSync
             // The id is random, seeded from a new Guid so that items made in quick succession get
             // different seeds. Ids are not checked for uniqueness, so FindById returns the first
             // match on a collision.
-            ReminderItem rt = new ReminderItem(new Random(Guid.NewGuid().GetHashCode()).Next(), minutes);
+            ReminderItem reminder = new ReminderItem(new Random(Guid.NewGuid().GetHashCode()).Next(), minutes);
 
-            Add(rt);
+            Add(reminder);
 
-            return rt;
+            return reminder;
         }
 
         ZALRELIN.Device.ICalendarReminderItem ZALRELIN.Device.ICalendarReminderList.Find(int id)
@@ -661,11 +661,11 @@ namespace MobileSync
         {
             // Random id, chosen the same way as for reminders and with the same possibility of
             // duplicates.
-            AttendeeItem rt = new AttendeeItem(new Random(Guid.NewGuid().GetHashCode()).Next(), name, email);
+            AttendeeItem attendee = new AttendeeItem(new Random(Guid.NewGuid().GetHashCode()).Next(), name, email);
 
-            Add(rt);
+            Add(attendee);
 
-            return rt;
+            return attendee;
         }
 
         ZALRELIN.Device.ICalendarAttendeeItem ZALRELIN.Device.ICalendarAttendeeList.Find(int id)
@@ -726,11 +726,11 @@ namespace MobileSync
         /// </summary>
         protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask asyncTask, object state)
         {
-            EventList rt = new EventList();
+            EventList eventList = new EventList();
 
-            rt.Events = this.GetRecords<CalendarEvent>();
+            eventList.Events = this.GetRecords<CalendarEvent>();
 
-            bool ok = device.device.FileManagerInternal.SaveObject(StringTable.GetString(634), rt);
+            bool ok = device.device.FileManagerInternal.SaveObject(StringTable.GetString(634), eventList);
 
             if (ok) AcceptChanges();
 
@@ -742,11 +742,11 @@ namespace MobileSync
             // 일단 비운다.
             ListClear();
 
-            EventList rt = device.device.FileManagerInternal.LoadObject<EventList>(StringTable.GetString(634));
+            EventList eventList = device.device.FileManagerInternal.LoadObject<EventList>(StringTable.GetString(634));
 
-            if (rt != null)
+            if (eventList != null)
             {
-                foreach (CalendarEvent r in rt.Events)
+                foreach (CalendarEvent r in eventList.Events)
                 {
                     // The constructor converts the times to local time and builds the reminder and
                     // attendee lists before AcceptChanges marks the item unchanged.
@@ -770,15 +770,15 @@ namespace MobileSync
         /// <returns></returns>
         public ZALRELIN.Device.ICalendarEvent Add()
         {
-            CalendarEventItem rt = new CalendarEventItem(device);
+            CalendarEventItem calendarEvent = new CalendarEventItem(device);
 
             // Same id rule as CalendarList.Add: the counter starts at 0 per list and is raised
             // past the loaded ids.
-            rt.Id = ++newId;
+            calendarEvent.Id = ++newId;
 
-            Add(rt);
+            Add(calendarEvent);
 
-            return rt;
+            return calendarEvent;
         }
 
         /// <summary>
