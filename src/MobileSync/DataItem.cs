@@ -30,7 +30,7 @@ namespace MobileSync
 
 		public FileMediaItem()
 		{
-			((MediaItem)base.Record).Attributes = MediaAttributes.None;
+			base.Record.Attributes = MediaAttributes.None;
 			this.StoreMedium2 = StoreMedium.Local;
 		}
 
@@ -40,15 +40,15 @@ namespace MobileSync
 			if (!string.IsNullOrEmpty(path))
 			{
 				this.Title = System.IO.Path.GetFileNameWithoutExtension(path);
-				((MediaFile)base.Record).FileName = System.IO.Path.GetFileName(path);
-				((MediaFile)base.Record).Extension = System.IO.Path.GetExtension(path).TrimStart('.');
-				((MediaFile)base.Record).Path = path;
+				base.Record.FileName = System.IO.Path.GetFileName(path);
+				base.Record.Extension = System.IO.Path.GetExtension(path).TrimStart('.');
+				base.Record.Path = path;
 			}
 			// AddedTime is stored as UTC, and ModifiedTime copies that stored value directly, so
 			// both start equal without a second conversion.
 			DateTime now = DateTime.Now;
 			this.AddedTime = now;
-			((MediaItem)base.Record).ModifiedTime = ((MediaItem)base.Record).AddedTime;
+			base.Record.ModifiedTime = base.Record.AddedTime;
 		}
 
 		public virtual void Assign(object source)
@@ -56,9 +56,9 @@ namespace MobileSync
 			IFileMedia fileMedia = source as IFileMedia;
 			if (fileMedia != null)
 			{
-				((MediaItem)base.Record).Size = fileMedia.Size;
+				base.Record.Size = fileMedia.Size;
 				this.MediaType = fileMedia.MediaType;
-				((MediaFile)base.Record).Extension = fileMedia.Extension;
+				base.Record.Extension = fileMedia.Extension;
 				// DateTime.MinValue marks an unknown time in the source; such times leave the
 				// existing value in place.
 				if (fileMedia.AddedTime != DateTime.MinValue)
@@ -84,7 +84,7 @@ namespace MobileSync
 
 		public IAsyncTask PutFileAsync(IStreamSource source, SyncCompletedHandler callback, object userState)
 		{
-			((MediaItem)base.Record).Size = source.Length;
+			base.Record.Size = source.Length;
 			return this.Storage.PutFile(this.Path, source, callback, userState);
 		}
 
@@ -99,7 +99,7 @@ namespace MobileSync
 		}
         private bool SaveThumbnail(AsyncTask task, IStreamStorage storage, Size size)
         {
-            byte[] thumbnail = ((MediaFile)base.Record).Thumbnail;
+            byte[] thumbnail = base.Record.Thumbnail;
             // An item with no stored thumbnail writes nothing and reports failure, so no empty
             // file is created in the storage.
             bool hasThumbnail = thumbnail != null && thumbnail.Length > 0;
@@ -131,8 +131,8 @@ namespace MobileSync
             {
                 using (Stream c = source.OpenRead(FileOptions.SequentialScan))
                 {
-                    ((MediaFile)base.Record).Thumbnail = new byte[length];
-                    int bytesRead = c.Read(((MediaFile)base.Record).Thumbnail, 0, length);
+                    base.Record.Thumbnail = new byte[length];
+                    int bytesRead = c.Read(base.Record.Thumbnail, 0, length);
                     // A single Read may return fewer bytes than requested, in which case the
                     // import reports failure even though the thumbnail array was already replaced.
                     imported = (bytesRead == length);
@@ -148,90 +148,90 @@ namespace MobileSync
 		{
 			get
 			{
-				return ((MediaItem)base.Record).MediaType;
+				return base.Record.MediaType;
 			}
 			set
 			{
-				((MediaItem)base.Record).MediaType = value;
+				base.Record.MediaType = value;
 			}
 		}
 		public string Title
 		{
 			get
 			{
-				return ((MediaItem)base.Record).Title;
+				return base.Record.Title;
 			}
 			set
 			{
-				((MediaItem)base.Record).Title = value;
+				base.Record.Title = value;
 			}
 		}
 		public string FileName
 		{
 			get
 			{
-				return ((MediaFile)base.Record).FileName;
+				return base.Record.FileName;
 			}
 		}
 		public string Path
 		{
 			get
 			{
-				return ((MediaFile)base.Record).Path;
+				return base.Record.Path;
 			}
 		}
 		public string Extension
 		{
 			get
 			{
-				return ((MediaFile)base.Record).Extension;
+				return base.Record.Extension;
 			}
 		}
 		public string MimeType
 		{
 			get
 			{
-				return ((MediaFile)base.Record).MimeType;
+				return base.Record.MimeType;
 			}
 		}
 		public StoreMedium StoreMedium2
 		{
 			get
 			{
-				return ((MediaItem)base.Record).StoreMedium;
+				return base.Record.StoreMedium;
 			}
 			set
 			{
-				((MediaItem)base.Record).StoreMedium = value;
+				base.Record.StoreMedium = value;
 			}
 		}
 		public MediaAttributes Attributes
 		{
 			get
 			{
-				return ((MediaItem)base.Record).Attributes;
+				return base.Record.Attributes;
 			}
 		}
 		public DateTime AddedTime
 		{
 			get
 			{
-				return PathHelper.ToLocal(((MediaItem)base.Record).AddedTime);
+				return PathHelper.ToLocal(base.Record.AddedTime);
 			}
 			set
 			{
-				((MediaItem)base.Record).AddedTime = PathHelper.ToUtc(value);
+				base.Record.AddedTime = PathHelper.ToUtc(value);
 			}
 		}
 		public DateTime ModifiedTime
 		{
 			get
 			{
-				return PathHelper.ToLocal(((MediaItem)base.Record).ModifiedTime);
+				return PathHelper.ToLocal(base.Record.ModifiedTime);
 			}
 			set
 			{
-				((MediaItem)base.Record).ModifiedTime = PathHelper.ToUtc(value);
+				base.Record.ModifiedTime = PathHelper.ToUtc(value);
 			}
 		}
 		/// <summary>
@@ -252,7 +252,7 @@ namespace MobileSync
 		{
 			get
 			{
-				return ((MediaItem)base.Record).Size;
+				return base.Record.Size;
 			}
 		}
 		#endregion
@@ -279,7 +279,7 @@ namespace MobileSync
 			IMedia media = source as IMedia;
 			if (media != null)
 			{
-				((CategorizedMediaFile)base.Record).Category = media.Category;
+				base.Record.Category = media.Category;
 			}
 		}
 		#endregion
@@ -290,7 +290,7 @@ namespace MobileSync
 		{
 			get
 			{
-				return ((CategorizedMediaFile)base.Record).Category;
+				return base.Record.Category;
 			}
 		}
 		#endregion
@@ -307,7 +307,7 @@ namespace MobileSync
 		public PlayableMediaItem(string path, MediaCategoryType category)
 			: base(path)
 		{
-			((CategorizedMediaFile)base.Record).Category = category;
+			base.Record.Category = category;
 		}
 
 		public override void Assign(object source)
@@ -318,11 +318,11 @@ namespace MobileSync
 			IPlayableMedia media = source as IPlayableMedia;
 			if (media != null)
 			{
-				((AudioFile)base.Record).Duration = media.Duration;
-				((AudioFile)base.Record).Artist = media.Artist;
-				((AudioFile)base.Record).Album = media.Album;
-				((AudioFile)base.Record).Genre = media.Genre;
-				((AudioFile)base.Record).Year = media.Year;
+				base.Record.Duration = media.Duration;
+				base.Record.Artist = media.Artist;
+				base.Record.Album = media.Album;
+				base.Record.Genre = media.Genre;
+				base.Record.Year = media.Year;
 			}
 		}
 		#endregion
@@ -333,66 +333,66 @@ namespace MobileSync
 		{
 			get
 			{
-				return ((AudioFile)base.Record).Id;
+				return base.Record.Id;
 			}
 			set
 			{
-				((AudioFile)base.Record).Id = (long)value;
+				base.Record.Id = (long)value;
 			}
 		}
 		public double Duration
 		{
 			get
 			{
-				return ((AudioFile)base.Record).Duration;
+				return base.Record.Duration;
 			}
 			set
 			{
-				((AudioFile)base.Record).Duration = value;
+				base.Record.Duration = value;
 			}
 		}
 		public string Artist
 		{
 			get
 			{
-				return ((AudioFile)base.Record).Artist;
+				return base.Record.Artist;
 			}
 			set
 			{
-				((AudioFile)base.Record).Artist = value;
+				base.Record.Artist = value;
 			}
 		}
 		public string Album
 		{
 			get
 			{
-				return ((AudioFile)base.Record).Album;
+				return base.Record.Album;
 			}
 			set
 			{
-				((AudioFile)base.Record).Album = value;
+				base.Record.Album = value;
 			}
 		}
 		public string Genre
 		{
 			get
 			{
-				return ((AudioFile)base.Record).Genre;
+				return base.Record.Genre;
 			}
 			set
 			{
-				((AudioFile)base.Record).Genre = value;
+				base.Record.Genre = value;
 			}
 		}
 		public int Year
 		{
 			get
 			{
-				return ((AudioFile)base.Record).Year;
+				return base.Record.Year;
 			}
 			set
 			{
-				((AudioFile)base.Record).Year = value;
+				base.Record.Year = value;
 			}
 		}
 		#endregion
@@ -415,15 +415,15 @@ namespace MobileSync
 
 		public MediaFolder()
 		{
-			((MediaFolder2)base.Record).Attributes = MediaAttributes.Folder;
-			((MediaFolder2)base.Record).Category = MediaFolderCategory.None;
+			base.Record.Attributes = MediaAttributes.Folder;
+			base.Record.Category = MediaFolderCategory.None;
 		}
 
 		public MediaFolder(string title, MediaFolderCategory category)
 			: this()
 		{
-			((MediaFolder2)base.Record).Title = title;
-			((MediaFolder2)base.Record).Category = category;
+			base.Record.Title = title;
+			base.Record.Category = category;
 		}
 
 		public IAsyncTask SyncAsync(SyncItemCompletedHandler callback, object userState)
@@ -458,25 +458,25 @@ namespace MobileSync
 		{
 			get
 			{
-				return ((MediaFolder2)base.Record).Title;
+				return base.Record.Title;
 			}
 			set
 			{
-				((MediaFolder2)base.Record).Title = value;
+				base.Record.Title = value;
 			}
 		}
 		public MediaFolderCategory Category
 		{
 			get
 			{
-				return ((MediaFolder2)base.Record).Category;
+				return base.Record.Category;
 			}
 		}
 		public MediaAttributes Attributes
 		{
 			get
 			{
-				return ((MediaFolder2)base.Record).Attributes;
+				return base.Record.Attributes;
 			}
 		}
 		#endregion
@@ -496,15 +496,15 @@ namespace MobileSync
 
 		public MediaDirectory()
 		{
-			((MediaFolder2)base.Record).Attributes = MediaAttributes.Folder;
+			base.Record.Attributes = MediaAttributes.Folder;
 		}
 
 		public MediaDirectory(string path, MediaFolderCategory category)
 			: this()
 		{
-			((MediaFolder2)base.Record).Title = System.IO.Path.GetFileNameWithoutExtension(path);
-			((PathMediaFolder)base.Record).Path = path.TrimStart('/');
-			((MediaFolder2)base.Record).Category = category;
+			base.Record.Title = System.IO.Path.GetFileNameWithoutExtension(path);
+			base.Record.Path = path.TrimStart('/');
+			base.Record.Category = category;
 		}
 
 		public IAsyncTask SyncAsync(SyncItemCompletedHandler callback, object userState)
@@ -536,32 +536,32 @@ namespace MobileSync
 		{
 			get
 			{
-				return ((PathMediaFolder)base.Record).Path;
+				return base.Record.Path;
 			}
 		}
 		public string Title
 		{
 			get
 			{
-				return ((MediaFolder2)base.Record).Title;
+				return base.Record.Title;
 			}
 			set
 			{
-				((MediaFolder2)base.Record).Title = value;
+				base.Record.Title = value;
 			}
 		}
 		public MediaFolderCategory Category
 		{
 			get
 			{
-				return ((MediaFolder2)base.Record).Category;
+				return base.Record.Category;
 			}
 		}
 		public MediaAttributes Attributes
 		{
 			get
 			{
-				return ((MediaFolder2)base.Record).Attributes;
+				return base.Record.Attributes;
 			}
 		}
 		#endregion
