@@ -227,9 +227,7 @@ namespace MobileSync {
 					return fi.Create();
 				} else {
 
-					System.IO.Stream src = fi.OpenRead();
-
-					return ZALRELIN.Common.FullBufferedStream.Buffered(src, options);
+					return ZALRELIN.Common.FullBufferedStream.Buffered(fi.OpenRead(), options);
 				}
 			}
 		}
@@ -262,8 +260,7 @@ namespace MobileSync {
 		/// Reads without taking SyncRoot, unlike the calls that open streams.
 		/// </summary>
 		public long FileSize(string path) {
-			ZALRELIN.Device.Backup.Archive.ArchiveFileInfo info = archiveInfo.GetFileInfo(path);
-			return info.Length;
+			return archiveInfo.GetFileInfo(path).Length;
 		}
 
 		/// <summary>
@@ -290,8 +287,7 @@ namespace MobileSync {
 		}
 
 		public bool Exists(string path) {
-			ZALRELIN.Device.Backup.Archive.ArchiveFileInfo info = archiveInfo.GetFileInfo(path);
-			return info.Exists;
+			return archiveInfo.GetFileInfo(path).Exists;
 		}
 
 		public ZALRELIN.Device.IDeviceFileInfo GetFileInfo(string path) {

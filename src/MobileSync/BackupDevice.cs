@@ -315,7 +315,7 @@ namespace MobileSync
 
 		public void Disconnect()
 		{
-			IAsyncTask task = this.connection.DisConnect(null, null);
+			this.connection.DisConnect(null, null);
 		}
 
 		public Bitmap GetScreenshot()
@@ -591,7 +591,7 @@ namespace MobileSync
 			((ZALRELIN.Device.DataItemListInternal)this.calendars).IncVersion();
 			this.events.ListClear();
 			this.events.SyncState = ZALRELIN.Device.SyncState.Loaded;
-			int version = ((ZALRELIN.Device.DataItemListInternal)this.events).IncVersion();
+			((ZALRELIN.Device.DataItemListInternal)this.events).IncVersion();
 			this.syncState = ZALRELIN.Device.SyncState.Loaded;
 			return new ZALRELIN.Device.DummyAsyncTask(true, callback, userState);
 		}

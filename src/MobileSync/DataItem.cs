@@ -46,8 +46,7 @@ namespace MobileSync
 			}
 			// AddedTime is stored as UTC, and ModifiedTime copies that stored value directly, so
 			// both start equal without a second conversion.
-			DateTime now = DateTime.Now;
-			this.AddedTime = now;
+			this.AddedTime = DateTime.Now;
 			base.Record.ModifiedTime = base.Record.AddedTime;
 		}
 
@@ -525,8 +524,7 @@ namespace MobileSync
 
 		protected virtual bool CreateFolder(AsyncTask task, object userState)
 		{
-			ArchiveFileManager storage = this.Storage;
-			return storage.CreateDirectory(this.Path);
+			return this.Storage.CreateDirectory(this.Path);
 		}
 		#endregion
 
@@ -582,7 +580,6 @@ namespace MobileSync
 
 		public TItem FindById(object id)
 		{
-			TItem result;
 			using (IEnumerator<TItem> enumerator = ((IEnumerable<TItem>)this).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -596,8 +593,7 @@ namespace MobileSync
 					}
 				}
 			}
-			result = default(TItem);
-			return result;
+			return default(TItem);
 		}
 		#endregion
 	}
@@ -620,10 +616,9 @@ namespace MobileSync
 				while (enumerator.MoveNext())
 				{
 					item = enumerator.Current;
-					string itemPath = item.Path;
 					// Paths are compared without regard to case using the current culture; the
 					// first match in list order wins, and null is returned when nothing matches.
-					if (string.Equals(itemPath, path, StringComparison.CurrentCultureIgnoreCase))
+					if (string.Equals(item.Path, path, StringComparison.CurrentCultureIgnoreCase))
 					{
 						return item;
 					}

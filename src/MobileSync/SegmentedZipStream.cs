@@ -292,7 +292,7 @@ namespace MobileSync
                             // appended.
                             if (string.Equals(fileExtension, this.extension, StringComparison.InvariantCultureIgnoreCase))
                             {//原始未拆分前的文件
-                                SegmentFile firstSegment = this.GetFirstSegment();
+                                this.GetFirstSegment();
                                 this.length += segmentFile.Length;
                             }
 
@@ -446,8 +446,7 @@ namespace MobileSync
 
         public override long Seek(long offset, SeekOrigin origin)
         {
-            long current = this.position;
-            long newPosition = current;
+            long newPosition = this.position;
             switch (origin)
             {
                 case SeekOrigin.Begin:
