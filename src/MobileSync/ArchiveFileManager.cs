@@ -9,14 +9,14 @@ namespace MobileSync {
 	/// </summary>
 	internal class ArchiveFileManager : ZALRELIN.Device.IFileManager {
 
-		private BackupMobileDevice feedOver;
+		private BackupMobileDevice device;
 		/// <summary>
 		/// One scheduler per manager; ClearTasks drops whatever it has queued.
 		/// </summary>
 		private readonly ZALRELIN.Device.IAsyncTaskScheduler mScheduler = new ZALRELIN.Device.SingleAsyncTaskScheduler();
 
-		public ArchiveFileManager(BackupMobileDevice feedOver) {
-			this.feedOver = feedOver;
+		public ArchiveFileManager(BackupMobileDevice device) {
+			this.device = device;
 		}
 
 		private static DevicePathResolver devicePath = new DevicePathResolver();
@@ -27,7 +27,7 @@ namespace MobileSync {
 
 		private ZALRELIN.Device.Backup.Archive.ArchiveInfo archiveInfo {
 			get {
-				return feedOver.BackupArchive;
+				return device.BackupArchive;
 			}
 		}
 
