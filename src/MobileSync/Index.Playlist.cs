@@ -223,7 +223,8 @@ namespace MobileSync
     }
 
     /// <summary>
-    /// The items of one playlist; adding, removing or reordering items marks the playlist as
+    /// The items of one playlist; adding, removing or changing items is passed on to the
+    /// playlist only while it is already Modified, so it does not mark an unchanged playlist as
     /// changed.
     /// </summary>
     internal class PlaylistItemList : DataItemList<PlaylistItem, IPlaylistItem>, IPlaylistItems, ICollection, IEnumerable
