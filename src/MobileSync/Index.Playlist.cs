@@ -338,14 +338,14 @@ namespace MobileSync
         /// Per-collection counter for new playlist ids; it starts at zero on every instance and
         /// is raised past the ids of loaded playlists.
         /// </summary>
-        int sn_dataKey;
+        int m_lastPlaylistId;
 
         internal PlaylistCollection(BackupMobileDevice device)
         {
             m_device = device;
         }
 
-        protected override bool ExecuteLoad(AsyncTask async, object userState)
+        protected override bool ExecuteLoad(AsyncTask task, object userState)
         {
             // Clearing with ListClear rebuilds the list from the archive rather than recording
             // each removal as a user change.
@@ -361,7 +361,7 @@ namespace MobileSync
                 foreach (var record in playlists.Playlists)
                 {
                     Playlist playlistInfo = new Playlist(this, record);
-                    if (playlistInfo.PlaylistId > sn_dataKey) sn_dataKey = playlistInfo.PlaylistId;
+                    if (playlistInfo.PlaylistId > m_lastPlaylistId) m_lastPlaylistId = playlistInfo.PlaylistId;
                     // ListAdd adds without marking an addition; AcceptChanges then resets any
                     // state set while the record was attached.
                     base.ListAdd(playlistInfo);
@@ -383,21 +383,21 @@ namespace MobileSync
             return true;
         }
 
-        protected override bool ExecuteSync(AsyncTask async, object userState)
+        protected override bool ExecuteSync(AsyncTask task, object userState)
         {
             var records = new PlaylistList();
             // Each playlist record pulls in its current items through the Record getter.
             records.Playlists = GetRecords<Playlist2>();
 
             // Saves to the same archive key that loading reads.
-            bool completed = m_device.FileManagerInternal.SaveObject(
+            bool saved = m_device.FileManagerInternal.SaveObject(
                 StringTable.GetString(1304), records);
 
             // Changes are cleared only when saving succeeded, so a failed save can be retried with
             // the changes still pending.
-            if (completed) AcceptChanges();
+            if (saved) AcceptChanges();
 
-            return completed;
+            return saved;
         }
 
         IPlaylist IPlaylists.Find(object id)
@@ -420,7 +420,7 @@ namespace MobileSync
         {
             var playlist = new Playlist(this, name);
             // Pre-increment, so the first playlist added gets id 1.
-            playlist.PlaylistId = ++sn_dataKey;
+            playlist.PlaylistId = ++m_lastPlaylistId;
 
             // Unlike loading, this goes through Add, so the new playlist counts as a pending
             // change.
