@@ -171,9 +171,9 @@ using System.IO;
 		{
 			path = PathHelper.NormalizeSlashes(path);
 
-			PhotoFolder record = new PhotoFolder(manager, ++idCounter, path, category);
-			this.Add(record);
-			return record;
+			PhotoFolder folder = new PhotoFolder(manager, ++idCounter, path, category);
+			this.Add(folder);
+			return folder;
 		}
 
 		public IPhotoFolder Find(string path)
@@ -202,12 +202,12 @@ using System.IO;
 					if (item.Category == MediaFolderCategory.Camera) return item;
 				}
 
-				PhotoFolder record = new PhotoFolder(manager, ++idCounter, PathHelper.CombinePath(manager.Connection.StorageInfos.Card.RootPath, "Camera Roll"), MediaFolderCategory.Camera);
-				base.ListAdd(record);
+				PhotoFolder folder = new PhotoFolder(manager, ++idCounter, PathHelper.CombinePath(manager.Connection.StorageInfos.Card.RootPath, "Camera Roll"), MediaFolderCategory.Camera);
+				base.ListAdd(folder);
 				// The new folder is marked unchanged, so creating it on demand does not by itself
 				// flag the list as modified.
-				record.AcceptChanges();
-				return record;
+				folder.AcceptChanges();
+				return folder;
 			}
 		}
 
@@ -378,11 +378,11 @@ using System.IO;
 			// path. Ids come from the manager's counter, so they are unique across all folders.
 			string fullName = PathHelper.CombinePath(folder.Path, ZALRELIN.Common.PathUtils.ReplaceFileNameInvalidChars(destFileName));
 			PhotoManager manager = folder.Manager;
-			PhotoMedia record = new PhotoMedia(folder, ++manager.idCounter, fullName, mediaType, createTime, modifiedTime);
+			PhotoMedia photo = new PhotoMedia(folder, ++manager.idCounter, fullName, mediaType, createTime, modifiedTime);
 			// The photo takes its medium from the folder instead of resolving it again.
-			record.StoreMedium2 = folder.Medium;
-			this.Add(record);
-			return record;
+			photo.StoreMedium2 = folder.Medium;
+			this.Add(photo);
+			return photo;
 		}
 
 		protected override void OnItemChanged(DataItemChangeEventArgs e)
