@@ -34,7 +34,7 @@ using System.IO;
 			folders.ListClear();
 			favoriteFolders.ListClear();
 
-			FolderCollection collection = device.FileManagerInternal.LoadObject<FolderCollection>("Photos.list");
+			FolderCollection collection = device.FileManagerInternal.LoadObject<FolderCollection>(ListFileName);
 			if (collection != null)
 			{
 				foreach (PhotoFolder2 folderRecord in collection.Folders)
@@ -77,7 +77,7 @@ using System.IO;
 				folderRecord.Items = folder.Photos.GetRecords<Photo>();
 			}
 
-			bool saved = device.FileManagerInternal.SaveObject("Photos.list", collection);
+			bool saved = device.FileManagerInternal.SaveObject(ListFileName, collection);
 			if (saved)
 			{
 				// Folder states are accepted only when the save succeeds. After a failed save they
