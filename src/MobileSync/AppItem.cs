@@ -103,31 +103,31 @@ namespace MobileSync
         public override void Assign(object source)
         {
             base.Assign(source);
-            IDeviceAppItem delivery = source as IDeviceAppItem;
-            if (delivery != null)
+            IDeviceAppItem sourceApp = source as IDeviceAppItem;
+            if (sourceApp != null)
             {
-                this.Record.Id = delivery.Id;
-                this.Record.PackageName = delivery.PackageName;
-                this.Record.DisplayName = delivery.DisplayName;
-                this.Record.IconData = delivery.IconData;
-                this.Record.Version = delivery.Version;
-                this.Record.VersionCode = delivery.VersionCode;
-                this.Record.CacheSize = delivery.CacheSize;
-                this.Record.DataSize = delivery.DataSize;
-                this.Record.Memory = delivery.Memory;
+                this.Record.Id = sourceApp.Id;
+                this.Record.PackageName = sourceApp.PackageName;
+                this.Record.DisplayName = sourceApp.DisplayName;
+                this.Record.IconData = sourceApp.IconData;
+                this.Record.Version = sourceApp.Version;
+                this.Record.VersionCode = sourceApp.VersionCode;
+                this.Record.CacheSize = sourceApp.CacheSize;
+                this.Record.DataSize = sourceApp.DataSize;
+                this.Record.Memory = sourceApp.Memory;
 
                 // The permission dictionary is flattened into key/value records. Assign expects
                 // the source's Permissions to be non-null and iterates it without a check.
-                List<Permission> att = new List<Permission>();
-                foreach (KeyValuePair<string, string> item in delivery.Permissions)
+                List<Permission> permissions = new List<Permission>();
+                foreach (KeyValuePair<string, string> item in sourceApp.Permissions)
                 {
                     Permission p = new Permission();
                     p.Key = item.Key;
                     p.Value = item.Value;
-                    att.Add(p);
+                    permissions.Add(p);
                 }
                 // The old permission array is replaced, not merged.
-                this.Record.Permissions = att.ToArray();
+                this.Record.Permissions = permissions.ToArray();
             }
         }
 
@@ -207,22 +207,22 @@ namespace MobileSync
             {
                 // A new dictionary is built on every read, so changes made to it are not written
                 // back to Record.
-                Dictionary<string, string> x = new Dictionary<string, string>();
+                Dictionary<string, string> permissions = new Dictionary<string, string>();
                 if (Record.Permissions != null)
                 {
                     foreach (Permission item in Record.Permissions)
                     {
                         // When keys repeat, the first one wins. Without this check, Add would
                         // throw on the repeated key.
-                        if (!x.ContainsKey(item.Key))
+                        if (!permissions.ContainsKey(item.Key))
                         {
-                            x.Add(item.Key, item.Value);
+                            permissions.Add(item.Key, item.Value);
                         }
                     }
                 }
                 // When there are no permissions, this returns an empty dictionary rather than
                 // null.
-                return x;
+                return permissions;
             }
         }
         public event EventHandler WiFiInstallCompleted
