@@ -8,21 +8,21 @@ using ZALRELIN.Device;
 namespace MobileSync
 {
     /// <summary>
-    /// Videos on one VideoFolder2. Adding, removing or clearing an item marks that device as
+    /// Videos on one VideoFolder2. Adding, removing or clearing an item marks that folder as
     /// modified.
     /// </summary>
     class VideoList : FileMediaCollection<Video, IVideo>, IVideoList, ICollection, IEnumerable
     {
-        VideoFolder2 device;
+        VideoFolder2 folder;
         /// <summary>
         /// Last id handed out. The first id is 1, a new id follows the highest one already in the
         /// list, and ids are not reused within this list, even after a removal.
         /// </summary>
         long itemId;
         
-        public VideoList(VideoFolder2 device)
+        public VideoList(VideoFolder2 folder)
         {
-            this.device = device;
+            this.folder = folder;
         }
 
         public IVideo Add(string destFileName)
@@ -31,13 +31,13 @@ namespace MobileSync
         }
 
         /// <summary>
-        /// Invalid characters in destFileName are replaced before it is joined to the device folder
+        /// Invalid characters in destFileName are replaced before it is joined to the folder
         /// path, so the stored name may differ from the argument. The new video takes its storage
-        /// medium from the device.
+        /// medium from the folder.
         /// </summary>
         public IVideo Add(string destFileName, MediaCategoryType category)
         {
-            string filePath = PathHelper.CombinePath(device.Path, PathUtils.ReplaceFileNameInvalidChars(destFileName));
+            string filePath = PathHelper.CombinePath(folder.Path, PathUtils.ReplaceFileNameInvalidChars(destFileName));
             foreach (Video item in this)
             {
                 if (item.Record.Id > itemId)
@@ -45,9 +45,9 @@ namespace MobileSync
                     itemId = item.Record.Id;
                 }
             }
-            Video result = new Video(device, ++itemId, filePath, category);
+            Video result = new Video(folder, ++itemId, filePath, category);
 
-            result.StoreMedium2 = device.Medium;
+            result.StoreMedium2 = folder.Medium;
             base.Add(result);
             return result;
         }
@@ -55,17 +55,17 @@ namespace MobileSync
 
         protected override void OnItemChanged(DataItemChangeEventArgs e)
         {
-            // Base handling runs first, then the device is flagged.
+            // Base handling runs first, then the folder is flagged.
             base.OnItemChanged(e);
 
-            // Only these actions change membership. Other item changes leave the device state
+            // Only these actions change membership. Other item changes leave the folder state
             // alone.
             if ((e.Action == DataItemAction.Add) ||
                 (e.Action == DataItemAction.Delete))
             {
-                // Only a clean device is switched to modified. Any other state is left unchanged.
-                if (device.ItemState == DataItemState.Unchanged)
-                    device.SetModified();
+                // Only a clean folder is switched to modified. Any other state is left unchanged.
+                if (folder.ItemState == DataItemState.Unchanged)
+                    folder.SetModified();
             }
         }
         #endregion
@@ -100,14 +100,14 @@ namespace MobileSync
     /// </summary>
     class Video : PlayableMediaItem<Video2>, IVideo
     {
-        VideoFolder2 device;
+        VideoFolder2 folder;
         
         /// <summary>
         /// Wraps an existing record, so the media type is not set here.
         /// </summary>
-        public Video(VideoFolder2 device, Video2 record)
+        public Video(VideoFolder2 folder, Video2 record)
         {
-            this.device = device;
+            this.folder = folder;
             this.Record = record;
         }
 
@@ -115,9 +115,9 @@ namespace MobileSync
         /// New video whose id comes from VideoList.Add. The media type is fixed to video, which the
         /// record constructor does not do.
         /// </summary>
-        public Video(VideoFolder2 device, long id, string path, MediaCategoryType category) : base(path, category)
+        public Video(VideoFolder2 folder, long id, string path, MediaCategoryType category) : base(path, category)
         {
-            this.device = device;
+            this.folder = folder;
             this.Record.Id = id;
             this.MediaType = MediaType.Video;
         }
@@ -127,7 +127,7 @@ namespace MobileSync
         /// </summary>
         public override ArchiveFileManager Storage
         {
-            get { return device.Manager.Host.FileManagerInternal; }
+            get { return folder.Manager.Host.FileManagerInternal; }
         }
         #region IBaseVideo Member
         /// <summary>
