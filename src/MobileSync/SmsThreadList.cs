@@ -29,17 +29,17 @@ namespace MobileSync
         }
         #region IMobileListStat Members
 
-        public IAsyncTask LoadStat(SyncCompletedHandler complted, object userState)
+        public IAsyncTask LoadStat(SyncCompletedHandler completed, object userState)
         {
             // A second request after the statistics load has finished completes at once without
             // reading the file again.
             if(statSyncState==SyncState.Loaded)
             {
-                return new DummyAsyncTask(true, complted, userState);
+                return new DummyAsyncTask(true, completed, userState);
             }
             statSyncState = SyncState.Loading;
 
-            AsyncTask task = new AsyncTask(new AsyncTaskWorkCallback(LoadWorkMethod), null, complted, userState);
+            AsyncTask task = new AsyncTask(new AsyncTaskWorkCallback(LoadWorkMethod), null, completed, userState);
             task.Start();
             return task;
         }
@@ -52,12 +52,12 @@ namespace MobileSync
         {
             int count = 0;
             long size = 0;
-            SmsThreadList2 stat = manager.DataStore.FileManagerInternal.LoadObject<SmsThreadList2>(StringTable.GetString(1331));
+            SmsThreadList2 threadList = manager.DataStore.FileManagerInternal.LoadObject<SmsThreadList2>(StringTable.GetString(1331));
             // When the file is missing the list is left untouched, but the statistics are still
             // marked loaded with a count and size of 0.
-            if (stat != null)
+            if (threadList != null)
             {
-                foreach (SmsThread2 thread in stat.Threads)
+                foreach (SmsThread2 thread in threadList.Threads)
                 {
                     // Each thread adds its message count, so for threads holding 3 and 5 messages
                     // Count becomes 8.
@@ -74,7 +74,7 @@ namespace MobileSync
                         }
                     }
                 }
-                LoadData(stat);
+                LoadData(threadList);
                 // The list was filled from the file, so a later full load is not needed.
                 base.syncState = SyncState.Loaded;
             }
@@ -86,15 +86,15 @@ namespace MobileSync
             statItem.IsDirtied = false;
             return true;
         }
-        private void LoadData(SmsThreadList2 stat)
+        private void LoadData(SmsThreadList2 threadList)
         {
             // Clearing first means loading again replaces the threads rather than adding them
             // twice.
             base.ListClear();
 
-            if (stat != null)
+            if (threadList != null)
             {
-                foreach (SmsThread2 item in stat.Threads)
+                foreach (SmsThread2 item in threadList.Threads)
                 {
                     SmsThread thread = new SmsThread(manager, item);
                     base.ListAdd(thread);
@@ -118,9 +118,9 @@ namespace MobileSync
         #endregion
         protected override bool ExecuteLoad(AsyncTask task, object state)
         {
-            SmsThreadList2 stat = manager.DataStore.FileManagerInternal.LoadObject<SmsThreadList2>(StringTable.GetString(1331));
+            SmsThreadList2 threadList = manager.DataStore.FileManagerInternal.LoadObject<SmsThreadList2>(StringTable.GetString(1331));
 
-            LoadData(stat);
+            LoadData(threadList);
 
             return true;
         }
@@ -130,31 +130,31 @@ namespace MobileSync
         /// </summary>
         protected override bool ExecuteSync(AsyncTask task, object state)
         {
-            SmsThreadList2 stat = new SmsThreadList2();
-            stat.Threads = base.GetRecords<SmsThread2>();
-            foreach (SmsThread dt in this)
+            SmsThreadList2 threadList = new SmsThreadList2();
+            threadList.Threads = base.GetRecords<SmsThread2>();
+            foreach (SmsThread thread in this)
             {
-                SmsThread2 t = dt.Record;
-                t.Items = dt.ItemList.GetRecords<SmsMessage>();
-                foreach (SmsItem di in dt.ItemList)
+                SmsThread2 threadRecord = thread.Record;
+                threadRecord.Items = thread.ItemList.GetRecords<SmsMessage>();
+                foreach (SmsItem smsItem in thread.ItemList)
                 {
-                    SmsMessage i = di.Record;
-                    i.Attachments = di.Attachments.GetRecords<MessageAttachment>();
+                    SmsMessage message = smsItem.Record;
+                    message.Attachments = smsItem.Attachments.GetRecords<MessageAttachment>();
                 }
 
-                t.MessageCount = dt.ItemList.Count;
+                threadRecord.MessageCount = thread.ItemList.Count;
                 // The thread counts as read only when none of its messages is unread.
-                t.AllRead = dt.UnReadCount == 0;
+                threadRecord.AllRead = thread.UnReadCount == 0;
             }
 
-            bool sr = manager.DataStore.FileManagerInternal.SaveObject(StringTable.GetString(1331), stat);
-            if (sr)
+            bool saved = manager.DataStore.FileManagerInternal.SaveObject(StringTable.GetString(1331), threadList);
+            if (saved)
             {
                 // Changes are accepted only after a successful save, so a failed save leaves them
                 // pending.
                 base.AcceptChanges();
             }
-            return sr;
+            return saved;
         }
 
         #region ISmsThreadList 成员
@@ -195,11 +195,11 @@ namespace MobileSync
 
         ISmsThread ISmsThreadList.Add(int threadId, string[] numbers, DateTime timeOfLastMessage)
         {
-            SmsThread rl = new SmsThread(manager, threadId, numbers, timeOfLastMessage);
+            SmsThread thread = new SmsThread(manager, threadId, numbers, timeOfLastMessage);
             // The given thread id is replaced by the next local id.
-            rl.Id = ++this.id;
-            this.Add(rl);
-            return rl;
+            thread.Id = ++this.id;
+            this.Add(thread);
+            return thread;
         }
 
         ISmsThread ISmsThreadList.Add(int threadId)
@@ -209,10 +209,10 @@ namespace MobileSync
 
         public SmsThread CreateThread(int threadId, string snippet, int recipientId, string address, string number, DateTime timeOfLastMessage)
         {
-            SmsThread rl = new SmsThread(manager, threadId, snippet, recipientId, address, number, timeOfLastMessage);
-            rl.Id = ++this.id;
-            this.Add(rl);
-            return rl;
+            SmsThread thread = new SmsThread(manager, threadId, snippet, recipientId, address, number, timeOfLastMessage);
+            thread.Id = ++this.id;
+            this.Add(thread);
+            return thread;
         }
 
         #endregion
