@@ -207,9 +207,9 @@ namespace MobileSync
             return this.CreateThread(threadId, string.Empty, 0, string.Empty, string.Empty, DateTime.Now);
         }
 
-        public SmsThread CreateThread(int threadId, string snippet, int recipientId, string address, string number, DateTime timeOfLastMessage)
+        public SmsThread CreateThread(int threadId, string number, int contactId, string displayName, string snippet, DateTime timeOfLastMessage)
         {
-            SmsThread thread = new SmsThread(manager, threadId, snippet, recipientId, address, number, timeOfLastMessage);
+            SmsThread thread = new SmsThread(manager, threadId, number, contactId, displayName, snippet, timeOfLastMessage);
             thread.Id = ++this.id;
             this.Add(thread);
             return thread;
