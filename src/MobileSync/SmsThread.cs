@@ -53,20 +53,19 @@ namespace MobileSync
 			base.Record.Id = id;
 			base.Record.Snippet = snippet;
 			base.Record.Time = PathHelper.ToUtc(time);
-			string item = displayName;
+			string name = displayName;
 			// The contact lookup runs only when no display name is passed and a number is. A miss
 			// leaves the passed values alone.
-			if (string.IsNullOrEmpty(item) && !string.IsNullOrEmpty(number))
+			if (string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(number))
 			{
 				IContact contact = this.owner.DataStore.ContactManager.Contacts.FindByNumber(number);
 				if (contact != null)
 				{
-					int contactItemId = ((IIntIdKeyDataItem)contact).Id;
-					contactId = contactItemId;
-					item = contact.FullName;
+					contactId = ((IIntIdKeyDataItem)contact).Id;
+					name = contact.FullName;
 				}
 			}
-			base.Record.DisplayName = item;
+			base.Record.DisplayName = name;
 			// A single number always gives a one-element array, even when number is null.
 			base.Record.Numbers = new string[1] { number };
 		}
