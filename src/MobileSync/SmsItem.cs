@@ -24,24 +24,24 @@ namespace MobileSync
             Record.SmsType = smsType;
         }
 
-        internal SmsItem(SmsThread deviceSmsThread, SmsMessage item)
+        internal SmsItem(SmsThread deviceSmsThread, SmsMessage record)
             : this(deviceSmsThread)
         {
-            this.Record = item;
+            this.Record = record;
             // The stored time is converted to local time here while the Time setter converts to
             // UTC, so a record loaded through this constructor holds local time.
-            this.Record.Time = PathHelper.ToLocal(item.Time);
+            this.Record.Time = PathHelper.ToLocal(record.Time);
 
-            if (item.Attachments != null)
+            if (record.Attachments != null)
             {
-                foreach (MessageAttachment ati in item.Attachments)
+                foreach (MessageAttachment attachmentRecord in record.Attachments)
                 {
-                    FileAttachment di = new FileAttachment(this, ati);
+                    FileAttachment attachment = new FileAttachment(this, attachmentRecord);
                     // Attachments are added through ListAdd and accepted so that loading them does
                     // not mark the message changed.
-                    attachmentList.ListAdd(di);
+                    attachmentList.ListAdd(attachment);
 
-                    di.AcceptChanges();
+                    attachment.AcceptChanges();
                 }
             }
         }
