@@ -17,8 +17,8 @@ namespace MobileSync
         private BackupRestoreMode _Mode;
         private BackupMobileDevice _Provider;
 
-        public BackupConnection(BackupMobileDevice provider, string deviceId, string backupPath, BackupRestoreMode mode)
-            : base(new ArchiveDeviceInfo(deviceId, backupPath, mode), GetMode(mode))
+        public BackupConnection(BackupMobileDevice provider, string path, string encryptKey, BackupRestoreMode mode)
+            : base(new ArchiveDeviceInfo(path, encryptKey, mode), GetMode(mode))
         {
             _Provider = provider;
             _Mode = mode;
