@@ -76,7 +76,7 @@ namespace MobileSync
             task.Add(_ContactGroups.CreateLoadTask(null, null));
             task.Add(_ContactLabels.CreateTask(null, null));
             task.Add(_Contacts.CreateLoadTask(null, null));
-            ((AsyncTask)task).Start();
+            task.Start();
             return task;
         }
 
