@@ -23,7 +23,7 @@ namespace MobileSync
         /// This gives each new item the next Id, starting at 1 and kept above the ids of loaded
         /// items. It is never reset, not even when the list is cleared or reloaded.
         /// </summary>
-        private int adduserid;
+        private int lastAppId;
         
         public AppItemList(AppManager appManager)
         {
@@ -64,8 +64,8 @@ namespace MobileSync
                         this.ListAdd(application);
                         // Each loaded item is accepted so it does not count as newly added.
                         application.AcceptChanges();
-                        if (application.Id > adduserid)
-                            adduserid = application.Id;
+                        if (application.Id > lastAppId)
+                            lastAppId = application.Id;
                     }
                 }
             }
@@ -83,7 +83,7 @@ namespace MobileSync
             this.Add(addItem);
             // The Id is set after Add, so it is the session counter, not anything taken from the
             // package.
-            addItem.Id = ++adduserid;
+            addItem.Id = ++lastAppId;
             return addItem;
         }
 

@@ -60,7 +60,7 @@ namespace MobileSync
         /// </summary>
         public SmsItem CreateItem()
         {
-            SmsItem rl = new SmsItem(thread);
+            SmsItem newItem = new SmsItem(thread);
             foreach (SmsItem item in this)
             {
                 if (item.Id > this.id)
@@ -68,24 +68,24 @@ namespace MobileSync
                     this.id = item.Id;
                 }
             }
-            rl.Id = ++this.id;
+            newItem.Id = ++this.id;
 
-            this.Add(rl);
+            this.Add(newItem);
 
 
-            return rl;
+            return newItem;
         }
         public SmsItem CreateSmsItem(SmsType smsType, string number, string body)
         {
-            SmsItem rl = this.CreateItem();
-            rl.SmsType = smsType;
-            rl.Number = number;
-            rl.Body = body;
+            SmsItem smsItem = this.CreateItem();
+            smsItem.SmsType = smsType;
+            smsItem.Number = number;
+            smsItem.Body = body;
             // Times are stored in UTC and shown in local time.
-            rl.Time = PathHelper.ToUtc(DateTime.Now);
-            rl.SendState = SmsSendState.Sent;
+            smsItem.Time = PathHelper.ToUtc(DateTime.Now);
+            smsItem.SendState = SmsSendState.Sent;
 
-            return rl;
+            return smsItem;
         }
 
         ISmsItem ISmsItemList.Add(SmsType smsType, string number, string body)
@@ -97,15 +97,15 @@ namespace MobileSync
         {
             get
             {
-                int n = 0;
+                int unreadCount = 0;
                 foreach (ISmsItem item in this)
                 {
                     if (!item.Read)
                     {
-                        n++;
+                        unreadCount++;
                     }
                 }
-                return n;
+                return unreadCount;
             }
         }
 

@@ -87,21 +87,21 @@ namespace MobileSync
         {
             get
             {
-                int n = 0;
+                int count = 0;
                 // The stored count is used once the statistics load has finished; before that the
                 // messages of the threads in memory are summed.
                 if (mobileSms.SyncState2 == SyncState.Loaded)
                 {
-                    n = mobileSms.StatItem.Count;
+                    count = mobileSms.StatItem.Count;
                 }
                 else
                 {
                     foreach (SmsThread item in mobileSms)
                     {
-                        n += item.ItemList.Count;
+                        count += item.ItemList.Count;
                     }
                 }
-                return n;
+                return count;
             }
         }
         public BackupMobileDevice DataStore
