@@ -32,7 +32,7 @@ namespace MobileSync
             this.appList.SyncState = SyncState.Done;
             // The version bump lets watchers see that the list changed. The returned value is not
             // used.
-            int i = this.appList.IncVersion();
+            this.appList.IncVersion();
             return new DummyAsyncTask(true, callback, userState);
         }
 

@@ -31,7 +31,7 @@ namespace MobileSync
                     _callLog.SyncState = SyncState.Synced;
                     // Bumping the version lets listeners see the list changed even though the
                     // state is already Synced; the returned value is not used.
-                    int ignore = ((DataItemListInternal)_callLog).IncVersion();
+                    ((DataItemListInternal)_callLog).IncVersion();
 
                     return true;
                 }, null, completed, userState);
