@@ -27,8 +27,8 @@ namespace MobileSync
             // This clears only the in-memory list. The list file in the archive is not touched
             // here.
             appList.ListClear();
-            // The list is marked done, so a later LoadFromMobile does not reload and refill the
-            // cleared list.
+            // The list is marked done, so a later PrepareSave for a change does not reload and
+            // refill the cleared list.
             this.appList.SyncState = SyncState.Done;
             // The version bump lets watchers see that the list changed. The returned value is not
             // used.
