@@ -11,10 +11,10 @@ namespace MobileSync
         /// </summary>
         internal class AppdataDirectoryList : DataItemList<AppdataDirectory, IAppdataDirectory>, IAppdataDirectoryList
         {
-            private AppItem i_Owener;
-            public AppdataDirectoryList(AppItem owener)
+            private AppItem owner;
+            public AppdataDirectoryList(AppItem owner)
             {
-                i_Owener = owener;
+                this.owner = owner;
             }
              #region IMobileAppDataList Members
 
@@ -35,9 +35,9 @@ namespace MobileSync
             /// </summary>
             public IAppdataDirectory Add(string directory, StoreMedium storeMedium)
             {
-                AppdataDirectory p = new AppdataDirectory(i_Owener.Storage, directory, storeMedium);
-                this.Add(p);
-                return p;
+                AppdataDirectory appdataDirectory = new AppdataDirectory(owner.Storage, directory, storeMedium);
+                this.Add(appdataDirectory);
+                return appdataDirectory;
             }
 
             #endregion

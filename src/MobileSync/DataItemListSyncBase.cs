@@ -58,11 +58,11 @@ namespace MobileSync {
 
                 try {
                     while (enumerator.MoveNext()) {
-                        TInterface s = enumerator.Current;
+                        TInterface element = enumerator.Current;
                         // Each element is cast to TItem to reach ItemState; the constraint that
                         // TItem implements TInterface makes this cast valid for the items the list
                         // holds.
-                        TItem syncItem = (TItem)(object)s;
+                        TItem syncItem = (TItem)(object)element;
                         ZALRELIN.Device.DataItemState dataItemStatus = syncItem.ItemState;
 
                         ZALRELIN.Device.SyncItemAction action;
