@@ -12,15 +12,14 @@ namespace MobileSync {
         }
 
         internal ZALRELIN.Device.AsyncTask CreateLoadTask(ZALRELIN.Device.SyncCompletedHandler completed, object userState) {
-            ZALRELIN.Device.AsyncTask task = new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(LoadWorker), null, completed, 
+            return new ZALRELIN.Device.AsyncTask(new ZALRELIN.Device.AsyncTaskWorkCallback(LoadWorker), null, completed, 
                 userState);
-            return task;
         }
 
         private bool LoadWorker(ZALRELIN.Device.AsyncTask task, object userState) {
             // The version is raised before loading starts, so readers can tell that the contents
             // are being replaced.
-            int syncVersion = IncVersion();
+            IncVersion();
             bool success = false;
             try {
                 success = ExecuteLoad(task, userState);

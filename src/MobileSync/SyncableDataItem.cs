@@ -20,8 +20,7 @@ namespace MobileSync {
 		/// item again on Success.
 		/// </summary>
 		protected virtual bool SyncItemWork(ZALRELIN.Device.AsyncTask task, object userState) {
-			ZALRELIN.Device.DataItemState dataState = ItemState;
-			if (dataState == ZALRELIN.Device.DataItemState.Deleted) {
+			if (ItemState == ZALRELIN.Device.DataItemState.Deleted) {
 				AcceptChanges();
 			}
 			return true;
