@@ -39,7 +39,7 @@ namespace MobileSync {
 		/// mutable.
 		/// </summary>
 		public virtual object Clone() {
-			return (ContactAccount)MemberwiseClone();
+			return MemberwiseClone();
 		}
 
 		#endregion
