@@ -19,7 +19,7 @@ namespace MobileSync
     }
 
     /// <summary>
-    /// Root wrapper so the whole call history serializes as one XML document.
+    /// Root wrapper so the whole call history is saved as one property list.
     /// </summary>
     internal class CallLog
     {

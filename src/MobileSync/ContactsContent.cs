@@ -6,7 +6,7 @@ using ZALRELIN.Device;
 namespace MobileSync
 {
     /// <summary>
-    /// Wrapper types like this give each list its own XML root element for its own file.
+    /// Wrapper types like this give each list its own root dictionary in its own property list file.
     /// </summary>
     class LabelList
     {
@@ -171,8 +171,8 @@ namespace MobileSync
         public string FormalName;
 
         /// <summary>
-        /// PictureData holds the image bytes, which XmlSerializer writes as base64; Picture is a
-        /// separate string.
+        /// PictureData holds the image bytes, which PListSerializer stores as one data value; Picture
+        /// is a separate string.
         /// </summary>
         public Byte[] PictureData;
 
@@ -181,7 +181,7 @@ namespace MobileSync
         public string RingTone;
 
         /// <summary>
-        /// These DefaultValue attributes come from System.ComponentModel; XmlSerializer leaves out
+        /// These DefaultValue attributes come from System.ComponentModel; PListSerializer leaves out
         /// a field whose value equals its declared default.
         /// </summary>
         [DefaultValue(typeof(DateTime), "")]
@@ -200,7 +200,7 @@ namespace MobileSync
         public bool Favorited;
 
         /// <summary>
-        /// Each array may be null or empty; null means the element is left out of the XML.
+        /// Each array may be null or empty; null means the key is left out of the stored list.
         /// </summary>
         public Contact.ContactGroupMembership[] Groups;
 

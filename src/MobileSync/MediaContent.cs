@@ -15,7 +15,7 @@ namespace MobileSync
         public MediaType MediaType;
         public long Size;
         /// <summary>
-        /// Dates use DefaultValue so that value is left out of the XML.
+        /// Dates use DefaultValue so that value is left out of the stored list.
         /// </summary>
         [DefaultValue(typeof(DateTime), "")]
         public DateTime AddedTime;
@@ -27,7 +27,7 @@ namespace MobileSync
     }
 
     /// <summary>
-    /// Thumbnail bytes are written as base64 inside the XML, which grows the file.
+    /// Thumbnail bytes are stored inside the list file itself, which grows the file.
     /// </summary>
     class MediaFile : MediaItem
     {
@@ -45,7 +45,7 @@ namespace MobileSync
     }
 
     /// <summary>
-    /// Year has DefaultValue 0, so an unknown year writes no element.
+    /// Year has DefaultValue 0, so an unknown year writes no key.
     /// </summary>
     class AudioFile : CategorizedMediaFile
     {

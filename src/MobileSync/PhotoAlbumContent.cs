@@ -21,7 +21,7 @@ namespace MobileSync
     {
         public long Id;
         /// <summary>
-        /// Each DefaultValue makes XmlSerializer omit that field when it holds the default, such as
+        /// Each DefaultValue makes PListSerializer omit that field when it holds the default, such as
         /// no orientation or 0,0 coordinates.
         /// </summary>
         [DefaultValue(PhotoOrientation.Up)]

@@ -22,8 +22,8 @@ namespace MobileSync
         public PlaylistKind Kind;
 
         /// <summary>
-        /// Lowercase name; XmlSerializer uses the member name as the element name, so renaming it
-        /// changes the XML.
+        /// Lowercase name; PListSerializer uses the member name as the key, so renaming it changes
+        /// the stored list.
         /// </summary>
         public MediaFolderCategory category;
 
