@@ -37,11 +37,11 @@ namespace ZALRELIN.Device.Backup {
 				stop_ = true;
 				if ( thread.IsAlive ) {
 					// 使线程退出 WaitOne
-					bool bReturn = waitHandle_.Set();
+					waitHandle_.Set();
 					// 等待线程退出
 					thread.Join();
 					// 复位，为再次启动线程做准备
-					bReturn = waitHandle_.Reset();
+					waitHandle_.Reset();
 				}
 				stop_ = false;
 			}
@@ -67,10 +67,10 @@ namespace ZALRELIN.Device.Backup {
 			EventWaitHandle waitHandle = waitHandle_;
 			if ( waitHandle != null ) {
 				// 使线程退出 WaitOne
-				bool bReturn = waitHandle.Set();
+				waitHandle.Set();
 			}
 
-			bool cancelled = this.CancelWorking();
+			this.CancelWorking();
 		}
 
 		#region member method
@@ -92,13 +92,13 @@ namespace ZALRELIN.Device.Backup {
 				thread_ = new Thread( new ThreadStart( DoWork ) );
 				thread_.Name = channelName_;
 				thread_.IsBackground = true;
-				bool setState = thread_.TrySetApartmentState( ApartmentState.MTA );
+				thread_.TrySetApartmentState( ApartmentState.MTA );
 				thread_.Start();
 			}
 
 			// 使线程启动 WaitOne
-			bool reset = waitHandle_.Reset();
-			bool signaled = waitHandle_.Set();
+			waitHandle_.Reset();
+			waitHandle_.Set();
 		}
 
 		//线程回调函数
@@ -113,7 +113,7 @@ namespace ZALRELIN.Device.Backup {
 						try {
 							// A failing task is logged and skipped so one fault does not stop the
 							// thread.
-							bool bStart = task.Start( true );
+							task.Start( true );
 						} catch ( Exception ex ) {
 							System.Diagnostics.Trace.WriteLine( string.Format( "AsyncChannel::DoWork : {0}", ex.Message ) );
 						} finally {
