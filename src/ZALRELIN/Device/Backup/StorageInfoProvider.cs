@@ -157,8 +157,8 @@ namespace MobileSync
 		public StorageInfoProvider(BackupMobileDevice device)
 		{
 			this.device = device;
-			// The medium passed here and the property that holds the object do not always match:
-			// Card holds ExternalMemoryCard and ExternalCard holds MemoryCard.
+			// Card and ExternalCard are both given StoreMedium.SDCard; only their root paths
+			// differ.
 			memoryInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.Memory, StringTable.GetString(1405));
 			cardInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.SDCard, StringTable.GetString(1416));
 			externalCardInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.SDCard, StringTable.GetString(1425));
