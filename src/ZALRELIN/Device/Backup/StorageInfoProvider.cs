@@ -184,7 +184,6 @@ namespace MobileSync
 		/// </summary>
 		protected override bool ExecuteLoad(ZALRELIN.Device.AsyncTask task, object userState)
 		{
-			bool result = false;
 			System.IO.FileInfo fileInfo = new System.IO.FileInfo(device.BackupArchive.FullName);
 			// DriveInfo takes the root name, such as "C:\", so only the archive's drive is read,
 			// not its folder.
@@ -202,8 +201,7 @@ namespace MobileSync
 			externalCardInfo.Available = driveInfo.AvailableFreeSpace;
 			externalCardInfo.Total = driveInfo.TotalSize;
 			externalCardInfo.Used = driveInfo.TotalSize - driveInfo.AvailableFreeSpace;
-			result = true;
-			return result;
+			return true;
 		}
 	}
 }
