@@ -109,8 +109,9 @@ namespace MobileSync {
 		}
 
 		/// <summary>
-		/// Serializes before taking the lock to keep the lock short. Create overwrites any existing
-		/// file, and the method returns true whenever no exception is thrown.
+		/// Serializes before taking the lock to keep the lock short. ArchiveFileInfo.Create throws
+		/// for a file the archive already holds, so an existing file is not overwritten; the method
+		/// returns true whenever no exception is thrown.
 		/// </summary>
 		public bool SaveObjectOfType(string deviceFile, System.Type type, object value) {
 			ZALRELIN.Serialization.PListSerializer plistSerializer = new ZALRELIN.Serialization.PListSerializer();
