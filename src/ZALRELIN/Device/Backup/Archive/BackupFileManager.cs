@@ -10,25 +10,25 @@ namespace ZALRELIN.Device.Backup.Archive
     {
         public static BackupDiretoryInfo[] GetDiretories()
         {
-            List<BackupDiretoryInfo> m_lstDiretoryInfo = new List<BackupDiretoryInfo>();
+            List<BackupDiretoryInfo> directoryInfos = new List<BackupDiretoryInfo>();
             
-            string[] m_pathArray = BaseConfig.Instance.Backup.BackupDirectories;
-            foreach (string path in m_pathArray)
+            string[] paths = BaseConfig.Instance.Backup.BackupDirectories;
+            foreach (string path in paths)
             {
-                m_lstDiretoryInfo.Add(new BackupDiretoryInfo(path));
+                directoryInfos.Add(new BackupDiretoryInfo(path));
             }
-            return m_lstDiretoryInfo.ToArray();
+            return directoryInfos.ToArray();
         }
 
         public static IBackupFileInfo[] GetFiles()
         {
-            List<IBackupFileInfo> m_lstIBackupFileInfo = new List<IBackupFileInfo>();
-            BackupDiretoryInfo[] m_infoArray = GetDiretories();
-            foreach (BackupDiretoryInfo info in m_infoArray)
+            List<IBackupFileInfo> fileInfos = new List<IBackupFileInfo>();
+            BackupDiretoryInfo[] directories = GetDiretories();
+            foreach (BackupDiretoryInfo info in directories)
             {
-                m_lstIBackupFileInfo.AddRange(info.GetFiles());
+                fileInfos.AddRange(info.GetFiles());
             }
-            return m_lstIBackupFileInfo.ToArray();
+            return fileInfos.ToArray();
         }
 
         public static IBackupFileInfo[] GetFiles(string diretory)
@@ -39,7 +39,7 @@ namespace ZALRELIN.Device.Backup.Archive
 
         public static IBackupFileInfo[] GetFiles(string[] diretorys)
         {
-            List<IBackupFileInfo> m_lstIBackupFileInfo = new List<IBackupFileInfo>();
+            List<IBackupFileInfo> fileInfos = new List<IBackupFileInfo>();
             foreach (string directory in diretorys)
             {
                 IBackupFileInfo[] infos = GetFiles(directory);
@@ -47,10 +47,10 @@ namespace ZALRELIN.Device.Backup.Archive
                 // yield an empty array rather than throwing.
                 if (infos != null)
                 {
-                    m_lstIBackupFileInfo.AddRange(infos);
+                    fileInfos.AddRange(infos);
                 }
             }
-            return m_lstIBackupFileInfo.ToArray();
+            return fileInfos.ToArray();
         }
 
         /// <summary>
@@ -75,13 +75,13 @@ namespace ZALRELIN.Device.Backup.Archive
         /// <returns></returns>
         public static IMobileDevice CreateDevice(IMobileDevice sourceDevice)
         {
-            string _backupFilePath = GetBackupFilePath(sourceDevice);            
+            string backupFilePath = GetBackupFilePath(sourceDevice);            
             // The configured key is used only when encryption is on; otherwise the password is
             // empty.
             string password = BaseConfig.Instance.Backup.IsEncryptBackupFile ? 
                 BaseConfig.Instance.System.DefaultEncryptKey : string.Empty;
             MobileSync.BackupMobileDevice mobileDevice =
-                new MobileSync.BackupMobileDevice(_backupFilePath, password, BackupRestoreMode.Backup);
+                new MobileSync.BackupMobileDevice(backupFilePath, password, BackupRestoreMode.Backup);
             // This overload connects the device before returning; the path-and-password overload
             // below leaves connecting to the caller.
             mobileDevice.Connect();
@@ -112,16 +112,16 @@ namespace ZALRELIN.Device.Backup.Archive
             // ".GPSBMS". Two backups of the same device within one second get the same path.
             string backupFileName = displayName + "+BackupGuid" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".GPSBMS";
             //固化备份文件全路径
-            string m_backupFilePath = System.IO.Path.Combine(
+            string backupFilePath = System.IO.Path.Combine(
                 BaseConfig.Instance.Backup.LastestDiretory,
                 ReplaceFileNameInvalidChars(backupFileName)
                 );
             //备份文件加密
-            string m_strPassword = BaseConfig.Instance.Backup.IsEncryptBackupFile ?
+            string password = BaseConfig.Instance.Backup.IsEncryptBackupFile ?
                 BaseConfig.Instance.System.DefaultEncryptKey : string.Empty;
             //构建备份文件
             MobileSync.BackupMobileDevice targetDevice =
-                new MobileSync.BackupMobileDevice(m_backupFilePath, m_strPassword, BackupRestoreMode.Backup);
+                new MobileSync.BackupMobileDevice(backupFilePath, password, BackupRestoreMode.Backup);
             targetDevice.Connect();
             return targetDevice;
         }
