@@ -60,12 +60,10 @@ namespace ZALRELIN.Device.Backup.Archive
         /// <returns></returns>
         public static IBackupFileInfo CreateBackupFileInfo(Device.IMobileDevice sourceDevice)
         {
-            BackupFileInfo backupFileInfo = null;
             string path = GetBackupFilePath(sourceDevice);            
             // Only builds the file information for a new backup; it opens no device and writes
             // nothing.
-            backupFileInfo = new BackupFileInfo(path,BackupRestoreMode.Backup);                                       
-            return backupFileInfo;
+            return new BackupFileInfo(path,BackupRestoreMode.Backup);
         }
 
         /// <summary>
