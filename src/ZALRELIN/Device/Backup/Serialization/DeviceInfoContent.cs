@@ -5,7 +5,7 @@ namespace ZALRELIN.Device.Backup.Serialization
 {
     /// <summary>
     /// Plain serializable record of the device's identity and state, saved alongside the backup.
-    /// Every field is a public read-write property so XmlSerializer can write and restore it.
+    /// Every field is a public read-write property so PListSerializer can write and restore it.
     /// </summary>
     public class DeviceInfoContent
     {
