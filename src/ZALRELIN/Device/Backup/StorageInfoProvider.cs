@@ -157,8 +157,8 @@ namespace MobileSync
 		public StorageInfoProvider(BackupMobileDevice device)
 		{
 			this.device = device;
-			// The medium passed here and the property that holds the object do not always match:
-			// Card holds ExternalMemoryCard and ExternalCard holds MemoryCard.
+			// Card and ExternalCard are both given StoreMedium.SDCard; only their root paths
+			// differ.
 			memoryInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.Memory, StringTable.GetString(1405));
 			cardInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.SDCard, StringTable.GetString(1416));
 			externalCardInfo = new ZALRELIN.Device.Backup.StorageSpaceInfo(ZALRELIN.Device.StoreMedium.SDCard, StringTable.GetString(1425));
@@ -184,7 +184,6 @@ namespace MobileSync
 		/// </summary>
 		protected override bool ExecuteLoad(ZALRELIN.Device.AsyncTask task, object userState)
 		{
-			bool result = false;
 			System.IO.FileInfo fileInfo = new System.IO.FileInfo(device.BackupArchive.FullName);
 			// DriveInfo takes the root name, such as "C:\", so only the archive's drive is read,
 			// not its folder.
@@ -202,8 +201,7 @@ namespace MobileSync
 			externalCardInfo.Available = driveInfo.AvailableFreeSpace;
 			externalCardInfo.Total = driveInfo.TotalSize;
 			externalCardInfo.Used = driveInfo.TotalSize - driveInfo.AvailableFreeSpace;
-			result = true;
-			return result;
+			return true;
 		}
 	}
 }
