@@ -10,7 +10,7 @@ using System.ComponentModel;
 namespace MobileSync
 {
     /// <summary>
-    /// 设备App基类。
+    /// u8bbeu5907Appu57fau7c7bu3002
     /// </summary>
     partial class AppItem : FileMediaItem<Application>, IDeviceAppItem, IFileMedia, IBaseMedia, IMobileItemSync, IIntIdKeyDataItem
     {
@@ -18,9 +18,9 @@ namespace MobileSync
         private AppdataDirectoryList appDataDirectoryList;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool m_IsBoot;
-        #region 构造函数
-        /// <summary>初始化一个新的AppItem实例。</summary>
-        /// <param name="fileName">存储在相对于VC的位置名。</param>
+        #region u6784u9020u51fdu6570
+        /// <summary>u521du59cbu5316u4e00u4e2au65b0u7684AppItemu5b9eu4f8bu3002</summary>
+        /// <param name="fileName">u5b58u50a8u5728u76f8u5bf9u4e8eVCu7684u4f4du7f6eu540du3002</param>
         public AppItem(AppManager appManager, string fileName)
             :base(fileName)
         {
@@ -34,7 +34,7 @@ namespace MobileSync
             // the saved record follows the list.
             this.appDataDirectoryList.ItemCommited += new DataItemCommitEventHandler(appDataDirectoryList_ItemCommited);
         }
-        /// <summary>初始化一个新的AppItem实例。</summary>
+        /// <summary>u521du59cbu5316u4e00u4e2au65b0u7684AppItemu5b9eu4f8bu3002</summary>
         public AppItem(AppManager appManager, Application record)
         {
             this.appManager = appManager;
@@ -44,7 +44,7 @@ namespace MobileSync
             this.Record = record;
             appDataDirectoryList = new AppdataDirectoryList(this);
             this.appDataDirectoryList.ItemCommited += new DataItemCommitEventHandler(appDataDirectoryList_ItemCommited);
-            //提交到AppdatadirectoryList中
+            //u63d0u4ea4u5230AppdatadirectoryListu4e2d
             if (record.Appdatas != null)
             {
                 // Each stored AppData entry becomes a live directory that shares this item's
@@ -95,7 +95,7 @@ namespace MobileSync
             get { return appManager.Device.FileManagerInternal; }
         }
 
-        #region IMobileAppControl 接口常规函数的实现。
+        #region IMobileAppControl u63a5u53e3u5e38u89c4u51fdu6570u7684u5b9eu73b0u3002
         /// <summary>
         /// This copies app details from any IDeviceAppItem. Sources of other types get only the
         /// base copy.
@@ -139,32 +139,32 @@ namespace MobileSync
         }
 
         /// <summary>
-        /// 已装应用的包名。
+        /// u5df2u88c5u5e94u7528u7684u5305u540du3002
         /// </summary>
         public string PackageName { get { return Record.PackageName; } set { Record.PackageName = value; } }
         /// <summary>
-        /// 应用程序的显示的名字。
+        /// u5e94u7528u7a0bu5e8fu7684u663eu793au7684u540du5b57u3002
         /// </summary>
         public string DisplayName
         {
             get { return Record.DisplayName; }
         }
         /// <summary>
-        /// 用来表示应用程序的图标。
+        /// u7528u6765u8868u793au5e94u7528u7a0bu5e8fu7684u56feu6807u3002
         /// </summary>
         public byte[] IconData
         {
             get { return Record.IconData; }
         }
         /// <summary>
-        /// 用来保存App数据的路径。
+        /// u7528u6765u4fddu5b58Appu6570u636eu7684u8defu5f84u3002
         /// </summary>
         public string DataPath
         {
             get { return Record.Path; }
         }
         /// <summary>
-        /// 应用程序的版本号。
+        /// u5e94u7528u7a0bu5e8fu7684u7248u672cu53f7u3002
         /// </summary>
         public string Version
         {
@@ -175,21 +175,21 @@ namespace MobileSync
             get { return Record.VersionCode; }
         }
         /// <summary>
-        /// App占用的缓存空间的大小。
+        /// Appu5360u7528u7684u7f13u5b58u7a7au95f4u7684u5927u5c0fu3002
         /// </summary>
         public long CacheSize
         {
             get { return Record.CacheSize; }
         }
         /// <summary>
-        /// App占用的数据空间的大小。
+        /// Appu5360u7528u7684u6570u636eu7a7au95f4u7684u5927u5c0fu3002
         /// </summary>
         public long DataSize
         {
             get { return Record.DataSize; }
         }
         /// <summary>
-        /// App占用内存的大小。
+        /// Appu5360u7528u5185u5b58u7684u5927u5c0fu3002
         /// </summary>
         public long Memory
         {
