@@ -91,7 +91,7 @@ namespace ContactSync
             GC.SuppressFinalize(this);
         }
 
-        protected void Dispose(bool isExplicit)
+        protected void Dispose(bool disposing)
         {
         }
 
@@ -159,7 +159,7 @@ namespace ContactSync
 
 
                     // quey directory file by file
-                    List<ZALRELIN.Device.MtpPlatform.MtpObject> allfiles = this.device.Storage.GetAllChidrens();
+                    List<ZALRELIN.Device.MtpPlatform.MtpObject> allfiles = this.device.Storage.GetAllChildren();
                     foreach (ZALRELIN.Device.MtpPlatform.MtpObject file in allfiles)
                     {
                         if (IsPhotoFile(file.Name))
@@ -169,11 +169,10 @@ namespace ContactSync
                             PhotoFolder photoFolder = FolderList.FindByPath(file.Parent.FullPath);
                             if (photoFolder == null)
                             {
-                                MediaFolderCategory folderType = MediaFolderCategory.Library;
-                                photoFolder = (PhotoFolder)FolderList.Add(file.Parent.FullPath, folderType);
+                                photoFolder = (PhotoFolder)FolderList.Add(file.Parent.FullPath, MediaFolderCategory.Library);
                             }
 
-                            IPhoto mediaItem = photoFolder.Photos.AddFromMtpObject(file, PhotoType.Photo);
+                            photoFolder.Photos.AddFromMtpObject(file, PhotoType.Photo);
                             // Items read from the device are accepted so the loaded state is not
                             // seen as pending changes.
                             photoFolder.Photos.AcceptChanges();
@@ -212,9 +211,9 @@ namespace ContactSync
         /// <returns></returns>
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            AsyncTask loadPhotoThread = new AsyncTask(LoadFromDevice, null, callback, userState);
-            loadPhotoThread.Start();
-            return loadPhotoThread;
+            AsyncTask loadTask = new AsyncTask(LoadFromDevice, null, callback, userState);
+            loadTask.Start();
+            return loadTask;
         }
 
         /// <summary>
@@ -339,11 +338,11 @@ namespace ContactSync
             {
                 int count = 0;
                 // Only counts the PicturesFolder; 0 when that folder is not found.
-                PhotoFolder allPhototoFolder = this.folderList.PicturesFolder;
+                PhotoFolder picturesFolder = this.folderList.PicturesFolder;
 
-                if (allPhototoFolder != null)
+                if (picturesFolder != null)
                 {
-                    count = allPhototoFolder.Photos.Count;
+                    count = picturesFolder.Photos.Count;
                 }
 
                 return count;
@@ -379,11 +378,10 @@ namespace ContactSync
         {
             get
             {
-                MediaCapacitability mediaSupport = MediaCapacitability.Read
+                return MediaCapacitability.Read
                     | MediaCapacitability.Save
                     | MediaCapacitability.Create
                     | MediaCapacitability.Delete;
-                return mediaSupport;
             }
         }
         #endregion

@@ -147,7 +147,7 @@ namespace DeviceSync
                                         // added to NickNames.
                                         if (!string.IsNullOrEmpty(detail))
                                         {
-                                            IContactStringProperty nickName = contact.NickNames.Add(detail);
+                                            contact.NickNames.Add(detail);
                                         }
                                         break;
                                     }
@@ -207,7 +207,7 @@ namespace DeviceSync
                     label = rawLabel;
                 }
 
-                IContactPropertyLabel propertyLabel = syncManager.LabelList.CheckAdd(label, PropertyLabelType.Other);
+                syncManager.LabelList.CheckAdd(label, PropertyLabelType.Other);
                 return label;
             }
 
@@ -314,7 +314,7 @@ namespace DeviceSync
                 System.Data.DataRowCollection rows = ContactsImportTask.SqlQuery.QueryRows(helper, ContactsImportTask.SqlStatements.SelectOrganizations, parameters.ToArray());
                 if (rows != null)
                 {
-                    string organzation = string.Empty;
+                    string organizationName = string.Empty;
                     string department = string.Empty;
                     string title = string.Empty;
                     // If several rows share a subkind, the last one wins. All rows together
@@ -326,7 +326,7 @@ namespace DeviceSync
                         switch (subKind)
                         {
                             case ContactsImportTask.SubKind.org_name:
-                                organzation = detail;
+                                organizationName = detail;
                                 break;
                             case ContactsImportTask.SubKind.department:
                                 department = detail;
@@ -338,9 +338,9 @@ namespace DeviceSync
                     }
                     // An organization is added only if at least one of name, department or title
                     // is non-empty. It always gets the localized "Work" label.
-                    if (!(string.IsNullOrEmpty(organzation) && string.IsNullOrEmpty(department) && string.IsNullOrEmpty(title)))
+                    if (!(string.IsNullOrEmpty(organizationName) && string.IsNullOrEmpty(department) && string.IsNullOrEmpty(title)))
                     {
-                        var organization = new Contact.OrganizationProperty(DORLAVIO.Localization.ML.GetText("pim.label.work", "Work"), organzation, string.Empty);
+                        var organization = new Contact.OrganizationProperty(DORLAVIO.Localization.ML.GetText("pim.label.work", "Work"), organizationName, string.Empty);
                         organization.Title = title;
                         organization.Department = department;
                         contact.Organizations.Add(organization);
@@ -435,7 +435,7 @@ namespace DeviceSync
                                             contact.PictureData = new byte[stream.Length];
                                             // The file length is cast to int and read in a single
                                             // Read call.
-                                            int bytesRead = stream.Read(contact.PictureData, 0, (int)stream.Length);
+                                            stream.Read(contact.PictureData, 0, (int)stream.Length);
                                             stream.Close();
                                         }
                                     }
@@ -463,7 +463,7 @@ namespace DeviceSync
                         string noteText = BBS10Util.SafeGetStr(row, "NoteLines");
                         if (!string.IsNullOrEmpty(noteText))
                         {
-                            IContactStringProperty note = contact.Notes.Add(noteText);
+                            contact.Notes.Add(noteText);
                         }
                     }
                 }

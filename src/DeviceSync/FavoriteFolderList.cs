@@ -100,7 +100,7 @@ namespace DeviceSync
         /// <returns>new association folder</returns>
         public IFavoriteFolder Add(object defaultFolderId, string name)
         {
-            // Folders created through this overload always get the NormalFile subclass.
+            // Folders created through this overload always get the User subclass.
             return this.Add(defaultFolderId, FavoriteSubClass.User, name);
         }
 
@@ -138,15 +138,15 @@ namespace DeviceSync
         /// <summary>
         /// Get the specified favorites folder.
         /// </summary>
-        /// <param name="index">association folder index</param>
+        /// <param name="objectId">association folder object id</param>
         /// <returns>association folder</returns>
-        public IFavoriteFolder FindFavoriteFolder(Guid index)
+        public IFavoriteFolder FindFavoriteFolder(Guid objectId)
         {
             // Linear search that returns the first folder with a matching ObjectId, or null when
             // none matches.
             foreach (FavoriteFolder folder in this)
             {
-                if (folder.ObjectId == index)
+                if (folder.ObjectId == objectId)
                 {
                     return folder;
                 }

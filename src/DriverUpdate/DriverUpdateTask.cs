@@ -55,17 +55,16 @@ namespace DriverUpdate
                     return false;
                 }
             }
-            Dictionary<string, string> dictionary = UsbIdentifierHelper.GetDrivers(this.hardwareId);
-            foreach (KeyValuePair<string, string> keyValuePair in dictionary)
+            foreach (KeyValuePair<string, string> driver in UsbIdentifierHelper.GetDrivers(this.hardwareId))
             {
                 // Entries whose key equals either of the two string-table values are skipped. The
                 // comparison ignores case.
-                if (string.Compare(keyValuePair.Key, StringTable.GetString(1), true) != 0 && string.Compare(keyValuePair.Key, StringTable.GetString(28), true) != 0)
+                if (string.Compare(driver.Key, StringTable.GetString(1), true) != 0 && string.Compare(driver.Key, StringTable.GetString(28), true) != 0)
                 {
-                    DriverDownloadTask downloadTask = new DriverDownloadTask(keyValuePair.Key, OSUtils.GetCloudDriverOSInfo(), keyValuePair.Value, this.clientParameter, this.extraParameter);
+                    DriverDownloadTask downloadTask = new DriverDownloadTask(driver.Key, OSUtils.GetCloudDriverOSInfo(), driver.Value, this.clientParameter, this.extraParameter);
                     // The result is not checked, so the device is recorded as handled even if
                     // every download task fails.
-                    bool flag = base.ExecuteTask(downloadTask);
+                    base.ExecuteTask(downloadTask);
                 }
             }
             // Checked again under the lock because another task for the same device may have added
@@ -120,8 +119,7 @@ namespace DriverUpdate
         {
             get
             {
-                string myAppDataPath = BaseConfig.MyAppDataPath;
-                return Path.Combine(myAppDataPath, StringTable.GetString(93));
+                return Path.Combine(BaseConfig.MyAppDataPath, StringTable.GetString(93));
             }
         }
     }

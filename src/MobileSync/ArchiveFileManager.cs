@@ -9,14 +9,14 @@ namespace MobileSync {
 	/// </summary>
 	internal class ArchiveFileManager : ZALRELIN.Device.IFileManager {
 
-		private BackupMobileDevice feedOver;
+		private BackupMobileDevice device;
 		/// <summary>
 		/// One scheduler per manager; ClearTasks drops whatever it has queued.
 		/// </summary>
 		private readonly ZALRELIN.Device.IAsyncTaskScheduler mScheduler = new ZALRELIN.Device.SingleAsyncTaskScheduler();
 
-		public ArchiveFileManager(BackupMobileDevice feedOver) {
-			this.feedOver = feedOver;
+		public ArchiveFileManager(BackupMobileDevice device) {
+			this.device = device;
 		}
 
 		private static DevicePathResolver devicePath = new DevicePathResolver();
@@ -27,7 +27,7 @@ namespace MobileSync {
 
 		private ZALRELIN.Device.Backup.Archive.ArchiveInfo archiveInfo {
 			get {
-				return feedOver.BackupArchive;
+				return device.BackupArchive;
 			}
 		}
 
@@ -109,8 +109,9 @@ namespace MobileSync {
 		}
 
 		/// <summary>
-		/// Serializes before taking the lock to keep the lock short. Create overwrites any existing
-		/// file, and the method returns true whenever no exception is thrown.
+		/// Serializes before taking the lock to keep the lock short. ArchiveFileInfo.Create throws
+		/// for a file the archive already holds, so an existing file is not overwritten; the method
+		/// returns true whenever no exception is thrown.
 		/// </summary>
 		public bool SaveObjectOfType(string deviceFile, System.Type type, object value) {
 			ZALRELIN.Serialization.PListSerializer plistSerializer = new ZALRELIN.Serialization.PListSerializer();
@@ -227,9 +228,7 @@ namespace MobileSync {
 					return fi.Create();
 				} else {
 
-					System.IO.Stream src = fi.OpenRead();
-
-					return ZALRELIN.Common.FullBufferedStream.Buffered(src, options);
+					return ZALRELIN.Common.FullBufferedStream.Buffered(fi.OpenRead(), options);
 				}
 			}
 		}
@@ -262,8 +261,7 @@ namespace MobileSync {
 		/// Reads without taking SyncRoot, unlike the calls that open streams.
 		/// </summary>
 		public long FileSize(string path) {
-			ZALRELIN.Device.Backup.Archive.ArchiveFileInfo info = archiveInfo.GetFileInfo(path);
-			return info.Length;
+			return archiveInfo.GetFileInfo(path).Length;
 		}
 
 		/// <summary>
@@ -290,8 +288,7 @@ namespace MobileSync {
 		}
 
 		public bool Exists(string path) {
-			ZALRELIN.Device.Backup.Archive.ArchiveFileInfo info = archiveInfo.GetFileInfo(path);
-			return info.Exists;
+			return archiveInfo.GetFileInfo(path).Exists;
 		}
 
 		public ZALRELIN.Device.IDeviceFileInfo GetFileInfo(string path) {
