@@ -4,6 +4,8 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using Syromex.COM;
+using ZALRELIN.Device;
+using ZALRELIN.Device.COMStream;
 using Xunit;
 
 namespace MobileTrans.Tests
@@ -35,6 +37,18 @@ namespace MobileTrans.Tests
             {
                 Marshal.FreeHGlobal(count);
             }
+        }
+
+        [Fact]
+        public void AnAsyncCopyOfACOMStreamCallsItsCompletionHandlerWithItsState()
+        {
+            IStream input = new ComStreamSource(new MemoryStream(Encoding.ASCII.GetBytes("hello")), "in.txt").OpenRead(0);
+            var output = new MemoryStream();
+            object state = null;
+            AsyncTask task = input.CopyToAsync(output, (s, e) => state = e.UserState, "mine");
+            Assert.True(task.Run());
+            Assert.Equal("hello", Encoding.ASCII.GetString(output.ToArray()));
+            Assert.Equal("mine", state);
         }
     }
 }

@@ -267,10 +267,12 @@ namespace ZALRELIN.Device.COMStream
         /// <param name="complted">完成时执行的方法</param>
         /// <param name="userState">用户自定义值</param>
         public AsyncCopyStreamTask(IStream source, Stream destination, int bufferSize, IAsyncTaskCompletedEventHandler complted, object userState)
+            : base((SyncCompletedHandler)null, userState)
         {
             this.source = source;
             this.destination = destination;
             this.bufferSize = bufferSize;
+            this.AsyncCompleted += complted;
         }
         /// <summary>
         /// These are written by OnWork and read through the properties. The values are only final
