@@ -101,5 +101,16 @@ namespace MobileTrans.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void AnUnchangedRecordLeavesNoRowForAnAdapterToInsert()
+        {
+            var table = new System.Data.DataTable();
+            table.Columns.Add("Name", typeof(string));
+            table.Columns.Add("Age", typeof(long));
+            var ann = new Person { Name = "Ann", Age = 30 };
+            new ZALRELIN.Serialization.DataSerializer(typeof(Person), table).Serialize(ann, ann, DataItemState.Unchanged);
+            Assert.Null(table.GetChanges());
+        }
     }
 }

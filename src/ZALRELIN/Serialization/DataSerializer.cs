@@ -223,6 +223,11 @@ namespace ZALRELIN.Serialization
                     this.FillRow(this.type, this.fields, this.properties, current, row);
                     row.EndEdit();
                     break;
+                // Filling and accepting leaves an Unchanged row, which a data adapter skips.
+                case DataItemState.Unchanged:
+                    this.FillRow(this.type, this.fields, this.properties, current, row);
+                    row.AcceptChanges();
+                    break;
             }
 
             return this.table;
