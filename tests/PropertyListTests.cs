@@ -66,5 +66,13 @@ namespace MobileTrans.Tests
             Assert.Equal(1, read["a"]);
             Assert.Equal("hi", read["b"]);
         }
+
+        [Fact]
+        public void AnArrayIsReadFromAParsedXmlDocument()
+        {
+            var doc = new System.Xml.XmlDocument { PreserveWhitespace = true };
+            doc.LoadXml("<plist version=\"1.0\">\n<array>\n<string>a</string>\n<integer>1</integer>\n</array>\n</plist>");
+            Assert.Equal(new object[] { "a", 1 }, new NSArray(doc).ToArray());
+        }
     }
 }

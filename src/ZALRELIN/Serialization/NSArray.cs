@@ -32,20 +32,20 @@ namespace ZALRELIN.Serialization
             XmlElement docNode = doc.DocumentElement;
             if (docNode != null)
             {
-                if (docNode.Name == "array")
+                if (docNode.Name == "plist")
                 {
                     foreach (XmlNode node in docNode.ChildNodes)
                     {
                         XmlElement child = node as XmlElement;
                         if (child != null)
                         {
-                            if (child.Name == "#document")
+                            if (child.Name == "array")
                             {
                                 SetXmlNode(child);
                                 break;
                             }
+                            throw new InvalidDataException(node.Name);
                         }
-                        throw new InvalidDataException(node.Name);
                     }
                 }
             }
