@@ -17,7 +17,7 @@ namespace ZALRELIN.Common
         public ReadOnlyObservableCollection(ObservableCollection<T> list)
             : base((IList<T>)list)
         {
-            ((INotifyCollectionChanged)Items).CollectionChanged += HandleCollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)Items).CollectionChanged += HandleCollectionChanged;
             ((System.ComponentModel.INotifyPropertyChanged)Items).PropertyChanged += HandlePropertyChanged;
         }
 
