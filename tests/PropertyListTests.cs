@@ -68,11 +68,13 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
-        public void AnArrayIsReadFromAParsedXmlDocument()
+        public void AnArrayAndADictionaryAreReadFromAParsedXmlDocument()
         {
             var doc = new System.Xml.XmlDocument { PreserveWhitespace = true };
             doc.LoadXml("<plist version=\"1.0\">\n<array>\n<string>a</string>\n<integer>1</integer>\n</array>\n</plist>");
             Assert.Equal(new object[] { "a", 1 }, new NSArray(doc).ToArray());
+            var dict = new NSDictionary { { "b", "hi" } };
+            Assert.Equal("hi", new NSDictionary(dict.ToXml())["b"]);
         }
     }
 }

@@ -29,11 +29,10 @@ namespace ZALRELIN.Serialization
             XmlElement docNode = doc.DocumentElement;
             if (docNode != null)
             {
-                if (docNode.Name == "array")
+                if (docNode.Name == "plist")
                 {
-                    // The loop ends at the first node. A "dict" element is loaded and the loop
-                    // breaks. Any other first node throws, including a comment or a whitespace
-                    // node.
+                    // The loop ends at the first element. A "dict" element is loaded and the loop
+                    // breaks. Any other first element throws; comments and whitespace are skipped.
                     foreach (XmlNode node in docNode.ChildNodes)
                     {
                         XmlElement child = node as XmlElement;
@@ -44,8 +43,8 @@ namespace ZALRELIN.Serialization
                                 SetXmlNode(child);
                                 break;
                             }
+                            throw new InvalidDataException(node.Name);
                         }
-                        throw new InvalidDataException(node.Name);
                     }
                 }
             }
