@@ -157,20 +157,15 @@ namespace App.Sms
 
                                     //获取和设备通讯协议版本
                                     bool protocolAccord = this.ExecuteTask(this.myDevice.DaemonManager.Load(null, null), 0.0);
-                                    if (protocolAccord)
-                                    {
-                                        continue;
-                                    }
 
-                                    // Records the daemon version reported after the protocol query
-                                    // returned false.
+                                    // Records the daemon version reported after the protocol query.
                                     ZALRELIN.Device.Connection.ConnectionDataCollector.SetDataValue(myConnection, ConnectionDataCollectorKeys.DaemonVersionResultInfo.ToString(), this.myDevice.DaemonManager.Version);
 
                                     if (this.IsCancelled)
                                     {
                                         break;
                                     }
-                                    if (this.myDevice.SessionMgr.force_fail_notifier.IsXPDevice)
+                                    if (protocolAccord || this.myDevice.SessionMgr.force_fail_notifier.IsXPDevice)
                                     {
                                         if (PullDevicesInfo(myConnection))
                                         {
@@ -302,8 +297,9 @@ namespace App.Sms
                 this.status = DeviceConnectionStatus.ModeChanged;
             }
             ZALRELIN.Device.Connection.ConnectionDataCollector.SetDataValue(this.em_Connection, ConnectionDataCollectorKeys.ConnectStatus, this.status.ToString());
-            // This is true only when device info and storage info both loaded on the IsXPDevice
-            // path. Every other outcome returns false, including a cancel.
+            // This is true only when device info and storage info both loaded after the protocol
+            // check matched, or on the IsXPDevice path. Every other outcome returns false,
+            // including a cancel.
             return isReconnect;
         }
 
