@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using App.Embedded;
 using Xunit;
@@ -128,6 +129,27 @@ namespace MobileTrans.Tests
 
             document.DocumentElement["query"].SetAttribute("pageindex", "2");
             Assert.True(new IQResponsePacket(document.DocumentElement, typeof(SmsThreadResponse)).Response.IsLastPage);
+        }
+
+        /// <summary>A reply as the session hands it to its handler: a response holding the query given.</summary>
+        private static IQResponseEventArgs Reply(string query)
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml("<packet>" + query + "</packet>");
+            // The reply's type attribute is read through the hidden string table, so the response is made here.
+            IQResponseEventArgs reply = new IQResponseEventArgs(IQResponseType.response, null);
+            typeof(IQResponseEventArgs).GetField("node", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(reply, document.DocumentElement);
+            return reply;
+        }
+
+        [Fact]
+        public void APagedLoadKeepsTheCallsAndEventsOfEveryPage()
+        {
+            var calls = new App.Sms.CallLogList(null);
+            MethodInfo onCallPage = typeof(App.Sms.CallLogList).GetMethod("OnLoadResponsePacketReceived", BindingFlags.NonPublic | BindingFlags.Instance);
+            onCallPage.Invoke(calls, new object[] { null, Reply("<query pageindex='0' pagecount='2' pagesize='1' total='2'><calllog id='1'><number>555</number></calllog></query>") });
+            onCallPage.Invoke(calls, new object[] { null, Reply("<query pageindex='1' pagecount='2' pagesize='1' total='2'><calllog id='2'><number>556</number></calllog></query>") });
+            Assert.Equal(new[] { "555", "556" }, calls.Cast<ICallItem>().Select(c => c.Number));
         }
     }
 }

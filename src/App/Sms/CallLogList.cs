@@ -42,9 +42,12 @@ namespace App.Sms
         {
             if (e.State == IQResponseType.response)
             {
-                // Each successful page response replaces the whole list, and every item is marked
-                // unchanged so loaded records are not sent back on the next save.
-                base.ListClear();
+                // The first page of a load replaces the whole list and later pages add to it; every
+                // item is marked unchanged so loaded records are not sent back on the next save.
+                if (e.IsFirstPage)
+                {
+                    base.ListClear();
+                }
 
                 CallLogResponse response = e.GetResponse<CallLogResponse>();
                 if (response.items != null)
