@@ -150,6 +150,11 @@ namespace MobileTrans.Tests
             onCallPage.Invoke(calls, new object[] { null, Reply("<query pageindex='0' pagecount='2' pagesize='1' total='2'><calllog id='1'><number>555</number></calllog></query>") });
             onCallPage.Invoke(calls, new object[] { null, Reply("<query pageindex='1' pagecount='2' pagesize='1' total='2'><calllog id='2'><number>556</number></calllog></query>") });
             Assert.Equal(new[] { "555", "556" }, calls.Cast<ICallItem>().Select(c => c.Number));
+
+            var events = new App.Sms.CalendarEventList(null);
+            events.OnLoadResponse(null, Reply("<query pageindex='0' pagecount='2' pagesize='1' total='2'><event id='1'><name>a</name></event></query>"));
+            events.OnLoadResponse(null, Reply("<query pageindex='1' pagecount='2' pagesize='1' total='2'><event id='2'><name>b</name></event></query>"));
+            Assert.Equal(2, events.Count);
         }
     }
 }

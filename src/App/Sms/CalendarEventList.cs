@@ -73,9 +73,11 @@ namespace App.Sms
         {
             if (e.State == IQResponseType.response)
             {
-                // Each reply clears the list before filling it, so it ends up holding only the
-                // items of that reply.
-                base.ListClear();
+                // The first page of a load clears the list; later pages add their items to it.
+                if (e.IsFirstPage)
+                {
+                    base.ListClear();
+                }
                 CalendarEventResponse response = e.GetResponse<CalendarEventResponse>();
                 if (response.items != null)
                 {
