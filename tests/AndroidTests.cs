@@ -156,5 +156,18 @@ namespace MobileTrans.Tests
             events.OnLoadResponse(null, Reply("<query pageindex='1' pagecount='2' pagesize='1' total='2'><event id='2'><name>b</name></event></query>"));
             Assert.Equal(2, events.Count);
         }
+
+        [Fact]
+        public void AnEditedFullNameIsWhatAContactSends()
+        {
+            var contacts = new App.Sms.ContactList(null, null);
+            var contact = new App.Sms.Contact(null, new ContactResponse.ContactNode { id = 3, name = "Ann Lee" });
+            contacts.ListAdd(contact);
+            contact.AcceptChanges();
+            contact.BeginEdit();
+            contact.FullName = "Ann Smith";
+            contact.EndEdit();
+            Assert.Equal("Ann Smith", contact.ToNode().name);
+        }
     }
 }

@@ -690,7 +690,7 @@ namespace App.Sms
         public string FullName
         {
             get { return Record.NameParts.Full; }
-            set { Record.NameParts.Full = value; }
+            set { Record.NameParts.Full = value; Record.FullName = value; }
         }
 
         public string FormalName
