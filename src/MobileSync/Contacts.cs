@@ -216,6 +216,9 @@ namespace MobileSync
         /// <returns></returns>
         protected override bool ExecuteLoad(ZALRELIN.Device.AsyncTask task, object userState)
         {
+            // Clear before loading so a reload replaces the groups instead of appending to them.
+            ListClear();
+
             ContactGroupList obGroupText = m_obDevice.Device.FileManagerInternal.LoadObject<ContactGroupList>(StringTable.GetString(815));
             if (obGroupText != null)
             {
