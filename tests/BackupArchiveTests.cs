@@ -172,5 +172,19 @@ namespace MobileTrans.Tests
             }
             Assert.Empty(Directory.GetFiles(directory));
         }
+
+        [Fact]
+        public void AnItemAddedToAnUnchangedPlaylistOfTheArchiveMarksThePlaylistModified()
+        {
+            MobileSync.PlaylistCollection playlists = new MobileSync.PlaylistCollection(null);
+            IPlaylist playlist = playlists.Add("Mix");
+            playlists.AcceptChanges();
+            Assert.Equal(DataItemState.Unchanged, ((IDataItem)playlist).ItemState);
+
+            playlist.Items.Add(5L);
+            Assert.Equal(DataItemState.Modified, ((IDataItem)playlist).ItemState);
+            playlist.Items.Add(6L);
+            Assert.Equal(2, playlist.Items.Count);
+        }
     }
 }

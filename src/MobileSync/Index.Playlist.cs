@@ -223,9 +223,8 @@ namespace MobileSync
     }
 
     /// <summary>
-    /// The items of one playlist; adding, removing or changing items is passed on to the
-    /// playlist only while it is already Modified, so it does not mark an unchanged playlist as
-    /// changed.
+    /// The items of one playlist; adding, removing or changing items marks an unchanged playlist
+    /// as Modified. A playlist that is already new or modified keeps its state.
     /// </summary>
     internal class PlaylistItemList : DataItemList<PlaylistItem, IPlaylistItem>, IPlaylistItems, ICollection, IEnumerable
     {
@@ -245,8 +244,8 @@ namespace MobileSync
                 case DataItemAction.Change:
                 case DataItemAction.Add:
                 case DataItemAction.Delete:
-                    // Only forwards when the playlist is already in the Modified state.
-                    if (m_playlist.ItemState == DataItemState.Modified)
+                    // Only an unchanged playlist is marked; SetModified throws on a Modified one.
+                    if (m_playlist.ItemState == DataItemState.Unchanged)
                     {
                         m_playlist.SetModified();
                     }
