@@ -163,6 +163,16 @@ namespace MobileTrans.Tests
             Assert.Equal("+15550009", legacy.number);
             Assert.Equal(CallType.InAccept, legacy.calltype);
         }
+
+        [Fact]
+        public void AVideoFolderAddedForADirectoryIsFoundByItsPath()
+        {
+            var folders = new DeviceSync.VideoFolderList(null);
+            IVideoFolder folder = folders.Add("/accounts/1000/shared/videos", MediaFolderCategory.None);
+
+            Assert.Equal("/accounts/1000/shared/videos", folder.Path);
+            Assert.Same(folder, folders.Find("/accounts/1000/shared/videos"));
+        }
     }
 
     /// <summary>

@@ -11,10 +11,11 @@ namespace DeviceSync
         private readonly VideoManager manager;
         private readonly VideoList files = new VideoList();
 
-        public VideoFolder(VideoManager manager, long id, MediaFolderCategory category)
+        public VideoFolder(VideoManager manager, long id, string path, MediaFolderCategory category)
         {
             this.manager = manager;
             Record.Id = id;
+            Record.Path = path;
             Record.Category = category;
         }
 
@@ -38,12 +39,9 @@ namespace DeviceSync
             get { return Record.Id; }
         }
 
-        /// <summary>
-        /// The folder is made without a path (see VideoFolderList.Add).
-        /// </summary>
         public string Path
         {
-            get { return string.Empty; }
+            get { return Record.Path; }
         }
 
         public string Title
@@ -78,6 +76,7 @@ namespace DeviceSync
         internal class FolderRecord : DataRecord
         {
             public long Id;
+            public string Path;
             public string Title;
             public MediaFolderCategory Category;
         }

@@ -22,14 +22,13 @@ namespace DeviceSync
         }
 
         /// <summary>
-        /// The path is not stored here; the new folder gets only the manager, the next id and the
-        /// category.
+        /// The new folder gets the manager, the next id, the path and the category.
         /// </summary>
         public IVideoFolder Add(string path, MediaFolderCategory category)
         {
             // The id counter is pre-incremented, so the first folder gets 1, and clearing the list
             // does not reset it.
-            VideoFolder item = new VideoFolder(this.manager, ++this.lastFolderId, category);
+            VideoFolder item = new VideoFolder(this.manager, ++this.lastFolderId, path, category);
             this.Add(item);
             return item;
         }
