@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using App.Media;
 using Xunit;
 using ZALRELIN.Device;
 using ZALRELIN.Tasks.Download;
@@ -162,6 +163,25 @@ namespace MobileTrans.Tests
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void SavingATrackWhoseUploadIsPendingQueuesTheUploadOnce()
+        {
+            var gate = new ApartmentGate(ApartmentState.MTA, true, null);
+            var track = new AudioFileItem("song.mp3", MediaCategoryType.Music) { Context = new AudioItemList(new MobileMusicSyncProvider(null, gate, gate)) };
+            var queued = new List<IRefreshable>();
+            var marker = new SingleSyncTask(null);
+            var reached = new ManualResetEvent(false);
+            // Queued operations are listed and not run, so the upload stays pending.
+            gate.Syncing += (sender, e) => { e.Cancel = true; if (e.Operation == marker) reached.Set(); else queued.Add(e.Operation); };
+
+            IAsyncTask upload = track.Put(new StreamSource(new MemoryStream(new byte[3])), null, null);
+            Assert.Same(upload, track.Save(null, null));
+            gate.Enqueue(marker);
+
+            Assert.True(reached.WaitOne(5000));
+            Assert.Equal(new object[] { upload }, queued);
         }
     }
 }

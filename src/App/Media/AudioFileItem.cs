@@ -145,13 +145,15 @@ namespace App.Media
 
         /// <summary>
         /// Enqueues on the secondary source, the same queue Put uses, so a metadata save is ordered
-        /// behind a pending upload.
+        /// behind a pending upload; the pending upload itself, already queued by Put, is not
+        /// queued again.
         /// </summary>
         public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
         {
             IDeviceOperation asyncTask = CreateSaveOperation(callback, userState);
             
-            Session.SecondarySource.Enqueue((IRefreshable)asyncTask);
+            if (asyncTask != m_saveOperation)
+                Session.SecondarySource.Enqueue((IRefreshable)asyncTask);
 
             return asyncTask;
         }
