@@ -71,13 +71,14 @@ namespace App.Media
 
         /// <summary>
         /// Queues the save on the secondary source; when CreateSaveTask returns null because a save
-        /// is running, nothing is queued and null is returned.
+        /// is running, nothing is queued and null is returned, and the upload task that Put already
+        /// queued is not queued again.
         /// </summary>
         public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
         {
             var task = CreateSaveTask(callback, userState);
 
-            if (task != null)
+            if (task != null && task != this.saveTask)
             {
                 this.Host.SecondarySource.Enqueue((IRefreshable)task);
             }
