@@ -427,6 +427,7 @@ namespace App.Media
                             {
                                 ErrorMessage = StringTable.ReadString(68995);
                                 Outcome = SyncResult.Failure;
+                                NotifyComplete();
                             }
                             // A successful device update returns without setting m_action, so the
                             // callback reports the default action.

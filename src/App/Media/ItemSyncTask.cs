@@ -36,8 +36,8 @@ namespace App.Media
             }
 
             /// <summary>
-            /// Chooses the device operation from the item state; branches that need no device call
-            /// complete immediately through NotifyComplete.
+            /// Chooses the device operation from the item state; branches that need no device call,
+            /// or whose device call is refused, complete immediately through NotifyComplete.
             /// </summary>
             protected override void OnExecute()
             {
@@ -69,6 +69,7 @@ namespace App.Media
                             {
                                 ErrorMessage = StringTable.ReadString(68995);
                                 Outcome = SyncResult.Failure;
+                                this.NotifyComplete();
                             }
                         }
                         else
