@@ -400,7 +400,11 @@ namespace App.Media
                 // from m_source.
                 if (state == DataItemState.Added)
                 {
-                    source.ImportTrack(m_item.ObjectId, m_item.Title, m_item.FileName, m_source, MediaLibrarySync.ToInternalCategory(m_item.Category), this);
+                    if (!source.ImportTrack(m_item.ObjectId, m_item.Title, m_item.FileName, m_source, MediaLibrarySync.ToInternalCategory(m_item.Category), this))
+                    {
+                        Outcome = SyncResult.Failure;
+                        NotifyComplete();
+                    }
                     return;
                 }
 
@@ -415,6 +419,7 @@ namespace App.Media
                             {
                                 ErrorMessage = StringTable.ReadString(68995);
                                 Outcome = SyncResult.Failure;
+                                NotifyComplete();
                             }
                         }
                         m_action = SyncItemAction.Delete;

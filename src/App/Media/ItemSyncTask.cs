@@ -90,6 +90,7 @@ namespace App.Media
                             {
                                 ErrorMessage = StringTable.ReadString(68995);
                                 Outcome = SyncResult.Failure;
+                                this.NotifyComplete();
                             }
                         }
                         else
