@@ -145,13 +145,15 @@ namespace App.Media
 
         /// <summary>
         /// Enqueues on the secondary source, the same queue Put uses, so a metadata save is ordered
-        /// behind a pending upload.
+        /// behind a pending upload; the pending upload itself, already queued by Put, is not
+        /// queued again.
         /// </summary>
         public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
         {
             IDeviceOperation asyncTask = CreateSaveOperation(callback, userState);
             
-            Session.SecondarySource.Enqueue((IRefreshable)asyncTask);
+            if (asyncTask != m_saveOperation)
+                Session.SecondarySource.Enqueue((IRefreshable)asyncTask);
 
             return asyncTask;
         }
@@ -398,7 +400,11 @@ namespace App.Media
                 // from m_source.
                 if (state == DataItemState.Added)
                 {
-                    source.ImportTrack(m_item.ObjectId, m_item.Title, m_item.FileName, m_source, MediaLibrarySync.ToInternalCategory(m_item.Category), this);
+                    if (!source.ImportTrack(m_item.ObjectId, m_item.Title, m_item.FileName, m_source, MediaLibrarySync.ToInternalCategory(m_item.Category), this))
+                    {
+                        Outcome = SyncResult.Failure;
+                        NotifyComplete();
+                    }
                     return;
                 }
 
@@ -413,6 +419,7 @@ namespace App.Media
                             {
                                 ErrorMessage = StringTable.ReadString(68995);
                                 Outcome = SyncResult.Failure;
+                                NotifyComplete();
                             }
                         }
                         m_action = SyncItemAction.Delete;
@@ -425,6 +432,7 @@ namespace App.Media
                             {
                                 ErrorMessage = StringTable.ReadString(68995);
                                 Outcome = SyncResult.Failure;
+                                NotifyComplete();
                             }
                             // A successful device update returns without setting m_action, so the
                             // callback reports the default action.
