@@ -3,6 +3,11 @@ using System.Collections.ObjectModel;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Runtime.Serialization;
+using App.Media;
 using Syromex.IOSDatabase.Calendars;
 using Syromex.IOSDatabase.Calllogs;
 using Xunit;
@@ -267,6 +272,52 @@ namespace MobileTrans.Tests
                 File.Delete(source);
                 File.Delete(target);
             }
+        }
+
+        /// <summary>
+        /// Records the calls it is told (with their first two arguments) and answers each with its return type's default, or with what a test names.
+        /// </summary>
+        class Fake : RealProxy
+        {
+            public readonly System.Collections.Generic.List<string> Said = new System.Collections.Generic.List<string>();
+            private readonly System.Func<string, object> answer;
+
+            public Fake(Type type, System.Func<string, object> answer = null) : base(type) { this.answer = answer ?? (name => null); }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                var call = (IMethodCallMessage)message;
+                Said.Add(string.Join(" ", new object[] { call.MethodName }.Concat(call.Args.Take(2))));
+                Type type = ((MethodInfo)call.MethodBase).ReturnType;
+                object value = answer(call.MethodName) ?? (type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null);
+                return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        class Watcher : SyncWatcherBase
+        {
+            public Watcher(App.Media.MobileDevice device) : base(device, null, null) { }
+        }
+
+        [Fact]
+        public void ATrackDeletedFromAPlaylistOnTheDeviceIsRemovedAndNotAddedBack()
+        {
+            var media = new Fake(typeof(IMediaSource));
+            var session = new Fake(typeof(DeviceDescriptor), name => name == "get_BackupSource" ? media.GetTransparentProxy() : null);
+            var device = (App.Media.MobileDevice)FormatterServices.GetUninitializedObject(typeof(App.Media.MobileDevice));
+            typeof(App.Media.MobileDevice).GetField("c_debugReplacer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(device, session.GetTransparentProxy());
+            var playlists = new PlaylistCollection(new Watcher(device), null, null);
+            var playlist = new DevicePlaylist(9, "Road");
+            playlists.Add(playlist);
+            PlaylistItem2 track = (PlaylistItem2)playlist.ItemList.AddItem(5);
+            playlist.ItemList.AcceptChanges();
+            playlists.AcceptChanges();
+
+            track.Delete();
+            ((IRefreshable)track.CreateSaveOperation(null, null)).Refresh();
+
+            // The media source's AddTrackToPlaylist is its removal (MediaLibrary: RemovePageLink), SetPlaylistTimestamp its addition.
+            Assert.Equal(new[] { "Start", "AddTrackToPlaylist 9 5", "Stop" }, media.Said);
         }
     }
 }

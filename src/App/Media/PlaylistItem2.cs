@@ -48,7 +48,7 @@ this.playlist=playlist;this.item=
 item;this.callback=callback;}protected override void OnExecute(){
 // An Unchanged state completes at once with no device call, and action keeps its default value.
 IMediaSource e=playlist.Store;switch(
-playlist.ItemState){case ZALRELIN.Device.DataItemState.Added:
+item.ItemState){case ZALRELIN.Device.DataItemState.Added:
 AddItem(e,this);action=ZALRELIN.Device.SyncItemAction.Add;break;case ZALRELIN.Device.DataItemState.Modified:
 action=ZALRELIN.Device.SyncItemAction.Modify;UpdateItem(e,this);break;case ZALRELIN.Device.DataItemState.Deleted:
 RemoveItem(e,this);action=ZALRELIN.Device.SyncItemAction.Delete;break;case ZALRELIN.Device.DataItemState.Unchanged:NotifyComplete();break;}}
