@@ -2337,10 +2337,10 @@ namespace App.Media
                     }
                     System.Threading.Thread.Sleep(200);
                 }
-                // Success is reported once the file exists, whether or not any attempt succeeded.
-                report.Result = SyncResult.Success;
+                // Success is reported only when one of the attempts copied the artwork.
+                report.Result = success ? SyncResult.Success : SyncResult.Failure;
                 report.NotifyComplete();
-                return true;
+                return success;
             }
             report.Result = SyncResult.Failure;
             report.NotifyComplete();
