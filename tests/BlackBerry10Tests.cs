@@ -128,6 +128,40 @@ namespace MobileTrans.Tests
             Assert.Equal(3, messages.SimSmsArray.Length);
         }
 
+        [Fact]
+        public void BbmThreadsAreReadFromBothDatabases()
+        {
+            MakeDatabase("BBXMVID/BBM.db",
+                "create table mePin (userId integer)",
+                "create table conversations (asynchronousPackets integer, uri text, externalId text, ownerId integer, isPrivate integer, invitorId integer, Subject text, isConference integer, draftMessage text, timestamp integer)",
+                "create table packets (packetId integer, ordinal integer, lastOrdinal integer)",
+                "create table contacts (userId integer, name text, nickName text, email text, pin text)",
+                "create table participants (userId integer, conversationId integer)",
+                "create table v_otr_messages (message integer, packetIndex integer, packetId integer, conversationId integer, owner integer, incoming integer, timestamp integer, body text, pAttach integer, iAttach integer, inviteType integer, inviteState integer)",
+                "insert into mePin values (1)",
+                "insert into conversations (asynchronousPackets, timestamp) values (3, 1600000000)",
+                "insert into packets values (3, 1, 1)",
+                "insert into contacts values (2, 'Ann', '', '', 'P2')",
+                "insert into participants values (2, 3)",
+                "insert into v_otr_messages values (30, 1, 3, 3, 2, 1, 1600000000, 'Hi', -1, -1, 0, 0)");
+            MakeDatabase("BBXMVID/BlackBerry.db",
+                "create table groupProperties (conversationId integer)",
+                "create table propertyRecords (propertyId integer, keyId integer, value text)",
+                "create table groups (groupId integer, ontology text)",
+                "create table records (groupId integer, tableId integer, pData integer, pinAuthor text, key text, value blob)",
+                "insert into groupProperties values (7)",
+                "insert into groups values (7, 'dm.implicit.multiperson')",
+                "insert into records values (7, 104, 32, 'P2', '', x'')");
+
+            List<ThreadRecord> threads = new BbmDatabase(root, VersionKind.V10_2_1).GetThreads();
+
+            Assert.Equal(new[] { "P2" }, threads.Single(t => t.Id == 7).Numbers);
+            ThreadRecord ann = threads.Single(t => t.Id == 3);
+            Assert.Equal("Ann", ann.DisplayName);
+            Assert.Equal("Hi", ann.Items.Single().Content);
+            Assert.Equal("P2", ann.Items.Single().Number);
+        }
+
         private static IList<BaseCalllogRecord> ReadCallLogs(VersionKind version, string workspace)
         {
             // The reader is internal to the device layer, which reaches it through its call manager.

@@ -75,7 +75,7 @@ namespace ZALRELIN.Device.BlackBerry
                     FROM contacts AS con";
         static string Sql_participants_10_2_1 = Sql_contact_10_2_1 + @"
                     LEFT JOIN participants AS part ON con.userId = part.userId
-                    WHERE part.conversationId = ?id";
+                    WHERE part.conversationId = @id";
         static string Sql_msg_base = @"SELECT otr.message AS msgId
                 ,otr.packetIndex AS ordinal
                 ,otr.packetId AS packetId
@@ -90,9 +90,9 @@ namespace ZALRELIN.Device.BlackBerry
                 ,otr.inviteState AS State
                 FROM v_otr_messages AS otr";
         static string Sql_msg_10_3_1 = Sql_msg_base + @"
-                WHERE otr.conversationId = ?id";
+                WHERE otr.conversationId = @id";
         static string Sql_participant_10_2_1 = Sql_contact_10_2_1 + @"
-                    WHERE con.userId = ?id";
+                    WHERE con.userId = @id";
 
         /// <summary>
         /// get attach of a mesaage.
@@ -109,12 +109,12 @@ namespace ZALRELIN.Device.BlackBerry
                                 ,att.Description AS Description
                                 FROM attachedDrives_current AS atc
                                 LEFT JOIN attachments AS att ON atc.attachId = att.attachId";
-        static string Sql_Attach_image = @"SELECT attachId  FROM packetMessages WHERE imageAttachId=?id";
+        static string Sql_Attach_image = @"SELECT attachId  FROM packetMessages WHERE imageAttachId=@id";
         static string Sql_Attach = Sql_AttachBase + @"
-                                WHERE atc.messageId = ?threadId AND atc.userId = ?userId 
-                                and atc.attachId = ?id";
+                                WHERE atc.messageId = @threadId AND atc.userId = @userId 
+                                and atc.attachId = @id";
         static string Sql_Attach_id = Sql_AttachBase + @"
-                                WHERE atc.attachId = ?id";
+                                WHERE atc.attachId = @id";
 
         static string Sql_contact_10_3_1 = @"SELECT part.userId AS UserId
                     ,con.name as name
@@ -124,24 +124,24 @@ namespace ZALRELIN.Device.BlackBerry
                     FROM participants AS part
                     LEFT JOIN contacts AS con ON part.userId = con.userId";
         static string Sql_participants_10_3_1 = Sql_contact_10_3_1 + @"
-                    WHERE part.conversationId = ?id";
+                    WHERE part.conversationId = @id";
         static string Sql_participant_10_3_1 = Sql_contact_10_3_1 + @"
-                    WHERE part.userId = ?id";
+                    WHERE part.userId = @id";
         #endregion
 
 
         #region  MyRegion
-        static string Sql_participants2 = "SELECT pinAuthor FROM records WHERE groupId = ?id AND tableId = 104 AND (pData & 32) != 0";
+        static string Sql_participants2 = "SELECT pinAuthor FROM records WHERE groupId = @id AND tableId = 104 AND (pData & 32) != 0";
 
         static string Sql_Thread2 = @"SELECT gr.conversationId AS Id
                     ,re.value AS DisplayName
                     FROM groupProperties AS gr
-                    LEFT JOIN propertyRecords AS re ON re.propertyId = gr.conversationId AND re.keyId = ?Id
+                    LEFT JOIN propertyRecords AS re ON re.propertyId = gr.conversationId AND re.keyId = @Id
                     WHERE gr.conversationId IN (SELECT groupId FROM groups WHERE ontology = 'dm.implicit.multiperson')"
                     ; // just select conversation.  not including email.
 
-        static string Sql_message2 = @"SELECT * FROM records WHERE groupId = ?id AND tableId = 106 AND key like '%dm.c%'";
-        static string Sql_messageCount2 = "SELECT count(*) FROM records WHERE groupId = ?id AND tableId = 106 ";
+        static string Sql_message2 = @"SELECT * FROM records WHERE groupId = @id AND tableId = 106 AND key like '%dm.c%'";
+        static string Sql_messageCount2 = "SELECT count(*) FROM records WHERE groupId = @id AND tableId = 106 ";
         #endregion
 
 
@@ -610,7 +610,9 @@ namespace ZALRELIN.Device.BlackBerry
 
         private List<ThreadSummary> GetThreadInfo()
         {
-            return m_dbHelper2.ExecuteDataList<ThreadSummary>(Sql_Thread2);
+            // No key id of the name property is held here, so the key is bound as NULL: every thread
+            // is listed and the join gives it no DisplayName.
+            return m_dbHelper2.ExecuteDataList<ThreadSummary>(Sql_Thread2, new SQLiteParameter("Id", DBNull.Value));
         }
         private List<ContactRow> GetContactInfo()
         {
