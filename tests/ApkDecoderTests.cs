@@ -5,6 +5,8 @@ using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 using ZALRELIN.Device.Android;
+using ZALRELIN.Device.Android.Common.Apk.res;
+using ZALRELIN.Device.Android.Common.Apk.res.data;
 
 namespace MobileTrans.Tests
 {
@@ -39,6 +41,13 @@ namespace MobileTrans.Tests
                 Assert.Equal("Exemplé", decoder.GetAppName("fr", null));
                 Assert.Equal(HdpiIcon, decoder.DefaultAppIcon);
             }
+        }
+
+        [Fact]
+        public void ATypeMissingFromThePackageIsReportedAsNoSuchType()
+        {
+            var package = new ResPackage(null, 0x7F, "com.example.app");
+            Assert.Throws<UndefinedResObject>(() => package.getType("string"));
         }
 
         static MemoryStream Apk(bool withResources)

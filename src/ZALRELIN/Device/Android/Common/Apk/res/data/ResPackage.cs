@@ -57,8 +57,8 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         }
         public ResType getType(string typeName)
         {
-            ResType type = types[typeName];
-            if (type == null)
+            ResType type;
+            if (!types.TryGetValue(typeName, out type))
             {
                 throw new UndefinedResObject("No such type: " + typeName);
             }
