@@ -21,7 +21,7 @@ namespace ZALRELIN.Device.Android
             // earliest match, and GetLabels collapses only adjacent duplicate names.
             Add(1, "Phone", ML.GetText("connectiondataphone", "Phone"), PropertyLabelType.Number, PropertyLabelKind.Preset);
             Add(2, "Home", ML.GetText("connectiondatahome", "Home"), PropertyLabelType.Number, PropertyLabelKind.Preset);
-            Add(2, "Work", ML.GetText("connectiondatahome", "Work"), PropertyLabelType.Number, PropertyLabelKind.Preset);
+            Add(2, "Work", ML.GetText("connectiondatawork", "Work"), PropertyLabelType.Number, PropertyLabelKind.Preset);
             Add(3, "Mobile", ML.GetText("connectiondatamobile", "Mobile"), PropertyLabelType.Number, PropertyLabelKind.Preset);
             Add(4, "Other", ML.GetText("connectiondataotherphone", "Other"), PropertyLabelType.Number, PropertyLabelKind.Preset);
             Add(5, "Emergency", ML.GetText("connectiondataemergency", "Emergency"), PropertyLabelType.Number, PropertyLabelKind.Preset);
