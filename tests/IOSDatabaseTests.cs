@@ -319,5 +319,29 @@ namespace MobileTrans.Tests
             // The media source's AddTrackToPlaylist is its removal (MediaLibrary: RemovePageLink), SetPlaylistTimestamp its addition.
             Assert.Equal(new[] { "Start", "AddTrackToPlaylist 9 5", "Stop" }, media.Said);
         }
+
+        [Fact]
+        public void TracksNeverOnTheDeviceAreDeletedAndModifiedAtOnce()
+        {
+            var media = new Fake(typeof(IMediaSource));
+            var session = new Fake(typeof(DeviceDescriptor), name => name == "get_BackupSource" ? media.GetTransparentProxy() : null);
+            var device = (App.Media.MobileDevice)FormatterServices.GetUninitializedObject(typeof(App.Media.MobileDevice));
+            typeof(App.Media.MobileDevice).GetField("c_debugReplacer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(device, session.GetTransparentProxy());
+            var tracks = new AudioItemList(new MobileMusicSyncProvider(device, null, null));
+            var deleted = new AudioFileItem("a.mp3", MediaCategoryType.Music);
+            var modified = new AudioFileItem("b.mp3", MediaCategoryType.Music);
+            tracks.Add(deleted);
+            tracks.Add(modified);
+            tracks.AcceptChanges();
+            var done = new System.Collections.Generic.List<SyncItemAction>();
+
+            deleted.Delete();
+            modified.SetModified();
+            ((IRefreshable)deleted.CreateSaveOperation((sender, e) => done.Add(e.Action), null)).Refresh();
+            ((IRefreshable)modified.CreateSaveOperation((sender, e) => done.Add(e.Action), null)).Refresh();
+
+            Assert.Equal(new[] { SyncItemAction.Delete, SyncItemAction.Modify }, done.ToArray());
+            Assert.Equal(new[] { modified }, tracks.ToArray());
+        }
     }
 }

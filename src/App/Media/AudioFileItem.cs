@@ -412,7 +412,7 @@ namespace App.Media
                 {
                     case DataItemState.Deleted:
                         // An ObjectId of 0 means the track was never on the device, so the delete
-                        // is only recorded locally.
+                        // is only recorded locally and completes at once.
                         if (m_item.ObjectId != 0)
                         {
                             if (!source.RemoveTrack(m_item.ObjectId, this))
@@ -423,6 +423,10 @@ namespace App.Media
                             }
                         }
                         m_action = SyncItemAction.Delete;
+                        if (m_item.ObjectId == 0)
+                        {
+                            NotifyComplete();
+                        }
                         break;
 
                     case DataItemState.Modified:
@@ -439,6 +443,7 @@ namespace App.Media
                             return;
                         }
                         m_action = SyncItemAction.Modify;
+                        NotifyComplete();
                         break;
 
                     default:
