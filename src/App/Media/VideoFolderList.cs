@@ -20,9 +20,10 @@ namespace App.Media
 		public IVideoFolder Add(string path, MediaFolderCategory category)
 		{
 			long trackId;
-			// The returned flag is ignored, so the folder is created with whatever track id the
-			// call leaves even when it reports failure.
+			// When the call reports failure no folder is created, and null is returned.
 			bool bRet = m_videos.Media.TryCreatePlaylistId(out trackId);
+			if (!bRet)
+				return null;
 
 			VideoFolder folder = new VideoFolder(trackId, path, category, MediaAttributes.CanAdd | MediaAttributes.CanModify | MediaAttributes.CanRead);
 			Add(folder);
@@ -46,7 +47,7 @@ namespace App.Media
 				// Create a new camera folder.
 				VideoFolder cameraFolder = (VideoFolder)Add(Resources.CameraFolder, MediaFolderCategory.Camera);
 				// Reading this property creates and registers a camera folder when none exists, so
-				// even a lookup can change the list.
+				// even a lookup can change the list; it gives null when Add creates none.
 				return cameraFolder;
 			}
 		}
