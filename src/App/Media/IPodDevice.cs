@@ -484,7 +484,9 @@ namespace App.Media
         }
         public override IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            if (Environment.TickCount - lastLoadTick > LoadInterval && !isLoading)
+            // The first load always runs: TickCount is negative while the computer has been up
+            // between 24.9 and 49.7 days, and then no interval since the unset tick would pass.
+            if ((currentLoadTask == null || Environment.TickCount - lastLoadTick > LoadInterval) && !isLoading)
             {
                 lastLoadTick = Environment.TickCount;
                 SyncOperation task = new SyncOperation(this, callback, userState);
