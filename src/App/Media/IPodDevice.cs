@@ -501,7 +501,16 @@ namespace App.Media
             {
                 if (callback != null)
                 {
-                    LoadCompleted += callback;
+                    // A running load takes the callback when it ends; one that has already
+                    // finished within the interval answers it at once with its result.
+                    if (isLoading)
+                    {
+                        LoadCompleted += callback;
+                    }
+                    else
+                    {
+                        callback(currentLoadTask, new SyncCompletedEventArgs(userState, currentLoadTask.SyncResult, 0, currentLoadTask.ErrorText));
+                    }
                 }
                 return currentLoadTask;
             }
