@@ -256,10 +256,11 @@ namespace App.Sms
                 catch (AdbDeviceOfflineException)
                 {
                     LogMessage("发生AdbDeviceOfflineException", LogLevel.Error);
-                    // The offline repair is tried only when no attempt has been counted yet. The
-                    // retry++ below then makes a second AdbDeviceOfflineException fall through to
-                    // Offline instead of repairing again and looping forever.
-                    if (!this.IsCancelled && retry == 0)
+                    // The offline repair is tried only on a USB connection, and only when no attempt
+                    // has been counted yet. The retry++ below then makes a second
+                    // AdbDeviceOfflineException fall through to Offline instead of repairing again
+                    // and looping forever. Other connections are reported Offline at once.
+                    if (!this.IsCancelled && retry == 0 && myConnection != null)
                     {
                         if (this.ExecuteTask(myConnection.FixOffline(true), 0.0))
                         {
