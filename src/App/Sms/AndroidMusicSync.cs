@@ -130,6 +130,10 @@ namespace App.Sms
                         {
                             e2.State = IQResponseType.response;
                         }
+                        else
+                        {
+                            e2.State = IQResponseType.error;
+                        }
                         // The local playlist list is marked Done and empty whether or not the
                         // remove or the save succeeded.
                         _playlists.ListClear();
