@@ -173,7 +173,7 @@ IIQAsyncResult result=forwarder.Protocol.SendAsync(IQPacketType.get, query, new 
             }
             else if(mode==FileStreamMode.read)
             {
-                    result=forwarder.Protocol.SendAsync(new IQPacket(packetType, new ReceiveFileQuery(path, stream.session.Port)), null, null, state);
+                    result=forwarder.Protocol.SendAsync(new IQPacket(packetType, new ReceiveFileQuery(path, stream.session.Port)), new IQResponseEventHandler(stream.OnResponse), callback, state);
               if (stream.session.WaitForConnection() && result.WaitDone(timeout))
               {
                 stream.options=stream.options|FileOptions.SequentialScan;
