@@ -87,10 +87,10 @@ namespace App.Sms
                     if (card != null)
                     {
                         bool exists = device.FileManager.IsDirectory(card.RootPath);
-                        // The new state is stored only when the notice disagrees with whether the
-                        // card root is currently a directory on the phone; a notice that matches
-                        // what is already on disk raises nothing.
-                        if ((mountState == StorageMountState.Mounted) != exists)
+                        // The new state is stored only when the notice agrees with whether the
+                        // card root is currently a directory on the phone; a notice that
+                        // contradicts what is on disk raises nothing.
+                        if ((mountState == StorageMountState.Mounted) == exists)
                         {
                             card.MountState = mountState;
                             changed = true;
@@ -100,7 +100,7 @@ namespace App.Sms
                     if (extCard != null)
                     {
                         bool exists = device.FileManager.IsDirectory(extCard.RootPath);
-                        if ((mountState == StorageMountState.Mounted) != exists)
+                        if ((mountState == StorageMountState.Mounted) == exists)
                         {
                             extCard.MountState = mountState;
                             changed = true;
