@@ -150,15 +150,13 @@ namespace ContactSync
 		}
 
 		/// <summary>
-		/// Reading this getter also increments the counter, so two reads in a row return different
-		/// values.
+		/// Changes only when a load runs, so two reads with no load between return the same value.
 		/// </summary>
 		public int SyncVersion
 		{
 			get
 			{
 				int version = syncVersion;
-				syncVersion = version + 1;
 				return version;
 			}
 		}
