@@ -83,7 +83,8 @@ namespace ContactSync
             get { return this.CameraFolderItem; }
         }
         /// <summary>
-        /// Despite the name, this matches the Screenshots category; null when absent.
+        /// The first Library folder: the storage's photo root, which a load adds first; null when
+        /// absent.
         /// </summary>
         public PhotoFolder PicturesFolder
         {
@@ -91,7 +92,7 @@ namespace ContactSync
             {
                 foreach (PhotoFolder photoFolder in this)
                 {
-                    if (photoFolder.Category == MediaFolderCategory.Screenshots)
+                    if (photoFolder.Category == MediaFolderCategory.Library)
                         return photoFolder;
                 }
                 return null;
