@@ -146,9 +146,9 @@ namespace DeviceSync
 
             if (!string.IsNullOrEmpty(berryPath)  )
             {
+                berryPath = GetBBPath(berryPath);
                 if (Directory.Exists(berryPath))
                 {
-                    berryPath = GetBBPath(berryPath);
                     FindPacketsInDirectory(berryPath);
                 }
             }
