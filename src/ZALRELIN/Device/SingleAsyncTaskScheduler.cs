@@ -228,13 +228,22 @@ namespace ZALRELIN.Device
 		{
 			_belowStarted = false;
 			// Only one loop drains the queue at a time; a second caller returns at once and leaves
-			// the work to the running loop.
-			if ( _threadStarting || _suspeningCount != 0 )
-			{
-				return;
-			}
+			// the work to the running loop. The flag is tested and taken under the lock.
+			System.Threading.Monitor.Enter ( _scheduleLocked );
 
-			_threadStarting = true;
+			try
+			{
+				if ( _threadStarting || _suspeningCount != 0 )
+				{
+					return;
+				}
+
+				_threadStarting = true;
+			}
+			finally
+			{
+				System.Threading.Monitor.Exit ( _scheduleLocked );
+			}
 
 			try
 			{			
@@ -282,6 +291,9 @@ namespace ZALRELIN.Device
 			{
 				_threadStarting = false;
 			}
+			// A task added after the queue was found empty, whose own call returned while the flag
+			// was still set, is picked up here.
+			StartSchedule( false );
 		}
 		
 		/// <summary>
