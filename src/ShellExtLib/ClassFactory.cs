@@ -460,8 +460,8 @@ namespace ShellExtLib
 			System.Timers.Timer t = new System.Timers.Timer();
 			t.AutoReset = false;
 			t.Interval = timeMs;
-			t.Start();
 			t.Elapsed += new ElapsedEventHandler(t_Elapsed);
+			t.Start();
 		}
 
 		/// <summary>
