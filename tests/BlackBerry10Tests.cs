@@ -56,8 +56,11 @@ namespace MobileTrans.Tests
                 "(2, 0, 3, 7, -1, 'Run', '', 'UTC', '2020-03-03 07:00:00', '2020-03-03 08:00:00', '', 1, -1, 'FREQ=DAILY;COUNT=5', 0, 0)," +
                 "(3, 0, 3, 7, -1, 'Elsewhere', '', 'Asia/Taipei', '2020-03-04 07:00:00', '2020-03-04 08:00:00', '', 0, -1, '', 0, 0)," +
                 "(4, 0, 3, 7, -1, 'Removed', '', 'UTC', '2020-03-05 07:00:00', '2020-03-05 08:00:00', '', 0, -1, '', 0, 1)," +
-                "(5, 0, 3, 8, -1, 'Other folder', '', 'UTC', '2020-03-06 07:00:00', '2020-03-06 08:00:00', '', 0, -1, '', 0, 0)",
+                "(5, 0, 3, 8, -1, 'Other folder', '', 'UTC', '2020-03-06 07:00:00', '2020-03-06 08:00:00', '', 0, -1, '', 0, 0)," +
+                "(6, 0, 3, 7, 1, 'Review moved', '', 'UTC', '2020-03-17 09:00:00', '2020-03-17 10:00:00', '', 0, -1, '', 0, 0)," +
+                "(7, 0, 3, 7, -1, 'Holiday', '', 'UTC', '2020-03-09 00:00:00', '2020-03-10 00:00:00', '', 0, -1, '', 1, 0)",
                 "update events set rrule_end_date = '2020-04-01 00:00:00' where id = 2",
+                "update events set original_start_time = '2020-03-16 09:00:00' where id = 6",
                 "insert into attendees (id, event_id, email, name) values (11, 1, 'ann@example.com', 'Ann'), (12, 1, 'bob@example.com', 'Bob'), (13, 2, 'cy@example.com', 'Cy')");
 
             var calendar = new CalendarDB(root, VersionKind.V10_3_1);
@@ -65,7 +68,7 @@ namespace MobileTrans.Tests
 
             Assert.Equal(new[] { 7 }, calendar.BB10CalendarArray.Select(c => c.Id));
             BB10CalendarEventItem[] events = calendar.BB10CalendarEventArray;
-            Assert.Equal(new[] { "Review", "Run" }, events.Select(e => e.Title).OrderBy(t => t));
+            Assert.Equal(new[] { "Holiday", "Review", "Review moved", "Run" }, events.Select(e => e.Title).OrderBy(t => t));
 
             BB10CalendarEventItem review = events.Single(e => e.Id == 1);
             Assert.Equal(CalendarEventRepeatType.EveryWeek, review.Repeat);
@@ -88,6 +91,12 @@ namespace MobileTrans.Tests
             Assert.False(run.IsBusy);
             Assert.Equal(CalendarEventStatus.Tentative, run.Status);
             Assert.Equal("Cy", run.AttendeeArray.Single().Name);
+
+            // An all-day event and a moved occurrence's original start are shifted to local time once, as other times are.
+            BB10CalendarEventItem holiday = events.Single(e => e.Id == 7);
+            Assert.Equal(new DateTime(2020, 3, 9, 0, 0, 0, DateTimeKind.Utc).ToLocalTime(), holiday.StartTime);
+            Assert.Equal(new DateTime(2020, 3, 10, 0, 0, 0, DateTimeKind.Utc).ToLocalTime(), holiday.EndTime);
+            Assert.Equal(new DateTime(2020, 3, 16, 9, 0, 0, DateTimeKind.Utc).ToLocalTime(), events.Single(e => e.Id == 6).parentDateTime);
         }
 
         [Fact]

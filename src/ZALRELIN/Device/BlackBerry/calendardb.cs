@@ -122,11 +122,10 @@ namespace ZALRELIN.Device.BlackBerry
 
                     if (calendarEvent.AllDay)
                     {
-                        // All-day times pass through ToLocalTime twice, and the kind is forced to
-                        // Utc in between. This shifts the value by the local offset twice. With a
-                        // UTC+8 host, for example, 00:00 becomes 16:00 the same day.
-                        calendarEvent.StartTime = DateTime.SpecifyKind(eventItem.start_time.ToLocalTime(), DateTimeKind.Utc).ToLocalTime();
-                        calendarEvent.EndTime = DateTime.SpecifyKind(eventItem.end_time.ToLocalTime(), DateTimeKind.Utc).ToLocalTime();
+                        // All-day times are taken as UTC and shifted to local time once. With a
+                        // UTC+8 host, for example, 00:00 becomes 08:00 the same day.
+                        calendarEvent.StartTime = DateTime.SpecifyKind(eventItem.start_time, DateTimeKind.Utc).ToLocalTime();
+                        calendarEvent.EndTime = DateTime.SpecifyKind(eventItem.end_time, DateTimeKind.Utc).ToLocalTime();
                     }
                     else
                     {
@@ -142,7 +141,7 @@ namespace ZALRELIN.Device.BlackBerry
                     // exception row, and its original start is kept for the parent series.
                     if (eventItem.parent_id != -1)
                     {
-                        calendarEvent.parentDateTime = DateTime.SpecifyKind(eventItem.original_start_time.ToLocalTime(), DateTimeKind.Utc).ToLocalTime();
+                        calendarEvent.parentDateTime = DateTime.SpecifyKind(eventItem.original_start_time, DateTimeKind.Utc).ToLocalTime();
                     }
 
                     // busy status
