@@ -44,11 +44,11 @@ namespace Embedded
             Random random = new Random(guid.GetHashCode());
             long result = 0;
 
-            // Each pass adds a value from 0 to 255 and then shifts everything left by 8 bits.
+            // Each pass shifts everything left by 8 bits and then adds a value from 0 to 255.
             for (int i = 0; i < 8; i++)
             {
-                result += random.Next(int.MaxValue) % 256;
                 result <<= 8;
+                result += random.Next(int.MaxValue) % 256;
             }
             return result;
         }
@@ -63,8 +63,8 @@ namespace Embedded
             // This works the same way as RandomLong, but with four passes into an int.
             for (int i = 0; i < 4; i++)
             {
-                result += random.Next(int.MaxValue) % 256;
                 result <<= 8;
+                result += random.Next(int.MaxValue) % 256;
             }
             return result;
         }
