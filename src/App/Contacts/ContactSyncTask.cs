@@ -526,8 +526,8 @@ namespace App.Contacts
                         }
                 }
 
-                // CanAdd is true only when the type text equals the name of AccountType.Unknown.
-                contactAccount.CanAdd = contactAccount.Type == AccountType.Unknown.ToString();
+                // CanAdd is true only when the type text equals the localized text of AccountType.Unknown.
+                contactAccount.CanAdd = contactAccount.Type == GetContactType(AccountType.Unknown);
                 contactAccount.Description = description;
                 return contactAccount;
             }
