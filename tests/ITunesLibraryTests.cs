@@ -85,5 +85,15 @@ namespace MobileTrans.Tests
             Assert.Equal(2, reread.Tracks.Add("Two", "/Music/two.mp3", 1, 1, 128, 44100, 2002, 1).Id);
             Assert.Equal(2UL, reread.Playlists.Add("Second").Id);
         }
+
+        [Fact]
+        public void APlaylistIsFoundByItsIdNotByItsKind()
+        {
+            var library = iTunesLibrary.FromStream(new MemoryStream(EmptyLibrary(Endian.Big)));
+            library.Playlists.Add("First");
+
+            Assert.True(library.Playlists.Contains(1));
+            Assert.False(library.Playlists.Contains(0));
+        }
     }
 }

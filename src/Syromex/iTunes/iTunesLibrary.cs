@@ -781,7 +781,7 @@ namespace Syromex.iTunes
 
 			public bool Contains(int id)
 			{
-				return (Find(id) != null);
+				return (Find((ulong)id) != null);
 			}
 
 			public Playlist Find(ulong id)
