@@ -235,6 +235,41 @@ namespace MobileTrans
 							{
 								assignable.Assign(calendarEvent);
 							}
+							else
+							{
+								newEvent.Title = calendarEvent.Title;
+								newEvent.Description = calendarEvent.Description;
+								newEvent.Place = calendarEvent.Place;
+								newEvent.StartTime = calendarEvent.StartTime;
+								newEvent.EndTime = calendarEvent.EndTime;
+								newEvent.AllDay = calendarEvent.AllDay;
+								newEvent.Duration = calendarEvent.Duration;
+								newEvent.Repeat = calendarEvent.Repeat;
+								newEvent.Interval = calendarEvent.Interval;
+								newEvent.RepeatUntilTime = calendarEvent.RepeatUntilTime;
+								newEvent.Notes = calendarEvent.Notes;
+								newEvent.Status = calendarEvent.Status;
+								newEvent.HasAlarm = calendarEvent.HasAlarm;
+								newEvent.Visibility = calendarEvent.Visibility;
+								newEvent.IsTransparency = calendarEvent.IsTransparency;
+								newEvent.CalendarName = calendarEvent.CalendarName;
+								newEvent.AccountName = calendarEvent.AccountName;
+								newEvent.AccountType = calendarEvent.AccountType;
+								if (calendarEvent.Reminders != null)
+								{
+									foreach (ICalendarReminderItem reminder in calendarEvent.Reminders)
+									{
+										newEvent.Reminders.Add(reminder.Minutes);
+									}
+								}
+								if (calendarEvent.Attendees != null)
+								{
+									foreach (ICalendarAttendeeItem attendee in calendarEvent.Attendees)
+									{
+										newEvent.Attendees.Add(attendee.Name, attendee.Email);
+									}
+								}
+							}
 							// Set after Assign, so the copied source calendar id cannot override
 							// the destination id.
 							newEvent.CalendarId = calendarId;
