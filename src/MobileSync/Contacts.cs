@@ -524,8 +524,9 @@ namespace MobileSync
         protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask task, object userState)
         {
             // This override reads labels from the device into the list, while ExecuteSave writes
-            // them back. Nothing here clears the list first, so running it twice appends a second
-            // copy of every label.
+            // them back. The list is cleared first, so a reload replaces the labels instead of
+            // appending to them.
+            Clear();
             LabelList obListText = (LabelList)m_obDevice.Device.FileManagerInternal.LoadObjectOfType(StringTable.GetString(838), typeof(LabelList));
             if (obListText != null)
             {
@@ -790,8 +791,9 @@ namespace MobileSync
         /// <returns></returns>
         protected override bool ExecuteSync(ZALRELIN.Device.AsyncTask task, object userState)
         {
-            // Accounts are read in this override and written in ExecuteSave. Nothing here clears
-            // the list first, so repeated reads append duplicates.
+            // Accounts are read in this override and written in ExecuteSave. The list is cleared
+            // first, so a reload replaces the accounts instead of appending to them.
+            Clear();
             AccountList obListText = m_obDevice.Device.FileManagerInternal.LoadObject<AccountList>(StringTable.GetString(861));
             if (obListText != null)
             {
