@@ -321,13 +321,12 @@ namespace App.Media
             long result = 0;
             Random random = new Random(Guid.NewGuid().GetHashCode());
 
-            // The shift runs after every byte, including the last. The lowest byte is therefore
-            // always 0 and the first byte is shifted out past bit 63, so only 7 random bytes
-            // remain.
+            // Each pass shifts everything left by 8 bits and then adds the next byte, so all 8
+            // bytes stay.
             for (int i = 0; i < 8; i++)
             {
-                result += random.Next(int.MaxValue) % 256;
                 result <<= 8;
+                result += random.Next(int.MaxValue) % 256;
             }
 
             return result;
@@ -343,10 +342,9 @@ namespace App.Media
 
             for (int i = 0; i < 4; i++)
             {
-                // Here too the final shift leaves the low byte at 0 and discards the first byte.
                 // Bit 31 can end up set, so the result can be negative.
-                result += random.Next(int.MaxValue) % 256;
                 result <<= 8;
+                result += random.Next(int.MaxValue) % 256;
             }
 
             return result;
