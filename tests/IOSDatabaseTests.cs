@@ -299,13 +299,19 @@ namespace MobileTrans.Tests
             public Watcher(App.Media.MobileDevice device) : base(device, null, null) { }
         }
 
+        static App.Media.MobileDevice DeviceOver(Fake media)
+        {
+            var session = new Fake(typeof(DeviceDescriptor), name => name == "get_BackupSource" ? media.GetTransparentProxy() : null);
+            var device = (App.Media.MobileDevice)FormatterServices.GetUninitializedObject(typeof(App.Media.MobileDevice));
+            typeof(App.Media.MobileDevice).GetField("c_debugReplacer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(device, session.GetTransparentProxy());
+            return device;
+        }
+
         [Fact]
         public void ATrackDeletedFromAPlaylistOnTheDeviceIsRemovedAndNotAddedBack()
         {
             var media = new Fake(typeof(IMediaSource));
-            var session = new Fake(typeof(DeviceDescriptor), name => name == "get_BackupSource" ? media.GetTransparentProxy() : null);
-            var device = (App.Media.MobileDevice)FormatterServices.GetUninitializedObject(typeof(App.Media.MobileDevice));
-            typeof(App.Media.MobileDevice).GetField("c_debugReplacer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(device, session.GetTransparentProxy());
+            var device = DeviceOver(media);
             var playlists = new PlaylistCollection(new Watcher(device), null, null);
             var playlist = new DevicePlaylist(9, "Road");
             playlists.Add(playlist);
@@ -324,9 +330,7 @@ namespace MobileTrans.Tests
         public void TracksNeverOnTheDeviceAreDeletedAndModifiedAtOnce()
         {
             var media = new Fake(typeof(IMediaSource));
-            var session = new Fake(typeof(DeviceDescriptor), name => name == "get_BackupSource" ? media.GetTransparentProxy() : null);
-            var device = (App.Media.MobileDevice)FormatterServices.GetUninitializedObject(typeof(App.Media.MobileDevice));
-            typeof(App.Media.MobileDevice).GetField("c_debugReplacer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(device, session.GetTransparentProxy());
+            var device = DeviceOver(media);
             var tracks = new AudioItemList(new MobileMusicSyncProvider(device, null, null));
             var deleted = new AudioFileItem("a.mp3", MediaCategoryType.Music);
             var modified = new AudioFileItem("b.mp3", MediaCategoryType.Music);
