@@ -288,9 +288,9 @@ namespace App.Sms
 
         bool EstablishConnection(DeviceSession session, int localPort, int remotePort)
         {
-            // Rebinding happens only when the requested device port differs from the one already
-            // bound; otherwise the existing binding is reused.
-            if (m_primaryRemotePort != remotePort)
+            // Binding happens only while no primary port is bound; the device may answer another
+            // port than the requested one, and the existing binding is reused either way.
+            if (m_primaryRemotePort == 0)
             {
                 m_primaryRemotePort = 0;
                 IIQAsyncResult task = FileRequests.BindMms(session, remotePort, retryOnFailure,
