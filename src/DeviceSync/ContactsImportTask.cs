@@ -262,6 +262,8 @@ namespace DeviceSync
                         ContactsImportTask.SubKind subKind = ParseSubKind(row);
                         switch (kind)
                         {
+                            // Fax numbers are phone numbers, labelled as the phone rows are.
+                            case ContactsImportTask.PropertyKind.Fax:
                             case ContactsImportTask.PropertyKind.phone:
                                 {
                                     Contact.ContactNormalProperty phone = this.CreateProperty<Contact.ContactNormalProperty>(row, kind);
