@@ -347,5 +347,28 @@ namespace MobileTrans.Tests
             Assert.Equal(new[] { SyncItemAction.Delete, SyncItemAction.Modify }, done.ToArray());
             Assert.Equal(new[] { modified }, tracks.ToArray());
         }
+
+        [Fact]
+        public void AnEditedTrackKeepsTheDateItWasAdded()
+        {
+            var media = new Fake(typeof(IMediaSource));
+            var tracks = new AudioItemList(new MobileMusicSyncProvider(DeviceOver(media), null, null));
+            var added = new DateTime(2020, 1, 2);
+            var info = new MediaMetaInfo { PersistentId = 7, Name = "Old", DateAdded = added };
+            // As AudioRecord(MediaMetaInfo) fills it, whose category lookup needs the hidden strings.
+            var track = new AudioFileItem();
+            track.SetObjectId(7);
+            track.Record.AddedTime2 = added;
+            typeof(AudioFileItem.AudioRecord).GetField("m_track", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(track.Record, info);
+            tracks.Add(track);
+            tracks.AcceptChanges();
+
+            track.Title = "New";
+            track.SetModified();
+            ((IRefreshable)track.CreateSaveOperation(null, null)).Refresh();
+
+            Assert.Equal("New", info.Name);
+            Assert.Equal(added, info.DateAdded);
+        }
     }
 }

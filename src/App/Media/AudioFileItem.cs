@@ -81,9 +81,7 @@ namespace App.Media
                 m_track.Gain         = (int)(Duration3 * 1000.0);
                 // The narrowing cast wraps for files of 2 GB or more.
                 m_track.FileSize2    = (int)Size2;
-                // DateAdded is reset to the current time on every write-back, whatever AddedTime2
-                // holds.
-                m_track.DateAdded    = DateTime.Now;
+                m_track.DateAdded    = AddedTime2;
                 m_track.Name         = Title2;
                 // A null album, artist or genre leaves the track's existing value untouched, so a
                 // tag can be overwritten but not cleared to null here.
