@@ -51,8 +51,7 @@ namespace Contacts
         {
             lock (this)
             {
-                // Scanning starts in the subfolders of this folder; ScanFolder never lists the
-                // files sitting directly in it.
+                // Scanning starts with the files of this folder, then walks its subfolders.
                 const String musicFolder = "\\My Music";
 
                 musics.ListClear();
@@ -94,34 +93,35 @@ namespace Contacts
         /// </summary>
         internal void ScanFolder(String folderPath, IntPtr handle)
         {
-            IDeviceFileInfo[] folders = fileManager.EnumerateDirectories(folderPath, handle);
+            IDeviceFileInfo[] files = fileManager.EnumerateFiles(folderPath, handle);
 
-            foreach (IDeviceFileInfo folder in folders)
+            foreach (IDeviceFileInfo file in files)
             {
-                IDeviceFileInfo[] files = fileManager.EnumerateFiles(folder.Path, handle);
-
-                foreach (IDeviceFileInfo file in files)
+                if (!file.IsFolder)
                 {
-                    if (!file.IsFolder)
+                    // Only files that carry the ReadOnly attribute, are non-empty and have a
+                    // listed extension are added; everything else is skipped.
+                    if ((file.FileAttributes & FileAttribute.Read) == FileAttribute.Read)
                     {
-                        // Only files that carry the ReadOnly attribute, are non-empty and have a
-                        // listed extension are added; everything else is skipped.
-                        if ((file.FileAttributes & FileAttribute.Read) == FileAttribute.Read)
+                        if (file.Length > 0)
                         {
-                            if (file.Length > 0)
+                            if (IsSupportedFile(file.Name))
                             {
-                                if (IsSupportedFile(file.Name))
-                                {
-                                    Trace.WriteLine("     Path:"
-                                        + file.Path);
+                                Trace.WriteLine("     Path:"
+                                    + file.Path);
 
-                                    IAudio h = musics.AddAudioFromFile(file, fileManager);
-                                    h.AcceptChanges();
-                                }
+                                IAudio h = musics.AddAudioFromFile(file, fileManager);
+                                h.AcceptChanges();
                             }
                         }
                     }
                 }
+            }
+
+            IDeviceFileInfo[] folders = fileManager.EnumerateDirectories(folderPath, handle);
+
+            foreach (IDeviceFileInfo folder in folders)
+            {
                 ScanFolder(folder.Path, handle);
             }
         }
