@@ -503,7 +503,8 @@ namespace ZALRELIN.Device.MtpPlatform
                     intPtr_out = IntPtr.Zero;
                     // Files are listed for the whole device, not per storage. Each file's path is
                     // built from the folder whose id matches parent_id, so the folder list must be
-                    // loaded first.
+                    // loaded first. A file of this storage with no listed folder above it lies in
+                    // its root; files of other storages, whose folders are not listed, are left out.
                     intPtr_out = LibMtpApi.LIBMTP_Get_Filelisting_With_Callback(ref currentDevice[deviceId].Device, null, IntPtr.Zero);//null代表全都要
                     if (IntPtr.Zero != intPtr_out)
                     {
@@ -513,20 +514,27 @@ namespace ZALRELIN.Device.MtpPlatform
                         {
                             string strFileName = Marshal.PtrToStringAnsi(pFile.pfilename);
                             MtpObject parent = getMtpObjectById(pFile.parent_id, ref object_list);
-                            string strPath = parent.FullPath;
-                            if (!strPath.EndsWith("/"))
+                            if (parent == null && pFile.storage_id == storage)
                             {
-                                strPath += "/";
+                                parent = device.StorageMtpObject;
                             }
-                            strPath += strFileName;
-                            MtpObject childMtpObj = new MtpObject(parent.MTPDevice, parent, strPath, ((int)pFile.item_id).ToString(), false);
-                            childMtpObj.FileSize = (long)pFile.filesize;
-                            //判断这个文件是普通文件，还是播放列表
-                            if (isPlaylist(playlist_List, pFile.item_id))
+                            if (parent != null)
                             {
-                                childMtpObj.FileType = MtpObject.MTP_File_Type.MTP_playlist;
+                                string strPath = parent.FullPath;
+                                if (!strPath.EndsWith("/"))
+                                {
+                                    strPath += "/";
+                                }
+                                strPath += strFileName;
+                                MtpObject childMtpObj = new MtpObject(parent.MTPDevice, parent, strPath, ((int)pFile.item_id).ToString(), false);
+                                childMtpObj.FileSize = (long)pFile.filesize;
+                                //判断这个文件是普通文件，还是播放列表
+                                if (isPlaylist(playlist_List, pFile.item_id))
+                                {
+                                    childMtpObj.FileType = MtpObject.MTP_File_Type.MTP_playlist;
+                                }
+                                object_list.Add(childMtpObj);
                             }
-                            object_list.Add(childMtpObj);
 
                             //获取下一个元素
                             if (pFile.pNext != IntPtr.Zero)
