@@ -821,7 +821,8 @@ namespace ZALRELIN.Device.MtpPlatform
         /// <returns></returns>
         public static MtpObject CreateMtpFolder(MtpDevice device, string fullPath)
         {
-            string parentPath = Path.GetDirectoryName(fullPath);
+            // Device paths keep '/', which GetDirectoryName turns into '\' on Windows.
+            string parentPath = Path.GetDirectoryName(fullPath).Replace(Path.DirectorySeparatorChar, '/');
             string currentPath = Path.GetFileName(fullPath);
             MtpObject rootObj = GetMtpObjByPath(device, parentPath);
             string deviceId = (string)device.Device;
