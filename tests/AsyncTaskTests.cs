@@ -129,6 +129,22 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
+        public void AParallelTaskWaitingForOneSuccessHandsOnTheFinishedTasksResult()
+        {
+            var found = new AsyncTask(delegate(AsyncTask t, object state)
+            {
+                t.Result = "found";
+                return true;
+            }, null);
+            Assert.True(found.Run());
+            var parallel = new ParallelAsyncTask(new IAsyncTask[] { found }, ParallelAsyncTask.ParallelResult.OneSuccess, null, null, null);
+
+            Assert.True(parallel.Run());
+
+            Assert.Equal("found", parallel.Result);
+        }
+
+        [Fact]
         public void ADownloadIsSavedUnderTheNameTheServerGives()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

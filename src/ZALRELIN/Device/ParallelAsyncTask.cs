@@ -113,25 +113,25 @@ namespace ZALRELIN.Device
 						{
 							bSuccess &= ( task != m_oneTask );
 						}
-						
-						if ( task != null )
+					}
+					
+					if ( task != null )
+					{
+						// Waits without limit for the winning task's result, then copies its
+						// error on failure or its result on success.
+						var arg = task.WaitResult( -1 );
+						if ( !bSuccess )
 						{
-							// Waits without limit for the winning task's result, then copies its
-							// error on failure or its result on success.
-							var arg = task.WaitResult( -1 );
-							if ( !bSuccess )
+							if ( arg != null )
 							{
-								if ( arg != null )
-								{
-									_strErrorText = arg.ErrorText;
-									_nErrorCode = arg.ErrorCode;
-									Error = arg.Error;
-								}
+								_strErrorText = arg.ErrorText;
+								_nErrorCode = arg.ErrorCode;
+								Error = arg.Error;
 							}
-							else if ( !arg.Cancelled )
-							{
-								_result = arg.Result;
-							}
+						}
+						else if ( !arg.Cancelled )
+						{
+							_result = arg.Result;
 						}
 					}
 					
