@@ -11,14 +11,17 @@ namespace MobileTrans.Tests
     {
         // An empty library in the .itl layout: a big-endian outer container whose header carries
         // the version, and whose one child is the deflated, AES-encrypted payload of four sections
-        // (tracks, playlists, albums, artists), each holding only its item counter.
-        internal static byte[] EmptyLibrary(Endian payloadEndian)
+        // (tracks, playlists, albums, artists), each holding only its item counter; without
+        // albums and artists, only the first two.
+        internal static byte[] EmptyLibrary(Endian payloadEndian, bool withAlbumsAndArtists = true)
         {
             var payload = new MemoryStream();
             using (var writer = new EndianAwareBinaryWriter(payload, payloadEndian))
             {
                 foreach (var section in new[] { (1, "mltm"), (2, "lphp"), (9, "mlim"), (11, "maim") })
                 {
+                    if (!withAlbumsAndArtists && section.Item1 > 2)
+                        continue;
                     var header = new byte[4];
                     EndianAwareBinaryWriter.WriteInt(header, 0, section.Item1, payloadEndian);
                     var container = new NodeContainer("hsdh", header);
@@ -94,6 +97,18 @@ namespace MobileTrans.Tests
 
             Assert.True(library.Playlists.Contains(1));
             Assert.False(library.Playlists.Contains(0));
+        }
+
+        [Fact]
+        public void ALibraryWithoutAlbumAndArtistListsIsSaved()
+        {
+            var library = iTunesLibrary.FromStream(new MemoryStream(EmptyLibrary(Endian.Big, false)));
+            library.Tracks.Add("One", "/Music/one.mp3", 1, 1, 128, 44100, 2001, 1);
+
+            var reread = SaveAndLoad(library);
+
+            Assert.Equal("One", Assert.Single(reread.Tracks.Cast<Track>()).Name);
+            Assert.Null(reread.Albums);
         }
     }
 }

@@ -359,20 +359,23 @@ namespace Syromex.iTunes
 			}
 			#region Album and Artist index
 			// Albums and artists reuse the track tables, so a name already numbered on a track
-			// keeps that number, and new names continue the count.
-			foreach (Album album in albums)
-			{
-				RefreshIndexes(album.Properties, trackAlbumTableMapping);
+			// keeps that number, and new names continue the count. A library without these
+			// lists has none to number.
+			if (albums != null)
+				foreach (Album album in albums)
+				{
+					RefreshIndexes(album.Properties, trackAlbumTableMapping);
 
-				RefreshIndexes(album.Properties, trackArtistTableMapping);
+					RefreshIndexes(album.Properties, trackArtistTableMapping);
 
-				RefreshIndexes(album.Properties, trackFeedURLTableMapping);
-			}
+					RefreshIndexes(album.Properties, trackFeedURLTableMapping);
+				}
 
-			foreach (Artist artist in Artists)
-			{
-				RefreshIndexes(artist.Properties, trackArtistTableMapping);
-			}
+			if (artists != null)
+				foreach (Artist artist in Artists)
+				{
+					RefreshIndexes(artist.Properties, trackArtistTableMapping);
+				}
 			#endregion
 		}
 		/// <summary>
