@@ -161,7 +161,7 @@ namespace Syromex.Multimedia
             int streamIndex = -1;
             int videoStreamIndex = -1;
             int audioStreamIndex = -1;
-            EncodeParam param = encoderParams.Param;
+            EncodeParam param = EncodeParams.Param;
             bool disableVideo = param.VideoDisable;
             bool disableAudio = param.AudioDisable;
             mediaTotalLength = 0.0d;
@@ -401,8 +401,7 @@ namespace Syromex.Multimedia
             }
         }
         /// <summary>
-        /// This is created lazily. StartConvert reads encoderParams directly, so this property must
-        /// be read at least once before Start.
+        /// This is created lazily, on first read or at Start.
         /// </summary>
         public EncoderParams EncodeParams
         {
