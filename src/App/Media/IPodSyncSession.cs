@@ -2022,8 +2022,8 @@ namespace App.Media
                         {
                             foreach (PendingFileSync pFile in m_pPendingFiles)
                             {
-                                // Each queued file is marked Success first, so a cancelled
-                                // callback is the only way its result changes before the commit
+                                // Each queued file is marked Success first, so only a cancelled
+                                // callback or a failed copy changes its result before the commit
                                 // below.
                                 pFile.SyncCallback.Result = SyncResult.Success;
                                 if (pFile.SyncCallback.IsCancelled)
@@ -2042,16 +2042,28 @@ namespace App.Media
                                 }
                                 else
                                 {
-                                    using (Stream inStream = pFile.SourceStream.OpenRead(FileOptions.SequentialScan))
+                                    // A copy whose streams fail to open or close fails alone, as
+                                    // a failed write inside StreamCopier does, so the library is
+                                    // still saved and every queued callback completed below.
+                                    try
                                     {
-                                        using (Stream outStream = m_pFileSession.OpenStream(pFile.SourcePath, FileOpenMode.WrOnly))
+                                        using (Stream inStream = pFile.SourceStream.OpenRead(FileOptions.SequentialScan))
                                         {
-                                            // Files are copied to the device before the library is
-                                            // saved. The saved database can then refer to tracks
-                                            // whose bytes are already in place.
-                                            StreamCopier copier = new StreamCopier(inStream, outStream, pFile.SyncCallback, (SyncCompletedHandler)null, 1048576, false);
-                                            copier.Copy();
+                                            using (Stream outStream = m_pFileSession.OpenStream(pFile.SourcePath, FileOpenMode.WrOnly))
+                                            {
+                                                // Files are copied to the device before the library is
+                                                // saved. The saved database can then refer to tracks
+                                                // whose bytes are already in place.
+                                                StreamCopier copier = new StreamCopier(inStream, outStream, pFile.SyncCallback, (SyncCompletedHandler)null, 1048576, false);
+                                                copier.Copy();
+                                            }
                                         }
+                                    }
+                                    catch (System.Exception ex)
+                                    {
+                                        Loger.WriteLine(StringTable.ReadString(15281) + ex.Message, LogLevel.Error);
+                                        pFile.SyncCallback.Result = SyncResult.Failure;
+                                        pFile.SyncCallback.ErrorText = ex.Message;
                                     }
                                 }
                             }
