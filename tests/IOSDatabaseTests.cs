@@ -347,5 +347,33 @@ namespace MobileTrans.Tests
             Assert.Equal(new[] { SyncItemAction.Delete, SyncItemAction.Modify }, done.ToArray());
             Assert.Equal(new[] { modified }, tracks.ToArray());
         }
+
+        [Fact]
+        public void ATrackUploadWhoseFileIsGoneFailsItsCallbackAndEndsTheBatch()
+        {
+            Type type = typeof(SyncCallback).Assembly.GetType("App.Media.MediaLibrary");
+            Type worker = type.GetNestedType("ArtistSyncWorker", BindingFlags.NonPublic);
+            Type item = type.GetNestedType("MediaItem", BindingFlags.NonPublic);
+            Type entry = type.GetNestedType("MediaEntry", BindingFlags.NonPublic);
+            object files = new Fake(typeof(IFileAccess)).GetTransparentProxy();
+            object context = Activator.CreateInstance(worker, files, "cache", "drive", "lib", 0);
+            var library = (IMediaSource)FormatterServices.GetUninitializedObject(type);
+            type.GetField("fileSystem", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(library, files);
+            type.GetField("context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(library, context);
+            object track = FormatterServices.GetUninitializedObject(item);
+            item.GetProperty("FilePath").SetValue(track, Path.Combine("drive", "a.mp3"));
+            var callback = new SyncCallback();
+            bool finished = false;
+            callback.Finished += (sender, e) => finished = true;
+            var queued = (System.Collections.IList)worker.GetField("Playlists").GetValue(context);
+            queued.Add(Activator.CreateInstance(entry, track, new FileSource(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())), null, callback));
+
+            library.Start();
+            library.Stop();
+
+            Assert.True(finished);
+            Assert.Equal(SyncResult.Failure, callback.Result);
+            Assert.False(library.IsActive);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 
 namespace App.Media {
@@ -20,8 +21,8 @@ namespace App.Media {
             if( pendingBatchCount > 0) {
                 pendingBatchCount--;
                 if( pendingBatchCount == 0) {
-                    // Any exception thrown during the flush is swallowed, but allowIncremental is
-                    // still set in the finally block either way.
+                    // An exception thrown during the flush fails every pending callback, and
+                    // allowIncremental is still set in the finally block either way.
                     try {
                         bool artworkChanged = false;
                         foreach( MediaEntry entry in context.Playlists) {
@@ -93,8 +94,7 @@ namespace App.Media {
                                 using( FileStream stream = new FileStream( localPath, FileMode.Open, FileAccess.Read)) {
                                     if( !DeviceFileManager.CopyStreamToDevice( fileSystem, devicePath, stream)) {
                                         // A failed upload throws, which aborts the rest of the
-                                        // flush. Nothing is reported for any item that was not yet
-                                        // handled.
+                                        // flush. The catch below fails every pending item.
                                         throw new ArgumentException( StringTable.ReadString( 17758));
                                     }
                                 }
@@ -195,14 +195,26 @@ namespace App.Media {
                             change.Item.Result = ZALRELIN.Device.SyncResult.Success;
                             change.Item.NotifyComplete();
                         }
-                        // Pending collections are cleared only after a flush with no exception. If
-                        // the flush throws, they are kept for the next flush.
+                        // Pending collections are cleared here after a flush with no exception,
+                        // and in the catch below after one that throws.
                         context.Artists.Clear();
                         context.Playlists.Clear();
                         context.ItemIds.Clear();
                         context.Changes.Clear();
                     }
-                    catch( Exception) {
+                    catch( Exception ex) {
+                        // No later flush is owed the dropped work: every pending callback
+                        // completes with the failure, and the next CheckAccess reloads the library
+                        // from the drive.
+                        foreach( CancelRegistration pending in context.Playlists.Concat<CancelRegistration>( context.Artists).Concat( context.Changes)) {
+                            pending.Item.Result = ZALRELIN.Device.SyncResult.Failure;
+                            pending.Item.ErrorText = ex.Message;
+                            pending.Item.NotifyComplete();
+                        }
+                        context.Artists.Clear();
+                        context.Playlists.Clear();
+                        context.ItemIds.Clear();
+                        context.Changes.Clear();
                     }
                     finally {
                         allowIncremental = true;
