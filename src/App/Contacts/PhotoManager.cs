@@ -364,10 +364,10 @@ namespace App.Contacts
                                     {
                                         if (thisAllPhotos.TryGetValue(row.ItemGuid, out tempPhoto))
                                         {
-                                            // A ModifiedInternal copy replaces the database row,
-                                            // so the row is skipped here and the saved item is
-                                            // re-added after the loop.
-                                            if ((tempPhoto.Attributes & MediaAttributes.ModifiedInternal) == MediaAttributes.ModifiedInternal)
+                                            // A ModifiedLocal or ModifiedInternal copy replaces the
+                                            // database row, so the row is skipped here and the
+                                            // saved item is re-added after the loop.
+                                            if ((tempPhoto.Attributes & (MediaAttributes.ModifiedLocal | MediaAttributes.ModifiedInternal)) != 0)
                                             {
                                                 continue;
                                             }
