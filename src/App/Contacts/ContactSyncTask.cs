@@ -235,11 +235,11 @@ namespace App.Contacts
                 try
                 {
                     // Contacts look up their account by id, so the account list is loaded once on
-                    // first use and cached. This read skips the descriptions, so no per-account
-                    // lookups are made in the account database.
+                    // first use and cached. It reads the descriptions as the listed accounts do,
+                    // so contacts carry the same account names.
                     if (accounts == null)
                     {
-                        this.accounts = ReadAccounts(SyncMode.Accounts, false);
+                        this.accounts = ReadAccounts(SyncMode.Accounts, true);
                     }
                     // A null result means the helper returned no table. In that case the list
                     // comes back empty and no exception is raised.
@@ -387,7 +387,7 @@ namespace App.Contacts
                     // Groups need the account list too, for the same lazy reason as contacts.
                     if (accounts == null)
                     {
-                        this.accounts = ReadAccounts(SyncMode.Accounts, false);
+                        this.accounts = ReadAccounts(SyncMode.Accounts, true);
                     }
                     DataRowCollection dataRows = SqliteQuery.LoadRows(iTunesContactDBHelper, condition);
                     if (dataRows != null)
