@@ -1146,6 +1146,7 @@ namespace App.Contacts
                 contact.Phones.AcceptChanges();
                 contact.Emails.AcceptChanges();
                 contact.InstantMessages.AcceptChanges();
+                contact.SocialProfiles.AcceptChanges();
                 contact.RelatedNames.AcceptChanges();
                 contact.Addresses.AcceptChanges();
                 contact.Organizations.AcceptChanges();
