@@ -62,6 +62,27 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
+        public void AnAddedFilesModifiedTimeIsReadBackAsTheSameInstant()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string source = Path.Combine(folder, "sms.db");
+                File.WriteAllBytes(source, new byte[1]);
+                File.SetLastWriteTimeUtc(source, Noon);
+                var manifest = new Manifest(NewManifest(folder));
+                Assert.True(manifest.AddFile("HomeDomain", source, "Library/SMS/sms.db"));
+
+                Assert.Equal(Noon, manifest.ReadMBFileRecordList()[0].aTime);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void ABackupFolderIsParsedAndOpenedForItsDeviceInfoCallLogAndMessages()
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "0123456789abcdef0123456789abcdef01234567");
