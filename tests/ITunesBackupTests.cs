@@ -39,6 +39,7 @@ namespace MobileTrans.Tests
             {
                 string source = Path.Combine(folder, "sms.db");
                 File.WriteAllBytes(source, new byte[1234]);
+                File.SetLastWriteTimeUtc(source, Noon);
                 var manifest = new Manifest(NewManifest(folder));
                 Assert.True(manifest.AddDirectory("HomeDomain", "Library/SMS"));
                 Assert.True(manifest.AddFile("HomeDomain", source, "Library/SMS/sms.db"));
@@ -53,28 +54,8 @@ namespace MobileTrans.Tests
                 Assert.Equal(0x81A4, records[1].Mode);
                 Assert.Equal(1234, records[1].FileLength);
                 Assert.Equal(SmsFile, records[1].key);
+                Assert.Equal(Noon, records[1].aTime);
                 Assert.Empty(records[1].Properties);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
-        public void AnAddedFilesModifiedTimeIsReadBackAsTheSameInstant()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(folder);
-            try
-            {
-                string source = Path.Combine(folder, "sms.db");
-                File.WriteAllBytes(source, new byte[1]);
-                File.SetLastWriteTimeUtc(source, Noon);
-                var manifest = new Manifest(NewManifest(folder));
-                Assert.True(manifest.AddFile("HomeDomain", source, "Library/SMS/sms.db"));
-
-                Assert.Equal(Noon, manifest.ReadMBFileRecordList()[0].aTime);
             }
             finally
             {
