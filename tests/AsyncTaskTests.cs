@@ -105,6 +105,21 @@ namespace MobileTrans.Tests
         }
 
         [Fact]
+        public void FindingATaskOfOneTypeSkipsTheQueuedTasksOfAnother()
+        {
+            foreach (IAsyncTaskScheduler scheduler in new IAsyncTaskScheduler[] { new SingleAsyncTaskScheduler(), new AsyncTaskParallelScheduler(2) })
+            {
+                var wanted = new DummyAsyncTask(true);
+
+                scheduler.Suspend();
+                Assert.True(scheduler.Add(Child(new List<string>(), "other", true)));
+                Assert.True(scheduler.Add(wanted));
+
+                Assert.Same(wanted, scheduler.Find<DummyAsyncTask>(t => !t.IsStarted));
+            }
+        }
+
+        [Fact]
         public void AFailingPartFailsTheSequenceAndTheRestDoNotRun()
         {
             var log = new List<string>();

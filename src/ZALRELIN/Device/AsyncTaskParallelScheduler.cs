@@ -101,9 +101,8 @@ namespace ZALRELIN.Device {
                     foreach( ISchedulableAsyncTask subtask in this._workingTasks ) {
                         var target = subtask as T;
 
-                        // The predicate gets null for any task that is not a T, so it must handle
-                        // a null argument.
-                        if( pred( target ) ) {
+                        // Tasks that are not a T are skipped; the predicate sees only T's.
+                        if( target != null && pred( target ) ) {
                             return target;
                         }
                     }
@@ -112,7 +111,7 @@ namespace ZALRELIN.Device {
                     foreach( ISchedulableAsyncTask subtask in this._queuedTasks ) {
                         var target = subtask as T;
 
-                        if( pred( target ) ) {
+                        if( target != null && pred( target ) ) {
                             return target;
                         }
                     }

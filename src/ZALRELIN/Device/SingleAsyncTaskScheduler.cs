@@ -185,8 +185,8 @@ namespace ZALRELIN.Device
 					foreach ( var t in _queTask )
 					{
 						var tt = t as T;
-						// Queued tasks not of type T reach the predicate as null.
-						if ( pred( tt ) )
+						// Queued tasks not of type T are skipped, as the running one is.
+						if ( tt != null && pred( tt ) )
 						{
 							return tt;
 						}
