@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Xml;
 using App.Embedded;
 using Xunit;
+using ZALRELIN.Serialization;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
@@ -108,6 +109,26 @@ namespace MobileTrans.Tests
             Assert.Equal("hello", reply.items.Single().snippet);
             Assert.False(reply.IsPaging);
             Assert.True(reply.IsLastPage);
+        }
+
+        public class ScanReply : IQResponse
+        {
+            public Phase phase;
+            public enum Phase { Idle, Done }
+        }
+
+        [Fact]
+        public void AMemberOfANestedEnumTypeIsReadAndWrittenAsItsText()
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml("<packet><query ns='Scan'><phase>Done</phase></query></packet>");
+
+            var reply = (ScanReply)new IQResponsePacket(document.DocumentElement, typeof(ScanReply)).Response;
+            Assert.Equal(ScanReply.Phase.Done, reply.phase);
+
+            XmlElement saved = document.CreateElement("query");
+            new SimpleXmlSerializer().Serialize(saved, reply);
+            Assert.Equal("<phase>Done</phase>", saved["phase"].OuterXml);
         }
 
         [Fact]

@@ -280,7 +280,7 @@ namespace ZALRELIN.Serialization
 			Type memberType)
 		{
 			object obj = null;
-			if (memberType.IsNested)
+			if (memberType.IsNested && !memberType.IsEnum)
 			{
 				obj = Deserialize(Node, memberType);
 			}
@@ -525,7 +525,7 @@ namespace ZALRELIN.Serialization
 			Type memberType,
 			object value)
 		{
-			if (!memberType.IsNested && (memberType.IsPrimitive || value is string || memberType.IsValueType))
+			if ((!memberType.IsNested || memberType.IsEnum) && (memberType.IsPrimitive || value is string || memberType.IsValueType))
 			{
 				Node.InnerText = value.ToString();
 			}
@@ -1007,7 +1007,7 @@ namespace ZALRELIN.Serialization
 			object newValue,
 			object oldValue)
 		{
-			if (!memberType.IsNested && (memberType.IsPrimitive || memberType == typeof(string) || memberType.IsValueType))
+			if ((!memberType.IsNested || memberType.IsEnum) && (memberType.IsPrimitive || memberType == typeof(string) || memberType.IsValueType))
 			{
 				Node.InnerText = newValue.ToString();
 			}
