@@ -10,10 +10,10 @@ namespace MobileTrans.Tests
     public class ITunesLibraryTests
     {
         // An empty library in the .itl layout: a big-endian outer container whose header carries
-        // the version, and whose one child is the deflated, AES-encrypted payload of four sections
+        // the version (four characters), and whose one child is the deflated, AES-encrypted payload of four sections
         // (tracks, playlists, albums, artists), each holding only its item counter; without
         // albums and artists, only the first two.
-        internal static byte[] EmptyLibrary(Endian payloadEndian, bool withAlbumsAndArtists = true)
+        internal static byte[] EmptyLibrary(Endian payloadEndian, bool withAlbumsAndArtists = true, string version = "12.1")
         {
             var payload = new MemoryStream();
             using (var writer = new EndianAwareBinaryWriter(payload, payloadEndian))
@@ -38,7 +38,7 @@ namespace MobileTrans.Tests
 
             var rootHeader = new byte[100];
             rootHeader[4] = 4;
-            Encoding.ASCII.GetBytes("12.1").CopyTo(rootHeader, 5);
+            Encoding.ASCII.GetBytes(version).CopyTo(rootHeader, 5);
             var root = new NodeContainer("hdfm", rootHeader);
             root.Children.Add(new UnknownNode(encrypted));
             var file = new MemoryStream();
@@ -97,6 +97,15 @@ namespace MobileTrans.Tests
 
             Assert.True(library.Playlists.Contains(1));
             Assert.False(library.Playlists.Contains(0));
+        }
+
+        [Fact]
+        public void ATrackAddedToALibraryFromVersion12TakesTheLargerRecord()
+        {
+            var library = iTunesLibrary.FromStream(new MemoryStream(EmptyLibrary(Endian.Big, version: "12.0")));
+            Track track = library.Tracks.Add("One", "/Music/one.mp3", 1, 1, 128, 44100, 2001, 1);
+
+            Assert.Equal(724, ((NodeContainer)track.Data).Header.Length);
         }
 
         [Fact]

@@ -584,9 +584,9 @@ namespace Syromex.iTunes
 		{
 			get
 			{
-				// Both major and minor version must reach the limit for the larger 724-byte
-				// record. For example, 11.1 and 12.3 give 724, while 12.0 gives 648.
-				return (Version.Major >= 11 && Version.Minor >= 1) ? 724 : 648;
+				// Libraries from version 11.1 on use the larger 724-byte record. For example, 11.1,
+				// 12.0 and 12.3 give 724, while 11.0 gives 648.
+				return (Version >= new Version(11, 1)) ? 724 : 648;
 			}
 		}
 
