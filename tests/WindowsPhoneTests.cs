@@ -13,7 +13,8 @@ using ZALRELIN.Device.WinPhone.Serialization;
 namespace MobileTrans.Tests
 {
     /// <summary>
-    /// ContactSync: the Windows Phone backup readers on records and backups made here, and OneDrive's refusal.
+    /// ContactSync: the Windows Phone backup readers on records and backups made here, OneDrive's refusal, and a
+    /// phone folder's new video.
     /// </summary>
     public class WindowsPhoneTests : IDisposable
     {
@@ -173,6 +174,16 @@ namespace MobileTrans.Tests
             Assert.Equal(77L, parser.Record.SessionId);
             Assert.Equal(SmsSendState.Fail, parser.Record.MessageItem.SendState);
             Assert.Equal(new DateTime(1970, 1, 1).AddMilliseconds(ms).ToLocalTime(), parser.Record.MessageItem.Time);
+        }
+
+        [Fact]
+        public void AVideoAddedToAPhoneFolderIsAVideo()
+        {
+            var videos = new VideoFolder(null, "/Videos", default(MediaFolderCategory)).Videos;
+
+            var video = (VideoItem)videos.Add("clip.mp4");
+
+            Assert.Equal(MediaType.Video, video.MediaType);
         }
 
         [Fact]

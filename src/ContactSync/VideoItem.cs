@@ -141,7 +141,7 @@ namespace ContactSync
             public Size Resolution = new Size();//"Resolution"
             public string MimeType = string.Empty;
             public StoreMedium StoreMedium = StoreMedium.Unknown;
-            public MediaType MediaType = MediaType.Image;
+            public MediaType MediaType = MediaType.Video;
             public MediaCategoryType Category = MediaCategoryType.Movie;
             public VideoRecord()
             {
