@@ -220,8 +220,8 @@ namespace App.Media
         }
 
         /// <summary>
-        /// Copies the cached database files back to their device paths. The result reflects only
-        /// the last copy attempted, so an earlier failure can be hidden by a later success.
+        /// Copies the cached database files back to their device paths. Every copy is attempted, and
+        /// the result is true only when all of them succeeded.
         /// </summary>
         private bool UploadDataFiles()
         {
@@ -231,7 +231,7 @@ namespace App.Media
                 success = DownloadStart(m_sITunesDBHashPath, m_sNormalITunesDBPath);
                 if (m_bHasFormatIOS2)
                 {
-                    success = DownloadStart(m_sITunesDBBackupPath, m_sArtworkRootStorePath);
+                    success &= DownloadStart(m_sITunesDBBackupPath, m_sArtworkRootStorePath);
                 }
                 // Artwork files are pushed only for libraries without the secondary store, and
                 // only while artwork is enabled.
@@ -248,12 +248,12 @@ namespace App.Media
                         {
                             FileInfo fileInfo = new FileInfo(sBackupFile);
                             string sDestFile = System.IO.Path.Combine(m_sArtworkDbRelatedDir, fileInfo.Name);
-                            success = DownloadStart(sBackupFile, sDestFile);
+                            success &= DownloadStart(sBackupFile, sDestFile);
                         }
                     }
                     // The id file goes to the artwork database path even when the backup folder
                     // does not exist.
-                    success = DownloadStart(m_sIdFile, m_sArtworkDbBackupPath);
+                    success &= DownloadStart(m_sIdFile, m_sArtworkDbBackupPath);
                 }
             }
             catch (System.Exception)
