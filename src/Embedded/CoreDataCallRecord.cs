@@ -41,7 +41,6 @@ namespace Embedded
             // same call still have distinct ids.
             this.ZUNIQUE_ID = System.Guid.NewGuid().ToString().ToUpper();
             this.ZREAD = call.Read ? 1 : 0;
-            this.ZANSWERED = (call.CallType == ZALRELIN.Device.CallType.InAccept) ? 1 : 0;
             // Outgoing calls, answered or not, count as originated.
             this.ZORIGINATED = (call.CallType == ZALRELIN.Device.CallType.OutAccept || call.CallType == ZALRELIN.Device.CallType.OutMissed) ? 1 : 0;
             this.Z_ENT = 2;
