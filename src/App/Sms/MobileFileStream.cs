@@ -500,6 +500,10 @@ IIQAsyncResult result=forwarder.Protocol.SendAsync(IQPacketType.get, query, new 
                     {
                        WriteAndFlush(buf, offset, count);
                     }
+                    else
+                    {
+                       throw new MobileIOException("The device refused the write.");
+                    }
             }
             else
             {
@@ -510,6 +514,10 @@ IIQAsyncResult result=forwarder.Protocol.SendAsync(IQPacketType.get, query, new 
                 if (this.writeReady)
                 {
                     WriteAndFlush(buf, offset, count);
+                }
+                else
+                {
+                    throw new MobileIOException("The device refused the write.");
                 }
             }
         }
