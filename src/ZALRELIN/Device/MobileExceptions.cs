@@ -209,14 +209,14 @@ public class MobileFileCreateException : MobileIOException
 	/// Initializes a new instance of the <see cref="MobileFileCreateException" /> class.
 	/// </summary>
 	/// <param name="path">The path.</param>
-	public MobileFileCreateException(string path) : this(string.Format(ResourceStrings.GetString(630), path), (int)MobileFileErrorCode.AlreadyExists)
+	public MobileFileCreateException(string path) : this(string.Format(ResourceStrings.GetString(630), path), (int)MobileFileErrorCode.FileCreate)
 		{
 		}
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="MobileFileCreateException" /> class.
 	/// </summary>
-	public MobileFileCreateException() : this(ResourceStrings.GetString(687), (int)MobileFileErrorCode.AlreadyExists)
+	public MobileFileCreateException() : this(ResourceStrings.GetString(687), (int)MobileFileErrorCode.FileCreate)
 		{
 		}
 	}

@@ -16,8 +16,6 @@ namespace ZALRELIN.Device
 		//新建文件错误
 		FileCreate,
 		AccessDenied,//文件被打开或被占用
-		TooManyOpenFiles,
-		AlreadyExists,
-		NotSupported
+		TooManyOpenFiles
 	}
 }
